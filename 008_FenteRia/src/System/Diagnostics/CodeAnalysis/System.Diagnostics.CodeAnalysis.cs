@@ -1,0 +1,91 @@
+using System;
+
+#pragma warning disable CA1716 // Identifiers should not match keywords
+#pragma warning disable CA1724 // Type names should not match namespaces
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that <see langword="null" /> is allowed as an input even if the corresponding type disallows it.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter, Inherited = false)]
+    internal sealed class AllowNullAttribute : Attribute
+    {
+    }
+}
+#pragma warning restore CA1716
+#pragma warning restore CA1724
+
+
+#pragma warning disable CA1716 // Identifiers should not match keywords
+#pragma warning disable CA1724 // Type names should not match namespaces
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that an output may be <see langword="null" /> even if the corresponding type disallows it.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.ReturnValue, Inherited = false)]
+    internal sealed class MaybeNullAttribute : Attribute
+    {
+    }
+}
+#pragma warning restore CA1716
+#pragma warning restore CA1724
+
+
+#pragma warning disable CA1716 // Identifiers should not match keywords
+#pragma warning disable CA1724 // Type names should not match namespaces
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that an output will not be <see langword="null" /> even if the corresponding type allows it. Specifies that an input argument was not <see langword="null" /> when the call returns.</summary>
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Parameter | AttributeTargets.ReturnValue,
+                    AllowMultiple = true)]
+    internal sealed class NotNullAttribute : Attribute
+    {
+        /// <summary>Initializes the attribute.</summary>
+        public NotNullAttribute() {}
+    }
+}
+#pragma warning restore CA1716
+#pragma warning restore CA1724
+
+
+#pragma warning disable CA1716 // Identifiers should not match keywords
+#pragma warning disable CA1724 // Type names should not match namespaces
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that when a method returns <see cref="ReturnValue"/>, the parameter will not be <see langword="null" /> even if the corresponding type allows it.</summary>
+    [AttributeUsage(AttributeTargets.Parameter, AllowMultiple = false)]
+    internal
+    sealed class NotNullWhenAttribute : Attribute
+    {
+        /// <summary>Initializes the attribute with the specified return value condition.</summary>
+        /// <param name="returnValue">
+        /// The return value condition. If the method returns this value, the associated parameter will not be <see langword="null" />.
+        /// </param>
+        public NotNullWhenAttribute(bool returnValue) => ReturnValue = returnValue;
+
+        /// <summary>Gets the return value condition.</summary>
+        public bool ReturnValue { get; }
+    }
+}
+#pragma warning restore CA1716
+#pragma warning restore CA1724
+
+
+#pragma warning disable CA1716 // Identifiers should not match keywords
+#pragma warning disable CA1724 // Type names should not match namespaces
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that the method will not return if the associated Boolean parameter is passed the specified value.</summary>
+    [AttributeUsage(AttributeTargets.Parameter, Inherited = false)]
+    internal
+    class DoesNotReturnIfAttribute : Attribute
+    {
+        /// <summary>Initializes the attribute with the specified parameter value.</summary>
+        /// <param name="parameterValue">
+        /// The condition parameter value. If the associated parameter is passed this value, the method will not return.
+        /// </param>
+        public DoesNotReturnIfAttribute(bool parameterValue) => ParameterValue = parameterValue;
+
+        /// <summary>Gets the condition parameter value.</summary>
+        public bool ParameterValue { get; }
+    }
+}
+#pragma warning restore CA1716
+#pragma warning restore CA1724

@@ -1,0 +1,12 @@
+namespace Lego.Core
+{
+    /// <summary>
+    /// Points in a run that trigger an email.
+    /// </summary>
+    public enum EmailTaskType
+    {
+        StartCycle,
+        ImagingComplete,
+        PostProcessingComplete
+    }
+}

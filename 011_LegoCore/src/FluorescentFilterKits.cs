@@ -1,0 +1,9 @@
+namespace Lego.Core
+{
+    public enum FluorescentFilterKits
+    {
+        Opal,
+        FF,
+        FFPE
+    }
+}

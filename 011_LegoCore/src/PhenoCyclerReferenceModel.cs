@@ -1,0 +1,20 @@
+using Lego.Data;
+using Mango.Data;
+using Dralaren.Acquisition;
+using System.Collections.Generic;
+
+namespace Lego.Core
+{
+	/// <summary>
+	/// Reference model restricted to PhenoCycler objectives for the current scanner and the CODEX
+	/// filter set.
+	/// </summary>
+	public class PhenoCyclerReferenceModel : FluorescenceBaseReferenceModel
+	{
+		public override ReferenceType ReferenceTypeOf => ReferenceType.PhenoCycler;
+
+		protected override IEnumerable<Objective> Objectives => DataUtilities.PhenoCyclerReferenceObjectives(Scanner);
+
+		protected override IEnumerable<ExcitedFilterPair> Filters => FiltersHelper.CodexFilters;
+	}
+}

@@ -1,0 +1,31 @@
+namespace Lego.Hardware.Impl
+{
+    using Data;
+    using Dralaren.Acquisition;
+    using Scanner.Data;
+    using Scanner.Hardware.Impl;
+    using System;
+
+    /// <summary>
+    /// Brightfield focus series at one wavelength chosen with the LCTF.
+    /// </summary>
+    internal class TakeBFHpMsiZSeries : TakeBFHpZSeriesBase
+    {
+        private float m_nm;
+        public TakeBFHpMsiZSeries(LegoSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor, AcqResolution resolution, float nm, float? exposureMs=null)
+            : base(scanner, illum, trigger, sensor, resolution.ObjectiveName, resolution.Binning, exposureMs)
+        {
+            m_nm= nm;
+        }
+
+        /// <summary>
+        /// Adds wavelength selection to the shared brightfield setup actions.
+        /// </summary>
+        protected override Action LctfSetupAction => new Action(SelectWavelength);
+
+        private void SelectWavelength()
+        {
+            m_scanner.SelectWavelengthUsingLCTF(m_nm);
+        }
+    }
+}

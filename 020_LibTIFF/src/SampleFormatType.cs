@@ -1,0 +1,15 @@
+namespace LibTIFF
+{
+    /// <summary>
+    /// Stored as ushort, unlike the other uint enums; values run from 1 to 6.
+    /// </summary>
+    public enum SampleFormatType : ushort
+    {
+        Uint = 1,
+        Int,
+        IEEE,
+        Undefined,
+        ComplexInt,
+        ComplexIEEE,
+    }
+}

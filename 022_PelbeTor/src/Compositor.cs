@@ -1,0 +1,202 @@
+using Cyvirel.ImageMath;
+using FenteRia;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+namespace PelbeTor
+{
+	public abstract class Compositor
+	{
+		protected abstract Color CreatePaletteEntry(Color target, int step);
+		protected Range<int> m_byteClipRange = new Range<int>(0, 255);
+		private List<Dictionary<byte, Color>> m_componentPalettes;
+		private List<double[]> m_layerMins;
+		private List<double[]> m_layerMaxs;
+		private double[] m_resultMins;
+		private double[] m_resultMaxs;
+		private readonly Type m_pixelElementType;
+		protected Compositor(IEnumerable<Color> componentColors, IEnumerable<double[]> layerMins, IEnumerable<double[]> layerMaxs, Type pixelElementType)
+		{
+			this.m_componentPalettes = (from cc in componentColors
+				select this.GetPalette(cc)).ToList<Dictionary<byte, Color>>();
+			this.m_pixelElementType = pixelElementType;
+			this.m_layerMins = layerMins.ToList<double[]>();
+			this.m_layerMaxs = layerMaxs.ToList<double[]>();
+			// Mins start at 255 and maxs at 0 so the first Compose replaces both; afterwards they
+			// only widen across calls.
+			this.SetResultMins(new double[]
+			{
+				255.0,
+				255.0,
+				255.0
+			});
+			this.SetResultMaxs(new double[3]);
+		}
+		public double[] ResultMins
+		{
+			get
+			{
+				return this.m_resultMins;
+			}
+		}
+		private void SetResultMins(double[] value)
+		{
+			this.m_resultMins = value;
+		}
+		public double[] ResultMaxs
+		{
+			get
+			{
+				return this.m_resultMaxs;
+			}
+		}
+		private void SetResultMaxs(double[] value)
+		{
+			this.m_resultMaxs = value;
+		}
+		protected abstract void PostCompositeTransform(byte[] array, Size size);
+		public byte[] Compose(List<byte[]> layers, int numPixels)
+		{
+			if (layers.Count != this.m_componentPalettes.Count)
+			{
+				throw new ArgumentException("layers");
+			}
+			// Each layer needs numPixels elements of the pixel type, e.g. 100 ushort pixels need
+			// 200 bytes.
+			if (layers.Any((byte[] l) => l.Length < numPixels * Marshal.SizeOf(this.m_pixelElementType)))
+			{
+				throw new ArgumentException("layers");
+			}
+			if (this.m_pixelElementType != typeof(byte) && this.m_pixelElementType != typeof(float) && this.m_pixelElementType != typeof(ushort) && this.m_pixelElementType != typeof(short))
+			{
+				throw new NotImplementedException();
+			}
+			// Float layers carry no natural range, so each layer must supply exactly one min and
+			// one max.
+			if (this.m_pixelElementType == typeof(float) && !(this.m_layerMins != null && this.m_layerMins.Count != 0 && !this.m_layerMins.Any((double[] limins) => limins.Length != 1) && this.m_layerMaxs != null && this.m_layerMaxs.Count != 0 && !this.m_layerMaxs.Any((double[] limaxs) => limaxs.Length != 1)))
+			{
+				throw new InvalidOperationException("MinMax must have ComponentCount of Values for floating point images.");
+			}
+			// Output is packed 3 bytes per pixel, starting white so each layer blends onto a blank
+			// background.
+			byte[] array = new byte[numPixels * 3];
+			General.SetAll<byte>(ref array, byte.MaxValue);
+			// Pixels are treated as a single row, so region operations see the buffer as numPixels
+			// by 1.
+			Size size = new Size(numPixels, 1);
+			for (int i = 0; i < layers.Count; i++)
+			{
+				byte[] array2 = null;
+				switch (Type.GetTypeCode(this.m_pixelElementType))
+				{
+				case TypeCode.Byte:
+				{
+					array2 = this.StretchByte(layers[i], i);
+					break;
+				}
+				case TypeCode.Int16:
+				{
+					array2 = this.StretchWord(layers[i], i);
+					break;
+				}
+				case TypeCode.UInt16:
+				{
+					array2 = this.StretchShort(layers[i], i);
+					break;
+				}
+				case TypeCode.Single:
+				{
+					array2 = this.StretchFloat(layers[i], i);
+					break;
+				}
+				default:
+				{
+					throw new ArgumentException("Pixel byte array must be either short, ushort, byte or float");
+				}
+				}
+				// Layers are blended in list order with palette i, so layer order must match
+				// componentColors order.
+				BitmapHelpers.MultiplyScreen(array, array2, size, this.m_componentPalettes[i]);
+			}
+			// The transform runs before min/max tracking, so the tracked range describes the final
+			// colours.
+			this.PostCompositeTransform(array, size);
+			this.UpdateMinMaxResults(array);
+			return array;
+		}
+		private Dictionary<byte, Color> GetPalette(Color target)
+		{
+			// One entry per possible byte value, so every stretched pixel has a palette colour.
+			int num = 256;
+			Dictionary<byte, Color> dictionary = new Dictionary<byte, Color>();
+			for (int i = 0; i < num; i++)
+			{
+				dictionary[(byte)i] = this.CreatePaletteEntry(target, i);
+			}
+			return dictionary;
+		}
+		private void UpdateMinMaxResults(byte[] result)
+		{
+			byte[] array = null;
+			Size size = new Size(result.Length / 3, 1);
+			Rectangle rectangle = new Rectangle(Point.Empty, size);
+			// The result holds the three channel minimums followed by the three maximums, hence
+			// the offset of 3.
+			Inspect.MinMaxForRegion(ref array, result, size, 3, rectangle, null);
+			for (int i = 0; i < 3; i++)
+			{
+				this.m_resultMins[i] = Math.Min(this.m_resultMins[i], (double)array[i]);
+				this.m_resultMaxs[i] = Math.Max(this.m_resultMaxs[i], (double)array[i + 3]);
+			}
+		}
+		private byte[] StretchByte(byte[] layers, int i)
+		{
+			// With a max above 255, the scale factor is 255/max: max 510 gives 0.5, so b is 128.
+			int num = (int)Math.Round(this.m_layerMaxs[i][0]);
+			byte[] result = null;
+			if (num > 255)
+			{
+				double num2 = 255.0 / this.m_layerMaxs[i][0];
+				byte b = (byte)Math.Round(255.0 * num2);
+				Transform.ScaleAsByte(ref result, layers, b, byte.MaxValue, 0, byte.MaxValue, true);
+			}
+			else
+			{
+				if (num < 255)
+				{
+					// A max below 255 is stretched up to full range; exactly 255 is copied
+					// unchanged.
+					Transform.ScaleAsByte(ref result, layers, byte.MaxValue, (byte)num, 0, byte.MaxValue, true);
+				}
+				else
+				{
+					result = new byte[layers.Length];
+					Buffer.BlockCopy(layers, 0, result, 0, layers.Length);
+				}
+			}
+			return result;
+		}
+		private byte[] StretchShort(byte[] layers, int i)
+		{
+			byte[] result = null;
+			Transform.StretchAsWordDouble(ref result, layers, 0, byte.MaxValue, (ushort)this.m_layerMins[i][0], (ushort)this.m_layerMaxs[i][0], true);
+			return result;
+		}
+		private byte[] StretchWord(byte[] layers, int i)
+		{
+			byte[] result = null;
+			Transform.StretchAsShortDouble(ref result, layers, 0, byte.MaxValue, (short)this.m_layerMins[i][0], (short)this.m_layerMaxs[i][0], true);
+			return result;
+		}
+		private byte[] StretchFloat(byte[] layers, int i)
+		{
+			byte[] result = null;
+			Transform.StretchAsFloatDouble(ref result, layers, 0, byte.MaxValue, (float)this.m_layerMins[i][0], (float)this.m_layerMaxs[i][0], true);
+			return result;
+		}
+	}
+}

@@ -1,0 +1,30 @@
+namespace Fluidics.Alignment;
+
+using System.Windows.Controls;
+using Cyvirel.ModernWPF.Themes;
+using Cyvirel.NetCoTo.AlignmentAppCore;
+using FenteRia;
+using Lego.Util;
+using Lego.Widgets;
+using Mango.FusionDataLibrary;
+using Mango.PHEnums;
+
+/// <summary>
+///     Interaction logic for PCAlignmentHomeEditor.xaml.
+/// </summary>
+public partial class PCAlignmentHomeEditor : EditorControl
+{
+    #region Construction
+
+    /// <summary>
+    ///     Initializes a new instance of the
+    ///     <see cref="PCAlignmentHomeEditor" /> class.
+    /// </summary>
+    public PCAlignmentHomeEditor()
+    {
+        // Must run first so the named XAML elements exist before any other setup uses them.
+        this.InitializeComponent();
+    }
+
+    #endregion
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using FenteRia;
+using Mango.Data;
+using Dralaren.Acquisition;
+using Scanner.Data;
+using AcqRes = Scanner.Data.AcqResolution;
+
+namespace Scanner.Hardware.Impl
+{
+    internal class AutoExposeLabel : AutoExposeFL 
+    {
+        /// <summary>
+        /// Only 0.05% of pixels may saturate, and the brightest population targets 80% of full
+        /// scale.
+        /// </summary>
+        private const double PopulationMember = 0.9995;
+        private const double FracFullScale = 0.8;
+        private readonly int m_artifactRegionIndex;
+        private IlluminationManager.LightSource[] m_sources;
+
+        internal float[] FindExposures()
+        {
+            List<float> exposureList = new List<float>();
+            // Label exposures are measured in wide-field imaging over the artifact region.
+            m_scanner.SetWideFOVImaging();
+            m_scanner.MoveToRegionCenter(m_artifactRegionIndex);
+            foreach (IlluminationManager.LightSource source in m_sources)
+            {
+                // A new helper per light source, without resampling; each search uses the nominal
+                // dark level instead of a dark frame.
+                m_exposeHelper = new AutoExposeHelper(m_scanner, m_illumination, m_trigger, m_sensor, source, PopulationMember, FracFullScale, CameraSettings, 1, NormalizeBinningResults);
+                Range<float> limits = new Range<float>(ConfigHelperBase.LabelMinimumExposure, m_maxExposureMs);
+                var exposureSetting = m_exposeHelper.FindBestExposure(limits, false);
+                exposureList.Add(exposureSetting);
+                Log.TraceInformation("Automatic exposure setting = {0:0.00} ms", exposureSetting);
+            }
+            return exposureList.ToArray();
+        }
+    }
+}

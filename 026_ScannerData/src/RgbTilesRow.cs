@@ -1,0 +1,125 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using FenteRia;
+using Mango.Data;
+using Dralaren.Acquisition;
+
+namespace Scanner.Data
+{
+    public class RgbTilesRow<T>
+    {
+        private ImageTile<T[]>[] _red;
+
+        private ImageTile<T[]>[] _green;
+
+        private ImageTile<T[]>[] _blue;
+
+        /// <summary>
+        /// Each index combines the column ranges of the red, green and blue tiles at that position.
+        /// The three arrays are assumed to be the same length as Red.
+        /// </summary>
+        public Range<int>[] SharedBoundaries
+        {
+            get
+            {
+                int num = 0;
+                Range<int>[] tiles = Red.Select<ImageTile<T[]>, Range<int>>(GetRedRange).ToArray();
+                Range<int>[] tiles2 = Green.Select<ImageTile<T[]>, Range<int>>(GetGreenRange).ToArray();
+                Range<int>[] tiles3 = Blue.Select<ImageTile<T[]>, Range<int>>(GetBlueRange).ToArray();
+                Range<int>[] array = new Range<int>[tiles.Length];
+                for (num = 0; num < tiles.Length; num++)
+                {
+                    array[num] = new Range<int>(tiles[num].Bound(tiles2[num]).Bound(tiles3[num]));
+                }
+                return array;
+            }
+        }
+
+        public ImageTile<T[]>[] Red => _red;
+
+        public ImageTile<T[]>[] Green => _green;
+
+        public ImageTile<T[]>[] Blue => _blue;
+
+        public RgbTilesRow(ImageTile<T[]>[] red, ImageTile<T[]>[] green, ImageTile<T[]>[] blue)
+        {
+            SetRed(red);
+            SetGreen(green);
+            SetBlue(blue);
+        }
+
+        public void ValidateContinuity()
+        {
+            // The sweep starts from the smallest right edge. It then walks the ranges by their
+            // left edge and fails on any gap between covered spans.
+            int num = SharedBoundaries.Min(b => b.Max);
+            Range<int>[] shared = SharedBoundaries;
+            foreach (Range<int> item in shared.OrderBy(a => a.Min))
+            {
+                // A range that starts beyond everything covered so far means the strips do not
+                // overlap, so the row cannot be stitched continuously.
+                if (item.Min > num)
+                {
+                    throw new ImageStripRegistrationException("One or more RGB image strips did not fully overlap others when registered together. Please try again.");
+                }
+                num = Math.Max(num, item.Max);
+            }
+        }
+
+        public ImageTile<T[]>[] GetTilesForColor(ColorWheelColor color)
+        {
+            ColorWheelColor colorWheelColor = color;
+            switch (colorWheelColor)
+            {
+                case ColorWheelColor.Red:
+                    return Red;
+                case ColorWheelColor.Green:
+                    return Green;
+                case ColorWheelColor.Blue:
+                    return Blue;
+            }
+            throw EnumUtils.UnrecognizedException(color, "color scheme for RBG stack");
+        }
+
+        private void SetRed(ImageTile<T[]>[] a)
+        {
+            _red = a;
+        }
+
+        private void SetGreen(ImageTile<T[]>[] a)
+        {
+            _green = a;
+        }
+
+        private void SetBlue(ImageTile<T[]>[] a)
+        {
+            _blue = a;
+        }
+
+        private Range<int> GetColumnRange(ImageTile<T[]> a)
+        {
+            Point origin = a.Origin;
+            int x = origin.X;
+            Rectangle extent = a.Extent;
+            // The range runs from the tile's origin X to the right of its extent, in row pixel
+            // columns.
+            return new Range<int>(x, extent.Right);
+        }
+
+        private Range<int> GetRedRange(ImageTile<T[]> a)
+        {
+            return GetColumnRange(a);
+        }
+
+        private Range<int> GetGreenRange(ImageTile<T[]> a)
+        {
+            return GetColumnRange(a);
+        }
+
+        private Range<int> GetBlueRange(ImageTile<T[]> a)
+        {
+            return GetColumnRange(a);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using Cyvirel.ImageMath;
+using FenteRia;
+
+namespace Scanner.Data
+{
+	public class SharpnessCalculator
+	{
+		public double DisplayScaleFactor
+		{
+			get
+			{
+				return this.m_DisplayScaleFactor;
+			}
+			set
+			{
+				this.m_DisplayScaleFactor = value;
+			}
+		}
+
+		public double BackgroundSignalLevel
+		{
+			get
+			{
+				return this.m_BackgroundSignalLevel;
+			}
+			set
+			{
+				this.m_BackgroundSignalLevel = value;
+			}
+		}
+
+		public SharpnessCalculator()
+		{
+			this.DisplayScaleFactor = 50.0;
+			this.BackgroundSignalLevel = 0.0;
+		}
+
+		/// <summary>
+		/// Score is variance normalized by mean signal above background, log-compressed and scaled
+		/// for display.
+		/// </summary>
+		public int Calculate(ushort[,] image)
+		{
+			double num = Inspect.Variance(image);
+			double num2 = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
+			return this.ScaleValue(num, num2);
+		}
+
+		public int Calculate(byte[,] image)
+		{
+			double num = Inspect.Variance(image);
+			double num2 = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
+			return this.ScaleValue(num, num2);
+		}
+
+		public int Calculate(byte[,,] rgbImage)
+		{
+			// Colour images are scored on the pixelwise darkest plane.
+			byte[,] image = DataExtensionHelper.PixelwiseDarkestPlane(rgbImage);
+			return this.Calculate(image);
+		}
+
+		private int ScaleValue(double rawSharpness, double meanSignal)
+		{
+			// Floor of 10 keeps dim or near-background images from inflating the score. Example:
+			// variance 90, mean 10, background 0 gives 50 * ln(1 + 90/10), about 115.
+			double num = Math.Max(10.0, Math.Abs(meanSignal - this.BackgroundSignalLevel));
+			double num2 = Math.Log(1.0 + rawSharpness / num);
+			return (int)(this.DisplayScaleFactor * num2);
+		}
+
+		private double m_DisplayScaleFactor;
+
+		private double m_BackgroundSignalLevel;
+	}
+}

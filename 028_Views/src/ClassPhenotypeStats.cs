@@ -1,0 +1,561 @@
+using System.Collections.Generic;
+using System;
+using System.Linq;
+using Cyvirel.ImageMath;
+using Mango.Data;
+using Mango.Views;
+
+/// <summary>
+/// A row generator for specific phenotype data on a per field basis.
+/// </summary>
+internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
+{
+    private IEnumerable<ClassObjectRegion> classObjects;
+
+    private Dictionary<CellCompartment.CompartmentType, Dictionary<string, double[]>> compartmentStatistics =
+        new Dictionary<CellCompartment.CompartmentType, Dictionary<string, double[]>>();
+
+    private List<RegionWrapper[]> filteredCells;
+
+    /// <summary>
+    /// One slot per compartment type, indexed by the enum's integer value; a negative value marks
+    /// an area not yet computed.
+    /// </summary>
+    private double[] compartmentAreas =
+        Enumerable.ToArray(Enumerable.Repeat(RegionMetrics.MissingDouble(), 3));
+
+    private Dictionary<string, double[]> cellStatistics =
+        new Dictionary<string, double[]>();
+
+    private string phenotype;
+
+    /// <summary>
+    /// Phenotype name and, optionally, the unique channel ID if the disambiguation group is the only disambiguator. The wanted phenotype.
+    /// </summary>
+    private string wantedPhenotype;
+
+    /// <summary>
+    /// The index number of the wanted SchemaID in the results ordering when a disambiguation group is the 
+    /// only disambiguator and wantedPhenotype is just the Phenotype name. Or, the unset index if not the only disambiguator.
+    /// </summary>
+    private int disambiguatorIndex;
+
+    /// <summary>
+    /// Constructor.
+    /// </summary>
+    /// <param name="phenotype"></param>
+    /// <param name="DisambiguatorIndex"></param>
+    /// <param name="phenotypeDisplayName"></param>
+    /// <param name="data"></param>
+    public ClassPhenotypeStats(string phenotype, int DisambiguatorIndex,string phenotypeDisplayName, SharedRowData data)
+        : base(data)
+    {
+        set_Phenotype(phenotype);
+        set_WantedPhenotype(phenotypeDisplayName);
+        set_IndexOfWantedPhenotype_In_SchemaGuid_Ordering(DisambiguatorIndex);
+    }
+
+    private string get_Phenotype()
+    {
+        return phenotype;
+    }
+
+    private void set_Phenotype(string value)
+    {
+        phenotype = value;
+    }
+
+    private string get_WantedPhenotype()
+    {
+        return wantedPhenotype;
+    }
+
+    private void set_WantedPhenotype(string value)
+    {
+        wantedPhenotype = value;
+    }
+
+    private int get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()
+    {
+        return disambiguatorIndex;
+    }
+
+    private void set_IndexOfWantedPhenotype_In_SchemaGuid_Ordering(int value)
+    {
+        disambiguatorIndex = value;
+    }
+
+    private IEnumerable<ClassObjectRegion> get_ClassObjects()
+    {
+        // Only compute if not cached or empty.
+        if (classObjects == null || Enumerable.Count(classObjects) == 0)
+        {
+            // The Where is deferred, so later enumerations read the row data's class objects as
+            // they are then.
+            classObjects = Enumerable.Where(GetRowData().ClassObjects, a => a.ClassName == get_Phenotype());
+        }
+
+        return classObjects;
+    }
+
+    private List<RegionWrapper[]> FilteredCells
+    {
+        get
+        {
+            // Store intermediate values so only calculate once.
+            if (filteredCells == null)
+            {
+                // The filter runs once and is kept for the life of this object; new cells in the
+                // row data are not picked up afterwards.
+                filteredCells = GetRowData().Cells.Where(a => MatchesDisambiguationGroup(a) && MatchesPhenotype(a)).ToList();
+            }
+
+            return filteredCells;
+        }
+    }
+
+    private bool MatchesPhenotype(RegionWrapper[] Cell_Result)
+    {
+        // Mixed class info matches every cell.
+        if (get_Phenotype() == RegionMetrics.MixedClassName())
+            return true;
+
+        // Otherwise we can filter on name.
+        return GetRegionName(Cell_Result[0]) == get_Phenotype();
+    }
+
+    private bool MatchesDisambiguationGroup(RegionWrapper[] Cell_Result)
+    {
+        // The unset index means no disambiguation group applies, so every cell passes this filter.
+        if (get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering() == RegionMetrics.UnsetIndex())
+        {
+            // There are no disambiguation groups.
+            return true;
+        }
+
+        // Should not have null phenotype results.
+        if (GetRowData().PhenotypeResultsTable == null) return false;
+
+        // Should have results.
+        if (Enumerable.Count(GetRowData().PhenotypeResultsTable.SchemaIds) <= get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering())
+            return false;
+
+        // Should contain the wanted schema.
+        if (!GetRowData().PhenotypeResultsTable.ContainsSchema(GetRowData().PhenotypeSchemaIds[get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()]))
+            return false;
+
+        Guid wantedGuid = GetRowData().PhenotypeSchemaIds[get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()];
+        PhenotypeResultCollection results = GetRowData().PhenotypeResultsTable.GetResults(wantedGuid);
+        int IdNumber = Cell_Result[0].IdNumber;
+        // A cell with no result for the wanted schema fails; otherwise it passes only when its
+        // phenotype name equals the wanted name exactly.
+        return results.GetMatchingResults(IdNumber) != null
+               && results.GetMatchingResults(IdNumber).Phenotype.Name == get_WantedPhenotype();
+    }
+
+    /// <summary>
+    /// Name.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetRegionIdName()
+    {
+        return StringResources.GetString(311631473);
+    }
+
+    /// <summary>
+    /// The phenotype.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetAreaColumnTitle()
+    {
+        return (get_Phenotype());
+    }
+
+    /// <summary>
+    /// The number of filtered cells.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetMeanColumnTitle()
+    {
+        return (FormatIntOrEmpty(FilteredCells.Count));
+    }
+
+    /// <summary>
+    /// The area of the class objects, or the area normalization.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetStdDevColumnTitle()
+    {
+        // Density uses the class objects' area only for a single named class; the mixed class or
+        // no classes fall back to the area normalization.
+        if (HasAvailableClasses() && get_Phenotype() != RegionMetrics.MixedClassName())
+            return (FormatNonNegative(SumClassObjects(get_ClassObjects())));
+        else
+            return (FormatNonNegative(GetAreaNormalization()));
+    }
+
+    /// <summary>
+    /// The cell density.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetMinColumnTitle()
+    {
+        if (HasAvailableClasses() && get_Phenotype() != RegionMetrics.MixedClassName())
+            return (FormatDensity(get_ClassObjects(), FilteredCells.Count()));
+        else
+            return (FormatDensity(FilteredCells.Count()));
+    }
+
+    /// <summary>
+    /// Max.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetMaxColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Sum.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetSumColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Count.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetCountColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Density.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetDensityColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Percent.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetPercentColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Extra column.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetExtraColumnTitle()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Density summed over the cells for a compartment.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetCompartmentHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        return (FormatNonNegative(SumCompartmentDensity(componentIndex)));
+    }
+
+    /// <summary>
+    /// Density summed over the cells for all compartments.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetTotalHeader()
+    {
+        double total = 0;
+        // Sums every value of the compartment enum, so any new compartment type is counted in the
+        // total.
+        foreach (CellCompartment.CompartmentType compartment in Enum.GetValues(typeof(CellCompartment.CompartmentType)))
+        {
+            total += SumCompartmentDensity(compartment);
+        }
+
+        return FormatNonNegative(total);
+    }
+
+    private double SumCompartmentDensity(CellCompartment.CompartmentType Index)
+    {
+        // Cells without a region for this compartment add zero instead of being skipped.
+        return FilteredCells.Sum(a => { return a[(int) Index] != null ? GetRegionDensity(a[(int) Index]) : 0; });
+    }
+
+    /// <summary>
+    /// Normalized area for a compartment.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    public override string GetCompartmentMeanHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        // With no filtered cells the percentage is zero and the area cache is left untouched.
+        if (FilteredCells.Count == 0)
+        {
+            return FormatPercent(0);
+        }
+
+        // Else total up.
+        return FormatPercent(GetCompartmentArea(componentIndex));
+    }
+
+    /// <summary>
+    /// Normalized area over all compartments.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetCountHeader()
+    {
+        // Only these three compartments are summed here, unlike the total header which loops over
+        // the whole enum.
+        double alltheValues = GetCompartmentArea(CellCompartment.CompartmentType.NUCLEUS) +
+                              GetCompartmentArea(CellCompartment.CompartmentType.MEMBRANE)
+                              + GetCompartmentArea(CellCompartment.CompartmentType.CYTOPLASM);
+        return FormatPercent(alltheValues);
+    }
+
+    /// <summary>
+    /// Returns the normalized area for a compartment type (i.e. membrane). 
+    /// </summary>
+    /// <param name="Index"></param>
+    /// <returns></returns>
+    private double GetCompartmentArea(CellCompartment.CompartmentType Index)
+    {
+        // 1) Calculate area cache.
+        if (compartmentAreas[(int)Index] < 0)
+        {
+            IEnumerable<Region> compartments = GetCompartmentRegions(Index);
+
+            // An empty compartment returns zero without caching, so it is re-queried next time.
+            if (compartments.Count() == 0)
+            {
+                // There are no requested compartments.
+                return 0;
+            }
+            // The class name always comes from the nucleus regions, whatever compartment is asked
+            // for; more than one distinct class gives the mixed class.
+            IEnumerable<string> classNames = Enumerable.Select(GetCompartmentRegions(CellCompartment.CompartmentType.NUCLEUS), 
+                a => RegionMetrics.GetClassName(a, GetRowData())).Distinct();
+            string className = classNames.Count() > 1 
+                ? RegionMetrics.MixedClassName()
+                : classNames.First();
+
+            compartmentAreas[(int) Index] = RegionMetrics
+                .GetNormalizedAreaForRegions(compartments.ToArray(), GetRowData(), className);
+        }
+
+        return compartmentAreas[(int) Index];
+    }
+
+    /// <summary>
+    /// Compartment sum.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    public override string GetCompartmentSumHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Compartment min.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    public override string GetCompartmentMinHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Compartment max.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    public override string GetCompartmentMaxHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Compartment count.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    public override string GetCompartmentCountHeader(CellCompartment.CompartmentType componentIndex)
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Percent.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetPercentHeader()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Average.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetAverageHeader()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Spread.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetSpreadHeader()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Coverage.
+    /// </summary>
+    /// <returns></returns>
+    public override string GetCoverageHeader()
+    {
+        return (string.Empty);
+    }
+
+    /// <summary>
+    /// Intensity statistic for a compartment and channel.
+    /// </summary>
+    /// <param name="componentIndex"></param>
+    /// <param name="method"></param>
+    /// <param name="channelOffset"></param>
+    /// <returns></returns>
+    public override string GetCompartmentStatHeader(CellCompartment.CompartmentType componentIndex, STAT method,
+        int channelOffset)
+    {
+        double[] pixelFunctions = null;
+
+        string component = GetRowData().IdToComponent[channelOffset];
+
+        pixelFunctions = GetCachedCompartmentStatistics(component, componentIndex);
+
+        return (FormatStatistic(pixelFunctions, method));
+    }
+
+    /// <summary>
+    /// Intensity helper, returns the overall values for this channel.
+    /// </summary>
+    /// <param name="component"></param>
+    /// <param name="componentIndex"></param>
+    /// <returns></returns>
+    private double[] GetCachedCompartmentStatistics(string component, CellCompartment.CompartmentType componentIndex)
+    {
+        // The per-compartment dictionary is created lazily so each compartment and channel pair is
+        // computed once.
+        if (!Enumerable.Contains(compartmentStatistics.Keys, componentIndex))
+        {
+            compartmentStatistics[componentIndex] = new Dictionary<string, double[]>();
+        }
+
+        // A null cached entry is treated as missing and recomputed.
+        if (!Enumerable.Contains(compartmentStatistics[componentIndex].Keys, component) ||
+            compartmentStatistics[componentIndex][component] == null)
+        {
+            IEnumerable<Region> regions = GetCompartmentRegions(componentIndex);
+            compartmentStatistics[componentIndex][component] =
+                RegionMetrics
+                    .GetAggregateStatistics(regions, component, GetRowData());
+        }
+
+        return compartmentStatistics[componentIndex][component];
+    }
+
+    /// <summary>
+    /// Intensity statistic for a channel.
+    /// </summary>
+    /// <param name="method"></param>
+    /// <param name="channelOffset"></param>
+    /// <returns></returns>
+    public override string GetStatHeader(STAT method, int channelOffset)
+    {
+        double[] pixelFunctions = null;
+
+        string component = GetRowData().IdToComponent[channelOffset];
+
+        pixelFunctions = GetCachedCellStatistics(component);
+
+        return (FormatStatistic(pixelFunctions, method));
+    }
+
+    /// <summary>
+    /// Helper.
+    /// </summary>
+    /// <param name="component"></param>
+    /// <returns></returns>
+    private double[] GetCachedCellStatistics(string component)
+    {
+        // Cell statistics are cached per channel name over the filtered cells, not per
+        // compartment.
+        if (!cellStatistics.Keys.Contains(component) ||
+            cellStatistics[component] == null)
+        {
+            cellStatistics[component] = RegionMetrics
+                .GetCompartmentStatistics(FilteredCells, component, GetRowData());
+        }
+
+        return cellStatistics[component];
+    }
+
+    /// <summary>
+    /// Cell results with desired compartment values.
+    /// </summary>
+    /// <param name="Index"></param>
+    /// <returns></returns>
+    private IEnumerable<Region> GetCompartmentRegions(CellCompartment.CompartmentType Index)
+    {
+        // Cells lacking the requested compartment are dropped, so counts here may be fewer than
+        // the filtered cell count.
+        IEnumerable<RegionWrapper[]> cells = FilteredCells; // This filters cells on cell type, AND disambiguation group (if such groups exist).
+
+        // Now filter on ones that have good values.
+        IEnumerable<Region> preReduced = cells.Select(a => { return a[(int) Index] != null ? a[(int)Index].Region : null;});
+
+        return preReduced.Where(m => m != null);
+
+    }
+
+    /// <summary>
+    /// Bin header.
+    /// </summary>
+    /// <param name="new_cellSelectIndex"></param>
+    /// <returns></returns>
+    public override string GetBinHeader(int new_cellSelectIndex)
+    {
+        // Fix for when checkboxes change.
+        if (new_cellSelectIndex != get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering())
+        {
+            return RegionMetrics.NoneLabel();
+        }
+
+        return get_WantedPhenotype();
+    }
+
+    /// <summary>
+    /// Bin value header.
+    /// </summary>
+    /// <param name="flippedIndex"></param>
+    /// <returns></returns>
+    public override string GetBinValueHeader(int flippedIndex)
+    {
+        return (string.Empty);
+    }
+}

@@ -1,0 +1,45 @@
+using Mango.Data;
+using Mango.Views;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Summary row values for the regions of a single class.
+/// </summary>
+internal sealed class ClassRegionLabel : RegionStatsLabelBase
+{
+    private IEnumerable<RegionWrapper> classRegions;
+
+    protected override IEnumerable<RegionWrapper> Regions
+    {
+        get
+        {
+            // An empty or null set is looked up again on each access, while a non-empty set is
+            // kept.
+            if (classRegions == null || classRegions.Count() == 0)
+            {
+                if (GetRowData() != null && GetRowData().ClassObjects != null)
+                {
+                    // Cast throws if a matching class object is not a RegionWrapper.
+                    classRegions = GetRowData().ClassObjects.Where(IsOfClass).Cast<RegionWrapper>();
+                }
+            }
+            return classRegions;
+        }
+    }
+
+    public override string MaxLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string SumLabel
+    {
+        get { return string.Empty; }
+    }
+
+    private bool IsOfClass(ClassObjectRegion region)
+    {
+        return region.ClassName == GetClassName();
+    }
+}

@@ -1,0 +1,4 @@
+using Mango.Serialization;
+
+namespace Mango.Views {
+}

@@ -1,0 +1,52 @@
+namespace Mango.Views
+{
+  using System.Collections.Generic;
+  using System.Drawing;
+  using System.Windows.Forms;
+  using Mango.Data;
+
+  public class ProcessRegionDrawController : RegionCollectionDrawController<ProcessRegion, ProcessRegionCollection>
+  {
+    public static Color ROIColor = Color.ForestGreen;
+
+    public override Cursor Cursor
+    {
+      get { return Cursors.Default; }
+    }
+
+    public override object Clone()
+    {
+      // The copy is always a plain ROI controller, so subclasses need their own Clone to keep
+      // their region type.
+      return new ProcessRegionDrawController();
+    }
+    protected override ProcessRegion GetTypedRegion(Mango.Data.Region r)
+    {
+      return new ProcessRegion(r, ProcessRegion.ERoiType.eRoi);
+    }
+
+
+    protected override ProcessRegionCollection GetRegionCollection()
+    {
+      // Regions are read and written on the view's data, so a view must be attached before
+      // drawing.
+      return m_view.Data.ProcessRegions;
+    }
+
+    protected override void SetRegionCollection(ProcessRegionCollection c)
+    {
+      m_view.Data.ProcessRegions = c;
+    }
+
+    protected override void MakeBitmapRegionImpl(List<Point> perimeter, out Bitmap bmp, out Point origin)
+    {
+      // The drawn perimeter becomes a filled bitmap with its origin, so the region covers its
+      // inside as well as its edge.
+      ControllerHelper.CreateFilledRegionBitmap(perimeter, out bmp, out origin);
+    }
+    protected override Color GetColorToDrawLine()
+    {
+      return ROIColor;
+    }
+  }
+}

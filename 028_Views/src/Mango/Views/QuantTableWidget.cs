@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using Cyvirel.Extensions;
+using Cyvirel.Widgets;
+using Mango.Data;
+using Mango.Serialization;
+
+namespace Mango.Views
+{
+    public partial class QuantTableWidget : RegionTableWidget
+    {
+        #region Constructor
+
+        public QuantTableWidget()
+        {
+            InitializeComponent();
+        }
+
+        public QuantTableWidget(QuantTableViewSettings settings) : base(settings)
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Data
+
+        private QuantTableModel2 m_tabPageContents;
+
+        #endregion
+
+        #region Hooks
+
+        /// <summary>
+        /// The model is created lazily on first access and then reused, so every call returns the
+        /// same single table.
+        /// </summary>
+        public override IEnumerable<ITable> Tables
+        {
+            get
+            {
+                if (m_tabPageContents == null)
+                {
+                    m_tabPageContents = new QuantTableModel2(null);
+                }
+                return m_tabPageContents.ToEnumerable();
+            }
+        }
+
+        /// <summary>
+        /// Tables must be read before Van is set; until then the model is null and this setter
+        /// throws.
+        /// </summary>
+        public override SnapshotVan Van
+        {
+            set
+            {
+                m_tabPageContents.Van = value;
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+using Mango.Data;
+
+
+///<summary>A region row that shows the name of the region when it has one.</summary>
+internal sealed class NamedRegionRow: RegionInfoRow {
+  public override string MeanLabel() {
+    // Named regions show their name in place of the default mean label.
+    if (GetRegion() is INamedRegionId) {
+      return ((INamedRegionId)GetRegion()).IdName;
+    }
+    return base.MeanLabel();
+  }
+}

@@ -1,0 +1,44 @@
+using Mango.Data;
+using Mango.Views;
+using System.Collections.Generic;
+using System.ComponentModel;
+
+/// <summary>
+/// Table model listing the whole image, its process regions and its component regions.
+/// </summary>
+internal sealed class QuantTableModel2 : TableBase<QuantTableContents>
+{
+    public override int NumSummaryRows
+    {
+        get { return 0; }
+    }
+
+    protected override IEnumerable<TableContentIdentification> GetColumns()
+    {
+        return QuantTableContents.GetColumns(GetSharedRows());
+    }
+
+    protected override BindingList<QuantTableContents> CreateBindingList()
+    {
+        var list = new BindingList<QuantTableContents>();
+        if (GetSnapshotVan() != null)
+        {
+            // The first row covers the whole image, followed by the process regions and then the
+            // component regions.
+            list.Add(new QuantTableContents(CreateProcessRegion(GetSnapshotVan()), GetSharedRows()));
+            // The snapshot is cast to FieldVan, so any other snapshot type throws here.
+            foreach (ProcessRegion region in ((FieldVan)GetSnapshotVan()).ProcessRegionsAsROI)
+            {
+                list.Add(new QuantTableContents(region, GetSharedRows()));
+            }
+            if (GetSnapshotVan().GetComponentRegions() != null)
+            {
+                foreach (ComponentRegion region in GetSnapshotVan().GetComponentRegions())
+                {
+                    list.Add(new QuantTableContents(new NamedComponentRegion(region.Component, region), GetSharedRows()));
+                }
+            }
+        }
+        return list;
+    }
+}

@@ -1,0 +1,249 @@
+using System.Collections.Generic;
+
+using System.Linq;
+
+using Cyvirel.ImageMath;
+
+using Mango.Data;
+
+using Mango.Views;
+
+internal class RegionInfoRow : StatisticNameProvider
+{
+	private string regionName;
+
+	private int count;
+
+	private int rank;
+
+	private double ratio = RegionMetrics.MissingDouble();
+
+	private double share = RegionMetrics.MissingDouble();
+
+	private double area = RegionMetrics.MissingDouble();
+
+	private double compactness = RegionMetrics.MissingDouble();
+
+	private double[] axisLengths;
+
+	private Dictionary<string, double[]> componentStatistics = new Dictionary<string, double[]>();
+
+	private RegionWrapper region;
+
+	public RegionInfoRow(RegionWrapper region, SharedRowData rowData)
+		: base(rowData)
+	{
+		SetRegion(region);
+	}
+
+	protected RegionWrapper GetRegion()
+	{
+		return region;
+	}
+
+	protected void SetRegion(RegionWrapper region)
+	{
+		this.region = region;
+	}
+
+	public override string MeanLabel()
+	{
+		return FormatIdNumber(GetRegion());
+	}
+
+	public override string MedianLabel()
+	{
+		if (string.IsNullOrEmpty(regionName))
+		{
+			regionName = GetRegionName(GetRegion());
+		}
+		return regionName;
+	}
+
+	public override string StdDevLabel()
+	{
+		RegionWrapper regionWrapper = GetRegion();
+		if ((object)regionWrapper is INamedRegionType)
+		{
+			return ((INamedRegionType)(object)regionWrapper).TypeName;
+		}
+		return string.Empty;
+	}
+
+	public override string MinLabel()
+	{
+		return string.Empty;
+	}
+
+	public override string MaxLabel()
+	{
+		return string.Empty;
+	}
+
+	public override string SumLabel()
+	{
+		return string.Empty;
+	}
+
+	public override string CountLabel()
+	{
+		return FormatDoubleOrEmpty(GetRegionValue(GetRegion()));
+	}
+
+	public override string AreaLabel()
+	{
+		return FormatDoubleOrEmpty(GetRegionAverage(GetRegion()));
+	}
+
+	public override string VarianceLabel()
+	{
+		if (GetRegion() == null)
+		{
+			return string.Empty;
+		}
+		// A cached value equal to RegionMetrics.ZeroInt() is treated as not yet computed, so a
+		// region whose real count equals it is recomputed on every call.
+		if (count == RegionMetrics.ZeroInt())
+		{
+			count = GetRegionCount(GetRegion());
+		}
+		return FormatIntOrNa(count);
+	}
+
+	public override string SkewnessLabel()
+	{
+		if (GetRegion() == null)
+		{
+			return string.Empty;
+		}
+		// Negative means not yet computed, so ratio must stay non-negative once fetched or it is
+		// fetched again on each call.
+		if (ratio < 0.0)
+		{
+			ratio = GetRegionRatio(GetRegion());
+		}
+		return FormatDoubleOrNa(ratio);
+	}
+
+	public override string KurtosisLabel()
+	{
+		if (GetRegion() == null)
+		{
+			return string.Empty;
+		}
+		if (rank == RegionMetrics.ZeroInt())
+		{
+			rank = GetRegionRank(GetRegion());
+		}
+		return FormatIntOrNa(rank);
+	}
+
+	public override string __n98aa1779bd573dd97b26deac()
+	{
+		if (GetRegion() == null)
+		{
+			return string.Empty;
+		}
+		if (share < 0.0)
+		{
+			share = GetRegionShare(GetRegion());
+		}
+		return FormatDoubleOrNa(share);
+	}
+
+	public override string EntropyLabel()
+	{
+		return FormatNonNegative(GetRegionDensity(GetRegion()));
+	}
+
+	public override string RangeLabel()
+	{
+		if (area < 0.0)
+		{
+			area = GetRegionArea(GetRegion());
+		}
+		return FormatPercent(area);
+	}
+
+	public override string PercentileLabel()
+	{
+		// With no region, compactness stays at its initial value and that value is formatted
+		// instead of an empty string.
+		if (GetRegion() != null && compactness < 0.0)
+		{
+			compactness = RegionMetrics.GetCompactness(GetRegion().Region);
+		}
+		return FormatRatio(compactness);
+	}
+
+	public override string CentroidLabel()
+	{
+		if (GetCachedAxisLengths() == null)
+		{
+			return string.Empty;
+		}
+		return FormatRatio(GetCachedAxisLengths()[1]);
+	}
+
+	public override string PerimeterLabel()
+	{
+		if (GetCachedAxisLengths() == null)
+		{
+			return string.Empty;
+		}
+		return FormatRatio(GetCachedAxisLengths()[0]);
+	}
+
+	public override string RatioLabel()
+	{
+		string empty = string.Empty;
+		// The ratio divides the second axis length by the first; a zero first length gives
+		// infinity or NaN, not an exception.
+		if (GetCachedAxisLengths() != null)
+		{
+			empty = FormatRatio(GetCachedAxisLengths()[1] / GetCachedAxisLengths()[0]);
+		}
+		return empty;
+	}
+
+	/// <summary>
+	/// Axis lengths are fetched once per row and reused by the centroid, perimeter and ratio
+	/// labels; a null result is fetched again next time.
+	/// </summary>
+	private double[] GetCachedAxisLengths()
+	{
+		if (axisLengths == null && GetRegion() != null)
+		{
+			axisLengths = RegionMetrics.GetAxisLengths(GetRegion().Region, GetRowData());
+		}
+		return axisLengths;
+	}
+
+	public override string FormatStatistic(STAT statistic, int componentId)
+	{
+		string text = string.Empty;
+		if (GetRegion() != null)
+		{
+			string key = GetRowData().IdToComponent[componentId];
+			double[] array = GetCachedComponentStatistics(key);
+			if (array != null)
+			{
+				// Area is passed through the coordinate calculator before formatting; every other
+				// statistic is formatted from the raw array value by its STAT index.
+				text = (statistic == STAT.Area) ? FormatNonNegative(GetRowData().CoordinateCalculator.Area(array[(int)statistic])) : FormatNaNable(array[(int)statistic]);
+			}
+		}
+		return text;
+	}
+
+	private double[] GetCachedComponentStatistics(string key)
+	{
+		// A key holding null is recomputed, so a component with no statistics is looked up again
+		// on every call.
+		if (!componentStatistics.Keys.Contains(key) || componentStatistics[key] == null)
+		{
+			componentStatistics[key] = RegionMetrics.GetComponentStatistics(GetRegion().Region, key, GetRowData());
+		}
+		return componentStatistics[key];
+	}
+}

@@ -1,0 +1,183 @@
+using Cyvirel.ImageMath;
+using Mango.Data;
+using Mango.Views;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Summary row values for a group of regions.
+/// </summary>
+internal abstract class RegionStatsLabelBase : StatisticNameProvider
+{
+    private string className;
+
+    protected abstract IEnumerable<RegionWrapper> Regions { get; }
+
+    private Dictionary<string, double[]> statsCache = new Dictionary<string, double[]>();
+    /// <summary>
+    /// A negative value marks the normalized area as not yet computed, so RangeLabel computes it
+    /// once and then caches it.
+    /// </summary>
+    private double normalizedArea = RegionMetrics.MissingDouble();
+
+    public RegionStatsLabelBase(string className, SharedRowData rowData) : base(rowData)
+    {
+        SetClassName(className);
+    }
+
+    protected string GetClassName()
+    {
+        return className;
+    }
+
+    private void SetClassName(string name)
+    {
+        className = name;
+    }
+
+    /// <summary>
+    /// These label slots are reused to show summary values. Median shows the class name, Min shows
+    /// the region count, Entropy shows the total area and Range shows the normalized area.
+    /// </summary>
+    public override string MeanLabel
+    {
+        get { return StringResources.GetString(311631473); }
+    }
+
+    public override string StdDevLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string MedianLabel
+    {
+        get { return GetClassName(); }
+    }
+
+    public override string MinLabel
+    {
+        get
+        {
+            if (Regions == null)
+            {
+                return string.Empty;
+            }
+            return FormatIntOrEmpty(Regions.Count());
+        }
+    }
+
+    public override string CountLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string AreaLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string VarianceLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string SkewnessLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string KurtosisLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string ModeLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string EntropyLabel
+    {
+        get
+        {
+            if (Regions == null)
+            {
+                return string.Empty;
+            }
+            ICalculateCoordinates calculator = GetRowData().CoordinateCalculator;
+            // Region areas are summed before conversion, so the calculator converts only the
+            // total.
+            return FormatNonNegative(calculator.Area(Regions.Sum(w => w.Region.Area)));
+        }
+    }
+
+    public override string RangeLabel
+    {
+        get
+        {
+            if (Regions == null || Regions.Count() == 0)
+            {
+                return string.Empty;
+            }
+            if (normalizedArea < 0d)
+            {
+                normalizedArea = RegionMetrics.GetNormalizedAreaForRegions(Regions.Select(w => w.Region).ToArray(), GetRowData(), null);
+            }
+            return FormatPercent(normalizedArea);
+        }
+    }
+
+    public override string PercentileLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string CentroidLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string PerimeterLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string RatioLabel
+    {
+        get { return string.Empty; }
+    }
+
+    public override string FormatStatistic(STAT stat, int componentId)
+    {
+        string result = string.Empty;
+        if (Regions != null && Regions.Count() > 0)
+        {
+            string component = GetRowData().IdToComponent[componentId];
+            double[] stats = GetStatistics(component);
+            // NaN statistics are shown as empty cells rather than as "NaN".
+            if (stats != null && !double.IsNaN(stats[(int)stat]))
+            {
+                if (stat == STAT.Area)
+                {
+                    result = FormatNonNegative(GetRowData().CoordinateCalculator.Area(stats[(int)stat]));
+                }
+                else
+                {
+                    result = stats[(int)stat].ToString(StringResources.GetString(311636171));
+                }
+            }
+        }
+        return result;
+    }
+
+    private double[] GetStatistics(string component)
+    {
+        // Statistics are cached per component for the life of this label. Later changes to Regions
+        // are not picked up.
+        if (!statsCache.Keys.Contains(component) || statsCache[component] == null)
+        {
+            statsCache[component] = RegionMetrics.GetAggregateStatistics(Regions.Select(w => w.Region).ToArray(), component, GetRowData());
+        }
+        return statsCache[component];
+    }
+}

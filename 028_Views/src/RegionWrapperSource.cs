@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+
+using System.Linq;
+
+using Mango.Data;
+
+using Mango.Views;
+
+internal sealed class RegionWrapperSource : RegionStatsLabelBase
+{
+	private IEnumerable<RegionWrapper> processRegions;
+
+	protected override IEnumerable<RegionWrapper> __nedd7f08325a634e57c08ffb2()
+	{
+		// An empty or null list is refreshed from the row data each call, so a list that only
+		// later fills is still picked up.
+		if (processRegions == null || Enumerable.Count(processRegions) == 0)
+		{
+			processRegions = GetRowData().ProcessRegions;
+		}
+		return processRegions;
+	}
+
+	public override string MaxLabel()
+	{
+		return string.Empty;
+	}
+
+	public override string SumLabel()
+	{
+		return string.Empty;
+	}
+}
