@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using FenteRia;
-using Mango.Function;
 using Mango.Serialization;
 
 namespace FenteRia

@@ -1,6 +1,5 @@
 using System;
 using FenteRia;
-using Mango.Function;
 using Mango.Serialization;
 
 namespace FenteRia

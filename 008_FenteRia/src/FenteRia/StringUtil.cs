@@ -1,0 +1,26 @@
+using System;
+
+namespace FenteRia
+{
+    public static class StringUtil
+    {
+        /// <summary>Ordinal equality that allows either side to be null.</summary>
+        public static bool EqualsSafe(string a, string b)
+        {
+            return string.Equals(a, b, StringComparison.Ordinal);
+        }
+    }
+
+    public static class SysUtil
+    {
+        public static string ProgramName()
+        {
+            return System.Diagnostics.Process.GetCurrentProcess().ProcessName;
+        }
+
+        public static string MachineName()
+        {
+            return Environment.MachineName;
+        }
+    }
+}
