@@ -2,7 +2,7 @@ using System;
 
 namespace FenteRia
 {
-    public static class StringUtil
+    public static partial class StringUtil
     {
         /// <summary>Ordinal equality that allows either side to be null.</summary>
         public static bool EqualsSafe(string a, string b)
@@ -11,7 +11,7 @@ namespace FenteRia
         }
     }
 
-    public static class SysUtil
+    public static partial class SysUtil
     {
         public static string ProgramName()
         {
