@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Threading;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Mango.WPFWidgets
 {

@@ -1,6 +1,6 @@
 namespace FenteRia
 {
-	public static class AboutBoxUtil
+	public static partial class AboutBoxUtil
 	{
 		public static string SupportPhone
 		{

@@ -70,26 +70,31 @@ namespace Mango.Serialization
                 {
                     return;
                 }
-                foreach (Type type in assembly.GetTypes())
-                {
-                    string tag = MangoSerializationAttribute.SerializeTypeAs(type);
-                    if (tag != null)
-                    {
-                        Register(tag, type);
-                    }
-                }
+                RegisterTypes(assembly.GetTypes());
             }
             catch (ReflectionTypeLoadException err)
             {
-                string loadInfo = "Unable to load one or more of the requested types.";
+                // Types that need a library this platform lacks (WPF under Mono) cannot load; the
+                // others are registered and the loader messages logged.
+                string loadInfo = "Unable to load one or more of the requested types of " + assembly.GetName().Name + ".";
                 foreach (Exception subErr in err.LoaderExceptions)
                 {
                     loadInfo += "\r\n" + subErr.Message;
                 }
-                // The exception is thrown again with each loader message added, because the
-                // original message does not say which types failed to load.
-                throw new ReflectionTypeLoadException(err.Types,
-                    err.LoaderExceptions, loadInfo);
+                FenteRia.Log.TraceWarning(loadInfo);
+                RegisterTypes(err.Types.Where(t => t != null));
+            }
+        }
+
+        private static void RegisterTypes(IEnumerable<Type> types)
+        {
+            foreach (Type type in types)
+            {
+                string tag = MangoSerializationAttribute.SerializeTypeAs(type);
+                if (tag != null)
+                {
+                    Register(tag, type);
+                }
             }
         }
     }

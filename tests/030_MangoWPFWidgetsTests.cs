@@ -1,0 +1,64 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Mango.WPFWidgets;
+using Xunit;
+
+namespace Tests
+{
+    // The busy overlay's view model runs without WPF windows: its work, cancel and error paths.
+    // One class, so these run one after another (the cancel message goes to every live overlay).
+    public class BusyOverlayViewModelTests
+    {
+        [Fact]
+        public async Task RunsTheWorkloadWhileBusy()
+        {
+            var vm = new BusyOverlayViewModel();
+            bool busyDuringWork = false;
+            var wl = new BusyOverlayWorkload(() => busyDuringWork = vm.IsBusy, cancellationToken: new CancellationTokenSource());
+
+            await vm.ShowBusyCommand.ExecuteAsync(wl);
+
+            Assert.True(busyDuringWork);
+            Assert.False(vm.IsBusy);
+        }
+
+        [Fact]
+        public async Task CancelButtonStopsTheWorkAndClearsBusy()
+        {
+            var vm = new BusyOverlayViewModel();
+            var cts = new CancellationTokenSource();
+            var started = new ManualResetEventSlim();
+            var wl = new BusyOverlayWorkload(() =>
+            {
+                started.Set();
+                cts.Token.WaitHandle.WaitOne(10000);
+                cts.Token.ThrowIfCancellationRequested();
+            }, cancellationToken: cts);
+
+            var run = vm.ShowBusyCommand.ExecuteAsync(wl);
+            Assert.True(started.Wait(10000));
+            vm.BusyContentDlgVm.CancelTaskCommand.Execute(null);
+            await run;
+
+            Assert.True(cts.IsCancellationRequested);
+            Assert.False(vm.IsBusy);
+        }
+
+        [Fact]
+        public async Task FailingWorkIsRethrownAndBusyRefusesASecondJob()
+        {
+            var vm = new BusyOverlayViewModel();
+            var release = new ManualResetEventSlim();
+            var first = new BusyOverlayWorkload(() => { release.Wait(10000); throw new ApplicationException("boom"); }, cancellationToken: new CancellationTokenSource());
+
+            var run = vm.ShowBusyCommand.ExecuteAsync(first);
+            Assert.True(vm.IsBusy);
+            Assert.Throws<InvalidOperationException>(() => vm.ShowBusyCommand.CanExecute(new BusyOverlayWorkload(() => { })));
+            release.Set();
+
+            await Assert.ThrowsAsync<ApplicationException>(() => run);
+            Assert.False(vm.IsBusy);
+        }
+    }
+}
