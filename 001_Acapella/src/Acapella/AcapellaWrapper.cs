@@ -35,6 +35,22 @@ namespace Acapella
         private aca_item_tag* m_acaItemPtr;
 
         /// <summary>
+        /// Allocates the native item storage and initializes an empty item in it.
+        /// </summary>
+        public AcapellaItem ()
+        {
+            m_acaItemPtr = (aca_item_tag*)AcapellaWrapper.@new ((uint)sizeof (aca_item_tag));
+            AcapellaWrapper.AcaInitItem (m_acaItemPtr);
+            m_initialized = true;
+            GC.KeepAlive (this);
+        }
+
+        ~AcapellaItem ()
+        {
+            Dispose (false);
+        }
+
+        /// <summary>
         /// Releases the native contents only while initialized, then deletes the tag storage.
         /// Clearing the flag and the pointer makes later calls do nothing, so Dispose may run more
         /// than once.
@@ -204,6 +220,284 @@ namespace Acapella
             }
             throw new AcapellaException ("Unrecognized data type.");
         }
+
+        /// <summary>
+        /// The native element type for a .NET TypeCode, the reverse of GetExpectedType.
+        /// </summary>
+        private static aca_elemtype_t_tag GetElementType (TypeCode typeCode)
+        {
+            switch (typeCode)
+            {
+                case TypeCode.Int32:
+                    return aca_elemtype_t_tag.ACA_TYPE_INT32;
+                case TypeCode.UInt32:
+                    return aca_elemtype_t_tag.ACA_TYPE_UINT32;
+                case TypeCode.Int16:
+                    return aca_elemtype_t_tag.ACA_TYPE_INT16;
+                case TypeCode.UInt16:
+                    return aca_elemtype_t_tag.ACA_TYPE_UINT16;
+                case TypeCode.Byte:
+                    return aca_elemtype_t_tag.ACA_TYPE_UCHAR;
+                case TypeCode.Single:
+                    return aca_elemtype_t_tag.ACA_TYPE_FLOAT32;
+                case TypeCode.Double:
+                    return aca_elemtype_t_tag.ACA_TYPE_FLOAT64;
+            }
+            throw new AcapellaException ("Unrecognized data type.");
+        }
+
+        /// <summary>
+        /// Moves item into this container under name, replacing any earlier value of that name.
+        /// </summary>
+        private unsafe void SetItem (AcapellaItem item, string name)
+        {
+            sbyte* lpsz = null;
+            try
+            {
+                lpsz = ManagedUtilities.AcapellaString (name);
+                if (AcapellaWrapper.AcaSetContainerElem (Data, lpsz, aca_bool_t_tag.ACA_TRUE, item.Data) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+            }
+            finally
+            {
+                if (lpsz != null)
+                {
+                    ManagedUtilities.FreeAcapellaString (lpsz);
+                }
+            }
+            GC.KeepAlive (this);
+        }
+
+        /// <summary>
+        /// A copy of the value under name; the caller disposes it.
+        /// </summary>
+        private unsafe AcapellaItem GetItem (string name)
+        {
+            AcapellaItem item = new AcapellaItem ();
+            sbyte* lpsz = null;
+            bool exceptional = true;
+            try
+            {
+                lpsz = ManagedUtilities.AcapellaString (name);
+                if (AcapellaWrapper.AcaGetContainerElem (Data, lpsz, item.Data) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+                exceptional = false;
+            }
+            finally
+            {
+                if (lpsz != null)
+                {
+                    ManagedUtilities.FreeAcapellaString (lpsz);
+                }
+                if (exceptional)
+                {
+                    item.Dispose ();
+                }
+            }
+            GC.KeepAlive (this);
+            return item;
+        }
+
+        /// <summary>
+        /// Sets a number, a bool (stored as a 32-bit integer, 1 or 0) or a string under name.
+        /// </summary>
+        public unsafe void SetScalar<T> (T value, string name)
+        {
+            using (AcapellaItem item = new AcapellaItem ())
+            {
+                object boxed = value;
+                TypeCode typeCode = Type.GetTypeCode (typeof (T));
+                if (typeCode == TypeCode.String)
+                {
+                    sbyte* text = ManagedUtilities.AcapellaString ((string)boxed);
+                    try
+                    {
+                        if (AcapellaWrapper.AcaSetString (item.Data, text) == aca_bool_t_tag.ACA_FALSE)
+                        {
+                            throw new AcapellaException ();
+                        }
+                    }
+                    finally
+                    {
+                        ManagedUtilities.FreeAcapellaString (text);
+                    }
+                }
+                else
+                {
+                    long buffer = 0;
+                    byte* p = (byte*)&buffer;
+                    aca_elemtype_t_tag elementType;
+                    if (typeCode == TypeCode.Boolean)
+                    {
+                        *(int*)p = (bool)boxed ? 1 : 0;
+                        elementType = aca_elemtype_t_tag.ACA_TYPE_INT32;
+                    }
+                    else
+                    {
+                        elementType = GetElementType (typeCode);
+                        switch (typeCode)
+                        {
+                            case TypeCode.Int32: *(int*)p = (int)boxed; break;
+                            case TypeCode.UInt32: *(uint*)p = (uint)boxed; break;
+                            case TypeCode.Int16: *(short*)p = (short)boxed; break;
+                            case TypeCode.UInt16: *(ushort*)p = (ushort)boxed; break;
+                            case TypeCode.Byte: *p = (byte)boxed; break;
+                            case TypeCode.Single: *(float*)p = (float)boxed; break;
+                            case TypeCode.Double: *(double*)p = (double)boxed; break;
+                        }
+                    }
+                    if (AcapellaWrapper.AcaSetScalar (item.Data, elementType, p) == aca_bool_t_tag.ACA_FALSE)
+                    {
+                        throw new AcapellaException ();
+                    }
+                }
+                SetItem (item, name);
+            }
+        }
+
+        private unsafe void SetArray (Array array, TypeCode typeCode, int ndims, int* dims, string name)
+        {
+            aca_elemtype_t_tag elementType = GetElementType (typeCode);
+            using (AcapellaItem item = new AcapellaItem ())
+            {
+                GCHandle pin = GCHandle.Alloc (array, GCHandleType.Pinned);
+                try
+                {
+                    if (AcapellaWrapper.AcaSetArray (item.Data, elementType, ndims, dims, (void*)pin.AddrOfPinnedObject ()) == aca_bool_t_tag.ACA_FALSE)
+                    {
+                        throw new AcapellaException ();
+                    }
+                }
+                finally
+                {
+                    pin.Free ();
+                }
+                SetItem (item, name);
+            }
+        }
+
+        /// <summary>
+        /// Sets a copy of a 2-D array under name; its dimensions are (GetLength(0), GetLength(1)).
+        /// </summary>
+        public unsafe void SetArray<T> (T [,] array, string name)
+        {
+            int* dims = stackalloc int [2];
+            dims [0] = array.GetLength (0);
+            dims [1] = array.GetLength (1);
+            SetArray (array, Type.GetTypeCode (typeof (T)), 2, dims, name);
+        }
+
+        public unsafe void SetArray<T> (T [] array, string name)
+        {
+            int dims = array.Length;
+            SetArray (array, Type.GetTypeCode (typeof (T)), 1, &dims, name);
+        }
+
+        /// <summary>
+        /// A copy of the 2-D array under name; T must match the array's element type.
+        /// </summary>
+        public unsafe T [,] GetArray<T> (string name)
+        {
+            using (AcapellaItem item = GetItem (name))
+            {
+                aca_elemtype_t_tag elementType;
+                int ndims;
+                int* dims = stackalloc int [2];
+                void* data;
+                if (AcapellaWrapper.AcaGetArray (item.Data, &elementType, &ndims, dims, 2, &data) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+                if (GetExpectedType (elementType) != Type.GetTypeCode (typeof (T)))
+                {
+                    throw new AcapellaException ("The array's element type does not match the requested type.");
+                }
+                if (ndims != 2)
+                {
+                    throw new AcapellaException ("The array is not two-dimensional.");
+                }
+                T [,] result = new T [dims [0], dims [1]];
+                long bytes = (long)Buffer.ByteLength (result);
+                GCHandle pin = GCHandle.Alloc (result, GCHandleType.Pinned);
+                try
+                {
+                    Buffer.MemoryCopy (data, (void*)pin.AddrOfPinnedObject (), bytes, bytes);
+                }
+                finally
+                {
+                    pin.Free ();
+                }
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// The number under name, boxed as its own .NET type.
+        /// </summary>
+        private unsafe object GetScalar (string name)
+        {
+            using (AcapellaItem item = GetItem (name))
+            {
+                aca_elemtype_t_tag elementType;
+                long buffer = 0;
+                byte* p = (byte*)&buffer;
+                if (AcapellaWrapper.AcaGetScalar (item.Data, &elementType, p) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+                switch (GetExpectedType (elementType))
+                {
+                    case TypeCode.Int32: return *(int*)p;
+                    case TypeCode.UInt32: return *(uint*)p;
+                    case TypeCode.Int16: return *(short*)p;
+                    case TypeCode.UInt16: return *(ushort*)p;
+                    case TypeCode.Byte: return *p;
+                    case TypeCode.Single: return *(float*)p;
+                    default: return *(double*)p;
+                }
+            }
+        }
+
+        public double GetDouble (string name)
+        {
+            return Convert.ToDouble (GetScalar (name));
+        }
+
+        public int GetInt (string name)
+        {
+            return Convert.ToInt32 (GetScalar (name));
+        }
+
+        /// <summary>
+        /// True for any non-zero number.
+        /// </summary>
+        [return: MarshalAs (UnmanagedType.U1)]
+        public bool GetBoolean (string name)
+        {
+            return Convert.ToBoolean (GetScalar (name));
+        }
+
+        public unsafe string GetString (string name)
+        {
+            using (AcapellaItem item = GetItem (name))
+            {
+                sbyte* text;
+                if (AcapellaWrapper.AcaGetString (item.Data, &text) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+                int length = 0;
+                while (text [length] != 0)
+                {
+                    ++length;
+                }
+                return new string (text, 0, length, Encoding.UTF8);
+            }
+        }
    
     }
     
@@ -233,6 +527,54 @@ namespace Acapella
             if (AcapellaWrapper.AcaRunScript (Data, script.Data, variables.Data) == aca_bool_t_tag.ACA_FALSE)
             {
                 throw new AcapellaException ();
+            }
+            GC.KeepAlive (this);
+        }
+
+        /// <summary>
+        /// Parses the script file at path into script.
+        /// </summary>
+        public unsafe void ParseScript (AcapellaScript script, string path)
+        {
+            sbyte* lpsz = null;
+            try
+            {
+                lpsz = ManagedUtilities.AcapellaString (path);
+                if (AcapellaWrapper.AcaParseScript (Data, script.Data, lpsz) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+            }
+            finally
+            {
+                if (lpsz != null)
+                {
+                    ManagedUtilities.FreeAcapellaString (lpsz);
+                }
+            }
+            GC.KeepAlive (this);
+        }
+
+        /// <summary>
+        /// Parses script text (commands) into script.
+        /// </summary>
+        public unsafe void ParseCommands (AcapellaScript script, string commands)
+        {
+            sbyte* lpsz = null;
+            try
+            {
+                lpsz = ManagedUtilities.AcapellaString (commands);
+                if (AcapellaWrapper.AcaParseCommands (Data, script.Data, lpsz) == aca_bool_t_tag.ACA_FALSE)
+                {
+                    throw new AcapellaException ();
+                }
+            }
+            finally
+            {
+                if (lpsz != null)
+                {
+                    ManagedUtilities.FreeAcapellaString (lpsz);
+                }
             }
             GC.KeepAlive (this);
         }
