@@ -12,7 +12,7 @@ namespace Prinera.Fluidics
         /// </summary>
         protected Bottle(string name, double capacityMl, double emptyWeightGrams,
             BottleType bottleType, string displayName)
-            : base(name, capacityMl, name, displayName: displayName)
+            : base(name, capacityMl, name, false, displayName: displayName)
         {
             EmptyWeightGrams = emptyWeightGrams;
             BottleType = bottleType;

@@ -1,10 +1,6 @@
-using Cyvirel.MangoStage.Instrument;
-using FenteRia.LivingDoc;
 using FenteRia;
-using Prinera.Fluidics.Controllers;
 using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
-using Prinera.Fluidics.Robot;
 
 namespace Prinera.Fluidics
 {

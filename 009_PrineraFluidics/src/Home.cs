@@ -8,5 +8,7 @@ namespace Prinera.Fluidics
         public const string ID_STRING = "Home_Location";
         public const string NAME = "Home_Location";
         public const string DISPLAY_NAME = "Home";
+
+        public Home() : base(NAME, null, ID_STRING, DISPLAY_NAME) { }
     }
 }

@@ -1,5 +1,4 @@
 using Prinera.Fluidics.Hardware;
-using Cyvirel;
 
 namespace Prinera.Fluidics
 {

@@ -1,8 +1,7 @@
 using Prinera.Fluidics.Hardware;
-using Cyvirel;
 using System;
 using System.Threading;
-using Instrument;
+using static Prinera.Fluidics.Instrument;
 
 namespace Prinera.Fluidics
 {
@@ -55,18 +54,18 @@ namespace Prinera.Fluidics
         /// <summary>
         /// Volumes are in microliters. Speed codes are passed through as integers.
         /// </summary>
-        void Retrieve(Well from, int amountUl, int speedCode);
+        void Retrieve(Well from, int volume, int speed);
         void RetrieveReagent(Bottle from, int amountUl, int speedCode);
         void Dispense(Well to, int amountUl, int speedCode);
         void Dispense(SampleChamber to, int amountUl, int speedCode);
-        void DisposeToWastePort(int amountUl, int speedCode);
+        void DisposeToWastePort(int volume, int dispense_speed);
         /// <summary>
         /// Draws from the source and dispenses into the target, with a pause in milliseconds
         /// between the two.
         /// </summary>
         void Transfer(Well from, Well to, int amountUl, int fromSpeedCode, int toSpeedCode, int pauseMilliSec);
         void Transfer(Well from, SampleChamber to, int amountUl, int fromSpeedCode, int toSpeedCode, int pauseMilliSec);
-        void Transfer(Bottle from, Well to, int amountUl, int fromSpeedCode, int toSpeedCode, int pauseMilliSec);
+        void Transfer(Bottle from, Well location, int volume, int draw_speed, int dispense_speed, int draw_wait_time);
         void Transfer(Bottle from, SampleChamber to, int amountUl, int fromSpeedCode, int toSpeedCode, int pauseMilliSec);
 
         void SampleAgitate(int drawVolumeUl, int fromSpeedCode, int dispenseVolumeUl, int toSpeedCode, int pauseMilliSec);

@@ -45,9 +45,9 @@ namespace Prinera.Fluidics
         private double _vacuumTareVoltage;
         private double _kpaPerVoltOver100;
 
-        public static readonly int MAX_PUMP_VOLUME_UL;
+        public static readonly int MAX_PUMP_VOLUME_UL = 5000; // 5 mL syringe: 24000 steps of 0.2083 uL
 
-        private static readonly IReadOnlyList<double> s_referenceVoltages;
+        private static readonly IReadOnlyList<double> s_referenceVoltages = Enumerable.Repeat(5.0, 8).ToList(); // 0-5 V inputs, one per analog channel
 
         /// <summary>
         /// Connected after Connect() succeeds, Initialized after Initialize(); NotConnected again after Disconnect()
@@ -598,11 +598,11 @@ namespace Prinera.Fluidics
         /// <summary>
         /// A High door input means the door is open; any other input state reads as Closed.
         /// </summary>
-        public DoorState DoorStatus => this.m_peripherals.GetDigitalInput(DigitalInputChannel.Door) == DigitalInputState.High ? DoorState.Opened : DoorState.Closed;
+        public DoorState DoorStatus => this.m_peripherals.GetDigitalInput(DigitalInputChannel.Door) == DigitalInputState.High ? DoorState.Open : DoorState.Closed;
 
         public void LatchDoor(bool locked)
         {
-            this.m_peripherals.SelectChannel(DigitalOutputChannel.DoorLatch, locked ? State.Active : State.Inactive);
+            this.m_peripherals.SelectChannel(DigitalOutputChannel.Door, locked ? State.Active : State.Inactive);
         }
 
         #region Serialization
@@ -1511,7 +1511,7 @@ namespace Prinera.Fluidics
         public enum DoorState
         {
             Closed = 0,
-            Opened = 1,
+            Open = 1,
         }
 
         [Flags]

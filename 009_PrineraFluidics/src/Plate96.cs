@@ -6,5 +6,7 @@ namespace Prinera.Fluidics
     public class Plate96 : PlateBase
     {
         public static WellType WellType = WellType.SLAS96;
+
+        public Plate96() : base(Layout.DeckLayout.PLATE_WELL_STR, string.Empty, WellType.RowCount(), WellType.ColCount(), WellType) { }
     }
 }

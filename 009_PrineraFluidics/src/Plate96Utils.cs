@@ -5,11 +5,11 @@ namespace Prinera.Fluidics
     public class Plate96Utils
     {
         /// <summary>
-        /// Accepts only wells whose Name contains "96wellplate". Returns a 1-based column name, so
+        /// Accepts only wells whose Name contains the plate's "Plate_Well". Returns a 1-based column name, so
         /// row 0, col 0 gives "A1".
         /// </summary>
         public static string GetPlate96WellName(Well plateWell) {
-            if (!plateWell.Name.Contains("96wellplate")) {
+            if (!plateWell.Name.Contains(Layout.DeckLayout.PLATE_WELL_STR)) {
                 throw new ArgumentException("Well is not on Plate96");
             }
             string rowName = Well.RowName(plateWell.Row, WellType.SLAS96);

@@ -22,10 +22,10 @@ namespace Prinera.Fluidics
             private set { m_name = value; }
         }
 
-        public Well GetWell(int row, int col)
+        public Well GetWell(int row, int column)
         {
             // No bounds check here; an index outside the grid throws IndexOutOfRangeException.
-            return m_wells[row, col];
+            return m_wells[row, column];
         }
 
         private void InitWells(string wellPrefix, int rows, int cols, WellType type)

@@ -1,4 +1,3 @@
-using Cyvirel;
 
 namespace Prinera.Fluidics
 {
@@ -7,6 +6,8 @@ namespace Prinera.Fluidics
     /// </summary>
     public class ReagentBottle : Bottle
     {
+        public ReagentBottle(string name, double capacityMl, double emptyWeightGrams, string displayName)
+            : base(name, capacityMl, emptyWeightGrams, BottleType.Reagents, displayName) { }
 
         /// <summary>
         /// Defaults to 0 until a subclass sets it.

@@ -1,4 +1,3 @@
-using Cyvirel;
 
 namespace Prinera.Fluidics
 {

@@ -33,9 +33,9 @@ namespace Prinera.Fluidics
         }
 
         public static string MakeName(string plateName, string wellPrefix, int row, int col, WellType type) {
-            // Uses a 0-based column, so row 0, col 0 on "96wellplate" with an empty prefix gives
-            // "96wellplate A0".
-            return string.Format("{0} {1}{2}{3}", plateName, wellPrefix, RowName(row, type), col);
+            // Uses a 0-based column, so row 0, col 0 on "Plate_Well" with an empty prefix gives
+            // "Plate_Well_A0", the deck layout's key for that well.
+            return string.Format("{0}_{1}{2}{3}", plateName, wellPrefix, RowName(row, type), col);
         }
 
         public static string MakeDisplayName(string plateName, string wellPrefix, int row, int col, WellType type) {

@@ -1,5 +1,4 @@
 using Prinera.Fluidics.Hardware;
-using Prinera.Fluidics.Robot;
 using System;
 using System.Collections.Generic;
 

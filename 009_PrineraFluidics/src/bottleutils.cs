@@ -1,4 +1,3 @@
-using Prinera.Fluidics.Robot;
 using Prinera.Fluidics.Hardware;
 using FenteRia;
 

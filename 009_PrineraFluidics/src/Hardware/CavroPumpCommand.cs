@@ -1,4 +1,3 @@
-using Instrument.Gpms;
 
 namespace Prinera.Fluidics.Hardware
 {

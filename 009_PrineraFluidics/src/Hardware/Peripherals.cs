@@ -78,7 +78,7 @@ namespace Prinera.Fluidics.Hardware
         /// </summary>
         public string GetFirmwareVersion()
         {
-            return SendQuery(ConfigCommands.GetFirmwareVersion);
+            return SendQuery(PeripheralCommands.FirmwareRevision);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Prinera.Fluidics.Hardware
             if ((int)channel >= 6)
                 throw new Exception("The digital input for the given index doesn't exist.");
 
-            var result = SendQuery(ConfigCommands.GetDigitalInput);
+            var result = SendQuery(PeripheralCommands.DigitalIn);
 
             // Any set bit counts as High. A reply that cannot be parsed gives 0 from
             // GetChannelFromByte, so it reads as Low.
@@ -133,7 +133,7 @@ namespace Prinera.Fluidics.Hardware
         /// </summary>
         public void SetAveraging(Averaging avgTime)
         {
-            SendCommand(CreateCommand(ConfigCommands.SetAveraging, (int)avgTime));
+            SendCommand(CreateCommand(PeripheralCommands.Averaging, (int)avgTime));
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace Prinera.Fluidics.Hardware
         private int ReadLeakSensor()
         {
             int counts;
-            var reply = SendQuery(ConfigCommands.GetLeakSensorCounts);
+            var reply = SendQuery(PeripheralCommands.LeakSensorIn);
 
             // A non-numeric reply throws instead of returning a misleading count.
             if (!int.TryParse(reply, out counts))
@@ -193,11 +193,11 @@ namespace Prinera.Fluidics.Hardware
 
             if (level == OutputLevel.High)
             {
-                SendCommand(CreateCommand(ConfigCommands.SetDigitalOutputChannel, channel, 1));
+                SendCommand(CreateCommand(PeripheralCommands.DigitalOut, channel, 1));
             }
             else
             {
-                SendCommand(CreateCommand(ConfigCommands.SetDigitalOutputChannel, channel, 0));
+                SendCommand(CreateCommand(PeripheralCommands.DigitalOut, channel, 0));
             }
         }
 
@@ -232,7 +232,7 @@ namespace Prinera.Fluidics.Hardware
             lock (Syncroot)
             {
                 //write read period,read unfiltered A/D values
-                _socket.Write(ConfigCommands.GetAnalogInput);
+                _socket.Write(PeripheralCommands.AnalogIn);
                 for (var i = 0; i < 8; i++)
                     aidata[i] = _socket.ReadLine();
             }

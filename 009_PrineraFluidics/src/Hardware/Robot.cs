@@ -1,4 +1,3 @@
-using Prinera.Fluidics.Model;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

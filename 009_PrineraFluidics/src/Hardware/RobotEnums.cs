@@ -1,5 +1,4 @@
 using System;
-using Instrument.Gpms;
 
 
 namespace Prinera.Fluidics.Hardware

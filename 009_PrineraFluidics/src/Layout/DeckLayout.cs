@@ -39,6 +39,19 @@ namespace Prinera.Fluidics.Layout
         internal const string HOME_STR = "Home_Location";
 
         /// <summary>
+        /// Part of the name of every 96-well plate well. Those wells are placed from the three
+        /// calibrated plate corners; every other deck location has its own stored position.
+        /// </summary>
+        internal const string RESERVOIR_KEY = PLATE_WELL_STR;
+
+        /// <summary>
+        /// The calibrated plate corners Plate96Locator takes, in its order: A1, A12, H1.
+        /// </summary>
+        internal const string LOC_96_WELL_UPPER_LEFT = WELL_PLATE_A1_STR;
+        internal const string LOC_96_WELL_BOTTOM_LEFT = WELL_PLATE_A12_STR;
+        internal const string LOC_96_WELL_BOTTOM_RIGHT = WELL_PLATE_H1_STR;
+
+        /// <summary>
         /// Set by each derived constructor; VerifyDeckLocation reads it without a null check.
         /// </summary>
         private List<string> m_locationsList;

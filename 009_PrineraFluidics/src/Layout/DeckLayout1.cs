@@ -47,6 +47,7 @@ namespace Prinera.Fluidics.Layout
                 RESERVOIR_B2_STR,          // 8
                 RESERVOIR_C2_STR,           // 9
                 HOME_STR,                   // 10
+                WastePort.NAME,             // 11
             };
         }
 

@@ -52,6 +52,7 @@ namespace Prinera.Fluidics.Layout
                 RESERVOIR_A1_RIGHT_STR,     // 10
                 RESERVOIR_B1_RIGHT_STR,     // 11
                 HOME_STR,                   // 12
+                WastePort.NAME,             // 13
             };
         }
 

@@ -1,0 +1,13 @@
+namespace Prinera.Fluidics
+{
+    /// <summary>
+    /// A location holding a sample, reached through the pump rather than by the robot.
+    /// </summary>
+    public abstract class Sample : Location
+    {
+        protected Sample(string name, double? capacityMl, string id, string displayName)
+            : base(name, capacityMl, id, false, displayName)
+        {
+        }
+    }
+}
