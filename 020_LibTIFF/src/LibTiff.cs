@@ -240,6 +240,7 @@ namespace LibTIFF {
         /* Open a TIFF file for read/writing. */
 
         public static IntPtr Open(string filename, string mode) {
+            if (Environment.OSVersion.Platform == PlatformID.Unix) return TIFFOpen(filename, mode); // TIFFOpenW exists only on Windows
             IntPtr pfilename = IntPtr.Zero;
             IntPtr pmode = IntPtr.Zero;
             try
@@ -444,13 +445,13 @@ namespace LibTIFF {
             arrayArg = null;
             int ret = 0;
             ushort arrayLenth = 0; // max arrayLength is 65535
-            if (tag == TiffTag.SMinSampleValue || tag == TiffTag.SMaxSampleValue) {
+            if (tag == TiffTag.SMINSAMPLEVALUE || tag == TiffTag.SMAXSAMPLEVALUE) {
 
                 // Switches the library to per-sample values so these tags come back as arrays, not
                 // single values.
                 ret = TIFFSetField(tif, TiffTag.PerSample, 1);
                 if (ret == 1) {
-                    ret = GetField(tif, TiffTag.SamplesPerPixel, out arrayLenth) ? 1 : 0;
+                    ret = GetField(tif, TiffTag.SAMPLESPERPIXEL, out arrayLenth) ? 1 : 0;
                 }
             } else {
                 throw new TiffException("Error parsing query type", $"Tag Type {(int)tag} is not Supported");
@@ -483,10 +484,10 @@ namespace LibTIFF {
         /// </summary>
         public static bool GetField(IntPtr tif, TiffTag tag, int arrayLength, out long[] arrayArg) {
             switch (tag) {
-                case TiffTag.StripOffsets:
-                case TiffTag.StripByteCounts:
-                case TiffTag.TileByteCounts:
-                case TiffTag.TileOffsets:
+                case TiffTag.STRIPOFFSETS:
+                case TiffTag.STRIPBYTECOUNTS:
+                case TiffTag.TILEBYTECOUNTS:
+                case TiffTag.TILEOFFSETS:
                     break;
                 default:
                     throw new TiffException("Error parsing query type", $"Tag Type {(int)tag} is not Supported");
@@ -494,7 +495,7 @@ namespace LibTIFF {
 
             // The count is not checked against the native array; arrayLength has to match what the
             // library holds.
-            var ret = TIFFGetField(tif, tag, out var ptr);
+            var ret = TIFFGetField(tif, tag, out IntPtr ptr);
             if (ret == 1 && ptr != IntPtr.Zero) {
                 arrayArg = new long[arrayLength];
                 Marshal.Copy(ptr, arrayArg, 0, arrayLength);
@@ -662,7 +663,7 @@ namespace LibTIFF {
 				The values are copied into a native buffer whose pointer is passed
 				to the library, one value per sample.
 			*/
-            if (tag != TiffTag.SMinSampleValue && tag != TiffTag.SMaxSampleValue) {
+            if (tag != TiffTag.SMINSAMPLEVALUE && tag != TiffTag.SMAXSAMPLEVALUE) {
                 throw new NotImplementedException("tag type not implemented");
             }
 

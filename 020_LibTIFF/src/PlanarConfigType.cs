@@ -1,11 +1,11 @@
 namespace LibTIFF
 {
     /// <summary>
-    /// Contiguous interleaves samples per pixel; Separate keeps one plane per sample.
+    /// CONTIG interleaves samples per pixel; Separate keeps one plane per sample.
     /// </summary>
     public enum PlanarConfigType : uint
     {
-        Contiguous=1,
+        CONTIG=1,
         Separate,
     }
 }

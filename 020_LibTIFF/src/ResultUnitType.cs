@@ -1,12 +1,12 @@
 namespace LibTIFF
 {
     /// <summary>
-    /// None is 1, not 0, so a default-initialised field holds no named member.
+    /// NONE is 1, not 0, so a default-initialised field holds no named member.
     /// </summary>
     public enum ResultUnitType:uint
     {
-        None=1,
+        NONE=1,
         Inch,
-        Centimeter,
+        CENTIMETER,
     }
 }

@@ -5,9 +5,9 @@ namespace LibTIFF
     /// </summary>
     public enum SampleFormatType : ushort
     {
-        Uint = 1,
+        UINT = 1,
         Int,
-        IEEE,
+        IEEEFP,
         Undefined,
         ComplexInt,
         ComplexIEEE,

@@ -11,7 +11,7 @@ namespace LibTIFF
         /// <summary>
         /// Value members follow the tag they belong to until the next tag number.
         /// </summary>
-        SubfileType = 254,
+        SUBFILETYPE = 254,
         FILETYPE_REDUCEDIMAGE = 0x1,	/* reduced resolution version */
         FILETYPE_PAGE = 0x2,	/* one page of many */
         FILETYPE_MASK = 0x4,	/* transparency mask */
@@ -22,15 +22,15 @@ namespace LibTIFF
         OFILETYPE_IMAGE = 1,	/* full resolution image data */
         OFILETYPE_REDUCEDIMAGE = 2,	/* reduced size image data */
         OFILETYPE_PAGE = 3,	/* one page of many */
-        ImageWidth = 256,
-        ImageLength = 257,
-        BitsPerSample = 258,
+        IMAGEWIDTH = 256,
+        IMAGELENGTH = 257,
+        BITSPERSAMPLE = 258,
         /// <summary>
         /// Tag numbers are not kept in ascending order; look each one up by name, not by position.
         /// </summary>
-        SamplesPerPixel = 277,
-        RowsPerStrip = 278,
-        Compression = 259,
+        SAMPLESPERPIXEL = 277,
+        ROWSPERSTRIP = 278,
+        COMPRESSION = 259,
         /// <summary>
         /// Values 1 to 10 overlap the CompressionType codes and carry the same numbers.
         /// </summary>
@@ -48,7 +48,7 @@ namespace LibTIFF
         COMPRESSION_JPEG = 7,	/* %JPEG DCT compression */
         COMPRESSION_T85 = 9,	/* !TIFF/FX T.85 JBIG compression */
         COMPRESSION_T43 = 10,	/* !TIFF/FX T.43 colour by layered JBIG compression */
-        Photometric = 262,
+        PHOTOMETRIC = 262,
         /// <summary>
         /// White-is-zero takes 0, so a zero value is a real photometric setting, not an empty one.
         /// </summary>
@@ -65,12 +65,12 @@ namespace LibTIFF
         PHOTOMETRIC_CIELAB = 8,	/* !1976 CIE L*a*b* */
         PHOTOMETRIC_ICCLAB = 9,	/* ICC L*a*b* [Adobe TIFF Technote 4] */
         PHOTOMETRIC_ITULAB = 10,	/*  ITU L*a*b* */
-        ImageDescription = 270,
+        IMAGEDESCRIPTION = 270,
         Make = 271,
         Model = 272,
-        StripOffsets = 273,
-        StripByteCounts = 279,
-        Orientation = 274,
+        STRIPOFFSETS = 273,
+        STRIPBYTECOUNTS = 279,
+        ORIENTATION = 274,
         ORIENTATION_TOPLEFT = 1,	/* row 0 top, col 0 lhs */
         ORIENTATION_TOPRIGHT = 2,	/* row 0 top, col 0 rhs */
         ORIENTATION_BOTRIGHT = 3,	/* row 0 bottom, col 0 rhs */
@@ -79,28 +79,28 @@ namespace LibTIFF
         ORIENTATION_RIGHTTOP = 6,	/* row 0 rhs, col 0 top */
         ORIENTATION_RIGHTBOT = 7,	/* row 0 rhs, col 0 bottom */
         ORIENTATION_LEFTBOT = 8,	/* row 0 lhs, col 0 bottom */
-        XResolution = 282,
-        YResolution = 283,
-        PlanarConfig = 284,
+        XRESOLUTION = 282,
+        YRESOLUTION = 283,
+        PLANARCONFIG = 284,
         PLANARCONFIG_CONTIG = 1,	/* single image plane */
         PLANARCONFIG_SEPARATE = 2,	/* separate planes of data */
-        XPosition = 286,
-        YPosition = 287,
-        ResolutionUnit = 296,
+        XPOSITION = 286,
+        YPOSITION = 287,
+        RESOLUTIONUNIT = 296,
         RESUNIT_NONE = 1,	/* no meaningful units */
         RESUNIT_INCH = 2,	/* English */
         RESUNIT_CENTIMETER = 3,	/* Metric */
         PageNumber = 297,
         TransferFunction = 301,
-        Software = 305,
-        DateTime = 306,
+        SOFTWARE = 305,
+        DATETIME = 306,
         Artist = 315,
         HostComputer = 316,
-        TileWidth = 322,
-        TileLength = 323,
-        TileOffsets = 324,
-        TileByteCounts = 325,
-        SampleFormat = 339,
+        TILEWIDTH = 322,
+        TILELENGTH = 323,
+        TILEOFFSETS = 324,
+        TILEBYTECOUNTS = 325,
+        SAMPLEFORMAT = 339,
         SAMPLEFORMAT_UINT =1,	/* !unsigned integer data */
         SAMPLEFORMAT_INT = 2,	/* !signed integer data */
         SAMPLEFORMAT_IEEEFP = 3,	/* !IEEE floating point data */
@@ -111,8 +111,8 @@ namespace LibTIFF
         /// <summary>
         /// These sample-range tags follow SampleFormat and take typed values of that format.
         /// </summary>
-        SMinSampleValue = 340,
-        SMaxSampleValue = 341,
+        SMINSAMPLEVALUE = 340,
+        SMAXSAMPLEVALUE = 341,
         /// <summary>
         /// 0x10000 + 27 is 65563, above any 16-bit tag number, so it cannot collide with a tag read
         /// from a file.
@@ -170,9 +170,9 @@ namespace LibTIFF
         /// Like PerSample these lie above 0xFFFF so they can never match a tag number stored in a
         /// file.
         /// </summary>
-        JPEGQuality =(0x10000 + 1),
-        JPEGColorMode = (0x10000 + 2),
-        JPEGTablesMode = (0x10000 + 3),
+        JPEGQUALITY =(0x10000 + 1),
+        JPEGCOLORMODE = (0x10000 + 2),
+        JPEGTABLESMODE = (0x10000 + 3),
         /// <summary>
         /// Bit flags; both tables together give 0x3.
         /// </summary>
