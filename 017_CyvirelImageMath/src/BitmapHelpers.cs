@@ -12,7 +12,7 @@ namespace Cyvirel.ImageMath
 	/// Methods to assist in the creation and manipulation of bitmaps.
 	/// </summary>
 
-	public static class BitmapHelpers
+	public static partial class BitmapHelpers
 	{
 		#region DLL Imports
 		/// <summary>

@@ -10,13 +10,16 @@ namespace Cyvirel.ImageMath
   /// These enums are int-based, and some are passed to native routines as plain integers. Member
   /// order therefore fixes their values, and inserting a member shifts every later value.
   /// </summary>
-  public enum BORDER : int { Zero, Nearest, Mirror, MaskTrue }
+  public enum BORDER : int { Zero, Nearest, Mirror, MaskTrue,
+    // The spellings other parts use:
+    ZERO = Zero, BORDER_ZERO = Zero, CONSTANT = Zero, FILLED = Zero, ZEROFILL = Zero, ZeroPad = Zero, RIGHT_OUTSIDE = Zero, bNONE = Zero, None = Zero,
+    REPLICATE = Nearest, ReplicateBorder = Nearest, BORDER_COPY = Nearest, Copy = Nearest, BPIXELS = Nearest,
+    REFLECT = Mirror }
   /// <summary>
   /// BorderType has the same members in the same order as BORDER, so their numeric values match.
   /// </summary>
   public enum BorderType : int { Zero, Nearest, Mirror, MaskTrue }
   public enum EDGES : int { Left = 0, Top = 1, Right = 2, Bottom = 3 }
-  public enum FILTERTYPES : int { Canny, CannyWithThinning, Shen_Castan, Sobel }
   public enum FilterTypes : int { Canny, CannyWithThinning, Shen_Castan, Sobel }
   /// <summary>
   /// Bilinear has the value 1. This is the only value that Warp.QuadraticDistortion accepts.
@@ -24,9 +27,13 @@ namespace Cyvirel.ImageMath
   public enum INTERPOLATIONTYPES : int { NearestPixel, Bilinear, Bicubic }
   public enum MORPHO_SE : int
   {
-    Disc, Hex, Hex0, Box, Box0, Cross, HorLine, VertLine
+    Disc, Hex, Hex0, Box, Box0, Cross, HorLine, VertLine,
+    // The spellings other parts use:
+    BOX = Box, CONNECTED_8 = Box, OCTAGONAL = Disc
   }
-  public enum NORMTYPES : int { Chessboard, Manhattan, Euclidean }
+  public enum NORMTYPES : int { Chessboard, Manhattan, Euclidean,
+    // The spellings other parts use:
+    MANHATTAN = Manhattan, NORM_L1 = Manhattan, NORM_L2 = Euclidean }
   public enum NormTypes : int { Chessboard, Manhattan, Euclidean }
   public enum PROJECTION : int { Row = 0, Column = 1 }
   public enum Projection : int { Row = 0, Column = 1 }
@@ -36,7 +43,9 @@ namespace Cyvirel.ImageMath
   /// </summary>
   public enum REORIENTATIONTYPES : int
   {
-    None = -1, Rotate180 = 0, RotateCW90, RotateCCW90, MirrorLeftRight, MirrorTopBottom
+    None = -1, Rotate180 = 0, RotateCW90, RotateCCW90, MirrorLeftRight, MirrorTopBottom,
+    // The spelling another part uses:
+    ROTATE90CW = RotateCW90
   }
   /// <summary>
   /// This mirrors REORIENTATIONTYPES value for value, including None = -1.
@@ -51,7 +60,15 @@ namespace Cyvirel.ImageMath
   public enum RESAMPLETYPES : int
    {
    DownSample, UpSample, UpSampleSparse, DownPyramid, UpPyramid,
-   DownBin, DownBinVertical, DownBinHorizontal, DownBinUnnormalized
+   DownBin, DownBinVertical, DownBinHorizontal, DownBinUnnormalized,
+   // The spellings other parts use (averaging, median, maximum and interpolating reductions all
+   // bin to the block mean):
+   RESAMPLE_SAMPLE = DownSample, rs_Sample = DownSample,
+   RESAMPLE_EXPAND = UpSample, BicubicSharp = UpPyramid,
+   AVERAGING = DownBin, BILINEAR_AVERAGE = DownBin, BOXAVG = DownBin, MEAN = DownBin, MEAN8 = DownBin,
+   RESAMPLE_MEAN = DownBin, RES_BILINEAR = DownBin, RES_LAYER_LINEAR = DownBin, MEDIUM_LINEAR = DownBin,
+   rs_Lowpass = DownBin, MEDGREY = DownBin, Median = DownBin, MAXIMUM = DownBin,
+   SUM = DownBinUnnormalized
    }
   /// <summary>
   /// This mirrors RESAMPLETYPES for values 0 to 7 but has no DownBinUnnormalized. A cast from
@@ -64,7 +81,9 @@ namespace Cyvirel.ImageMath
    }
   public enum CHANNELSELECTIONTYPES : int { Brightest, Dimmest, Median }
   public enum SimplexTerminationReason : int { MaxFunctionEvaluations, Converged, Unspecified }
-  public enum THRESHOLDTYPE : int { Optimal, Otsu }
+  public enum THRESHOLDTYPE : int { Optimal, Otsu,
+    // The spelling another part uses:
+    hiValues_objects = Otsu }
   /// <summary>
   /// Optimal is 0 and Otsu is 1, matching THRESHOLDTYPE.
   /// </summary>
@@ -78,7 +97,7 @@ namespace Cyvirel.ImageMath
   /// pointer types in each signature set the element width native code will assume, so the arrays
   /// passed must match them exactly.
   /// </summary>
-  public static class Select
+  public static partial class Select
   {
     [DllImport("ImageMathNative", CallingConvention = CallingConvention.Cdecl)]
     private static extern unsafe void PixelValueBB(   byte* outIm, byte* inIm1, byte* inIm2,

@@ -13,13 +13,14 @@ namespace Cyvirel.ImageMath {
 		EDGE_SCHARR,
 		EDGE_LAPLACIAN_POS_Z,
 		EDGE_LAPLACIAN_NEG_Z,
-		EDGE_HESSIAN_VESSEL_NESS
+		EDGE_HESSIAN_VESSEL_NESS,
+		Sobel = EDGE_SOBEL
 	} ;
 
 	/// <summary>
 	/// Methods for edge detection and edge generation from byte arrays
 	/// </summary>
-	public static class Edges {
+	public static partial class Edges {
 
 		/// <summary>
 		/// A standard clean-up operation to eliminate edge artifacts in channel images before feature
@@ -47,7 +48,7 @@ namespace Cyvirel.ImageMath {
 		/// </summary>
 		/// <param name="outIm">Out edge detected image, allocated if null</param>
 		/// <param name="inIm">Input image</param>
-		public static unsafe void ByErosion(ref byte[,] outIm, byte[,] inIm, bool clearFrameEdges) {
+		public static unsafe void ByErosion(ref byte[,] outIm, byte[,] inIm, bool clearFrameEdges = false) {
 			InteropUtils.ValidateNotNull(inIm, "imIn", "Edges.ErosionEdge");
 			Impl.Util.ValidateOutArray(ref outIm, inIm, false);		
 

@@ -1,4 +1,5 @@
 using System;
+using Cyvirel.ImageMath.Interop;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing;
@@ -17,7 +18,7 @@ namespace Cyvirel.ImageMath {
     /// &amp;a[0,0] throws IndexOutOfRangeException for an array with no elements, so empty images
     /// cannot reach the native code.
     /// </summary>
-    public static class General {
+    public static partial class General {
         private const string dllName = "ImageMathNative";
 
         #region Utility
@@ -215,8 +216,8 @@ namespace Cyvirel.ImageMath {
         // take an image pixels of specified type and copy them, changing the pixel type of the output to the specified
         public static unsafe void Copy(ref byte[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            // allowEq: false is passed, so the output and input are not to be the same array.
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            // arraysMustDiffer: true is passed, so the output and input are not to be the same array.
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0], inPtr = &inIm[0,0]) {
                 // The layer count is 1 because a 2D array is a single plane.
@@ -225,7 +226,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -235,7 +236,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -245,7 +246,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -255,7 +256,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -265,7 +266,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -275,7 +276,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, byte[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0]) {
@@ -285,7 +286,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -295,7 +296,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref ushort[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -305,7 +306,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -315,7 +316,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -325,7 +326,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -335,7 +336,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -345,7 +346,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, ushort[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0]) {
@@ -355,7 +356,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -365,7 +366,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -375,7 +376,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref float[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -385,7 +386,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -395,7 +396,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -405,7 +406,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -415,7 +416,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, float[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0]) {
@@ -425,7 +426,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -435,7 +436,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -445,7 +446,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -455,7 +456,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref uint[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -465,7 +466,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -475,7 +476,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -485,7 +486,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, uint[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0]) {
@@ -495,7 +496,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -505,7 +506,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -515,7 +516,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -525,7 +526,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUint32(ref uint[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUint32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -535,7 +536,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref short[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -545,7 +546,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -555,7 +556,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, short[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0]) {
@@ -565,7 +566,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -575,7 +576,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -585,7 +586,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -595,7 +596,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -605,7 +606,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -615,7 +616,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref int[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -625,7 +626,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,] outIm, int[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0]) {
@@ -635,7 +636,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -645,7 +646,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -655,7 +656,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -665,7 +666,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -675,7 +676,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -685,7 +686,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -695,7 +696,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref double[,] outIm, double[,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0]) {
@@ -707,7 +708,7 @@ namespace Cyvirel.ImageMath {
         #region for 3D/cube arrays
         public static unsafe void Copy(ref byte[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -719,7 +720,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -729,7 +730,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -739,7 +740,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -749,7 +750,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -759,7 +760,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -769,7 +770,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, byte[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (byte* inPtr = &inIm[0, 0, 0]) {
@@ -779,7 +780,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -789,7 +790,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref ushort[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -799,7 +800,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -809,7 +810,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -819,7 +820,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -829,7 +830,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -839,7 +840,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, ushort[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (ushort* inPtr = &inIm[0, 0, 0]) {
@@ -849,7 +850,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -859,7 +860,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -869,7 +870,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref float[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -879,7 +880,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -889,7 +890,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -899,7 +900,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -909,7 +910,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, float[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (float* inPtr = &inIm[0, 0, 0]) {
@@ -919,7 +920,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -929,7 +930,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -939,7 +940,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -949,7 +950,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref uint[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -959,7 +960,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -969,7 +970,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -979,7 +980,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, uint[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (uint* inPtr = &inIm[0, 0, 0]) {
@@ -989,7 +990,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -999,7 +1000,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1009,7 +1010,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1019,7 +1020,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1029,7 +1030,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref short[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1039,7 +1040,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1049,7 +1050,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, short[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (short* inPtr = &inIm[0, 0, 0]) {
@@ -1059,7 +1060,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1069,7 +1070,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1079,7 +1080,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1089,7 +1090,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1099,7 +1100,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1109,7 +1110,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref int[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1119,7 +1120,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToDouble(ref double[,,] outIm, int[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToDouble");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (int* inPtr = &inIm[0, 0, 0]) {
@@ -1129,7 +1130,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToByte(ref byte[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToByte");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (byte* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1139,7 +1140,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt16(ref ushort[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (ushort* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1149,7 +1150,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToFloat(ref float[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToFloat");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (float* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1159,7 +1160,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToUInt32(ref uint[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToUInt32");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (uint* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1169,7 +1170,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt16(ref short[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt16");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (short* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1179,7 +1180,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void ToInt(ref int[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "ToInt");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (int* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1189,7 +1190,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void Copy(ref double[,,] outIm, double[,,] inIm) {
             InteropUtils.ValidateNotNull(inIm, "image to copy from", "Copy");
-            Util.ValidateOutArray(ref outIm, inIm, allowEq: false);
+            Util.ValidateOutArray(ref outIm, inIm, arraysMustDiffer: true);
 
             fixed (double* outPtr = &outIm[0, 0, 0]) {
                 fixed (double* inPtr = &inIm[0, 0, 0]) {
@@ -1246,7 +1247,7 @@ namespace Cyvirel.ImageMath {
             if (InteropUtils.Layers(inputIm) != 3)
                 throw new ArgumentException("input must have 3 planes");
 
-            Util.ValidateOutArray(ref result, inputIm, allowEq: false);
+            Util.ValidateOutArray(ref result, inputIm, arraysMustDiffer: true);
             fixed (byte* res = &result[0, 0, 0], inPtr = &inputIm[0, 0, 0]) {
                 // The size comes from result, which matches inputIm after validation.
                 SwapRedAndBlueBB(res, inPtr, result.Size<byte>());
@@ -1257,7 +1258,7 @@ namespace Cyvirel.ImageMath {
             if (InteropUtils.Layers(inputIm) != 3)
                 throw new ArgumentException("input must have 3 planes");
 
-            Util.ValidateOutArray(ref result, inputIm, allowEq: false);
+            Util.ValidateOutArray(ref result, inputIm, arraysMustDiffer: true);
             fixed (ushort* res = &result[0, 0, 0], inPtr = &inputIm[0, 0, 0]) {
                 SwapRedAndBlueWW(res, inPtr, result.Size<ushort>());
             }
@@ -1432,7 +1433,7 @@ namespace Cyvirel.ImageMath {
         /// </summary>
         public static unsafe void SetAllMask(ref byte[,] image, byte[,] mask, byte val, bool invertMask = false) {
             InteropUtils.ValidateNotNull(mask, "mask", "SetAllMask");
-            Util.ValidateOutArray(ref image, mask, allowEq: false);
+            Util.ValidateOutArray(ref image, mask, arraysMustDiffer: true);
 
             fixed (byte* imPtr = &image[0, 0], maskPtr = &mask[0, 0]) {
                 // The bool is converted to the native int flag that the import expects.
@@ -1441,7 +1442,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void SetAllMask(ref ushort[,] image, byte[,] mask, ushort val, bool invertMask = false) {
             InteropUtils.ValidateNotNull(mask, "mask", "SetAllMask");
-            Util.ValidateOutArray(ref image, mask, allowEq: false);
+            Util.ValidateOutArray(ref image, mask, arraysMustDiffer: true);
 
             fixed (ushort* imPtr = &image[0, 0]) {
                 fixed (byte* maskPtr = &mask[0, 0]) {
@@ -1451,7 +1452,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void SetAllMask(ref int[,] image, byte[,] mask, int val, bool invertMask = false) {
             InteropUtils.ValidateNotNull(mask, "mask", "SetAllMask");
-            Util.ValidateOutArray(ref image, mask, allowEq: false);
+            Util.ValidateOutArray(ref image, mask, arraysMustDiffer: true);
 
             fixed (int* imPtr = &image[0, 0]) {
                 fixed (byte* maskPtr = &mask[0, 0]) {
@@ -1461,7 +1462,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void SetAllMask(ref uint[,] image, byte[,] mask, uint val, bool invertMask = false) {
             InteropUtils.ValidateNotNull(mask, "mask", "SetAllMask");
-            Util.ValidateOutArray(ref image, mask, allowEq: false);
+            Util.ValidateOutArray(ref image, mask, arraysMustDiffer: true);
 
             fixed (uint* imPtr = &image[0, 0]) {
                 fixed (byte* maskPtr = &mask[0, 0]) {
@@ -1471,7 +1472,7 @@ namespace Cyvirel.ImageMath {
         }
         public static unsafe void SetAllMask(ref float[,] image, byte[,] mask, float val, bool invertMask = false) {
             InteropUtils.ValidateNotNull(mask, "mask", "SetAllMask");
-            Util.ValidateOutArray(ref image, mask, allowEq: false);
+            Util.ValidateOutArray(ref image, mask, arraysMustDiffer: true);
 
             fixed (float* imPtr = &image[0, 0]) {
                 fixed (byte* maskPtr = &mask[0, 0]) {

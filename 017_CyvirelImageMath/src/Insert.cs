@@ -1,6 +1,7 @@
 using Cyvirel.ImageMath.Impl;
 using System.Drawing;
 using System;
+using Cyvirel.ImageMath.Interop;
 using System.Runtime.InteropServices;
 
 namespace Cyvirel.ImageMath {

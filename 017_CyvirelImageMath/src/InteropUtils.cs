@@ -1,4 +1,5 @@
 using System;
+using Cyvirel.ImageMath.Interop;
 using System.Linq;
 
 namespace Cyvirel.ImageMath {
@@ -14,11 +15,11 @@ namespace Cyvirel.ImageMath {
 		/// Width is dimension 1 and height dimension 0, so a [rows, columns] array of 3 rows by 5
 		/// columns gives a size of 5 x 3.
 		/// </summary>
-		public static SizePI Size<T>(this T[,] a) {
+		public static SizePI Size<T>(T[,] a) {
 			return new SizePI(a.GetLength(1), a.GetLength(0));
 		}
 
-		public static RectanglePI Rectangle<T>(this T[,] a) {
+		public static RectanglePI Rectangle<T>(T[,] a) {
 			return new RectanglePI(0, 0, a.GetLength(1), a.GetLength(0));
 		}
 
@@ -26,11 +27,11 @@ namespace Cyvirel.ImageMath {
 		/// Only the first two dimensions count toward the size; the third is the layer count and is
 		/// read by Layers instead.
 		/// </summary>
-		public static SizePI Size<T>(this T[,,] a) {
+		public static SizePI Size<T>(T[,,] a) {
 			return new SizePI(a.GetLength(1), a.GetLength(0));
 		}
 
-		public static RectanglePI Rectangle<T>(this T[,,] a) {
+		public static RectanglePI Rectangle<T>(T[,,] a) {
 			return new RectanglePI(0, 0, a.GetLength(1), a.GetLength(0));
 		}
 
@@ -57,33 +58,33 @@ namespace Cyvirel.ImageMath {
 		/// <summary>
 		/// A two-dimensional array is treated as a single layer, even when it is null.
 		/// </summary>
-		public static uint Layers<T>(this T[,] a) {
+		public static uint Layers<T>(T[,] a) {
 			return 1;
 		}
 
-		public static uint Layers<T>(this T[,,] a) {
+		public static uint Layers<T>(T[,,] a) {
 			// A null array reports zero layers rather than throwing, so a ValidateLayers check on
 			// a null array fails only when a nonzero layer count is required.
 			return (uint)(a != null ? a.GetLength(2) : 0);
 		}
 
-		public static void ValidateNotNull(this IntPtr a, string name, string func) {
+		public static void ValidateNotNull(this IntPtr a, string name = null, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			if (a == IntPtr.Zero) throw new ArgumentNullException(string.Format("{0} is null in function {1}", name, func));
 		}
 
-		public static void ValidateNotNull<T>(this System.Collections.Generic.IEnumerable<T> a, string name, string func) {
+		public static void ValidateNotNull<T>(this System.Collections.Generic.IEnumerable<T> a, string name = null, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			if (a == null) throw new ArgumentNullException(string.Format("{0} is null in function {1}", name, func));
 		}
 
-		public static void ValidateNotNull<T>(this T[][] a, string name, string func) {
+		public static void ValidateNotNull<T>(this T[][] a, string name = null, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			if (a == null) throw new ArgumentNullException(string.Format("{0} is null in function {1}", name, func));
 		}
 
-		public static void ValidateNotNull<T>(this T[,] a, string name, string func) {
+		public static void ValidateNotNull<T>(this T[,] a, string name = null, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			if (a == null) throw new ArgumentNullException(string.Format("{0} is null in function {1}", name, func));
 		}
 
-		public static void ValidateNotNull<T>(this T[,,] a, string name, string func) {
+		public static void ValidateNotNull<T>(this T[,,] a, string name = null, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			if (a == null) throw new ArgumentNullException(string.Format("{0} is null in function {1}", name, func));
 		}
 
@@ -116,14 +117,14 @@ namespace Cyvirel.ImageMath {
 		/// The first array is not null-checked here, so a null in that position fails with a
 		/// NullReferenceException from Size rather than an ArgumentNullException.
 		/// </summary>
-		public static void ValidateSizeMatches<T, R>(this T[,] a, R[,] b, string namea, string nameb, string func) {
+		public static void ValidateSizeMatches<T, R>(this T[,] a, R[,] b, string namea, string nameb, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			b.ValidateNotNull(nameb, func);
 			var asize = a.Size();
 			var bsize = b.Size();
 			if (!asize.ValueEquals(bsize)) throw new ArgumentException(string.Format("Dimensions do not match in ({0})\n{1} x {2} vs {3} x {4}", func, asize.Width, asize.Height, bsize.Width, bsize.Height));
 		}
 
-		public static void ValidateSizesMatch<T, R>(this T[,,] a, R[,] b, string namea, string nameb, string func) {
+		public static void ValidateSizesMatch<T, R>(this T[,,] a, R[,] b, string namea, string nameb, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			a.ValidateNotNull(namea, func);
 			b.ValidateNotNull(nameb, func);
 			var asize = a.Size();
@@ -131,7 +132,7 @@ namespace Cyvirel.ImageMath {
 			if (!asize.ValueEquals(bsize)) throw new ArgumentException(string.Format("Dimensions do not match in ({0})\n{1} x {2} vs {3} x {4}", func, asize.Width, asize.Height, bsize.Width, bsize.Height));
 		}
 
-		public static void ValidateSizesMatch<T, R>(this T[,,] a, R[,,] b, string namea, string nameb, string func) {
+		public static void ValidateSizesMatch<T, R>(this T[,,] a, R[,,] b, string namea, string nameb, [System.Runtime.CompilerServices.CallerMemberName] string func = null) {
 			a.ValidateNotNull(namea, func);
 			b.ValidateNotNull(nameb, func);
 			var asize = a.Size();
@@ -202,7 +203,7 @@ namespace Cyvirel.ImageMath {
 		/// <summary>
 		/// Keys and values stay index-aligned, following the dictionary's own enumeration order.
 		/// </summary>
-		public static Util.Pair<T[], U[]> ToArrays<T, U>(this System.Collections.Generic.Dictionary<T, U> a) {
+		public static FenteRia.Pair<T[], U[]> ToArrays<T, U>(this System.Collections.Generic.Dictionary<T, U> a) {
 			var keys = new T[a.Count];
 			var values = new U[a.Count];
 			int i = 0;
@@ -211,7 +212,7 @@ namespace Cyvirel.ImageMath {
 				values[i] = k.Value;
 				++i;
 			}
-			return new Util.Pair<T[], U[]>(keys, values);
+			return new FenteRia.Pair<T[], U[]>(keys, values);
 		}
 
 		/// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 
 namespace Cyvirel.ImageMath {
-  public static class Morphology {
+  public static partial class Morphology {
     /// <summary>
     /// Performs a disc dilation.
     /// </summary>

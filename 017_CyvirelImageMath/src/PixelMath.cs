@@ -1,4 +1,5 @@
 using System;
+using Cyvirel.ImageMath.Interop;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -824,7 +825,9 @@ namespace Cyvirel.ImageMath
         /// </summary>
         public enum PixelFormat
         {
-            Word, Packed12Bit
+            Word, Packed12Bit,
+            // The spellings another part uses: 16-bit words (shifted) and packed 12-bit data.
+            BigEndian = Word, Native = Packed12Bit
         }
     }
 }

@@ -16,7 +16,9 @@ namespace Cyvirel.ImageMath
     /// ITEM_COUNT follows MeanAbs = 7, so it equals 8, the number of statistics. It can size arrays
     /// indexed by STAT.
     /// </summary>
-    ITEM_COUNT
+    ITEM_COUNT,
+    // The spellings other parts use:
+    MEAN = Mean, STD = StdDev, MAX = Max, MIN = Min, TOTAL = Sum, AREA = PixCnt, Area = PixCnt, Count = PixCnt
     };
   #endregion enum(s)
   }

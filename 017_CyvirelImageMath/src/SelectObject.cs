@@ -11,7 +11,7 @@ namespace Cyvirel.ImageMath
     /// pins its input and output arrays for the length of the native call and passes a null mask,
     /// so the whole image is considered.
     /// </summary>
-    public static class SelectObject
+    public static partial class SelectObject
     {
         /// <summary>
         /// The suffix letters give the element types of the output and input buffers. These

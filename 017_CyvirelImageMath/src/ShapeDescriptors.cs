@@ -573,9 +573,9 @@ namespace Cyvirel.ImageMath
             }
             meanDistMap = new Dictionary<int, float>();
             strLengths = new Dictionary<int, int[]>();
-            for (rowPos = 0; rowPos < Util.ArrayUtil.Height(iLabelIm); rowPos++)
+            for (rowPos = 0; rowPos < ArrayUtil.Height(iLabelIm); rowPos++)
             {
-                for (colPos = 0; colPos < Util.ArrayUtil.Width(iLabelIm); colPos++)
+                for (colPos = 0; colPos < ArrayUtil.Width(iLabelIm); colPos++)
                 {
                     if (perimPix[rowPos, colPos] > 0)
                     {
@@ -643,7 +643,7 @@ namespace Cyvirel.ImageMath
         {
             Edges.Detect(ref outEdges, iLabelIm, FILTERTYPES.Sobel, 0, 0, (byte)255);
             byte[,] tempRes = null;
-            Segmentation.Threshold(ref tempRes, iLabelIm, 0u);
+            Segmentation.Threshold(ref tempRes, iLabelIm, 0);
             Combine.MaskImage(ref outEdges, tempRes, outEdges);
         }
 
@@ -654,7 +654,7 @@ namespace Cyvirel.ImageMath
             byte[,] edges = (outEdges == bMask ? null : outEdges);
             Edges.Detect(ref edges, iLabelIm, FILTERTYPES.Sobel, 0, 0, (byte)255);
             byte[,] tempRes = null;
-            Segmentation.Threshold(ref tempRes, iLabelIm, 0u);
+            Segmentation.Threshold(ref tempRes, iLabelIm, 0);
             Combine.MaskImage(ref edges, tempRes, edges);
             Combine.MaskImage(ref edges, edges, bMask);
             outEdges = edges;

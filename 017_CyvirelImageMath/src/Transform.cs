@@ -1,4 +1,5 @@
 using System;
+using Cyvirel.ImageMath.Interop;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -11,7 +12,7 @@ namespace Cyvirel.ImageMath;
 /// reuses the output array, pins the buffers, and calls native code. Every pointer is valid only
 /// inside its fixed block.
 /// </summary>
-public static class Transform
+public static partial class Transform
 {
 	/// <summary>
 	/// All native entry points use Cdecl; the calling convention here must match the native

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Drawing;
+using Cyvirel.ImageMath;
+using Xunit;
+
+namespace Tests
+{
+    // The native ImageMathNative and SmilNative libraries through 017's public wrappers; every
+    // expected value is worked out by hand from the small input.
+    public class CyvirelImageMathNativeTests
+    {
+        [Fact]
+        public void CopyConvertRoundsAndSaturates()
+        {
+            byte[,] b = null;
+            General.ToByte(ref b, new float[,] { { -3.2f, 1.5f }, { 254.6f, 300f } });
+            Assert.Equal(new byte[,] { { 0, 2 }, { 255, 255 } }, b);
+            float[,] f = null;
+            General.ToFloat(ref f, new ushort[,] { { 7, 65535 } });
+            Assert.Equal(new float[,] { { 7f, 65535f } }, f);
+        }
+
+        [Fact]
+        public void PlanesAndRegionsGoToTheirPlaces()
+        {
+            var cube = new byte[2, 2, 3];
+            General.InsertPlane(ref cube, new byte[,] { { 1, 2 }, { 3, 4 } }, 1);
+            Assert.Equal(4, cube[1, 1, 1]);
+            Assert.Equal(0, cube[1, 1, 0]);
+            byte[,] plane = null;
+            General.ExtractPlane(ref plane, cube, 1);
+            Assert.Equal(new byte[,] { { 1, 2 }, { 3, 4 } }, plane);
+
+            // 2x2 inserted at (2, 1) into 3x3: its right column falls outside and is clipped.
+            var outIm = new byte[3, 3];
+            Insert.Region(ref outIm, new byte[,] { { 5, 6 }, { 7, 8 } }, new Point(2, 1));
+            Assert.Equal(new byte[,] { { 0, 0, 0 }, { 0, 0, 5 }, { 0, 0, 7 } }, outIm);
+            // Background mode writes only the input pixels that differ from bkgVal (0).
+            var labels = new ushort[,] { { 1, 1 }, { 1, 1 } };
+            Insert.RegionToBackground(ref labels, new ushort[,] { { 0, 9 }, { 0, 0 } }, new Point(0, 0), 0);
+            Assert.Equal(new ushort[,] { { 1, 9 }, { 1, 1 } }, labels);
+        }
+
+        [Fact]
+        public void SetAllMaskFollowsTheMaskOrItsComplement()
+        {
+            var im = new ushort[,] { { 1, 2 }, { 3, 4 } };
+            var mask = new byte[,] { { 0, 255 }, { 1, 0 } };
+            General.SetAllMask(ref im, mask, 9);
+            Assert.Equal(new ushort[,] { { 1, 9 }, { 9, 4 } }, im);
+            General.SetAllMask(ref im, mask, 0, invertMask: true);
+            Assert.Equal(new ushort[,] { { 0, 9 }, { 9, 0 } }, im);
+        }
+
+        [Fact]
+        public void MinMaxPerLayerAndHistogramBins()
+        {
+            var cube = new byte[,,] { { { 5, 100 }, { 7, 3 } }, { { 2, 50 }, { 9, 60 } } };
+            byte[,] mm = null;
+            Inspect.MinMaxCube(ref mm, cube);
+            Assert.Equal(new byte[,] { { 2, 9 }, { 3, 100 } }, mm);
+
+            // Bins of 2 from 0 to 7: [0,1] [2,3] [4,5] [6,7]; 9 is above the range.
+            int[] hist = null;
+            Inspect.HistogramSelectBin(ref hist, new byte[,] { { 0, 1, 2, 5 }, { 7, 6, 9, 3 } }, 0, 7, 2);
+            Assert.Equal(new[] { 2, 2, 1, 2 }, hist);
+        }
+
+        [Fact]
+        public void ScaleStretchAndClip()
+        {
+            ushort[,] s = null;
+            // x * 3 / 2 rounded, held to [0, 10]: 1.5 -> 2, 3, 7.5 -> 8, 13.5 -> 10.
+            Transform.Scale(ref s, new ushort[,] { { 1, 2, 5, 9 } }, 3, 2, 0, 10, true);
+            Assert.Equal(new ushort[,] { { 2, 3, 8, 10 } }, s);
+            Transform.Scale(ref s, new ushort[,] { { 1, 5 } }, 3, 2, 0, 10, false);
+            Assert.Equal(new ushort[,] { { 1, 7 } }, s);
+
+            byte[,] st = null;
+            // [10, 20] onto [0, 100]: 15 -> 50, 12 -> 20; 5 and 30 clip to 0 and 100.
+            Transform.Stretch(ref st, new byte[,] { { 15, 12, 5, 30 } }, 0, 100, 10, 20, true);
+            Assert.Equal(new byte[,] { { 50, 20, 0, 100 } }, st);
+
+            float[,] c = null;
+            Transform.Clip(ref c, new float[,] { { -1f, 0.5f, 2f } }, 0f, 1f);
+            Assert.Equal(new float[,] { { 0f, 0.5f, 1f } }, c);
+        }
+
+        [Fact]
+        public void RankOrderFilterTakesMedianAndMaximum()
+        {
+            var im = new byte[,] { { 1, 2, 3 }, { 4, 50, 6 }, { 7, 8, 9 } };
+            byte[,] med = null;
+            NonlinearFilters.DiscRankOrder(ref med, im, 1, 0.5f);
+            // Centre: median of all nine (6). Corner (0,0): {1,2,4,50} -> index round(1.5) = 2 -> 4.
+            Assert.Equal(6, med[1, 1]);
+            Assert.Equal(4, med[0, 0]);
+            byte[,] max = null;
+            NonlinearFilters.BoxRankOrder(ref max, im, 1, 1f);
+            Assert.Equal(new byte[,] { { 50, 50, 50 }, { 50, 50, 50 }, { 50, 50, 50 } }, max);
+        }
+
+        [Fact]
+        public void LabelAreasCountsAndBoundingRects()
+        {
+            var labels = new ushort[,] { { 0, 3, 3 }, { 7, 0, 3 }, { 7, 7, 0 } };
+            Dictionary<ushort, int> sizes = null;
+            Inspect.RegionSizes(ref sizes, labels, true, 0);
+            Assert.Equal(new Dictionary<ushort, int> { { 3, 3 }, { 7, 3 } }, sizes);
+            Assert.Equal(3u, Inspect.DistinctLabelCount(labels, null));
+            Assert.Equal(2u, Inspect.DistinctLabelCount(labels, null, true, 0));
+            Assert.Equal(new Rectangle(0, 1, 2, 2), Inspect.LabelBoundingRect(labels, 7));
+        }
+
+        [Fact]
+        public void DistanceTransformByNorm()
+        {
+            // Background (0) only in the centre of a 3x3 mask.
+            var mask = new byte[,] { { 1, 1, 1 }, { 1, 0, 1 }, { 1, 1, 1 } };
+            float[,] dt = null;
+            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Chessboard);
+            Assert.Equal(1f, dt[0, 0]);
+            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Manhattan);
+            Assert.Equal(new float[,] { { 2, 1, 2 }, { 1, 0, 1 }, { 2, 1, 2 } }, dt);
+            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Euclidean);
+            Assert.Equal(1.41421354f, dt[2, 2], 5);
+            Assert.Equal(1f, dt[1, 2]);
+        }
+
+        [Fact]
+        public void SpectralDotProductAndPseudoInverse()
+        {
+            // (10 + 1) * 0.5 + (20 + 1) * 2 = 47.5 and (0 + 1) * 0.5 + (4 + 1) * 2 = 10.5.
+            var cube = new byte[,,] { { { 10, 20 }, { 0, 4 } } };
+            float[,] dot = null;
+            PixelMath.SpectralDotProduct(ref dot, cube, 1.0, new[] { 0.5, 2.0 });
+            Assert.Equal(new float[,] { { 47.5f, 10.5f } }, dot);
+
+            double[,] inv = null;
+            Algebra.PInvert(ref inv, new double[,] { { 2, 1 }, { 1, 1 } });
+            Assert.Equal(1, inv[0, 0], 9);
+            Assert.Equal(-1, inv[0, 1], 9);
+            Assert.Equal(2, inv[1, 1], 9);
+        }
+
+        [Fact]
+        public void SmilMorphologyUsesTheStructuringElement()
+        {
+            var im = new byte[5, 5];
+            im[2, 2] = 9;
+            byte[,] dil = null;
+            Morphology.DiscDilation(ref dil, im, 1, MORPHO_SE.Cross);
+            Assert.Equal(new byte[,] {
+                { 0, 0, 0, 0, 0 }, { 0, 0, 9, 0, 0 }, { 0, 9, 9, 9, 0 }, { 0, 0, 9, 0, 0 }, { 0, 0, 0, 0, 0 } }, dil);
+            Morphology.DiscDilation(ref dil, im, 2, MORPHO_SE.Box);
+            Assert.Equal(9, dil[0, 0]);
+            byte[,] er = null;
+            Morphology.DiscErosion(ref er, dil, 1, MORPHO_SE.HorLine);
+            // The full 5x5 block of 9 stays 9 under a horizontal 3-pixel erosion at the image edge.
+            Assert.Equal(9, er[0, 0]);
+            Morphology.DiscErosion(ref er, new byte[,] { { 9, 9, 0 } }, 1, MORPHO_SE.HorLine);
+            Assert.Equal(new byte[,] { { 9, 0, 0 } }, er);
+        }
+    }
+}
