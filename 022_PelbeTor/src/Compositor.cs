@@ -84,7 +84,7 @@ namespace PelbeTor
 			// Output is packed 3 bytes per pixel, starting white so each layer blends onto a blank
 			// background.
 			byte[] array = new byte[numPixels * 3];
-			General.SetAll<byte>(ref array, byte.MaxValue);
+			General.SetAll(ref array, byte.MaxValue);
 			// Pixels are treated as a single row, so region operations see the buffer as numPixels
 			// by 1.
 			Size size = new Size(numPixels, 1);

@@ -13,7 +13,7 @@ namespace PelbeTor
     /// Slide layout built from the frame list of one image file: full-resolution bands first, then
     /// reduced layers, then the single thumbnail, overview and label frames.
     /// </summary>
-    public class DRALARENSlideInfo
+    public partial class DRALARENSlideInfo
     {
         #region Constructors
 
@@ -136,12 +136,12 @@ namespace PelbeTor
                 }
                 else
                 {
-                    this.Type = tmpInfo.IsUnmixedComponent ? DRALARENFileType.pft_unmixedMSI : DRALARENFileType.pft_unmixedFLWorkflow;
+                    this.Type = tmpInfo.IsUnmixedComponent ? DRALARENFileType.pft_unmixedMSI : DRALARENFileType.pft_wholeSlideFL;
                 }
             }
             else if (ThumbnailFrameIndex == -1)
             {
-                if (tmpInfo.Photometric == PhotometricType.MinIsBlack)
+                if (tmpInfo.Photometric == PhotometricType.MINISBLACK)
                 {
                     this.Type = DRALARENFileType.pft_wholeSlideMemMask;
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Cyvirel.ImageMath;
+using FenteRia;
 
 namespace PelbeTor
 {
@@ -74,7 +75,7 @@ namespace PelbeTor
 
                 // The output fields are allocated from red's pool, and the pools of green and blue
                 // are never used.
-                var arrayPool = r.ArrayPool;
+                var arrayPool = r.GetArrayPool();
 
                 // Zip truncates to the shortest row, so a row with fewer fields in green or blue
                 // would silently lose its extra fields.

@@ -93,7 +93,7 @@ namespace PelbeTor
             if (m_fields == null || m_fields.Count <= 0)
                 return new DummyArrayPool<byte>();
             else
-                return m_fields[0].ArrayPool();
+                return m_fields[0].ArrayPool;
         }
 
         public override string ToString()

@@ -9,6 +9,11 @@ namespace PelbeTor
     ///<summary>A FieldPlaceholder is used to hold space on deck while other fields are loaded off document.</summary>
     public class FieldPlaceholder: Field
     {
+        public FieldPlaceholder(Rectangle fullExtent, Rectangle validExtent, int spp, int bps, TypeCode typeCode)
+            : base(null, fullExtent, validExtent, spp, bps, typeCode)
+        {
+        }
+
         public override Rectangle ExtractTo(byte[] dest, Rectangle window)
         {
             // A window that misses the valid area writes nothing and returns empty.

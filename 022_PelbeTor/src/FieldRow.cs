@@ -82,7 +82,7 @@ namespace PelbeTor
         IArrayPool<byte> dummy = new DummyArrayPool<byte>();
         return dummy;
       }
-      return m_fields[0].GetArrayPool();
+      return m_fields[0].ArrayPool;
     }
 
     public override string ToString()

@@ -67,7 +67,7 @@ namespace PelbeTor
 
                 // Every interleaved array comes from the red row's pool, and the new field is
                 // given that same pool.
-                FenteRia.IArrayPool<byte> arrayPool = r.arrayPool();
+                FenteRia.IArrayPool<byte> arrayPool = r.GetArrayPool();
 
 
                 // Zip together the three fields, interleave them into a single array (with three spp),

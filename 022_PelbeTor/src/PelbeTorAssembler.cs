@@ -271,7 +271,7 @@ namespace PelbeTor
                 Tiff src = sources.First();
                 //Can client look for these?  Of course, but especially for RGB images, we're outright lying about the info.
                 var synth = new PelbeTorInfo(src){BitsPerSample = 8, 
-                    SampleFormat = LibTIFF.SampleFormatType.UNSIGNED_INTEGER,
+                    SampleFormat = LibTIFF.SampleFormatType.UINT,
                     SamplesPerPixel = 3, 
                     Photometric = LibTIFF.PhotometricType.RGB, 
                     CameraSettings = null, 

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FenteRia;
-using ImageMath.Interface;
 using LibTIFF;
 using Mango.Tiff;
 
@@ -371,7 +370,7 @@ namespace PelbeTor
 
 			var info = _builders[0].ThumbnailInfo.Clone();
 			info.BitsPerSample = 8;
-			info.SampleFormat = SampleFormatType.UNSIGNEDINT;
+			info.SampleFormat = SampleFormatType.UINT;
 			info.SamplesPerPixel = 3;
 			info.Photometric = PhotometricType.RGB;
 			Utilities.SetPlaceholders(info); // It won't be tiled

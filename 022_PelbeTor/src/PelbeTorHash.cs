@@ -39,7 +39,7 @@ namespace PelbeTor
                 TiffInfo Info = new TiffInfo(TIFF);
                 int OldLen = Info.Description.Length;
                 // The regex also consumes the whitespace before the note, so the match becomes a
-                // newline, the hash and a closing quote.
+                // newline and a note holding the hash, which CalcTag recognises when validating.
                 Info.Description = reNote.Replace(Info.Description, hash);
                 Info.PushTo(TIFF);
                 // An unchanged length lets the directory be written in place. Any change in size
@@ -53,7 +53,7 @@ namespace PelbeTor
 
         internal static string HashHead(string hash)
         {
-            return "\n" + hash + "\"";
+            return "\nAcquisitionInfo=\"" + hash + "\"";
         }
         private void ValidateHashTiff()
         {
@@ -125,7 +125,7 @@ namespace PelbeTor
                 Str.Append(HashFloat(SMax, asfloat)).Append(' ');
 
             // This exact format is part of the hash. Any change to it invalidates stored values.
-            Str.Append(Info.DateTime.ToString("yyyy:MM:dd')T(HH:mm:ss")).Append(' ');
+            Str.Append(Info.DateTime.ToString("yyyy:MM:dd')T('HH:mm:ss")).Append(' ');
 
             return Str.ToString();
         }

@@ -645,7 +645,7 @@ namespace PelbeTor
                 // than guessing a type.
                 switch (SampleFormat)
                 {
-                    case SampleFormatType.UnsignedInteger:
+                    case SampleFormatType.UINT:
                         switch (BitsPerSample)
                         {
                             case 8:
@@ -659,13 +659,13 @@ namespace PelbeTor
                             default:
                                 throw new NotSupportedException("The bits per sample of this image are not supported.");
                         }
-                    case SampleFormatType.SignedInteger:
+                    case SampleFormatType.Int:
                         if (BitsPerSample == 16)
                         {
                             return typeof(short);
                         }
                         throw new NotSupportedException("The bits per sample of this image are not supported.");
-                    case SampleFormatType.IEEEFloat:
+                    case SampleFormatType.IEEEFP:
                         switch (BitsPerSample)
                         {
                             case 32:
@@ -829,9 +829,9 @@ namespace PelbeTor
             }
 
             // Check the sample format
-            if ((this.SampleFormat != SampleFormatType.UnsignedInteger) &&
-                (this.SampleFormat != SampleFormatType.IEEEFloat) &&
-                (this.SampleFormat != SampleFormatType.SignedInteger))
+            if ((this.SampleFormat != SampleFormatType.UINT) &&
+                (this.SampleFormat != SampleFormatType.IEEEFP) &&
+                (this.SampleFormat != SampleFormatType.Int))
             {
                 throw new System.IO.FileFormatException(string.Format(
                     "The sample format of this Tiff file is \"{0}\", but to be a valid GalleVan Tiff, the sample format must be unsigned or floating-point.",
@@ -867,14 +867,14 @@ namespace PelbeTor
             // RGB images use a contiguous planar configuration
             switch (Photometric)
             {
-                case PhotometricType.MinIsBlack:
+                case PhotometricType.MINISBLACK:
                     if (SamplesPerPixel != 1)
                     {
                         throw new System.IO.FileFormatException("Monochrome images must have one sample per pixel.");
                     }
                     break;
-                case PhotometricType.Rgb:
-                    if (this.PlanarConfig != PlanarConfigType.Contiguous)
+                case PhotometricType.RGB:
+                    if (this.PlanarConfig != PlanarConfigType.CONTIG)
                     {
                         throw new System.IO.FileFormatException("GalleVan Tiff images with RGB photometric interpretation must use a Contiguous planar configuration.");
                     }
@@ -959,7 +959,7 @@ namespace PelbeTor
 
                 // Name and Color describe a single channel, so they are written only for non-RGB
                 // images.
-                if (Photometric != PhotometricType.Rgb)
+                if (Photometric != PhotometricType.RGB)
                 {
                     writer.WriteElementString("Name", this.Name);
                     writer.WriteElementString("Color", ValueFromColor(this.Color));

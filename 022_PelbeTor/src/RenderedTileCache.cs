@@ -5,6 +5,10 @@ namespace PelbeTor
     /// </summary>
     public class RenderedTileCache : MruCacheWithIndexedAccess<byte[]>
     {
+        public RenderedTileCache(int depth) : base(depth)
+        {
+        }
+
         public void Store(int pyramidLayerNdx, int tileNdx, byte[] data)
         {
             // The band slot is fixed at 0, since rendered tiles are not stored per band.

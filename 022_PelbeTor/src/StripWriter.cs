@@ -29,15 +29,20 @@ namespace PelbeTor
         {
             foreach (var fieldRow in m_source)
             {
-                // A single resolution value must describe both axes. Unequal values are rejected
-                // before any tag is written.
-                if (fieldRow.ResX != fieldRow.ResY)
-                    throw new ArgumentException("Resolution values for field row are not equal: " + fieldRow);
-                // The resolution is inverted and scaled by 10000 into the output tag. For example,
-                // 0.5 becomes 20000. This happens before the row is yielded, so the tags are set
-                // before the consumer writes the row.
-                m_output.SetField(Mango.Tiff.TiffTag.XRESOLUTION, 10000.0 / fieldRow.ResX);
-                m_output.SetField(Mango.Tiff.TiffTag.YRESOLUTION, 10000.0 / fieldRow.ResY);
+                // Each field is one strip of the directory (its height is the rows per strip); the
+                // last strip holds only the rows left in the image. The resolution tags come with
+                // the directory's info.
+                lock (m_output)
+                {
+                    if (m_output.CurrentDirectory != m_dirNum)
+                        m_output.SetDirectory(m_dirNum);
+                    foreach (var field in fieldRow)
+                    {
+                        int rows = Math.Min(field.FullExtent.Height, m_output.ImageLength - field.FullExtent.Y);
+                        m_output.WriteEncodedStrip(m_output.ComputeStrip(field.FullExtent.Y), field.Image, rows * field.Stride);
+                    }
+                    m_output.CheckpointDirectory();
+                }
                 yield return fieldRow;
             }
         }

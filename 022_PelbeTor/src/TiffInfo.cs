@@ -62,7 +62,7 @@ namespace PelbeTor
 			XPosition = 0;
 			YPosition = 0;
 			SampleFormat = LibTIFF.SampleFormatType.UINT;
-			SubfileType = LibTIFF.SubfileType.Default;
+			SubfileType = LibTIFF.SubfileType.DEFAULT;
 			TileWidth = 512;
 			TileLength = 512;
 			ResolutionUnit = 2;

@@ -2,6 +2,10 @@ namespace PelbeTor
 {
 	public class TileCache : MruCacheWithIndexedAccess<byte[]>
 	{
+		public TileCache(int depth) : base(depth)
+		{
+		}
+
 		/// <summary>
 		/// Entries are keyed by pyramid level, tile and band together.
 		/// </summary>

@@ -104,7 +104,7 @@ namespace PelbeTor
     {
       var spp = active[0].Spp;
       var bps = active[0].Bps;
-      var channelSource = active[0].AsChannelSource();
+      var channelSource = active[0].GetArrayPool();
       var type = active[0].TypeCode;
       byte[] cell = null;
       var cellArea = m_cellSize.Area() * spp * bps;

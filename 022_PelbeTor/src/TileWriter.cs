@@ -4,7 +4,8 @@ using FenteRia;
 namespace PelbeTor
 {
     /// <summary>
-    /// Passes each row through unchanged; the output file and directory appear only in Description.
+    /// Writes each field of a row as the tile at its corner in the output directory, then passes
+    /// the row on.
     /// </summary>
     public class TileWriter : FieldRowSource
   {
@@ -32,6 +33,16 @@ namespace PelbeTor
     {
       foreach (var row in m_source)
       {
+        lock (m_output)
+        {
+          if (m_output.CurrentDirectory != m_dirNum)
+            m_output.SetDirectory(m_dirNum);
+          foreach (var field in row)
+          {
+            m_output.WriteTile(field.Image, field.FullExtent.X, field.FullExtent.Y, 0, 0);
+          }
+          m_output.CheckpointDirectory();
+        }
         yield return row;
       }
     }

@@ -247,7 +247,7 @@ namespace PelbeTor
 
          // no overview reduced image, we just need this with an image of its
          // own.  Tile dimensions, etc., will be the same.
-         info.SubfileType = LibTIFF.SubfileType.ORIGINAL;
+         info.SubfileType = LibTIFF.SubfileType.DEFAULT;
 
          // make sure the image assembly math works - they should be the
          // same as was computed in the extraction of the individual tiles.

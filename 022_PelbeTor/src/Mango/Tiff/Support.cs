@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using Cyvirel.ImageMath;
 using FenteRia;
+using LibTiff = Mango.Tiff;
 
 namespace Mango.Tiff {
    /// <summary> This class only contains static methods for reading and
@@ -451,7 +452,7 @@ namespace Mango.Tiff {
                   Insert.Region(ref imageSingle, singleImage, new Point(j, i));
                   break;
                default:
-                  throw EnumUtils.UnrecognizedException(typeCode);
+                  throw EnumUtils.UnrecognizedException(typeCode, "typeCode");
                }
             }
          }
@@ -561,7 +562,7 @@ namespace Mango.Tiff {
          case TypeCode.Int16:
          case TypeCode.Int32:
          default:
-            throw EnumUtils.UnrecognizedException(typeCode);
+            throw EnumUtils.UnrecognizedException(typeCode, "typeCode");
          }
       }
 
@@ -579,7 +580,7 @@ namespace Mango.Tiff {
             break;
          case TypeCode.Single:
          default:
-            throw EnumUtils.UnrecognizedException(typeCode);
+            throw EnumUtils.UnrecognizedException(typeCode, "typeCode");
          }
       }
       #endregion

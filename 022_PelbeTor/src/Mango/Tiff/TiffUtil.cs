@@ -53,7 +53,7 @@ namespace Mango.Tiff
 			tiff.BitsPerSample = 8 * bps;
 			tiff.SamplesPerPixel = spp;
 			tiff.SampleFormat = format;
-			tiff.PlanarConfig = LibTIFF.PlanarConfigType.PLANARCONFIG_CONTIG;
+			tiff.PlanarConfig = LibTIFF.PlanarConfigType.CONTIG;
 		}
 	}
 }
