@@ -115,16 +115,94 @@ namespace Tests
         [Fact]
         public void DistanceTransformByNorm()
         {
-            // Background (0) only in the centre of a 3x3 mask.
+            // Pixels equal to bkVal (1: all but the centre) get their distance to the nearest other
+            // pixel (the centre); the centre gets 0.
             var mask = new byte[,] { { 1, 1, 1 }, { 1, 0, 1 }, { 1, 1, 1 } };
             float[,] dt = null;
-            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Chessboard);
+            Transform.DistanceTransform(ref dt, mask, 1, NORMTYPES.Chessboard);
             Assert.Equal(1f, dt[0, 0]);
-            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Manhattan);
+            Transform.DistanceTransform(ref dt, mask, 1, NORMTYPES.Manhattan);
             Assert.Equal(new float[,] { { 2, 1, 2 }, { 1, 0, 1 }, { 2, 1, 2 } }, dt);
-            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Euclidean);
+            Transform.DistanceTransform(ref dt, mask, 1, NORMTYPES.Euclidean);
             Assert.Equal(1.41421354f, dt[2, 2], 5);
             Assert.Equal(1f, dt[1, 2]);
+            // bkVal 0: only the centre is measured, 1 from its neighbours.
+            Transform.DistanceTransform(ref dt, mask, 0, NORMTYPES.Manhattan);
+            Assert.Equal(new float[,] { { 0, 0, 0 }, { 0, 1, 0 }, { 0, 0, 0 } }, dt);
+            // Two-argument form: distance of each zero pixel to the nearest nonzero one.
+            Transform.DistanceTransform(ref dt, new byte[,] { { 9, 0, 0, 0 } });
+            Assert.Equal(new float[,] { { 0, 1, 2, 3 } }, dt);
+        }
+
+        [Fact]
+        public void MaskInflateAndDeflateGrowAndShrinkByRadius()
+        {
+            // One pixel grown by radius 1 (Euclidean) gains its four side neighbours, not the
+            // diagonals (1.414 away).
+            var dot = new byte[5, 5];
+            dot[2, 2] = 255;
+            byte[,] grown = null;
+            Morphology.MaskInflate(ref grown, dot, 1);
+            Assert.Equal(new byte[,] {
+                { 0, 0, 0, 0, 0 }, { 0, 0, 255, 0, 0 }, { 0, 255, 255, 255, 0 }, { 0, 0, 255, 0, 0 }, { 0, 0, 0, 0, 0 } }, grown);
+            // A 5x5 block (rows and columns 1..5 of 7x7) shrunk by 1 keeps the inner 3x3: its outer
+            // ring is 1 from the background, the next ring 2.
+            var block = new byte[7, 7];
+            for (int y = 1; y <= 5; y++) for (int x = 1; x <= 5; x++) block[y, x] = 1;
+            byte[,] shrunk = null;
+            Morphology.MaskDeflate(ref shrunk, block, 1);
+            var expected = new byte[7, 7];
+            for (int y = 2; y <= 4; y++) for (int x = 2; x <= 4; x++) expected[y, x] = 255;
+            Assert.Equal(expected, shrunk);
+        }
+
+        [Fact]
+        public void UnmixKeepsCoefficientsNonNegativeByRefitting()
+        {
+            // s1 = (1, 1, 0), s2 = (0, 1, 1); the cube pixel (-2, -1, 1) with offset 1 is y = (-1, 0, 2).
+            // Least squares: G = [[2, 1], [1, 2]], b = (-1, 2), c = (-4/3, 5/3). Non-negative: c1 = 0
+            // and s2 alone gives c2 = 2 / 2 = 1 (not the clamped 5/3), residual y - s2 = (-1, -1, 1).
+            var spectra = new float[,] { { 1, 1, 0 }, { 0, 1, 1 } };
+            var cube = new float[,,] { { { -2, -1, 1 } } };
+            var one = new[] { 1.0, 1.0, 1.0 };
+            var spectraScale = new[] { new LinearScaleInfo<double>(0, one), new LinearScaleInfo<double>(0, one) };
+            float[,,] c = null, fit = null;
+            float[,] scaled = null;
+            PixelMath.UnmixToCoefficients(ref c, spectra, cube, spectraScale, new LinearScaleInfo<double>(1, one), one, true);
+            Assert.Equal(-4.0 / 3, c[0, 0, 0], 5);
+            Assert.Equal(5.0 / 3, c[0, 0, 1], 5);
+            PixelMath.UnmixWithFitError(ref c, ref fit, ref scaled, spectra, cube, spectraScale, new LinearScaleInfo<double>(1, one), one, false);
+            Assert.Equal(new float[] { 0, 1 }, new[] { c[0, 0, 0], c[0, 0, 1] });
+            Assert.Equal(new float[] { -1, -1, 1 }, new[] { fit[0, 0, 0], fit[0, 0, 1], fit[0, 0, 2] });
+        }
+
+        [Fact]
+        public void BaselineSubtractRemovesTheLargestMultipleThatFits()
+        {
+            // Cube units x 2: y = (20, 40, 80); baseline (0, 1, 1) + offset 1 = (1, 2, 2); k = min(20,
+            // 20, 40) = 20; y - 20 b = (0, 0, 40), back in cube units (0, 0, 20).
+            var cube = new ushort[,,] { { { 10, 20, 40 } } };
+            PixelMath.BaselineSubtract(ref cube, cube, new float[] { 0, 1, 1 },
+                new LinearScaleInfo<double>(0, new[] { 2.0 }), new LinearScaleInfo<double>(1, new[] { 1.0, 1.0, 1.0 }));
+            Assert.Equal(new ushort[,,] { { { 0, 0, 20 } } }, cube);
+        }
+
+        [Fact]
+        public void LookUpTablesAndOffsetCorrelation()
+        {
+            // 12-bit style table of 2 entries: an input past its end gives defaultOut (0).
+            float[,,] od = null;
+            PixelMath.ApplyLut(ref od, new ushort[,,] { { { 0 }, { 1 }, { 5 } } }, new[] { 0.5f, 0.25f }, 0, true);
+            Assert.Equal(new float[,,] { { { 0.5f }, { 0.25f }, { 0f } } }, od);
+            // Gamma 2 against the image maximum 100: 100 * (50 / 100)^2 = 25.
+            ushort[,] g = null;
+            PixelMath.ApplyGamma(ref g, new ushort[,] { { 0, 50, 100 } }, 2);
+            Assert.Equal(new ushort[,] { { 0, 25, 100 } }, g);
+            // B is A moved right by one column, so A(x) pairs with B(x + 1) exactly.
+            var a = new ushort[,] { { 1, 5, 2, 8, 3 } };
+            var b = new ushort[,] { { 0, 1, 5, 2, 8 } };
+            Assert.Equal(1.0, Combine.Correlation(a, b, 1, 0), 9);
+            Assert.True(Combine.Correlation(a, b, 0, 0) < 0.5);
         }
 
         [Fact]

@@ -138,3 +138,51 @@ EXPORT void CorrelationByPlaneF(double *res, const float *cube, const float *wt,
     res[l] = corr_val(&c);
   }
 }
+
+/* The 16-bit and float forms of CorrelationAtOffset (bilinear sampling as for bytes). */
+#define BILIN(T) \
+  static double sample##T(const T_##T *im, SizePI s, double x, double y, int *ok) { \
+    int x0 = (int)floor(x), y0 = (int)floor(y); \
+    double fx = x - x0, fy = y - y0; \
+    int x1 = fx > 0 ? x0 + 1 : x0, y1 = fy > 0 ? y0 + 1 : y0; \
+    *ok = x0 >= 0 && y0 >= 0 && x1 < s.Width && y1 < s.Height; \
+    if (!*ok) return 0; \
+    return (1 - fy) * ((1 - fx) * im[(size_t)y0 * s.Width + x0] + fx * im[(size_t)y0 * s.Width + x1]) + \
+           fy * ((1 - fx) * im[(size_t)y1 * s.Width + x0] + fx * im[(size_t)y1 * s.Width + x1]); }
+BILIN(W) BILIN(F)
+CORRAT(W) CORRAT(F)
+
+/* Cube flat-field normalisation: out = (in - inImOffset) * normScale[layer] / normalizeBy, with
+ * normalizeBy a cube of the same shape (0 where it is 0), saturated. out may be in. */
+EXPORT void NormalizeCubeWithOffsetWW(uint16_t *out, const uint16_t *in, uint16_t off, SizePI s, uint32_t layers,
+                                      const uint16_t *by, const uint16_t *scale) {
+  size_t n = npix(s);
+  for (size_t i = 0; i < n; i++)
+    for (uint32_t l = 0; l < layers; l++) {
+      size_t k = i * layers + l;
+      out[k] = by[k] != 0 ? sat_W(((double)in[k] - (double)off) * (double)scale[l] / (double)by[k]) : 0;
+    }
+}
+
+/* For each horizontal offset d = offsets[k], results[k] is the correlation coefficient of tile A
+ * at (x, y) with tile B at (x + d, y) (16-bit tiles of tileSize), over calcWidth columns starting
+ * at max(0, -offsets[0]) so that every offset stays inside B, sampling every sampleStride-th row and
+ * column (offsets ascending). Returns the largest of the results. */
+EXPORT double StripCorrelationSeriesW(double *results, const uint8_t *tileA, const uint8_t *tileB, SizePI ts,
+                                      const int32_t *offsets, uint32_t count, int32_t stride, uint32_t calcWidth) {
+  const uint16_t *a = (const uint16_t *)tileA, *b = (const uint16_t *)tileB;
+  int x0 = count && offsets[0] < 0 ? -offsets[0] : 0, st = stride > 0 ? stride : 1;
+  double best = 0;
+  for (uint32_t k = 0; k < count; k++) {
+    Corr c = {0};
+    for (int y = 0; y < ts.Height; y += st)
+      for (int x = x0; x < x0 + (int)calcWidth && x < ts.Width; x += st) {
+        int bx = x + offsets[k];
+        if (bx < 0 || bx >= ts.Width) continue;
+        corr_add(&c, a[(size_t)y * ts.Width + x], b[(size_t)y * ts.Width + bx]);
+      }
+    results[k] = corr_val(&c);
+    if (k == 0 || results[k] > best) best = results[k];
+  }
+  return best;
+}

@@ -325,3 +325,20 @@ EXPORT RectanglePI BoundingRectB(const uint8_t *mask, RectanglePI r, SizePI s) {
         if (y >= r->Y + r->Height) r->Height = y - r->Y + 1; } \
     free(v); free(a); free(inv); return (int)d; }
 LABELS(B) LABELS(W) LABELS(I) LABELS(U)
+
+/* Sum over all layers of |v(x, y) - v(x + 1, y)| + |v(x, y) - v(x, y + 1)| for every pair of
+ * horizontally or vertically adjacent pixels that are both inside the mask (no mask: all). */
+#define ABSND(T) \
+  EXPORT double AbsoluteNeighborDifference##T(const T_##T *cube, const uint8_t *mask, SizePI s, uint32_t layers) { \
+    double acc = 0; int w = s.Width, h = s.Height; \
+    for (int y = 0; y < h; y++) \
+      for (int x = 0; x < w; x++) { \
+        size_t i = (size_t)y * w + x; \
+        if (!in_mask(mask, i)) continue; \
+        int right = x + 1 < w && in_mask(mask, i + 1), down = y + 1 < h && in_mask(mask, i + w); \
+        for (uint32_t l = 0; l < layers; l++) { \
+          double v = cube[i * layers + l]; \
+          if (right) acc += fabs(v - (double)cube[(i + 1) * layers + l]); \
+          if (down) acc += fabs(v - (double)cube[(i + w) * layers + l]); } } \
+    return acc; }
+ABSND(B) ABSND(W) ABSND(F)

@@ -62,9 +62,12 @@ STRETCH(BD, D, B) STRETCH(WD, D, W) STRETCH(FD, D, F) STRETCH(DD, D, D)
     for (size_t i = 0; i < n; i++) res[i] = sat_##T((double)c - (double)im[i]); }
 COMPL(B) COMPL(W) COMPL(F)
 
-/* ---- distance transform: each pixel's distance to the nearest pixel equal to bkgVal (0 there).
- *      normType 0 chessboard, 1 Manhattan (exact two-pass chamfer), 2 Euclidean (exact, separable
- *      lower-envelope method). Without any background pixel every distance is width + height. ---- */
+/* ---- distance transform: pixels equal to bkgVal get their distance to the nearest pixel that is
+ *      not bkgVal; every other pixel gets 0. So with bkgVal 0 the background is measured out to
+ *      the mask (MaskInflate), and with bkgVal 255 a thresholded mask is measured in to its
+ *      background (MaskDeflate). Pixels outside the image take no part. normType 0 chessboard,
+ *      1 Manhattan (exact two-pass chamfer), 2 Euclidean (exact, separable lower-envelope method).
+ *      When every pixel is bkgVal, every distance is width + height. ---- */
 static void edt1d(const double *f, int n, double *d, int *v, double *z) {
   int k = 0;
   v[0] = 0; z[0] = -INFINITY; z[1] = INFINITY;
@@ -88,15 +91,15 @@ EXPORT void DistanceTransformBF(float *dt, const uint8_t *mask, SizePI s, uint8_
   size_t n = npix(s);
   double big = (double)w + h, inf = 1e20;
   if (n == 0) return;
-  int anyBk = 0;
-  for (size_t i = 0; i < n; i++) anyBk |= mask[i] == bk;
-  if (!anyBk) { for (size_t i = 0; i < n; i++) dt[i] = (float)big; return; }
+  int anySeed = 0;
+  for (size_t i = 0; i < n; i++) anySeed |= mask[i] != bk;
+  if (!anySeed) { for (size_t i = 0; i < n; i++) dt[i] = (float)big; return; }
   if (norm == 2) {
     double *g = malloc(sizeof(double) * n), *f = malloc(sizeof(double) * (m + 1)), *d = malloc(sizeof(double) * (m + 1));
     double *z = malloc(sizeof(double) * (m + 2));
     int *v = malloc(sizeof(int) * (m + 1));
     for (int x = 0; x < w; x++) {
-      for (int y = 0; y < h; y++) f[y] = mask[(size_t)y * w + x] == bk ? 0 : inf;
+      for (int y = 0; y < h; y++) f[y] = mask[(size_t)y * w + x] != bk ? 0 : inf;
       edt1d(f, h, d, v, z);
       for (int y = 0; y < h; y++) g[(size_t)y * w + x] = d[y];
     }
@@ -110,7 +113,7 @@ EXPORT void DistanceTransformBF(float *dt, const uint8_t *mask, SizePI s, uint8_
   }
   /* chamfer: diagonal step costs 1 (chessboard) or 2 (Manhattan) */
   double diag = norm == 0 ? 1 : 2, *a = malloc(sizeof(double) * n);
-  for (size_t i = 0; i < n; i++) a[i] = mask[i] == bk ? 0 : inf;
+  for (size_t i = 0; i < n; i++) a[i] = mask[i] != bk ? 0 : inf;
 #define RELAX(xx, yy, c) if ((xx) >= 0 && (xx) < w && (yy) >= 0 && (yy) < h && a[(size_t)(yy) * w + (xx)] + (c) < *p) *p = a[(size_t)(yy) * w + (xx)] + (c)
   for (int y = 0; y < h; y++)
     for (int x = 0; x < w; x++) {

@@ -10,8 +10,9 @@ namespace Cyvirel.ImageMath
     public static partial class PixelMath
     {
         /// <summary>
-        /// outCube = lut[cube] for every pixel of every layer (lut has 256 entries). maxIn, uniformity
-        /// and mask go to the native routine unchanged.
+        /// outCube = lut[cube] for every pixel of every layer (lut has 256 entries). A nonzero maxIn
+        /// limits the table to entries 0..maxIn: inputs above it give 0 when mask is set, lut[maxIn]
+        /// otherwise. uniformity goes to the native routine unchanged.
         /// </summary>
         public static unsafe void ApplyLut(ref byte[,,] outCube, byte[,,] cube, byte[] lut, byte maxIn, bool mask, uint uniformity = 0)
         {
@@ -24,9 +25,10 @@ namespace Cyvirel.ImageMath
         }
 
         /// <summary>
-        /// outCube = lut[cube] for every pixel of every layer (16-bit input, float output); input values
-        /// past the end of lut give defaultOut. The float output buffer goes first and the 16-bit input
-        /// second, as the WF (word in, float out) entry point's pointer types order them.
+        /// outCube = lut[cube] for every pixel of every layer (16-bit input, float output); when mask is
+        /// set, input values past the end of lut give defaultOut (otherwise lut's last entry). The float
+        /// output buffer goes first and the 16-bit input second, as the WF (word in, float out) entry
+        /// point's pointer types order them; lut's length goes with it.
         /// </summary>
         public static unsafe void ApplyLut(ref float[,,] outCube, ushort[,,] cube, float[] lut, ushort defaultOut, bool mask, uint uniformity = 0)
         {
@@ -36,7 +38,7 @@ namespace Cyvirel.ImageMath
             if (cube.Length == 0) return;
             fixed (float* pOut = &outCube[0, 0, 0], pLut = &lut[0])
             fixed (ushort* pIn = &cube[0, 0, 0])
-                ApplyLut(pOut, pIn, cube.Size(), cube.Layers(), pLut, defaultOut, uniformity, mask);
+                ApplyLut(pOut, pIn, cube.Size(), cube.Layers(), pLut, (uint)lut.Length, defaultOut, uniformity, mask);
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Cyvirel.ImageMath
             fixed (byte* pCube = &cube[0, 0, 0])
             fixed (double* pScales = &scales[0], pSig = &sigVects[0], pWeights = &weights[0], pTargets = &targets[0])
                 return UnmixWithFitError(pOut, fitError == null ? null : pFit, scaledSpectra == null ? null : pScaled, pSpectra, pCube,
-                    (uint)M, cube.Size(), pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
+                    (uint)M, cube.Size(), (uint)P, pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Cyvirel.ImageMath
             fixed (ushort* pCube = &cube[0, 0, 0])
             fixed (double* pScales = &scales[0], pSig = &sigVects[0], pWeights = &weights[0], pTargets = &targets[0])
                 return UnmixWithFitError(pOut, fitError == null ? null : pFit, scaledSpectra == null ? null : pScaled, pSpectra, pCube,
-                    (uint)M, cube.Size(), pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
+                    (uint)M, cube.Size(), (uint)P, pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace Cyvirel.ImageMath
             fixed (float* pCube = &cube[0, 0, 0])
             fixed (double* pScales = &scales[0], pSig = &sigVects[0], pWeights = &weights[0], pTargets = &targets[0])
                 return UnmixWithFitError(pOut, fitError == null ? null : pFit, scaledSpectra == null ? null : pScaled, pSpectra, pCube,
-                    (uint)M, cube.Size(), pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
+                    (uint)M, cube.Size(), (uint)P, pScales, pSig, pWeights, pTargets, UnmixTolerance, allowNegativeCoeffs, &meanError);
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace Cyvirel.ImageMath
             float* scaledSpectra,
             float* spectra,
             float* image,
-            uint numSigVects, SizePI dims, double* scales, double* sigVects, double* weights, double* targets,
+            uint numSigVects, SizePI dims, uint numLayers, double* scales, double* sigVects, double* weights, double* targets,
             double error, bool allowNegativeCoeffs, double* meanError);
 
         [DllImport("ImageMathNative", EntryPoint = "UnmixWithFitErrorW", CallingConvention = CallingConvention.Cdecl)]
@@ -163,7 +163,7 @@ namespace Cyvirel.ImageMath
             float* scaledSpectra,
             float* spectra,
             ushort* image,
-            uint numSigVects, SizePI dims,
+            uint numSigVects, SizePI dims, uint numLayers,
             double* scales, double* sigVects, double* weights, double* targets,
             double error, bool allowNegativeCoeffs, double* meanError);
 
@@ -174,7 +174,7 @@ namespace Cyvirel.ImageMath
             float* scaledSpectra,
             float* spectra,
             byte* image,
-            uint numSigVects, SizePI dims,
+            uint numSigVects, SizePI dims, uint numLayers,
             double* scales, double* sigVects, double* weights, double* targets,
             double error, bool allowNegativeCoeffs, double* meanError);
 
@@ -359,7 +359,7 @@ namespace Cyvirel.ImageMath
             ushort* output,
             SizePI dims,
             uint layers,
-            float* lut,
+            float* lut, uint lutLength,
             ushort defaultOut, uint uniformity,
             bool mask
         );

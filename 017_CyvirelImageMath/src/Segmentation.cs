@@ -58,10 +58,16 @@ namespace Cyvirel.ImageMath {
 		}
 
 		/// <summary>
-		/// Flat form with a fractional threshold, so byte values can be cut between two levels.
+		/// Flat form over float data held as raw bytes, 4 per pixel (as the flat
+		/// Transform.DistanceTransform writes it): mask gets imSize pixels, set where the float is
+		/// above threshold.
 		/// </summary>
 		public static void ThresholdFloat(ref byte[] mask, byte[] im, Size imSize, float threshold) {
-			ThresholdFlat(ref mask, im, imSize, threshold, "ThresholdFloat");
+			int n = imSize.Width * imSize.Height;
+			InteropUtils.ValidateVectorLength(im, n * sizeof(float), "im", "ThresholdFloat");
+			if (mask == null || mask.Length != n) mask = new byte[n];
+			for (int i = 0; i < n; i++)
+				mask[i] = BitConverter.ToSingle(im, i * sizeof(float)) > threshold ? MaskOn : (byte)0;
 		}
 
 		static void ThresholdFlat(ref byte[] mask, byte[] im, Size imSize, float threshold, string func) {

@@ -292,14 +292,12 @@ namespace Cyvirel.ImageMath
 
 
 		/// <summary>
-		/// Euclidean distance from each nonzero pixel of mask to the nearest zero pixel (zero pixels
-		/// get 0).
+		/// Euclidean distance from each zero pixel of mask to the nearest nonzero pixel (nonzero
+		/// pixels get 0): the nonzero pixels are the seeds, as the callers mark them.
 		/// </summary>
 		public static void DistanceTransform(ref float[,] dt, byte[,] mask)
 		{
-			byte[,] binary = null;
-			Segmentation.Threshold(ref binary, mask, (byte)0);
-			DistanceTransform(ref dt, binary, byte.MaxValue, NORMTYPES.Euclidean);
+			DistanceTransform(ref dt, mask, (byte)0, NORMTYPES.Euclidean);
 		}
 
 		/// <summary>
