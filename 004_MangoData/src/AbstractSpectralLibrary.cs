@@ -35,7 +35,7 @@ namespace Mango.Data
                     new SpectralLibraryElement(
                         selected,
                         stain,
-                        cloned: false)
+                        fromDefaultLibrary: false)
                 );
             }
 

@@ -14,7 +14,7 @@ namespace Mango.Data
 	/// change stored data.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "StainBase")]
-	public abstract class AbstractStain : IValueEqualityComparable<AbstractStain>, IMangoSerializable
+	public abstract partial class AbstractStain : IValueEqualityComparable<AbstractStain>, IMangoSerializable
 	{
 		#region Fields
 

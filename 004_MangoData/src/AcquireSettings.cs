@@ -11,7 +11,7 @@ namespace Mango.Data
 	/// stay as is for existing files.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "AcquireSettings")]
-	public class AcquireSettings : IMangoSerializable, IValueEqualityComparable<AcquireSettings>
+	public partial class AcquireSettings : IMangoSerializable, IValueEqualityComparable<AcquireSettings>
 	{
 		#region Fields
 

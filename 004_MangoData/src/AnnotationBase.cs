@@ -194,7 +194,7 @@ namespace Mango.Data
                     }
                     break;
                 default:
-                    throw SerializerUtilities.MakeBadVersionException(this, version);
+                    throw SerializerUtilities.MakeBadVersionException(this, version, GetType().Name);
             }
         }
 

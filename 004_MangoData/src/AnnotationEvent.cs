@@ -10,7 +10,7 @@ namespace Mango.Data
     /// Where valid, conveys a transition of an object from one state to another.
     /// </summary>
     [MangoSerialization(SerializeAs = "AnnotationEvent")]
-    public class AnnotationEvent : IMangoSerializable, IValueEqualityComparable<AnnotationEvent>
+    public partial class AnnotationEvent : IMangoSerializable, IValueEqualityComparable<AnnotationEvent>
     {
         /// <summary>
         /// The different types of events that can be used in
@@ -226,7 +226,7 @@ namespace Mango.Data
         /// </summary>
         public bool ValueEquals(AnnotationEvent b)
         {
-            return ((b != null) && this.Type == b.Type && this.TimeStamp == b.TimeStamp && this.UserName.Equals(b.UserName) && this.Im3Path.EqualsSafe(b.Im3Path));
+            return ((b != null) && this.Type == b.Type && this.TimeStamp == b.TimeStamp && this.UserName.Equals(b.UserName) && StringUtil.EqualsSafe(this.Im3Path, b.Im3Path));
         }
         #endregion
 
@@ -280,7 +280,7 @@ namespace Mango.Data
                         break;
                     }
                 default:
-                    throw SerializerUtilities.MakeBadVersionException(this, version);
+                    throw SerializerUtilities.MakeBadVersionException(this, version, GetType().Name);
             }
             MyTimestamp = ser.Deserialize<DateTime>(timestampKey);
             MyType = ser.Deserialize<EventType>(typeKey);

@@ -175,7 +175,7 @@ namespace Mango.Data
             {
                 if (File.Exists(this.myPath))
                 {
-                    Serializer.DeserializeFromFile(this.myPath, this, "");
+                    Serializer.DeserializeFromFile(this.myPath, this, RootName);
                 }
                 // Only a true result saves; a false result leaves the file unchanged but the
                 // in-memory list still holds whatever the action did and what was reloaded.
@@ -254,7 +254,7 @@ namespace Mango.Data
         {
             // The path is updated only after a successful write, so a failed save keeps the
             // previous backing path.
-            Mango.Serialization.Serializer.SerializeToFile(path, this, "");
+            Mango.Serialization.Serializer.SerializeToFile(path, this, RootName);
             this.myPath = path;
         }
 
@@ -265,7 +265,7 @@ namespace Mango.Data
         {
             if(String.IsNullOrWhiteSpace(myPath) || !File.Exists(myPath))
                 return;
-            Serializer.DeserializeFromFile(myPath, this, "");
+            Serializer.DeserializeFromFile(myPath, this, RootName);
         }
 
         /// <summary>
@@ -284,23 +284,10 @@ namespace Mango.Data
             {
                 text = srtemp.ReadToEnd();
             }
-            // The parsed object supplies the stored hash; the raw text is then rebuilt into the
-            // form that was hashed at save time and hashed again.
-            var result = Serializer.DeserializeFromStream<AnnotationList>(new MemoryStream(new UTF8Encoding().GetBytes(text)), "");
+            var result = Serializer.DeserializeFromStream<AnnotationList>(new MemoryStream(new UTF8Encoding().GetBytes(text)), RootName);
             result.myPath = path;
-            var validationCode = result.ValidationCode;
-            string delim = ", \"ValidationCode\":\"" + validationCode + "\"";
-            if (!text.Contains(delim)) throw new InvalidDataException("ValidationCode not located where expected");
-            text = text.Replace(delim, "");
-            text = text.Replace("", ", \"ValidationCode\": null ");
-            text = "{" + text;
-            // serialized stream does not have the ID embedded in it. so we
-            // cant deserialize it if we don't insert it ourselves
-            text = InsertIDIntoJson(text, result.ImageID);
-            // check that the deserialized collection rehashes to the same
-            // value
-            if (HashUtil.SHA256Hash(text) != validationCode)
-                throw new HashValidationError("File validation failed");
+            // The stored hash must match the one recomputed from the loaded contents.
+            result.VerifyValidationCode();
             // The image ID is checked only after the hash passes, so a tampered file fails
             // validation before any ID mismatch is reported.
             if (result.ImageID != imageID)
@@ -327,6 +314,8 @@ namespace Mango.Data
 
         #region IMangoSerializable Members
 
+        /// <summary>Name of the root element of an annotation file.</summary>
+        private const String RootName = "AnnotationList";
         private const int CURRENT_VERSION = 2;
         private const String Version = "VERSION";
         private const String imageGuidKey = "IMAGEGUIDKEY";
@@ -360,7 +349,7 @@ namespace Mango.Data
             }
             else
             {
-                throw SerializerUtilities.MakeBadVersionException(this, version);
+                throw SerializerUtilities.MakeBadVersionException(this, version, GetType().Name);
             }
         }
         /// <summary>
@@ -390,11 +379,8 @@ namespace Mango.Data
             try
             {
                 mySerializeWithValidation = false;
+                // The memento holds a null code, so saving and verifying hash the same text.
                 val = Mango.Serialization.Serializer.CreateMemento(this);
-                // The hash is only taken when the memento holds the null code marker that the
-                // loader substitutes back in, so saving and loading hash the same text.
-                if (!val.Contains(", \"ValidationCode\": null "))
-                    throw new InvalidDataException("ValidationCode not located where expected");
                 // serialized stream does not have the ID embedded in it. so we
                 // cant deserialize it if we don't insert it ourselves
                 val = InsertIDIntoJson(val, ImageID);

@@ -104,7 +104,7 @@ namespace Mango.Data
 		/// </summary>
 		/// <param name="a">The annotation being queried.</param>
 		/// <returns>The current status as <see cref="AnnotationEvent.EventType"/>.</returns>
-		static AnnotationEvent.EventType GetStatus(AnnotationBase a)
+		internal static AnnotationEvent.EventType GetStatus(AnnotationBase a)
 		{
 			AnnotationEvent eBefore;
 			//Initialize to zero so we always start from a blank slate.

@@ -12,7 +12,7 @@ namespace Mango.Data
 	/// </summary>
 	[MangoSerialization(SerializeAs="AnnotationTagEvent")]
 	
-		public class AnnotationTagEvent : AnnotationEvent
+		public partial class AnnotationTagEvent : AnnotationEvent
 	{
 		const int tagEventSerializationVersion = 1;
 

@@ -1,5 +1,4 @@
 using FenteRia;
-using Mango.Calibration;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

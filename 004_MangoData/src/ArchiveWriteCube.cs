@@ -177,7 +177,7 @@ namespace Mango.Data
             // end, so it is computed after the whole header has been written and flushed.
             var estart = hash_grp.ContentsPosition;
             var elength = (int)(hash_grp.EndPosition - estart);
-            var hostr = HashUtil.ComputeHash(fileStream, elength, estart, 4096);
+            var hostr = HashUtil.ComputeHash(archive_file_name, elength, estart, 4096);
             // The stream is left at the end of the file after hashing; seeking back to the
             // contents start overwrites the placeholder in place, so the hash string must encode
             // to the same length as the placeholder.

@@ -6,7 +6,7 @@ using FenteRia;
 
 namespace Mango.Data
 {
-    public class ReferenceCalibrationTable : IMangoSerializable, IValueEqualityComparable<ReferenceCalibrationTable>
+    public partial class ReferenceCalibrationTable : IMangoSerializable, IValueEqualityComparable<ReferenceCalibrationTable>
     {
         private Dictionary<string, ArtifactResponse> filterTable = null;
 

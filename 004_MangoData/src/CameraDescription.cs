@@ -9,7 +9,7 @@ namespace Mango.Data
     /// Values from the camera driver; the reference Equals is not overridden, so use ValueEquals to
     /// compare contents.
     /// </summary>
-    public class CameraDescription : IMangoSerializable, IValueEqualityComparable<CameraDescription>
+    public partial class CameraDescription : IMangoSerializable, IValueEqualityComparable<CameraDescription>
     {
         /// <summary>
         /// These are public mutable statics; PublicName returns whatever they hold when it is

@@ -9,7 +9,7 @@ namespace Mango.Data
     public class CameraSettings : IMangoSerializable, IValueEqualityComparable<CameraSettings>
     {
         // do not use
-        public CameraSettings() : this(0, 0, 8, ReadoutSpeed.UNKNOWN, 1, new Rectangle(), 1)
+        public CameraSettings() : this(0, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(), 1)
         {
         }
 
@@ -17,7 +17,7 @@ namespace Mango.Data
         /// RotateImage and MirrorImage always start false and are set only through their properties
         /// or by deserialization.
         /// </summary>
-        public CameraSettings(int gain, int offset, int bits, ReadoutSpeed speed, int binning, Rectangle regionOfInterest, int frames)
+        public CameraSettings(int gain, int offset, int bits, ReadoutSpeed speed, int binning, Rectangle regionOfInterest, int frames = 1)
         {
             Gain = gain;
             Offset = offset;

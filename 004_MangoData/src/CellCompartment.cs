@@ -1,5 +1,6 @@
 namespace Mango.Data
 {
+    using Mango.Resources;
     using Mango.Serialization;
     using System;
 
@@ -21,7 +22,7 @@ namespace Mango.Data
             this.m_isValid = valid;
         }
 
-        private CellCompartment()
+        protected CellCompartment()
         {
         }
 

@@ -4,7 +4,7 @@ namespace Mango.Data
     using System;
 
     [MangoSerializationAttribute(SerializeAs="CellMembraneRegion")]
-    public class CellMembraneRegion : CellCompartment, IMangoSerializable
+    public partial class CellMembraneRegion : CellCompartment, IMangoSerializable
     {
         private int m_percentEnclosure;
         private Region m_skeleton;

@@ -1,6 +1,7 @@
 namespace Mango.Data
 {
     using FenteRia;
+    using Mango.Resources;
     using System;
     using System.IO;
     using System.Text;

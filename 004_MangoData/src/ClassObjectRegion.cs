@@ -10,7 +10,7 @@ namespace Mango.Data
     /// <summary>
     /// An object region tagged with the classifier class it was assigned.
     /// </summary>
-    public class ClassObjectRegion : RegionWrapper, IMangoSerializable
+    public partial class ClassObjectRegion : RegionWrapper, IMangoSerializable
     {
         private Cyvirel.ClassifierData.ClassInfo m_pseudoClassInfo;
 

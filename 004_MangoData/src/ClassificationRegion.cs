@@ -3,7 +3,7 @@ namespace Mango.Data
     using Mango.Serialization;
     using System;
 
-    public class ClassificationRegion : TrainingRegion, IMangoSerializable
+    public partial class ClassificationRegion : TrainingRegion, IMangoSerializable
     {
         /// <summary>
         /// Adds only a version number around the training-region payload.

@@ -11,7 +11,7 @@ namespace Mango.Data
 	/// read-only and only replaced wholesale on deserialize.
 	/// </summary>
 	[MangoSerializationAttribute (SerializeAs = "ClassifyAnnotation")]
-	public class ClassifyAnnotation: AnnotationBase, IAnnotationCollection, IValueEqualityComparable<ClassifyAnnotation>
+	public partial class ClassifyAnnotation: AnnotationBase, IAnnotationCollection, IValueEqualityComparable<ClassifyAnnotation>
 	{
 		List<ClassifyFieldAnnotation> m_fields;
 		
@@ -76,7 +76,7 @@ namespace Mango.Data
 	}
 	
 	[MangoSerializationAttribute (SerializeAs = "ClassifyFieldAnnotation")]
-	public class ClassifyFieldAnnotation: AnnotationBase, IValueEqualityComparable<ClassifyFieldAnnotation>
+	public partial class ClassifyFieldAnnotation: AnnotationBase, IValueEqualityComparable<ClassifyFieldAnnotation>
 	{
 		Dictionary<string, double> m_categoryCoverage;
 		

@@ -12,7 +12,7 @@ namespace Mango.Data
 	/// be null if someone created this with the (float[,], EPixelUnitType) constructor
 	/// </summary>
 	[MangoSerializationAttribute (SerializeAs = "ComponentImage")]
-	public class ComponentImage: IComponentImage, IConvertiblePixelUnits, IMangoSerializable
+	public partial class ComponentImage: IComponentImage, IConvertiblePixelUnits, IMangoSerializable
 	{
 		SpectralLibraryElement m_element;
 		float[,]               m_image;

@@ -7,7 +7,7 @@ namespace Mango.Data
 	/// <summary>
 	/// Region with an additional Tag for comonent
 	/// </summary>
-	public class ComponentRegion : RegionWrapper, IMangoSerializable
+	public partial class ComponentRegion : RegionWrapper, IMangoSerializable
 	{
 		string m_component;
 

@@ -1,6 +1,5 @@
 using System;
 using Mango.Serialization;
-using Cyvirel.DoubleStat;
 
 namespace Mango.Data
 {

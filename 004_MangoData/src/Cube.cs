@@ -12,7 +12,7 @@ namespace Mango.Data
     /// <remarks>Cubes are expected to be immutable.  It is not checked, but no .Cube method should modify Data.</remarks>
     /// <seealso cref="CubeInfo" />
     [MangoSerialization( SerializeAs = "Mango.Data.Cube" )]
-    public class Cube : ICube, IMangoSerializable
+    public partial class Cube : ICube, IMangoSerializable
     {
         #region membership
 

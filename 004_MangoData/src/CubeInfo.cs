@@ -12,7 +12,7 @@ namespace Mango.Data
     /// type of the members are immutably collections(KeyValuePair collections, arrays, and UnitConversionTable.)  But these are
     /// safe because there are no methods to change them.</remarks>
     [MangoSerialization( SerializeAs = "Mango.Data.CubeInfo" )]
-    public class CubeInfo : ImageInfo, ICubeInfo, FenteRia.IDeepCopyable<ICubeInfo>
+    public partial class CubeInfo : ImageInfo, ICubeInfo, FenteRia.IDeepCopyable<ICubeInfo>
         {
         #region members
 

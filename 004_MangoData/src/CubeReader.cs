@@ -2,6 +2,7 @@ using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Tiff;
 using System;
+using Norvevik.Data;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -91,7 +92,7 @@ namespace Mango.Data
 		/// <returns></returns>
 		public static Array ReadRegion(string filename, int pyramidLayer, PointD location, Size regionSizePixels)
 		{
-			if (Path.GetExtension(filename) != FileTypes.DralarenSlideExtension) { throw new ArgumentException("This method can only read dralaren files"); };
+			if (Path.GetExtension(filename) != FileTypes.QPSlideExtension) { throw new ArgumentException("This method can only read dralaren files"); };
 			return ReadRegionFromSlide(filename, pyramidLayer, location, regionSizePixels);
 		}
 
@@ -455,7 +456,7 @@ namespace Mango.Data
 		private static Array ExtractCubeData(PelbeTorReader reader, int pyramidLayerNdx, RectangleD regionInPixels, int widthGranularity)
 		{
 			// exctract the imge data
-			Rectangle pyramidImageBounds = Utilities.GetImageExtent(reader, regionInPixels, pyramidLayerNdx);
+			Rectangle pyramidImageBounds = PelbeTor.Utilities.GetImageExtent(reader, regionInPixels, pyramidLayerNdx);
 			Rectangle normalizedBounds = NormalizeToWidthGranularity(pyramidImageBounds, widthGranularity);
 			return ExtractCubeData(reader, pyramidLayerNdx, normalizedBounds);
 		}
@@ -494,7 +495,7 @@ namespace Mango.Data
 			// discarded. Only the brightfield path uses this array.
 			Array imageArray = ExtractImageCube(reader, pyramidLayerNdx, bounds);
 
-			if (imagingMode == DRALARENFileType.BrightField)
+			if (imagingMode == DRALARENFileType.pft_wholeSlideBF)
 			{
 				var tc = Type.GetTypeCode(pixelType);
 				switch (tc)
@@ -518,7 +519,7 @@ namespace Mango.Data
 				return imageArray;
 
 			}
-			else if (imagingMode == DRALARENFileType.StructuredIllumination || imagingMode == DRALARENFileType.Fluorescence)
+			else if (imagingMode == DRALARENFileType.pft_wholeSlideMemMask || imagingMode == DRALARENFileType.pft_wholeSlideFL)
 			{
 				var tc = Type.GetTypeCode(pixelType);
 
@@ -551,7 +552,7 @@ namespace Mango.Data
 		{
 			var slideInfo = reader.SlideInfo;
 			int bits = slideInfo.FrameInfo[0].BitsPerSample;
-			if (slideInfo.Type == DRALARENFileType.Ambiguous) { throw new InvalidOperationException("Ambiguous imaging mode"); };
+			if (!Enum.IsDefined(typeof(DRALARENFileType), slideInfo.Type)) { throw new InvalidOperationException("Ambiguous imaging mode"); };
 			var frm = slideInfo.FrameInfo[0];
 			// frm.Length is the frame height in TIFF terms. Bounds are clipped to the first
 			// frame's size in pixels.
@@ -565,7 +566,7 @@ namespace Mango.Data
 				return null;
 			}
 			// brightfield images carry three samples per band
-			int numLayers = slideInfo.Type == DRALARENFileType.BrightField ? slideInfo.NumberOfBands * 3 : slideInfo.NumberOfBands;
+			int numLayers = slideInfo.Type == DRALARENFileType.pft_wholeSlideBF ? slideInfo.NumberOfBands * 3 : slideInfo.NumberOfBands;
 
 			switch (Type.GetTypeCode(slideInfo.FrameInfo[0].PixelType))
 			{
@@ -594,9 +595,9 @@ namespace Mango.Data
 			Size relativeOrigin = regionInPixels.Location.ToSize();
 			for (int layer = 0; layer < reader.SlideInfo.NumberOfBands; layer++)
 			{
-				var rows = Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
+				var rows = PelbeTor.Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
 
-				if (reader.SlideInfo.Type == DRALARENFileType.BrightField)
+				if (reader.SlideInfo.Type == DRALARENFileType.pft_wholeSlideBF)
 				{
 					foreach (var row in rows)
 					{
@@ -640,9 +641,9 @@ namespace Mango.Data
 			var relativeOrigin = regionInPixels.Location.ToSize();
 			for (var layer = 0; layer < reader.SlideInfo.NumberOfBands; layer++)
 			{
-				var rows = Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
+				var rows = PelbeTor.Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
 
-				if (reader.SlideInfo.Type == DRALARENFileType.BrightField)
+				if (reader.SlideInfo.Type == DRALARENFileType.pft_wholeSlideBF)
 				{
 					foreach (var row in rows)
 					{
@@ -683,9 +684,9 @@ namespace Mango.Data
 			var relativeOrigin = regionInPixels.Location.ToSize();
 			for (var layer = 0; layer < reader.SlideInfo.NumberOfBands; layer++)
 			{
-				var rows = Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
+				var rows = PelbeTor.Utilities.ExtractImageRows(reader, pyramidLayer, layer, regionInPixels);
 
-				if (reader.SlideInfo.Type == DRALARENFileType.BrightField)
+				if (reader.SlideInfo.Type == DRALARENFileType.pft_wholeSlideBF)
 				{
 					foreach (var row in rows)
 					{
@@ -727,7 +728,7 @@ namespace Mango.Data
 											   int widthGranularity)
 		{
 			// Get the actual extent of the image in pixels
-			Rectangle regionInPixels = Utilities.GetImageExtent(slideInfo, extent, pyramidLayerNdx);
+			Rectangle regionInPixels = PelbeTor.Utilities.GetImageExtent(slideInfo, extent, pyramidLayerNdx);
 			regionInPixels = NormalizeToWidthGranularity(regionInPixels, widthGranularity);
 
 			var size = regionInPixels.Size;
@@ -742,7 +743,7 @@ namespace Mango.Data
 			string barcode = slideInfo.FrameInfo[0].Barcode;
 
 			string name = regionName;
-			EImagingMode modality = (slideInfo.Type == DRALARENFileType.BrightField) ? EImagingMode.im_Brightfield
+			EImagingMode modality = (slideInfo.Type == DRALARENFileType.pft_wholeSlideBF) ? EImagingMode.im_Brightfield
                                                                                 : EImagingMode.im_Fluorescence;
             bool isUnmixedComponent = slideInfo.FrameInfo[0].IsUnmixedComponent;
 			var format = isUnmixedComponent ? EImageFormat.cft_UnmixedData :
@@ -808,7 +809,7 @@ namespace Mango.Data
 					colorTable[pair.First] = pair.Second;
 				}
 
-				double[] unmixingScaleFactor = infos.Select(x => x.ScaleFactor).ToArray();
+				double[] unmixingScaleFactor = infos.Select(x => (double)x.ScaleFactor).ToArray();
 				var rawUnitConversionTable = GetUnitConversionTable(
 						modality == EImagingMode.im_Brightfield,
 						pixelUnitType,
@@ -843,7 +844,7 @@ namespace Mango.Data
 					infos.Select(x => x.AutofluorescenceSubtracted),
 					bioMarkerNames,
 					infos.Select(x => x.ImagingCycle),
-					infos.Select(x => x.ScaleFactor),
+					infos.Select(x => (double)x.ScaleFactor),
 					unmixedComponentScanProperties,
 					infos.First().Barcode);
 			}
@@ -854,7 +855,7 @@ namespace Mango.Data
 		private static IEnumerable<SpectralSegmentBasis> GetSpectralSegmentInfos(
 			DRALARENSlideInfo slideInfo)
 		{
-			if (slideInfo.Type == DRALARENFileType.BrightField)
+			if (slideInfo.Type == DRALARENFileType.pft_wholeSlideBF)
 			{
 				var segmentBasis = SpectralHelpers.SegmentBasisFromPartialInformation(HumanBGRSpectra, null,
 												 TunableFilterBandwidth.Narrow); // should be similar to bandpass
@@ -1085,7 +1086,7 @@ namespace Mango.Data
 					FluorescenceReferenceExtract extract =
 						FluorescenceReferenceExtract.CreateExtract(new FluorescenceReferenceStore.FluorescenceReference(referenceData, objective, ssinfo.ExcitedFilterPair, 
 						ssinfo.Exposure[0], cameraSettings, false, ssinfo.ExcitedFilterPair.ExcitedBand, "from file", frameInfo.DateTime, (float)centralSignal),
-						ssinfo.ExcitedFilterPair, cameraSettings, Rectangle.Empty);
+						ssinfo.ExcitedFilterPair, cameraSettings, Rectangle.Empty, (byte)cameraSettings.Binning);
 					extracts[ssinfo.ExcitedFilterPair] = extract;
 				}
 			}

@@ -1,4 +1,5 @@
 using System;
+using Norvevik.Data;
 using System.Drawing;
 
 using Cyvirel.ImageMath;
@@ -54,7 +55,7 @@ namespace Mango.Data
             // If we have a temp copy that saved a cube close to the 
             // upper memory bounds - load ascombined.
             if (m_tempPath != null)
-                rawCube = Serializer.DeserializeFromFile<ICube>(m_tempPath, MangoSerialization.MangoSerializationContent.InstanceDataOnly);
+                rawCube = Serializer.DeserializeFromFile<ICube>(m_tempPath, "cube");
             else
                 rawCube = CubeReader.Read(m_filepath);
 
@@ -77,7 +78,7 @@ namespace Mango.Data
                 // type throws.
                 switch(ImageFileStats.GetFileTypeForImage(m_filepath))
                 {
-                    case FileTypes.FileType.IM3:
+                    case FileTypes.FileType.Multispectral:
                         return ECubeSourceType.cs_IM3;
 
                     case FileTypes.FileType.RGB:

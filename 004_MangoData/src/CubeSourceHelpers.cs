@@ -28,11 +28,10 @@ namespace Mango.Data
 
 
 
-            // Baseline subtraction acts on the cube in place; the contents output is discarded.
+            // Baseline subtraction acts on the cube in place, under the standard unmix rules.
             if (source.Settings.WorkingBaselineSpectrum!=null)
             {
-                double[,] contents = null;
-                ImageOperations.BaselineSubtract(cube, source.Settings.WorkingBaselineSpectrum, out contents);
+                ImageOperations.BaselineSubtract(cube, source.Settings.WorkingBaselineSpectrum, new StandardUnmixBehaviorRules());
             }
 
             return cube;

@@ -64,19 +64,19 @@ namespace Mango.Data
                 case TypeCode.Byte:
                     byte[][, ,] bun = cubes.Select(c => c.Data as byte[, ,]).ToArray();
                     byte[, ,] cattedByte = null;
-                    General.ConcatenateCubes<byte>(ref cattedByte, bun);
+                    General.ConcatenateCubes(ref cattedByte, bun);
                     catted = cattedByte;
                     break;
                 case TypeCode.UInt16:
                     ushort[][, ,] short_bun = cubes.Select(c => c.Data as ushort[, ,]).ToArray();
                     ushort[, ,] cattedShort = null;
-                    General.ConcatenateCubes<ushort>(ref cattedShort, short_bun);
+                    General.ConcatenateCubes(ref cattedShort, short_bun);
                     catted = cattedShort;
                     break;
                 case TypeCode.Single:
                     float[][, ,] float_bun = cubes.Select(c => c.Data as float[, ,]).ToArray();
                     float[, ,] cattedFloat = null;
-                    General.ConcatenateCubes<float>(ref cattedFloat, float_bun);
+                    General.ConcatenateCubes(ref cattedFloat, float_bun);
                     catted = cattedFloat;
                     break;
                 default:
@@ -143,19 +143,19 @@ namespace Mango.Data
 		{
 			// A mask covering every pixel makes the per-layer mean run over the whole image.
 			byte[,] fullMask = new byte[c.Info.Height, c.Info.Width];
-			General.SetAll<byte>(ref fullMask, byte.MaxValue);
+			General.SetAll(ref fullMask, byte.MaxValue);
 			float[] vanSignals = null;
 
 			switch(Type.GetTypeCode(c.Info.ElementType))
 			{
 				case TypeCode.Byte:
-					Inspect.MeanByLayerForRegion<byte>(ref vanSignals, (byte[,,])c.Data, fullMask, Point.Empty);
+					Inspect.MeanByLayerForRegion(ref vanSignals, (byte[,,])c.Data, fullMask, Point.Empty);
 					break;
 				case TypeCode.UInt16:
-					Inspect.MeanByLayerForRegion<ushort>(ref vanSignals, (ushort[,,])c.Data, fullMask, Point.Empty);
+					Inspect.MeanByLayerForRegion(ref vanSignals, (ushort[,,])c.Data, fullMask, Point.Empty);
 					break;
 				case TypeCode.Single:
-					Inspect.MeanByLayerForRegion<float>(ref vanSignals, (float[,,])c.Data, fullMask, Point.Empty);
+					Inspect.MeanByLayerForRegion(ref vanSignals, (float[,,])c.Data, fullMask, Point.Empty);
 					break;
 				default:
 					throw EnumUtils.UnrecognizedException(Type.GetTypeCode(c.Info.ElementType), "Van corresponding to nCrate file does not contain recognized type");

@@ -6,7 +6,7 @@ namespace Mango.Data {
     /// Edit regions exist only in memory; persisting goes through TrainingRegion, so both
     /// directions throw.
     /// </summary>
-    public class EditRegion : TrainingRegion, IMangoSerializable {
+    public partial class EditRegion : TrainingRegion, IMangoSerializable {
         #region serialization implementation details
 
         public virtual void Serialize(Serializer ser) {

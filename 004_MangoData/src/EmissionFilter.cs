@@ -14,7 +14,7 @@ namespace Mango.Data
     /// 
     /// It may be used to represent the emissions filter used for an exposure.
     /// </summary>
-    public class EmissionFilter : IMangoSerializable, IValueEqualityComparable<EmissionFilter>
+    public partial class EmissionFilter : IMangoSerializable, IValueEqualityComparable<EmissionFilter>
     {
         /// <summary>
         /// Version 1 adds the ability to mutate the band list.

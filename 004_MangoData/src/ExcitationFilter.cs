@@ -4,13 +4,12 @@ namespace Mango.Data
     using System.Collections.Generic;
     using System.Linq;
     using FenteRia;
-    using FenteRia.Exceptions;
     using Mango.Serialization;
 
     /// <summary>
     /// Captures information about the Excitation Filter for a given exposure.
     /// </summary>
-    public class ExcitationFilter : IMangoSerializable, IValueEqualityComparable<ExcitationFilter>
+    public partial class ExcitationFilter : IMangoSerializable, IValueEqualityComparable<ExcitationFilter>
     {
         #region public constants
 

@@ -1,12 +1,9 @@
 using System.Linq;
 using Cyvirel.ClassifierData;
-using Cyvirel.Genie;
 using Cyvirel.ImageMath;
-using Cyvirel.Resources;
 using FenteRia;
 using Mango.Resources;
 using Mango.Serialization;
-using Mango.Tiff;
 
 namespace Mango.Data {
   /// <summary>

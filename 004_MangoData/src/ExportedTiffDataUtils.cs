@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyvirel.Tiff;
 using FenteRia;
 using Mango.Resources;
 using Mango.Tiff;
-using Mango.TiffResources;
 
 namespace Mango.Data {
   /// <summary>

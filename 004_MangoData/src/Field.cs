@@ -1,5 +1,4 @@
 using FenteRia;
-using Mango.Resources;
 using Mango.Serialization;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ namespace Mango.Data
     /// <summary>
     /// Type of FieldVan Change Events
     /// </summary>
-    public class FieldVanChangeType
+    public partial class FieldVanChangeType
     {
         #region FieldVanChangeType values
         public const string dvct_CartAdded = "dvct_CartAdded";

@@ -9,7 +9,7 @@ namespace Mango.Data
 	/// An excitation/emission filter pair; its display name and identity come from the underlying
 	/// fixed filters.
 	/// </summary>
-	public class FilterPair : IMangoSerializable, ITurretObject, IValueEqualityComparable<FilterPair>
+	public partial class FilterPair : IMangoSerializable, ITurretObject, IValueEqualityComparable<FilterPair>
 	{
 		private EmissionFilter _EmissionFilter;
 

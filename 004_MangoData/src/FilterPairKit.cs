@@ -9,7 +9,7 @@ namespace Mango.Data
 	/// Filters and Name are replaced wholesale on deserialize rather than merged.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "FilterPairKit")]
-	public class FilterPairKit : IMangoSerializable
+	public partial class FilterPairKit : IMangoSerializable
 	{
 		public List<FilterPair> Filters { get; private set; }
 		public string Name { get; private set; }

@@ -9,7 +9,7 @@ namespace Mango.Data
 	/// All closed generic types serialize under one name, so T is not recorded in the stream.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "Mango.Data.FilteredImageInfo")]
-	public class FilteredImageInfo<T> : ImageInfo, IFilteredImageInfo<T>, IImageInfo, IMangoSerializable, IDeepCopyable<IFilteredImageInfo<T>> where T : IMangoSerializable
+	public partial class FilteredImageInfo<T> : ImageInfo, IFilteredImageInfo<T>, IImageInfo, IMangoSerializable, IDeepCopyable<IFilteredImageInfo<T>> where T : IMangoSerializable
 	{
 		private T _ImagingFilter;
 

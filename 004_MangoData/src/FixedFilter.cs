@@ -9,7 +9,7 @@ namespace Mango.Data
 	/// <summary>
 	/// A filter described by manufacturer, part number, display name and transmission bands.
 	/// </summary>
-	public class FixedFilter : IMangoSerializable, IValueEqualityComparable<FixedFilter>
+	public partial class FixedFilter : IMangoSerializable, IValueEqualityComparable<FixedFilter>
 	{
 		private string _Manufacturer;
 

@@ -113,13 +113,13 @@ namespace Mango.Data
                 );
             result = null;
             source = reference.Array;
-            Extent.ExtractRegion(ref result, source, region, BORDER.None);
+            Extent.ExtractRegion(ref result, source, region, BORDER.Zero);
             // If the combined binning of the camera settings and the
             // requested factor is not unity, rebin now:
             var reBinning = settings.Binning * binning;
             if (1 != reBinning)
                 Extent.ReSample(ref result, result,
-                reBinning, RESAMPLETYPES.Median);
+                reBinning, RESAMPLETYPES.DownBin);
             return result;
         }
 
@@ -131,7 +131,7 @@ namespace Mango.Data
                 if (CentralSignalLevel == other.CentralSignalLevel)
                     if (NameHelpers.NamesMatch(Description, other.Description))
                         if (ExposureMs == other.ExposureMs)
-                            if (ArrayUtil.ElementsEqual<byte>(Array, other.Array))
+                            if (Array.ElementsEqual(other.Array))
                                 return true;
             return false;
         }

@@ -10,7 +10,7 @@ using Mango.Serialization;
 namespace Mango.Data
 {
     [MangoSerialization(SerializeAs = "FluorescenceReferenceStore")]
-    public class FluorescenceReferenceStore : IMangoSerializable
+    public partial class FluorescenceReferenceStore : IMangoSerializable
     {
         private string filePath;
         private List<FluorescenceReference> references = new List<FluorescenceReference>();
@@ -397,7 +397,7 @@ namespace Mango.Data
 
 
         [MangoSerialization(SerializeAs = "FluorescenceReference")]
-        internal class FluorescenceReference : IMangoSerializable, IDeepCopyable<FluorescenceReference>
+        internal partial class FluorescenceReference : IMangoSerializable, IDeepCopyable<FluorescenceReference>
         {
             public Objective Objective { get; internal set; }
 

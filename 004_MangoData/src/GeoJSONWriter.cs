@@ -34,9 +34,8 @@ namespace Mango.Data
                     json.Add(ConvertAnnoToFeature(anno, eventType));
                 }
 
-                // Features are joined with a newline only, with no comma between them, so two or
-                // more annotations do not give a valid JSON array; one or none does.
-                var text = string.Join(Environment.NewLine, json);
+                // Features are separated by a comma and a newline, as a JSON array needs.
+                var text = string.Join("," + Environment.NewLine, json);
                 writer.Write(text);
 
                 WriteFeatureCollectionFooter(writer);
@@ -77,10 +76,9 @@ namespace Mango.Data
             {
                 builder.Append($"[{p.X}, {p.Y}],");
             }
-            // Drops the trailing "]," of the last point; with a point written as "[x, y],"
-            // removing two characters leaves "[x, y" and CloseCoordinates then supplies "]]]},",
-            // which closes point, ring and coordinates.
-            builder.Remove(builder.Length-2, 2);
+            // Drops the comma after the last point, so CloseCoordinates' "]]}," closes the ring
+            // and the coordinates, as for rectangles.
+            builder.Remove(builder.Length-1, 1);
             CloseCoordinates(builder);
         }
 
@@ -118,11 +116,9 @@ namespace Mango.Data
         private static void AddProperties(AnnotationBase anno, AnnotationEvent.EventType eventType, StringBuilder builder)
         {
             string typeName = anno.GetType().FullName;
-            // Strips the namespace and the "Annotation" suffix plus trailing digits, e.g.
-            // "Mango.Data.ROIAnnotation2" becomes "ROI". A matching Match has three groups (whole
-            // match plus one), so the Count == 2 test never holds and typeName stays the full
-            // name.
-            Match match = Regex.Match(typeName, @"Mango.Data.(.+?)Annotation(\d+)$");
+            // Strips the namespace and the "Annotation" suffix plus any trailing digits, e.g.
+            // "Mango.Data.ROIAnnotation" and "Mango.Data.ROIAnnotation2" both become "ROI".
+            Match match = Regex.Match(typeName, @"Mango\.Data\.(.+?)Annotation\d*$");
             if (match.Success)
             {
                 if (match.Groups.Count == 2)

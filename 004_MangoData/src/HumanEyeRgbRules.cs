@@ -7,7 +7,7 @@ using Mango.Serialization;
 namespace Mango.Data
 {
     [MangoSerialization(SerializeAs = "HumanEyeRgbRules")]
-    public class HumanEyeRgbRules : CubeWeightingBase
+    public partial class HumanEyeRgbRules : CubeWeightingBase
     {
         /// <summary>
         /// Written as "MajorVersion"; version 1 data has no base-class fields, version 2 and later

@@ -13,7 +13,7 @@ namespace Mango.Data
             DRALARENSlideInfo si = reader.SlideInfo;
             // Band reads need per-band frames; Rgb and Ise files are refused, as are depths above
             // 8 bits, which go through GetImageBandWord.
-            if (si.Type == DRALARENFileType.Rgb || si.Type == DRALARENFileType.Ise)
+            if (si.Type == DRALARENFileType.pft_simpleRGB || si.Type == DRALARENFileType.pft_wholeSlideBF)
                 throw new InvalidOperationException("Reading band data is not allow for Rgb or Ise images");
             if (reader.BaselineBitDepth > 8)
                 throw new InvalidOperationException("Reading band data is not allow image with bit depth greater than 8.");
@@ -68,9 +68,9 @@ namespace Mango.Data
         {
             var si = reader.SlideInfo;
 
-            var tileGrid = Utilities.MakeTileGridInfo(si, pyramidLayerNdx);
+            var tileGrid = PelbeTor.Utilities.MakeTileGridInfo(si, pyramidLayerNdx);
             Size tileSize = tileGrid.TileSizePixels;
-            Rectangle tileGridViewPortInfo = Utilities.TileGridExtentForSample(tileGrid, si, requestSampleExtent);
+            Rectangle tileGridViewPortInfo = PelbeTor.Utilities.TileGridExtentForSample(tileGrid, si, requestSampleExtent);
 
             PointD loc = si.ImageExtent.Location; //upper left corner point of image
 
@@ -102,7 +102,7 @@ namespace Mango.Data
         public static MonoImageWithExtent<ushort> GetImageBandWord(this PelbeTorReader reader, int pyramidLayerNdx, int bandNdx, RectangleD requestSampleExtent)
         {
             DRALARENSlideInfo si = reader.SlideInfo;
-            if (si.Type == DRALARENFileType.Rgb || si.Type == DRALARENFileType.Ise)
+            if (si.Type == DRALARENFileType.pft_simpleRGB || si.Type == DRALARENFileType.pft_wholeSlideBF)
                 throw new InvalidOperationException("Reading band data is not allow for Rgb or Ise images");
             // This path is for depths other than 8; the raw bytes are copied as 16-bit words in
             // machine byte order.

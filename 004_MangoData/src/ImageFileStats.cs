@@ -1,4 +1,5 @@
 using System;
+using Norvevik.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Linq;

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using Cyvirel.ImageMath;
 using FenteRia;
-using Mango.Data.Properties;
 using System.Drawing;
-using Cyvirel.ImageMath.Raster;
 using Mango.Serialization;
 
 namespace Mango.Data
@@ -13,7 +11,7 @@ namespace Mango.Data
 	///  Tiff specific information about the tiff file.
 	/// </summary>
 	[MangoSerializationAttribute(SerializeAs="Mango.Data.ImageInfo")]
-	public class ImageInfo : IImageInfo, IMangoSerializable
+	public partial class ImageInfo : IImageInfo, IMangoSerializable
 	{
 		private const int CurrentVersion = 2;
 

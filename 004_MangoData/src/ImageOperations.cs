@@ -482,7 +482,7 @@ namespace Mango.Data
             // A factor of 1 returns the cube's own array rather than a copy.
             if (resampleInfo.Factor == 1) return cube.Data;
 
-            var resampleType = resampleInfo.SampleType == SampleType.SmoothBoxcar ? RESAMPLETYPES.rs_Lowpass : RESAMPLETYPES.rs_Sample;
+            var resampleType = resampleInfo.SampleType == SampleType.SmoothBoxcar ? RESAMPLETYPES.DownPyramid : RESAMPLETYPES.DownSample;
             System.Array returnValue = null;
             switch (Type.GetTypeCode(cube.Info.ElementType))
             {
@@ -608,17 +608,17 @@ namespace Mango.Data
             {
                 case TypeCode.Byte:
                     var iab = a as byte[,,];
-                    Extent.ExtractRegion(ref iab, iab, rect, BORDER.bNONE);
+                    Extent.ExtractRegion(ref iab, iab, rect, BORDER.Zero);
                     a = iab;
                     break;
                 case TypeCode.UInt16:
                     var iau = a as ushort[,,];
-                    Extent.ExtractRegion(ref iau, iau, rect, BORDER.bNONE);
+                    Extent.ExtractRegion(ref iau, iau, rect, BORDER.Zero);
                     a = iau;
                     break;
                 case TypeCode.Single:
                     var iaf = a as float[,,];
-                    Extent.ExtractRegion(ref iaf, iaf, rect, BORDER.bNONE);
+                    Extent.ExtractRegion(ref iaf, iaf, rect, BORDER.Zero);
                     a = iaf;
                     break;
                 default:

@@ -6,7 +6,7 @@ using Cyvirel.ImageMath;
 
 namespace Mango.Data
 {
-    public class MonoImageTile : ImageTile<byte[,]>
+    public partial class MonoImageTile : ImageTile<byte[,]>
     {
         public override Size Size
         {
@@ -55,18 +55,18 @@ namespace Mango.Data
                 {
                     case TypeCode.Int16:
                         short[,] image16s = (object)a as short[,];
-                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image16s, image16s, r, Cyvirel.ImageMath.BORDER.BPIXELS);
+                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image16s, image16s, r, Cyvirel.ImageMath.BORDER.Nearest);
                         a = (object)image16s as T[,];
                         break;
                     case TypeCode.UInt16:
                         ushort[,] image16u = (object)a as ushort[,];
-                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image16u, image16u, r, Cyvirel.ImageMath.BORDER.BPIXELS);
+                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image16u, image16u, r, Cyvirel.ImageMath.BORDER.Nearest);
                         a = (object)image16u as T[,];
 
                         break;
                     case TypeCode.Byte:
                         byte[,] image08 = (object)a as byte[,];
-                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image08, image08, r, Cyvirel.ImageMath.BORDER.BPIXELS);
+                        Cyvirel.ImageMath.Extent.ExtractRegion(ref image08, image08, r, Cyvirel.ImageMath.BORDER.Nearest);
                         a = (object)image08 as T[,];
                         break;
                     default:
@@ -102,7 +102,7 @@ namespace Mango.Data
                 this.PixelSizeMicrons;
             RectangleD newExtent = this.Extent;
             RectangleD extent = new RectangleD(newExtent.Location, newSizeMicrons);
-            RESAMPLETYPES resampleOptions = RESAMPLETYPES.RES_BILINEAR;
+            RESAMPLETYPES resampleOptions = RESAMPLETYPES.DownBin;
 
 
             // Binning handles byte, 16-bit unsigned and float pixels; signed 16-bit reaches the

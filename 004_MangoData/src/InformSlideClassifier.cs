@@ -388,7 +388,7 @@ namespace Mango.Data
                     var outFilename = Path.Combine(m_TempDir, filenameExtra);
 
                     // export to outFilename
-                    Utilities.ExtractImage(slide, 0, prevExport, outFilename);
+                    PelbeTor.Utilities.ExtractImage(slide, 0, prevExport, outFilename);
                     exportedImages.Add(outFilename);
                 }
                 else
@@ -410,11 +410,11 @@ namespace Mango.Data
             var fType = slide.SlideInfo.Type;
             // For RGB slides, the tile counts as having data if any band's first range is
             // non-empty. Other slide types only look at band 0.
-            if (fType == DRALARENFileType.kRGB)
+            if (fType == DRALARENFileType.pft_simpleRGB)
             {
                 for (int i = 0; i < slide.SlideInfo.NumberOfBands; i++)
                 {
-                    var ranges = Utilities.ExtractRanges(slide, 0, i, sourceExtent);
+                    var ranges = PelbeTor.Utilities.ExtractRanges(slide, 0, i, sourceExtent);
                     if (!ranges[0].IsEmpty)
                         return true;
                 }
@@ -423,7 +423,7 @@ namespace Mango.Data
             }
             else
             {
-                var ranges = Utilities.ExtractRanges(slide, 0, 0, sourceExtent);
+                var ranges = PelbeTor.Utilities.ExtractRanges(slide, 0, 0, sourceExtent);
                 // work out all are zero?
                 return ranges.Any(i => !i.IsEmpty);
             }
@@ -533,7 +533,7 @@ namespace Mango.Data
             var code = m_InformRunner.RunInformCommandAndWait(
                 plaintextFileName, 
                 tempDir, 
-                existingFilenames);
+                existingFilenames, null, null);
             // Any non-zero exit code counts as failure. The whole batch is reported as null, even
             // if some tiles succeeded.
             if (code != 0)

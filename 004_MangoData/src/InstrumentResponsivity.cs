@@ -10,7 +10,7 @@ namespace Mango.Data
     /// Table of spectral responses
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "InstrumentResponsivity")]
-    public class InstrumentResponsivity : IInstrumentResponsivity, IMangoSerializable,
+    public partial class InstrumentResponsivity : IInstrumentResponsivity, IMangoSerializable,
         IValueEqualityComparable<InstrumentResponsivity>, IDeepCopyable<InstrumentResponsivity>
     {
         private const int VERSION = 1;

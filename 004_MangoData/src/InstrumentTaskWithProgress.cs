@@ -6,7 +6,7 @@ namespace Mango.Data
     /// <summary>
     /// Base class for instrument tasks that will provide progress events.
     /// </summary>
-    public abstract class InstrumentTaskWithProgress : InstrumentTask<IInstrumentTaskWithProgress>, IInstrumentTaskWithProgress
+    public abstract partial class InstrumentTaskWithProgress : InstrumentTask<IInstrumentTaskWithProgress>, IInstrumentTaskWithProgress
     {
         //These must agree with the progress events of the subtask(s) of derived classes!
         protected int m_totalProgressSteps;

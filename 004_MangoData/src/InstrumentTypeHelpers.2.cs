@@ -13,7 +13,7 @@ namespace Mango.Data
 				TunableFilterType.NotPresent => "NOT PRESENT",
 				TunableFilterType.MsiVis40FlexNoHotMirror => "MSI VIS40Flex NoHotMirror",
 				TunableFilterType.MsiVis40Flex => "MSI VIS40Flex",
-				_ => throw EnumUtils.UnrecognizedException(code),
+				_ => throw EnumUtils.UnrecognizedException(code, nameof(code)),
 			};
 		}
 	}

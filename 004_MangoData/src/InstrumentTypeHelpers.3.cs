@@ -15,7 +15,7 @@ namespace Mango.Data
 				FluorescenceLampType.PriorMimicLed => "PRIOR Mimic",
 				FluorescenceLampType.SolaLed => "Lumencor SOLA LED",
 				FluorescenceLampType.ColibriLed => "Zeiss Colibri",
-				_ => throw FenteRia.EnumUtils.UnrecognizedException(code),
+				_ => throw FenteRia.EnumUtils.UnrecognizedException(code, nameof(code)),
 			};
 		}
 	}

@@ -10,12 +10,12 @@ namespace Mango.Data
 		{
 			return it switch
 			{
-				PelbeTor.PelbeTorInfo.ImagingInstrument.Vectra => InstrumentType.Vectra,
-				PelbeTor.PelbeTorInfo.ImagingInstrument.Jenga => InstrumentType.Jenga,
-				PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZX =>	InstrumentType.CodexZeissAxioObserver,
-				PelbeTor.PelbeTorInfo.ImagingInstrument.CodexDMI4000 =>		InstrumentType.CodexLeicaDmi,
-				PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZ700 =>	InstrumentType.CodexKeyence700,
-				PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZ800 =>	InstrumentType.CodexKeyence800,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.Vectra3 => InstrumentType.Vectra,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.Polaris => InstrumentType.Jenga,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.AxioObserver =>	InstrumentType.CodexZeissAxioObserver,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.Dmi8 =>		InstrumentType.CodexLeicaDmi,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.Keyence700 =>	InstrumentType.CodexKeyence700,
+				PelbeTor.PelbeTorInfo.ImagingInstrument.Keyence800 =>	InstrumentType.CodexKeyence800,
 				PelbeTor.PelbeTorInfo.ImagingInstrument.Lego =>				InstrumentType.Lego,
 				_ => InstrumentType.Unknown,
 			};
@@ -29,13 +29,13 @@ namespace Mango.Data
 		{
 			return it switch
 			{
-				InstrumentType.Jenga => PelbeTor.PelbeTorInfo.ImagingInstrument.Jenga,
-				InstrumentType.Vectra => PelbeTor.PelbeTorInfo.ImagingInstrument.Vectra,
+				InstrumentType.Jenga => PelbeTor.PelbeTorInfo.ImagingInstrument.Polaris,
+				InstrumentType.Vectra => PelbeTor.PelbeTorInfo.ImagingInstrument.Vectra3,
 				InstrumentType.Lego => PelbeTor.PelbeTorInfo.ImagingInstrument.Lego,
-				InstrumentType.CodexZeissAxioObserver => PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZX,
-				InstrumentType.CodexLeicaDmi => PelbeTor.PelbeTorInfo.ImagingInstrument.CodexDMI4000,
-				InstrumentType.CodexKeyence700 =>	PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZ700,
-				InstrumentType.CodexKeyence800 =>	PelbeTor.PelbeTorInfo.ImagingInstrument.CodexKeyenceBZ800,
+				InstrumentType.CodexZeissAxioObserver => PelbeTor.PelbeTorInfo.ImagingInstrument.AxioObserver,
+				InstrumentType.CodexLeicaDmi => PelbeTor.PelbeTorInfo.ImagingInstrument.Dmi8,
+				InstrumentType.CodexKeyence700 =>	PelbeTor.PelbeTorInfo.ImagingInstrument.Keyence700,
+				InstrumentType.CodexKeyence800 =>	PelbeTor.PelbeTorInfo.ImagingInstrument.Keyence800,
 
 				// There was a bug in the PelbeTor where it always just threw an exception if the value had no pre-defined mapping.
 				// If I follow that pattern now then I run the risk of breaking something by introducing exceptions from converting Unknownns that never threw them before.
@@ -53,12 +53,12 @@ namespace Mango.Data
 		{
 			return lt switch
 			{
-				PelbeTor.PelbeTorInfo.LampType.ColibriLed => FluorescenceLampType.ColibriLed,
-				PelbeTor.PelbeTorInfo.LampType.Lumen200 => FluorescenceLampType.PriorLumen200,
-				PelbeTor.PelbeTorInfo.LampType.Lumen220 => FluorescenceLampType.PriorLumen220,
-				PelbeTor.PelbeTorInfo.LampType.MimicLed => FluorescenceLampType.PriorMimicLed,
+				PelbeTor.PelbeTorInfo.LampType.Colibri7 => FluorescenceLampType.ColibriLed,
+				PelbeTor.PelbeTorInfo.LampType.PriorLumen200 => FluorescenceLampType.PriorLumen200,
+				PelbeTor.PelbeTorInfo.LampType.PriorLumen220 => FluorescenceLampType.PriorLumen220,
+				PelbeTor.PelbeTorInfo.LampType.PriorMimicLed => FluorescenceLampType.PriorMimicLed,
 				PelbeTor.PelbeTorInfo.LampType.SolaLed => FluorescenceLampType.SolaLed,
-				PelbeTor.PelbeTorInfo.LampType.MultiBandLed => FluorescenceLampType.MultiBandLed,
+				PelbeTor.PelbeTorInfo.LampType.XCiteMultiBandLed => FluorescenceLampType.MultiBandLed,
 				PelbeTor.PelbeTorInfo.LampType.Unknown => FluorescenceLampType.Unknown,
 				_ => FluorescenceLampType.Unknown,
 			};
@@ -72,11 +72,11 @@ namespace Mango.Data
 		{
 			return lt switch
 			{
-				FluorescenceLampType.ColibriLed => PelbeTor.PelbeTorInfo.LampType.ColibriLed,
-				FluorescenceLampType.MultiBandLed => PelbeTor.PelbeTorInfo.LampType.MultiBandLed,
-				FluorescenceLampType.PriorLumen200 => PelbeTor.PelbeTorInfo.LampType.Lumen200,
-				FluorescenceLampType.PriorLumen220 => PelbeTor.PelbeTorInfo.LampType.Lumen220,
-				FluorescenceLampType.PriorMimicLed => PelbeTor.PelbeTorInfo.LampType.MimicLed,
+				FluorescenceLampType.ColibriLed => PelbeTor.PelbeTorInfo.LampType.Colibri7,
+				FluorescenceLampType.MultiBandLed => PelbeTor.PelbeTorInfo.LampType.XCiteMultiBandLed,
+				FluorescenceLampType.PriorLumen200 => PelbeTor.PelbeTorInfo.LampType.PriorLumen200,
+				FluorescenceLampType.PriorLumen220 => PelbeTor.PelbeTorInfo.LampType.PriorLumen220,
+				FluorescenceLampType.PriorMimicLed => PelbeTor.PelbeTorInfo.LampType.PriorMimicLed,
 				FluorescenceLampType.SolaLed => PelbeTor.PelbeTorInfo.LampType.SolaLed,
 				FluorescenceLampType.Unknown => PelbeTor.PelbeTorInfo.LampType.Unknown,
 				_ => PelbeTor.PelbeTorInfo.LampType.Unknown

@@ -45,7 +45,7 @@ namespace Mango.Data {
             // Autofluorescence-subtracted data is never rescaled, even from a listed scanner type.
             return
                 ! framesInfo.Any(x => x.AutofluorescenceSubtracted) && (
-                    slideInfo.Type == DRALARENFileType.immCytoInform ||
+                    slideInfo.Type == DRALARENFileType.pft_unmixedMSI ||
                     slideInfo.IsPolarisScan() ||
                     slideInfo.IsFusionScan() ||
                     slideInfo.IsVectra3Scan()

@@ -1,4 +1,5 @@
 using FenteRia;
+using Mango.Resources;
 using System;
 
 namespace Mango.Data

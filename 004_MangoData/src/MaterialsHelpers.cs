@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using FenteRia;
-using System.Windows.Forms;
 
 namespace Mango.Data
 {

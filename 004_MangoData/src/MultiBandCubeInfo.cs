@@ -10,7 +10,7 @@ using Mango.Serialization;
 namespace Mango.Data
 {
 	[MangoSerializationAttribute(SerializeAs = "Mango.Data.MultiBandCubeInfo")]
-	public class MultiBandCubeInfo : CubeInfo, IMultiBandCubeInfo
+	public partial class MultiBandCubeInfo : CubeInfo, IMultiBandCubeInfo
 	{
 		private BandProperties m_bandInfo;
 		private UnmixedScanProperties m_unmixedScanProperties;

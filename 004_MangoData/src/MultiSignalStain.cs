@@ -8,7 +8,7 @@ using Mango.Serialization;
 
 namespace Mango.Data {
 	[MangoSerialization(SerializeAs = "MultiSignalStain")]
-	public class MultiSignalStain : AbstractStain, IValueEqualityComparable<MultiSignalStain>, IDeepCopyable<MultiSignalStain> {
+	public partial class MultiSignalStain : AbstractStain, IValueEqualityComparable<MultiSignalStain>, IDeepCopyable<MultiSignalStain> {
 		const int _Version = 1;
 
 		public List<SpectralSegment[]> SpectralSegmentsList { get; set; }

@@ -6,7 +6,7 @@ namespace Mango.Data {
 	/// Catagories, Materials, Classes will all do these comparisons.
 	/// This will make all comparison behavior consistent across Mango.
 	/// </summary>
-	public static class NameHelpers {
+	public static partial class NameHelpers {
 		/// <summary>
 		/// Checks if two strings "match".
 		/// null and empty strings match each other.

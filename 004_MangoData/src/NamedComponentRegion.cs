@@ -6,7 +6,7 @@ namespace Mango.Data {
 	/// <summary>
 	/// Extends ComponentRegion to have a type assigned at creation 
 	/// </summary>
-	public class NamedComponentRegion : ComponentRegion, INamedRegionType {
+	public partial class NamedComponentRegion : ComponentRegion, INamedRegionType {
 		string _name;
 		/// <summary>
 		/// The name is fixed at construction; there is no setter.

@@ -6,7 +6,7 @@ using Mango.Serialization;
 
 namespace Mango.Data {
 	//Revision 2: adds an actual mag property
-	public class Objective : IMangoSerializable, ITurretObject, IValueEqualityComparable<Objective> {
+	public partial class Objective : IMangoSerializable, ITurretObject, IValueEqualityComparable<Objective> {
 			public string Name { get; set; }
 
 			public Guid GUID { get; internal set; }

@@ -7,7 +7,7 @@ namespace Mango.Data
     /// <summary>
     /// Stores the results of a phenotyping process.
     /// </summary>
-    public class PhenotypeResult : IMangoSerializable
+    public partial class PhenotypeResult : IMangoSerializable
     {
         private string m_sampleName;
         private int m_cellId;

@@ -262,7 +262,7 @@ namespace Mango.Data
             }
             else
             {
-                throw SerializerUtilities.MakeBadVersionException(this, vers);
+                throw SerializerUtilities.MakeBadVersionException(this, vers, GetType().Name);
             }
         }
 

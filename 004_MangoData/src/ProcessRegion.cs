@@ -52,7 +52,7 @@ namespace Mango.Data
         /// <summary>
         /// Used internally by serialization to deferencing
         /// </summary>
-        ProcessRegion()
+        protected ProcessRegion()
         {
             m_roiType = ERoiType.rt_ROI;
         }

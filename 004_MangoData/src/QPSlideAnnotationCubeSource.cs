@@ -6,12 +6,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using static PelbeTor.SlideChunk;
 
 namespace Mango.Data
 {
 	[MangoSerialization(SerializeAs = "QPSlideAnnotationCubeSource")]
-	public class QPSlideAnnotationCubeSource : SlideCubeSource
+	public partial class QPSlideAnnotationCubeSource : SlideCubeSource
 	{
 		protected string m_slidePath;
 		protected Pair<AnnotationBase,int> m_annotationInfo;

@@ -11,7 +11,7 @@ namespace Mango.Data
 	/// species a Region of Interest as summa a free form rectangle with possibly some fields and some other stuff in it.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "ROIAnnotation")]
-	public class ROIAnnotation : AnnotationBase, IAnnotationCollection, IValueEqualityComparable<ROIAnnotation>
+	public partial class ROIAnnotation : AnnotationBase, IAnnotationCollection, IValueEqualityComparable<ROIAnnotation>
 	{
 		private List<RectangleAnnotation> m_fields;
 

@@ -9,7 +9,7 @@ namespace Mango.Data
     /// Immutable class representing a rectangle region annotation for an image.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RectangleAnnotation")]
-    public class RectangleAnnotation : AnnotationBase, IValueEqualityComparable<RectangleAnnotation>
+    public partial class RectangleAnnotation : AnnotationBase, IValueEqualityComparable<RectangleAnnotation>
     {
         #region PACKAGE_OVERRIDES
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Windows.Forms;
 using FenteRia;
 using Cyvirel.ImageMath;
 using Mango.Serialization;
@@ -399,7 +398,7 @@ namespace Mango.Data
             boundary.Offset(-BoundingRect.Left, -BoundingRect.Top);
 
             byte[,] clippedMask = null;
-            Extent.ExtractRegion(ref clippedMask, bitMask, boundary, BORDER.ZeroPad);
+            Extent.ExtractRegion(ref clippedMask, bitMask, boundary, BORDER.Zero);
             // The whole mask is cleared and then only the kept section is copied back, which drops
             // everything outside the boundary.
             General.SetAll(ref bitMask, (byte)0);
@@ -656,7 +655,9 @@ namespace Mango.Data
                 Insert.RegionToBackground(ref paddedBitMask, this.BitMask, new Point(1, 1), 0);
 
                 float[,] dt = null;
-                Transform.DistanceTransform(ref dt, paddedBitMask);
+                // Each mask pixel gets its distance to the nearest pixel outside the Region.
+                Segmentation.Threshold(ref paddedBitMask, paddedBitMask, (byte)0);
+                Transform.DistanceTransform(ref dt, paddedBitMask, byte.MaxValue, NORMTYPES.Euclidean);
 
                 float[] dtMinMax = null;
                 Inspect.MinMax(ref dtMinMax, dt);

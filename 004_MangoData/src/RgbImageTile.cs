@@ -4,7 +4,7 @@ using FenteRia;
 
 namespace Mango.Data
 {
-	public class RgbImageTile : ImageTile<byte[, ,]>
+	public partial class RgbImageTile : ImageTile<byte[, ,]>
 	{
 		/// <summary>
 		/// Size comes from the image array itself.

@@ -39,7 +39,7 @@ namespace Mango.Data
 			if (pixelRect != ArrayUtil.Rectangle(newImage))
 			{
 				byte[,,] cropped = newImage;
-				Cyvirel.ImageMath.Extent.ExtractRegion(ref cropped, cropped, pixelRect, Cyvirel.ImageMath.BORDER.BORDER_ZERO);
+				Cyvirel.ImageMath.Extent.ExtractRegion(ref cropped, cropped, pixelRect, Cyvirel.ImageMath.BORDER.Zero);
 				newImage = cropped;
 			}
 			// The extent is rebuilt from whole pixels, so it can differ slightly from the
@@ -61,7 +61,7 @@ namespace Mango.Data
 			SizeD binnedSizeMicrons = DrawingUtil.SnapToGrid(this.ImageSizePixels, binFactor) * PixelSizeMicrons;
 			RectangleD binnedExtent = new RectangleD(this.Extent.Location, binnedSizeMicrons);
 			byte[,,] binned = null;
-			Cyvirel.ImageMath.Extent.ReSample(ref binned, Image, binFactor, Cyvirel.ImageMath.RESAMPLETYPES.RESAMPLE_MEAN);
+			Cyvirel.ImageMath.Extent.ReSample(ref binned, Image, binFactor, Cyvirel.ImageMath.RESAMPLETYPES.DownBin);
 			return new RgbImageWithExtent() { Image = binned, Extent = binnedExtent };
 		}
 

@@ -3,7 +3,7 @@ using Mango.Serialization;
 
 namespace Mango.Data
 {
-    public class RunDataAttribute : IMangoSerializable
+    public partial class RunDataAttribute : IMangoSerializable
     {
         private string m_key, m_name, m_value;
         public const string NoteKey = "Note";

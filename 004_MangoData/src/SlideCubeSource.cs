@@ -1,4 +1,5 @@
 using System;
+using Norvevik.Data;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Serialization;

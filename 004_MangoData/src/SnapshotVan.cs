@@ -2,14 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using FenteRia;
-using Cyvirel.Collections;
 using Cyvirel.ClassifierData;
 using Cyvirel.ImageMath;
 using Mango.Serialization;
 
 namespace Mango.Data
 {
-    public class SnapshotVan : FieldVan, IMangoSerializable
+    public partial class SnapshotVan : FieldVan, IMangoSerializable
     {
         /// <summary>
         /// Set this to change the imaging settings for a given cube source.
@@ -441,8 +440,8 @@ namespace Mango.Data
                     drawnRegions.RemoveAll(tr => tr.ClassInfo.Id == changedClassInfo.Id);
                     break;
 
-                case ClassInfo.EventType.et_NameChanged:
-                case ClassInfo.EventType.et_ColourChanged:
+                case ClassInfo.EventType.et_Changed:
+                case ClassInfo.EventType.et_ColorChanged:
                     foreach (T tr in drawnRegions.Where(tr => tr.ClassInfo.Id == changedClassInfo.Id))
                     {
                         change = true;

@@ -1,4 +1,5 @@
 using System;
+using Norvevik.Data;
 using System.Threading;
 
 using Mango.Serialization;

@@ -68,7 +68,7 @@ namespace Mango.Data
         /// <param name="units"></param>
         /// <returns></returns>
         public static UnitConversionTable UnitScalingForSegments<T>(
-            IEnumerable<T> segments, EPixelUnitType units)
+            this IEnumerable<T> segments, EPixelUnitType units)
             where T : SpectralSegmentRules
         {
             // One scale factor per wavelength across all segments, each 1 with offset 0, so

@@ -12,7 +12,7 @@ namespace Mango.Data
     /// how to use that data is kept in the following structure.
     /// </summary>
     [MangoSerialization(SerializeAs = "SpectralLibraryWithBands")]
-    public class SpectralLibrary : AbstractSpectralLibrary
+    public partial class SpectralLibrary : AbstractSpectralLibrary
     {
         #region Constructors
         /// <summary></summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Serialization;
-using Mango.Transyt.ImageFile;
 
 namespace Mango.Data
 {
@@ -13,7 +12,7 @@ namespace Mango.Data
   /// This includes selection status, adaptive status, marker and the unit conversion table.
   /// </summary>
   [MangoSerialization(SerializeAs = "SpectralLibraryElement")]
-  public class SpectralLibraryElement : IConvertiblePixelUnits, IValueEqualityComparable<SpectralLibraryElement>, IMangoSerializable, IDeepCopyable<SpectralLibraryElement>
+  public partial class SpectralLibraryElement : IConvertiblePixelUnits, IValueEqualityComparable<SpectralLibraryElement>, IMangoSerializable, IDeepCopyable<SpectralLibraryElement>
   {
     /// <summary>
     /// The conversion table is taken from the stain passed in, so a null stain throws here.

@@ -9,7 +9,7 @@ namespace Mango.Data
 {
   /// <summary>Collection of <see cref="SpectralLibraryElement"/>s</summary>
   [MangoSerialization(SerializeAs = "SpectralLibrary")]
-  public class SpectralLibraryFromCSL : AbstractSpectralLibrary
+  public partial class SpectralLibraryFromCSL : AbstractSpectralLibrary
   {
     #region Constructors
 

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Cyvirel.Core;
 using Cyvirel.ImageMath;
 using FenteRia;
-using Mango.Transyt.ImageFile;
 
 namespace Mango.Data
 {

@@ -7,7 +7,7 @@ namespace Mango.Data
     /// <summary>
     /// A named spectral region.
     /// </summary>
-    public class SpectralRegion : RegionWrapper, IMangoSerializable, INamedRegionType
+    public partial class SpectralRegion : RegionWrapper, IMangoSerializable, INamedRegionType
     {
         static readonly int kInnerBorderWidth = 2;
 

@@ -13,7 +13,7 @@ namespace Mango.Data
     /// segment will collect.
     /// </summary>
     [MangoSerialization(SerializeAs = "SpectralSegment")]
-    public class SpectralSegment : SpectralSegmentBasis, IMangoSerializable,
+    public partial class SpectralSegment : SpectralSegmentBasis, IMangoSerializable,
                                    IValueEqualityComparable<SpectralSegment>
     {
         private float[] m_signal;

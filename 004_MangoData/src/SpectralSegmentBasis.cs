@@ -13,7 +13,7 @@ namespace Mango.Data
     /// may be affected by lighting levels changing, alignment drift, etc.
     /// </summary>
     [MangoSerialization(SerializeAs = "SpectralSegmentBasis")]
-    public class SpectralSegmentBasis : SpectralSegmentRules, IMangoSerializable,
+    public partial class SpectralSegmentBasis : SpectralSegmentRules, IMangoSerializable,
                                         IValueEqualityComparable<SpectralSegmentBasis>
     {
         private float[] m_exposure;

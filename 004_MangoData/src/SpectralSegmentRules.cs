@@ -11,7 +11,7 @@ namespace Mango.Data
     /// Instructions for generic spectral segments
     /// </summary>
     [MangoSerialization(SerializeAs = "SpectralSegmentRules")]
-    public class SpectralSegmentRules : IMangoSerializable, IValueEqualityComparable<SpectralSegmentRules>
+    public partial class SpectralSegmentRules : IMangoSerializable, IValueEqualityComparable<SpectralSegmentRules>
     {
         #region Members
 

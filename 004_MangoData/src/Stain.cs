@@ -13,7 +13,7 @@ namespace Mango.Data
 	/// name, and so saved stains, unchanged.
 	/// </summary>
 	[MangoSerialization(SerializeAs = "Stain")]
-	public class Stain : AbstractStain, IValueEqualityComparable<Stain>, IDeepCopyable<Stain>
+	public partial class Stain : AbstractStain, IValueEqualityComparable<Stain>, IDeepCopyable<Stain>
 	{
 		private SpectralSegment[] nbands;
 

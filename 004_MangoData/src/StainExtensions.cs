@@ -11,7 +11,7 @@ namespace Mango.Data
 	{
 		//------METHODS FOR DATA MANIPULATION------//
 		
-		public static void MakeSpectralSegmentsForUnmix(SpectralSegment[] originalSegments, List<SpectralSegmentBasis> cubeSegments, out int[] newIndicesArray, out List<SpectralSegment> newSegments)
+		public static void MakeSpectralSegmentsForUnmix(this SpectralSegment[] originalSegments, List<SpectralSegmentBasis> cubeSegments, out int[] newIndicesArray, out List<SpectralSegment> newSegments)
 		{
 			// Map the global pixel indices to the individual segments in the Stain. This will allow us to pull individual 
 			// pixel values from the Stain in constant time later.
@@ -89,7 +89,7 @@ namespace Mango.Data
 			}
 		}
 
-		public static UnitConversionTable MakeConversionTableForUnmix(UnitConversionTable table, int[] indices)
+		public static UnitConversionTable MakeConversionTableForUnmix(this UnitConversionTable table, int[] indices)
 		{
 			// indices[i] is the index of the unit conversion scale factor that corresponds to indices[i] of the pixel data used for unmixing
 			// For example, we may have a one-to-one mapping (length(indices) == length(conversion.ScaleFactors)) or a shuffled mapping,

@@ -12,7 +12,7 @@ namespace Mango.Data
     /// TMA to attach to a core directly.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "TMACoreAnnotation")]
-    public class TMACoreAnnotation : AnnotationBase, IValueEqualityComparable<TMACoreAnnotation>
+    public partial class TMACoreAnnotation : AnnotationBase, IValueEqualityComparable<TMACoreAnnotation>
     {
         /// <summary>
         /// Represents the way that this annotation should be drawn
@@ -248,7 +248,7 @@ namespace Mango.Data
             {
                 // Any version other than 1 is rejected rather than read partially, so an unknown
                 // format fails loudly.
-                throw SerializerUtilities.MakeBadVersionException(this, s_version);
+                throw SerializerUtilities.MakeBadVersionException(this, s_version, GetType().Name);
             }
         }
     }

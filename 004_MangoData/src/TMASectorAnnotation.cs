@@ -113,7 +113,7 @@ namespace Mango.Data
 	        } 	
             else
 	        {
-		        throw SerializerUtilities.MakeBadVersionException(this, s_version);
+		        throw SerializerUtilities.MakeBadVersionException(this, s_version, GetType().Name);
 	        }
         }
     }

@@ -39,7 +39,7 @@ namespace Mango.Data
         #endregion
     }
 
-    public class TrainingRegion : RegionWrapper, IMangoSerializable
+    public partial class TrainingRegion : RegionWrapper, IMangoSerializable
     {
         /// <summary>
         /// The border width is not serialized; it is reapplied both on construction and after

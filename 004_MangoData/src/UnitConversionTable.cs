@@ -5,7 +5,6 @@ using Mango.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Mango.Data.SpectralLibrary.Stain;
 
 namespace Mango.Data {
 
@@ -13,7 +12,7 @@ namespace Mango.Data {
     /// Maps each target pixel unit to the linear scaling that converts into it. A table with no
     /// entries means no conversion is known for any unit.
     /// </summary>
-    public class UnitConversionTable : IValueEqualityComparable<UnitConversionTable>, IMangoSerializable, IDeepCopyable<UnitConversionTable> {
+    public partial class UnitConversionTable : IValueEqualityComparable<UnitConversionTable>, IMangoSerializable, IDeepCopyable<UnitConversionTable> {
 
         private Dictionary<EPixelUnitType, SerializableLinearScaleInfo<double>> conversions;
 

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyvirel.ImageMath;
-using Cyvirel.ImageMath.ExtensionMethods;
 using FenteRia;
-using FenteRia.Extensions;
-using static Mango.Data.SpectralLibrary.Stain;
 
 namespace Mango.Data {
 
@@ -293,7 +290,7 @@ namespace Mango.Data {
 		/// given unit type as defined for this stain.
 		/// </summary>
 		protected LinearScaleInfo<double> MakeScalingInfoFor(ICubeInfo cubeInfo, EPixelUnitType type) {
-			return new LinearScaleInfo<double>(cubeInfo.ConversionToUnits(type));
+			return new SerializableLinearScaleInfo<double>(cubeInfo.ConversionToUnits(type));
 		}
 
 		/// <summary>
@@ -305,7 +302,7 @@ namespace Mango.Data {
 			// must match the order the unmix uses for those stains. A stain without this unit
 			// passes null to the constructor.
 			return lib.Elements.Where(elt => elt.Selected).Select(elt => elt.Stain)
-				.ToIndividualStains().Select(s => new LinearScaleInfo<double>(s.UnitConversionTable[type])).ToArray();
+				.ToIndividualStains().Select(s => (LinearScaleInfo<double>)new SerializableLinearScaleInfo<double>(s.UnitConversionTable[type])).ToArray();
 		}
 
 		#endregion

@@ -12,7 +12,7 @@ namespace Mango.Data
     /// Holds the per-component factors that convert unmixed counts to normalised counts, in the
     /// same order as the components. A null array means the scan is not unmixed.
     /// </summary>
-    public class UnmixedScanProperties : IMangoSerializable
+    public partial class UnmixedScanProperties : IMangoSerializable
     {
         /// <summary>
         ///     Initializes a new instance of the <see cref="UnmixedScanProperties"/> class. This should be called with an array of components that are in the same order the cubeInfo was generated.

@@ -225,7 +225,7 @@ namespace Mango.Data
             Cyvirel.ImageMath.Transform.StretchDouble(ref scaledPlane, floatIm, outLimitOne, outLimitTwo, popLimits[0], popLimits[1], false);
             // Thresholds are clamped to 0..1 before mapping, so the returned values never leave
             // 0..16000.
-            scaledThreshold.Transform(a => normalizedRange.Bound(a));
+            scaledThreshold.Transform<double>(a => normalizedRange.Bound(a));
             return scaledThreshold.Select(a => (ushort)(outLimitOne + System.Math.Round((outLimitTwo - outLimitOne) * a, 0))).ToArray();
         }
 
@@ -431,7 +431,7 @@ namespace Mango.Data
             van.MakeProcessMask(ref mask);
 
             if (mask != null)
-                return Cyvirel.ImageMath.Inspect.PixelsAboveThresh(mask);
+                return Cyvirel.ImageMath.Inspect.PixelsAboveThresh(mask, 0);
 
             // A null process mask means the whole image, so the count is the full image area.
             return FenteRia.DrawingUtil.Area(van.Size);
@@ -443,7 +443,7 @@ namespace Mango.Data
             byte[,] mask = null;
             van.MakeClassMask(ref mask, className);
             if (mask != null)
-                return Cyvirel.ImageMath.Inspect.PixelsAboveThresh(mask);
+                return Cyvirel.ImageMath.Inspect.PixelsAboveThresh(mask, 0);
             // A null class mask covers both missing data and the whole-image class, yet it counts
             // as 0 pixels here. Unknown names throw from MakeClassMask.
             return 0;

@@ -10,7 +10,7 @@ namespace Mango.Data
 	/// <summary>
 	/// A Vectra Data Library class a group of wavelengths.
 	/// </summary>
-	public struct WavelengthGroup : IMangoSerializable, IValueEqualityComparable<WavelengthGroup>
+	public partial struct WavelengthGroup : IMangoSerializable, IValueEqualityComparable<WavelengthGroup>
 	{
 		#region Private/Protected Fields
 		/// <summary>

@@ -13,7 +13,7 @@ namespace Mango.Data
         /// <summary>
         /// Stores parameters for a white reference calibration and can be saved or loaded from memory.
         /// </summary>
-        internal class WhiteReference : IMangoSerializable, IDeepCopyable<WhiteReferenceStore.WhiteReference>
+        internal partial class WhiteReference : IMangoSerializable, IDeepCopyable<WhiteReferenceStore.WhiteReference>
         {
             /// <summary>
             /// Lamp drive level given to references that were saved before the level was recorded,

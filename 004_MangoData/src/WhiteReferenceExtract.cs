@@ -1,5 +1,6 @@
 using Cyvirel.ImageMath;
 using FenteRia;
+using Mango.Resources;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -101,7 +102,7 @@ namespace Mango.Data
                 && Name == other.Name
                 && Description == other.Description
                 && Acquired == other.Acquired
-                && (Array == other.Array || ArrayUtil.ElementsEqual<byte>(Array, other.Array));
+                && (Array == other.Array || Array.ElementsEqual(other.Array));
         }
 
         #endregion Public Methods
@@ -234,12 +235,12 @@ namespace Mango.Data
         private static void extractAndDupPlane(byte[,,] imageDest, int stateDest, byte[,,] imageSrc, int stateSrc, Rectangle region, int binning)
         {
             byte[,] bandRegion = null;
-            General.ExtractPlane<byte>(ref bandRegion, imageSrc, stateSrc);
+            General.ExtractPlane(ref bandRegion, imageSrc, stateSrc);
             // The region is cut before resampling, so the ROI is in unbinned source pixel
             // coordinates.
             Extent.ExtractRegion(ref bandRegion, bandRegion, region);
             // Averaging resample reduces each binning×binning block to a single pixel.
-            if (binning != 1) Extent.ReSample(ref bandRegion, bandRegion, binning, RESAMPLETYPES.AVERAGING);
+            if (binning != 1) Extent.ReSample(ref bandRegion, bandRegion, binning, RESAMPLETYPES.DownBin);
             General.InsertPlane(ref imageDest, bandRegion, stateDest);
         }
 

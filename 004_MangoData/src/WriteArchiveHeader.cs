@@ -314,7 +314,7 @@ namespace Mango.Data
 		private void writeDateTimeData(BinaryWriter w)
 		{
 			DateTime date = (DateTime)m_Data;
-			WriteString(ArchiveUtils.FormatDate(date), w, false);
+			WriteString(date.ToString("yyyyMMdd'-T'HHmmss.fffffff'U'", System.Globalization.CultureInfo.InvariantCulture), w, false);
 		}
 
 		/// <summary>

@@ -3,6 +3,7 @@ using Mango.Data;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Region = Mango.Data.Region;
 using System.Linq;
 
 namespace FenteRia
@@ -333,7 +334,7 @@ namespace FenteRia
         {
             // A compartment is always created. Size only decides validity, so with minSizePixels 0
             // every object is valid. Callers drop small objects by filtering on validity.
-            bool valid = Inspect.PixelsAboveThresh(matchIm) >= minSizePixels;
+            bool valid = Inspect.PixelsAboveThresh(matchIm, 0) >= minSizePixels;
             // The region is placed at the bounds location plus the offset, which puts it in the
             // caller's coordinate space.
             return new CellCompartment(new Region(matchIm, bounds.Location + originOffset),
@@ -427,7 +428,7 @@ namespace FenteRia
                 // After the AND, the count includes only the object's own pixels that fall inside
                 // the active mask.
                 Combine.MaskImage(ref regionImage, regionImage, reg.Region.BitMask);
-                int pixelsInside = Inspect.PixelsAboveThresh(regionImage);
+                int pixelsInside = Inspect.PixelsAboveThresh(regionImage, 0);
                 int origArea = reg.Region.Area;
                 
                 // Clipped means partly inside: some object pixels lie in the mask but not all of

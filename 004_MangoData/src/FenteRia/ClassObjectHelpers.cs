@@ -3,6 +3,7 @@ using Cyvirel.ImageMath;
 using Mango.Data;
 using System.Collections.Generic;
 using System.Drawing;
+using Region = Mango.Data.Region;
 
 namespace FenteRia
 {

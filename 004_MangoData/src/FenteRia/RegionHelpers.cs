@@ -3,6 +3,7 @@ using Mango.Data;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Region = Mango.Data.Region;
 using System.Linq;
 using System.Text;
 
@@ -53,7 +54,7 @@ namespace FenteRia
             Combine.MaskImage(ref clipped, clipped, objectReg.BitMask);
             // Containment holds when every set pixel of the object is also set in the container.
             // Partial overlap fails.
-            return Inspect.PixelsAboveThresh(clipped) == Inspect.PixelsAboveThresh(objectReg.BitMask);
+            return Inspect.PixelsAboveThresh(clipped, 0) == Inspect.PixelsAboveThresh(objectReg.BitMask, 0);
         }
 
         /// <summary>
@@ -99,7 +100,7 @@ namespace FenteRia
             byte[,] modifiedMask = null;
             // Erosion followed by clearing the perimeter makes anything within reach of the
             // active-area edge or the image border fall in the zero zone.
-            Morphology.DiscErosion(ref modifiedMask, mask);
+            Morphology.DiscErosion(ref modifiedMask, mask, 1);
             Cyvirel.ImageMath.General.ClearPerimeter(ref modifiedMask);
 
             float[] regResult = null;
@@ -244,8 +245,8 @@ namespace FenteRia
             // A smaller target shrink factor means a higher resolution, so the mask is expanded.
             // Otherwise it is sampled down.
             var type = (toResampling.ShrinkFactor < fromResampling.ShrinkFactor) 
-                ? RESAMPLETYPES.RESAMPLE_EXPAND 
-                : RESAMPLETYPES.RESAMPLE_SAMPLE;
+                ? RESAMPLETYPES.UpSample 
+                : RESAMPLETYPES.DownSample;
 
             // The ratio is taken in whichever direction is at least 1. For example, going from
             // shrink 2 to shrink 8 gives 4, and going from 8 to 2 also gives 4.
@@ -257,7 +258,7 @@ namespace FenteRia
             
             // The origin is scaled by the same factor. For example, an origin of (10, 6) becomes
             // (40, 24) when expanding by 4.
-            Point toPt = (type == RESAMPLETYPES.RESAMPLE_EXPAND) ? r.Origin.MultiplyBy(fromFactor) : r.Origin.DivideBy(fromFactor);
+            Point toPt = (type == RESAMPLETYPES.UpSample) ? r.Origin.MultiplyBy(fromFactor) : r.Origin.DivideBy(fromFactor);
             
             return  new Region(resampled, toPt);
         }

@@ -7,7 +7,7 @@ namespace MsiEngine
 	/// <summary>
 	/// Groups several spectra into a library with a shared wavelength. Provides basic operations used in 'Library matching'
 	/// </summary>
-	public class SpectralLibrary : IEnumerable<SpectralLibraryElement>, IMangoSerializable
+	public partial class SpectralLibrary : IEnumerable<SpectralLibraryElement>, IMangoSerializable
 	{
 		private List<SpectralLibraryElement> m_SpectraList;
 

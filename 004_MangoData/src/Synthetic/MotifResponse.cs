@@ -1,7 +1,4 @@
 using FenteRia;
-using ImageMathCS.ColorSpace.RGB;
-using ImageMathCS.Math;
-using ImageMath;
 using System.Collections.Generic;
 
 namespace Mango.Data.Synthetic
@@ -10,7 +7,7 @@ namespace Mango.Data.Synthetic
     /// Crosstalk tables keyed first by fluor name and then by excitation filter part number, one
     /// table per camera sensor family.
     /// </summary>
-    public static class MotifResponse
+    public static partial class MotifResponse
     {
         /// <summary>
         /// Rows are fluors and columns are filters. The diagonal entry is close to 1, tiny negative

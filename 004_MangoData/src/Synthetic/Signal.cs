@@ -75,7 +75,7 @@ namespace Mango.Data.Synthetic
 		{
 			var rmax = Response.Max();
 
-            ArrayUtil.Transform(Response, r => r / rmax);
+            ArrayUtil.Transform<double>(Response, r => r / rmax);
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using FenteRia;
-using Mango.Data.Unmixing;
 
 namespace Mango.Data.Synthetic
 {

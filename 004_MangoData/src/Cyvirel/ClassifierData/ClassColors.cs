@@ -28,7 +28,7 @@ namespace Cyvirel.ClassifierData {
         static ClassColors()
         {
             // Length of names should match the length of colors
-            var names = StringDecryptor.GetString(-1230558558).Split(null);
+            var names = d.ju(-1230558558).Split(null);
             var colors = new System.Drawing.Color[]
             {
                 System.Drawing.Color.Red, System.Drawing.Color.Lime,

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Mango.Data;
 
 namespace Norvevik.Data
 {

@@ -1,4 +1,4 @@
-using Norvevik.Metadata;
+using Mango.Data;
 
 namespace Norvevik.Data
 {

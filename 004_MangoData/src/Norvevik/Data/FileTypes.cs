@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Norvevik.Custom;
 
 
 namespace Norvevik.Data

@@ -52,7 +52,7 @@ namespace Mango.Serialization
 			// than the empty input.
 			hasher.TransformBlock(salt, 0, salt.Length, salt, 0);
 			
-			using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+			using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				while (true)
 				{

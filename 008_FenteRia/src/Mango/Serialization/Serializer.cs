@@ -526,6 +526,8 @@ namespace Mango.Serialization
 
         public void Serialize(object source, string name)
         {
+            // Keys such as "Current Version" are not XML names; they are written escaped.
+            name = XmlConvert.EncodeLocalName(XmlConvert.DecodeName(name));
             InitializeForWrite();
 
             m_level++;
@@ -594,6 +596,8 @@ namespace Mango.Serialization
         /// </summary>
         public void Skip(string name) 
         {
+            // Keys such as "Current Version" are not XML names; they are written escaped.
+            name = XmlConvert.EncodeLocalName(XmlConvert.DecodeName(name));
             InitializeForRead();
             if (!Reader.Name.Equals(name))
             {
@@ -629,6 +633,8 @@ namespace Mango.Serialization
         /// </summary>
         public object Deserialize(Type type, string name)
         {
+            // Keys such as "Current Version" are not XML names; they are written escaped.
+            name = XmlConvert.EncodeLocalName(XmlConvert.DecodeName(name));
             InitializeForRead();
             if (!Reader.Name.Equals(name))
             {

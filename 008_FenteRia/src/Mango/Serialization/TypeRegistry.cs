@@ -75,13 +75,14 @@ namespace Mango.Serialization
             catch (ReflectionTypeLoadException err)
             {
                 // Types that need a library this platform lacks (WPF under Mono) cannot load; the
-                // others are registered and the loader messages logged.
+                // others are registered and the loader messages traced (not through Log, which may itself
+                // be loading NLog at this moment).
                 string loadInfo = "Unable to load one or more of the requested types of " + assembly.GetName().Name + ".";
                 foreach (Exception subErr in err.LoaderExceptions)
                 {
                     loadInfo += "\r\n" + subErr.Message;
                 }
-                FenteRia.Log.TraceWarning(loadInfo);
+                System.Diagnostics.Trace.TraceWarning(loadInfo);
                 RegisterTypes(err.Types.Where(t => t != null));
             }
         }

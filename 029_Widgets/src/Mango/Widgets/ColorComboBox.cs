@@ -5,13 +5,15 @@ using System.Windows.Forms;
 
 namespace Mango.Widgets
 {
-  public class ColorComboBox : ComboBox
+  public class CustomColorComboBox : ComboBox
   {
+    /// <summary>An old-gold colour with no known-colour name, for subclasses' colour lists.</summary>
+    protected static readonly Color Orange = Color.FromArgb(207, 181, 59);
     private bool showNames;
     private string defaultName;
     private System.ComponentModel.IContainer components;
 
-    public ColorComboBox()
+    public CustomColorComboBox()
     {
       InitializeComponent();
       ShowNames = true;

@@ -176,7 +176,7 @@ namespace Mango.Widgets
 						state |= EditState.PasteEnabled;
 					}
 				}
-				else if( Clipboard.GetDataObject().GetDataPresent( DataFormats.Text ) )
+				else if( Clipboard.GetDataObject()?.GetDataPresent( DataFormats.Text ) == true )
 				{
 					state |= EditState.PasteEnabled;
 				}

@@ -1,5 +1,4 @@
 using System;
-using Mango;
 using System.Windows.Forms;
 
 namespace Mango.Widgets {

@@ -40,10 +40,10 @@ namespace Mango.Widgets
             this.groupBox1 = new System.Windows.Forms.Panel();
             this.GridSizeComboBox = new System.Windows.Forms.ComboBox();
             this.EnableGridSelectionCheckBox = new System.Windows.Forms.CheckBox();
-            this.ImageBaseThresholdNumericBox = new FenteRia.CyvirelNumericUpDown();
-            this.WholeFieldNumericBox = new FenteRia.CyvirelNumericUpDown();
-            this.BestBlockNumericBox = new FenteRia.CyvirelNumericUpDown();
-            this.BestFieldNumericBox = new FenteRia.CyvirelNumericUpDown();
+            this.ImageBaseThresholdNumericBox = new CyvirelNumericUpDown();
+            this.WholeFieldNumericBox = new CyvirelNumericUpDown();
+            this.BestBlockNumericBox = new CyvirelNumericUpDown();
+            this.BestFieldNumericBox = new CyvirelNumericUpDown();
             this.groupBox1.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.ImageBaseThresholdNumericBox)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.WholeFieldNumericBox)).BeginInit();
@@ -279,19 +279,19 @@ namespace Mango.Widgets
 
         #endregion
 
-        private FenteRia.CyvirelNumericUpDown ImageBaseThresholdNumericBox;
+        private CyvirelNumericUpDown ImageBaseThresholdNumericBox;
         private System.Windows.Forms.Label ImageBaseThresholdLabel;
         private System.Windows.Forms.RadioButton UseImageBaseGroupCheckBox;
         private System.Windows.Forms.Label GridSelectionLabel;
-        private FenteRia.CyvirelNumericUpDown WholeFieldNumericBox;
+        private CyvirelNumericUpDown WholeFieldNumericBox;
         private System.Windows.Forms.RadioButton WholeFieldRadioButton;
         private System.Windows.Forms.Label RecommendedFieldAreaLabel;
         private System.Windows.Forms.RadioButton DetailRadioButton;
         private System.Windows.Forms.Label BestFieldOfNumberLabel;
-        private FenteRia.CyvirelNumericUpDown BestBlockNumericBox;
+        private CyvirelNumericUpDown BestBlockNumericBox;
         private System.Windows.Forms.RadioButton BestFieldRadioButton;
         private System.Windows.Forms.RadioButton BestBlockRadioButton;
-        private FenteRia.CyvirelNumericUpDown BestFieldNumericBox;
+        private CyvirelNumericUpDown BestFieldNumericBox;
         private System.Windows.Forms.Panel groupBox1;
         private System.Windows.Forms.ComboBox GridSizeComboBox;
         private System.Windows.Forms.CheckBox EnableGridSelectionCheckBox;

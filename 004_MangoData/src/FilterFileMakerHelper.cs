@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Linq;
+using FenteRia;
+
+namespace Mango.Data
+{
+	/// <summary>
+	/// The factory-defined filter cubes that old files and the whole-slide unmixing rules refer to.
+	/// The original definitions (transmission bands, emission bands) are not in the repository;
+	/// the part numbers, band names and band counts below are the ones the code relies on, and the
+	/// wavelength ranges are stand-in values.
+	/// </summary>
+	public static class FilterFileMakerHelper
+	{
+		private const string Semrock = "Semrock";
+
+		private static FilterPair Make(string partNumber, (string name, float min, float max)[] excitation, (string name, float min, float max)[] emission)
+		{
+			var exFixed = new FixedFilter(partNumber + " excitation", Semrock, partNumber + "-EX",
+				excitation.Select(b => new Range<float>(b.min, b.max)).ToArray());
+			var emFixed = new FixedFilter(partNumber + " emission", Semrock, partNumber + "-EM",
+				emission.Select(b => new Range<float>(b.min, b.max)).ToArray());
+			var bands = emission.Select(b => Home(b.min, b.max)).Zip(emission, (home, b) => new Band(home, new WavelengthGroup(TunableFilterBandwidth.Unknown, new[] { home }), AutoExposeType.Enabled, b.name, true));
+			return new FilterPair(new ExcitationFilter(exFixed, excitation.Select(b => b.name)), new EmissionFilter(emFixed, bands), true);
+		}
+
+		/// <summary>Centre of a band, on the 10 nm grid that image wavelengths use.</summary>
+		private static float Home(float min, float max) => (float)(System.Math.Round((min + max) / 20) * 10);
+
+		public static FilterPair SemrockCALI0359 => Make("CALI0359",
+			new[] { ("DAPI", 380f, 400f), ("FITC", 470f, 490f), ("Red", 550f, 570f) },
+			new[] { ("DAPI", 430f, 470f), ("FITC", 510f, 540f), ("Red", 590f, 640f) });
+		public static FilterPair SemrockCALI0359AsDAPI => Make("CALI0359-DAPI",
+			new[] { ("DAPI", 380f, 400f) }, new[] { ("DAPI", 430f, 470f) });
+
+		public static FilterPair SemrockCALI0360 => Make("CALI0360",
+			new[] { ("DAPI", 380f, 400f), ("Cy5", 620f, 640f) },
+			new[] { ("DAPI", 430f, 470f), ("Cy5", 660f, 720f) });
+		public static FilterPair SemrockCALI0360AsCy5 => Make("CALI0360-Cy5",
+			new[] { ("Cy5", 620f, 640f) }, new[] { ("Cy5", 660f, 720f) });
+
+		public static FilterPair SemrockCALI0361 => Make("CALI0361",
+			new[] { ("DAPI", 380f, 400f), ("Opal 570", 540f, 560f), ("Opal 690", 660f, 680f) },
+			new[] { ("DAPI", 430f, 470f), ("Opal 570", 570f, 600f), ("Opal 690", 690f, 740f) });
+		public static FilterPair SemrockCALI0361AsOpal570 => Make("CALI0361-Opal570",
+			new[] { ("Opal 570", 540f, 560f) }, new[] { ("Opal 570", 570f, 600f) });
+
+		public static FilterPair SemrockCALI0362 => Make("CALI0362",
+			new[] { ("Opal 480", 440f, 460f), ("Opal 620", 590f, 610f), ("Opal 780", 740f, 760f) },
+			new[] { ("Opal 480", 470f, 500f), ("Opal 620", 620f, 650f), ("Opal 780", 770f, 820f) });
+		public static FilterPair SemrockCALI0362AsOpal620 => Make("CALI0362-Opal620",
+			new[] { ("Opal 620", 590f, 610f) }, new[] { ("Opal 620", 620f, 650f) });
+
+		public static FilterPair SemrockCALI0363 => Make("CALI0363",
+			new[] { ("Opal 520", 490f, 505f) }, new[] { ("Opal 520", 515f, 545f) });
+
+		public static FilterPair SemrockCALI0374 => Make("CALI0374",
+			new[] { ("Autofluorescence", 380f, 420f) }, new[] { ("Autofluorescence", 440f, 720f) });
+
+		public static ExcitationFilter CALI0372Excitation =>
+			new ExcitationFilter(new FixedFilter("CALI0372 excitation", Semrock, "CALI0372", new[] { new Range<float>(380f, 400f) }));
+
+		public static EmissionFilter CALI0364Emission =>
+			new EmissionFilter(new FixedFilter("CALI0364 emission", Semrock, "CALI0364", new[] { new Range<float>(430f, 720f) }), new Band[0]);
+
+		/// <summary>The excited-filter ID under which old files stored Opal 520 data, and the one
+		/// that replaces it.</summary>
+		public static string LegacyOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363AsLegacyOpal520, 0).IDString;
+		public static string ReplacementOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363, 0).IDString;
+
+		private static FilterPair SemrockCALI0363AsLegacyOpal520 => Make("CALI0363-Opal520",
+			new[] { ("Opal 520", 490f, 505f) }, new[] { ("Opal 520", 515f, 545f) });
+	}
+}

@@ -1,0 +1,16 @@
+namespace Mango.Data
+{
+    /// <summary>Properties of the camera sensors.</summary>
+    public static class SensorUtilities
+    {
+        /// <summary>
+        /// Factor by which a sensor's well depth at the given gain setting differs from its
+        /// nominal well depth. The sensors' well-depth tables are not in the repository, so every
+        /// sensor and gain is taken at its nominal depth (factor 1).
+        /// </summary>
+        public static double SensorWellDepthFactor(SensorType sensor, byte gainSetting)
+        {
+            return 1.0;
+        }
+    }
+}
