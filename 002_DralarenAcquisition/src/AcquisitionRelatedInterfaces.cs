@@ -13,7 +13,14 @@ namespace Dralaren.Acquisition
         Disengaged,
         Focusing,
         FarLimit,
-        Unknown
+        Unknown,
+        AboutToDisengage,
+        AboutToEngage,
+        AtHome,
+        Parked,
+        ReadyForInstantFocus,
+        Repositioning,
+        Safe
     }
 
     /// <summary>
@@ -49,7 +56,54 @@ namespace Dralaren.Acquisition
         UserSlideLabel,
         FlowCellSlide,
         FlowCellLabel,
-        StageLevelingMirror
+        StageLevelingMirror,
+        AgingChamber,
+        AlignmentFiducialReflectiveRegion,
+        Artifact,
+        Background,
+        BrightField,
+        Brightfield = BrightField,
+        BrightfieldSlide,
+        Cassette,
+        CoverslipWithMarks,
+        CoverslipWithSample,
+        ElisaPlate,
+        FLUOR_SAMPLE,
+        FemtoTip,
+        Fiducial,
+        FiducialArtifact,
+        FirstSlide,
+        Fluorescence,
+        FluorescenceSlide,
+        Inlet,
+        LabelRegion,
+        LargeSlide,
+        LoadPointArtifact,
+        LoadPointArtifact2,
+        MicroTiterPlate,
+        OOBBottom,
+        OOBTop,
+        Overview,
+        PressureChamber,
+        Rainbow,
+        ReactionChamber,
+        ReferenceField,
+        Reservoir,
+        SampleArea,
+        SampleLabel,
+        Slide,
+        StageLevelingFiducialRegion,
+        SteadyStateChamber,
+        StimWFOVScanning,
+        TubingFreeCheckLimit,
+        Undefined,
+        WashChamberA,
+        WellPlate,
+        WfovSlide,
+        WhiteLamp,
+        eCarrierSlotContainingSlide,
+        eMmsWashSlotLabel,
+        eScopeSlideMicron
     }
 
     public enum TunableFilterPosition
@@ -57,21 +111,40 @@ namespace Dralaren.Acquisition
         tfs_Engaged,
         tfs_Disengaged,
         tfs_Indeterminate,
-        tfs_WideFOV
+        tfs_WideFOV,
+        AfterBulb,
+        BF1,
+        BeforeBulb,
+        BetweenCondensorAndStage,
+        BetweenStageAndCRU,
+        Calibration,
+        Clear,
+        Colorwheel,
+        EmissionSide,
+        ExcitationSide,
+        FL,
+        Home,
+        IDLE,
+        LCTFPosition,
+        Lctf,
+        ND6,
+        Normal,
+        OPEN,
+        Reference,
+        Spectra,
+        Unknown,
+        WFOVPosition,
+        WideFov,
+        Widefield,
+        ftp_NonFilter
     }
 
     public enum SlideOrientation
     {
         Landscape,  // Long dimension of slide is aligned with stage X
         Portrait,   // Long dimension of slide is aligned with stage Y
-        Unknown     // Pipeline cannot determine if slide is landscape or portrait orientation
-    }
-
-    public interface IMicroscopeInfo
-    {
-        EICTechnique ICTechnique { get; }
-        EDimension Dimension { get; }
-        int ActualSlideCount { get; }
+        Unknown,    // Pipeline cannot determine if slide is landscape or portrait orientation
+        A1ToA2ByA3ToA4
     }
 
     public interface IStageInfo

@@ -14,6 +14,21 @@ namespace Dralaren.Acquisition
       Green = 2,
       Reserved3 = 3,
       Blue = 4,
-      Reserved5 = 5
+      Reserved5 = 5,
+      RED = Red,
+      CLEAR = Clear,
+      GREEN = Green,
+      BLUE = Blue,
+      Bad = 6,
+      Blank,
+      Brightfield,
+      Empty,
+      FL_Open,
+      Purple,
+      TL_1,
+      TL_3,
+      W,
+      White,
+      Yellow
    }
 }

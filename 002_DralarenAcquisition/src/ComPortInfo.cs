@@ -16,7 +16,13 @@ namespace Dralaren.Acquisition
       public enum DeviceType
       {
          Scope,
-         Stage
+         Stage,
+         Tonebox
+      }
+
+      public ComPortInfo(string name, string displayName, DeviceType deviceType, ComPortType portType)
+         : this(name, displayName, deviceType, portType, null)
+      {
       }
 
       public ComPortInfo(string name, string displayName, DeviceType deviceType, ComPortType portType, string description)

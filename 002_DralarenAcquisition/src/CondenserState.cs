@@ -7,7 +7,8 @@ namespace Dralaren.Acquisition
       UNKNOWN,
       WIDE_FOV,
       NORMAL,
-      NONE
+      NONE,
+      InTransit
    }
 
    /// <summary>
@@ -29,6 +30,9 @@ namespace Dralaren.Acquisition
 
             case CondenserState.NORMAL:
                return @"Normal";
+
+            case CondenserState.InTransit:
+               return @"In transit";
 
             default:
                // An out-of-range cast value lands here rather than producing a blank name.

@@ -5,7 +5,16 @@ namespace Dralaren.Acquisition
       Normal,
       Calibration,
       Minimum,
-      Maximum
+      Maximum,
+      Min = Minimum,
+      Max = Maximum,
+      Default,
+      High,
+      LandingHigh,
+      Low,
+      On,
+      UseAcquisitionData,
+      eNoAPF
    }
 
    /// <summary>

@@ -5,9 +5,15 @@ namespace Dralaren.Acquisition
    /// </summary>
    public enum HardwareAction
    {
-      ObjectiveChange,
-      LoadOrUnload,
-      DoorOpen,
-      CondenserChange
+      haChangeObjective,
+      haLoadUnload,
+      haOpenDoor,
+      haChangeCondenser,
+      ActionAutoFocus,
+      LoadNewSlide,
+      Low,
+      ProteinFlowcellOverview,
+      ReturnToSafety,
+      SlideExchange
    }
 }

@@ -4,6 +4,16 @@ namespace Dralaren.Acquisition
 {
    public class ImagingSensorException : Exception
    {
+      public ImagingSensorException(string message)
+         : base(message)
+      {
+      }
+
+      public ImagingSensorException(Enum code)
+         : base(FormatEnum(code))
+      {
+      }
+
       /// <summary>
       /// Builds the message text from the enum member's name, for example "Error from imaging
       /// sensor - X.".

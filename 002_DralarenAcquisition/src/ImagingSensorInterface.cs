@@ -11,6 +11,7 @@ namespace Dralaren.Acquisition
         /// Negative values mark states where the trinocular position cannot be used or read; zero
         /// and up are real positions.
         /// </summary>
+        Unmounted = -3,
         Unsupported = -2,
         Unknown = -1,
         ViewOnly = 0,
@@ -54,7 +55,13 @@ namespace Dralaren.Acquisition
     {
         Internal,
         StartAcquisition,
-        SyncExposure
+        SyncExposure,
+        Software,
+        Hardware,
+        FreeRun,
+        Edge,
+        OneStepStaged,
+        SlowSoftware
     }
 
     public enum TriggerOutType
@@ -62,7 +69,12 @@ namespace Dralaren.Acquisition
         GlobalExpose,
         TrigEnableReady,
         LogicalLow,
-        LogicalHigh
+        LogicalHigh,
+        AutoOn,
+        AlwaysOff,
+        Custom,
+        ReadoutStart,
+        Exposure
     }
 
     public enum ZTriggeredMotionType
@@ -70,20 +82,6 @@ namespace Dralaren.Acquisition
         None,
         InterpolateFromPointsX,
         StepIncrement
-    }
-
-    public enum LampState
-    {
-        UNKNOWN,
-        ON,
-        OFF
-    }
-
-    public enum ShutterState
-    {
-        UNKNOWN,
-        OPEN,
-        CLOSE
     }
 
     /// <summary>

@@ -4,9 +4,11 @@ namespace Dralaren.Acquisition
 {
    public enum LampState
    {
-      OFF,
-      ON,
-      UNKNOWN
+      Off,
+      On,
+      Unknown,
+      Disabled,
+      Contact
    }
 
    /// <summary>
@@ -18,14 +20,20 @@ namespace Dralaren.Acquisition
       {
          switch (st)
          {
-            case LampState.OFF:
+            case LampState.Off:
                return @"Off";
 
-            case LampState.ON:
+            case LampState.On:
                return @"On";
 
-            case LampState.UNKNOWN:
+            case LampState.Unknown:
                return @"Unknown";
+
+            case LampState.Disabled:
+               return @"Disabled";
+
+            case LampState.Contact:
+               return @"Contact";
 
             default:
                   throw new ArgumentOutOfRangeException(@"this", string.Format(@"Unrecognized value {0}", (int)st));

@@ -27,7 +27,7 @@ namespace Dralaren.Acquisition
             case ScopeNotification.NotificationType.LampStateChanged:
                return @"Lamp";
 
-            case ScopeNotification.NotificationType.ModeChanged:
+            case ScopeNotification.NotificationType.ImagingModeChanged:
                return @"Mode";
 
             case ScopeNotification.NotificationType.ObjectiveChanged:
@@ -68,6 +68,9 @@ namespace Dralaren.Acquisition
                   case TrinocPosition.Unsupported:
                      return @"Unsupported";
 
+                  case TrinocPosition.Unmounted:
+                     return @"Unmounted";
+
                   default:
                      throw FenteRia.EnumUtils.UnrecognizedException(t, @"Unrecognized TrinocPosition value");
          }
@@ -83,7 +86,7 @@ namespace Dralaren.Acquisition
          EpiFilterChanged,
          LampBrightnessChanged,
          LampStateChanged,
-         ModeChanged,
+         ImagingModeChanged,
          ObjectiveChanged,
          ShutterChanged,
          TrinocChanged
@@ -178,7 +181,7 @@ namespace Dralaren.Acquisition
             case NotificationType.LampStateChanged:
                   return string.Format(@"{0}: {1}", this.Type.PublicName(), this.LampState.PublicName());
 
-            case NotificationType.ModeChanged:
+            case NotificationType.ImagingModeChanged:
                   return string.Format(@"{0}: {1}", this.Type.PublicName(), this.ImagingMode.PublicName());
 
             case NotificationType.ObjectiveChanged:

@@ -4,13 +4,14 @@ namespace Dralaren.Acquisition
 {
    public enum ShutterState
    {
-      CLOSE,
-      OPEN,
-      UNKNOWN
+      Closed,
+      Open,
+      Unknown,
+      NotLoaded
    }
 
    /// <summary>
-   /// Display names for shutter states; CLOSE shows as "Closed".
+   /// Display names for shutter states.
    /// </summary>
    public static class ShutterStateHelper
    {
@@ -18,14 +19,17 @@ namespace Dralaren.Acquisition
       {
          switch (st)
          {
-            case ShutterState.CLOSE:
+            case ShutterState.Closed:
                return @"Closed";
 
-            case ShutterState.OPEN:
+            case ShutterState.Open:
                return @"Open";
 
-            case ShutterState.UNKNOWN:
+            case ShutterState.Unknown:
                return @"Unknown";
+
+            case ShutterState.NotLoaded:
+               return @"Not loaded";
 
             default:
                throw new ArgumentOutOfRangeException(@"this", string.Format(@"Unrecognized value {0}", (int)st));

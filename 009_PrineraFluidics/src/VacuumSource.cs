@@ -7,6 +7,7 @@ namespace Prinera.Fluidics
     {
         SampleAspirate,
         SampleError,
-        WastePort
+        WastePort,
+        VacuumPump
     }
 }

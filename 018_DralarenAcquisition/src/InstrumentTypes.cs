@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Drawing.Imaging;
 using FenteRia;
-using Hardware;
 using System.Linq;
 using Mango.Data;
 using Mango.Serialization;
@@ -38,7 +37,7 @@ namespace Dralaren.Acquisition
             public int MinimumFirmwareRevision { get { return minimumFirmwareRevision; } private set { minimumFirmwareRevision = value; } }
         }
 
-        public enum ErrorCode : int { Canceled, Busy, NoInstrument, NotConnected, CommunicationError, UnInitialized, UnSupported, UnDefinedValue, AutoExposeTooDim, AutoExposeTooBright, AutoExposeInconsistent, AutoExposeIncomplete };
+        public enum ErrorCode : int { Canceled, Busy, NoInstrument, NotConnected, CommunicationError, UnInitialized, UnSupported, UnDefinedValue, AutoExposeTooDim, AutoExposeTooBright, AutoExposeInconsistent, AutoExposeIncomplete, AcquisitionAborted, FailedToAutoExpose, ExposureFailed, FocusFailed, FocusSaturatedAtMinimalExposure, BAD_EXPOSURE_LIMIT, SaturationProtectionException };
 
         /// <summary>
         /// Returns the exception text for InstrumentException. NoInstrument shares the UnSupported
@@ -72,6 +71,20 @@ namespace Dralaren.Acquisition
                     return "The instrument does not support this functionality.";
                 case ErrorCode.NoInstrument:
                     return "The instrument does not support this functionality.";
+                case ErrorCode.AcquisitionAborted:
+                    return "The acquisition was aborted.";
+                case ErrorCode.FailedToAutoExpose:
+                    return "The auto exposure could not find a usable exposure.";
+                case ErrorCode.ExposureFailed:
+                    return "The exposure could not be taken.";
+                case ErrorCode.FocusFailed:
+                    return "Focusing failed.";
+                case ErrorCode.FocusSaturatedAtMinimalExposure:
+                    return "The focus image is saturated even at the shortest exposure.";
+                case ErrorCode.BAD_EXPOSURE_LIMIT:
+                    return "The exposure is outside the allowed limits.";
+                case ErrorCode.SaturationProtectionException:
+                    return "The image saturated and the acquisition was stopped to protect the data.";
                 default:
                     return "The instrument caused an unknown error.";
             }

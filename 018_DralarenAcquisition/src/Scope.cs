@@ -336,7 +336,7 @@ namespace Dralaren.Acquisition
             {
                 throw new NotSupportedException("The scope does not support reporting of this setting");
             }
-            if (FieldStop.Unknown == stop)
+            if (FieldStop.UNKNOWN == stop)
             {
                 throw new ArgumentException("Field stops must be set to a specific setting.");
             }
@@ -419,7 +419,7 @@ namespace Dralaren.Acquisition
             {
                 throw new NotSupportedException("Device does not have a condenser.");
             }
-            if (FieldStop.Unknown == st)
+            if (FieldStop.UNKNOWN == st)
             {
                 throw new ArgumentException("Field stops must be set to either Round or NoVignetting.");
             }
@@ -444,7 +444,7 @@ namespace Dralaren.Acquisition
             {
                 throw new NotSupportedException("Device does not have a condenser.");
             }
-            if (CondenserState.Unknown == st)
+            if (CondenserState.UNKNOWN == st)
             {
                 throw new ArgumentException("Condenser reports that it is in an unknown state.");
             }
@@ -527,7 +527,7 @@ namespace Dralaren.Acquisition
             // no SerializationPath, so SetComPortInfos does not persist it.
             if (!string.IsNullOrEmpty(path))
             {
-                path.SerializeToFile(this, "Scope");
+                Serializer.SerializeToFile(path, this, "Scope");
             }
         }
         #endregion Serialization
@@ -585,13 +585,13 @@ namespace Dralaren.Acquisition
         {
             switch (notification.Type)
             {
-                case ScopeNotification.NotificationType.Button:
+                case ScopeNotification.NotificationType.ButtonPressed:
                     // Button notifications are only logged and change no cached state.
                     // Notification types not listed below fall through the switch with no effect
                     // besides the log and the event.
                     Log.TraceInformation("button {0} pressed", notification.ButtonId);
                     break;
-                case ScopeNotification.NotificationType.EpiFilter:
+                case ScopeNotification.NotificationType.EpiFilterChanged:
                     {
                         // Both positions are looked up while CurrentEpiFilter still holds the old
                         // filter. Assigning the new filter first would make the distance from the
@@ -605,25 +605,25 @@ namespace Dralaren.Acquisition
                         mEpiPositionChangeCount = EpiPositionChangeCount + distance;
                     }
                     break;
-                case ScopeNotification.NotificationType.Illumination:
+                case ScopeNotification.NotificationType.ImagingModeChanged:
                     // Any imaging mode other than Transmission is recorded as Off, including modes
                     // the lamp itself does not report.
-                    mTransLampState = notification.ImagingMode == EImagingMode.Transmission ? LampState.On : LampState.Off;
+                    mTransLampState = notification.ImagingMode == EImagingMode.im_Brightfield ? LampState.On : LampState.Off;
                     Log.TraceInformation("TransLampState changed to {0}.", LampStateHelper.PublicName(TransLampState));
                     break;
-                case ScopeNotification.NotificationType.LampBrightness:
+                case ScopeNotification.NotificationType.LampBrightnessChanged:
                     mTransLampLevel = notification.LampBrightness;
                     Log.TraceInformation("TransLampLevel changed to {0}.", TransLampLevel);
                     break;
-                case ScopeNotification.NotificationType.Objective:
+                case ScopeNotification.NotificationType.ObjectiveChanged:
                     mCurrentObjective = notification.Objective;
                     Log.TraceInformation("Objective changed to {0}.", CurrentObjective == null ? "undefined" : CurrentObjective.Name);
                     break;
-                case ScopeNotification.NotificationType.FLIlluminatorShutter:
+                case ScopeNotification.NotificationType.ShutterChanged:
                     mFLShutterState = notification.ShutterState;
                     Log.TraceInformation("FLIlluminatorShutterState changed to {0}.", ShutterStateHelper.PublicName(FLShutterState));
                     break;
-                case ScopeNotification.NotificationType.Trinoc:
+                case ScopeNotification.NotificationType.TrinocChanged:
                     mTrinocPosition = notification.TrinocPosition;
                     Log.TraceInformation("TrinocPosition changed to {0}.", NotificationTypeHelper.PublicName (TrinocPosition));
                     break;
@@ -752,7 +752,7 @@ namespace Dralaren.Acquisition
                     if (version < 2)
                     {
                         string toneboxPort = ser.Deserialize<string>("ToneboxPort");
-                        mComPorts.Add(new ComPortInfo (toneboxPort, "Tonebox", ComPortInfo.DeviceType.Tonebox, ComPortInfo.ComPortType.Serial));
+                        mComPorts.Add(new ComPortInfo (toneboxPort, "Tonebox", ComPortInfo.DeviceType.Tonebox, ComPortInfo.ComPortType.RS232));
                     }
                     else
                     {

@@ -1,6 +1,5 @@
 namespace Dralaren.Acquisition {
   using System;
-  using View;
   using FenteRia;
 
   using Mango.Serialization;
@@ -10,6 +9,7 @@ namespace Dralaren.Acquisition {
   /// </summary>
   [MangoSerialization(SerializeAs = "SimulatorScope")]
   public class SimulatedScope : Scope {
+    const string serializationVersionName = "SimulatedScope_Version";
     public SimulatedScope(Range<int> transLampRange) : base(transLampRange) {
       Name = "Simulated";
     }

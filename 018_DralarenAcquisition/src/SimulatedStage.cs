@@ -9,6 +9,7 @@ namespace Dralaren.Acquisition {
 
   [MangoSerialization(SerializeAs = "SimulatedStage")]
   public class SimulatedStage : Stage {
+    const string serializationVersionName = "SimulatedStage_Version";
     protected PointD_3D m_positionStageCounts;
     /// <summary>
     /// Homing before any call to MakeCurrentPositionHome moves to PointD_3D.Empty.
@@ -19,15 +20,15 @@ namespace Dralaren.Acquisition {
 
     private static MotionParameterLimits simulatedMotionParameterLimits =
       new MotionParameterLimits(
-        velocityRange: new Range<double>(10000, 100000),
-        backlashVelocityRange: new Range<double>(1000, 10000),
-        accelerationRange: new Range<double>(50000, 500000),
-        backlashDistanceRange: new Range<double>(5000, 50000));
+        xySpeed: new Range<double>(10000, 100000),
+        zSpeed: new Range<double>(1000, 10000),
+        xyAccel: new Range<double>(50000, 500000),
+        zAccel: new Range<double>(5000, 50000));
 
     public SimulatedStage(SlideOrientation orientation)
       : base(simulatedMotionParameterLimits, orientation) {
       Name = "Simulated";
-      StepSize = new PointD_3D(xStepUm: 1, yStepUm: 1, zStepUm: 1);
+      StepSize = new PointD_3D(x: 1, y: 1, z: 1);
     }
 
     /// <summary>

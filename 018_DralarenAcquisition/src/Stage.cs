@@ -14,7 +14,7 @@ namespace Dralaren.Acquisition
     /// <summary>
     /// Abstract class representing a translation stage.
     /// </summary>
-    public abstract class Stage : Device, IMotorizedStage,  IStageInfo, IMangoSerializable, ITestableStage
+    public abstract partial class Stage : Device, IMotorizedStage,  IStageInfo, IMangoSerializable, ITestableStage
     {
         protected List<ComPortInfo> m_comPortInfos;
         #region Private variables
@@ -691,7 +691,7 @@ namespace Dralaren.Acquisition
                     {
                         var name = ser.Deserialize<string>("_comPortName");
                         m_comPortInfos.Add(new ComPortInfo(name, "Stage", ComPortInfo.DeviceType.Stage,
-                            ComPortInfo.ComPortType.Normal, null));
+                            ComPortInfo.ComPortType.RS232, null));
                     }
 
                     SetPollingEnabled(ser.Deserialize<bool>("_polling"));

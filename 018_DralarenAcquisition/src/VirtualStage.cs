@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 
-using Mango.Util;
-using Mango.Util.Diagnostics;
 using FenteRia;
 using Dralaren.Acquisition.Impl;
 

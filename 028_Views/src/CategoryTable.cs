@@ -45,7 +45,7 @@ internal sealed class CategoryTable : TableBase<CategoryTableContents>
         return count != summaryRowCount;
     }
 
-    protected override IEnumerable<TableContentIdentification> GetColumns()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return CategoryTableContents.GetColumns(GetSharedRows());
     }

@@ -58,7 +58,7 @@ internal sealed class CellTableModel : ClassifiedTableBase<CellTableContents>
         return groups;
     }
 
-    protected override IEnumerable<TableContentIdentification> GetColumns()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return CellTableContents.GetColumns(GetSharedRows());
     }
@@ -74,7 +74,7 @@ internal sealed class CellTableModel : ClassifiedTableBase<CellTableContents>
         return GetExpectedSummaryCount() != SelectedClassCount;
     }
 
-    protected override void ClearDataSource()
+    protected void ClearDataSource()
     {
         gridView.DataSource = null;
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using Cyvirel.ClassifierData;
 using FenteRia;
 using Mango.Data;
+using Region = Mango.Data.Region;
 using Mango.Views;
 
 /// <summary>

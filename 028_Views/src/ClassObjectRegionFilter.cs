@@ -13,6 +13,8 @@ using Mango.Views;
 /// </summary>
 internal sealed class ClassObjectRegionFilter : RegionStatsLabelBase
 {
+    public ClassObjectRegionFilter(string className, SharedRowData rowData) : base(className, rowData) { }
+
     private IEnumerable<ClassObjectRegion> m_referenceObjects;
     private IEnumerable<RegionWrapper> m_matchedObjects;
 
@@ -32,7 +34,7 @@ internal sealed class ClassObjectRegionFilter : RegionStatsLabelBase
     }
 
     
-    protected override IEnumerable<RegionWrapper> Objects
+    protected override IEnumerable<RegionWrapper> Regions
     {
         get
         {
@@ -50,29 +52,25 @@ internal sealed class ClassObjectRegionFilter : RegionStatsLabelBase
     }
 
     #region External entrypoints
-    public override string MaxLabel
+    public override string MaxLabel()
     {
-        get {
-            if (HasAvailableClasses())
-            {
-                // With classes available, this shows the sum over the reference objects of the
-                // class. Otherwise it shows the area normalization.
-                return FormatNonNegative(SumClassObjects(GetClassObjectInView()));
-            }
-            return FormatNonNegative(GetAreaNormalization());
+        if (HasAvailableClasses())
+        {
+            // With classes available, this shows the sum over the reference objects of the
+            // class. Otherwise it shows the area normalization.
+            return FormatNonNegative(SumClassObjects(GetClassObjectInView()));
         }
+        return FormatNonNegative(GetAreaNormalization());
     }
     
 
-    public override string SumLabel
+    public override string SumLabel()
     {
-        get {
-            if (HasAvailableClasses())
-            {
-                return FormatDensity(GetClassObjectInView(), Objects.Count());
-            }
-            return FormatDensity(Objects.Count());
+        if (HasAvailableClasses())
+        {
+            return FormatDensity(GetClassObjectInView(), Regions.Count());
         }
+        return FormatDensity(Regions.Count());
     }
 
     public override string FormatStatistic(STAT stat,int columnIndex)

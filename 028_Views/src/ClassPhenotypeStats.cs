@@ -255,7 +255,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// Extra column.
     /// </summary>
     /// <returns></returns>
-    public override string GetExtraColumnTitle()
+    public override string GetDistanceToCategoryRegionEdge()
     {
         return (string.Empty);
     }
@@ -317,9 +317,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     {
         // Only these three compartments are summed here, unlike the total header which loops over
         // the whole enum.
-        double alltheValues = GetCompartmentArea(CellCompartment.CompartmentType.NUCLEUS) +
-                              GetCompartmentArea(CellCompartment.CompartmentType.MEMBRANE)
-                              + GetCompartmentArea(CellCompartment.CompartmentType.CYTOPLASM);
+        double alltheValues = GetCompartmentArea(CellCompartment.CompartmentType.Nucleus) +
+                              GetCompartmentArea(CellCompartment.CompartmentType.Membrane)
+                              + GetCompartmentArea(CellCompartment.CompartmentType.Cytoplasm);
         return FormatPercent(alltheValues);
     }
 
@@ -343,7 +343,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
             }
             // The class name always comes from the nucleus regions, whatever compartment is asked
             // for; more than one distinct class gives the mixed class.
-            IEnumerable<string> classNames = Enumerable.Select(GetCompartmentRegions(CellCompartment.CompartmentType.NUCLEUS), 
+            IEnumerable<string> classNames = Enumerable.Select(GetCompartmentRegions(CellCompartment.CompartmentType.Nucleus), 
                 a => RegionMetrics.GetClassName(a, GetRowData())).Distinct();
             string className = classNames.Count() > 1 
                 ? RegionMetrics.MixedClassName()
@@ -361,7 +361,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
-    public override string GetCompartmentSumHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentCompactness(CellCompartment.CompartmentType componentIndex)
     {
         return (string.Empty);
     }

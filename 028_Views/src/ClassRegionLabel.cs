@@ -8,6 +8,8 @@ using System.Linq;
 /// </summary>
 internal sealed class ClassRegionLabel : RegionStatsLabelBase
 {
+    public ClassRegionLabel(string className, SharedRowData rowData) : base(className, rowData) { }
+
     private IEnumerable<RegionWrapper> classRegions;
 
     protected override IEnumerable<RegionWrapper> Regions
@@ -28,14 +30,14 @@ internal sealed class ClassRegionLabel : RegionStatsLabelBase
         }
     }
 
-    public override string MaxLabel
+    public override string MaxLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string SumLabel
+    public override string SumLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
     private bool IsOfClass(ClassObjectRegion region)

@@ -12,6 +12,8 @@ using Cyvirel.ClassifierData;
 /// </summary>
 abstract class ClassifiedTableBase<TContents> : TableBase<TContents> where TContents : BaseTableContents
 {
+	protected ClassifiedTableBase(SnapshotVan van) : base(van) { }
+
 	protected int SelectedClassCount;
 
 	public override int NumSummaryRows

@@ -5,6 +5,8 @@ using Mango.Views;
 
 ///<summary>The contents of the Colocalization Table.</summary>
 internal sealed class ColocTable: ColocTableViewBase<ColocTableContents> {
+    public ColocTable(ColocTableViewSettings settings, Mango.Data.SnapshotVan van) : base(settings, van) { }
+
   public override int NumSummaryRows {
     get {
       return 0;
@@ -18,7 +20,7 @@ internal sealed class ColocTable: ColocTableViewBase<ColocTableContents> {
     return false;
   }
 
-  protected override IEnumerable<TableContentIdentification> GetColumnIds() {
+  protected override IEnumerable<TableContentIdentification> GetColumnIdentification() {
     return ColocTableContents.GetColumns(GetSharedRows());
   }
 

@@ -2,7 +2,6 @@ using System.Linq;
 using Cyvirel.ImageMath;
 using Mango.Data;
 using Mango.Views;
-using Mango.Widgets.Table;
 
 /// <summary>
 /// Narrows base column visibility: compartment and shape columns also need their compartment to be

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mango.Views;
-using DeviceMovement = Mango.Data.DeviceMovement;
 
 /// <summary>
 /// Composite renderer whose scale limits are reordered to match the component list.

@@ -1,18 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using AppDataLibrary;
 using Cyvirel;
-using Cyvirel.ImageMath.Data.BinaryOps;
 using FenteRia;
-using Mango.Clustering.Core;
 using Mango.Data;
 using Mango.Serialization;
 using Mango.Views;
 
 /// A renderer that composites multiple monochrome values into a single, overall view.
 [MangoSerialization(SerializeAs = "CompositeRenderer")]
-class CompositeRenderer : PictureRendererBase, IDisplayModeSelectable, IComponentSelectable
+partial class CompositeRenderer : PictureRendererBase, IDisplayModeSelectable, IComponentSelectable
 {
     private DisplayMode displayMode;
     private bool alternativeColors;
@@ -341,7 +338,7 @@ class CompositeRenderer : PictureRendererBase, IDisplayModeSelectable, IComponen
     private bool _IsBlackLessIllogicalWithDisplayMode(Color c, DisplayMode dm)
     {
         // This tests the DisplayMode property, not the dm parameter.
-        if (c == Color.Black && DisplayMode == DisplayMode.edm_Emissive)
+        if (c == Color.Black && DisplayMode == DisplayMode.edm_Radiant)
             return true;
 
         if (c == Color.White)

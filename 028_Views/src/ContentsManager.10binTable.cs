@@ -1,14 +1,15 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using Mango.Clustering.Core;
 using Mango.Views;
 
 sealed class TenBinContentsTable :
     ScoreTableBase<TenBinContents>
 {
+    public TenBinContentsTable(ScoreViewSettings settings, Mango.Data.SnapshotVan van) : base(settings, van) { }
+
     #region ScoreTableBase
 
-    protected override IEnumerable<TableContentIdentification> _AllColumns()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return TenBinContents.GetColumns(GetSharedRows());
     }

@@ -1,23 +1,22 @@
-extern alias Codecs;
 
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Codecs::AppDataLibrary;
-using Mango.Clustering.Core;
 using Mango.Data;
 using Mango.Views;
 
 sealed class InChannelContentsTable :
     ColocTableViewBase<InChannelContents>
 {
+    public InChannelContentsTable(ColocTableViewSettings settings, SnapshotVan van) : base(settings, van) { }
+
     #region ColocTableViewBase
 
     public override int NumSummaryRows => 0;
 
     public IEnumerable<string> GetLabels()
     {
-        return (from item in _AllColumns()
+        return (from item in GetColumnIdentification()
                 select item.GetSerializationName());
     }
 
@@ -26,7 +25,7 @@ sealed class InChannelContentsTable :
         return false;
     }
 
-    protected override IEnumerable<TableContentIdentification> _AllColumns()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return InChannelContents.GetColumns(GetSharedRows());
     }

@@ -7,7 +7,6 @@ using Mango.Serialization;
 using Mango.Views;
 
 using PelbeTor;
-using PelbeTorRenderer.RendererStrategyComposite;
 
 using Range = FenteRia.Range<double>;
 
@@ -15,7 +14,7 @@ using Range = FenteRia.Range<double>;
 /// Renders a Radiant, Photon or Spectral cube through a pseudo color transform.
 /// </summary>
 [MangoSerialization(SerializeAs = "CubeRenderer")]
-sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
+sealed partial class CubeRenderer : RgbRenderer, ICubeMappingSelectable
 {
     /// <summary>
     /// Nx3 weights, one row per spectral channel and one column per output color; null until the
@@ -27,7 +26,7 @@ sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
     /// </summary>
     protected Dictionary<FieldVan, byte[,,]> ByteCubeCache = new Dictionary<FieldVan, byte[,,]>();
     protected Dictionary<FieldVan, float[,,]> FloatCubeCache = new Dictionary<FieldVan, float[,,]>();
-    protected EPixelUnitType PixelUnits = EPixelUnitType.upt_Default;
+    protected EPixelUnitType PixelUnits = EPixelUnitType.pu_Raw;
     protected ICubeWeightingRules WeightingRules = new EqualRgbRules();
 
     public CubeRenderer()
@@ -55,7 +54,7 @@ sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
         {
             // Setting equal weights is a no-op, so redundant assignments do not flush caches or
             // raise change notifications.
-            if (FenteRia.ArrayUtil.ElementsEqual(RawColorWeights, value) == false)
+            if (ElementsEqual(RawColorWeights, value) == false)
             {
                 WeightMatrix = FenteRia.ArrayUtil.SafeClone(value);
                 InvalidateRendering();
@@ -97,7 +96,7 @@ sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
         }
     }
 
-    protected override void ClearCaches(bool just_tile)
+    protected override void ClearScaled(bool just_tile)
     {
         if (FloatCubeCache.Count > 0)
         {
@@ -177,11 +176,11 @@ sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
     private bool GetCubeIsOvenMultiBand(FieldVan data)
     {
         var info = data.GetCubeInfo();
-        return info.ImageFormat == EImageFormat.MultiBand && info.ImagingMode == EImagingMode.OvenOpen;
+        return info.ImageFormat == EImageFormat.cft_MultiBand && info.ImagingMode == EImagingMode.im_OvenOpen;
     }
     private bool GetCubeIsInterferogram(FieldVan data)
     {
-        return data.GetCubeInfo().ImageFormat == EImageFormat.Interferogram;
+        return data.GetCubeInfo().ImageFormat == EImageFormat.cft_Interferogram;
     }
 
 
@@ -446,7 +445,7 @@ sealed class CubeRenderer : RgbRenderer, ICubeMappingSelectable
             var rcwF = s.Deserialize<float[,]>(nameof(WeightMatrix));
             WeightMatrix = AsDoubleArray(rcwF);
         }
-        WeightingRules = s.Deserialize<ICubeWeightingRules>(nameof(WeightingRules));
+        WeightingRules = s.Deserialize<CubeWeightingBase>(nameof(WeightingRules));
     }
 
     private double[,] AsDoubleArray(float[,] arr)

@@ -9,6 +9,8 @@ using System.ComponentModel;
 /// </summary>
 sealed class DoublePositivityTable : ScoreTableBase<DoublePositivityContents>
 {
+    public DoublePositivityTable(ScoreViewSettings settings, SnapshotVan van) : base(settings, van) { }
+
     string componentName; string componentName2;
 	string GetComponentName()
     {
@@ -31,7 +33,7 @@ sealed class DoublePositivityTable : ScoreTableBase<DoublePositivityContents>
     }
 
 
-    protected override IEnumerable<TableContentIdentification> __nbc4e017d1e20aeacd2219d9b()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         var settings = GetScoreSettings();
         IEnumerable<TableContentIdentification> columns = DoublePositivityContents.GetColumns(settings, GetSharedRows());

@@ -5,7 +5,9 @@ using Mango.Views;
 
 ///<summary>The contents of the Four Bin Table.</summary>
 internal sealed class FourBinTable: ScoreTableBase<FourBinContents> {
-  protected override IEnumerable<TableContentIdentification> GetColumnIds() {
+    public FourBinTable(ScoreViewSettings settings, Mango.Data.SnapshotVan van) : base(settings, van) { }
+
+  protected override IEnumerable<TableContentIdentification> GetColumnIdentification() {
     return FourBinContents.GetColumns(GetSharedRows());
   }
 
@@ -22,7 +24,9 @@ internal sealed class FourBinTable: ScoreTableBase<FourBinContents> {
 
 ///<summary>The contents of the Fifty Bin Table.</summary>
 internal sealed class FiftyBinTable: ScoreTableBase<FiftyBinContents> {
-  protected override IEnumerable<TableContentIdentification> GetColumnIds() {
+    public FiftyBinTable(ScoreViewSettings settings, Mango.Data.SnapshotVan van) : base(settings, van) { }
+
+  protected override IEnumerable<TableContentIdentification> GetColumnIdentification() {
     return FiftyBinContents.GetColumns(GetSharedRows());
   }
 

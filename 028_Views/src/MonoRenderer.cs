@@ -110,14 +110,14 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
             EPixelUnitType nativePixelUnits = van.GetCubeInfo().NativePixelUnits;
             // A non-null conversion lets non-signal native units be mapped to signal. Without one,
             // and with non-signal native units, no comparison is possible and the result is false.
-            ILinearScaleInfo<double> scaleInfo = van.GetCubeInfo().ScalingInfoTable.ConversionToUnits(EPixelUnitType.epu_Signal);
-            if (nativePixelUnits == EPixelUnitType.epu_Signal || scaleInfo != null)
+            ILinearScaleInfo<double> scaleInfo = van.GetCubeInfo().ScalingInfoTable.ConversionToUnits(EPixelUnitType.pu_Raw);
+            if (nativePixelUnits == EPixelUnitType.pu_Raw || scaleInfo != null)
             {
                 var cubeInfo = van.GetCubeInfo();
                 var num = GetMaxValue(cubeInfo);
                 // Example: offset 0, factor 4 and range max 1000 give 4000, which is below 4095,
                 // so the result is true.
-                var value = nativePixelUnits == EPixelUnitType.epu_Signal ? (int)scaling.ScaleRanges[0].Max : (int)Math.Round(scaleInfo.Offset + scaleInfo.ScaleFactors[0] * (double)scaling.ScaleRanges[0].Max);
+                var value = nativePixelUnits == EPixelUnitType.pu_Raw ? (int)scaling.ScaleRanges[0].Max : (int)Math.Round(scaleInfo.Offset + scaleInfo.ScaleFactors[0] * (double)scaling.ScaleRanges[0].Max);
                 result = value < num;
             }
             else
@@ -164,7 +164,7 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
             default:
                 throw EnumUtils.UnrecognizedException((Enum)typeCode, "Unrecognized element type");
         }
-        Cyvirel.ImageMath.Transform.Add<byte>(ref imask, (byte[,])imask, (byte)254, (byte)0, byte.MaxValue);
+        Cyvirel.ImageMath.Transform.Add(ref imask, (byte[,])imask, (byte)254, (byte)0, byte.MaxValue);
         // Combining with the lesser value after the greater value pins the marked pixels at 255
         // while leaving the other pixels as they were.
         Combine.LesserOf(ref plane, imask, plane);

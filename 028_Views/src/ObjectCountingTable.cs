@@ -14,7 +14,7 @@ internal sealed class ObjectCountingTable: ClassifiedTableBase<ObjectTableConten
     GetSharedRows().AreaNormalizationTableHandler = new AreaNormalizationTableHandler(ComputeClassCoverage);
   }
 
-  protected override IEnumerable<TableContentIdentification> GetColumnIds() {
+  protected override IEnumerable<TableContentIdentification> GetColumnIdentification() {
     return ObjectTableContents.GetColumns(GetSharedRows());
   }
 

@@ -11,7 +11,7 @@ using FenteRia;
 /// Base tile renderer class.  All other tile renderer classes subclass this.
 /// </summary>
 [MangoSerializationAttribute(SerializeAs = "PictureRenderBase")]
-internal abstract class PictureRendererBase : IPictureRenderer<FieldVan>
+internal abstract class PictureRendererBase : IPictureRenderer<FieldVan>, ISignalScalable<FieldVan>, IBcgAdjustable
 {
 	#region Fields
 
@@ -356,7 +356,7 @@ internal abstract class PictureRendererBase : IPictureRenderer<FieldVan>
 			case 2:
 				break;
 			default:
-				throw SerializerUtilities.MakeBadVersionException(this, serVersion);
+				throw SerializerUtilities.MakeBadVersionException(this, serVersion, "PictureRendererBase");
 		}
 		_visible = ser.Deserialize<bool>("Visible");
 		mBrightness = ser.Deserialize<float[]>("Brightness");

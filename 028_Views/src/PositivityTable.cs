@@ -5,7 +5,9 @@ using Mango.Views;
 
 ///<summary>The contents of the Positivity Table.</summary>
 internal sealed class PositivityTable: ScoreTableBase<PositivityContents> {
-  protected override IEnumerable<TableContentIdentification> GetColumnIds() {
+    public PositivityTable(ScoreViewSettings settings, Mango.Data.SnapshotVan van) : base(settings, van) { }
+
+  protected override IEnumerable<TableContentIdentification> GetColumnIdentification() {
     return PositivityContents.GetColumns(GetSharedRows());
   }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using Cyvirel.ImageMath;
 using FenteRia;
-using Mango.Clustering.Core;
 using Mango.Data;
 using Mango.Serialization;
 using Mango.Views;
@@ -12,6 +11,8 @@ using Mango.Views;
 [MangoSerialization(SerializeAs = "PseudocolorRenderer")]
 sealed class PseudocolorRenderer : PictureRendererBase, IDisplayPseudocolor
 {
+    internal PseudocolorRenderer() : this(0f, 0f, 1f) { }
+
     /// The current palette being used to pseudocolor the image.
     private Dictionary<byte, Color> lut;
 

@@ -9,6 +9,8 @@ using System.Linq;
 /// </summary>
 internal sealed class QuantTableModel : ColocTableViewBase<QuantTableContents>
 {
+    public QuantTableModel(ColocTableViewSettings settings, SnapshotVan van) : base(settings, van) { }
+
     /// <summary>
     /// What is the number of rows that summarize the table?
     /// </summary>
@@ -20,7 +22,7 @@ internal sealed class QuantTableModel : ColocTableViewBase<QuantTableContents>
     /// <returns></returns>
     public IEnumerable<string> ColumnNames()
     {
-        return GetColumnIdentifications().Select(a => a.GetSerializationName());
+        return GetColumnIdentification().Select(a => a.GetSerializationName());
     }
 
     /// <summary>
@@ -38,7 +40,7 @@ internal sealed class QuantTableModel : ColocTableViewBase<QuantTableContents>
     /// Return the column identifications of the table.
     /// </summary>
     /// <returns></returns>
-    protected override IEnumerable<TableContentIdentification> GetColumnIdentifications()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return QuantTableContents.GetColumns(GetSharedRows());
     }

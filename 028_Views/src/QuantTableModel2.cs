@@ -8,12 +8,14 @@ using System.ComponentModel;
 /// </summary>
 internal sealed class QuantTableModel2 : TableBase<QuantTableContents>
 {
+    public QuantTableModel2(SnapshotVan van) : base(van) { }
+
     public override int NumSummaryRows
     {
         get { return 0; }
     }
 
-    protected override IEnumerable<TableContentIdentification> GetColumns()
+    protected override IEnumerable<TableContentIdentification> GetColumnIdentification()
     {
         return QuantTableContents.GetColumns(GetSharedRows());
     }

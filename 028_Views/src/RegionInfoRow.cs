@@ -138,7 +138,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatIntOrNa(rank);
 	}
 
-	public override string __n98aa1779bd573dd97b26deac()
+	public override string EnergyLabel()
 	{
 		if (GetRegion() == null)
 		{

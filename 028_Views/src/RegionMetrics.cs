@@ -7,6 +7,7 @@ using FenteRia;
 using Mango.Data;
 using Mango.Views;
 using CompartmentType = Mango.Data.CellCompartment.CompartmentType;
+using ShapeInfo = Mango.Views.ShapeInfo;
 
 
 ///<summary>Calculations relating to Regions, used by the rows of the results tables.</summary>

@@ -39,112 +39,103 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
     /// These label slots are reused to show summary values. Median shows the class name, Min shows
     /// the region count, Entropy shows the total area and Range shows the normalized area.
     /// </summary>
-    public override string MeanLabel
+    public override string MeanLabel()
     {
-        get { return StringResources.GetString(311631473); }
+        return StringResources.GetString(311631473);
     }
 
-    public override string StdDevLabel
+    public override string StdDevLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string MedianLabel
+    public override string MedianLabel()
     {
-        get { return GetClassName(); }
+        return GetClassName();
     }
 
-    public override string MinLabel
+    public override string MinLabel()
     {
-        get
+        if (Regions == null)
         {
-            if (Regions == null)
-            {
-                return string.Empty;
-            }
-            return FormatIntOrEmpty(Regions.Count());
+            return string.Empty;
         }
+        return FormatIntOrEmpty(Regions.Count());
     }
 
-    public override string CountLabel
+    public override string CountLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string AreaLabel
+    public override string AreaLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string VarianceLabel
+    public override string VarianceLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string SkewnessLabel
+    public override string SkewnessLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string KurtosisLabel
+    public override string KurtosisLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string ModeLabel
+    public override string EnergyLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string EntropyLabel
+    public override string EntropyLabel()
     {
-        get
+        if (Regions == null)
         {
-            if (Regions == null)
-            {
-                return string.Empty;
-            }
-            ICalculateCoordinates calculator = GetRowData().CoordinateCalculator;
-            // Region areas are summed before conversion, so the calculator converts only the
-            // total.
-            return FormatNonNegative(calculator.Area(Regions.Sum(w => w.Region.Area)));
+            return string.Empty;
         }
+        ICalculateCoordinates calculator = GetRowData().CoordinateCalculator;
+        // Region areas are summed before conversion, so the calculator converts only the
+        // total.
+        return FormatNonNegative(calculator.Area(Regions.Sum(w => w.Region.Area)));
     }
 
-    public override string RangeLabel
+    public override string RangeLabel()
     {
-        get
+        if (Regions == null || Regions.Count() == 0)
         {
-            if (Regions == null || Regions.Count() == 0)
-            {
-                return string.Empty;
-            }
-            if (normalizedArea < 0d)
-            {
-                normalizedArea = RegionMetrics.GetNormalizedAreaForRegions(Regions.Select(w => w.Region).ToArray(), GetRowData(), null);
-            }
-            return FormatPercent(normalizedArea);
+            return string.Empty;
         }
+        if (normalizedArea < 0d)
+        {
+            normalizedArea = RegionMetrics.GetNormalizedAreaForRegions(Regions.Select(w => w.Region).ToArray(), GetRowData(), null);
+        }
+        return FormatPercent(normalizedArea);
     }
 
-    public override string PercentileLabel
+    public override string PercentileLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string CentroidLabel
+    public override string CentroidLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string PerimeterLabel
+    public override string PerimeterLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
-    public override string RatioLabel
+    public override string RatioLabel()
     {
-        get { return string.Empty; }
+        return string.Empty;
     }
 
     public override string FormatStatistic(STAT stat, int componentId)

@@ -6,7 +6,6 @@ using Cyvirel.ImageMath;
 
 using Mango.Data;
 using Mango.Views;
-using Mango.Widgets.Table;
 
 /// <summary>
 /// One table row for a cell whose compartments arrive as an array indexed by
@@ -181,7 +180,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatIntOrNa(m_xLocationInMicrons);
 	}
 
-	public override string __n98aa1779bd573dd97b26deac()
+	public override string GetDistanceToCategoryRegionEdge()
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -250,7 +249,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 	#endregion areas
 
 
-	public override string __neee962b76c7ea4726b8d1261(CellCompartment.CompartmentType type)
+	public override string GetCompartmentCompactness(CellCompartment.CompartmentType type)
 	{
 		string stringDifference = string.Empty;
 		if (OrderedRegionGroup != null)

@@ -8,17 +8,22 @@ using Mango.Views;
 
 internal sealed class RegionWrapperSource : RegionStatsLabelBase
 {
+	public RegionWrapperSource(string className, SharedRowData rowData) : base(className, rowData) { }
+
 	private IEnumerable<RegionWrapper> processRegions;
 
-	protected override IEnumerable<RegionWrapper> __nedd7f08325a634e57c08ffb2()
+	protected override IEnumerable<RegionWrapper> Regions
 	{
-		// An empty or null list is refreshed from the row data each call, so a list that only
-		// later fills is still picked up.
-		if (processRegions == null || Enumerable.Count(processRegions) == 0)
+		get
 		{
-			processRegions = GetRowData().ProcessRegions;
+			// An empty or null list is refreshed from the row data each call, so a list that only
+			// later fills is still picked up.
+			if (processRegions == null || Enumerable.Count(processRegions) == 0)
+			{
+				processRegions = GetRowData().ProcessRegions;
+			}
+			return processRegions;
 		}
-		return processRegions;
 	}
 
 	public override string MaxLabel()

@@ -6,6 +6,8 @@ using Cyvirel.ImageMath;
 /// </summary>
 internal abstract class StatisticNameProvider : RegionFormatterBase
 {
+	protected StatisticNameProvider(Mango.Views.SharedRowData rowData) : base(rowData) { }
+
 	public abstract string MeanLabel();
 	public abstract string MedianLabel();
 	public abstract string StdDevLabel();

@@ -4,6 +4,8 @@ using CompartmentType = Mango.Data.CellCompartment.CompartmentType;
 
 ///<summary>Column titles and formatting of statistics for the region rows.</summary>
 internal abstract class StatisticsFormatterBase: RegionFormatterBase {
+    protected StatisticsFormatterBase(Mango.Views.SharedRowData rowData) : base(rowData) { }
+
   public abstract string GetRegionIdName();
   public abstract string GetAreaColumnTitle();
   public abstract string GetMeanColumnTitle();
@@ -14,10 +16,10 @@ internal abstract class StatisticsFormatterBase: RegionFormatterBase {
   public abstract string GetCountColumnTitle();
   public abstract string GetDensityColumnTitle();
   public abstract string GetPercentColumnTitle();
-  public abstract string GetAdditionalColumnTitle();
+  public abstract string GetDistanceToCategoryRegionEdge();
   public abstract string GetCompartmentHeader(CompartmentType compartment);
   public abstract string GetCompartmentMeanHeader(CompartmentType compartment);
-  public abstract string GetCompartmentStdDevHeader(CompartmentType compartment);
+  public abstract string GetCompartmentCompactness(CompartmentType compartment);
   public abstract string GetCompartmentMinHeader(CompartmentType compartment);
   public abstract string GetCompartmentMaxHeader(CompartmentType compartment);
   public abstract string GetCompartmentCountHeader(CompartmentType compartment);

@@ -11,6 +11,7 @@ using System.Drawing.Imaging;
 using System.Reflection;
 
 using Mango.Data;
+using Norvevik.Data;
 using Mango.Views;
 using Mango.Widgets;
 

@@ -1,7 +1,5 @@
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using AppDataLibrary;
-using Mango.Clustering.Core;
 using Mango.Data;
 using Mango.Serialization;
 using Mango.Views;

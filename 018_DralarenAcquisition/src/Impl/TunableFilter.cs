@@ -167,6 +167,12 @@ namespace Dralaren.Acquisition.Impl
                     case ErrorCode.TruckMotionFailed:
                         return "Hardware engage motor failed to move in/out of the beam path. Verify that the hardware is free of obstructions (e.g. remove chute).";
 
+                    case ErrorCode.OpenModeError:
+                        return "The device did not become ready to connect in the time allowed.";
+
+                    case ErrorCode.PortNameError:
+                        return "The communication port of the device could not be found.";
+
                     // Beam Training Specific
                     case ErrorCode.NoWaveplatesPresent:
                     case ErrorCode.WaveplateStagesInvalid:
@@ -867,12 +873,12 @@ namespace Dralaren.Acquisition.Impl
             }
             else
             {
-                m_Configurations.Add(TunableFilterBandwidth.BroadBand);
-                m_Configurations.Add(TunableFilterBandwidth.NarrowBand);
+                m_Configurations.Add(TunableFilterBandwidth.Wide);
+                m_Configurations.Add(TunableFilterBandwidth.Narrow);
                 // This runs during Connect, before m_ConfigurationsChecked is set.
                 // SelectConfiguration saves the latency in effect, which is Normal at this point,
                 // and restores it afterwards.
-                SelectConfiguration(TunableFilterBandwidth.BroadBand);
+                SelectConfiguration(TunableFilterBandwidth.Wide);
             }
 
             // The firmware version picks how the product id is found. Below 100 the device is
@@ -1158,6 +1164,8 @@ namespace Dralaren.Acquisition.Impl
             ObsoleteFunction = 128,
             ObsoleteDevice = 129,
             TruckMotionFailed = 130,
+            OpenModeError = 131,
+            PortNameError = 132,
             NoWaveplatesPresent = 256,
             WaveplateStagesInvalid = 257,
             ObjectCreationFailed = 1000,

@@ -56,26 +56,26 @@ namespace Mango.Data
             var viewSettings = new ViewSettings();
             viewSettings.CurrentType = ViewSettings.ViewType.Image;
             var imageViewSettings = viewSettings.ImageViewSettings;
-            imageViewSettings.CurrentType = ImageViewType.RawImageView;
+            imageViewSettings.CurrentType = ImageViewType.EImageView_Cube;
             CubeImageViewSettings cubeViewSettings = (CubeImageViewSettings)imageViewSettings.CurrentSettings;
             cubeViewSettings.SetBrightnessContrastAllLayers(0f, 0f);
             float useGamma = useEnhancedContrast ? 1f : 1.8f;
             cubeViewSettings.SetGammaAllLayers(useGamma);
             cubeViewSettings.ColorWeighting = colorWeighting;
 
-            if (imagingMode == EImagingMode.Brightfield)
+            if (imagingMode == EImagingMode.im_Brightfield)
             {
                 // Bitmap will contain values in [0..255] range.
-                cubeViewSettings.ScalingType = ScalingType.DesiredImageSavingRange;
+                cubeViewSettings.ScalingType = ScalingType.est_Raw;
                 // One range per colour channel, so three entries are expected here.
                 cubeViewSettings.RawScaleLimits = new SerializableRange<decimal>[]
                     {new SerializableRange<decimal>(0m, 255m), new SerializableRange<decimal>(0m, 255m), new SerializableRange<decimal>(0m, 255m)};
             }
             else
             {
-                // Use special ScalingType.MinMaxPerFrame scaling for Reflectance modes.
+                // Use ScalingType.est_MinMax scaling for Reflectance modes.
                 // Bitmap will have maximum contrast across all layers.
-                cubeViewSettings.ScalingType = ScalingType.MinMaxPerFrame;
+                cubeViewSettings.ScalingType = ScalingType.est_MinMax;
                 // A single minimum and maximum is taken over all layers rather than one per layer,
                 // which keeps the relative brightness between layers.
                 cubeViewSettings.ScaleAcrossLayers = true;

@@ -11,7 +11,7 @@ namespace Mango.Views
     /// <summary>
     /// Renders phenotypes
     /// </summary>
-    public abstract class AbstractPhenotypeRenderer : RegionRendererBase, IOverlayRenderer<FieldVan>, IAlphaVisible, IMangoSerializable, IRenderer, IDisposable, IHaveCache, IShowIdNumbers
+    public abstract partial class AbstractPhenotypeRenderer : RegionRendererBase, IOverlayRenderer<FieldVan>, IAlphaVisible, IMangoSerializable, IRenderer, IDisposable, IHaveCache, IShowIdNumbers
     {
         /// <summary>
         /// Diameter used when the configuration holds no value for the key read in the constructor.

@@ -1,5 +1,4 @@
 using System;
-using Mango.Application;
 
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +6,7 @@ using Mango.Data;
 
 namespace Mango.Views
 {
-    internal abstract class CategoryTableContents : RegionWrapperTableContents
+    internal abstract partial class CategoryTableContents : RegionWrapperTableContents
     {
         private static string m_idHeading = "Object ID";
         private static string m_summaryRegionsName = "Summary Regions";

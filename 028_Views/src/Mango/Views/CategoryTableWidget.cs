@@ -23,7 +23,7 @@ namespace Mango.Views
         /// </summary>
         private ClassTableViewSettings ClassViewSettings { get { return Settings as ClassTableViewSettings; } }
         private CategoryTable summaryTable;
-        public override System.Collections.Generic.IEnumerable<FenteRia.ITable> Tables
+        public override System.Collections.Generic.IEnumerable<ITable> Tables
         {
             get
             {

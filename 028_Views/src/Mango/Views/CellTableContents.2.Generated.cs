@@ -1,5 +1,5 @@
 using Mango.Data;
-using Mango.Data.CellCompartment;
+using static Mango.Data.CellCompartment;
 
 namespace Mango.Views
 {

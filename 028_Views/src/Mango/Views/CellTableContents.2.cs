@@ -1,14 +1,4 @@
-using Mango.App;
 using Mango.Data;
-using Mango.ImageData;
-using Mango.Numerical;
-using Mango.Render;
-using Mango.Render.Shaders;
-using Mango.UI;
-using Mango.Util.Controls;
-using Mango.Util.Ext;
-using Mango.Util.IO;
-using Mango.Util.Log;
 using System.Windows.Forms;
 
 namespace Mango.Views {

@@ -1,9 +1,4 @@
 using Mango.Data;
-using Mango.Data.FlowData.FlowClusters;
-using Mango.Data.ImageData;
-using Mango.ImageMath;
-using Mango.ImageProcessing;
-using ViewsLibrary.Properties;
 
 namespace Mango.Views
 {

@@ -221,7 +221,7 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.Area(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
@@ -232,7 +232,7 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.AreaInPercent(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentMeanHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
@@ -242,7 +242,7 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.Compactness(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentCompactness(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
@@ -253,14 +253,14 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.MajorAxis(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentMinHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       public string MembraneMinorAxis
       {
          get
          {
-            return Strategy.MinorAxis(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentMaxHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
@@ -272,7 +272,7 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.Ratio(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentCountHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>

@@ -33,11 +33,11 @@ namespace Mango.Views
         {
             PositionStats = new Dictionary<TableContentIDFactory.PositionStatsType, string>()
             {
-                { TableContentIDFactory.PositionStatsType.pst_posX, "CellXPos" },
-                { TableContentIDFactory.PositionStatsType.pst_posY, "CellYPos" },
-                { TableContentIDFactory.PositionStatsType.pst_processRegionId, "ProcessRegionId" },
+                { TableContentIDFactory.PositionStatsType.pst_posX, "PositionX" },
+                { TableContentIDFactory.PositionStatsType.pst_posY, "PositionY" },
+                { TableContentIDFactory.PositionStatsType.pst_processRegionId, "ProcessRegionID" },
                 { TableContentIDFactory.PositionStatsType.pst_distToProcessRegionEdge, "DistanceToProcessRegionEdge" },
-                { TableContentIDFactory.PositionStatsType.pst_classRegionId, "CategoryRegionId" },
+                { TableContentIDFactory.PositionStatsType.pst_classRegionId, "CategoryRegionID" },
                 { TableContentIDFactory.PositionStatsType.pst_distToClassRegionEdge, "DistanceToCategoryRegionEdge" }
             };
 
@@ -45,16 +45,16 @@ namespace Mango.Views
             // AvailablePositionStatsNoTissue reads it.
             PositionStatsNoTissue = new Dictionary<TableContentIDFactory.PositionStatsType, string>()
             {
-                { TableContentIDFactory.PositionStatsType.pst_posX, "CellXPos" },
-                { TableContentIDFactory.PositionStatsType.pst_posY, "CellYPos" },
-                { TableContentIDFactory.PositionStatsType.pst_processRegionId, "ProcessRegionId" },
+                { TableContentIDFactory.PositionStatsType.pst_posX, "PositionX" },
+                { TableContentIDFactory.PositionStatsType.pst_posY, "PositionY" },
+                { TableContentIDFactory.PositionStatsType.pst_processRegionId, "ProcessRegionID" },
                 { TableContentIDFactory.PositionStatsType.pst_distToProcessRegionEdge, "DistanceToProcessRegionEdge" }
             };
 
             // "{0}" is replaced by the compartment's internal name when the label is built.
             ShapeStats = new Dictionary<TableContentIDFactory.ShapeStatsType, string>()
             {
-                { TableContentIDFactory.ShapeStatsType.sst_areaPixels, "{0}AreaPixels" },
+                { TableContentIDFactory.ShapeStatsType.sst_areaPixels, "{0}Area" },
                 { TableContentIDFactory.ShapeStatsType.sst_areaPct, "{0}AreaInPercent" },
                 { TableContentIDFactory.ShapeStatsType.sst_compactness, "{0}Compactness" },
                 { TableContentIDFactory.ShapeStatsType.sst_minorAxis, "{0}MinorAxis" },
@@ -65,11 +65,11 @@ namespace Mango.Views
             // "{0}" is the compartment's internal name and "{1}" the component ID.
             ComponentStats = new Dictionary<TableContentIDFactory.ComponentStatsType, string>
             {
-                { TableContentIDFactory.ComponentStatsType.cst_min, "{0}{1}Min" },
-                { TableContentIDFactory.ComponentStatsType.cst_mean, "{0}{1}Mean" },
-                { TableContentIDFactory.ComponentStatsType.cst_max, "{0}{1}Max" },
-                { TableContentIDFactory.ComponentStatsType.cst_std, "{0}{1}StdDev" },
-                { TableContentIDFactory.ComponentStatsType.cst_total, "{0}{1}Total" }
+                { TableContentIDFactory.ComponentStatsType.cst_min, "{0}MinComponent{1}" },
+                { TableContentIDFactory.ComponentStatsType.cst_mean, "{0}MeanComponent{1}" },
+                { TableContentIDFactory.ComponentStatsType.cst_max, "{0}MaxComponent{1}" },
+                { TableContentIDFactory.ComponentStatsType.cst_std, "{0}StdDevComponent{1}" },
+                { TableContentIDFactory.ComponentStatsType.cst_total, "{0}TotalComponent{1}" }
             };
         }
 
@@ -134,13 +134,13 @@ namespace Mango.Views
             // enum declaration order. Adding a compartment value adds its columns here.
             foreach (CompartmentType compartment in Enum.GetValues(typeof(CompartmentType)).Cast<CompartmentType>())
             {
-                string publicName = compartment.GetPublicName();
+                string publicName = CellCompartment.GetPublicName(compartment);
                 infoList.AddRange(BuildShapeColumnInfo(compartment.ToString(), publicName, sharedData.CoordinateSpace));
                 infoList.AddRange(BuildComponentColumnInfo(compartment.ToString(), publicName, sharedData));
             }
 
-            infoList.AddRange(BuildShapeColumnInfo(CompartmentType.Nucleus.ToString(), StringLibrary.ERS.CellCompartmentStatsNuclear, sharedData.CoordinateSpace));
-            infoList.AddRange(BuildComponentColumnInfo(CompartmentType.Nucleus.ToString(), StringLibrary.ERS.CellCompartmentStatsNuclear, sharedData));
+            infoList.AddRange(BuildShapeColumnInfo("Cell", StringLibrary.ERS.CellCompartmentStatsNuclear, sharedData.CoordinateSpace));
+            infoList.AddRange(BuildComponentColumnInfo("Cell", StringLibrary.ERS.CellCompartmentStatsNuclear, sharedData));
             infoList.AddRange(BuildSlideInfoColumns());
             infoList.AddRange(BuildAnnotationIDColumn(sharedData));
             infoList.AddRange(BuildTMAColumns());
@@ -207,7 +207,7 @@ namespace Mango.Views
         private static TableContentIdentification BuildIDColumn(SharedRowData sharedData)
         {
             TableContentIdentification cellId = TableContentIDFactory.GetIdColumn(CellSummaryItemExtensions.GetSummaryItemTooltip(CellSummaryItem.CellId, sharedData.CoordinateSpace));
-            cellId.SetIndexLabel(CellIdTag);
+            cellId.SetIndexLabel(nameof(Id));
             return cellId;
         }
 
@@ -224,17 +224,17 @@ namespace Mango.Views
             // same tag before it is added.
             TableContentIdentification totalCellsColumn = new TableContentIdentification(CellSummaryItemExtensions.GetSummaryItemTooltip(CellSummaryItem.TotalCells, sharedData.CoordinateSpace), TotalCellsTag);
             column = totalCellsColumn;
-            column.SetIndexLabel(TotalCellsTag);
+            column.SetIndexLabel(nameof(TotalCells));
             infoList.Add(column);
 
             TableContentIdentification tissueAreaColumn = new TableContentIdentification(CellSummaryItemExtensions.GetSummaryItemTooltip(CellSummaryItem.TissueArea, sharedData.CoordinateSpace), TissueAreaTag);
             column = tissueAreaColumn;
-            column.SetIndexLabel(TissueAreaTag);
+            column.SetIndexLabel(nameof(TissueArea));
             infoList.Add(column);
 
             TableContentIdentification densityColumn = new TableContentIdentification(CellSummaryItemExtensions.GetSummaryItemTooltip(CellSummaryItem.Density, sharedData.CoordinateSpace), DensityTag);
             column = densityColumn;
-            column.SetIndexLabel(DensityTag);
+            column.SetIndexLabel(nameof(Density));
             infoList.Add(column);
 
             return infoList;
@@ -264,7 +264,7 @@ namespace Mango.Views
             {
                 var col = TableContentIDFactory.GetCellShapeColumn(item, compartmentInternalName, compartmentPublicName, space);
                 // The index label is the template with the compartment's internal name, so
-                // "{0}AreaPixels" for Nucleus gives "NucleusAreaPixels". The public name only goes
+                // "{0}Area" for Nucleus gives "NucleusArea". The public name only goes
                 // to the factory.
                 col.SetIndexLabel(string.Format(ShapeStats[item], compartmentInternalName));
                 infoList.Add(col);
@@ -286,8 +286,8 @@ namespace Mango.Views
                 {
                     var col = TableContentIDFactory.GetCellComponentColumn(stat, compartmentInternalName, compartmentPublicName, component, sharedData.Units);
                     // The index label fills the compartment name and the component's ID into the
-                    // template, so "{0}{1}Mean" with compartment Nucleus and component ID 2 gives
-                    // "Nucleus2Mean".
+                    // template, so "{0}MeanComponent{1}" with compartment Nucleus and component ID 2 gives
+                    // "NucleusMeanComponent2", the name of the row property it shows.
                     col.SetIndexLabel(string.Format(ComponentStats[stat], compartmentInternalName, sharedData.GetIDForComponent(component)));
                     infoList.Add(col);
                 }

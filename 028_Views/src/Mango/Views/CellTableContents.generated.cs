@@ -12,11 +12,11 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent4
         {
-            // Every nucleus column in this file passes CompartmentType.ModelDependentCompartment,
+            // Every nucleus column in this file passes CompartmentType.Nucleus,
             // with only the component index changing from getter to getter. Changing that argument
             // in one getter alone would make that column read a different compartment from its
             // neighbours, including from the mean column for the same component.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 4); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 4); }
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace Mango.Views
             // The argument must equal the number in the property name. If a property is copied and
             // renamed without changing the argument, one component's value appears under another
             // component's name, and nothing here detects it.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 5); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 5); }
         }
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent6
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 6); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 6); }
         }
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent7
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 7); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 7); }
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent8
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 8); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 8); }
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent9
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 9); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 9); }
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace Mango.Views
         {
             // From index 10 on, the property names carry two digits. The name still states the
             // plain index, with no zero padding, so NucleusMinComponent10 passes 10.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 10); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 10); }
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent11
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 11); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 11); }
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent12
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 12); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 12); }
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent13
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 13); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 13); }
         }
 
         /// <summary>
@@ -101,7 +101,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent14
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 14); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 14); }
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent15
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 15); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 15); }
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent16
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 16); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 16); }
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent17
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 17); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 17); }
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent18
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 18); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 18); }
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent19
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 19); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 19); }
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent20
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 20); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 20); }
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace Mango.Views
             // The pattern holds through the whole block: one read-only property per component, no
             // setter and no stored field. Adding a component means adding a matching property with
             // the next index.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 21); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 21); }
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent22
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 22); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 22); }
         }
 
         /// <summary>
@@ -176,7 +176,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent23
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 23); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 23); }
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent24
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 24); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 24); }
         }
 
         /// <summary>
@@ -192,7 +192,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent25
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 25); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 25); }
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent26
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 26); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 26); }
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent27
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 27); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 27); }
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent28
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 28); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 28); }
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent29
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 29); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 29); }
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent30
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 30); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 30); }
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent31
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 31); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 31); }
         }
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent32
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 32); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 32); }
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent33
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 33); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 33); }
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent34
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 34); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 34); }
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent35
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 35); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 35); }
         }
 
         /// <summary>
@@ -280,7 +280,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent36
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 36); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 36); }
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent37
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 37); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 37); }
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent38
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 38); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 38); }
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent39
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 39); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 39); }
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace Mango.Views
             // The getter returns display text from the helper rather than a number. Callers that
             // sort or compare cells by this column see strings, and "40" and "5" order as text
             // unless the caller parses them.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 40); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 40); }
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent41
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 41); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 41); }
         }
 
         /// <summary>
@@ -331,7 +331,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent42
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 42); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 42); }
         }
 
         /// <summary>
@@ -339,7 +339,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent43
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 43); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 43); }
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent44
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 44); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 44); }
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent45
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 45); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 45); }
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent46
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 46); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 46); }
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent47
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 47); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 47); }
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMinComponent48
         {
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 48); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 48); }
         }
 
         /// <summary>
@@ -389,7 +389,7 @@ namespace Mango.Views
         {
             // As with the means, 49 is the last index, so the min properties in this file cover
             // components 4 through 49, which is forty-six properties.
-            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 49); }
+            get { return GetComponentMinString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 49); }
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace Mango.Views
             // The means start at component 0, while the mins in this file start at 4. The number
             // in each property name is the zero-based index passed to the helper, so
             // NucleusMeanComponent0 is the first component, not the fourth.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 0); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 0); }
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace Mango.Views
             // Nothing is cached in this class. Each read of the property calls
             // GetComponentMeanString again, so any cost of computing or formatting is paid on
             // every read, once per cell per read.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 1); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 1); }
         }
 
         /// <summary>
@@ -419,7 +419,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent2
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 2); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 2); }
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent3
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 3); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 3); }
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace Mango.Views
             // This pairs with NucleusMinComponent4 above. Both pass index 4 and the same
             // compartment type, so their values describe one component of one compartment. Keep
             // the pair in step if either argument changes.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 4); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 4); }
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent5
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 5); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 5); }
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent6
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 6); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 6); }
         }
 
         /// <summary>
@@ -462,7 +462,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent7
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 7); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 7); }
         }
 
         /// <summary>
@@ -470,7 +470,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent8
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 8); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 8); }
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent9
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 9); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 9); }
         }
 
         /// <summary>
@@ -488,7 +488,7 @@ namespace Mango.Views
         {
             // The mean getters use the same two-digit naming from index 10. The argument is the
             // integer 10, not text, so no leading zero is involved.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 10); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 10); }
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent11
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 11); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 11); }
         }
 
         /// <summary>
@@ -504,7 +504,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent12
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 12); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 12); }
         }
 
         /// <summary>
@@ -512,7 +512,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent13
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 13); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 13); }
         }
 
         /// <summary>
@@ -520,7 +520,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent14
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 14); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 14); }
         }
 
         /// <summary>
@@ -528,7 +528,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent15
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 15); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 15); }
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent16
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 16); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 16); }
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent17
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 17); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 17); }
         }
 
         /// <summary>
@@ -552,7 +552,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent18
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 18); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 18); }
         }
 
         /// <summary>
@@ -560,7 +560,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent19
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 19); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 19); }
         }
 
         /// <summary>
@@ -568,7 +568,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent20
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 20); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 20); }
         }
 
         /// <summary>
@@ -579,7 +579,7 @@ namespace Mango.Views
             // Mean properties are likewise read-only and keep no state. A value that changes in
             // the underlying cell data shows up on the next read of the property without any
             // notification from this class.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 21); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 21); }
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent22
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 22); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 22); }
         }
 
         /// <summary>
@@ -595,7 +595,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent23
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 23); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 23); }
         }
 
         /// <summary>
@@ -603,7 +603,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent24
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 24); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 24); }
         }
 
         /// <summary>
@@ -611,7 +611,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent25
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 25); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 25); }
         }
 
         /// <summary>
@@ -619,7 +619,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent26
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 26); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 26); }
         }
 
         /// <summary>
@@ -627,7 +627,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent27
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 27); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 27); }
         }
 
         /// <summary>
@@ -635,7 +635,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent28
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 28); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 28); }
         }
 
         /// <summary>
@@ -643,7 +643,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent29
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 29); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 29); }
         }
 
         /// <summary>
@@ -651,7 +651,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent30
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 30); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 30); }
         }
 
         /// <summary>
@@ -659,7 +659,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent31
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 31); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 31); }
         }
 
         /// <summary>
@@ -667,7 +667,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent32
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 32); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 32); }
         }
 
         /// <summary>
@@ -675,7 +675,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent33
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 33); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 33); }
         }
 
         /// <summary>
@@ -683,7 +683,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent34
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 34); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 34); }
         }
 
         /// <summary>
@@ -691,7 +691,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent35
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 35); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 35); }
         }
 
         /// <summary>
@@ -699,7 +699,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent36
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 36); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 36); }
         }
 
         /// <summary>
@@ -707,7 +707,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent37
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 37); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 37); }
         }
 
         /// <summary>
@@ -715,7 +715,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent38
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 38); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 38); }
         }
 
         /// <summary>
@@ -723,7 +723,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent39
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 39); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 39); }
         }
 
         /// <summary>
@@ -734,7 +734,7 @@ namespace Mango.Views
             // This returns display text like the other mean getters. Numeric comparison of cells
             // needs parsing by the caller, because string order differs from numeric order once
             // indexes or values differ in digit count.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 40); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 40); }
         }
 
         /// <summary>
@@ -742,7 +742,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent41
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 41); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 41); }
         }
 
         /// <summary>
@@ -750,7 +750,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent42
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 42); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 42); }
         }
 
         /// <summary>
@@ -758,7 +758,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent43
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 43); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 43); }
         }
 
         /// <summary>
@@ -766,7 +766,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent44
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 44); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 44); }
         }
 
         /// <summary>
@@ -774,7 +774,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent45
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 45); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 45); }
         }
 
         /// <summary>
@@ -782,7 +782,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent46
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 46); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 46); }
         }
 
         /// <summary>
@@ -790,7 +790,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent47
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 47); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 47); }
         }
 
         /// <summary>
@@ -798,7 +798,7 @@ namespace Mango.Views
         /// </summary>
         public string NucleusMeanComponent48
         {
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 48); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 48); }
         }
 
         /// <summary>
@@ -808,7 +808,7 @@ namespace Mango.Views
         {
             // 49 is the highest index in this file, which gives fifty components numbered 0 to 49.
             // A component at index 50 or above has no nucleus mean property here.
-            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.ModelDependentCompartment, 49); }
+            get { return GetComponentMeanString(Mango.Data.CellCompartment.CompartmentType.Nucleus, 49); }
         }
     }
     #endregion

@@ -11,6 +11,8 @@ namespace Mango.Views
     [MangoSerialization(SerializeAs = "CellTableViewSettings")]
     public class CellTableViewSettings : ObjectTableViewSettings, IMangoSerializable
     {
+        public CellTableViewSettings() : base(StatisticsTableType.stt_segmentation) { }
+
         #region "Overrides"
         public override String[] AllPositionStats { get { return CellTableContents.AvailablePositionStats; } }
 

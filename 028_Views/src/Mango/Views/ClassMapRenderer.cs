@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Cyvirel.AssayParameters;
 using Cyvirel.ClassifierData;
 using Mango.Serialization;
 using Mango.Data;

@@ -11,6 +11,8 @@ namespace Mango.Views
     [MangoSerialization(SerializeAs = "ClassTableViewSettings")]
     public class ClassTableViewSettings : ObjectTableViewSettings, IMangoSerializable
     {
+        public ClassTableViewSettings() : base(StatisticsTableType.stt_class) { }
+
         #region "Overrides"
         public override String[] AllPositionStats { get { return CategoryTableContents.AvailablePositionStats; } }
 

@@ -1,5 +1,4 @@
 using System;
-using Cyvirel.Assay;
 using Cyvirel.ClassifierData;
 using Mango.Data;
 
@@ -11,14 +10,16 @@ namespace Mango.Views
     /// </summary>
     public class ColocRegion : ProcessRegion, INamedRegionId, INamedRegionType
     {
+        public ColocRegion(byte[,] mask) : base(new Region(mask, System.Drawing.Point.Empty)) { }
+
         public String IdName
         {
-            get { return Mango.Data.CategoryTableContents.ColocRegionName; }
+            get { return CategoryTableContents.ColocRegionName; }
         }
 
         public String TypeName
         {
-            get { return Mango.Data.CategoryTableContents.ColocRegionName; }
+            get { return CategoryTableContents.ColocRegionName; }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Mango.Views {
   /// </summary>
   [MangoSerialization(SerializeAs = @"ComponentImageViewSettings")]
   /// <summary>Image view settings for single components of multispectral images.</summary>
-  public class ComponentImageViewSettings : CompositeImageViewSettings, IMangoSerializable {
+  public partial class ComponentImageViewSettings : CompositeImageViewSettings, IMangoSerializable {
     #region Fields
     /// <summary>
     /// Holds the full component list of the data; the renderer's own list holds only the one or two
@@ -233,11 +233,11 @@ namespace Mango.Views {
 
       // NOTE: The below are heuristics based on the component name only.
 
-      if (imagingMode == EImagingMode.edmFluorescence) {
+      if (imagingMode == EImagingMode.im_Fluorescence) {
         // For fluorescence, heuristic is to use anything with DAPI in the name
         return name.Contains("dapi");
       }
-      else if (imagingMode == EImagingMode.edmBrightfield) {
+      else if (imagingMode == EImagingMode.im_Brightfield) {
         // In brightfield, heuristic is to use anything with either hematoxylin or haematoxylin in it.
         return name.Contains("hematox") || name.Contains("haematox");
       }
@@ -254,7 +254,7 @@ namespace Mango.Views {
       // Names are lowercased before comparison, so the looked-up strings must be lowercase to
       // match.
       var name = component.Name.ToLowerInvariant();
-      if (ImagingMode == EImagingMode.edmFluorescence) {
+      if (ImagingMode == EImagingMode.im_Fluorescence) {
         // In fluorescence mode a component matches either by an exact name or by containing a
         // second string; other modes use containment only.
         return name.Equals(StringLookup.GetString(311639188)) || name.Contains(StringLookup.GetString(311639199));

@@ -12,6 +12,8 @@ using Mango.Serialization;
     /// </summary>
     [MangoSerializationAttribute( SerializeAs = "CompositeImageViewSettings" )]
     public class CompositeImageViewSettings : ImageViewTypeSettings, IMangoSerializable {
+        public CompositeImageViewSettings() : this(ImageViewType.EImageView_Composite) { }
+
 
         protected CompositeImageViewSettings( ImageViewType type ) : base( type ) {
             Name = "Composite";

@@ -47,7 +47,7 @@ namespace Mango.Views {
             case 3:
                 base.Deserialize(ser);
                 if (version > 2) {
-                    ColorWeighting = ser.Deserialize<ICubeWeightingRules>(
+                    ColorWeighting = ser.Deserialize<CubeWeightingBase>(
                         ViewSerialization.k_color_weighting);
                 }
                 break;

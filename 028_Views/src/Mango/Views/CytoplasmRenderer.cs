@@ -23,13 +23,13 @@ namespace Mango.Views {
 
         public override CellCompartment.CompartmentType TargetCompartment {
             get {
-                return CellCompartment.CompartmentType.Cyto;
+                return CellCompartment.CompartmentType.Cytoplasm;
             }
         }
 
         protected override Color GetDefaultRegionColor(CellCompartment r) {
             // Each region's colour comes from its IdNumber, blended with the renderer's Alpha.
-            return r.IdNumber.Color(this.Alpha);
+            return ColorGenerator.GetColor(r.IdNumber, this.Alpha);
         }
 
         public override void Serialize(Serializer ser) {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AppData;
 
 namespace Mango.Views
 {

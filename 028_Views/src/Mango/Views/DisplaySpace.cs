@@ -6,7 +6,7 @@ namespace Mango.Views {
     /// Provides a coordinate system for mapping world space to view space
     /// and then to display space.  This class uses Integers for geometric objects.
     /// </summary>
-    public class DisplaySpace : DisplaySpaceBase {
+    public partial class DisplaySpace : DisplaySpaceBase {
 
         #region Construction
 

@@ -6,7 +6,7 @@ namespace Mango.Views {
     /// Provides a coordinate system for mapping world space to view space
     /// and then to display space.
     /// </summary>
-    public abstract class DisplaySpaceBase {
+    public abstract partial class DisplaySpaceBase {
         #region Fields
 
         /// <summary>

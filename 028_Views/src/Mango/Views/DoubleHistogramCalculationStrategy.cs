@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Mango.Presentation;
 using Mango.Data;
 
 
@@ -10,6 +9,8 @@ namespace Mango.Views {
     /// A coloring is created dependent on the results.
     /// </summary>
     public class DoubleHistogramCalculationStrategy : ScoreCalculationStrategy {
+        public DoubleHistogramCalculationStrategy(ScoreViewSettings settings, SharedRowData data) : base(settings, data) { }
+
 
         #region Fields
 

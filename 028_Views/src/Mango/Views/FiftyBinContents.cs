@@ -6,6 +6,8 @@ namespace Mango.Views {
 	/// Single compartment score contents to display 50-bin histogram score information.
 	/// </summary>
 	class FiftyBinContents : SingleCompartmentScoreContents {
+		public FiftyBinContents(SharedRowData data, ScoreViewSettings settings) : base(data, settings) { }
+
 		/// <summary>
 		/// Number of histogram bins.
 		/// </summary>

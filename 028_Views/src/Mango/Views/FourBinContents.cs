@@ -10,6 +10,8 @@ namespace Mango.Views
     /// </summary>
     class FourBinContents : SingleCompartmentScoreContents
     {
+        public FourBinContents(SharedRowData data, ScoreViewSettings settings) : base(data, settings) { }
+
         public static string[] BinColumnHeaderNames;
         private static string[] BinPropertyNames;
         public static string[] ThresholdColumnHeaderNames;

@@ -9,6 +9,7 @@ using FenteRia;
 using Cyvirel.ImageMath;
 
 using Mango.Data;
+using Norvevik.Data;
 
 
 namespace Mango.Views

@@ -5,16 +5,16 @@ using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 
-using ImageMathCS;
 
 using Mango.Data;
+using Norvevik.Data;
 using Mango.Data.FileTypes;
 
 using FenteRia;
 
 namespace Mango.Views
 {
-    public class ImageView : ViewBase
+    public partial class ImageView : ViewBase
     {
         #region Members
         protected Bitmap m_bitmap;
@@ -351,7 +351,7 @@ namespace Mango.Views
                 builder?.Dispose();
             }
             m_builders.Clear();
-            m_activeType = ImageViewType.Unspecified;
+            m_activeType = (ImageViewType)(-1);
             ActiveBuilder = null;
         }
 

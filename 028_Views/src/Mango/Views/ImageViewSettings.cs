@@ -1,11 +1,8 @@
-using Mango.NET_Wrappper.FenteRia;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Mango.Serialization;
-using AppData;
 using Mango.Data;
-using MangoTiff;
 
 
 namespace Mango.Views {
@@ -23,7 +20,7 @@ namespace Mango.Views {
   /// 
   /// </summary>
   [MangoSerializationAttribute(SerializeAs = "ImageViewSettings")]
-  public class ImageViewSettings : SettingsByType<ImageViewType, ImageViewTypeSettings>, IMangoSerializable {
+  public partial class ImageViewSettings : SettingsByType<ImageViewType, ImageViewTypeSettings>, IMangoSerializable {
     private IConfigureImageViewSettings defaultRestorer;
 
     public ImageViewSettings(SharedViewSettings sharedSettings)
@@ -289,12 +286,13 @@ namespace Mango.Views {
       ConnectToInternalEvents( true );
 
       // Version 3 files carry no reliable scaling value of their own, so it is derived from the
-      // component view: legacy component scaling maps to fit-to-window, otherwise actual size.
+      // component view: legacy component scaling maps to scaling across all images, otherwise
+      // to scaling each image on its own.
       // This runs after the type dictionary is loaded because IsComponentScalingEnabled reads it.
       if ( version == 3 && SharedSettings != null ) {
         SharedSettings.ImageScaling = IsComponentScalingEnabled() ? 
-          SharedViewSettings.EImageScaling.EImageScaling_FitToWindow :
-          SharedViewSettings.EImageScaling.EImageScaling_ActualSize;
+          SharedViewSettings.EImageScaling.AcrossAll :
+          SharedViewSettings.EImageScaling.Individually;
       }
     }
 

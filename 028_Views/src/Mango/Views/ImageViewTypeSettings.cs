@@ -3,13 +3,9 @@ using System.Drawing;
 
 using Mango.Data;
 using Mango.Serialization;
-using ImageMathCS;
 
 using System.Collections.Generic;
-using Mango.Settings;
-using MangoTiffRenderer;
 using System.Windows.Forms;
-using MangoTiff;
 
 namespace Mango.Views
 {
@@ -138,7 +134,7 @@ namespace Mango.Views
         #endregion
 
         #region ISignalScalable Convenience Methods
-        public Mango.Data.ScalingType ScalingType
+        public ScalingType ScalingType
         {
             get
             {

@@ -3,7 +3,7 @@ using System.Drawing;
 using Mango.Data;
 
 namespace Mango.Views {
-    public static class ImageViewUtils {
+    public static partial class ImageViewUtils {
         public static Rectangle BuildRectangle(Point initialPoint, Point finalPoint) {
             Point point = new Point();
             Size size = new Size();
@@ -122,7 +122,8 @@ namespace Mango.Views {
         public static void RenderToImage(this ICube cube,
                                          Image image,
                                          ImageViewTypeSettings vs) {
-            FieldVan fieldVan = new FieldVan(new DataCart(cube));
+            FieldVan fieldVan = new FieldVan();
+            fieldVan.AddCart(new DataCart(cube));
             using (var image2 = Graphics.FromImage(image)) {
                 var sourceRect = new Rectangle(Point.Empty, fieldVan.Size);
                 var destRect = new Rectangle(Point.Empty, image.Size);
@@ -132,7 +133,8 @@ namespace Mango.Views {
 
         public static byte[,,] RenderToBgrArray(this ICube cube,
                                                 ImageViewTypeSettings vs) {
-            FieldVan fieldVan = new FieldVan(new DataCart(cube));
+            FieldVan fieldVan = new FieldVan();
+            fieldVan.AddCart(new DataCart(cube));
             return vs.DrawToBgrArray(fieldVan);
         }
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Widgets;
 
 namespace Mango.Views {
     internal class InChannelContents: BaseTableContents {
@@ -95,7 +94,7 @@ namespace Mango.Views {
         /// </summary>
         private int ComponentPixelCount(string component) {
             if (!m_pixelsWithinDenomTable.ContainsKey(component)) {
-                m_pixelsWithinDenomTable[component] = Cyvirel.ImageMath.Inspect.PixelsAboveThresh(ColocContents.ComponentMaskTable[component]);
+                m_pixelsWithinDenomTable[component] = Cyvirel.ImageMath.Inspect.PixelsAboveThresh(ColocContents.ComponentMaskTable[component], 0);
             }
             return m_pixelsWithinDenomTable[component];
         }
@@ -112,7 +111,7 @@ namespace Mango.Views {
                 }
                 byte[,] result = null;
                 Cyvirel.ImageMath.Combine.MaskImage(ref result, ColocContents.ComponentMaskTable[a], ColocContents.ComponentMaskTable[b]);
-                m_overlapWithinDenomTable[key] = Cyvirel.ImageMath.Inspect.PixelsAboveThresh(result);
+                m_overlapWithinDenomTable[key] = Cyvirel.ImageMath.Inspect.PixelsAboveThresh(result, 0);
             }
             return m_overlapWithinDenomTable[key];
         }

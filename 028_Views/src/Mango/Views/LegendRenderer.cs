@@ -165,7 +165,7 @@ namespace Mango.Views
 							case DisplayMode.edm_Absorptive:
 								bgColor = Color.FromArgb( 160, Color.White );
 								break;
-							case DisplayMode.edm_Emissive:
+							case DisplayMode.edm_Radiant:
 								bgColor = Color.FromArgb( 160, Color.FromArgb( 64, 64, 64 ) );
 								break;
 							default:

@@ -1,12 +1,8 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using Cyvirel.Common;
-using Mango.Compression;
 using Mango.Data;
-using Mango.Res;
 using Mango.Serialization;
-using DrawingUtil = Mango.Views.DrawingUtil;
 
 namespace Mango.Views
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
-using Cyvirel.Common;
 using Mango;
-using Mango.Compression;
 using Mango.Data;
 using Mango.Properties;
 using Mango.Serialization;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using FenteRia;
-using Mango.Common;
 
 namespace Mango.Views
 {

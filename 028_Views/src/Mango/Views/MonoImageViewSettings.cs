@@ -1,15 +1,15 @@
 using System;
 using System.Drawing;
-using Mango.Compression;
 using Mango.Data;
 using Mango.Serialization;
-using Cyvirel.Common;
 
 namespace Mango.Views
 {
     [MangoSerializationAttribute(SerializeAs = "MonoImageViewSettings")]
     public class MonoImageViewSettings : ImageViewTypeSettings
     {
+        public MonoImageViewSettings() : this(ImageViewType.EImageView_Mono) { }
+
         /// <summary>
         /// Defaults are applied after the base constructor has created PictureRenderer, which
         /// ConfigureDefaults casts.

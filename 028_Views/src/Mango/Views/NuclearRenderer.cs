@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using Cyvirel.Common;
-using Mango.Compression;
 using Mango.Data;
 using Mango.Properties;
 using Mango.Serialization;
@@ -17,7 +15,7 @@ namespace Mango.Views
 		public NuclearRenderer(bool visible) : this() { Visible = visible; }
 
 		public override Color TargetColor { get { return Color.Lime ; }}
-		public override CellCompartment.CompartmentType TargetCompartment { get { return CellCompartment.CompartmentType.Nuclear; } }
+		public override CellCompartment.CompartmentType TargetCompartment { get { return CellCompartment.CompartmentType.Nucleus; } }
 
         /// <summary>
         /// Forces every nuclear region to a one-pixel inner border; if the first region already has

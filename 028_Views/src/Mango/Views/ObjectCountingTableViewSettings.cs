@@ -1,6 +1,5 @@
 using System;
 using Mango.Data;
-using Mango.Res;
 using Mango.Serialization;
 
 namespace Mango.Views
@@ -12,6 +11,8 @@ namespace Mango.Views
     [MangoSerializationAttribute(SerializeAs = "ObjectCountingTableViewSettings")]
     public class ObjectCountingTableViewSettings: ObjectTableViewSettings, IMangoSerializable
     {
+        public ObjectCountingTableViewSettings() : base(StatisticsTableType.stt_count) { }
+
         /// <summary>
         /// All stats are offered regardless of tissue, unlike AvailablePositionStats.
         /// </summary>

@@ -20,12 +20,12 @@ namespace Mango.Views
                 case ObjectSummaryItem.TissueArea:
                     // In image space the area and density headings refer to the image and pixels;
                     // otherwise to tissue and microns.
-                    if (space == CoordinateSpace.Image)
+                    if (space == CoordinateSpace.Pixels)
                         return ViewText.B_ObjectTableColumnName_ImageArea;
                     else
                         return ViewText.B_ObjectTableColumnName_TissueArea;
                 case ObjectSummaryItem.Density:
-                    if (space == CoordinateSpace.Image)
+                    if (space == CoordinateSpace.Pixels)
                         return ViewText.B_ObjectTableColumnName_Density;
                     else
                         return ViewText.B_ObjectTableColumnName_Density_microns;
@@ -44,12 +44,12 @@ namespace Mango.Views
                     // The count column reuses its heading text as its tooltip.
                     return ViewText.B_ObjectTableColumnName_CellCount;
                 case ObjectSummaryItem.TissueArea:
-                    if (space == CoordinateSpace.Image)
+                    if (space == CoordinateSpace.Pixels)
                         return ViewText.B_ObjectTableColumnTooltipText_ImageAreaText_;
                     else
                         return ViewText.B_ObjectTableColumnTooltipText_TissueAreaText_;
                 case ObjectSummaryItem.Density:
-                    if (space == CoordinateSpace.Image)
+                    if (space == CoordinateSpace.Pixels)
                         return ViewText.B_ObjectTableColumnTooltipText_DensityText_;
                     else
                         return ViewText.B_ObjectTableColumnTooltipText_Density_micronsText_;

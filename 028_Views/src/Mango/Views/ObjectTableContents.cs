@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Mango.UI;
 using Mango.Data;
 using System.Linq;
 using Mango.Properties;
@@ -7,7 +6,7 @@ using FenteRia;
 
 namespace Mango.Views
 {
-	internal abstract class ObjectTableContents : RegionWrapperTableContents
+	internal abstract partial class ObjectTableContents : RegionWrapperTableContents
 	{
         static private Dictionary<TableContentIDFactory.PositionStatsType, string> PositionStats;
         static private Dictionary<TableContentIDFactory.PositionStatsType, string> PositionStatsNoTissue;

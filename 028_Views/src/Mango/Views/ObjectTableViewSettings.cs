@@ -7,7 +7,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 
-using Mango.App;
 using Mango.Data;
 using Mango.Serialization;
 

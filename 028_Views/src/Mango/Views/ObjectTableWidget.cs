@@ -4,8 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Mango.App;
-using Mango.App.Plot;
 using Mango.Data;
 using FenteRia;
 
@@ -17,7 +15,7 @@ namespace Mango.Views
     /// </summary>
     public partial class ObjectTableWidget : RegionTableWidget
     {
-        private ObjectTableCollection m_tables;
+        private ObjectCountingTable m_tables;
 
         /// <summary>
         /// Default constructor.
@@ -63,7 +61,7 @@ namespace Mango.Views
                 // that moment, including null.
                 if ( m_tables == null )
                 {
-                    m_tables = new ObjectTableCollection ( Settings, null );
+                    m_tables = new ObjectCountingTable ( Settings, null );
                 }
 
                 return m_tables.ToEnumerable();

@@ -8,7 +8,7 @@ namespace Mango.Views
     /// <summary>
     /// PaletteHelper is a namespace-scope class to encapsulate useful misc colors
     /// </summary>
-    public static class PaletteHelper
+    public static partial class PaletteHelper
     {
         /// <summary>
         /// Parula red, green, blue table, one row 

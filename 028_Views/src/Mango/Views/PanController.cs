@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Mango.App;
 using Mango.Data;
 using FenteRia;
 
@@ -110,7 +109,7 @@ namespace Mango.Views
                         // so the offset is in world units.
                         Point cur = s.DisplayToWorld(e.Location);
                         Point last = s.DisplayToWorld(m_point);
-                        Size offset = cur - last.ToSize();
+                        Point offset = cur - last.ToSize();
 
                         // The rectangle is captured before the pan so the real shift after
                         // clamping can be measured.

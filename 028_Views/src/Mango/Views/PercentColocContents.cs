@@ -3,6 +3,8 @@ namespace Mango.Views
   //=================================================================================
   internal class PercentColocContents : ColocTableContents
   {
+      public PercentColocContents(SharedRowData sharedData) : base(sharedData) { }
+
     public override string StatType
     {
       get { return "% Coloc"; }

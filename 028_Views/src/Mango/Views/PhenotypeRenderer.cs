@@ -7,6 +7,10 @@ namespace Mango.Views
   [MangoSerializationAttribute(SerializeAs = "PhenotypeRenderer")]
   public class PhenotypeRenderer : AbstractPhenotypeRenderer
   {
+      public PhenotypeRenderer() { }
+
+      public PhenotypeRenderer(bool visible) : base(visible) { }
+
     protected override PhenotypeResultCollection GetPhenotypes(FieldVan van, Guid schemaId)
     {
       SnapshotVan s = van as SnapshotVan;

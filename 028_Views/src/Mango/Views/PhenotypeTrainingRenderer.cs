@@ -7,6 +7,10 @@ namespace Mango.Views
   [MangoSerializationAttribute(SerializeAs = "PhenotypeTrainingRenderer")]
   public class PhenotypeTrainingRenderer : AbstractPhenotypeRenderer
   {
+      public PhenotypeTrainingRenderer() { }
+
+      public PhenotypeTrainingRenderer(bool visible) : base(visible) { }
+
     protected override PhenotypeResultCollection GetPhenotypes(FieldVan van, Guid schemaId)
     {
       SnapshotVan s = van as SnapshotVan;

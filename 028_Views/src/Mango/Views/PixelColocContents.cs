@@ -3,6 +3,8 @@ namespace Mango.Views
   //=================================================================================
   internal class PixelColocContents : ColocTableContents
   {
+      public PixelColocContents(SharedRowData sharedData) : base(sharedData) { }
+
     public override string StatType
     {
       get { return "PxlContent"; }

@@ -5,6 +5,8 @@ namespace Mango.Views
   //=================================================================================
   internal class PositivityContents : SingleCompartmentScoreContents
   {
+      public PositivityContents(SharedRowData data, ScoreViewSettings settings) : base(data, settings) { }
+
     /// <summary>
     /// These names are both the column ids and the labels; the properties below are read through
     /// these columns.

@@ -14,7 +14,7 @@ namespace Mango.Views
     protected override ProcessRegion GetTypedRegion(Mango.Data.Region r)
     {
       // The only change from the base controller: the region it makes is tagged as a ROD.
-      return new ProcessRegion(r, ProcessRegion.ERoiType.eRod);
+      return new ProcessRegion(r, ProcessRegion.ERoiType.rt_ROD);
     }
     protected override Color GetColorToDrawLine()
     {

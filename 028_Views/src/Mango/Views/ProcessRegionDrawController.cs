@@ -22,7 +22,7 @@ namespace Mango.Views
     }
     protected override ProcessRegion GetTypedRegion(Mango.Data.Region r)
     {
-      return new ProcessRegion(r, ProcessRegion.ERoiType.eRoi);
+      return new ProcessRegion(r, ProcessRegion.ERoiType.rt_ROI);
     }
 
 

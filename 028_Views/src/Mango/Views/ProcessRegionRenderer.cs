@@ -22,12 +22,12 @@ namespace Mango.Views
     protected override bool GetDrawInterior(ProcessRegion r)
     {
       // Only RODs have their inside filled; ROIs are drawn as outlines.
-      return r.RoiType == ProcessRegion.ERoiType.eRod ? true: false;
+      return r.RoiType == ProcessRegion.ERoiType.rt_ROD ? true: false;
     }
     protected override bool GetShowIdNumber(ProcessRegion r)
     {
       // Id numbers appear only on ROIs, whatever ShowIdNumbers is set to.
-      return r.RoiType == ProcessRegion.ERoiType.eRoi ? true : false;
+      return r.RoiType == ProcessRegion.ERoiType.rt_ROI ? true : false;
     }
 
     //-------------------------------------------------------------------
@@ -39,7 +39,7 @@ namespace Mango.Views
     //-------------------------------------------------------------------
     protected override Color GetRegionColor(ProcessRegion r)
     {
-      if (r.RoiType == ProcessRegion.ERoiType.eRoi)
+      if (r.RoiType == ProcessRegion.ERoiType.rt_ROI)
         return Color.FromArgb(0, Color.ForestGreen);
       else
       {

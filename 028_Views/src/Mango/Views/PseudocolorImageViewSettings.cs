@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
 
-using Cyvirel.Collections;
-using Cyvirel.Extensions;
-using Cyvirel.Range;
 using FenteRia;
 using Mango.Data;
 using Mango.Serialization;
@@ -13,6 +10,8 @@ namespace Mango.Views
     [MangoSerialization(SerializeAs="PseudocolorImageViewSettings")]
     public class PseudocolorImageViewSettings : ImageViewTypeSettings, IMangoSerializable
     {
+        public PseudocolorImageViewSettings() : this(ImageViewType.EImageView_Pseudocolor) { }
+
         #region Constructors
 
         /// <summary>

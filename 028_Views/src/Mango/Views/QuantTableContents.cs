@@ -4,16 +4,12 @@ using System.Drawing ;
 using System.Linq ;
 using System.Windows.Forms ;
 
-using Cyvirel.Collections ;
-using Cyvirel.Random ;
 using FenteRia ;
-using Cyvirel.Widgets;
-using Cyvirel.Extensions;
 using Mango.Data ;
 
 namespace Mango.Views
 {
-    internal class QuantTableContents : RegionWrapperTableContents
+    internal partial class QuantTableContents : RegionWrapperTableContents
     {
         #region Available Statistics
 

@@ -8,6 +8,8 @@ namespace Mango.Views
     [MangoSerialization(SerializeAs = "QuantTableViewSettings")]
     public class QuantTableViewSettings : ObjectTableViewSettings, IMangoSerializable
     {
+        public QuantTableViewSettings() : base(StatisticsTableType.stt_quant) { }
+
         #region Available Statistics
 
         /// <summary>

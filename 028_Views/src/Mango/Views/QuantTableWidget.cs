@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Cyvirel.Extensions;
-using Cyvirel.Widgets;
 using Mango.Data;
 using Mango.Serialization;
 

@@ -1,4 +1,3 @@
-using Cyvirel.Widgets;
 
 namespace Mango.Views
 {

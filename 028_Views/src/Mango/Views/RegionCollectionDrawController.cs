@@ -1,6 +1,7 @@
 using System.Drawing;
 
 using Mango.Data;
+using Region = Mango.Data.Region;
 
 namespace Mango.Views
 {

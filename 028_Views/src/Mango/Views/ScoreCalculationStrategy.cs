@@ -327,7 +327,7 @@ namespace Mango.Views
 
     private static bool ShouldIncludeCell(CellCompartment cell)
     {
-      return cell.Type == CellCompartment.CompartmentType.Cell &&
+      return cell.Type == CellCompartment.CompartmentType.Nucleus &&
         cell.IsValid;
     }
 

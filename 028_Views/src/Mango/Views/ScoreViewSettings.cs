@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Mango.Data;
-using Mango.Data.CellCompartment;
+using static Mango.Data.CellCompartment;
 using Mango.Serialization;
 namespace Mango.Views
 {

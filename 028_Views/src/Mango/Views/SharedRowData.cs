@@ -1,6 +1,5 @@
 using Cyvirel.ImageMath;
 using Mango.Data;
-using Mango.Views.Filtering;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -100,7 +99,7 @@ namespace Mango.Views
                         case CoordinateSpace.Undefined:
                             throw new ArgumentException("Cannot set coordinate space to undefined");
                         default:
-                            throw EnumUtils.UnrecognizedException(value);
+                            throw EnumUtils.UnrecognizedException(value, "value");
                     }
                     m_coordinateSpace = value;
 
@@ -259,7 +258,8 @@ namespace Mango.Views
                     // Get the class objects from the VAN
                     if ( SnapshotVan != null )
                     {
-                        m_classObjects = new ClassObjectRegionCollection( ClassObjectRegion.SortByClassNameAndRenumber( SnapshotVan.GetClassifiedRegions(), AvailableClasses ) );
+                        m_classObjects = new ClassObjectRegionCollection();
+                        m_classObjects.AddRegions( ClassObjectRegion.SortByClassNameAndRenumber( SnapshotVan.GetClassifiedRegions(), AvailableClasses ) );
                     }
                 }
                 return m_classObjects;
@@ -283,7 +283,7 @@ namespace Mango.Views
                         {
                             switch ( a.Type )
                             {
-                                case CellCompartment.CompartmentType.Cell:
+                                case CellCompartment.CompartmentType.Nucleus:
                                     return a.IsValid;
                                 default:
                                     return false;
@@ -324,7 +324,7 @@ namespace Mango.Views
                                 }
                             }
                             // Ids that have compartments but no valid Cell entry are discarded.
-                            m_cells = cells.Values.Where( a => a[ (int)CellCompartment.CompartmentType.Cell ] != null ).ToList();
+                            m_cells = cells.Values.Where( a => a[ (int)CellCompartment.CompartmentType.Nucleus ] != null ).ToList();
                         }
                     }
                 }
@@ -597,7 +597,7 @@ namespace Mango.Views
                 ProcessRegionCollection processRegions = SnapshotVan.ProcessRegions;
                 if (processRegions == null
                     || processRegions.Count() == 0
-                    || processRegions.First().RoiType == ProcessRegion.ERoiType.NormalizationRoi)
+                    || processRegions.First().RoiType == ProcessRegion.ERoiType.rt_Preview)
                 {
                     // The -1 result is not cached, so each call repeats this check while there are
                     // no usable process regions.

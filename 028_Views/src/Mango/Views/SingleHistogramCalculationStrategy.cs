@@ -10,6 +10,8 @@ namespace Mango.Views
     /// </summary>
     public class SingleHistogramCalculationStrategy : ScoreCalculationStrategy
     {
+        public SingleHistogramCalculationStrategy(ScoreViewSettings settings, SharedRowData data) : base(settings, data) { }
+
         /// <summary>
         /// The H-score weights bins 1 to 3 by 100, 200 and 300, and bin 0 contributes nothing.
         /// Fractions 0.4, 0.3, 0.2, 0.1 give 30 + 40 + 30 = 100. The result is -1 when settings are

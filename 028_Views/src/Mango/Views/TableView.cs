@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Mango.Data;
+using Norvevik.Data;
 using System;
 using System.Drawing;
 

@@ -11,7 +11,7 @@ namespace Mango.Views
 	/// instance; the type setters below fan a change out to every table kind present.
 	/// </summary>
 	[MangoSerialization( SerializeAs = "TableViewSettings" )]
-	public class TableViewSettings : SettingsByType<StatisticsTableType, TableViewTypeSettings>
+	public partial class TableViewSettings : SettingsByType<StatisticsTableType, TableViewTypeSettings>, IMangoSerializable
 	{
 		private const int SERIALIZATION_VERSION = 3;
 

@@ -8,6 +8,8 @@ namespace Mango.Views
 	/// </summary>
 	internal class TenBinContents : SingleCompartmentScoreContents
 	{
+		public TenBinContents(SharedRowData data, ScoreViewSettings settings) : base(data, settings) { }
+
 		private const int m_numBins = 10;
 		public static string Title = "Histogram";
 

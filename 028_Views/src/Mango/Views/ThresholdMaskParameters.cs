@@ -12,6 +12,8 @@ namespace Mango.Views
     [MangoSerialization( SerializeAs = "ThresholdMaskParameters" )]
     public class ThresholdMaskParameters : IMangoSerializable
     {
+        private ThresholdMaskParameters() { }
+
         public string ComponentName { get; private set; }
         public Color MaskColor { get; set; }
         public bool Visible { get; set; }

@@ -6,6 +6,7 @@ using System.Linq;  // .first, .where
 
 using Mango;
 using Mango.Data;
+using Region = Mango.Data.Region;
 using Cyvirel.ClassifierData;
 
 

@@ -1,7 +1,6 @@
 using System.Drawing;
 
 using FenteRia;
-using Mango.Image;
 using Mango.Tiff;
 
 namespace Mango.Views

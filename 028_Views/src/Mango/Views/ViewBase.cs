@@ -1,5 +1,6 @@
 using FenteRia;
 using Mango.Data;
+using Norvevik.Data;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -5,7 +5,7 @@ using Mango.Serialization;
 
 namespace Mango.Views
 {
-    public class ViewSettings : IViewSettings
+    public class ViewSettings : IViewSettings, IMangoSerializable
     {
         public enum ViewType
         {

@@ -1,0 +1,7 @@
+namespace Mango.Views
+{
+    public partial class CytoplasmRenderer
+    {
+        public CytoplasmRenderer() { }
+    }
+}

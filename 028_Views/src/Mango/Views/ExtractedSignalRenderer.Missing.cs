@@ -1,0 +1,7 @@
+namespace Mango.Views
+{
+    public partial class ExtractedSignalRenderer
+    {
+        public ExtractedSignalRenderer() : base(128, true) { }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Mango.Views
+{
+    public partial class NuclearRenderer
+    {
+        public NuclearRenderer() { }
+    }
+}

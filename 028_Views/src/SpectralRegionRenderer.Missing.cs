@@ -1,0 +1,4 @@
+internal sealed partial class SpectralRegionRenderer
+{
+    public SpectralRegionRenderer() : base(128, false) { }
+}

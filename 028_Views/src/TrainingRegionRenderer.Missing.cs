@@ -1,0 +1,4 @@
+sealed partial class TrainingRegionRenderer
+{
+    public TrainingRegionRenderer() : base(128, true) { }
+}
