@@ -2,6 +2,7 @@ using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
 using FenteRia;
 using Mango.Data;
+using Location = Prinera.Fluidics.Location;
 using Mango.Serialization;
 using System;
 using System.Collections.Generic;
@@ -50,7 +51,7 @@ namespace CodexOperations
         {
             // A wet leak sensor stops the run only when leak detection is enabled in config;
             // otherwise the task completes and only a warning is logged.
-            if (FluidicsInstrument.LeakSensorState == Prinera.Fluidics.Instrument.LeakState.WET)
+            if (FluidicsInstrument.LeakSensorState == Prinera.Fluidics.Instrument.LeakState.Leaking)
             {
                 if (ConfigVariables.LeakDetectionEnabled)
                 {
@@ -248,8 +249,8 @@ namespace CodexOperations
             // The version number must be written first, because Deserialize reads it first and
             // picks the field layout from it.
             ser.Serialize(1, "version");
-            ser.Serialize(TaskName, "task name");
-            ser.Serialize(TaskDescription, "task desc");
+            ser.Serialize(TaskName, "taskName");
+            ser.Serialize(TaskDescription, "taskDesc");
             // The keys "fluidDictionary" and "fluidDispenseDictionary" must match those read in
             // Deserialize; renaming either breaks stored tasks.
             ser.Serialize(FluidDrawDictionary, "fluidDictionary");
@@ -265,8 +266,8 @@ namespace CodexOperations
             // dictionaries null.
             if (version == 1)
             {
-                TaskName = ser.Deserialize<string>("task name");
-                TaskDescription = ser.Deserialize<string>("task desc");
+                TaskName = ser.Deserialize<string>("taskName");
+                TaskDescription = ser.Deserialize<string>("taskDesc");
                 // Deserialization replaces the dictionaries wholesale and does not rebuild them
                 // from an instrument.
                 FluidDrawDictionary = ser.Deserialize<Dictionary<string, int>>("fluidDictionary");

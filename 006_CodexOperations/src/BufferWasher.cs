@@ -1,5 +1,4 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Recipe;
 using FenteRia;
 using Mango.Serialization;
 using System;

@@ -128,13 +128,13 @@ namespace CodexOperations
         {
             // The same key string is passed on load; the two must stay equal for a saved file to
             // read back.
-            Serializer.SerializeToFile(path, this, "123");
+            Serializer.SerializeToFile(path, this, "CodexExperiment");
         }
 
         static public CodexExperiment LoadFromFile(string path, IInstrument instrument)
         {
             CodexExperiment fce = new CodexExperiment(instrument);
-            Serializer.DeserializeFromFile(path, fce, "123");
+            Serializer.DeserializeFromFile(path, fce, "CodexExperiment");
             return fce;
         }
 

@@ -122,6 +122,13 @@ namespace CodexOperations
 			m_codexExperiment.AddTask(new ReporterDeliverer(FluidicsInstrument, "ReporterDeliverer", "Delivers selected reporter to sample", plateWell, 220, m_sampleChamber));
 		}
 
+		public void BuildWashSampleWith20DMSO(bool firstCycle)
+		{
+			// Washes the sample with the 20% DMSO mix in reservoir B1; the first cycle uses more.
+			int volumeUl = firstCycle ? 800 : 500;
+			m_codexExperiment.AddTask(new TransferReservoirToSample(FluidicsInstrument, "DMSOWash", "", FluidicsInstrument.ReservoirLeftB1, volumeUl, volumeUl, 1, m_sampleChamber));
+		}
+
 		public void BuildWashSampleWithBuffer()
 		{
 			m_codexExperiment.AddTask(new TransferBufferToSample(FluidicsInstrument, "StringentWash", "", 2500, m_sampleChamber));

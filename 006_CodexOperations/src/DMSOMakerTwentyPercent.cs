@@ -6,9 +6,6 @@ using System.Linq;
 
 namespace CodexOperations
 {
-	/// <summary>
-	/// There is no public constructor here, so instances only come from deserialization.
-	/// </summary>
 	[MangoSerialization(SerializeAs = "DMSOMakerTwentyPercent")]
 	public class DMSOMakerTwentyPercent :
 		AbstractFluidicsTask
@@ -19,6 +16,25 @@ namespace CodexOperations
 		/// </summary>
 		private List<AbstractFluidicsTask> m_taskList = new List<AbstractFluidicsTask>();
 		#endregion
+
+		/// <summary>
+		/// constructor for DMSOMakerTwentyPercent: 4160 ul of buffer and 1040 ul of DMSO (20% of 5200 ul) into
+		/// reservoir B1, then the mix is stirred at B1, A1 and C1, as DMSOMakerNinetyPercent does at B2, A2 and C2.
+		/// </summary>
+		public DMSOMakerTwentyPercent(IInstrument instrument, string taskName, string taskDesc) :
+			base(instrument, taskName, taskDesc)
+		{
+			m_taskList.Add(new TransferBufferToReservoir(instrument, "Buffer to B1",
+																	"moves buffer from the buffer bottle to left-chamber position 1",
+																	instrument.ReservoirLeftB1, 4160));
+			m_taskList.Add(new TransferDMSOToReservoir(instrument, "DMSO MP to B1",
+																	"moves DMSO from MP to left-chamber position 1",
+																	instrument.ReservoirLeftB1, 1040));
+			int mixVolume = 2000;
+			m_taskList.Add(new DMSOMixer(instrument, "MixingB1", "Mix DMSO into R1", mixVolume, FluidicsInstrument.ReservoirLeftB1, 3));
+			m_taskList.Add(new DMSOMixer(instrument, "MixingB1", "Mix DMSO into R1", mixVolume, FluidicsInstrument.ReservoirLeftA1, 3));
+			m_taskList.Add(new DMSOMixer(instrument, "MixingB1", "Mix DMSO into R1", mixVolume, FluidicsInstrument.ReservoirLeftC1, 3));
+		}
 
 		/// <summary>
 		/// used by deserialization

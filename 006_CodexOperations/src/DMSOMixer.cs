@@ -50,7 +50,7 @@ namespace CodexOperations
             : base(instrument, taskName, taskDesc)
         {
             // validate mix well
-            if (!mixWell.Name.Contains("Well96")) { throw new ArgumentException("Mix well must be a Well96"); }
+            if (!mixWell.Name.Contains(Codex.RESERVOIR_WELL_NAME)) { throw new ArgumentException("Mix well must be a reservoir well"); }
 
             // validate num iterations
             if (numIterations <= 0) { throw new ArgumentException("Mixing iterations must be greater than zero"); }
@@ -177,7 +177,7 @@ namespace CodexOperations
             if (deserializedVersion == 1)
             {
                 // Values read here are not checked against the constructor rules, so a file can
-                // hold zero iterations or a non-Well96 well.
+                // hold zero iterations or a well that is not a reservoir well.
                 m_mixVolumeUl = ser.Deserialize<int>("DrawAmountUl");
                 m_drawMixSpeedUlSec = ser.Deserialize<int>("DrawRateUlSec");
                 m_drawWaitMs = ser.Deserialize<int>("DrawWaitMsec");

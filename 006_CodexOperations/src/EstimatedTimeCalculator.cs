@@ -115,7 +115,7 @@ namespace CodexOperations
         /// <summary>
         /// Calculated the total estimated time for a zero pump operation in MSec.
         /// </summary>
-        public static double ZeroPumpTimeMsec(IInstrument instrument, Well well)
+        public static double ZeroPumpTimeMsec(IInstrument instrument, Well well = null)
         {
             // A null well gives the short estimate; any other well depends on the plumbing layout.
             switch (well)

@@ -1,6 +1,7 @@
 using Prinera.Fluidics;
 using Mango.Serialization;
 using Mango.Data;
+using Location = Prinera.Fluidics.Location;
 using FenteRia;
 
 namespace CodexOperations

@@ -7,7 +7,7 @@ namespace CodexOperations
     /// CLEAR TISSUE button will clear the HybSolution and provides a robot heat cycle to facilitate this.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotClearTissueTime")]
-    public class RobotClearTissueTime : AbstractFluidicsTask
+    public partial class RobotClearTissueTime : AbstractFluidicsTask
     {
         /// <summary>
         /// Only the time estimate is given; the run itself is done by the robot cycle, so this task

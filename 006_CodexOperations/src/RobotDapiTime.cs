@@ -7,7 +7,7 @@ namespace CodexOperations
     /// DAPI button will draw the drain the sample chamber, draw DAPI as well as the appropriate sample dapi wash buffer and incubate with an appropriate heat cycle.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotDapiTime")]
-    public class RobotDapiTime : AbstractFluidicsTask
+    public partial class RobotDapiTime : AbstractFluidicsTask
     {
         /// <summary>
         /// Time for the DAPI robot cycle, converted from milliseconds to seconds. No fluid is moved

@@ -8,7 +8,7 @@ namespace CodexOperations
     /// DEHYBRIDIZE button will draw the hyb solution, pulse of sample dehyb buffer and facilitate wash cycles.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotDehybTime")]
-    public class RobotDehybTime : AbstractFluidicsTask
+    public partial class RobotDehybTime : AbstractFluidicsTask
     {
         protected override double CalculateEstimatedTimeSec()
         {

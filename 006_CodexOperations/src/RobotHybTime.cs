@@ -8,7 +8,7 @@ namespace CodexOperations
     /// HYBRIDIZE button will draw the correct amount of hyb into the sample chamber with an appropriate heat/incubate cycle.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotHybTime")]
-    public class RobotHybTime : AbstractFluidicsTask
+    public partial class RobotHybTime : AbstractFluidicsTask
     {
         protected override double CalculateEstimatedTimeSec()
         {

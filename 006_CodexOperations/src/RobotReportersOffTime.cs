@@ -7,7 +7,7 @@ namespace CodexOperations
     /// REPORTERS OFF button will draw the stripping buffer to drain reporters, provide an appropriate heat cycle and minimal wash cycle.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotReportOffTime")]
-    public class RobotReportersOffTime : AbstractFluidicsTask
+    public partial class RobotReportersOffTime : AbstractFluidicsTask
     {
         /// <summary>
         /// Estimate only: reporters off time from the robot cycle, in seconds. The run step does

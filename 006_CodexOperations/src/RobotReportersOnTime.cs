@@ -7,7 +7,7 @@ namespace CodexOperations
     /// REPORTERS ON button will draw the correct freshly diluted reporters, incubate with an appropriate heat cycle and perform a rigorous wash.
     /// </summary>
     [MangoSerializationAttribute(SerializeAs = "RobotReportOnTime")]
-    public class RobotReportersOnTime : AbstractFluidicsTask
+    public partial class RobotReportersOnTime : AbstractFluidicsTask
     {
         /// <summary>
         /// Estimate only: reporters on time from the robot cycle, in seconds. The run step does

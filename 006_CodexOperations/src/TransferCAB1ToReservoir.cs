@@ -16,12 +16,12 @@ namespace CodexOperations
         public TransferCAB1ToReservoir(IInstrument instrument, string taskName, string taskDesc, Well reservoirWell, int volumeUl)
           : base(instrument, taskName, taskDesc)
         {
-            // Only wells whose name contains "(RV)" are accepted here; any other well throws
+            // Only reservoir wells are accepted here; any other well throws
             // before any dictionary entry is written, so a rejected task leaves no draw or
             // dispense volume behind.
-            if (!reservoirWell.Name.Contains(("(RV)")))
+            if (!reservoirWell.Name.Contains(Codex.RESERVOIR_WELL_NAME))
             {
-                throw new ArgumentException("Well name should contain (RV)Reservoir string");
+                throw new ArgumentException("Well name should contain the Reservoir string");
             }
             m_reservoirWell = reservoirWell;
             // Draw and dispense use the same volume, keyed by the source bottle and the target

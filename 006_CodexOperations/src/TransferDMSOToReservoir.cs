@@ -102,7 +102,7 @@ namespace CodexOperations
         internal void SaveToFile(string fileName)
         {
             // Writes through Serialize below, tagged with CURRENT_VERSION.
-            Serializer.SerializeToFile(fileName, this, CURRENT_VERSION);
+            Serializer.SerializeToFile(fileName, this, nameof(TransferDMSOToReservoir));
 
             return;
         }
@@ -121,7 +121,7 @@ namespace CodexOperations
             // task is only as valid as the file it came from.
             TransferDMSOToReservoir o = new TransferDMSOToReservoir();
 
-            Serializer.DeserializeFromFile(fileName, o, CURRENT_VERSION);
+            Serializer.DeserializeFromFile(fileName, o, nameof(TransferDMSOToReservoir));
 
             return o as IFluidicsTask;
         }
@@ -167,7 +167,7 @@ namespace CodexOperations
             else
             {
                 // Unknown version
-                throw SerializerUtilities.MakeBadVersionException(this, deserializedVersion, CURRENT_VERSION);
+                throw SerializerUtilities.MakeBadVersionException(this, deserializedVersion, nameof(TransferDMSOToReservoir));
             }
 
             return;

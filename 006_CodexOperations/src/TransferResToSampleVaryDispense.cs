@@ -10,7 +10,7 @@ namespace CodexOperations
     /// Fluidics task to transfer Codex reagent from one reservoir well into the sample chamber.  
     /// </summary>
     [MangoSerialization(SerializeAs = "TransferResToSampleVaryDispense")]
-    public class TransferResToSampleVaryDispense : AbstractFluidicsTask
+    public partial class TransferResToSampleVaryDispense : AbstractFluidicsTask
     {
         #region Private Variables
 

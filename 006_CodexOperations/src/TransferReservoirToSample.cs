@@ -9,14 +9,10 @@ namespace CodexOperations
     /// Fluidics task to transfer Codex reagent from one reservoir well into the sample chamber.  
     /// </summary>
     [MangoSerialization(SerializeAs = "ProteinReservoirSampleDeliverer")]
-    public class TransferReservoirToSample : AbstractFluidicsTask
+    public partial class TransferReservoirToSample : AbstractFluidicsTask
     {
         #region Private Variables
 
-        /// <summary>
-        /// This class defines no Serialize override, so only base class state is saved under the
-        /// "ProteinReservoirSampleDeliverer" name.
-        /// </summary>
         Well mr_reservoir;
 
         int mm_drawUlPerSec;

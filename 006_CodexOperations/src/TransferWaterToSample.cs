@@ -103,7 +103,7 @@ namespace CodexOperations
         /// <param name="fileName">where to save to</param>
         internal void SaveToFile(string fileName)
         {
-            Mango.Serialization.Serializer.SerializeToFile(fileName, this, CURRENT_VERSION);
+            Mango.Serialization.Serializer.SerializeToFile(fileName, this, nameof(TransferWaterToSample));
 
             return;
         }
@@ -122,7 +122,7 @@ namespace CodexOperations
 
             // Loaded state comes from Deserialize; the dictionary totals must come back from base
             // state for ProcessImpl to find the water bottle key.
-            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, CURRENT_VERSION);
+            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWaterToSample));
 
             return o as IFluidicsTask;
         }
@@ -168,7 +168,7 @@ namespace CodexOperations
             else
             {
                 // Unknown version
-                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, CURRENT_VERSION);
+                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, nameof(TransferWaterToSample));
             }
 
             return;

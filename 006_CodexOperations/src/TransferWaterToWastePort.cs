@@ -100,7 +100,7 @@ namespace CodexOperations
         /// <param name="fileName">where to save to</param>
         internal void SaveToFile(string fileName)
         {
-            Mango.Serialization.Serializer.SerializeToFile(fileName, this, CURRENT_VERSION);
+            Mango.Serialization.Serializer.SerializeToFile(fileName, this, nameof(TransferWaterToWastePort));
 
             return;
         }
@@ -117,7 +117,7 @@ namespace CodexOperations
         {
             TransferWaterToWastePort o = new TransferWaterToWastePort();
 
-            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, CURRENT_VERSION);
+            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWaterToWastePort));
 
             return o as IFluidicsTask;
         }
@@ -160,7 +160,7 @@ namespace CodexOperations
             else
             {
                 // Unknown version
-                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, CURRENT_VERSION);
+                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, nameof(TransferWaterToWastePort));
             }
 
             return;

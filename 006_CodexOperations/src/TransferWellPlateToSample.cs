@@ -93,7 +93,7 @@ namespace CodexOperations
         /// <param name="fileName">where to save to</param>
         internal void SaveToFile(string fileName)
         {
-            Mango.Serialization.Serializer.SerializeToFile(fileName, this, CURRENT_VERSION);
+            Mango.Serialization.Serializer.SerializeToFile(fileName, this, nameof(TransferWellPlateToSample));
 
             return;
         }
@@ -112,7 +112,7 @@ namespace CodexOperations
             // as valid as the file it came from.
             TransferWellPlateToSample o = new TransferWellPlateToSample();
 
-            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, CURRENT_VERSION);
+            Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWellPlateToSample));
 
             return o as IFluidicsTask;
         }
@@ -158,7 +158,7 @@ namespace CodexOperations
             else
             {
                 // Unknown version
-                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, CURRENT_VERSION);
+                throw Mango.Serialization.SerializerUtilities.MakeBadVersionException(this, deserializedVersion, nameof(TransferWellPlateToSample));
             }
 
             return;

@@ -14,7 +14,7 @@ namespace CodexOperations
     /// Defines a fluidics task that will zero the pump by going to the Reservoir
     /// </summary>
     [MangoSerialization(SerializeAs = "ZeroPumpToReservoirTask")]
-    public class ZeroPumpToReservoirTask : AbstractFluidicsTask
+    public partial class ZeroPumpToReservoirTask : AbstractFluidicsTask
     {
         #region -- Members --
         /// <summary>
@@ -154,7 +154,7 @@ namespace CodexOperations
     /// Defines a fluidics task that will zero the pump by going to the Waste
     /// </summary>
     [MangoSerialization(SerializeAs = "ZeroPumpToWasteTask")]
-    public class ZeroPumpToWasteTask : AbstractFluidicsTask
+    public partial class ZeroPumpToWasteTask : AbstractFluidicsTask
     {
         #region -- Members --
         /// <summary>

@@ -6,6 +6,8 @@ namespace Prinera.Fluidics
     /// </summary>
     public abstract class DeckLocation : Location
     {
+        protected DeckLocation() { } // for deserialization
+
         protected DeckLocation(string name, double? capacityMl, string id, string displayName)
             : base(name, capacityMl, id, true, displayName)
         {

@@ -24,6 +24,8 @@ namespace Prinera.Fluidics
         /// <param name="id"></param>
         /// <param name="onDeck"></param>
         /// <param name="displayName"></param>
+        protected Location() { } // for deserialization
+
         protected Location(string name, double? capacityMl, string id, bool onDeck, string displayName)
         {
             Name = name;

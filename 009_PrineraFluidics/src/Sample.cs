@@ -5,6 +5,8 @@ namespace Prinera.Fluidics
     /// </summary>
     public abstract class Sample : Location
     {
+        protected Sample() { } // for deserialization
+
         protected Sample(string name, double? capacityMl, string id, string displayName)
             : base(name, capacityMl, id, false, displayName)
         {

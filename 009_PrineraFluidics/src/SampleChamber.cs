@@ -9,6 +9,8 @@ namespace Prinera.Fluidics
     /// </summary>
     public class SampleChamber : Sample, IMangoSerializable
     {
+        private SampleChamber() { } // for deserialization
+
         public SampleChamber(int index) : base(GetName(index), null, GetID(index), GetDisplayName(index)) {
             Index = index;
         }

@@ -13,6 +13,8 @@ namespace Prinera.Fluidics
         /// An out-of-range row throws from RowName while the base arguments are being built, so no
         /// Well is created.
         /// </summary>
+        private Well() { } // for deserialization
+
         public Well(string plateName, string wellPrefix, int row, int col, WellType type)
             : base(MakeName(plateName, wellPrefix, row, col, type), type.CapaticyMl(), MakeID(plateName, wellPrefix, row, col), MakeDisplayName(plateName, wellPrefix, row, col, type)) {
             Row = row;

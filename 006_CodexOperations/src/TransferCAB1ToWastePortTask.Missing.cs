@@ -1,0 +1,8 @@
+namespace CodexOperations
+{
+    public partial class TransferCAB1ToWastePort
+    {
+        /// <summary>Used by deserialization; the fields come from the file.</summary>
+        private TransferCAB1ToWastePort() { }
+    }
+}

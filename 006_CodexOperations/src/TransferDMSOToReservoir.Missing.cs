@@ -1,0 +1,18 @@
+namespace CodexOperations
+{
+    public partial class TransferDMSOToReservoir
+    {
+        /// <summary>Used by deserialization; the fields come from the file.</summary>
+        private TransferDMSOToReservoir() { }
+
+        private const int CURRENT_VERSION = 1;
+        private const string VERSIONKEY = "Version";
+        private const string DSPDKEY = "DrawSpeed";
+        private const string DWKEY = "DrawWait";
+        private const string DONSPDKEY = "DispenseSpeed";
+        private const string RESERVOIRKEY = "Reservoir";
+
+        /// <summary>Tag of this step in the log.</summary>
+        private static readonly string miz_name = nameof(TransferDMSOToReservoir);
+    }
+}

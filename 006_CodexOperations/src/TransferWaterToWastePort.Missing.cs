@@ -1,0 +1,18 @@
+namespace CodexOperations
+{
+    public partial class TransferWaterToWastePort
+    {
+        /// <summary>Used by deserialization; the fields come from the file.</summary>
+        private TransferWaterToWastePort() { }
+
+        private const int CURRENT_VERSION = 1;
+        private const string VERSIONKEY = "Version";
+        private const string DSPDKEY = "DrawSpeed";
+        private const string DWKEY = "DrawWait";
+        private const string DONSPDKEY = "DispenseSpeed";
+        private const string NTDKEY = "NumIterations";
+
+        /// <summary>Tag of this step in the log.</summary>
+        private static readonly string miz_name = nameof(TransferWaterToWastePort);
+    }
+}
