@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ConfigUtils")]
     public class PropertySetterTests
     {
         [Fact]

@@ -38,6 +38,15 @@ namespace Scanner.Data
 		#endregion
 
 		#region Class methods
+		public AcapellaFocusInfoMaker(MonoImageWithExtent<byte> mask, double maxGridLengthMicrons, double maxPredictorErrorMicrons,
+			bool useCurvature, int maxMeasurements, AutoFocusBase.ITabulateSharpnesses sharpnessTaker, FocusInfo focusInfo,
+			EImagingMode mode, int checkOutlierIndex, double outlierDistanceMicrons, bool promoteIslands)
+			: base(mask, maxGridLengthMicrons, maxPredictorErrorMicrons, useCurvature, maxMeasurements, sharpnessTaker,
+				focusInfo, mode, checkOutlierIndex, outlierDistanceMicrons, BIN_TO_SIZE, promoteIslands,
+				"Acapella Focus", "Finding focus...")
+		{
+		}
+
         /// <summary>
         /// Takes in the specific Acapella engine object that we want to run all 
         /// script operations on, since re-using engine objects caused some odd
@@ -181,8 +190,8 @@ namespace Scanner.Data
 
 				// The sigma comes from the time-ordered good readings, so the ordering above
 				// matters to the outlier filter.
-				var linearFilterSigma = ComputeLinearFilterSigma(foundArray, 3);
-				var outlierRemoved = FilterOutliers(foundArray, linearFilterSigma, DateTime.UtcNow);
+				var linearFilterSigma = VelocityEstimate(foundArray, 3);
+				var outlierRemoved = ZValueEstimatesFor(foundArray, linearFilterSigma, DateTime.UtcNow);
 
 				try
 				{

@@ -1,5 +1,4 @@
 using System.IO;
-using MangoTiff;
 using Mango.Serialization;
 using FenteRia;
 using System.Reflection;

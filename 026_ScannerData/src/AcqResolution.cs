@@ -15,6 +15,9 @@ namespace Scanner.Data
 		string m_objectiveName;
 		byte m_binning;
 
+		// For the serializer, which fills the fields in Deserialize.
+		private AcqResolution() { }
+
 		public AcqResolution( string objectiveName, float nominalMag, byte binning )
 		{
 			ObjectiveName = objectiveName;

@@ -36,6 +36,8 @@ namespace Scanner.Data
             private SharpnessReading m_sharpness;
             private DateTime m_timeStamp;
 
+            public FocusReading(IHaveXY<double> p, double z, SharpnessReading sharpness) : this(p, z, sharpness, DateTime.Now) { }
+
             public FocusReading(IHaveXY<double> p, double z, SharpnessReading sharpness, DateTime timeStamp)
             {
                 m_point = new PointD_3D(p.X, p.Y, z);
@@ -253,8 +255,8 @@ namespace Scanner.Data
         /// </summary>
         protected Range<int> ValidSearchRange(List<SharpnessReading> readings, EImagingMode mode)
         {
-            int beginIndex = (mode == EImagingMode.Fluorescent) ? FirstValidIndex(readings) : 0;
-            int endIndex = (mode == EImagingMode.Fluorescent) ? LastValidIndex(readings) : readings.Count - 1;
+            int beginIndex = (mode == EImagingMode.im_Fluorescence) ? FirstValidIndex(readings) : 0;
+            int endIndex = (mode == EImagingMode.im_Fluorescence) ? LastValidIndex(readings) : readings.Count - 1;
 
             if (endIndex <= beginIndex)
                 throw new SharpnessSearchException("Invalid search range for best focus.");
@@ -382,7 +384,7 @@ namespace Scanner.Data
         {
             switch (mode)
             {
-                case EImagingMode.Fluorescent:
+                case EImagingMode.im_Fluorescence:
                     return Math.Max(m_sharpnessThreshold, 0.1 * subRange.Max());
                 default:
                     return m_sharpnessThreshold;

@@ -51,7 +51,7 @@ namespace Scanner.Data
         {
             m_point = new PointD(p);
             m_mode = mode;
-            m_sharpnessThreshold = (mode == EImagingMode.Brightfield) ? ConfigHelperBase.FocusVarianceThresholdBF : ConfigHelperBase.FocusVarianceThresholdFL;
+            m_sharpnessThreshold = (mode == EImagingMode.im_Brightfield) ? ConfigHelperBase.FocusVarianceThresholdBF : ConfigHelperBase.FocusVarianceThresholdFL;
         }
 
         protected override void ProcessImpl()

@@ -99,7 +99,7 @@ namespace Scanner.Data
 
                 // The result is read before the container is disposed at the end of the using
                 // block.
-                return vars.Get2DArray<float>("normalized");
+                return vars.GetArray<float>("normalized");
             }
         }
     }

@@ -8,6 +8,7 @@ using FenteRia;
 using Mango.Data;
 
 using PelbeTor;
+using Field = PelbeTor.Field;
 
 namespace Scanner.Data
 {

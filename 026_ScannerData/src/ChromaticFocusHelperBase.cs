@@ -37,7 +37,7 @@ namespace Scanner.Data
         {
             // Only used in the non-color branch; the color path returns before it is set.
             int msi=0;
-            if (imagingMode == EImagingMode.Color)
+            if (imagingMode == EImagingMode.im_Brightfield)
             {  
                 // In color mode the focus filter ID is a color name rather than an excited-filter
                 // ID.

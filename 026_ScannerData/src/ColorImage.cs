@@ -2,7 +2,7 @@ using System;
 using FenteRia;
 using Mango.Serialization;
 using System.Drawing;
-using Slidescanner;
+using Dralaren.Acquisition;
 using Mango;
 using Mango.Data;
 using Slidescanner.Properties;
@@ -20,6 +20,8 @@ namespace Scanner.Data
         /// </summary>
         /// <param name="filters">filters used </param>
         /// <param name="exposureMs">exposures</param>
+        private ColorImageInfo() { }  // for the serializer
+
         public ColorImageInfo(ColorWheelColor[] filters,
                               float[] exposureMs,
                               Size imSize,
@@ -211,6 +213,8 @@ namespace Scanner.Data
     {
         private ColorWheelColor ImagingFilterInternal;
         private float? ExposureMsInternal;
+
+        private ColorPlaneInfo() { }  // for the serializer
 
         public ColorPlaneInfo(ColorWheelColor c, float? exposureMs, ImageInfo rest) : base(rest)
         {

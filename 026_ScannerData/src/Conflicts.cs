@@ -43,6 +43,11 @@ namespace Scanner.Data
         internal static string wrongSlide = "Wrong Slide Placed";
         internal static string annotationLockFailed = "Could not lock the annotation file";
 
+        // Task error messages for an acquire-only task that finds no, no valid, or several annotation files.
+        public static string NoAnnotationsFile = "No annotations file with pending annotations";
+        public static string NoValidAnnotationsFile = "No annotations file matches the protocol";
+        public static string TooManyAnnotationsFiles = "More than one annotations file matches the protocol";
+
         // Add new errors/warnings to this map
         private static Dictionary<Conflict, string> conflicts = new Dictionary<Conflict, string>()
         {   {Conflict.None,                 none},

@@ -32,7 +32,7 @@ namespace Scanner.Data
             }
 
             // Reached for any value without a case, such as a cast integer.
-            throw EnumUtils.UnrecognizedException(ct);
+            throw EnumUtils.UnrecognizedException(ct, nameof(ct));
         }
     }
 }

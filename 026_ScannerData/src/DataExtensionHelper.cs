@@ -10,12 +10,11 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using FenteRia;
-using Mango.Instrument;
 using Image = System.Drawing.Image;
 
 namespace Scanner.Data
 {
-    public static class DataExtensionHelper
+    public static partial class DataExtensionHelper
     {
         private static readonly Dictionary<int, string> _LookupString = new Dictionary<int, string>()
         {
@@ -71,11 +70,9 @@ namespace Scanner.Data
             if (add < 0)
                 throw new ArgumentException();
 
-            return new FenteRia.Range<double>
-            {
-                Min = (Math.Floor(range.Min / step) - add) * step,
-                Max = (Math.Ceiling(range.Max / step) + add) * step,
-            };
+            return new FenteRia.Range<double>(
+                (Math.Floor(range.Min / step) - add) * step,
+                (Math.Ceiling(range.Max / step) + add) * step);
         }
 
         public static int BitsPerSample(this TypeCode tc)
@@ -154,7 +151,7 @@ namespace Scanner.Data
 
             // This protocol is only a target for the restore, and its constructor values are
             // replaced by the stored memento.
-            var p = new Protocol(String.Empty, EImagingMode.BrightField, null, null);
+            var p = new Protocol(String.Empty, EImagingMode.im_Brightfield, null, null);
             Mango.Serialization.Serializer.RestoreMemento(p, restoreValue);
             return p;
         }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using FenteRia;
-using Hermes.Data;
 using LibTIFF;
 using Mango.Data;
 using Dralaren.Acquisition;
@@ -31,7 +30,7 @@ namespace Scanner.Data
         public const string ObjectiveName20xLWD = "20xLWD";
         public const string ObjectiveNameWFOV = "WideFOV";
 
-        protected static string m_productName = AssemblyUtil.ApplicationVendor();
+        protected static string m_productName = AssemblyUtil.AssemblyProduct();
         protected static string m_applicationVersion = string.Empty;
         protected static string m_nominalCoordObjectiveName = string.Empty;
 
@@ -223,7 +222,7 @@ namespace Scanner.Data
                                                     Size imSize, RectangleD scanExtent, int bandIndex, Guid identifier, IVectorizedSlideScanner scanner, int bitsPerSample)
         {
             var excitedBand = protocol.ScanBands.ElementAt(bandIndex);
-            var isBF = protocol.ImagingMode == EImagingMode.Brightfield;
+            var isBF = protocol.ImagingMode == EImagingMode.im_Brightfield;
             // Only the width ratio is used, so pixels are assumed square. For example, a 5000 um
             // wide extent over 10000 pixels gives 0.5 um per pixel.
             var pixelPitch = (scanExtent.Size / imSize).Width;        // microns per pixel
@@ -249,7 +248,7 @@ namespace Scanner.Data
             info.Photometric = (isBF) ? PhotometricType.RGB : PhotometricType.MINISBLACK;
             info.Compression = protocol.CompressionType;
             info.PlanarConfig = PlanarConfigType.CONTIG;
-            info.ImageType = PelbeTor.ImageType.BASELINE;
+            info.ImageType = PelbeTor.ImageType.FullResolution;
             info.IsTiled = true;
             info.Name = excitedBand.ExcitedFilterPair.ExcitedBand;
             info.Identifier = identifier;
@@ -302,7 +301,7 @@ namespace Scanner.Data
         {
             // RotateImage is recorded as the HALF_RPM orientation, and otherwise the default
             // orientation is used.
-            var orientation = protocol.CameraSettings.RotateImage ? PelbeTor.PelbeTorInfo.CameraSettingsInfo.Orientation.HALF_RPM : PelbeTor.PelbeTorInfo.CameraSettingsInfo.Orientation.DEFAULT;
+            var orientation = protocol.CameraSettings.RotateImage ? PelbeTor.PelbeTorInfo.CameraSettingsInfo.Orientation.Rotate180 : PelbeTor.PelbeTorInfo.CameraSettingsInfo.Orientation.Normal;
             return new PelbeTor.PelbeTorInfo.CameraSettingsInfo()
             {
                 Binning = protocol.CameraSettings.Binning,
@@ -373,12 +372,12 @@ namespace Scanner.Data
 
         public static PelbeTor.PelbeTorInfo MakeOverviewTiffInfo(RgbImageWithExtent overviewImage, Guid identifier, IVectorizedSlideScanner scanner)
         {
-            return MakeWideFOVTiffInfoImpl(overviewImage.Extent, overviewImage.ImageSizePixels, identifier, PelbeTor.ImageType.SLIDE_VIEW, "Overview", scanner);
+            return MakeWideFOVTiffInfoImpl(overviewImage.Extent, overviewImage.ImageSizePixels, identifier, PelbeTor.ImageType.Overview, "Overview", scanner);
         }
 
         public static PelbeTor.PelbeTorInfo MakeLabelTiffInfo(RgbImageWithExtent labelImage, Guid identifier, IVectorizedSlideScanner scanner)
         {
-            return MakeWideFOVTiffInfoImpl(labelImage.Extent, labelImage.ImageSizePixels, identifier, PelbeTor.ImageType.SLIDE_LABEL, "Label", scanner);
+            return MakeWideFOVTiffInfoImpl(labelImage.Extent, labelImage.ImageSizePixels, identifier, PelbeTor.ImageType.Label, "Label", scanner);
         }
 
         public static PelbeTor.PelbeTorInfo MakeWideFOVTiffInfoImpl(RectangleD extent, Size imageSizePixels, Guid identifier, 

@@ -1,5 +1,4 @@
 using FenteRia;
-using FenteRia.Logging;
 
 namespace Scanner.Data
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FenteRia;
-using FenteRia.Logging;
-using Dralaren.Acquisition.Monitoring;
 using System.Linq;
 
 namespace Scanner.Data

@@ -325,6 +325,8 @@ namespace Scanner.Data
             private int offsetPixelsField;
             private T[,] imageField;
 
+            private ImageOffsetPair() { }  // for the serializer
+
             public ImageOffsetPair(T[,] image, int offsetPixels)
             {
                 ImageSetOffset(offsetPixels);
@@ -362,6 +364,8 @@ namespace Scanner.Data
             private Pair<ushort[,], Size> baseImageField;
             private Pair<ushort[,], Size>[] checkListField;
             private ushort darkSignalField;
+
+            private ShadingInfo() { }  // for the serializer
 
             public ShadingInfo(IEnumerable<ImageOffsetPair<ushort>> xStrip, IEnumerable<ImageOffsetPair<ushort>> yStrip,
                 IEnumerable<ImageOffsetPair<ushort>[]> xShortStrips, IEnumerable<ImageOffsetPair<ushort>[]> yShortStrips,

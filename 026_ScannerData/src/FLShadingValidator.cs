@@ -262,7 +262,7 @@ namespace Scanner.Data
                         verticalSide = false;
                         break;
                     default:
-                        throw EnumUtils.UnrecognizedException(id);
+                        throw EnumUtils.UnrecognizedException(id, nameof(id));
                 }
                 double[] innerAvg = ExtractProfile(shadingQuad, shadingFullScale, inner, verticalSide);
                 // Recording order matters: the inner strip is index 0 and the outer is index 1,

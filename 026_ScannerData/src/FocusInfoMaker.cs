@@ -65,7 +65,7 @@ namespace Scanner.Data
             bool promoteIslands
             ): base(mask, maxGridLengthMicrons, maxErrorMicrons, useCurvature, maxMeasurements, sharpnessTaker,
             focusInfo, mode, checkOutlierIndex, outlierDistanceMicrons, 
-            FocusInfoMaker.BIN_TO_SIZE, promoteIslands)
+            FocusInfoMaker.BIN_TO_SIZE, promoteIslands, "Focus", "Finding focus...")
         {
             m_edgeInsetPixels = edgeInsetMm * PixelsPerMm;
             m_invalidInsetPixels = invalidInsetMm * PixelsPerMm;
@@ -139,8 +139,8 @@ namespace Scanner.Data
                     var sortedReadings = m_validReadings.OrderBy(r => r.TimeStamp).ToArray();
                     // Variance handling uses readings in time order, so the sort by TimeStamp must
                     // stay ahead of both calls.
-                    var medianViableVariance = FindMedianViableVariance(sortedReadings, 3);
-                    readingsWithVariance = RestoreViableVariance(sortedReadings, medianViableVariance, DateTime.UtcNow);
+                    var medianViableVariance = VelocityEstimate(sortedReadings, 3);
+                    readingsWithVariance = ZValueEstimatesFor(sortedReadings, medianViableVariance, DateTime.UtcNow);
                 }
                 catch
                 {
@@ -150,7 +150,7 @@ namespace Scanner.Data
                 try
                 {
                     var map = SurfaceFromPoints.MakeSurface<AutoFocusBase.FocusReading, byte>(readingsWithVariance,
-                        m_mask, m_outlierDistanceMicrons, r => new AutoFocusBase.FocusReading(r, 0, new AutoFocusBase.SharpnessReading { NormalizedVariance = 1 }));
+                        m_mask, m_outlierDistanceMicrons, r => new AutoFocusBase.FocusReading(r, 0, new AutoFocusBase.SharpnessReading { NormalizedVariance = 1 }), 10000, 10d);
                     Log.TraceInformation("Focus mapping complete.");
                     FireStatusDetailsEvent("Focus mapping complete.");
 

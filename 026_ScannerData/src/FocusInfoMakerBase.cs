@@ -3,7 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 
-using ds = Scanner.DataStrings;
 using cs = Scanner.Data.ConfigHelperBase;
 
 using FenteRia;

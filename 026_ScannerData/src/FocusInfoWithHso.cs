@@ -64,7 +64,7 @@ namespace Scanner.Data
             // Coplanar filtering drops outliers and tray hits; the filtered set is used only when
             // more than four points survive, otherwise all raw readings are kept so there is still
             // something to model from.
-            var coplanarMeasurements = slideTopMeasurements.SelectCoplanarPoints(flatnessTolerance, GeometryHelpers.CheckOrder.SpiralIn, removeTray: true);
+            var coplanarMeasurements = slideTopMeasurements.SelectCoplanarPoints(flatnessTolerance, GeometryHelpers.CheckOrder.SpiralIn, reseed: true);
             _coverSlipMeasurements.Clear();
             _coverSlipMeasurements.AddRange(coplanarMeasurements.Count() > 4 ? coplanarMeasurements : slideTopMeasurements);
         }

@@ -34,7 +34,10 @@ namespace Scanner.Data {
             PDF417,
             QRCode,
             Aztec,
-            Maxicode
+            Maxicode,
+            Code39,
+            // Name other parts call NoFormat by.
+            None = NoFormat
         }
 
         private static List<BarcodeFormat> OneDFormats() {
@@ -92,7 +95,8 @@ namespace Scanner.Data {
                 [BarcodeFormats.PDF417] = new Options(BarcodeFormat.PDF_417),
                 [BarcodeFormats.QRCode] = new Options(BarcodeFormat.QR_CODE),
                 [BarcodeFormats.Aztec] = new Options(BarcodeFormat.AZTEC),
-                [BarcodeFormats.Maxicode] = new Options(BarcodeFormat.MAXICODE)
+                [BarcodeFormats.Maxicode] = new Options(BarcodeFormat.MAXICODE),
+                [BarcodeFormats.Code39] = new Options(BarcodeFormat.CODE_39)
             }[formats];
             return Decode(image, o);
         }
@@ -140,7 +144,7 @@ namespace Scanner.Data {
 
                 // got one!
                 Log.TraceInformation("Barcode {0} recognized: {1}",
-                                     result.BarcodeFormat.Name(), result.Text);
+                                     result.BarcodeFormat.ToString(), result.Text);
                 return result.Text;
             } catch(Exception ex) {
                 Log.TraceError("Inadequate information in image to determine a barcode", ex);

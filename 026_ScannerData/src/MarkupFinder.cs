@@ -16,7 +16,7 @@ namespace Scanner.Data
 	{
 		public static MonoImageWithExtent<byte> GetSharpieMarkup(RgbImageWithExtent bfOverview)
 		{
-			var sharpieMinSignal = (byte)ConfigHelper.SharpieMinimumColorSignal;
+			var sharpieMinSignal = (byte)ConfigHelperBase.SharpieMinimumColorSignal;
 			byte[,] dmax = null;
 			byte[,] lc = bfOverview.Image.PixelwiseLightestPlane();
 			byte[,] dc = bfOverview.Image.PixelwiseDarkestPlane();
@@ -24,14 +24,14 @@ namespace Scanner.Data
 			// Lightest minus darkest plane per pixel is near zero for grey or white pixels, so
 			// only colored ink gives a strong signal.
 			Combine.Subtract(ref dmax, lc, dc);
-			int chopWidth = (int)Math.Round(ConfigHelper.SharpieMinimumWidthMM * 1000 / bfOverview.PixelSizeMicrons.Width);
+			int chopWidth = (int)Math.Round(ConfigHelperBase.SharpieMinimumWidthMM * 1000 / bfOverview.PixelSizeMicrons.Width);
 			// Opening removes colored features narrower than the minimum marker width. For
 			// example, 0.5 mm at 10 micron pixels gives a width of 50.
 			Morphology.Open(ref dmax, dmax, chopWidth);
 
 			// Converts the minimum marked area from mm2 to pixels. For example, 2 mm2 at 100 um2
 			// per pixel gives 20000 pixels.
-			int minSharpieArea = (int)(ConfigHelper.SharpieMinimumAreaMM2 * Math.Pow(1000, 2) / bfOverview.PixelSizeMicrons.Area);
+			int minSharpieArea = (int)(ConfigHelperBase.SharpieMinimumAreaMM2 * Math.Pow(1000, 2) / bfOverview.PixelSizeMicrons.Area);
 
 			// Returns null when too few pixels carry the ink signal, so callers must treat null as
 			// meaning no markup was found.
@@ -67,10 +67,10 @@ namespace Scanner.Data
 			var pixSizeMicrons = coverslipMask.PixelSizeMicrons;
 			double resampleFactor = targetPixelSizeMicrons / pixSizeMicrons.Width;
 
-			int closeBy = (int)(ConfigHelper.SharpieCloseByMM * resampleFactor);
+			int closeBy = (int)(ConfigHelperBase.SharpieCloseByMM * resampleFactor);
 
 			byte[,] closedSharpie = null;
-			if (ConfigHelper.SharpieInteriorBoundedByCoverslip)
+			if (ConfigHelperBase.SharpieInteriorBoundedByCoverslip)
 			{
 				if (coverslipMask.ImageSizePixels != sharpieMask.Size())
 				{
@@ -144,7 +144,7 @@ namespace Scanner.Data
 			Inspect.RegionSizes(ref areaByNumber, regionNumbers);
 
 			// The parameter holds the pixels-per-mm factor, so its square converts mm2 to pixels.
-			int minSampleArea = (int)(ConfigHelper.SampleFindingMinAreaMM2 * Math.Pow(pixSizeMicrons, 2));
+			int minSampleArea = (int)(ConfigHelperBase.SampleFindingMinAreaMM2 * Math.Pow(pixSizeMicrons, 2));
 			// Regions at least the minimum sample size are set to 255 and the rest to 0.
 			Dictionary<ushort, byte> maskedNumbers = areaByNumber.Keys.ToDictionary(regionNumber => regionNumber, regionNumber => areaByNumber[regionNumber] >= minSampleArea ? (byte)255 : (byte)0);
 			// Label 0 is background and is always forced to 0, even when it is large.

@@ -213,7 +213,7 @@ namespace Scanner.Data
 
             // Elliptical cores leave RegionMask null, as do all annotations that are not TMA
             // cores.
-            if (renderAs == TMACoreAnnotation.ERenderAs.ELLIPSE)
+            if (renderAs == TMACoreAnnotation.ERenderAs.Circle)
                 return;
 
             //RenderAs ERectangle

@@ -110,7 +110,7 @@ namespace Scanner.Data
 		}
 	}
 
-	public static class ImageProcessingUtils
+	public static partial class ImageProcessingUtils
 	{
 		public static ushort[,] GetManagedImage(this ImagePipelineInfo info)
 		{
@@ -162,7 +162,7 @@ namespace Scanner.Data
 		{
 			// A negative offset in the signal conversion becomes a positive amount to remove
 			// before normalising, and a positive offset is clamped to zero.
-			return Math.Max(0, -imageInfo.ConversionToUnits(EPixelUnitType.Signal).Offset);
+			return Math.Max(0, -imageInfo.ConversionToUnits(EPixelUnitType.pu_DarkMeanSubtract).Offset);
 		}
 		#endregion
 

@@ -27,8 +27,8 @@ namespace Scanner.Data
             this.mScanRes = scanRes;
             this.mMsiRes = msiRes;
             // Brightfield defaults to JPEG compression; every other mode defaults to LZW.
-            this.CompressionType = this.ImagingMode == EImagingMode.Brightfield ? CompressionType.JPEG : CompressionType.LZW;
-            if (mode == EImagingMode.Brightfield)
+            this.CompressionType = this.ImagingMode == EImagingMode.im_Brightfield ? CompressionType.JPEG : CompressionType.LZW;
+            if (mode == EImagingMode.im_Brightfield)
             {
                 this.ScanFocusBand = DataUtilitiesBase.BFScanFocusBandName;
             }
@@ -184,7 +184,7 @@ namespace Scanner.Data
                     if (version < 9)
                     {
                         SaturationProtectionType typeIfProtect = ser.Deserialize<bool>(kPropSaturationProtect_v3) ? SaturationProtectionType.All : SaturationProtectionType.None;
-                        if (this.ImagingMode == EImagingMode.Brightfield)
+                        if (this.ImagingMode == EImagingMode.im_Brightfield)
                         {
                             typeIfProtect = SaturationProtectionType.None;
                         }
@@ -193,7 +193,7 @@ namespace Scanner.Data
                     else if (version == 9)
                     {
                         SaturationProtectionType type = ser.Deserialize<SaturationProtectionType>(kPropSaturationProtectionType_v9);
-                        if (this.ImagingMode == EImagingMode.Brightfield)
+                        if (this.ImagingMode == EImagingMode.im_Brightfield)
                         {
                             type = SaturationProtectionType.None;
                         }
@@ -233,7 +233,7 @@ namespace Scanner.Data
                     this.ScanEntireCoverslipRegion = ser.Deserialize<bool>(kPropScanEntireCoverslipRegion);
                     // A Brightfield protocol must always have a scan focus band. An empty one
                     // falls back to the default Brightfield band name.
-                    if (this.ImagingMode == EImagingMode.Brightfield)
+                    if (this.ImagingMode == EImagingMode.im_Brightfield)
                     {
                         if (string.IsNullOrEmpty(this.ScanFocusBand))
                         {
@@ -247,7 +247,7 @@ namespace Scanner.Data
                         this.MsiFocusBand = this.ScanFocusBand;
                     }
 
-                    if (this.ImagingMode == EImagingMode.Fluorescence)
+                    if (this.ImagingMode == EImagingMode.im_Fluorescence)
                     {
                         this.MsiFocusBand = GetFilterForValidMsiBand(this.MsiFocusBand);                                                
                     }
@@ -934,7 +934,7 @@ namespace Scanner.Data
             }
 
             // Match OverViewBand
-            if (this.ImagingMode == EImagingMode.Brightfield)
+            if (this.ImagingMode == EImagingMode.im_Brightfield)
             {
                 // Brightfield rewrites only the focus band and returns early. Its overview band
                 // stays as loaded.

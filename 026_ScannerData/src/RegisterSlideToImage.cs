@@ -27,7 +27,7 @@ namespace Scanner.Data
         private double _testOffset;
 
         public RegisterSlideToImage(WholeSlideScan scan, AcapellaEngine engine, RgbImageWithExtent rescanOverview)
-            : base(InstrumentTaskType.Process, "Register", "Registering slide with rescanned image")
+            : base(InstrumentTaskType.Processing, "Register", "Registering slide with rescanned image")
         {
             _engine = engine;
             _slideOverview = scan.BFOverview;

@@ -30,7 +30,7 @@ namespace Scanner.Data
                 Range<int>[] array = new Range<int>[tiles.Length];
                 for (num = 0; num < tiles.Length; num++)
                 {
-                    array[num] = new Range<int>(tiles[num].Bound(tiles2[num]).Bound(tiles3[num]));
+                    array[num] = new Range<int>(new Range<int>(tiles[num].Bound(tiles2[num])).Bound(tiles3[num]));
                 }
                 return array;
             }

@@ -84,7 +84,7 @@ namespace Scanner.Data
                     PointD position = MosaicExtent.Location + TileSize / 2 + TileSize * new Size(xIndex, yIndex);
                     // The second argument records whether the mask is empty at this centre. Every
                     // grid cell gets a site either way.
-                    rowSites[xIndex] = new ImageSite(new PointD_3D(position), MaskIsEmpty(position));
+                    rowSites[xIndex] = new ImageSite(new PointD_3D(position, 0), MaskIsEmpty(position));
                 }
             }
 

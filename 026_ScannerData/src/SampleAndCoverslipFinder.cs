@@ -67,7 +67,7 @@ namespace Scanner.Data
 
             AcapellaContainer container = null;
             AcapellaScript script = null;
-            const EImagingMode mode = EImagingMode.BF;
+            const EImagingMode mode = EImagingMode.im_Brightfield;
             bool suppressMarker = ConfigHelperBase.CoverSlipFinderSuppressMarker;
             double contrastLimit = ConfigHelperBase.CoverSlipFinderContrastLimit;
             double rotationLimit = ConfigHelperBase.CoverSlipFinderRotationLimit;
@@ -98,9 +98,9 @@ namespace Scanner.Data
                     engine.RunScript(script, container);
                 }
 
-                // The names given to SetScalar, SetArray and Get2DArray must match the variable
+                // The names given to SetScalar, SetArray and GetArray must match the variable
                 // names inside FindCoverSlip.lasx.
-                byte[,] estimatedMask = container.Get2DArray<byte>("EstimatedMask");
+                byte[,] estimatedMask = container.GetArray<byte>("EstimatedMask");
 
                 Log.TraceInformation("Exiting FindCoverslip");
 
@@ -129,7 +129,7 @@ namespace Scanner.Data
             MonoImageWithExtent<byte> mask = null;
             // Brightfield overviews keep their own extent. Fluorescence results are resampled, so
             // their extent is rebuilt from the search mask's pixel size instead.
-            if (mode == EImagingMode.BF)
+            if (mode == EImagingMode.im_Brightfield)
             {
                 mask = new MonoImageWithExtent<byte>
                 {
@@ -180,7 +180,7 @@ namespace Scanner.Data
             
             // An all-zero mask is treated as no sample found and raises an exception rather than
             // returning an empty mask.
-            if (!mask.Image.AnyPixelsAboveThresh(0))
+            if (!Inspect.AnyPixelsAboveThresh(mask.Image, (byte)0))
                 throw new SampleFindingException("Unable to find sample.");
 
             return mask;
@@ -194,7 +194,7 @@ namespace Scanner.Data
         /// </summary>
         internal static byte[,] FindSample(AcapellaEngine engine, RgbImageWithExtent bfOverview, MonoImageWithExtent<byte> searchMask, bool sampleIsTMA, bool permitEdgeTouchingRegions)
         {
-            const EImagingMode imagingMode = EImagingMode.BF;
+            const EImagingMode imagingMode = EImagingMode.im_Brightfield;
             // The median across colour planes gives a single 8-bit plane for the script.
             byte[,] rgbBinImage = DataExtensionHelper.PixelwiseMedianPlane(bfOverview.Image);
             double widthMicrons = bfOverview.PixelSizeMicrons.Width;
@@ -212,7 +212,7 @@ namespace Scanner.Data
         /// </summary>
         internal static byte[,] FindSample(AcapellaEngine engine, MonoImageWithExtent<ushort> flOverview, MonoImageWithExtent<byte> searchMask, bool sampleIsTMA, bool permitEdgeTouchingRegions)
         {
-            const EImagingMode imagingMode = EImagingMode.FL;
+            const EImagingMode imagingMode = EImagingMode.im_Fluorescence;
 
             // The training was done at .5 microns per pixel, and we need it to find
             // coverslip at the native resolution... so this resamples to the search mask's pixel scale.
@@ -301,7 +301,7 @@ namespace Scanner.Data
                             imageInput, 
                             overview.PixelSizeMicrons.Width, 
                             searchMask == null ? null : searchMask.Image,
-                            EImagingMode.FL, 
+                            EImagingMode.im_Fluorescence, 
                             sampleIsTMA, 
                             true,
                             null,
@@ -414,7 +414,7 @@ namespace Scanner.Data
                     acapella.RunScript(script, container);
                 }
 
-                byte[,] mask = container.Get2DArray<byte>("SampleMask");
+                byte[,] mask = container.GetArray<byte>("SampleMask");
 
                 if (doPadding)
                 {
@@ -479,7 +479,7 @@ namespace Scanner.Data
 
         private static string GetTypeOfImageAsString(EImagingMode imagingMode)
         {
-            if (imagingMode != EImagingMode.BF)
+            if (imagingMode != EImagingMode.im_Brightfield)
                 return "FL";
             return "BF";
         }

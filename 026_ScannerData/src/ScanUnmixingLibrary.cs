@@ -63,6 +63,8 @@ namespace Scanner.Data
 			this.m_EnableNegativeComponents = value;
 		}
 
+		private ScanUnmixingLibrary() { }  // for the serializer
+
 		public ScanUnmixingLibrary(string path, DateTime loadDate, MotifSpectra library, bool enableNegative)
 		{
 			// Library must be non-null because serialization and ValueEquals call Library.ToJSON()

@@ -70,7 +70,7 @@ namespace Scanner.Data
 			// 120.
 			Range<double> range = new Range<double>(ptD_obj.Z - rangeRadiusUm, ptD_obj.Z + rangeRadiusUm);
 			// Number of sharpness readings needed to cover the range at this step size.
-			int num = this.SharpnessCoverageCount(range, stepSizeUm);
+			int num = this.GetPositiveOffsetCount(range, stepSizeUm);
 			List<AutoFocusBase.SharpnessReading> readings = this.m_sharpnessTaker.GetSharpnessReadings(ptD_obj.XY, range.Min, stepSizeUm, num).ToList<AutoFocusBase.SharpnessReading>();
 			if (Log.IsDebug)
 			{

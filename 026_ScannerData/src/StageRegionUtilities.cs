@@ -1,13 +1,8 @@
 using System;
 using System.Linq;
-using ViewsLibrary.Data;
-using Cyvirel.AxioCam;
 using FenteRia;
-using ProductHandling;
 using Dralaren.Acquisition;
-using Session.Data;
 using Mango.Data;
-using Instrument.Configuration;
 using Scanner.Acquisition;
 
 namespace Scanner.Data
@@ -62,13 +57,13 @@ namespace Scanner.Data
         /// </summary>
         private static StageRegionType GetMafRegionTypeForMode(EImagingMode mode, Boolean useWFOVObjective)
         {
-            if (mode == EImagingMode.Brightfield && useWFOVObjective)
+            if (mode == EImagingMode.im_Brightfield && useWFOVObjective)
                 return StageRegionType.StimWFOVScanning;
 
-            if ((mode == EImagingMode.Brightfield) && !useWFOVObjective)
+            if ((mode == EImagingMode.im_Brightfield) && !useWFOVObjective)
                 return StageRegionType.BrightField;
 
-            if ((mode == EImagingMode.Fluorescence) && !useWFOVObjective)
+            if ((mode == EImagingMode.im_Fluorescence) && !useWFOVObjective)
                 return StageRegionType.Fluorescence;
 
             throw new ArgumentException(String.Format("mode {0} with THE WFOV Objective {1} is not supported for Grab image", mode.ToPresentationString(), useWFOVObjective.ToString()));

@@ -16,6 +16,11 @@ namespace Scanner.Data
         {
             SampleExtent = extent;
         }
+
+        public StripImagePipelineInfo(StripImagePipelineInfo sip) :
+            this(sip.Image, sip.ImageSize, sip.ImageIndex, sip.DarkOffset, sip.SampleExtent)
+        {
+        }
     }
 
     /// <summary>

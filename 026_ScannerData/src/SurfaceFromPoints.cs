@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using Cyvirel.ImageMath;
-using Cyvirel.Sanill;
 using FenteRia;
 using Mango.Data;
 
@@ -84,7 +83,7 @@ namespace Scanner.Data
             Func<PointD, T> makeReadingFunctor)
             where T : IHaveXYZ<double>, IEquatable<T>
         {
-            DelaunayTriangulation<T> sampledTriangulation = new DelaunayTriangulation<T>(sampledPoints);
+            DelaunayTriangulation<T> sampledTriangulation = new DelaunayTriangulation<T>(sampledPoints, makeReadingFunctor);
             PointD_3D trend;
             SizeD_3D regressedPlane = GeometryHelpers.FitPlane(sampledPoints, out trend);
 
@@ -104,7 +103,7 @@ namespace Scanner.Data
             if (notOOF.Count() < 3)
                 throw new InvalidOperationException("SurfaceFromEnum--> Not enough points in focus map");
 
-            DelaunayTriangulation<T> focalExtrapolator = new DelaunayTriangulation<T>(notOOF);
+            DelaunayTriangulation<T> focalExtrapolator = new DelaunayTriangulation<T>(notOOF, makeReadingFunctor);
             TriangleWithZ<T>[] triangles = focalExtrapolator.Triangles.Select(a => new TriangleWithZ<T>(a.Vertices)).ToArray();
 
             if (triangles.Length < 1)
@@ -123,9 +122,9 @@ namespace Scanner.Data
 
                     // Neighbouring pixels usually fall in the same triangle, so the last one is
                     // tried before a full search.
-                    if (currentTriangleIndex < 0 || !triangles[currentTriangleIndex].Contains(samplePoint, 0.0001))
+                    if (currentTriangleIndex < 0 || !triangles[currentTriangleIndex].Contains(samplePoint))
                     {
-                        currentTriangleIndex = FenteRia.ArrayUtil.FindIndex(triangles, a => a.Contains(samplePoint, 0.0001));
+                        currentTriangleIndex = FenteRia.ArrayUtil.FindIndex(triangles, a => a.Contains(samplePoint));
                     }
 
                     if (currentTriangleIndex >= 0) // focus map level only

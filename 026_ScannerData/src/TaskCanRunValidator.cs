@@ -68,7 +68,7 @@ namespace Scanner.Data
         /// </summary>
         private bool TaskMissingFilter(TaskItem task, ref Conflicts.Conflict conflict)
         {
-            if (task.Protocol.ImagingMode == EImagingMode.BF)
+            if (task.Protocol.ImagingMode == EImagingMode.im_Brightfield)
             {
                 if (!m_scanner.ScopeInfo.HasBrightfieldFilterMounted)
                 {
@@ -127,7 +127,7 @@ namespace Scanner.Data
         {
             var protocol = task.Protocol;
             if (task.Task == TaskType.ScanOnly &&
-                protocol.ImagingMode == EImagingMode.FL)
+                protocol.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 conflict = CheckBandsExist(protocol.ScanBands);
                 if (conflict != Conflicts.Conflict.None)
@@ -146,7 +146,7 @@ namespace Scanner.Data
         {
             var protocol = task.Protocol;
             if (task.Task == TaskType.AcquireMsiRegionsOnly &&
-                protocol.ImagingMode == EImagingMode.FL)
+                protocol.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 conflict = CheckBandsExist(protocol.MsiBands);
                 if (conflict != Conflicts.Conflict.None)
@@ -205,7 +205,7 @@ namespace Scanner.Data
             int seqNum;
             // The sequence number is taken from the single matching annotation path, so the scan
             // continues that slide's numbering.
-            TaskUtilities.GetStudySlideCyc(validCandidates[0], out seqNum);
+            TaskUtilities.ExtractSequenceNumber(validCandidates[0], out seqNum);
             task.SequenceNumber = seqNum;
 
             try

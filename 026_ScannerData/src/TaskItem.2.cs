@@ -18,14 +18,22 @@ namespace Scanner.Data
         /// </summary>
         None,
         PhenoCyclerFF,
-        PhenoCyclerFFPE
+        PhenoCyclerFFPE,
+        // Names other parts call these values by.
+        NOT_SET = None,
+        FF = PhenoCyclerFF,
+        FFPE = PhenoCyclerFFPE,
+        FourColor = Opal4,
+        OPAL
     }
 
     public enum MoveToRegionAction
     {
         None,
         DisengageCondenser,
-        DisengageCondenserAndZ
+        DisengageCondenserAndZ,
+        FullCycle,
+        ResetMagnification
     }
 
     /// <summary>
@@ -38,10 +46,17 @@ namespace Scanner.Data
         Zero,
         Three,
         Four,
-        FlowCell
+        FlowCell,
+        // Names other parts call these values by (the 1.5 coverslip is the normal one).
+        Normal_150 = Normal,
+        Thin15 = Normal,
+        Thick = Thicker
     }
 
-    public enum AcquisitionType
+    /// <summary>
+    /// Named apart from the shading AcquisitionType (AcquisitionType.cs) that the reference takers use.
+    /// </summary>
+    public enum ScanAcquisitionType
     {
         WholeSlide,
         MSI,
@@ -56,12 +71,29 @@ namespace Scanner.Data
         /// <summary>
         /// EnhancedDynamicRange is listed next to the saturation protection levels.
         /// </summary>
-        EnhancedDynamicRange
+        EnhancedDynamicRange,
+        ExposureTime,
+        LiveReferenceScaling,
+        LiveReferenceScalingFixedExposure,
+        RelativeReferenceScaling,
+        ProgressiveFullWell,
+        Rapid,
+        // Names other parts call None by.
+        NONE = None,
+        Off = None,
+        Disabled = None,
+        NoProtection = None
     }
 
     public enum FLCameraGain
     {
         Normal,
-        Minimum
+        Minimum,
+        // Names the hardware layer calls these by: the camera-settings gain, or the lowest gain.
+        Auto = Normal,
+        FromCameraSettings = Normal,
+        High = Normal,
+        NearUnity = Minimum,
+        Gain_1 = Minimum
     }
 }

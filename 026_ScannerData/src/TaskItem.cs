@@ -13,6 +13,8 @@ namespace Scanner.Data
         /// </summary>
         public ReaderWriterLock m_annoLock;
 
+        public TaskItem() { }
+
         public TaskItem(TaskItem taskItem)
         {
             Protocol = taskItem.Protocol;       // may be null already

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 
-using Instrument;
+using static Dralaren.Acquisition.Instrument;
 using FenteRia;
 using Mango.Data;
 
@@ -484,7 +484,7 @@ namespace Dralaren.Acquisition
 
         public void MapMaterialsInCassette(int index)
         {
-            Loader.MapMaterialsInCassette(index, checkStage: false);
+            Loader.MapMaterialsInCassette(index, readIdsInPlace: false);
         }
 
         public bool ReinventoryAndCheckForMaterialPresence(int cassetteIndex, int slotIndex)
