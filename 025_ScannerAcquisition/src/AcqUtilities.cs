@@ -6,12 +6,9 @@ using System.Xml.Serialization;
 using FenteRia;
 using Mango.Data;
 using Dralaren.Acquisition;
-using Mango.Imaging;
-using Mango.Instrumentation;
 using Mango.Serialization;
 using Mango.Views;
 using Scanner.Data;
-using Scanner.Data.ScanSettings;
 
 namespace Scanner.Acquisition
 {
@@ -122,13 +119,13 @@ namespace Scanner.Acquisition
         {
             // Each flag is tested on its own, so a seating with several flags set reports only the
             // first, in the order thick, tilted, warped.
-            if ((seating & FocusInfo.SlideSeating.TooThick) == FocusInfo.SlideSeating.TooThick)
+            if ((seating & FocusInfo.SlideSeating.ZTooPositive) == FocusInfo.SlideSeating.ZTooPositive)
                 throw new SlideTaskFailedException("Sliding?  Really? The slide is too thick, and we can't adjust for that, so the image is too fuzzy.");
 
-            if ((seating & FocusInfo.SlideSeating.Tilting) == FocusInfo.SlideSeating.Tilting)
+            if ((seating & FocusInfo.SlideSeating.ExcessiveTilt) == FocusInfo.SlideSeating.ExcessiveTilt)
                 throw new SlideTaskFailedException("The slide is sufficiently tilted that the SlideSmart algorithms cannot correct adequately.");
 
-            if ((seating & FocusInfo.SlideSeating.Warped) == FocusInfo.SlideSeating.Warped)
+            if ((seating & FocusInfo.SlideSeating.Inconsistent) == FocusInfo.SlideSeating.Inconsistent)
                 throw new SlideTaskFailedException("The slide is too warped for our algorithms to adjust.");
         }
 

@@ -70,7 +70,7 @@ namespace Scanner.Acquisition
 			center = m_siteNominal + addTranslationDistance;
 			m_scanner.MoveToXYZ(center);
 
-			double MPP = m_scanner.Get_MPP(m_objective.Name);
+			SizeD MPP = m_scanner.Get_MPP(m_objective.Name);
 
 			if(m_type == AcquisitionType.Ffc)
 			{

@@ -20,8 +20,14 @@ namespace Scanner.Acquisition
   
   public abstract class BrightfieldReferenceTakerBase<ScannerType> : ReferenceTakerBase<ScannerType> where ScannerType : IVectorizedSlideScanner
   {
+    /// <summary>Brightfield references use no excitation filters; the name is also the description.</summary>
+    protected BrightfieldReferenceTakerBase(ScannerType scanner, string name)
+      : base(scanner, Enumerable.Empty<ExcitedFilterPair>(), name, name)
+    {
+    }
+
     /// <summary>The current imaging mode for this take task.</summary>
-    protected override EImagingMode ImagingMode {  get {  return EImagingMode.BrightfieldImaging;  } }
+    protected override EImagingMode ImagingMode {  get {  return EImagingMode.im_Brightfield;  } }
 
 
     /// <summary>Asks the user to point the scope at a plasic area in the slot. I'm sure this would be improved if we could detect the label some how.</summary>

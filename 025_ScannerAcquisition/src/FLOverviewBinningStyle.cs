@@ -9,6 +9,7 @@ namespace Scanner.Acquisition
   public enum FLOverviewBinningStyle : int
   {
     Summing,
-    Averaging
+    Averaging,
+    SubsampleBinning = Summing
   }
 }

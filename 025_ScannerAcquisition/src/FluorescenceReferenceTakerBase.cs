@@ -66,7 +66,7 @@ namespace Scanner.Acquisition
         /// <summary>
         /// Some of the classes overwrite this behavior
         /// </summary>
-        protected override EImagingMode ImagingMode => EImagingMode.FL;
+        protected override EImagingMode ImagingMode => EImagingMode.im_Fluorescence;
 
         /// <summary>
         /// Main processor.
@@ -146,7 +146,7 @@ namespace Scanner.Acquisition
                     Log.TraceInformation(message);
 
                     Scanner.FluorescenceReferenceStore.Save();
-                    StageRegionUtilities.MoveToSlideCenter(Scanner, 0, EImagingMode.FL, false);
+                    StageRegionUtilities.MoveToSlideCenter(Scanner, 0, EImagingMode.im_Fluorescence, false);
                 }
             }
             finally
@@ -305,7 +305,7 @@ namespace Scanner.Acquisition
             ExcitedFilterPair lastFilter = null;
             try
             {
-                StageRegionUtilities.MoveToSlideCenter(Scanner, m_shadingSlideIndex, EImagingMode.FL, false);
+                StageRegionUtilities.MoveToSlideCenter(Scanner, m_shadingSlideIndex, EImagingMode.im_Fluorescence, false);
                 foreach (var filter in Filters)
                 {
                     foreach (var obj in ObjectivesToMeasure)

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Mango;
 using Mango.Data;
-using Mango.Instrument;
 
 using Dralaren.Acquisition;
 
@@ -53,7 +52,7 @@ namespace Scanner.Acquisition
                 InvalidReadingInsetMm(), 
                 sharpnessTabulator, 
                 focusInfo, 
-                EImagingMode.Brightfield, 
+                EImagingMode.im_Brightfield, 
                 proto.SampleIsTMA, 
                 OutlierCheckIndex, 
                 OutlierMicrons, 
@@ -180,7 +179,7 @@ namespace Scanner.Acquisition
                 InvalidReadingInsetMm(), 
                 sharpnessTaker, 
                 focusInfo, 
-                EImagingMode.Fluorescence, 
+                EImagingMode.im_Fluorescence, 
                 proto.SampleIsTMA, 
                 OutlierCheckIndex, 
                 OutlierMicrons, 

@@ -34,7 +34,7 @@ namespace Scanner.Acquisition
 
             // Wedge offsets are only computed for fluorescence, so m_msiWedgeCorrectionPerBand
             // stays null in brightfield mode and the wedge steps later on are skipped.
-            if (ImagingMode == EImagingMode.Fluorescence)
+            if (ImagingMode == EImagingMode.im_Fluorescence)
             {
                 // MSCB Bug #290203, precompute these
                 m_msiWedgeCorrectionPerBand = DataUtilitiesBase.GetWedgeOffsetPixels(m_protocol.MsiBands, out warnings);
@@ -78,7 +78,7 @@ namespace Scanner.Acquisition
 
         public Cube AcquireRegion(MsiRegion region, string focusBand, string barcodeText)
         {
-            if (ImagingMode == EImagingMode.Brightfield)
+            if (ImagingMode == EImagingMode.im_Brightfield)
             {
                 m_focusBand = AcqUtilities.MonoBFBand(m_scanner, 540, 10);
             }
@@ -100,7 +100,7 @@ namespace Scanner.Acquisition
         /// </summary>
         private void PrepareForMsiRun()
         {
-            if (ImagingMode == EImagingMode.Brightfield)
+            if (ImagingMode == EImagingMode.im_Brightfield)
             {
                 m_focusBand = AcqUtilities.MonoBFBand(m_scanner, 540, 10);
                 return;
@@ -288,7 +288,7 @@ namespace Scanner.Acquisition
             CoordinateTransform coordTransform, string barcodeText)
         {
             // this Brightfield-only call must be done in the proper coordinate frame
-            if (m_protocol.ImagingMode == EImagingMode.Brightfield)
+            if (m_protocol.ImagingMode == EImagingMode.im_Brightfield)
             {
                 // Condenser setup gets the sites before the coordinate transform is applied, so it
                 // sees the same untransformed frame the focus readings were taken in.
@@ -326,7 +326,7 @@ namespace Scanner.Acquisition
             }
 
             // Post-imaging processing: absolute FL normalization 
-            if (ImagingMode == EImagingMode.Fluorescence) {
+            if (ImagingMode == EImagingMode.im_Fluorescence) {
                 NormalizeAbsoluteFluorescenceBrightness(cubes, MsiObjective);
             }
 
@@ -365,7 +365,7 @@ namespace Scanner.Acquisition
 
                 ICube cube = CaptureSingleField(imageSite, band, exposure, regionArea, pixelOffset);
 
-                if (m_protocol.ImagingMode == EImagingMode.Fluorescence)
+                if (m_protocol.ImagingMode == EImagingMode.im_Fluorescence)
                 {
                     if (m_protocol.FieldSaturationProtectionType == SaturationProtectionType.ExposureTime)
                     {
@@ -415,7 +415,7 @@ namespace Scanner.Acquisition
                         }
                     }
                 }
-                else if (ImagingMode == EImagingMode.Brightfield)   // brightfield mode
+                else if (ImagingMode == EImagingMode.im_Brightfield)   // brightfield mode
                 {
                     Log.TraceDebug("Brightfield Exposure is ");
                 }
@@ -453,7 +453,7 @@ namespace Scanner.Acquisition
                     + pixelOffset
             };
 
-            if (ImagingMode == EImagingMode.Fluorescence)
+            if (ImagingMode == EImagingMode.im_Fluorescence)
             {
                 return m_scanner.TakeFLCubes(locations, MsiResolution, band, exposure, regionOfInterest)
                 .First();
@@ -618,7 +618,7 @@ namespace Scanner.Acquisition
                 region.Filename,
                 info.OD,
                 false,
-                EImageFormat.MangoTiff,
+                EImageFormat.cft_Cube,
                 info.ImagingMode,
                 info.ElementType,
                 info.NativePixelUnits,

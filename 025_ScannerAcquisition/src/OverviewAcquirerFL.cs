@@ -1,4 +1,3 @@
-using Cyvirel.Hardware.SlideScanner;
 using FenteRia;
 using Mango.Data;
 using Scanner.Data;

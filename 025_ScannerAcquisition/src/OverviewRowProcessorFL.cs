@@ -69,6 +69,32 @@ namespace Scanner.Acquisition
             return DataUtilitiesBase.FLOverviewObjectiveName;
         }
 
+        /// <summary>
+        /// Sets up the row grid over the coverslip mask with the overview objective's field as tile,
+        /// and a mosaic of ten-times binned rows, one row of pixels band per grid row.
+        /// </summary>
+        public OverviewRowProcessorFL(ScannerType scanner, MonoImageWithExtent<byte> coverslipMask, SpectralSegmentBasis segment,
+            FocusInfo focusInfo, FLOverviewBinningStyle binningStyle)
+            : base(coverslipMask.Extent, coverslipMask.Image, scanner.GetUsableFieldSize(GetOverviewObjectiveName()),
+                  new RectangleD(scanner.StageInfo.RegionMotionLimits),
+                  DataUtilitiesBase.ObjectiveOffsetFromNominal(GetOverviewObjectiveName()).SizeD, 0,
+                  "Overview Row Processor", "Acquires the FL overview rows")
+        {
+            m_scanner = scanner;
+            m_focusInfo = focusInfo;
+            m_segment = ((SpectralSegmentRules)segment).ExcitedFilterPair;
+            m_exposureTime = segment.Exposure[0];
+            m_binningStyle = binningStyle;
+            string objectiveName = GetOverviewObjectiveName();
+            m_acqRes = new AcqResolution(objectiveName, scanner.ScopeInfo.GetObjectiveByName(objectiveName).NominalMag, 1);
+            m_over = true;
+            // Each grid row gives one band of the mosaic, as high as a binned image and as wide
+            // as the mosaic extent in binned pixels.
+            SummarySize = new Size((int)(MosaicExtent.Width / MicronSize.Width), scanner.VirtualSensorPatch.Height / 10);
+            m_summarizingMosaic = new ushort[MosaicGrid.Height * SummarySize.Height, SummarySize.Width];
+            m_averager = new FlyingStripAverager(new Size(SummarySize.Width, SummarySize.Height), MosaicExtent.Left, MicronSize.Width, byte.MaxValue);
+        }
+
         #region Properties
 
         /// <summary>
@@ -139,7 +165,7 @@ namespace Scanner.Acquisition
                 // Apply corrections.
                 ImageSite[] sites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(m_scanner, row, m_focusInfo, 
                                                                         m_acqRes.ObjectiveName,
-                                                                        EImagingMode.Fluorescence,
+                                                                        EImagingMode.im_Fluorescence,
                                                                         m_segment.IDString, wedgeShift);
 
                 // Get the end-points.

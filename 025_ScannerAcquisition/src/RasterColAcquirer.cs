@@ -279,7 +279,7 @@ namespace Scanner.Acquisition
                     catch
                     {
                         // Finish the temporary output file as canceled.
-                        tiffCreator.Finish(wasCanceled: true);
+                        tiffCreator.Finish(cancel: true);
 
                         // Rethrow so the higher levels know we choked.
                         throw;
@@ -289,7 +289,7 @@ namespace Scanner.Acquisition
                     Log.TraceInformation("Finalizing output image data.");
                     FireStatusDetailsEvent("Finalizing output image data.");
                     // Finish must close the file before hash validation reads it back.
-                    tiffCreator.Finish(wasCanceled: false);
+                    tiffCreator.Finish(cancel: false);
                     // Validation runs only when configured and when the creator writes a hash.
                     if (ConfigHelperBase.ConfirmIntegrityCheck && !tiffCreator.OmitHash)
                     {

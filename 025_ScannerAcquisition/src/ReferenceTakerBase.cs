@@ -31,7 +31,7 @@ namespace Scanner.Acquisition
 		{
 			// Brightfield restoring is left to subclasses. Otherwise the stored fluorescence
 			// references are cleared and reloaded.
-			if (ImagingMode == EImagingMode.kBrightfield)
+			if (ImagingMode == EImagingMode.im_Brightfield)
 			{
 				RestoreBrightfieldReferences();
 			}

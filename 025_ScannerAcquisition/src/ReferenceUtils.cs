@@ -47,7 +47,7 @@ namespace Scanner.Acquisition
 
 		public static string AssessmentImagePath(ExcitedFilterPair efp, Objective o, AcquisitionType type)
 		{
-			var efpStr = efp.IDString.ReplaceInvalidPathCharacters("_");
+			var efpStr = FileUtil.ReplaceInvalidPathCharacters(efp.IDString, "_");
 			// Assessment_ is passed as a folder segment, so the file goes in a subfolder of the
 			// reference folder. Takt files get a TAKT suffix, giving a name such as
 			// name_20XTAKT.tif.
@@ -57,7 +57,7 @@ namespace Scanner.Acquisition
 		public static string ShadingInfoPath(ExcitedFilterPair efp, Objective obj, AcquisitionType acqType)
 		{
 			var takt = acqType == AcquisitionType.Takt ? "_TAKT" : string.Empty;
-			var excitedBand = efp.ExcitedBand.ReplaceInvalidPathCharacters("_");
+			var excitedBand = FileUtil.ReplaceInvalidPathCharacters(efp.ExcitedBand, "_");
 			// The shading file is keyed by the excited band, not the full filter ID, so pairs that
 			// share a band share this path.
 			return Path.Combine(ShadingImageFolder, excitedBand + "_" + obj.Name + takt + ".DralarenShading");

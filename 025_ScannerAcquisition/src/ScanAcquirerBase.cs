@@ -27,7 +27,7 @@ namespace Scanner.Acquisition
         public ScanAcquirerBase(ScannerType scanner, Acapella.AcapellaEngine engine,
             Dralaren.Acquisition.FLPowerSelection power,FLOverviewBinningStyle binningStyle,
             ArrayPool<byte> arrayPool, string name, string description)
-            : base(InstrumentTaskType.Scanning, name, description)
+            : base(InstrumentTaskType.Scan, name, description)
         {
             m_scanner = scanner;
             m_engine = engine;
@@ -53,7 +53,7 @@ namespace Scanner.Acquisition
         /// The FL overview is a real acquisition pass, so it gets 4 progress units; in BF no
         /// overview is taken and 1 unit is reserved anyway.
         /// </summary>
-        private int OverviewProgress => (m_task.Protocol.ImagingMode == EImagingMode.FL)
+        private int OverviewProgress => (m_task.Protocol.ImagingMode == EImagingMode.im_Fluorescence)
                 ? 4 : 1;
 
         protected abstract IRasterAcquirer MakeRasterAcquirerFL(DataItems.FocusInfo focusInfo, 
@@ -210,7 +210,7 @@ namespace Scanner.Acquisition
             AssignFocusInfo(result, markup);
             result.FLOverview = TakeOverviewFL(result.FocusInfo, forceScan, m_task.Protocol,
                 OverviewProgress);
-            if (Log.IsDebug && m_task.Protocol.ImagingMode == EImagingMode.FL)
+            if (Log.IsDebug && m_task.Protocol.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 Save(result.FLOverview, Path.Combine(diagFolder, Scanner.Localization.ScanAcquire_FLOverview));
             }
@@ -302,7 +302,7 @@ namespace Scanner.Acquisition
         {
             // Pen markup is searched for only outside BF mode; in BF this returns null, so there
             // is no forced region.
-            return (task.Protocol.ImagingMode == EImagingMode.BF) ?
+            return (task.Protocol.ImagingMode == EImagingMode.im_Brightfield) ?
 
                 null : DataItems.MarkupFinder.GetSharpieMarkup(bfOverview);
         }
@@ -314,7 +314,7 @@ namespace Scanner.Acquisition
 
             // Only FL mode takes an overview; otherwise null is returned and later steps must
             // accept a null FL overview.
-            if (protocol.ImagingMode == EImagingMode.FL)
+            if (protocol.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 var acq = new OverviewAcquirerFL<ScannerType>(m_scanner, focusInfo,
                     mask, protocol, m_overviewFLBinningStyle);
@@ -352,7 +352,7 @@ namespace Scanner.Acquisition
             var smRect = new RectangleD(sampleMask.MapToSample(bl.Location), sampleMask.PixelSizeMicrons * bl.Size);
             Log.TraceInformation(@"ScanAquisition::MakeFocusMap: FocusBand: " + p.ScanFocusBand);
             DataItems.FocusInfoMakerBase factory;
-            if (p.ImagingMode == EImagingMode.FL)
+            if (p.ImagingMode == EImagingMode.im_Fluorescence)
                 factory = CreateFocusInfoMakerFL(sampleMask.Crop(smRect), p, info, scanFolder);
             else
                 factory = CreateFocusInfoMakerBF(sampleMask.Crop(smRect), p, info, scanFolder);
@@ -372,7 +372,7 @@ namespace Scanner.Acquisition
         private System.Guid AcquireScan(DataItems.WholeSlideScan scan, int allottedProgress)
         {
             System.Guid scanID;
-            using (var acqObj = (m_task.Protocol.ImagingMode == EImagingMode.FL) 
+            using (var acqObj = (m_task.Protocol.ImagingMode == EImagingMode.im_Fluorescence) 
                 ? MakeRasterAcquirerFL(scan.FocusInfo,
                 m_task.Protocol, scan.SampleMask, scan.BFOverview, scan.Label)
                 : MakeRasterAcquirerBF(scan.FocusInfo,
@@ -460,6 +460,12 @@ namespace Scanner.Acquisition
             m_exposureMilliseconds = exposureMilliseconds;
         }
 
+        /// <summary>Focuses with the protocol's scan resolution, the band's filter pair and its first exposure.</summary>
+        internal SharpnessTabulatorFL(IVectorizedSlideScanner scanner, Scanner.Data.Protocol protocol, SpectralSegmentBasis band)
+            : this(scanner, protocol.ScanResolution, ((SpectralSegmentRules)band).ExcitedFilterPair, band.Exposure[0])
+        {
+        }
+
         public override IEnumerable<DataItems.AutoFocusBase.SharpnessReading> GetSharpnessReadings(PointD stagePosition,
             double zTop, double zStep, int zPositions)
         {
@@ -480,6 +486,12 @@ namespace Scanner.Acquisition
             // MSI focusing uses the exposure of the basis's first segment for every z position.
             m_reference = basis; 
             m_exposureMilliseconds = basis.Exposure[0];
+        }
+
+        /// <summary>Focuses with the protocol's MSI resolution.</summary>
+        internal SharpnessTabulatorMsiFL(IVectorizedSlideScanner scanner, Scanner.Data.Protocol protocol, SpectralSegmentBasis basis)
+            : this(scanner, protocol.MsiResolution, basis)
+        {
         }
         public override IEnumerable<DataItems.AutoFocusBase.SharpnessReading> GetSharpnessReadings(PointD stagePosition,
             double zTop, double zStep, int zPositions)

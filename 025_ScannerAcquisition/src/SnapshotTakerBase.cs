@@ -101,7 +101,7 @@ namespace Scanner.Acquisition
       try
       {
         #region start FL acquisition
-        if (Protocol.ImagingMode == EImagingMode.Fluorescence)
+        if (Protocol.ImagingMode == EImagingMode.im_Fluorescence)
         {
           // The shutter opens before either acquisition path runs. The finally block then closes
           // it again whichever path was taken or failed.
@@ -109,7 +109,7 @@ namespace Scanner.Acquisition
           m_scanner.SelectFLLedPower(m_flPowerLevel);
         }
         #endregion
-        if (m_task.Task == TaskType.Multispectral)
+        if (m_task.Task == Scanner.Data.TaskType.AcquireMsiRegionsOnly)
         {
           #region msi snapshot
           string path = TaskUtilities.GetMsiSnapshotPath(m_task);
@@ -176,7 +176,7 @@ namespace Scanner.Acquisition
         CubeSaveHelper.SaveIM3WithThumbnail(cube, TaskUtilities.GetMsiSnapshotPath(m_task), new HumanEyeRgbRules());
 
         #region SaturationMsg
-        if (Protocol.ImagingMode == EImagingMode.Fluorescence)
+        if (Protocol.ImagingMode == EImagingMode.im_Fluorescence)
         {
           // Runs only for fluorescence, comparing the requested band exposures with those recorded
           // in the cube.
@@ -227,7 +227,7 @@ namespace Scanner.Acquisition
         m_scanner.StageInfo.CurrentPosition.Z,
         Protocol.ScanResolution.ObjectiveName,
         m_scanner.ChromaticFocusHelper.FocusCorrectionWavelength(m_scanner, Protocol.ImagingMode, m_focusBand));
-      IRasterAcquirer result = Protocol.ImagingMode == EImagingMode.Fluorescence ?
+      IRasterAcquirer result = Protocol.ImagingMode == EImagingMode.im_Fluorescence ?
        MakeRasterAcquirerFL(acquirer, Protocol, maskImage, overview, label) :
        MakeRasterAcquirerBF(acquirer, Protocol, maskImage, overview, label);
       try

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Mango;
 using Mango.Data;
-using Mango.Instrument;
 
 using Dralaren.Acquisition;
 
@@ -89,6 +88,26 @@ namespace Scanner.Acquisition.Impl
         private BufferedTiffCreatorBase<FieldRow> m_tiffCreator;
 
         #endregion
+
+        /// <summary>
+        ///     Sets up the grid over the slide region image (its extent and mask) for the given
+        ///     resolution, bands and focus map; the pixel size is the objective's microns per pixel
+        ///     times the binning, and the tile size in pixels follows from it.
+        /// </summary>
+        protected RasterRowProcessorBase(ScannerType scanner, AcqResolution resolution, MonoImageWithExtent<byte> slideRegionImage,
+            SizeD tileSize, Size mosaicGrid, RectangleD stageConstraint, EImagingMode imagingMode,
+            IEnumerable<SpectralSegmentBasis> bands, FocusInfo focusInfo, string name, string description)
+            : base(slideRegionImage.Extent, slideRegionImage.Image, tileSize, stageConstraint,
+                DataUtilitiesBase.ObjectiveOffsetFromNominal(resolution.ObjectiveName).SizeD, 0, name, description)
+        {
+            m_scanner = scanner;
+            m_resolution = resolution;
+            m_imagingMode = imagingMode;
+            m_bands = bands.ToArray();
+            m_focusInfo = focusInfo;
+            m_pixelSizeMicrons = scanner.Get_MPP(resolution.ObjectiveName) * (double)resolution.Binning;
+            m_tileSizePixels = (tileSize / m_pixelSizeMicrons).ToSize;
+        }
 
         /// <summary>
         ///     Gets the effective camera settings for a specific scan.
@@ -254,7 +273,7 @@ namespace Scanner.Acquisition.Impl
 								   GeometryHelpers.SelectCoplanarPoints<IHaveXYZ<double>>(
                                                         m_focusInfo.GetFocusSites(),
 													    ConfigHelperBase.FocusOutlierThresholdMicrons,
-                                                        GeometryHelpers.CheckOrder.ALREADY_SORTED,
+                                                        GeometryHelpers.CheckOrder.Original,
                                                         true)
 								   .OrderBy(p => Math.Abs(p.Y-group[0].Location.Y))
 								   .Take(NumSitesUsedForDriftCorrection));

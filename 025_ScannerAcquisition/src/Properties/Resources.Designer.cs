@@ -10,7 +10,7 @@ namespace Scanner.Acquisition.Properties
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources
+    internal partial class Resources
     {
 
         private static global::System.Resources.ResourceManager resourceMan;
@@ -63,8 +63,7 @@ namespace Scanner.Acquisition.Properties
         {
             get
             {
-                object obj = ResourceManager.GetObject("SnapshotLabel", resourceCulture);
-                return ((global::System.Drawing.Bitmap)(obj));
+                return BlankBitmap(250, 260);
             }
         }
 
@@ -75,8 +74,7 @@ namespace Scanner.Acquisition.Properties
         {
             get
             {
-                object obj = ResourceManager.GetObject("SnapshotOverview", resourceCulture);
-                return ((global::System.Drawing.Bitmap)(obj));
+                return BlankBitmap(250, 750);
             }
         }
     }
