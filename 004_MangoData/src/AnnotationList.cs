@@ -19,6 +19,9 @@ namespace Mango.Data
     /// </summary>
     public class AnnotationList : IMangoSerializable, IValueEqualityComparable<AnnotationList>
     {
+        /// <summary>Suffix of the lock file beside an annotation file.</summary>
+        public const string AnnoLocker = ".annolock";
+
         /// <summary>
         /// Initializes an <see cref="AnnotationList"/> to be file-backed.
         /// </summary>
@@ -113,7 +116,7 @@ namespace Mango.Data
 
             // The lock file sits next to the annotation file with ".annolock" appended, so every
             // client opening the same path contends on the same lock.
-            return new ReaderWriterLock(path + ".annolock", false, null);
+            return new ReaderWriterLock(path + AnnoLocker, false, null);
         }
 
         /// <summary>

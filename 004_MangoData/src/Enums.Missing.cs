@@ -35,6 +35,8 @@ namespace Mango.Data
         im_Unknown = 0,
         im_Brightfield = 1,
         im_Fluorescence = 2,
+        im_OvenOpen = 3,
+        FL_AND_BRIGHTFIELD = 4,
     }
 
     /// <summary>Kind of image data held by a cube.</summary>
@@ -45,6 +47,7 @@ namespace Mango.Data
         cft_RGB = 2,
         cft_Monochrome = 3,
         cft_UnmixedData = 4,
+        cft_Interferogram = 5,
     }
 
     /// <summary>Where a cube source gets its data.</summary>
@@ -99,6 +102,7 @@ namespace Mango.Data
         PriorMimicLed = 3,
         SolaLed = 4,
         ColibriLed = 5,
+        LedsIntensityControlled = 6,
     }
 
     public enum TunableFilterType
@@ -109,6 +113,7 @@ namespace Mango.Data
         MsiVis40Flex = 2,
         HyperspectralOnly = 3,
         HyperspectralAndNb = 4,
+        Vectorized = 5,
     }
 
     public enum TunableFilterBandwidth
@@ -116,6 +121,9 @@ namespace Mango.Data
         Unknown = -1,
         Narrow = 0,
         Wide = 1,
+        Interference = 2,
+        Brightfield = 3,
+        Fluorescence = 4,
     }
 
     [Flags]
@@ -166,5 +174,16 @@ namespace Mango.Data
         NoHardware,
         Stain,
         Immediate,
+        CheckLLAutofocusPosition,
+        Custom,
+        Internal,
+        SlideContext,
+        UserDefined,
+        Robotic,
+        DEFAULT_INSTRUMENTTASK,
+        Onetime,
+        Diagnostic,
+        PRIMARY,
+        MAINTENANCE,
     }
 }

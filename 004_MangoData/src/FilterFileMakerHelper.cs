@@ -27,6 +27,10 @@ namespace Mango.Data
 		/// <summary>Centre of a band, on the 10 nm grid that image wavelengths use.</summary>
 		private static float Home(float min, float max) => (float)(System.Math.Round((min + max) / 20) * 10);
 
+		/// <summary>Transmitted light: no excitation band; blue, green and red emission.</summary>
+		public static FilterPair BrightfieldFilterPair => Make("Brightfield", new (string, float, float)[0],
+			new[] { ("Blue", 420f, 490f), ("Green", 500f, 570f), ("Red", 580f, 680f) });
+
 		public static FilterPair SemrockCALI0359 => Make("CALI0359",
 			new[] { ("DAPI", 380f, 400f), ("FITC", 470f, 490f), ("Red", 550f, 570f) },
 			new[] { ("DAPI", 430f, 470f), ("FITC", 510f, 540f), ("Red", 590f, 640f) });

@@ -6,6 +6,11 @@ namespace Mango.Data
 	[MangoSerialization(SerializeAs = "FilterPairStore")]
 	public class FilterPairStore : TurretObjectStore<FilterPair>
 	{
+		public FilterPairStore() { }
+
+		/// <summary>A store saved to and loaded from storePath.</summary>
+		public FilterPairStore(string storePath) { StorePath = storePath; }
+
 		/// <summary>
 		/// Throws if the path was never set, so an unconfigured store fails on first use instead of
 		/// using an empty path.

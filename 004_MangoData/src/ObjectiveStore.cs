@@ -15,6 +15,11 @@ namespace Mango.Data
     [MangoSerialization(SerializeAs = "ObjectiveStore")]
     public class ObjectiveStore : TurretObjectStore<Objective>
     {
+        public ObjectiveStore() { }
+
+        /// <summary>A store saved to and loaded from storePath.</summary>
+        public ObjectiveStore(string storePath) { StorePath = storePath; }
+
         /// <summary>
         /// Path to storage directory.
         /// </summary>

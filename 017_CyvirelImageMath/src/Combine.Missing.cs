@@ -537,6 +537,19 @@ namespace Cyvirel.ImageMath
     }
 
     /// <summary>
+    /// Each element of image is normalized by the same element of normalizeBy (same size and layers).
+    /// </summary>
+    public static unsafe void NormalizeWithOffset(ref byte[,,] outIm, byte[,,] image, byte inImOffset, byte[,,] normalizeBy, byte normScale)
+    {
+      InteropUtils.ValidateSizesMatch(image, normalizeBy, "image", "normalizeBy", "NormalizeWithOffset");
+      InteropUtils.ValidateLayers(normalizeBy, (int)image.Layers(), "normalizeBy", "NormalizeWithOffset");
+      Util.ValidateOutArray(ref outIm, image);
+      if (image.Length == 0) return;
+      fixed (byte* pOut = &outIm[0, 0, 0], pIn = &image[0, 0, 0], pNorm = &normalizeBy[0, 0, 0])
+        NormalizeWithOffsetBB(pOut, pIn, inImOffset, pNorm, image.Size(), image.Layers(), normScale);
+    }
+
+    /// <summary>
     /// Layer l of image is normalized by layer l of normalizeBy with scale normScale[l].
     /// </summary>
     public static unsafe void NormalizeWithOffset(ref ushort[,,] outIm, ushort[,,] image, ushort inImOffset, ushort[,,] normalizeBy, ushort[] normScale)

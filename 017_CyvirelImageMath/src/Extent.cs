@@ -39,9 +39,9 @@ namespace Cyvirel.ImageMath {
 		#region ExtractRegion
 		/// <summary>
 		/// Copies region of inIm into outIm (region.Height rows by region.Width columns). outIm may be
-		/// the same array as inIm.
+		/// the same array as inIm. The region is also returned.
 		/// </summary>
-		public static void ExtractRegion<T>(ref T[,] outIm, T[,] inIm, Rectangle region, BORDER border = BORDER.Zero) {
+		public static T[,] ExtractRegion<T>(ref T[,] outIm, T[,] inIm, Rectangle region, BORDER border = BORDER.Zero) {
 			InteropUtils.ValidateNotNull(inIm, "inIm", "ExtractRegion");
 			if (region.Width < 0 || region.Height < 0) throw new ArgumentOutOfRangeException("region");
 			int h = inIm.GetLength(0), w = inIm.GetLength(1);
@@ -55,7 +55,7 @@ namespace Cyvirel.ImageMath {
 					result[y, x] = sy < 0 || sx < 0 ? fill : inIm[sy, sx];
 				}
 			}
-			outIm = result;
+			return outIm = result;
 		}
 
 		/// <summary>

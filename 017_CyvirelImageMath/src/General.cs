@@ -1396,6 +1396,18 @@ namespace Cyvirel.ImageMath {
 
         #region 3D arrays
         /// <summary>
+        /// Every pixel gets val, one value per layer.
+        /// </summary>
+        public static unsafe void SetAll(ref byte[,,] im, byte[] val) {
+            InteropUtils.ValidateNotNull(im, "image", "SetAll");
+            InteropUtils.ValidateVectorLength(val, im.GetLength(2), "val", "SetAll");
+
+            fixed (byte* imPtr = &im[0, 0, 0], valPtr = &val[0]) {
+                SetAllMaskCubeB(imPtr, null, im.Size<byte>(), im.Layers<byte>(), valPtr, false.ToBoolPI());
+            }
+        }
+
+        /// <summary>
         /// val supplies the per-layer values, and the native code receives the layer count together
         /// with it.
         /// </summary>
@@ -1800,7 +1812,7 @@ namespace Cyvirel.ImageMath {
         /// <summary>
         /// Each listed point is set to maskSetVal in a mask of size imSize.
         /// </summary>
-        public static unsafe void MaskFromPixels(ref byte[,] mask, Point[] pixels, Size imSize, byte maskSetVal) {
+        public static unsafe void MaskFromPixels(ref byte[,] mask, Point[] pixels, Size imSize, byte maskSetVal = 255) {
             InteropUtils.ValidateNotNull(pixels, "pixels", "MaskFromPixels");
             Util.ValidateOutArray(ref mask, imSize);
 

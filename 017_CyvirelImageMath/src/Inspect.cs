@@ -1169,7 +1169,7 @@ namespace Cyvirel.ImageMath {
         /// <summary>
         /// No mask, so every pixel takes part.
         /// </summary>
-        public static void PopulationLimits( ref byte[] lims, byte[,] im, float lowerPop, float upperPop )
+        public static void PopulationLimits( ref byte[] lims, byte[,] im, float lowerPop = 0.01f, float upperPop = 0.99f )
         {
             PopulationLimitsImpl( ref lims, im, null, lowerPop, upperPop );
         }
@@ -1644,7 +1644,7 @@ namespace Cyvirel.ImageMath {
 #region Bounding Rectangle
         /// <summary>Determines the smallest rectangle containing all nonzero mask elements.</summary>
         /// <param name="mask">2D byte array.</param>
-        public static Rectangle BoundingRect( byte[,] mask )
+        public static Rectangle BoundingRect( this byte[,] mask )
         {
             // The region spans the whole mask, with width taken from dimension 1 and height from
             // dimension 0.
@@ -2052,7 +2052,7 @@ namespace Cyvirel.ImageMath {
         /// <paramref name="bkgVal"/>, should be ignored; can be left false if there are
         /// no background pixels.</param>
         public static void RegionSizes( ref Dictionary<ushort, int> labelSizes, ushort[,] labelIm,
-            bool ignoreBkg, ushort bkgVal = 0 )
+            bool ignoreBkg = true, ushort bkgVal = 0 )
         {
             RegionSizesMask( ref labelSizes, labelIm, null, ignoreBkg, bkgVal );
         }
@@ -2184,7 +2184,7 @@ namespace Cyvirel.ImageMath {
         /// no background pixels.</param>
         public static unsafe void RegionSizesMask( ref Dictionary<ushort, int> labelSizes,
             ushort[,] labelIm, byte[,] maskIm,
-            bool ignoreBkg, ushort bkgVal = 0 )
+            bool ignoreBkg = true, ushort bkgVal = 0 )
         {
             InteropUtils.ValidateNotNull( labelIm, nameof( labelIm ) );
             Impl.Util.ValidateEmptyDictionary( ref labelSizes );

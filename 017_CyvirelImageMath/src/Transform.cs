@@ -1521,6 +1521,19 @@ public static partial class Transform
 		}
 	}
 
+	/// <summary>
+	/// Each pixel of im gets the attribute attributeTable holds for its label; other pixels get 0.
+	/// </summary>
+	public unsafe static void AssignLabelAttribute(ref byte[,] result, byte[,] im, Dictionary<byte, byte> attributeTable)
+	{
+		InteropUtils.ValidateNotNull(im, "im", "Transform.AssignLabelAttribute");
+		InteropUtils.ValidateNotNull(attributeTable, "attributeTable", "Transform.AssignLabelAttribute");
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray<byte, byte>(ref result, im, false);
+		Pair<byte[], byte[]> arrays = InteropUtils.ToArrays(attributeTable);
+		fixed (byte* res = &result[0, 0], im2 = &im[0, 0], labels = &arrays.First[0], atts = &arrays.Second[0])
+			AssignLabelAttributesBB(res, im2, null, im.Size(), labels, atts, (uint)attributeTable.Count);
+	}
+
 	public static void AssignLabelAttribute(ref ushort[,] result, int[,] im, Dictionary<int, ushort> attributeTable)
 	{
 		AssignLabelAttributeMask(ref result, im, null, attributeTable);

@@ -50,7 +50,7 @@ namespace Cyvirel.ImageMath
     /// </summary>
     public static void QuadraticDistortion(ref UInt16[,] outIm,
       Size outImSize, UInt16[,] inIm, double k1Scaled,
-      double stretch, double theta, INTERPOLATIONTYPES interpStyle)
+      double stretch, double theta, INTERPOLATIONTYPES interpStyle = INTERPOLATIONTYPES.Bilinear)
     {
       // inIm is checked for null before its size is read.
       InteropUtils.ValidateNotNull(inIm, "inIm", "QuadraticDistortion");

@@ -17,11 +17,6 @@ namespace Mango.Views
         private SharedViewSettings m_sharedSettings;
         private bool m_connected;
 
-        protected SettingsByType()
-            : this(null, default(TKey), new SharedViewSettings())
-        {
-        }
-
         protected SettingsByType(Func<TKey, TKey, bool> areEqual, TKey initialType, SharedViewSettings sharedSettings)
         {
             m_areEqual = areEqual ?? ((a, b) => EqualityComparer<TKey>.Default.Equals(a, b));

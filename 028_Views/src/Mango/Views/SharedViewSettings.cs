@@ -398,7 +398,7 @@ namespace Mango.Views
             // Keys must match the ones Deserialize reads for version 11. Renaming a key breaks
             // loading of existing files.
             ser.Serialize(11, "Version");
-            ser.Serialize(this.m_phenotypes, "v6_5_PhenotypeDetails");
+            ser.Serialize(this.m_phenotypes, "v6,5_PhenotypeDetails");
             ser.Serialize(this.m_selectedPhenotypeSchemaIdAndName, "v5_PhenotypeSchemaId");
             ser.Serialize(this.UnmixedPixelUnit, "v5_RenderPixelUnits");
             ser.Serialize(this.ImageScaling, "v5_ImageScaling");
@@ -422,7 +422,7 @@ namespace Mango.Views
                     throw new ArgumentOutOfRangeException("version",
                         string.Format("Unknown version of serialized SharedViewSettings {0}", version));
                 case (11):
-                    this.m_phenotypes = ser.Deserialize<PhenotypeResultCollectionTable>("v6_5_PhenotypeDetails");
+                    this.m_phenotypes = ser.Deserialize<PhenotypeResultCollectionTable>("v6,5_PhenotypeDetails");
                     goto case (10);
                 case (10):
                     this.m_selectedPhenotypeSchemaIdAndName = ser.Deserialize<Pair<Guid, string>>("v5_PhenotypeSchemaId");
