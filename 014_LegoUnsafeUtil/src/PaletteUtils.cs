@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
-using System.Security.Policy;
 using Cyvirel.ImageMath;
 using Mango.Data;
 using FenteRia;

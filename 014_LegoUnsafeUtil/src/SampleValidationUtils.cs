@@ -6,11 +6,11 @@ using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using Cyvirel.ImageMath;
 using Mango.Data;
-using Cyvirel.InstrOps;
 using FenteRia;
 using Mango.Tiff;
 using Mango.Views;
 using Mango.WPFWidgets;
+using BitmapHelpers = Mango.WPFWidgets.BitmapHelpers;
 
 namespace Lego.UnsafeUtil {
     public static class SampleValidationUtils {

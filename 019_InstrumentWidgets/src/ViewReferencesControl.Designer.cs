@@ -193,14 +193,14 @@ namespace InstrumentWidgets
             // 
             // m_targetIlluminationCombo
             // 
-            this.m_targetIlluminationCombo.DisplayMember = "DisplayString";
+            this.m_targetIlluminationCombo.DisplayMember = "Display";
             this.m_targetIlluminationCombo.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.m_targetIlluminationCombo.FormattingEnabled = true;
             this.m_targetIlluminationCombo.Location = new System.Drawing.Point(4, 26);
             this.m_targetIlluminationCombo.Name = "m_targetIlluminationCombo";
             this.m_targetIlluminationCombo.Size = new System.Drawing.Size(167, 21);
             this.m_targetIlluminationCombo.TabIndex = 13;
-            this.m_targetIlluminationCombo.ValueMember = "TargetStringValue";
+            this.m_targetIlluminationCombo.ValueMember = "Value";
             this.m_targetIlluminationCombo.SelectedIndexChanged += (s, e) => UpdateControl();
             // 
             // m_filterComboBox

@@ -1,0 +1,49 @@
+using System;
+using System.Drawing;
+using System.IO;
+using Dralaren.Acquisition;
+using InstrumentWidgets;
+using Mango.Data;
+using Xunit;
+
+namespace Tests
+{
+    public class InstrumentWidgetsTests
+    {
+        class ShownFLReferences : ViewFLReferencesControl
+        {
+            public string Available => m_refAvailValue.Text;
+            public string Responsivity => m_responsivityValue.Text;
+            public Bitmap Picture => (Bitmap)m_pictureBox.Image;
+        }
+
+        [Fact]
+        public void FluorescenceReferenceForTheSelectionIsShown()
+        {
+            var objective = new Objective("20x", 20f);
+            var filter = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
+            // Gain 2, binning 1, an 8 x 8 camera region.
+            var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
+            var info = new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(8, 8), 1, FenteRia.ResampleSettings.Unity, null, "ref",
+                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
+                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null)
+                { DisableSaveForTesting = true };
+            var image = new byte[8, 8];
+            for (int i = 0; i < 64; i++)
+                image[i / 8, i % 8] = (byte)(100 + i);
+            // 51 counts in 100 ms at gain 2: a normalized response of 1.
+            store.AddSimpleReference(image, info, 51f);
+
+            using (var control = new ShownFLReferences())
+            {
+                control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { filter });
+
+                Assert.Equal("Yes", control.Available);
+                Assert.Equal("1.00", control.Responsivity);
+                Assert.Equal(Color.FromArgb(163, 163, 163), control.Picture.GetPixel(7, 7));
+                Assert.Equal(Color.FromArgb(110, 110, 110), control.Picture.GetPixel(2, 1));
+            }
+        }
+    }
+}
