@@ -2,7 +2,7 @@ using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Mango.Data;
 using Dralaren.Acquisition;
 using Scanner.Data;

@@ -1,5 +1,5 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Instrument;
+using static Prinera.Fluidics.Instrument;
 using FenteRia;
 
 namespace AlignmentApp.Core

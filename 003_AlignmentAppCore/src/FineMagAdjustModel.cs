@@ -15,7 +15,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
 using Lego.MVVM;

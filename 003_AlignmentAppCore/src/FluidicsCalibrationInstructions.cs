@@ -1,14 +1,10 @@
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Util;
-using Cyvirel.Logging;
-using AppDataLibrary;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging.Messages;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Dralaren.Acquisition;
-using Mango.Headers;
-using Mango.Persistence;
 using Mango.Data;
 using Dralaren;
 

@@ -1,5 +1,4 @@
 using Prinera.Fluidics;
-using ScannerAcquisition;
 
 namespace AlignmentApp.Core
 {
@@ -8,6 +7,8 @@ namespace AlignmentApp.Core
     /// </summary>
     public class PhenoCyclerConfidenceTestModel : BaseFluidicsModel
     {
+        public PhenoCyclerConfidenceTestModel(IConfigurableInstrument instrument) : base(instrument) { }
+
         /// <summary>
         /// Gets the instrument
         /// </summary>

@@ -2,9 +2,7 @@ using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
 using CodexOperations;
 using FenteRia;
-using FluidicsControl;
 using Lego.Util;
-using ScannerAcquisition;
 
 namespace AlignmentApp.Core
 {

@@ -11,6 +11,11 @@ namespace AlignmentApp.Core
     {
         #region Constructors
 
+        public PressureCheckWizardModel() : base(CreateStartingStep())
+        {
+            CreateSteps();
+        }
+
         /// <summary>
         /// Progress state which describes each step
         /// </summary>

@@ -92,7 +92,7 @@ namespace AlignmentApp.Core
             SampleChamber chamber;
 
             // Find the right chamber
-            if (channel == PumpChannel.SampleChamber)
+            if (channel == PumpChannel.SampleChamber1)
             {
                 chamber = FluidicsInstrument.SampleChamber;
             }

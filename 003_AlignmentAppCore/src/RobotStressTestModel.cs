@@ -1,7 +1,6 @@
 using System.Threading;
 using Prinera.Fluidics;
 using FenteRia;
-using ScannerAcquisition;
 
 namespace AlignmentApp.Core
 {

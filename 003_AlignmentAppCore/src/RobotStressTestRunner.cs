@@ -98,7 +98,7 @@ namespace AlignmentApp.Core
             {
                 // Both layouts visit the same five wells, the four corners and (3, 5), then the
                 // reservoirs, the waste port, and Home last.
-                case RobotDeckLayout.RearEnum:
+                case 1:
                     return new List<DeckLocation>
                     {
                         li.Plate96.GetWell(0, 0),
@@ -112,7 +112,7 @@ namespace AlignmentApp.Core
                         li.Home
                     };
 
-                case RobotDeckLayout.Rear2x1Enum:
+                case 2:
 
                     return new List<DeckLocation>
                     {
@@ -143,7 +143,7 @@ namespace AlignmentApp.Core
             int timePerCycle;
             switch (li.LayoutVersion)
             {
-                case RobotDeckLayout.RearEnum:
+                case 1:
                     timePerCycle = 90;
                     break;
 

@@ -200,7 +200,7 @@ namespace AlignmentApp.Core
             SetTestNames(new Dictionary<string, string>());
 
             //get the first child of the test-run then loop through its children
-            XmlElement exploreNode = Runner.Explore(TestNameFilterEmpty());
+            XmlElement exploreNode = (XmlElement)Runner.Explore(TestNameFilterEmpty());
             // The XPath "//test-case" searches the whole document, so nested fixtures are
             // included. A duplicate fullname makes Dictionary.Add throw.
             foreach (XmlElement testElement in exploreNode.SelectNodes("//test-case"))

@@ -20,6 +20,11 @@ namespace AlignmentApp.Core
 
         public enum ProgressState { Beginning, RemoveAllBottles, Confirmation, Completed }
 
+        public WeightStationTareWizardModel() : base(new Step(StartStepName, START_WEIGHT_STATION_TARE_TEXT, ProgressState.Beginning))
+        {
+            CreateSteps();
+        }
+
         public override void CreateSteps()
         {
             var RemoveAllBottles = new Step(RemoveAllBottlesStepName, REMOVE_ALL_BOTTLES_TEXT, ProgressState.RemoveAllBottles);

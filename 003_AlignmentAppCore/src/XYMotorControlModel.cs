@@ -5,6 +5,8 @@ namespace AlignmentApp.Core
 {
     public class XYMotorControlModel : BaseFluidicsModel
     {
+        public XYMotorControlModel(IConfigurableInstrument instrument) : base(instrument) { }
+
         public void FineMoveY(RobotEnums.FineMoveDirection direction, RobotEnums.FineMoveStepSize stepSize)
         {
             FluidicsInstrument.FineMoveY(direction, stepSize);

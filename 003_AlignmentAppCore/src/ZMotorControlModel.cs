@@ -5,6 +5,8 @@ namespace AlignmentApp.Core
 {
     public class ZMotorControlModel : BaseFluidicsModel
     {
+        public ZMotorControlModel(IConfigurableInstrument instrument) : base(instrument) { }
+
         public void FineMoveZ(RobotEnums.FineMoveDirection direction, RobotEnums.FineMoveStepSize stepSize)
         {
             FluidicsInstrument.FineMoveZ(direction, stepSize);

@@ -131,7 +131,7 @@ namespace AlignmentApp.Core
             try
             {
                 // Move to waste port
-                _instrument.MoveToZNoRetry(_instrument.WastePort);
+                _instrument.MoveToZNoRetry(_instrument.WastePort, 0);
 
                 // Zero cycles skips the loop, but the arm still moves to the waste port and homes,
                 // and the missed counts are still reported.
@@ -157,7 +157,7 @@ namespace AlignmentApp.Core
 
                     // Cycle
                     _instrument.MoveToZNoRetry(_instrument.WastePort, height);
-                    _instrument.MoveToZNoRetry(_instrument.WastePort);
+                    _instrument.MoveToZNoRetry(_instrument.WastePort, 0);
                 }
             }
             catch (RobotCriticalMotionException ex)

@@ -31,6 +31,13 @@ namespace Lego.Util
         public static readonly string FLUIDICS_VER1 = "LV1";
         public static readonly string FLUIDICS_VER2 = "LV2";
         public static readonly string EXPERIMENT_DESIGN_EXTENSION = ".ied";
+        public static readonly string PIPETTE_FAILURE = "Pipetting failed: the fluidics step did not complete.";
+        public static readonly string SAMPLEA_NO_TASKS = "No tasks for this sample in this step; waiting for Sample A.";
+        /// <summary>
+        /// Scan folders are named with this prefix followed by the scan number.
+        /// </summary>
+        public static readonly string SCAN_FOLDER_PREFIX = "Scan";
+        public static readonly string SPEC_TARGET_20X_OBJECTIVE = "20x";
         public static string MILLILITER_STRING
         {
             get { return " ± 5 mL"; }

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Microsoft.Toolkit.Mvvm.Messaging.Messages;
+using CommunityToolkit.Mvvm.Messaging.Messages;
 
 namespace Lego.Util
 {

@@ -24,6 +24,20 @@ namespace Lego.Widgets
             CurrentStep = StartStep;
         }
 
+        /// <summary>
+        /// For wizards that bring no start step: starts at a plain "Start" step whose status is the
+        /// first member (value 0) of the wizard's nested ProgressState enum, then builds the rest of
+        /// the steps with CreateSteps.
+        /// </summary>
+        protected BaseWizardModel()
+        {
+            Type progressState = GetType().GetNestedType("ProgressState");
+            Enum startStatus = (progressState != null && progressState.IsEnum) ? (Enum)Enum.ToObject(progressState, 0) : null;
+            StartStep = new Wizard.Step("Start", string.Empty, startStatus);
+            CurrentStep = StartStep;
+            CreateSteps();
+        }
+
         public void OnNextStep()
         {
             ForwardProgress = true;

@@ -1,7 +1,7 @@
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
 using System;
-using static Lego.Widgets.Wizard;
+using Lego.Widgets.Wizard;
 
 namespace Lego.Widgets
 {

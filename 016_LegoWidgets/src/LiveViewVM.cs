@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using Mango.Serialization;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Mango.WPFWidgets;
 using System.Drawing.Imaging;
 using Scanner.Hardware;

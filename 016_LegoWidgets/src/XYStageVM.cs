@@ -5,8 +5,8 @@ using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Mango.WPFWidgets;
 
 namespace Lego.Widgets

@@ -3,7 +3,7 @@ using System.Windows.Input;
 using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
 using Dralaren.Acquisition;
 

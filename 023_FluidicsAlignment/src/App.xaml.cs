@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Prinera.Fluidics;
 using AlignmentApp.Core;
-using AlignmentApp.Filters;
 using Autofac;
 using FenteRia;
 using FTD2XX_NET;
@@ -15,8 +14,8 @@ using Lego.Data;
 using Lego.Util;
 using Lego.Widgets;
 using Mango.Widgets;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Dralaren.Acquisition;
+using CommunityToolkit.Mvvm.Messaging;
+using ConfigurationException = Dralaren.Acquisition.ConfigurationException;
 using Scanner.Data;
 
 namespace Fluidics.Alignment

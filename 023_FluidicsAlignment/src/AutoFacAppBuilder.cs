@@ -31,7 +31,7 @@ namespace Fluidics.Alignment
             var builder = new ContainerBuilder();
 
             // Create the dialog host/modal dialog service
-            builder.RegisterType(modalDialogService.GetType()).As< IModalDialogService >().SingleInstance();
+            builder.RegisterInstance(modalDialogService).As<IModalDialogService>().SingleInstance();
 
             // instrument
             builder.RegisterInstance(instrument).As<IConfigurableInstrument>().SingleInstance();

@@ -5,7 +5,7 @@ using System.Windows.Media;
 using Prinera.Fluidics;
 using AlignmentApp.Core;
 using Mango.WPFWidgets;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Fluidics.Alignment
 {

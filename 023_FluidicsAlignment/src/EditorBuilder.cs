@@ -22,13 +22,13 @@ namespace Fluidics.Alignment
 				// here and only their dependencies are resolved.
 				return AutoFacAppBuilder.Container.Resolve<PCHomeEditorViewModel>();
 			}
-            else if (editor == EditorType.PCConfidenceTest)
+            else if (editor == EditorType.PhenoCyclerConfidenceTest)
             {
                 // Argument order must match the constructor; the three sub-test view models are
                 // resolved separately so each test keeps its own instance as registered.
                 return new PhenoCyclerConfidenceTestVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<RobotStressTestVM>(), AutoFacAppBuilder.Container.Resolve<FluidicsTestsVM>(), AutoFacAppBuilder.Container.Resolve<ZRobotSlipTestVM>(), AutoFacAppBuilder.Container.Resolve<AlignmentApp.Core.PhenoCyclerConfidenceTestModel>());
             }
-            else if (editor == EditorType.Calibration)
+            else if (editor == EditorType.RoboticsCalibration)
             {
                 return new FluidicsCalibrationVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<FluidicsMotorWidgetVM>(), AutoFacAppBuilder.Container.Resolve<FluidicsCalibrationModel>());
             }
@@ -36,11 +36,11 @@ namespace Fluidics.Alignment
             {
                 return new PressureCheckVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<PressureCheckModel>());
             }
-            else if (editor == EditorType.PumpPortTestDoor)
+            else if (editor == EditorType.PumpPortTest)
             {
                 return new PumpPortTestVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<PumpPortTestModel>());
             }
-            else if (editor == EditorType.DoorLockTest)
+            else if (editor == EditorType.FluidicsDoorTest)
             {
                 return new FluidicsDoorTestVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<DoorLockVM>(), AutoFacAppBuilder.Container.Resolve<FluidicsDoorTestModel>());
             }
@@ -48,7 +48,7 @@ namespace Fluidics.Alignment
             {
                 return new WeightStationTareVM(AutoFacAppBuilder.Container.Resolve<IModalDialogService>(), AutoFacAppBuilder.Container.Resolve<WeightStationTareModel>());
             }
-            else if (editor == EditorType.LeakDetectionTest)
+            else if (editor == EditorType.LeakDetection)
             {
                 // Leak detection takes the instrument interface directly rather than a dedicated
                 // model.

@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using Mango.BitmapConverters;
 using Lego.Widgets;
-using Prinera.WellPlateEditor;
 using AlignmentApp.Core;
 using System.Windows.Controls.Primitives;
 

@@ -2,8 +2,8 @@ using Prinera.Fluidics;
 using AlignmentApp.Core;
 using Autofac;
 using FenteRia;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Mango.WPFWidgets;
 using Lego.Widgets;
 using Lego.Util;
@@ -56,10 +56,10 @@ namespace Fluidics.Alignment
 				// Closing needs no prompt on the welcome step, on the final step with nothing
 				// unrecorded, or after the user has cancelled a height prompt. Every other case
 				// asks the user to confirm data loss.
-				if (State == FluidicsCalibrationWizardModel.ProgressState.welcome)
+				if (State == FluidicsCalibrationWizardModel.ProgressState.Beginning)
 					return true;
 
-				if (State == FluidicsCalibrationWizardModel.ProgressState.labeled_stage_model && !IsDirty)
+				if (State == FluidicsCalibrationWizardModel.ProgressState.Completed && !IsDirty)
 					return true;
 
 				if (mCancelled)
@@ -271,10 +271,10 @@ namespace Fluidics.Alignment
 		{
 			if (IsDirty)
 			{
-				if (State == FluidicsCalibrationWizardModel.ProgressState.well_plate_A1 ||
-					State == FluidicsCalibrationWizardModel.ProgressState.well_plate_A12 ||
-					State == FluidicsCalibrationWizardModel.ProgressState.well_plate_H1 ||
-					State == FluidicsCalibrationWizardModel.ProgressState.well_plate_H12)
+				if (State == FluidicsCalibrationWizardModel.ProgressState.A1 ||
+					State == FluidicsCalibrationWizardModel.ProgressState.A12 ||
+					State == FluidicsCalibrationWizardModel.ProgressState.H1 ||
+					State == FluidicsCalibrationWizardModel.ProgressState.H12)
 				{
 					AskUserSaveEditsMessage();
 				}
@@ -299,7 +299,7 @@ namespace Fluidics.Alignment
 		{
 			// The warning applies only when leaving H12 forwards. Going back from H12, or leaving
 			// any other step, never warns.
-			if (WizardVM.ForwardProgress && State == FluidicsCalibrationWizardModel.ProgressState.well_plate_H12)
+			if (WizardVM.ForwardProgress && State == FluidicsCalibrationWizardModel.ProgressState.H12)
 				return UnsavedWellLocations;
 
 			return false;
@@ -319,7 +319,7 @@ namespace Fluidics.Alignment
 				{
 					// Only stepping back to the welcome step rehomes the robot, after the user
 					// confirms that the deck is clear.
-					if (State == FluidicsCalibrationWizardModel.ProgressState.welcome)
+					if (State == FluidicsCalibrationWizardModel.ProgressState.Beginning)
 						await ShowDialogToKeepClear();
 				}
 
@@ -356,11 +356,11 @@ namespace Fluidics.Alignment
 
 			switch (State)
 			{
-				case FluidicsCalibrationWizardModel.ProgressState.welcome:
+				case FluidicsCalibrationWizardModel.ProgressState.Beginning:
 					ShowMotorControl = false;
 					UnsavedWellLocations = false;
 					break;
-				case FluidicsCalibrationWizardModel.ProgressState.well_plate_A1:
+				case FluidicsCalibrationWizardModel.ProgressState.A1:
 					{
 						// Each corner is approached 15000 below that corner's own height. For
 						// example, a height of 20000 moves to 15000.
@@ -368,19 +368,19 @@ namespace Fluidics.Alignment
 							String.Format(Properties.Resources.MovingToNamedLocation, Model.WellPlateA1.DisplayName), string.Empty, Properties.Resources.MovingToLocation);
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.well_plate_A12:
+				case FluidicsCalibrationWizardModel.ProgressState.A12:
 					{
 						await BusyOverlayUtils.RunWithPleaseWait(() => MoveToLocation(Model.WellPlateA12, Model.GetHeight(Model.WellPlateA12) - 15000),
 							String.Format(Properties.Resources.MovingToNamedLocation, Model.WellPlateA12.DisplayName), string.Empty, Properties.Resources.MovingToLocation);
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.well_plate_H1:
+				case FluidicsCalibrationWizardModel.ProgressState.H1:
 					{
 						await BusyOverlayUtils.RunWithPleaseWait(() => MoveToLocation(Model.WellPlateH1, Model.GetHeight(Model.WellPlateH1) - 15000),
 							string.Format(Properties.Resources.MovingToNamedLocation, Model.WellPlateH1.DisplayName), string.Empty, Properties.Resources.MovingToLocation);
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.well_plate_H12:
+				case FluidicsCalibrationWizardModel.ProgressState.H12:
 					{
 						ShowTestButton = true;
 						ShowSaveWellPlateButton = true;
@@ -388,7 +388,7 @@ namespace Fluidics.Alignment
 							String.Format(Properties.Resources.MovingToNamedLocation, Model.WellPlateH12.DisplayName), string.Empty, Properties.Resources.MovingToLocation);
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.waste_port:
+				case FluidicsCalibrationWizardModel.ProgressState.WastePort:
 					{
 						ShowTestButton = true;
 						// The waste port uses the A1 plate height minus 5000, not a height of its
@@ -397,7 +397,7 @@ namespace Fluidics.Alignment
 							String.Format(Properties.Resources.MovingToNamedLocation, Model.WastePort.DisplayName), string.Empty, Properties.Resources.MovingToLocation);
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.left_reservoir_1:
+				case FluidicsCalibrationWizardModel.ProgressState.Reservoir1L:
 					{
 						ShowTestButton = true;
 						Boolean locationConfirmed = false;
@@ -418,7 +418,7 @@ namespace Fluidics.Alignment
 						DoCleanUp();
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.left_reservoir_2:
+				case FluidicsCalibrationWizardModel.ProgressState.Reservoir2L:
 					{
 						ShowTestButton = true;
 						Boolean locationConfirmed = false;
@@ -433,7 +433,7 @@ namespace Fluidics.Alignment
 						DoCleanUp();
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.left_reservoir_4:
+				case FluidicsCalibrationWizardModel.ProgressState.Reservoir4L:
 					{
 						ShowTestButton = true;
 						Boolean locationConfirmed = false;
@@ -448,7 +448,7 @@ namespace Fluidics.Alignment
 						DoCleanUp();
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.right_reservoir_1:
+				case FluidicsCalibrationWizardModel.ProgressState.Reservoir1R:
 					{
 						ShowTestButton = true;
 						Boolean locationConfirmed = false;
@@ -463,7 +463,7 @@ namespace Fluidics.Alignment
 						DoCleanUp();
 						break;
 					}
-				case FluidicsCalibrationWizardModel.ProgressState.labeled_stage_model:
+				case FluidicsCalibrationWizardModel.ProgressState.Completed:
 					{
 						ShowMotorControl = false;
 						DoCleanUp();
@@ -491,7 +491,7 @@ namespace Fluidics.Alignment
 			//identify current cursor position, move up to the appropriate z coord and mark that 
 			switch (State)
 			{
-				case (FluidicsCalibrationWizardModel.ProgressState.well_plate_A1):
+				case (FluidicsCalibrationWizardModel.ProgressState.A1):
 					{
 						// The recorded Z is the live Z plus 10200. For example, a robot at Z 3000
 						// stores Z 13200. The max-travel check runs on the offset value, so a
@@ -503,7 +503,7 @@ namespace Fluidics.Alignment
 						UnsavedWellLocations = true;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.well_plate_H1):
+				case (FluidicsCalibrationWizardModel.ProgressState.H1):
 					{
 						position += new SizeD_3D(0.0, 0.0, 10200.0);
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
@@ -512,7 +512,7 @@ namespace Fluidics.Alignment
 						UnsavedWellLocations = true;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.well_plate_A12):
+				case (FluidicsCalibrationWizardModel.ProgressState.A12):
 					{
 						position += new SizeD_3D(0.0, 0.0, 10200.0);
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
@@ -521,7 +521,7 @@ namespace Fluidics.Alignment
 						UnsavedWellLocations = true;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.well_plate_H12):
+				case (FluidicsCalibrationWizardModel.ProgressState.H12):
 					{
 						position += new SizeD_3D(0.0, 0.0, 10200.0);
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
@@ -530,7 +530,7 @@ namespace Fluidics.Alignment
 						UnsavedWellLocations = true;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.waste_port):
+				case (FluidicsCalibrationWizardModel.ProgressState.WastePort):
 					{
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
 						Model.SetWastePortLocation(position);
@@ -539,7 +539,7 @@ namespace Fluidics.Alignment
 						LocationRecordSaveMessage = Properties.Resources.WastePortLocationSaved;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_1):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir1L):
 					{
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
 						// The reservoir indices are 0, 1 and 3, which correspond to reservoir
@@ -548,21 +548,21 @@ namespace Fluidics.Alignment
 						LocationRecordSaveMessage = Properties.Resources.ReservoirLocationSaved;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_2):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir2L):
 					{
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
 						Model.SetLeftReservoirLocations(1, position);
 						LocationRecordSaveMessage = Properties.Resources.ReservoirLocationSaved;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_4):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir4L):
 					{
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
 						Model.SetLeftReservoirLocations(3, position);
 						LocationRecordSaveMessage = Properties.Resources.ReservoirLocationSaved;
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.right_reservoir_1):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir1R):
 					{
 						if (DoesMovementExceedZMaxTravel(position.Z)) { return; }
 						Model.SetRightReservoirLocations(position);
@@ -571,7 +571,7 @@ namespace Fluidics.Alignment
 					}
 				// The final step and any unknown state throw, so recording must not be reachable
 				// there.
-				case (FluidicsCalibrationWizardModel.ProgressState.labeled_stage_model):
+				case (FluidicsCalibrationWizardModel.ProgressState.Completed):
 				default:
 					{
 						throw new NotImplementedException(String.Format(Properties.Resources.FluidicsCalibrationEditor_UnknownProgressState, State));
@@ -698,39 +698,39 @@ namespace Fluidics.Alignment
 		{
 			switch (State)
 			{
-				case (FluidicsCalibrationWizardModel.ProgressState.well_plate_H12):
+				case (FluidicsCalibrationWizardModel.ProgressState.H12):
 					{
 						Model.RunWellPlateTest();
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.waste_port):
+				case (FluidicsCalibrationWizardModel.ProgressState.WastePort):
 					{
 						Model.RunWastePortTest();
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_1):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir1L):
 					{
 						Model.RunLeftReservoir1Test();
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_2):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir2L):
 					{
 						Model.RunLeftReservoir2Test();
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.left_reservoir_4):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir4L):
 					{
 						Model.RunLeftReservoir4Test();
 						break;
 					}
-				case (FluidicsCalibrationWizardModel.ProgressState.right_reservoir_1):
+				case (FluidicsCalibrationWizardModel.ProgressState.Reservoir1R):
 					{
 						Model.RunRightReservoir1Test();
 						break;
 					}
 				// The test is offered only on H12, the waste port and the reservoir steps. Any
 				// other state throws, and that is reported through the handler above.
-				case (FluidicsCalibrationWizardModel.ProgressState.labeled_stage_model):
+				case (FluidicsCalibrationWizardModel.ProgressState.Completed):
 				default:
 					{
 						throw new NotImplementedException(String.Format(Properties.Resources.FluidicsCalibrationEditor_UnknownProgressState, State));

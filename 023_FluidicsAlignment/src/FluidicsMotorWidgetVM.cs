@@ -5,7 +5,7 @@ using FenteRia;
 using Lego.Util;
 using Lego.Widgets;
 
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 
 using Mango.WPFWidgets;
 

@@ -1,6 +1,6 @@
 using AlignmentApp.Core;
 using Lego.Widgets;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
 using Prinera.Fluidics;
 using System;

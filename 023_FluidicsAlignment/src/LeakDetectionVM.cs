@@ -1,5 +1,5 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Instrument;
+using static Prinera.Fluidics.Instrument;
 using Mango.WPFWidgets;
 using System.Threading;
 using System.Windows.Media;
@@ -93,16 +93,16 @@ namespace Fluidics.Alignment
             // A state not listed here leaves the message and colour as they were.
             switch (Instrument.LeakSensorState)
             {
-                // NoLeak shows the same text and colour as the reset in PrepareToShow.
-                case LeakState.NoLeak:
+                // Unknown shows the same text and colour as the reset in PrepareToShow.
+                case LeakState.Unknown:
                     LeakStatusMessage = "Waiting for initial test";
                     LeakSensorStatus = Brushes.Black;
                     break;
-                case LeakState.LeakDetected:
+                case LeakState.Leaking:
                     LeakStatusMessage = "A LEAK WAS DETECTED";
                     LeakSensorStatus = Brushes.Red;
                     break;
-                case LeakState.NoLeakDetected:
+                case LeakState.Dry:
                     LeakStatusMessage = "Initial Leak Test Passed";
                     LeakSensorStatus = Brushes.Green;
                     break;

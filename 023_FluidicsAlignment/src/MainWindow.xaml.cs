@@ -28,7 +28,7 @@ namespace Fluidics.Alignment
             // raise it before any of them opens.
             viewModel.BusyOverlayViewModel = new BusyOverlayViewModel(500);
             GlobalCommands.ShowBusyCommand = viewModel.BusyOverlayViewModel.ShowBusyCommand;
-            GlobalCommands.GoToEditor(EditorType.Alignment);
+            GlobalCommands.GoToEditor(EditorType.Home);
     
         }
 
@@ -40,6 +40,14 @@ namespace Fluidics.Alignment
         {
             if ((this.DataContext as MainWindowViewModel).BusyOverlayViewModel.IsBusy)
                 e.Handled = true;
+        }
+
+        /// <summary>
+        /// Returns to the home screen, which every screen without its own way back needs.
+        /// </summary>
+        private void OnHomeClick(object sender, RoutedEventArgs e)
+        {
+            GlobalCommands.GoToEditor(EditorType.Home);
         }
 
         public void Shutdown()

@@ -3,10 +3,10 @@ namespace Fluidics.Alignment;
 using System;
 using FenteRia;
 using Lego.Util;
-using Lego.Util.RobotMovement;
+using static Lego.Util.RobotMovement;
 using Lego.Widgets;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using Mango.WPFWidgets;
 
 /// <summary>
@@ -35,7 +35,7 @@ public class MainWindowViewModel : BaseViewModel
 
         // The weak messenger does not keep this view model alive, so no unregister is needed when
         // the window goes away.
-        _ = WeakReferenceMessenger.Default.Register<ChangeEditorMessage>(
+        WeakReferenceMessenger.Default.Register<ChangeEditorMessage>(
             this,
             this.OnChangeEditor);
 

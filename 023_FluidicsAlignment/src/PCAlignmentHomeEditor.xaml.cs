@@ -1,13 +1,10 @@
 namespace Fluidics.Alignment;
 
 using System.Windows.Controls;
-using Cyvirel.ModernWPF.Themes;
 using Cyvirel.NetCoTo.AlignmentAppCore;
 using FenteRia;
 using Lego.Util;
 using Lego.Widgets;
-using Mango.FusionDataLibrary;
-using Mango.PHEnums;
 
 /// <summary>
 ///     Interaction logic for PCAlignmentHomeEditor.xaml.

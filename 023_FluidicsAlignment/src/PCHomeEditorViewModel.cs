@@ -8,12 +8,9 @@ using System.Threading.Tasks;
 using Lego.Util;
 using System.Windows.Media;
 using System.Windows.Controls;
-using WPFWidgets.Windows;
-using AlignmentApp.Core.AlignmentProcedures;
-using Mango.WPFWidgets.Dialog.Modal;
 using System.Windows.Forms;
-using Microsoft.Toolkit.Mvvm.Messaging;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Fluidics.Alignment
 {

@@ -1,5 +1,5 @@
 using AlignmentApp.Core;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
 using System;
 using System.Collections.Generic;
@@ -155,9 +155,9 @@ namespace Fluidics.Alignment
 
             var progress = new Progress<string>();
 
-            // A port picked by IsABottle runs DoSampleTest and any other port runs DoPurge; the
+            // A bottle port runs DoPurge and a sample port DoSampleTest; the
             // chosen action runs under the please-wait overlay with progress from the model.
-            var method = isBottle ? new Action(() => DoSampleTest(portName, progress)) : new Action(() => DoPurge(portName, progress));
+            var method = isBottle ? new Action(() => DoPurge(portName, progress)) : new Action(() => DoSampleTest(portName, progress));
 
             // Awaiting here keeps the async void handler alive until the overlay task finishes;
             // exceptions from the action surface through this await.
@@ -247,8 +247,8 @@ namespace Fluidics.Alignment
 
         private bool IsABottle(string portName)
         {
-            // Decides which test flow a port gets, by a substring match on the lowercased name.
-            return portName.ToLowerInvariant().Contains("PumpPortTest_Bottle");
+            // Decides which test flow a port gets: the model's bottle ports (names without "sample").
+            return TestModel.BottlePorts.Contains(portName);
         }
 
         /// <summary>

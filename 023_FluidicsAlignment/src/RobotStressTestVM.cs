@@ -1,6 +1,6 @@
 using AlignmentApp.Core;
 using Prinera.Fluidics;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
 using System;
 using System.Threading;

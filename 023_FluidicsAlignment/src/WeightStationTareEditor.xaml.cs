@@ -30,7 +30,7 @@ namespace Fluidics.Alignment
 
             SubViewModels.Add(WizardVM);
 
-            TareCommand = new Microsoft.Toolkit.Mvvm.Input.RelayCommand(WeightStationTareModel.Tare);
+            TareCommand = new CommunityToolkit.Mvvm.Input.RelayCommand(WeightStationTareModel.Tare);
 
             // The timer is created with no due time, so it does not fire until
             // BeginMeasuringWeightStation starts it.
@@ -95,7 +95,7 @@ namespace Fluidics.Alignment
 
         public bool AllInRange => WeightStationTareModel.AllInRange;
 
-        public Microsoft.Toolkit.Mvvm.Input.RelayCommand TareCommand { get; private set; }
+        public CommunityToolkit.Mvvm.Input.RelayCommand TareCommand { get; private set; }
 
         private WeightStationTareWizardModel.ProgressState State => (WeightStationTareWizardModel.ProgressState)WizardVM.Status;
 
@@ -127,16 +127,16 @@ namespace Fluidics.Alignment
             // Any state not listed here throws. A new ProgressState must be added to this switch.
             switch (State)
             {
-                case WeightStationTareWizardModel.ProgressState.Invalid:
+                case WeightStationTareWizardModel.ProgressState.Beginning:
                     EnableTareButton = false;
                     break;
-                case WeightStationTareWizardModel.ProgressState.Success:
+                case WeightStationTareWizardModel.ProgressState.Completed:
                     MoveToTestEditor();
                     break;
-                case WeightStationTareWizardModel.ProgressState.Weight:
+                case WeightStationTareWizardModel.ProgressState.RemoveAllBottles:
                     EnableTareButton = true;
                     break;
-                case WeightStationTareWizardModel.ProgressState.Busy:
+                case WeightStationTareWizardModel.ProgressState.Confirmation:
                     EnableTareButton = false;
                     break;
                 default:
@@ -163,12 +163,12 @@ namespace Fluidics.Alignment
         {
             WeightStationTareModel.UpdateWeights();
 
-            // Only the bottle weights of the active layout are refreshed. Layout 1 shows Buffer
-            // and DI water, layout 2 shows Cab1 and Cab2. DMSO and waste are common to both.
+            // Only the bottle weights of the active layout are refreshed, as the model reads them:
+            // layout 1 DI water and DMSO, layout 2 Cab1 and Cab2. Buffer and waste are common to both.
             switch (WeightStationTareModel.LayoutVersion)
             {
                 case 1:
-                    OnPropertyChanged(nameof(WeightBuffer));
+                    OnPropertyChanged(nameof(WeightDmso));
                     OnPropertyChanged(nameof(WeightDIWater));
                     break;
                 case 2:
@@ -181,7 +181,7 @@ namespace Fluidics.Alignment
                     throw new ArgumentException($"Unhandled Layout Version {WeightStationTareModel.LayoutVersion}");
             }
 
-            OnPropertyChanged(nameof(WeightDmso));
+            OnPropertyChanged(nameof(WeightBuffer));
             OnPropertyChanged(nameof(WeightWaste));
             // Every in-range flag is raised regardless of layout, so the bindings stay consistent
             // whichever bottles are shown.
@@ -196,7 +196,7 @@ namespace Fluidics.Alignment
 
         private void MoveToTestEditor()
         {
-            GlobalCommands.GoToEditor(EditorType.Main);
+            GlobalCommands.GoToEditor(EditorType.Home);
         }
     }
 

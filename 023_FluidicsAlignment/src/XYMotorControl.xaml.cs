@@ -5,12 +5,12 @@ using AlignmentApp.Core;
 using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
 using Lego.Util;
-using Prinera.Fluidics.Hardware.RobotEnums;
+using static Prinera.Fluidics.Hardware.RobotEnums;
 using Lego.Widgets;
-using Lego.Util.RobotMovement;
-using Microsoft.Toolkit.Mvvm.Input;
+using static Lego.Util.RobotMovement;
+using CommunityToolkit.Mvvm.Input;
 using Mango.WPFWidgets;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using System.Windows.Input;
 
 namespace Fluidics.Alignment
@@ -66,9 +66,9 @@ namespace Fluidics.Alignment
         {
             if (!IsFastStepRequested())
             {
-                return RobotEnums.FineMoveStepSize.Slow;
+                return RobotEnums.FineMoveStepSize.Small;
             }
-            return RobotEnums.FineMoveStepSize.Fast;
+            return RobotEnums.FineMoveStepSize.Large;
         }
 
         public string XText => $"X: {XYMotorControlModel.GetMotorXPositionInMillimeters()} mm";
@@ -81,12 +81,12 @@ namespace Fluidics.Alignment
         {
             // This registers with the weak-reference messenger, so moves made elsewhere also
             // refresh the coordinate text. PrepareToHide must unregister to balance it.
-            Microsoft.Toolkit.Mvvm.Messaging.IMessengerExtensions.Register<RobotLocationUpdatedMessage>(WeakReferenceMessenger.Default, this, XYLocationChanged);
+            CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Register<RobotLocationUpdatedMessage>(WeakReferenceMessenger.Default, this, XYLocationChanged);
         }
 
         public void PrepareToHide()
         {
-            Microsoft.Toolkit.Mvvm.Messaging.IMessengerExtensions.Unregister<RobotLocationUpdatedMessage>(WeakReferenceMessenger.Default, this);
+            CommunityToolkit.Mvvm.Messaging.IMessengerExtensions.Unregister<RobotLocationUpdatedMessage>(WeakReferenceMessenger.Default, this);
         }
 
         public void UpdateXYLocationText()
@@ -99,9 +99,9 @@ namespace Fluidics.Alignment
         {
             try
             {
-                // DigitizerRight and DigitizerLeft drive the Y motor, and every other direction
+                // Right and Left drive the Y motor, and every other direction
                 // drives the X motor. Screen left/right therefore maps to stage Y.
-                if ((direction == XYDirection.DigitizerRight) || (direction == XYDirection.DigitizerLeft))
+                if ((direction == XYDirection.Right) || (direction == XYDirection.Left))
                 {
                     XYMotorControlModel.FineMoveY(FineMoveDirection(direction), FineMoveStepSize());
                 }
@@ -126,7 +126,7 @@ namespace Fluidics.Alignment
         private FineMoveDirection FineMoveDirection(XYDirection direction)
         {
             // Right and Up are positive. Left, Down and any other value are negative.
-            if (direction == XYDirection.DigitizerRight || direction == XYDirection.DigitizerUp)
+            if (direction == XYDirection.Right || direction == XYDirection.Up)
             {
                 return RobotEnums.FineMoveDirection.Positive;
             }

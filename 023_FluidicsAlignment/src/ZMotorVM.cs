@@ -2,13 +2,13 @@ using System;
 using System.Windows.Input;
 using AlignmentApp.Core;
 using Prinera.Fluidics;
-using Prinera.Fluidics.Hardware.RobotEnums;
+using static Prinera.Fluidics.Hardware.RobotEnums;
 using Lego.Util;
-using Lego.Util.RobotMovement;
+using static Lego.Util.RobotMovement;
 using Lego.Widgets;
 using Mango.WPFWidgets;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace Fluidics.Alignment
 {
@@ -82,9 +82,9 @@ namespace Fluidics.Alignment
         private FineMoveStepSize GetStepSize()
         {
             if (IsControlKeyPressed())
-                return FineMoveStepSize.Quick;
+                return FineMoveStepSize.Large;
             
-            return FineMoveStepSize.Normal;
+            return FineMoveStepSize.Small;
         }
 
         /// <summary>
@@ -155,9 +155,9 @@ namespace Fluidics.Alignment
             switch (zDirectionDirection)
             {
                 case ZDirection.Up:
-                    return FineMoveDirection.Down;
+                    return FineMoveDirection.Negative;
                 default:
-                    return FineMoveDirection.Up;
+                    return FineMoveDirection.Positive;
             }
         }
         

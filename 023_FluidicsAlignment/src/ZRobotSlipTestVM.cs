@@ -5,7 +5,7 @@ using AlignmentApp.Core;
 using Prinera.Fluidics;
 using Lego.Widgets;
 using Mango.WPFWidgets;
-using Microsoft.Toolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Input;
 
 namespace Fluidics.Alignment
 {
@@ -143,7 +143,7 @@ namespace Fluidics.Alignment
             }, "Performing Slip Test...", string.Empty, "Aborting", cts, progress);
 
             // Shown after every confirmed run, whether it finished or was aborted.
-            ModalDialogService.ShowInfoMessageBoxWithOK("Test Stopped.");
+            ModalDialogService.ShowInfoMessageBoxWithOK("Test Stopped.", "Z Robot Slip Test");
         }
     }
 }

@@ -76,7 +76,7 @@ namespace Scanner.Acquisition
             var settings = new CubeImageViewSettings
             {
                 ColorWeighting = new HumanEyeRgbRules(),
-                ScalingType = ScalingType.Raw,
+                ScalingType = ScalingType.est_Raw,
                 RawScaleLimits = new[] { new SerializableRange<decimal>(0, 255), new SerializableRange<decimal>(0, 255), new SerializableRange<decimal>(0, 255) },
                 ScaleAcrossLayers = true
             };

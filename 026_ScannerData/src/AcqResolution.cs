@@ -27,6 +27,11 @@ namespace Scanner.Data
 			PixelSizeMicrons = GetPixelSize(nominalMag, binning);
 		}
 
+		public AcqResolution( Mango.Data.Objective objective, byte binning = 1 )
+			: this( objective.Name, objective.NominalMag, binning )
+		{
+		}
+
 		public double PixelSizeMicrons
 		{
 			get { return m_pixelSizeMicrons; }

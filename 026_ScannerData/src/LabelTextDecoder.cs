@@ -473,7 +473,7 @@ namespace Scanner.Data {
             // 0.
             Transform.Stretch(ref result, result, (byte)0, (byte)255, 
                               Math.Max((byte)50, range[0]), range[1],
-                              fixMiddle: true); // enhance contrast
+                              clip: true); // enhance contrast
             return result;
 
         }

@@ -75,7 +75,7 @@ namespace Scanner.Data
 
                 // An undefined camera type on a Polaris scan is treated as black and white, and
                 // any type other than BW or RGB is rejected.
-                if (cameraType == PelbeTorInfo.SensorType.Undefined && slideInfo.IsPolarisScan())
+                if (cameraType == PelbeTorInfo.SensorType.Unknown && slideInfo.IsPolarisScan())
                     cameraType = PelbeTorInfo.SensorType.BW;
                 if (cameraType != PelbeTorInfo.SensorType.BW && cameraType != PelbeTorInfo.SensorType.RGB)
                     throw new SlideTaskFailedException($"Slide Frame {pathname} is of Camera Type {cameraType} which is not supported for Scanner results.");
@@ -88,7 +88,7 @@ namespace Scanner.Data
                     // Sharpie markup is only searched for on Polaris scan results. Elsewhere the
                     // mask is null and no force-scan mask is built.
                     MonoImageWithExtent<byte>
-                        sharpie = slideInfo.Type == DRALARENFileType.PolarisScanResults ? MarkupFinder.GetSharpieMarkup(scan.BFOverview) : null;
+                        sharpie = slideInfo.IsPolarisScan() ? MarkupFinder.GetSharpieMarkup(scan.BFOverview) : null;
 
                     scan.CoverslipMask = m_engine.FindCoverslip(scan.BFOverview, sharpie);
                     scan.ForceScanRegionMask = sharpie == null ? null : MarkupFinder.GetSharpieInteriorMask(scan.CoverslipMask, sharpie.Image);

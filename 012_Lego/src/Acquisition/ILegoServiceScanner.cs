@@ -7,7 +7,6 @@ namespace Lego.Acquisition
     using System.Drawing;
     using Mango.Data;
     using Scanner.Data;
-    using Scanner.Diagnostics;
     using Dralaren.Acquisition;
 
     /// <summary>

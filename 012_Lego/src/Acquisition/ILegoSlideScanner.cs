@@ -4,7 +4,6 @@ namespace Lego.Acquisition
     using Lego.Data;
     using Scanner.Acquisition;
     using Scanner.Data;
-    using Scanner.Diagnostics;
     using System.Collections.Generic;
     using System.Drawing;
     using Mango.Data;

@@ -476,22 +476,24 @@ namespace Lego.Data
 
             // All shading libraries are raw Intensity, so the reference's pixel units are used.
             var subsetInfo = new Mango.Data.CubeInfo(
-                size: camSettings.ROI.Size.DivideBy(camSettings.Binning), 
-                channels: (uint)outData.Layers(), 
-                resampleDescriptor: ResampleSettings.Unity, 
-                rootDestinationFolder: string.Empty, 
-                imageFolder: string.Empty, 
-                subdivideByZAndRotation: false,
-                imageRendered: false, // we are loading from disk, and this flag is focused on onboard rendering, thus set to false.
-                imageFormat: EImageFormat.Tiff, 
-                imagingMode: EImagingMode.Brightfield,
-                elemType: typeof(ushort), 
-                pixelIntensityType: info.NativePixelUnits, 
-                scalingInfoTable: info.ScalingInfoTable, 
-                spectralInfo: SpectralHelpers.ApplyExposureTimes(requestedRules, outExposures),
-                fromCameraSettings: camSettings, 
+                imSize: camSettings.ROI.Size.DivideBy(camSettings.Binning), 
+                numChannels: (uint)outData.Layers(), 
+                postSampling: ResampleSettings.Unity, 
+                path: string.Empty, 
+                name: string.Empty, 
+                isOD: false,
+                im3FromTiff: false,
+                format: EImageFormat.Tiff, 
+                mode: EImagingMode.Brightfield,
+                elementType: typeof(ushort), 
+                nativePixelUnits: info.NativePixelUnits, 
+                scalingInfo: info.ScalingInfoTable, 
+                spectralSegments: SpectralHelpers.ApplyExposureTimes(requestedRules, outExposures),
+                cameraSettings: camSettings, 
                 instrumentConfiguration: info.InstrumentConfiguration, 
-                acquiredTime: info.AcquiredTime);
+                acquiredTime: info.AcquiredTime,
+                imageId: info.ImageID,
+                sampleLocation: info.SampleLocation);
             //  copy a subset of the cube (ROI) just like in the BF image
             var foundROI = info.CameraSettings.ROI;
             var neededROI = camSettings.ROI;
@@ -570,21 +572,21 @@ namespace Lego.Data
         {
             // The version is written before the data and checked in Deserialize. Changing the
             // field order requires a new version number.
-            ser.Serialize(s_serVersion);
-            ser.Serialize(m_spectralShadingStore);
-            ser.Serialize(m_labelShading);
+            ser.Serialize(s_serVersion, VersionSN);
+            ser.Serialize(m_spectralShadingStore, SpectralShadingStoreSN);
+            ser.Serialize(m_labelShading, LabelShadingSN);
         }
 
         public void Deserialize(Serializer ser)
         {
-            int version = ser.Deserialize<int>();
+            int version = ser.Deserialize<int>(VersionSN);
             if (version == 1)
             {
-                m_spectralShadingStore = ser.Deserialize<BFCubeReferenceStore>();
-                m_labelShading = ser.Deserialize<ColorImage<ushort>>();
+                m_spectralShadingStore = ser.Deserialize<BFCubeReferenceStore>(SpectralShadingStoreSN);
+                m_labelShading = ser.Deserialize<ColorImage<ushort>>(LabelShadingSN);
             }
             else
-                throw SerializerUtilities.MakeBadVersionException(this, version);
+                throw SerializerUtilities.MakeBadVersionException(this, version, GetType().Name);
         }
 
         #region Serialization helpers
@@ -631,19 +633,19 @@ namespace Lego.Data
 
             public void Serialize(Serializer ser)
             {
-                ser.Serialize(s_serVersion);
-                ser.Serialize(m_byBandwidthCube);
+                ser.Serialize(s_serVersion, VersionSN);
+                ser.Serialize(m_byBandwidthCube, ByBandwidthCubeSN);
             }
 
             public void Deserialize(Serializer ser)
             {
-                int version = ser.Deserialize<int>();
+                int version = ser.Deserialize<int>(VersionSN);
                 if (version == 1)
                 {
-                    m_byBandwidthCube = ser.Deserialize<Dictionary<string, Mango.Data.Cube>>();
+                    m_byBandwidthCube = ser.Deserialize<Dictionary<string, Mango.Data.Cube>>(ByBandwidthCubeSN);
                 }
                 else
-                    throw SerializerUtilities.MakeBadVersionException(this, version);
+                    throw SerializerUtilities.MakeBadVersionException(this, version, GetType().Name);
             }
             #endregion
         }

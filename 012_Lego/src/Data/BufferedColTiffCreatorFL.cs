@@ -4,10 +4,11 @@ using System.Drawing;
 using System.Linq;
 using FenteRia;
 using PelbeTor;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using Mango.Data;
 using Mango.Serialization;
 using Scanner.Data;
+using Field = PelbeTor.Field;
 
 namespace Lego.Data
 {

@@ -4,7 +4,7 @@ using FenteRia;
 using Mango.Data;
 using Mango.Serialization;
 using PelbeTor;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using Scanner.Data;
 
 namespace Lego.Data

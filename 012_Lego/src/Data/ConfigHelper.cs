@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using FenteRia;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using Scanner.Data;
 
 namespace Lego.Data
@@ -146,8 +146,7 @@ namespace Lego.Data
 
     public static double FlowCellThicknessMicrons
     {
-      // An int default is passed, but the double overload keeps the result as a double.
-      get { return ConfigUtils.Get(TextLookup.GetKeyString(-824910418), 800); }
+      get { return ConfigUtils.Get(TextLookup.GetKeyString(-824910418), 800.0); }
     }
 
     public static float BrightfieldExposure4x

@@ -139,7 +139,7 @@ namespace Lego.Data
                 }
             }
 
-            SpectralSegmentRules rules = new SpectralSegmentRules(filter, iBand);
+            SpectralSegmentRules rules = new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
             return rules;
         }
 
@@ -172,7 +172,7 @@ namespace Lego.Data
                 iBand = GetBandIndexFromName(filter, bandName);
             }
 
-            SpectralSegmentRules rules = new SpectralSegmentRules(filter, iBand);
+            SpectralSegmentRules rules = new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
             return rules;
         }
 

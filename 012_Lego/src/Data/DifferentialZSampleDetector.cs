@@ -22,7 +22,7 @@ namespace Lego.Data
 
             // The Gaussian kernel half size is fixed at 11 pixels; only its width depends on
             // gaussFilterPix.
-            float[] kernel = Transform.Gaussian1DKernel(gaussFilterPix, kerSizeHalf: 11);
+            float[] kernel = Transform.Gaussian1DKernel(gaussFilterPix, maxLength: 2 * 11 + 1);
             Transform.ConvolveImageWithKernel(ref image, image, kernel, kernel);
 
             ushort[,] smallImage = null;

@@ -1,4 +1,3 @@
-using ImageMath.LFI;
 
 using Mango.Data;
 

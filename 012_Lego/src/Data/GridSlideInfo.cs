@@ -1,8 +1,6 @@
 using FenteRia;
-using FenteRia.Extensions;
 
 using Mango.Data;
-using Dralaren.Data;
 
 namespace Lego.Data
 {

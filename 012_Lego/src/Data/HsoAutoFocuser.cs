@@ -3,18 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using Cyvirel.FileIO;
 using FenteRia;
-using FenteRia.Extensions;
-using ImageMath.LFI;
 using Mango.Data;
-using Dralaren.Data;
 
 using Scanner.Data;
 
 namespace Lego.Data
 {
-    public class HsoAutoFocuser : AutoFocusBase
+    public partial class HsoAutoFocuser : AutoFocusBase
     {
         #region Fields
 
@@ -74,7 +70,7 @@ namespace Lego.Data
 
             double beginZ;
             double stepZ;
-            if (m_direction == HsoHelper.SweepDirection.Up)
+            if (m_direction == HsoHelper.SweepDirection.TowardHigherZ)
             {
                 beginZ = m_scanPars.StartZ;
                 stepZ = m_scanPars.StepZ;

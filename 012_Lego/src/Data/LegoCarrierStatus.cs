@@ -18,7 +18,7 @@ namespace Lego.Data
                 LegoCarrierStatus status = new LegoCarrierStatus
                 {
                     CarrierType = LegoCarrierType.Missing,
-                    ProcessingStatus = CarrierStatus.TaskStatus.NoData,
+                    ProcessingStatus = CarrierStatus.TaskStatus.None,
                 };
                 return status;
             }

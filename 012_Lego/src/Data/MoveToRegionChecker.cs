@@ -7,6 +7,8 @@ namespace Lego.Data
     /// </summary>
     public class MoveToRegionChecker : Scanner.Data.MoveToRegionChecker
     {
+        public MoveToRegionChecker(Scanner.Acquisition.IVectorizedSlideScanner scanner) : base(scanner) { }
+
         /// <summary>
         /// A move is allowed unchanged only at 10x or less, or with no objective known; otherwise
         /// the magnification is reset.

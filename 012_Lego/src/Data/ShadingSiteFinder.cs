@@ -65,8 +65,8 @@ namespace Lego.Data
             }
 
             // Find an threshold that will separate backgound from acutal sample in this image
-            ushort splitLevel = mask != null ? Inspect.OptimumThresholdMask(mosaic.Image, mask)
-                : Inspect.OptimumThreshold(mosaic.Image);
+            ushort splitLevel = mask != null ? Inspect.OptimumThresholdMask(mosaic.Image, mask, THRESHOLDTYPE.Optimal)
+                : Inspect.OptimumThreshold(mosaic.Image, THRESHOLDTYPE.Optimal);
             byte[,] splitMask = null;
             Segmentation.Threshold(ref splitMask, mosaic.Image, splitLevel);
             DiagnosticImage(splitMask, "original.tif");
