@@ -3,7 +3,6 @@ using Mango.Data;
 using Dralaren.Acquisition;
 using Scanner.Acquisition;
 using Scanner.Data;
-using Scanner.Logging;
 using System;
 using System.Collections.Generic;
 using FenteRia;

@@ -5,7 +5,6 @@ using Scanner.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Scanner.Logging;
 using FenteRia;
 using Lego.Data;
 

@@ -1,4 +1,3 @@
-using Mango.Core;
 using Mango.Data;
 using Lego.Data;
 

@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Acapella;
-using AssemblySite;
 using FenteRia;
 using Lego.Data;
 using Mango.Data;
 using Dralaren.Acquisition;
-using Dralaren.Data;
 using Scanner.Acquisition;
 using Scanner.Data;
 
@@ -31,7 +29,7 @@ namespace Lego.Acquisition
                                     FLPowerSelection powerSelection,
                                     double coverSlipExtraFocusPositiveDepth, ArrayPool<byte> arrayPool,
                                     string name, string description)
-            : base(scanner, engine, powerSelection, FLOverviewBinningStyle.UsePs3DistOnPs2, arrayPool, name, description)
+            : base(scanner, engine, powerSelection, FLOverviewBinningStyle.SubsampleBinning, arrayPool, name, description)
         {
             m_coverSlipExtraFocusPositiveMicrons = coverSlipExtraFocusPositiveDepth;
         }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using FenteRia;
 using Mango.Data;
-using Dralaren.Data;
 using Scanner.Data;
 using Scanner.Hardware;
 using Size = System.Drawing.Size;
@@ -19,7 +18,7 @@ namespace Lego.Acquisition
     /// <summary>
     /// Mono stream of 16-bit frames that waits between frames for the configured camera idle time.
     /// </summary>
-    public class LegoMonoStream : LegoStreamBase<UInt16[,]>
+    public partial class LegoMonoStream : LegoStreamBase<UInt16[,]>
     {
         protected override int CameraIdleMs
         {

@@ -6,7 +6,7 @@ using PelbeTor;
 using Scanner.Acquisition;
 using Scanner.Acquisition.Impl;
 using Scanner.Data;
-using Scanner.Data.AutoFocusBase;
+using static Scanner.Data.AutoFocusBase;
 using System.Linq;
 
 namespace Lego.Acquisition
@@ -14,7 +14,7 @@ namespace Lego.Acquisition
 	/// <summary>
 	/// Brightfield column acquirer writing one 8-bit tiled image for the first scan band.
 	/// </summary>
-	public class RasterColAcquirerBF : RasterColAcquirer<ILegoSlideScanner>
+	public partial class RasterColAcquirerBF : RasterColAcquirer<ILegoSlideScanner>
 	{
 		internal override BufferedTiffCreatorBase<FieldColumn> MakeTiffCreator(string scannerInfo, string protocol, string experiment, string imageID, RasterColProcessorBase<ILegoSlideScanner> proc)
 		{

@@ -6,7 +6,7 @@ using PelbeTor;
 using Scanner.Acquisition;
 using Scanner.Acquisition.Impl;
 using Scanner.Data;
-using Scanner.Data.AutoFocusBase;
+using static Scanner.Data.AutoFocusBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using Lego.Data;
 using Mango.Data;
 using Scanner.Acquisition;
 using Scanner.Data;
-using Scanner.Data.AutoFocusBase;
+using static Scanner.Data.AutoFocusBase;
 using System.Collections.Generic;
 
 namespace Lego.Acquisition
@@ -109,7 +109,7 @@ namespace Lego.Acquisition
 				FluorescenceReferenceTaker fluorescenceReferenceTaker = new FluorescenceReferenceTaker(m_scanner, new ExcitedFilterPair[1] { ShadingDAPIExcitedPair() }, FluorescenceReferenceTaker.Coverage.OverviewOnly, null);
 				fluorescenceReferenceTaker.Process(m_cancelToken);
 			}
-			StageRegionUtilities.MoveToSlideCenter(m_scanner, ConfigHelper.SetupCarrierShadingSlide, EImagingMode.Fluorescence, false);
+			StageRegionUtilities.MoveToSlideCenter(m_scanner, ConfigHelper.SetupCarrierShadingSlide, EImagingMode.im_Fluorescence, false);
 			FireStatusDetailsEvent("Measure coverslip top with HSO");
 			// The coverslip height is read at the nominal coverslipped centre even when the
 			// flow-cell artifact is searched; an invalid reading throws.
@@ -166,9 +166,9 @@ namespace Lego.Acquisition
 		{
 			// A throwaway 4x single-use protocol exists only to feed the sharpness tabulator.
 			AcqResolution singFocAR = new AcqResolution("", 4f, 1);
-			Protocol prot = new Protocol("single use", EImagingMode.Fluorescence, singFocAR, singFocAR);
+			Protocol prot = new Protocol("single use", EImagingMode.im_Fluorescence, singFocAR, singFocAR);
 			SpotAutoFocuser spotAutoFocuser = new SpotAutoFocuser(new SharpnessTabulatorFL(m_scanner, prot, sourceBand));
-			spotAutoFocuser.SetupForProcessing(positionXYZ, 240.0, EImagingMode.Fluorescence, 10.0);
+			spotAutoFocuser.SetupForProcessing(positionXYZ, 240.0, EImagingMode.im_Fluorescence, 10.0);
 			spotAutoFocuser.Process(m_cancelToken, 20);
 			return spotAutoFocuser.Reading;
 		}

@@ -5,7 +5,7 @@ using Dralaren.Acquisition;
 using Scanner.Acquisition;
 using Scanner.Acquisition.Impl;
 using Scanner.Data;
-using Scanner.Data.AutoFocusBase;
+using static Scanner.Data.AutoFocusBase;
 using System.Collections.Generic;
 
 namespace Lego.Acquisition
@@ -14,7 +14,7 @@ namespace Lego.Acquisition
 	/// Takes brightfield z-series through the colour wheel filter named by the excited band and
 	/// scores each image for sharpness.
 	/// </summary>
-	internal class SharpnessTabulatorBF : SharpnessTabulatorBase<ILegoSlideScanner>
+	internal partial class SharpnessTabulatorBF : SharpnessTabulatorBase<ILegoSlideScanner>
 	{
 		private readonly string m_excitedBand;
 

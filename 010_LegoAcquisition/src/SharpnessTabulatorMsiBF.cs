@@ -3,7 +3,7 @@ using Lego.Data;
 using Mango.Data;
 using Scanner.Acquisition;
 using Scanner.Data;
-using Scanner.Data.AutoFocusBase;
+using static Scanner.Data.AutoFocusBase;
 using System.Collections.Generic;
 
 namespace Lego.Acquisition

@@ -4,8 +4,6 @@ using System.Linq;
 using Dralaren.Acquisition;
 using Lego.Data;
 using Mango.Data;
-using Mango.IO;
-using Mango.Core;
 using Scanner.Acquisition;
 using Scanner.Data;
 
@@ -28,7 +26,7 @@ namespace Lego.Acquisition
             // offset from it. For example, first slide region 3 plus slot 2 gives region 5.
             int slot = StageRegionUtilities.IndexOfFirstRegion(m_scanner, StageRegionType.Slide)
                         + m_task.Location.Slot;
-            m_task.CompletionStatus = TaskItemBase.Completion.Running;
+            m_task.CompletionStatus = TaskItemBase.Completion.InProgress;
             try
             {
                 // The strip must come first: it loads the slide and records the height readings
@@ -54,7 +52,7 @@ namespace Lego.Acquisition
             {
                 // Status and message are set before rethrowing so the task shows the failure even
                 // if the caller only logs it.
-                m_task.CompletionStatus = TaskItemBase.Completion.Failed;
+                m_task.CompletionStatus = TaskItemBase.Completion.Failure;
                 m_task.ErrorMsg = ex.Message;
                 // Rethrowing with "throw ex" resets the stack trace to this line.
                 throw ex;
@@ -88,14 +86,14 @@ namespace Lego.Acquisition
 
             var ret = new RasterColAcquirerFL(
                 scanner: legoScanner,
-                focusInfo: focus,
+                focus: focus,
                 protocol: prot,
-                sampleMask: sample,
-                overview: over,
-                label: slideLabel,
-                rawImageType: rawImageType,
-                maxUntilScan: withMaxUntilScan,
-                addBfScan: false,
+                scanMask: sample,
+                overviewImage: over,
+                labelImage: slideLabel,
+                outputDataType: rawImageType,
+                targetSignalCounts: withMaxUntilScan,
+                omitHashFromQptiff: false,
                 arrayPool: ArrayPool);
 
             // A scan profile is applied only when one is set; empty or null keeps the acquirer's
@@ -151,11 +149,11 @@ namespace Lego.Acquisition
                 return new FocusInfoMakerBF(
                     scanner: m_scanner,
                     sampleMask: sampleMask,
-                    prot: protocol,
+                    proto: protocol,
                     sharpnessTabulator: new SharpnessTabulatorBF(m_scanner, protocol),
                     focusInfo: info,
                     toFolder: toFolder,
-                    saveOverviewFocusImages: true);
+                    promoteIslands: true);
             }
             else
             {
@@ -163,11 +161,11 @@ namespace Lego.Acquisition
                     scanner: m_scanner,
                     engine: this.m_engine,
                     sampleMask: sampleMask,
-                    prot: protocol,
+                    proto: protocol,
                     sharpnessTabulator: new SharpnessTabulatorBF(m_scanner, protocol),
                     focusInfo: info,
                     toFolder: toFolder,
-                    saveOverviewFocusImages: true);
+                    promoteIslands: true);
             }
         }
 
@@ -177,7 +175,7 @@ namespace Lego.Acquisition
             SharpnessTabulatorFL tab =
                 new SharpnessTabulatorFL(
                     scanner: m_scanner,
-                    prot: protocol,
+                    protocol: protocol,
                     band: protocol.ScanBands.GetBandByExcitedBandID(protocol.ScanFocusBand));
 
             // A setting picks the fluorescence focus finder, as for brightfield.
@@ -186,11 +184,11 @@ namespace Lego.Acquisition
                 return new FocusInfoMakerFL(
                     scanner: m_scanner,
                     sampleMask: sampleMask,
-                    prot: protocol,
-                    sharpnessTabulator: tab,
+                    proto: protocol,
+                    sharpnessTaker: tab,
                     focusInfo: info,
                     toFolder: toFolder,
-                    saveOverviewFocusImages: true);
+                    promoteIslands: true);
             }
             else
             {
@@ -198,11 +196,11 @@ namespace Lego.Acquisition
                     scanner: m_scanner,
                     engine: this.m_engine,
                     sampleMask: sampleMask,
-                    prot: protocol,
-                    sharpnessTabulator: tab,
+                    proto: protocol,
+                    sharpnessTaker: tab,
                     focusInfo: info,
                     toFolder: toFolder,
-                    saveOverviewFocusImages: true);
+                    promoteIslands: true);
             }
         }
     }

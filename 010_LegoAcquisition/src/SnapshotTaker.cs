@@ -1,9 +1,6 @@
 using System;
 using Mango.Data;
-using Mango.IO;
-using Mango.Utility;
 using Dralaren.Acquisition;
-using Dralaren.Core;
 using Scanner.Acquisition;
 using Scanner.Data;
 
@@ -38,18 +35,17 @@ namespace Lego.Acquisition
                 !Scanner.Data.TaskUtilities.SaveFLScanInWordFormat(this.m_task)
                     ? (ushort?)4095
                     : null;
-            // Unlike slide scans, no scan profile is set here and brightfield is never added to
-            // the fluorescence scan.
+            // Unlike slide scans, no scan profile is set here.
             return new RasterColAcquirerFL(
                 scanner: m_scanner,
-                focusInfo: focusInfo,
+                focus: focusInfo,
                 protocol: protocol,
-                sampleMask: sampleMask,
-                overview: overview,
-                label: label,
-                rawImageType: rawImageType,
-                maxUntilScan: withMaxUntilScan,
-                addBfScan: false,
+                scanMask: sampleMask,
+                overviewImage: overview,
+                labelImage: label,
+                outputDataType: rawImageType,
+                targetSignalCounts: withMaxUntilScan,
+                omitHashFromQptiff: false,
                 arrayPool: ArrayPool);
         }
     }

@@ -5,7 +5,7 @@ using System;
 
 namespace Lego.Hardware
 {
-    public class DisplayLEDManager : IDisplayLEDManager
+    public partial class DisplayLEDManager : IDisplayLEDManager
     {
         public enum BBLEDGain : ushort
         {

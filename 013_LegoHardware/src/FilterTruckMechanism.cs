@@ -14,7 +14,7 @@ namespace Lego.Hardware
     /// configuration.
     /// </summary>
     [MangoSerialization(SerializeAs = "FilterTruckMechanism")]
-    public class FilterTruckMechanism : FilterTruckMechanismBase
+    public partial class FilterTruckMechanism : FilterTruckMechanismBase
     {
         /// <summary>
         /// Serialization needs a parameterless constructor. Board and axis numbers are then filled
@@ -97,7 +97,7 @@ namespace Lego.Hardware
             SetFilterTruckOptoEnable(true);
             // The opto flag is enabled only for the duration of the limit move, so the breakpoint
             // can stop the axis on the home signal.
-            base.MoveIntoLimit(m_homeSignalMask, distance, this.HomingProfile, PMDBreakpointAction.Stop);
+            base.MoveIntoLimit(m_homeSignalMask, distance, this.HomingProfile, PMDBreakpointAction.SmoothStop);
             // Home profile not sufficiently decelerated, axis causes limit/ECS Fault occationally. Home profile is used
             // satisfy clear across carirage.
 
@@ -115,7 +115,7 @@ namespace Lego.Hardware
         {
             // Both limit inputs are inverted before the base configuration, so the base class
             // applies this mask when it programs the axis.
-            m_signalInvertMask = PMDSignalMask.PositiveLimit | PMDSignalMask.NegativeLimit;
+            m_signalInvertMask = PMDSignalMask.PositiveLimitMask | PMDSignalMask.NegativeLimitMask;
             base.ConfigureMotorParameters();
         }
 

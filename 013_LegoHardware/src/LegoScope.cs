@@ -1,6 +1,6 @@
 using Lego.Hardware.Communication;
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using System;
 using System.Collections.Generic;
 using System.Linq;

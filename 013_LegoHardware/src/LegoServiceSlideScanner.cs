@@ -14,7 +14,7 @@ using Lego.Hardware.Impl;
 using Mango.Data;
 
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 
 using Scanner.Data;
 using Scanner.Hardware;
@@ -28,7 +28,7 @@ namespace Lego.Hardware
     /// Instance of <see cref="LegoSlideScanner"/> that provies optional operator access for service-mode
     /// functions.  Namely, direct access to stage motors.
     /// </summary>
-    public class LegoServiceSlideScanner : LegoSlideScanner, ILegoServiceScanner
+    public partial class LegoServiceSlideScanner : LegoSlideScanner, ILegoServiceScanner
     {
         private LegoStage GetLegoStage()
         {

@@ -10,9 +10,10 @@ using Dralaren.Acquisition;
 using Mango.Data;
 using Scanner.Hardware;
 using Scanner.Hardware.Impl;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using Lego.Hardware.Communication;
 using Scanner.Acquisition;
+using Scanner.Data;
 using Lego.Data;
 
 namespace Lego.Hardware

@@ -1,5 +1,4 @@
 using Cyvirel.ImageMath;
-using Cyvirel.Lina;
 using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
@@ -8,7 +7,7 @@ using Mango.Data;
 using PelbeTor;
 using Dralaren.Acquisition;
 using Dralaren.Acquisition.Impl;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 using Scanner.Acquisition;
 using Scanner.Data;
 using Scanner.Hardware;
@@ -79,7 +78,7 @@ namespace Lego.Hardware
 
         protected LegoScope LegoScope => (LegoScope)Scope;
 
-        public override InstrumentType InstrumentType => InstrumentType.FusionS;
+        public override InstrumentType InstrumentType => InstrumentType.Lego;
 
         public LegoCarrierStatus.FlowCellCarrierType FlowCellCarrier => FlowCellCarrierType;
 
@@ -293,7 +292,7 @@ namespace Lego.Hardware
             // In fluorescence mode the fluorescence shutter is opened before the brightfield path
             // is closed. In brightfield mode the lamp is lit and set to 2048 before the
             // fluorescence shutter is closed.
-            if (mode == EImagingMode.Fluorescence)
+            if (mode == EImagingMode.im_Fluorescence)
             {
                 SetFLShutterState(ShutterState.Open);
                 SetBFShutterState(ShutterState.Closed);
@@ -421,7 +420,7 @@ namespace Lego.Hardware
             return maker.AcquireRgb(sites);
         }
 
-        public List<Field> TakeRenderedBFFields(
+        public List<PelbeTor.Field> TakeRenderedBFFields(
             List<PointD_3D> sites,
             string objName,
             BFCompensation.ColorFilterSet colorSet,
@@ -529,7 +528,8 @@ namespace Lego.Hardware
                 VectorizedTunableFilter,
                 rules.ApplyExposureTime(expMs),
                 false,
-                false);
+                false,
+                Rectangle.Empty);
             return worker.Acquire(sites).ToList();
         }
 
@@ -562,7 +562,7 @@ namespace Lego.Hardware
 
         public List<T> TakeBFMonoImages<T>(List<PointD_3D> sites, string objectiveName, ColorWheelColor color, Rectangle sensorRoi, byte binning, Func<ImagePipelineInfo, T> projection)
         {
-            var taker = new TakeBFMonoImages(this, m_illuminationManager, m_triggerManager, TriggeredImagingSensor, objectiveName, binning, color);
+            var taker = new TakeBFMonoImages(this, m_illuminationManager, m_triggerManager, TriggeredImagingSensor, objectiveName, binning, color, null);
             return taker.AcquireAndProject(sites, projection).ToList();
         }
 

@@ -16,7 +16,7 @@ namespace Lego.Hardware {
     /// of the stage.
     /// </remarks>
     [MangoSerialization(SerializeAs = "LegoStage")]
-    public class LegoStage : XYZStage, IMangoSerializable, IZStageNominalInfo {
+    public partial class LegoStage : XYZStage, IMangoSerializable, IZStageNominalInfo {
         #region Constructors
         /// <summary>
         /// Constructs a <c>LegoStage</c>

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using FenteRia;
 using Mango.Data;
-using Mango.Instrument;
 using Scanner.Hardware;
 using Lego.Hardware.Communication;
 

@@ -5,7 +5,7 @@ using System.IO;
 using Dralaren;
 using Dralaren.Acquisition;
 using Dralaren.Acquisition.Impl;
-using Dralaren.Acquisition.Instrument;
+using static Dralaren.Acquisition.Instrument;
 
 using Scanner.Acquisition;
 using Scanner.Data;
@@ -298,8 +298,8 @@ namespace Lego.Hardware
             // The barcode, X and Y axes each take the value 1 in the trigger manager.
             var stages = new KeyValuePair<StageAxis, int>[] {
                     new KeyValuePair<StageAxis, int>(StageAxis.BarCode, 1),
-                    new KeyValuePair<StageAxis, int>(StageAxis.XStage, 1),
-                    new KeyValuePair<StageAxis, int>(StageAxis.YStage, 1)
+                    new KeyValuePair<StageAxis, int>(StageAxis.X, 1),
+                    new KeyValuePair<StageAxis, int>(StageAxis.Y, 1)
                 };
 
             // The trigger manager is configured for these three axes only. Z is not included.

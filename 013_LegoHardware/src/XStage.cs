@@ -86,11 +86,11 @@ namespace Lego.Hardware
                                 MMToCounts(DefaultAccelMmPerSecond2),
                                  0,
                                 MMToCounts(DefaultSpeedMmPerSecond),
-                                 PMDProfileMode.TS);
+                                 PMDProfileMode.Trapezoidal);
 
             // The homing profile is given in raw counts, so it is not scaled by the default speed
             // or acceleration.
-            HomingProfile = new MotionProfile(3000000, 3000000, 0, 2000000, PMDProfileMode.TS);
+            HomingProfile = new MotionProfile(3000000, 3000000, 0, 2000000, PMDProfileMode.Trapezoidal);
         }
 
         #region Serialization

@@ -14,7 +14,7 @@ namespace Lego.Hardware
     /// Base X/Y stage class for Fusion
     /// </summary>
     [MangoSerialization(SerializeAs = "LegoXYAxis")]
-    public abstract class XYStage : XYAxis
+    public abstract partial class XYStage : XYAxis
     {
         /// <summary>
         /// When false, commutation uses the calculated phase angle. When true, the controller's
@@ -64,8 +64,8 @@ namespace Lego.Hardware
                 // The mode is restored in CommutateToPhaseAngle.
                 AxisController.OperatingMode = PMDOperatingModeMask.FieldOrientedControl;
                 AxisController.CommutationMode = PMDCommutationMode.FOC;
-                AxisController.PhaseInitializeMode = PMDPhaseInitializeMode.ON;
-                AxisController.PhaseCorrectionMode = PMDPhaseCorrectionMode.OFF;
+                AxisController.PhaseInitializeMode = PMDPhaseInitializeMode.Algorithmic;
+                AxisController.PhaseCorrectionMode = PMDPhaseCorrectionMode.Disable;
                 AxisController.PhasePrescale = PMDPhasePrescaleMode.Div8;
                 AxisController.PhaseInitializeTime = 5859;
 
@@ -83,9 +83,9 @@ namespace Lego.Hardware
                     if(numTries++ > 50)
                         throw new Exception("Axis constantly in motion while trying to commutate");
                 }
-                while ((AxisController.ActivityStatus & PMDActivityStatusMask.MotionInProgress) != PMDActivityStatusMask.MotionInProgress);
-                AxisController.ResetEventStatus(PMDEventMask.AllEvents);
-                AxisController.ResetEventStatus(PMDEventMask.PositionErrorWhileMoving);
+                while ((AxisController.ActivityStatus & PMDActivityMask.InMotionMask) != PMDActivityMask.InMotionMask);
+                AxisController.ResetEventStatus(PMDEventMask.All);
+                AxisController.ResetEventStatus(PMDEventMask.MotionError);
 
                 AxisController.PositionErrorLimit = int.MaxValue;
                 // The test path passes angle 0, but CommutateToPhaseAngle skips writing the angle

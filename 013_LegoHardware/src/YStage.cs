@@ -78,10 +78,10 @@ namespace Lego.Hardware
                                 MMToCounts(DefaultAccelMmPerSecond2),
                                 0,
                                 MMToCounts(DefaultSpeedMmPerSecond),
-                                PMDProfileMode.TS);
+                                PMDProfileMode.Trapezoidal);
 
             // Same raw-count homing profile as X.
-            HomingProfile = new MotionProfile(3000000, 3000000, 0, 2000000, PMDProfileMode.TS);
+            HomingProfile = new MotionProfile(3000000, 3000000, 0, 2000000, PMDProfileMode.Trapezoidal);
         }
 
         #region Serialization

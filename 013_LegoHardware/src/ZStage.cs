@@ -96,7 +96,7 @@ namespace Lego.Hardware
       // Outside commutation and homing the mask is None, so a limit move would not be stopped by
       // the sensor.
       if (_debug_IsCommutating)
-        return PMDSignalMask.NegativeLimit;
+        return PMDSignalMask.NegativeLimitMask;
 
       return PMDSignalMask.None;
     }
@@ -108,7 +108,7 @@ namespace Lego.Hardware
     private PMDSignalMask SensingPositiveLimitSignalMask()
     {
       if (_debug_IsCommutating)
-        return PMDSignalMask.PositiveLimit;
+        return PMDSignalMask.PositiveLimitMask;
 
       return PMDSignalMask.None;
     }
@@ -463,7 +463,7 @@ namespace Lego.Hardware
 
       // The encoder is switched off so the motor is driven purely open loop by the phase angle.
       AxisController.EncoderSource = PMDEncoderSource.None;
-      AxisController.OperatingMode = PMDOperatingModeMask.AxisEnabled | PMDOperatingModeMask.MotorOutputEnabled;
+      AxisController.OperatingMode = PMDOperatingModeMask.AxisEnabledMask | PMDOperatingModeMask.MotorOutputEnabledMask;
 
       ushort commandStep = 323;
 
@@ -483,10 +483,10 @@ namespace Lego.Hardware
       }
 
       if (AtNegativeLimit)
-        return PMDSignalMask.NegativeLimit;
+        return PMDSignalMask.NegativeLimitMask;
 
       if (AtPositiveLimit)
-        return PMDSignalMask.PositiveLimit;
+        return PMDSignalMask.PositiveLimitMask;
 
       return PMDSignalMask.None;
     }
@@ -566,10 +566,10 @@ namespace Lego.Hardware
       // The loops are enabled last, after the phase, the position and the cleared error are all in
       // place.
       AxisController.OperatingMode =
-        PMDOperatingModeMask.AxisEnabled |
-        PMDOperatingModeMask.MotorOutputEnabled |
-        PMDOperatingModeMask.PositionLoopEnabled |
-        PMDOperatingModeMask.TrajectoryEnabled;
+        PMDOperatingModeMask.AxisEnabledMask |
+        PMDOperatingModeMask.MotorOutputEnabledMask |
+        PMDOperatingModeMask.PositionLoopEnabledMask |
+        PMDOperatingModeMask.TrajectoryEnabledMask;
 
       Log.TraceDebug("Value of Motor = " + Name);
     }
@@ -588,13 +588,13 @@ namespace Lego.Hardware
     public override void Serialize(Serializer ser)
     {
       // Version 2 is written ahead of the base data. Deserialize reads it first.
-      ser.Serialize(2);
+      ser.Serialize(2, "ZStageVersion");
       base.Serialize(ser);
     }
 
     public override void Deserialize(Serializer ser)
     {
-      var version = ser.Deserialize<int>();
+      var version = ser.Deserialize<int>("ZStageVersion");
       // Data older than version 2 goes through the version-aware base reader.
       if (version < 2)
         base.DeserializeImpl(ser, (int)version);
@@ -609,7 +609,7 @@ namespace Lego.Hardware
         default:
           // Rejects versions other than 1 and 2, which includes negative or zero values, after the
           // base data has already been read.
-          throw SerializerUtilities.MakeBadVersionException(this, version);
+          throw SerializerUtilities.MakeBadVersionException(this, version, "Lego.Hardware.ZStage");
       }
     }
 

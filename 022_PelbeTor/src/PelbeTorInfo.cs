@@ -2016,7 +2016,15 @@ namespace PelbeTor
             /// <summary>
             /// Sony IMX421 QE 86%, Peak +145 nm, Wavelength 300-1000nm
             /// </summary>
-            IMX421 = 4
+            IMX421 = 4,
+            /// <summary>
+            /// Monochrome camera, sensor not named (scanner results)
+            /// </summary>
+            BW = 5,
+            /// <summary>
+            /// Colour camera, sensor not named (scanner results)
+            /// </summary>
+            RGB = 6
         }
     }
 }

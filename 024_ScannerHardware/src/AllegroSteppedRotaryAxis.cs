@@ -1,9 +1,4 @@
-using AcquisitionInterfaces;
-using AppDataLibrary.ScannerDataInterfaces;
 using FenteRia;
-using Instrument;
-using MangoSerialization;
-using ScannerDataLibrary;
 using Scanner.Hardware;
 using Scanner.Hardware.Communication;
 using System;

@@ -1,10 +1,7 @@
-using AcquisitionInterfaces;
-using AppDataLibrary.ScannerDataInterfaces;
 using FenteRia;
 using Scanner.Hardware;
 using Scanner.Hardware.AtlasImpl;
 using Scanner.Hardware.Communication;
-using ScannerDataLibrary;
 using System;
 
 namespace Scanner.Hardware

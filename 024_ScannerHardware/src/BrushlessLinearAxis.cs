@@ -1,5 +1,4 @@
 using System;
-using Instrument.Math;
 using FenteRia;
 using Scanner.Hardware.AtlasImpl;
 

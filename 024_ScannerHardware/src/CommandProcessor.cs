@@ -14,7 +14,7 @@ namespace Scanner.Hardware
     /// Serialises all commands for one link: callers block per target chip while a background task
     /// writes the queue and a byte handler assembles replies.
     /// </summary>
-    public class CommandProcessor : IDisposable
+    public partial class CommandProcessor : IDisposable
     {
         #region Constants and Variables
 

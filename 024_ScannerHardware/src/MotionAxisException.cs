@@ -14,6 +14,10 @@ namespace Scanner.Hardware
     private IMagellanAxis? axis;
     private PMDInstructionError instructionError;
     private PMDDriveFaultStatusMask driveFaultStatus;
+    public MotionAxisException(string msg)
+      : base(msg)
+    {
+    }
     public MotionAxisException(string msg, IMagellanAxis axis, PMDEventMask mask)
       : base(msg)
     {

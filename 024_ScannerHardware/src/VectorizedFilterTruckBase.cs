@@ -47,7 +47,7 @@ namespace Scanner.Hardware
 
         internal void SelectWFOVWithConfigurableOffset(double offset)
         {
-            this.m_filterTruckMechanism.SelectWFOVWithConfigurableOffset(offset);
+            this.m_filterTruckMechanism.WFOVApproach(offset);
             UndefineCurrentPositionForSetup();
         }
 
@@ -84,7 +84,7 @@ namespace Scanner.Hardware
             // Changing overshoot invalidates the homing reference, so the steps run in order:
             // clear home data, re-home, reapply wide-field offsets, then rebuild the position
             // table from the new reference.
-            this.m_filterTruckMechanism.SetOvershoot(overshoot);
+            this.m_filterTruckMechanism.CalibratedWFOVMm = overshoot;
             this.m_filterTruckMechanism.ClearHomeData();
             this.m_filterTruckMechanism.Home();
             this.m_filterTruckMechanism.ApplyWideFOVOffsets();

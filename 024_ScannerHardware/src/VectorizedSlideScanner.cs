@@ -12,15 +12,13 @@ namespace Scanner.Hardware
     using System.Drawing;
 
     using Acquisition = Dralaren.Acquisition;
+    using Dralaren.Acquisition;
     using FenteRia;
-    using SensorInterface;
     using Scanner.Acquisition;
     using Scanner.Hardware.Impl;
     using Scanner.Data;
     using Mango.Data;
-    using AppDataLibrary;
 
-    using IlluminationModule = Illumination.Hardware.Impl.IlluminationModule;
     using IllumMgr = Scanner.Hardware.Impl.IlluminationManager;
     using CameraSettings = Mango.Data.CameraSettings;
     using FilterPair = Mango.Data.FilterPair;
@@ -355,7 +353,7 @@ namespace Scanner.Hardware
                 {
                     // An FTDI lookup failure is reported as a tunable filter port-name error, so
                     // callers handle one exception type.
-                    throw new TunableFilterException(TunableFilter.ErrorCode.PortNameError);
+                    throw new TunableFilterException(Acq.Impl.TunableFilter.ErrorCode.PortNameError);
                 }
 
                 DateTime timeLimit = DateTime.UtcNow + this.MaxFilterConnectionDuration;
@@ -372,7 +370,7 @@ namespace Scanner.Hardware
                     {
                         if (DateTime.UtcNow > timeLimit)
                         {
-                            throw new TunableFilterException(TunableFilter.ErrorCode.OpenModeError);
+                            throw new TunableFilterException(Acq.Impl.TunableFilter.ErrorCode.OpenModeError);
                         }
 
                         if (!this.TunableFilter.IsTunableFilterReadyToConnect(comPort))
@@ -651,13 +649,13 @@ namespace Scanner.Hardware
         public CameraSettings GetDefaultFluorescentCameraSettings()
         {
             // Contention risk 3 and ADC rate index 1 select the recommended offset. Settings use
-            // 12 bits, high readout speed, one tap and the full physical patch.
+            // 12 bits, high readout speed and the full physical patch.
             byte contentionRisk = 3;
             byte adcRateInd = 1;
 
             int offset = this.TriggeredImagingSensor.RecommendedOffset(adcRateInd, contentionRisk);
             Rectangle subframe = this.PhysicalSensorPatch;
-            var settings = new CameraSettings(contentionRisk, offset, 12, ReadoutSpeed.High, adcRateInd, subframe, numberOfTaps: 1);
+            var settings = new CameraSettings(contentionRisk, offset, 12, ReadoutSpeed.High, adcRateInd, subframe);
 
             return settings;
         }
@@ -721,7 +719,7 @@ namespace Scanner.Hardware
                           gainRange);
             // Fluorescence mode is set after the helper is built and before the search runs, so
             // every trial exposure is taken in fluorescence mode.
-            this.SetupForImagingMode(EImagingMode.Fluorescence);
+            this.SetupForImagingMode(EImagingMode.im_Fluorescence);
 
             return afe.FindExposure();
         }

@@ -4,10 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using FenteRia;
-using MagellanComm.DataStructures;
 using Mango.Serialization;
-using Dralaren.Instrumentation;
-using Dralaren.Instrumentation.Persistence;
 using Scanner.Hardware.Communication;
 
 namespace Scanner.Hardware
@@ -29,6 +26,10 @@ namespace Scanner.Hardware
         protected XYAxis m_xStage;
         protected XYAxis m_yStage;
         protected ZAxis m_zStage;
+
+        protected XYZStage() : base(MotionProfileAbsoluteLimits, Dralaren.Acquisition.SlideOrientation.Landscape)
+        {
+        }
 
         abstract public void ConfigureXServoForStrip();
 
@@ -149,7 +150,7 @@ namespace Scanner.Hardware
 
         public void RestoreXServo()
         {
-            m_xStage.RestoreXServo();
+            m_xStage.WriteMotorPositionServoPars();
         }
 
         public void MoveToXAtVelocity(double xUserMicrons, double micronsPerSec, bool waitForTrigger)
@@ -176,8 +177,8 @@ namespace Scanner.Hardware
         public void TriggerPendingXZMoves()
         {
             // Z is armed before X so both are pending when the trigger arrives.
-            m_zStage.TriggerMovementAfterSettling();
-            m_xStage.TriggerMovementAfterSettling();
+            m_zStage.TriggerZMove();
+            m_xStage.TriggerPendingMove();
         }
 
         #region MAP_COUNTS_TEST_HOOKS

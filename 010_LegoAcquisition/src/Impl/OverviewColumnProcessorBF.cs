@@ -15,13 +15,13 @@ namespace Lego.Acquisition.Impl
     /// <summary>
     /// Builds a brightfield RGB overview mosaic one column group at a time.
     /// </summary>
-    public class OverviewColumnProcessorBF : ColumnProcessor
+    public partial class OverviewColumnProcessorBF : ColumnProcessor
     {
         public byte[,,] Image => m_overview;
 
         protected override void ProcessColumnGroup(List<ImageSite[]> colSiteList)
         {
-            m_scanner.SetupForImagingMode(EImagingMode.Brightfield);
+            m_scanner.SetupForImagingMode(EImagingMode.im_Brightfield);
             SizeD surfaceOffset = SizeD.Empty;
             var nominalOffset = DataUtilitiesBase.ObjectiveOffsetFromNominal(m_resolution.ObjectiveName);
 

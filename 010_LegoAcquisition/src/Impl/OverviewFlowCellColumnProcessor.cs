@@ -22,7 +22,7 @@ namespace Lego.Acquisition.Impl
 
         protected override void ProcessColumnGroup(List<ImageSite[]> colSiteList)
         {
-            m_scanner.SetupForImagingMode(EImagingMode.Brightfield);
+            m_scanner.SetupForImagingMode(EImagingMode.im_Brightfield);
             SizeD surfaceOffset = SizeD.Empty;
             var nominalOffset = DataUtilitiesBase.ObjectiveOffsetFromNominal(m_resolution.ObjectiveName);
             // These buffers start null each group; ReSample and rendering fill them through ref

@@ -6,10 +6,9 @@ using System.Threading.Tasks;
 using FenteRia;
 using Lego.Data;
 using Mango.Data;
-using DRALAREN.Acquisition;
 using Dralaren.Acquisition;
-using Dralaren.Data;
 using PelbeTor;
+using Field = PelbeTor.Field;
 using Scanner.Acquisition;
 using Scanner.Acquisition.Impl;
 using Scanner.Data;
@@ -25,7 +24,7 @@ namespace Lego.Acquisition.Impl {
     private Task m_flushTask;
 
     public RasterColProcessorBF(ILegoSlideScanner scanner, AcqResolution resolution, MonoImageWithExtent<byte> slideRegionImage, SizeD tileSize, Size mosaicGrid, SpectralSegmentBasis band, FocusInfo focusInfo, IArrayPool<byte> pool) :
-      base( scanner, resolution, slideRegionImage, tileSize, mosaicGrid, StageRegionUtilities.StageMotionExtent(scanner, StageRegionType.Brightfield), EImagingMode.Brightfield, new[] {band}, focusInfo, "scan_Brightfield", "BF") {
+      base( scanner, resolution, slideRegionImage, tileSize, mosaicGrid, StageRegionUtilities.StageMotionExtent(scanner, StageRegionType.Brightfield), EImagingMode.im_Brightfield, new[] {band}, focusInfo, "scan_Brightfield", "BF") {
       m_pb = pool;
       // Brightfield always handles two columns per group, unlike fluorescence, which derives the
       // group size from timing.
@@ -132,7 +131,7 @@ namespace Lego.Acquisition.Impl {
       ImageSite[] sitesCopy = sites; //avoid access to closure!
       FocusInfo focusInfo = m_focusInfo; //avoid access to closure!
       string objectiveName = ObjectiveName; //avoid access to closure!
-      EImagingMode imagingMode = EImagingMode.Brightfield; //avoid access to closure!
+      EImagingMode imagingMode = EImagingMode.im_Brightfield; //avoid access to closure!
       ColorWheelColor color = ColorWheelColor.W; //avoid access to closure!
       ImageSite[] processedSites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(scanner, sitesCopy, focusInfo, objectiveName, imagingMode, color.ToString(), SizeD.Empty);
       var pts = processedSites.Select((site) => site.Location).ToList();

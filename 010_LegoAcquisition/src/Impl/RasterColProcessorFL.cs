@@ -6,15 +6,11 @@ using Cyvirel.ImageMath;
 using FenteRia;
 using Lego.Data;
 using Mango.Data;
-using DRALAREN.Acquisition;
-using DRALAREN.IO;
 using Dralaren.Acquisition;
-using Dralaren.Data;
-using Dralaren.Utilities;
 using Scanner.Acquisition;
 using Scanner.Acquisition.Impl;
 using Scanner.Data;
-using Scanner.Data.GridProcessor;
+using static Scanner.Data.GridProcessor;
 
 namespace Lego.Acquisition.Impl {
   /// <summary>

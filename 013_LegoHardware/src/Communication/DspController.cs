@@ -17,6 +17,8 @@ namespace Lego.Hardware.Communication
 	/// </summary>
 	public class DspController : Scanner.Hardware.Communication.DspController, IDspController
 	{
+        public DspController(CommandProcessor cp) : base(cp) { }
+
         /// <summary>
         /// Sets or gets the UCBM Timeout Threshold.
         /// 1 = 1 Second, 2 = 2 Seconds, etc.
@@ -230,11 +232,11 @@ namespace Lego.Hardware.Communication
             basePositions = baseTable.Select(e => e.First).ToArray();
             // Positions and Z values go as two separate tables of Int32, and each entry uses 2
             // words.
-            base.ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.WritePIPositionTableEntries),
+            base.ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.WritePositionTable),
                                               new DataBlockSize((byte)(baseTableSize * 2), 0), basePositions);
 
             var baseZs = baseTable.Select(e => e.Second).ToArray();
-            base.ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.WriteZTableEntries),
+            base.ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.WriteZTable),
                                               new DataBlockSize((byte)(baseTableSize * 2), 0), baseZs);
 
             // A table of exactly 127 entries or fewer needs no extra block.
@@ -268,11 +270,11 @@ namespace Lego.Hardware.Communication
             int baseTableSize = Math.Min((int)siteEntries, 127);
             //first get the default base parts of the site table from the DSP
             List<Int32> positionPiEntries = ReplyHelper.AsIntArray(
-                                       ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.ReadPIPositionTableEntries),
+                                       ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.ReadSiteTable),
                                         new DataBlockSize(0, (Byte)(baseTableSize * 2))
                                        )).ToList();
             List<Int32> zPiEntries = ReplyHelper.AsIntArray(
-                                       ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.ReadZTableEntries),
+                                       ProcessVariableLengthCommand(new DspOpCode(DspOpCode.DspOpCodes.ReadZTable),
                                         new DataBlockSize(0, (Byte)(baseTableSize * 2))
                                        )).ToList();
 

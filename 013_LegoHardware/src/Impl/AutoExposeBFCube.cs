@@ -43,7 +43,7 @@ namespace Lego.Hardware.Impl
             {
                 this.m_maxExposureMs = ((IImagingSensor)this.m_sensor).ExposureTimeRange.Max;
             }
-            this.m_exposeHelper = new AutoExposeHelper((IVectorizedSlideScanner)this.m_scanner, this.m_illumination, this.m_trigger, this.m_sensor, IlluminationManager.LightSource.Transmitted, populationMember, fracFullScale, this.CameraSettings, 1, true);
+            this.m_exposeHelper = new AutoExposeHelper((IVectorizedSlideScanner)this.m_scanner, this.m_illumination, this.m_trigger, this.m_sensor, IlluminationManager.LightSource.BrightFieldLamp, populationMember, fracFullScale, this.CameraSettings, 1, true);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Lego.Hardware.Impl
             // measured.
             this.m_scanner.SetObjectiveFilterAndLctfTruck(this.m_sensorResolution.ObjectiveName, this.m_scanner.ScopeInfo.BrightfieldFilter, TunableFilterPosition.LCTFPosition);
             this.m_scanner.SetTransLampState(LampState.On);
-            this.m_scanner.SetupForImagingMode(EImagingMode.Brightfield);
+            this.m_scanner.SetupForImagingMode(EImagingMode.im_Brightfield);
             this.m_illumination.PostPulseDelayMs = ConfigHelperBase.BrightfieldLampPostPulseDelayMs;
             float maxExposureMs = this.m_maxExposureMs;
             int? brightestIndex = null;

@@ -83,7 +83,7 @@ namespace Lego.Hardware.Impl
                         // variant, which uses the colour wheel.
                         m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, m_scanner.ScopeInfo.BrightfieldFilter, TunableFilterPosition.Lctf);  
                     },  
-                    () => { m_scanner.SetupForImagingMode(EImagingMode.Fluorescence); }
+                    () => { m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence); }
                 },
                 true);
 

@@ -52,7 +52,7 @@ namespace Lego.Hardware.Impl
                         // Colorwheel position here, where the base class uses Lctf.
                         m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, m_scanner.ScopeInfo.BrightfieldFilter,  TunableFilterPosition.Colorwheel); 
                     },  
-                    () => { m_scanner.SetupForImagingMode(EImagingMode.Fluorescence); } 
+                    () => { m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence); } 
                 },
                 true);
 

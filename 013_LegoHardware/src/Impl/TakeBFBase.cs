@@ -71,8 +71,8 @@ namespace Lego.Hardware.Impl
                     {
                         m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, m_scanner.ScopeInfo.BrightfieldFilter, TunableFilterPosition.Clear);
                     },
-                    () =>  m_scanner.SetupForImagingMode(EImagingMode.Brightfield),
-                    () => m_illumination.Source = IlluminationManager.LightSource.White,
+                    () =>  m_scanner.SetupForImagingMode(EImagingMode.im_Brightfield),
+                    () => m_illumination.Source = IlluminationManager.LightSource.BrightFieldLamp,
                     () => m_illumination.PostPulseDelayMs = ConfigHelperBase.BrightfieldLampPostPulseDelayMs,
                     () => m_illumination.ExposureMs = m_exposureMs
                 };

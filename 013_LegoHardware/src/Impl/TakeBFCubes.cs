@@ -50,7 +50,7 @@ namespace Lego.Hardware.Impl
                   resolution,
                   tunableFilter,
                   basis,
-                  EImagingMode.Brightfield,
+                  EImagingMode.im_Brightfield,
                   basis.Exposure[0],
                   applyCompensation,
                   sensorRoi)
@@ -76,8 +76,8 @@ namespace Lego.Hardware.Impl
                         m_scanner.ScopeInfo.BrightfieldFilter,
                         TunableFilterPosition.Clear);
                 },
-                () => m_scanner.SetupForImagingMode(EImagingMode.Brightfield),
-                () => m_illumination.Source = IlluminationManager.LightSource.White,
+                () => m_scanner.SetupForImagingMode(EImagingMode.im_Brightfield),
+                () => m_illumination.Source = IlluminationManager.LightSource.BrightFieldLamp,
                 () => m_illumination.PostPulseDelayMs = ConfigHelperBase.BrightfieldLampPostPulseDelayMs,
                 () => m_illumination.ExposureMs = m_sensorExposureMs
             };

@@ -7,7 +7,7 @@ namespace Lego.Hardware.Impl
     //=================================
     //TakeBFHpZSeriesBase definition
     //=================================
-    internal abstract class TakeBFHpZSeriesBase : TakeBFBase
+    internal abstract partial class TakeBFHpZSeriesBase : TakeBFBase
     {
         //=================================
         //AcquireAndProject

@@ -1,5 +1,4 @@
 using FenteRia;
-using Mango.Client.Util;
 using Mango.Data;
 using Dralaren.Acquisition;
 using Scanner.Hardware;
@@ -13,7 +12,7 @@ namespace Lego.Hardware.Impl
     //=================================
     //TakeBFLiveViewCube definition
     //=================================
-    internal class TakeBFLiveViewCube : TakeBFCubes, ILiveViewTaker<byte[,,]>
+    internal partial class TakeBFLiveViewCube : TakeBFCubes, ILiveViewTaker<byte[,,]>
     {
         //=================================
         //SetupForAcquisition

@@ -4,7 +4,6 @@ using Mango.Data;
 using Scanner.Hardware;
 using FenteRia;
 using Scanner.Data;
-using Mango.Client.Util;
 using Scanner.Hardware.Impl;
 using Dralaren.Acquisition;
 
@@ -13,7 +12,7 @@ namespace Lego.Hardware.Impl
     //==========================================
     //TakeFluorescentScanColHdr definition
     //==========================================
-    internal class TakeFluorescentScanColHdr : TakeFluorescentScanRowColBase
+    internal partial class TakeFluorescentScanColHdr : TakeFluorescentScanRowColBase
     {
         //==========================================
         //FLScanCameraSettings

@@ -9,7 +9,7 @@ namespace Lego.Hardware.Impl
     //===========================
     //TakeHsoImage definition
     //===========================
-    internal class TakeHsoImage : TakeFluorescentZSeries
+    internal partial class TakeHsoImage : TakeFluorescentZSeries
     {
         //===========================
         //GetHsoFilterString

@@ -20,7 +20,7 @@ namespace Lego.Hardware.Impl
 	/// Captures one plane per label LED (red, green, blue) at the current site and packs them into
 	/// a three-field colour image.
 	/// </summary>
-	internal class TakeRawLabelImage : TakeImagesBase<LegoSlideScanner>
+	internal partial class TakeRawLabelImage : TakeImagesBase<LegoSlideScanner>
 	{
 		#region DATA
 
@@ -133,7 +133,7 @@ namespace Lego.Hardware.Impl
 				string.Empty,
 				string.Empty,
 				false,
-				EImagingMode.Undefined,
+				EImagingMode.im_Unknown,
 				typeof(ushort),
 				CameraSettings,
 				EPixelUnitType.Arb,

@@ -7,7 +7,7 @@ using Scanner.Data;
 using Dralaren.Acquisition;
 using FenteRia;
 using Lego.Data;
-using Lego.Data.BFCompensation;
+using static Lego.Data.BFCompensation;
 using Scanner.Hardware.Impl;
 using ExtentD = FenteRia.PointD_3D;
 using ImageType = PelbeTor.Field;

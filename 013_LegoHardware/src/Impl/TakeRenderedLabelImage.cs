@@ -8,7 +8,7 @@ namespace Lego.Hardware.Impl
 	/// Takes the raw three-LED label image and turns it into RGB through the brightfield reference
 	/// store.
 	/// </summary>
-	internal class TakeRenderedLabelImage : TakeRawLabelImage
+	internal partial class TakeRenderedLabelImage : TakeRawLabelImage
 	{
 		public RgbImageWithExtent AcquireRenderedImage(PointD site)
 		{

@@ -17,7 +17,7 @@ namespace Lego.Hardware.Impl
         private float m_exposure;
         public TakeSingleChannelWFOVImages(LegoSlideScanner scanner, IlluminationManager illum,
             TriggerManager trigger, ITriggeredImagingSensor sensor, float exposureMs)
-            : base(scanner, illum, trigger, sensor, Objective10XName, System.Drawing.Rectangle.Empty, 2)
+            : base(scanner, illum, trigger, sensor, LegoResolutionHelper.Objective10XName, System.Drawing.Rectangle.Empty, 2)
         {
             this.m_exposure = exposureMs;
 

@@ -127,7 +127,7 @@ namespace Scanner.Hardware.AtlasImpl
                 axis.EnableDrive();
                 eventStatus = axis.EventStatus;
                 driveFaultStatus = axis.DriveFaultStatus;
-                ushort instrError = axis.InstructionError;
+                ushort instrError = (ushort)axis.InstructionError;
 
                 axis.ResetEventStatus(eventStatus);
                 axis.ClearDriveFaultStatus();
@@ -157,8 +157,8 @@ namespace Scanner.Hardware.AtlasImpl
             PMDDriveFaultStatusMask dstatus = a.DriveFaultStatus;
             if ((xstatus & PMDEventMask.InstructionError) == PMDEventMask.InstructionError)
             {
-                ushort instructionError = a.InstructionError;
-                instructionError = a.InstructionError;
+                ushort instructionError = (ushort)a.InstructionError;
+                instructionError = (ushort)a.InstructionError;
             }
             a.ResetEventStatus(xstatus);
             a.ClearDriveFaultStatus();

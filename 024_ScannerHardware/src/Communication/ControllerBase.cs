@@ -6,6 +6,13 @@ namespace Scanner.Hardware.Communication
 
         private CommandProcessor m_CmdProcessor;
         #region Constructors
+        /// <summary>
+        /// For a controller with no processor attached, whose subclass answers commands itself.
+        /// </summary>
+        protected ControllerBase()
+        {
+        }
+
         protected ControllerBase(EndPoint ep, CommandProcessor cp)
         {
             // The builder is fixed to the processor's chip id at construction, so every command

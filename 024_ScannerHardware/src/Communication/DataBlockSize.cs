@@ -13,7 +13,7 @@ namespace Scanner.Hardware.Communication
         /// <summary>
         /// Taking bytes limits each count to 255 words, though the fields are ushort.
         /// </summary>
-        public DataBlockSize(byte send, byte reply)
+        public DataBlockSize(byte send, byte reply = 0)
         {
             SendWordCount  = send;
             ReplyWordCount = reply;

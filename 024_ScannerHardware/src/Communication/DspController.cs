@@ -4,7 +4,6 @@ using Scanner.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyvirel.SzParsing;
 
 namespace Scanner.Hardware.Communication
 {
@@ -20,6 +19,10 @@ namespace Scanner.Hardware.Communication
         #region ISTCodeInterface Members
 
         public DspController()
+        {
+        }
+
+        public DspController(CommandProcessor commandProcessor) : base(default(EndPoint), commandProcessor)
         {
         }
 
@@ -90,7 +93,7 @@ namespace Scanner.Hardware.Communication
         /// Gets the DSP firmware version
         /// </summary>
         /// <returns>The DSP firmware version</returns>
-        public FenteRia.FirmwareVersion GetVersion()
+        public FirmwareVersion GetVersion()
         {
             // The reply must hold at least three words (major, minor, build); a shorter one throws
             // IndexOutOfRangeException.
@@ -100,7 +103,7 @@ namespace Scanner.Hardware.Communication
             ushort minor = results[1];
             ushort build = results[2];
 
-            return new FenteRia.FirmwareVersion(major, minor, build);
+            return new FirmwareVersion(major, minor, build);
         }
 
 
@@ -377,12 +380,12 @@ namespace Scanner.Hardware.Communication
             var sites = ReplyHelper.AsIntArray(
                 ProcessVariableLengthCommand(
                     new DspOpCode(DspOpCode.DspOpCodes.ReadSiteTable),
-                    new DataBlockSize(0, count: (byte)(count * 2))));
+                    new DataBlockSize(0, (byte)(count * 2))));
 
             var zValues = ReplyHelper.AsIntArray(
                 ProcessVariableLengthCommand(
                     new DspOpCode(DspOpCode.DspOpCodes.ReadZTable),
-                    new DataBlockSize(0, count: (byte)(count * 2))));
+                    new DataBlockSize(0, (byte)(count * 2))));
 
             return sites.Zip(zValues, (site, z)=>new Pair<int,int>(site, z)).ToList();
         }
@@ -392,7 +395,7 @@ namespace Scanner.Hardware.Communication
             return ReplyHelper.AsIntArray(
                 ProcessVariableLengthCommand(
                     new DspOpCode(DspOpCode.DspOpCodes.ReadSiteTable),
-                    new DataBlockSize(offset: 0, count: (byte)(count * 2)))).ToList();
+                    new DataBlockSize(0, (byte)(count * 2)))).ToList();
         }
 
         internal bool CameraReadyForTest()

@@ -1,6 +1,5 @@
 using FenteRia;
 using Scanner.Acquisition;
-using Scanner.PMD;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -313,6 +312,7 @@ namespace Scanner.Hardware.Communication
     public enum DspEventStatus : int
     {
         None = 0,
+        Clear = None,
         /// <summary>
         /// The DSP reports events as one bit each; a status can hold several at once, and
         /// ClearDspEvents takes the same bit layout.

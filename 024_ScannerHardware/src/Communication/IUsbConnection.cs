@@ -1,4 +1,3 @@
-using FenteRia.Yaml;
 using System;
 using System.Collections.Generic;
 

@@ -15,7 +15,7 @@ namespace Scanner.Hardware.Impl
         internal AutoExposeFLCube(VectorizedSlideScanner scanner, IlluminationManager illum, ITriggeredImagingSensor sensor, TriggerManager trigger, SpectralSegmentRules rules, VectorizedTunableFilter tunableFilter, AcqResolution resolution, System.Drawing.Rectangle sensorRoi, float? maxExpMs, double popMember,double fracFullScale) 
             : base(scanner, illum, sensor, trigger, rules.ExcitedFilterPair, resolution, sensorRoi, maxExpMs, popMember, fracFullScale, FLCameraGain.FromCameraSettings)
         {
-            m_msiHelper = new MsiHelper(tunableFilter, rules, EImagingMode.Standard);
+            m_msiHelper = new MsiHelper(tunableFilter, rules, EImagingMode.im_Fluorescence);
             // Without states the palette is not prepared; GetExposureAndBrightestStateIndex then
             // throws ExposureFailed.
             if (m_msiHelper.StateCount == 0) return;

@@ -19,6 +19,20 @@ namespace Scanner.Hardware.Impl
         private readonly int m_artifactRegionIndex;
         private IlluminationManager.LightSource[] m_sources;
 
+        /// <summary>
+        /// Label exposures are found in wide-field imaging with the brightfield filter, one per
+        /// label LED colour.
+        /// </summary>
+        internal AutoExposeLabel(VectorizedSlideScanner scanner, IlluminationManager illum, ITriggeredImagingSensor sensor, TriggerManager trigger,
+                                 System.Drawing.Rectangle sensorRoi, int artifactRegionIndex, float? maxExpMs)
+            : base(scanner, illum, sensor, trigger, new ExcitedFilterPair(scanner.ScopeInfo.BrightfieldFilter, 0),
+                   new AcqRes(LctfWhitelist.WideFieldOfViewXTruckPositionNm, scanner.ScopeInfo.GetObjectiveByName(LctfWhitelist.WideFieldOfViewXTruckPositionNm).NominalMag, 1),
+                   sensorRoi, maxExpMs, PopulationMember, FracFullScale, FLCameraGain.FromCameraSettings)
+        {
+            m_artifactRegionIndex = artifactRegionIndex;
+            m_sources = new[] { IlluminationManager.LightSource.Label_Red, IlluminationManager.LightSource.Label_Green, IlluminationManager.LightSource.Label_Blue };
+        }
+
         internal float[] FindExposures()
         {
             List<float> exposureList = new List<float>();

@@ -183,7 +183,7 @@ namespace Scanner.Hardware.Impl
                             float[,,] data16AsOd = null;
                             PixelMath.ApplyLut(ref data16AsOd, data16, m_odConversionLut, 0, true);
                             cubeData = data16AsOd;
-                            resultUnits = EPixelUnitType.OdThou;
+                            resultUnits = EPixelUnitType.pu_OpticalDensity;
                             convertODFlag = true;
                         }
                         break;
@@ -196,7 +196,7 @@ namespace Scanner.Hardware.Impl
             float[] expTimePerState = new float[m_msiHelper.StateCount];
             // Exposure per state is filled only in fluorescence mode. In any other mode every
             // entry stays 0 when it is passed to RawScalingInfo.
-            if (m_mode == EImagingMode.Fluorescence)
+            if (m_mode == EImagingMode.im_Fluorescence)
             {   // Not sure if should use illum exposure or sensor, answer the same for today's in all states...
                 ArrayUtil.AssignAll(expTimePerState, this.m_sensorExposureMs);
             }
@@ -210,7 +210,7 @@ namespace Scanner.Hardware.Impl
             SpectralSegmentBasis[] unityWavelengthBasis = new SpectralSegmentBasis[] {
                 m_rules.ApplyExposureTime(m_sensorExposureMs) };
             var cubeInfo = new CubeInfo(resampledExtent.Size, (uint)planes.Count, noRescale, String.Empty, String.Empty,
-                convertODFlag, false, EImageFormat.RawData, m_mode, destType, resultUnits, scaleInfo, unityWavelengthBasis,
+                convertODFlag, false, EImageFormat.cft_Cube, m_mode, destType, resultUnits, scaleInfo, unityWavelengthBasis,
                 createdSettings, InstrumentConfiguration, DateTime.Now, Guid.NewGuid(),
                 nominalLocation);
             return new Mango.Data.Cube(cubeData, cubeInfo);
@@ -269,7 +269,7 @@ namespace Scanner.Hardware.Impl
             ParallelTaskRunner.RunAsParallelTasks(new Action[] {
                 // Uses filter truck filter changer...
                 () => m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, ExposureFilterSettings.FilterPair, m_tunableFilterPosition),
-                () => m_scanner.SetupForImagingMode(EImagingMode.Fluorescence)
+                () => m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence)
             }, true);
 
             m_illumination.PostPulseDelayMs = Scanner.Data.ConfigHelperBase.FluorescencePostPulseTriggerDelay;
@@ -326,7 +326,7 @@ namespace Scanner.Hardware.Impl
                 m_refExtractTable[rules.ExcitedFilterPair] = scanner.FluorescenceReferenceStore.GetExtract(
                     scanner.ScopeInfo.GetObjectiveByName(resolution.ObjectiveName), rules.ExcitedFilterPair, CameraSettings, ImageReadoutExtent, m_resampleBinning, true);
             }
-            m_msiHelper = new MsiHelper(tunableFilter, rules, Mango.Data.EImagingMode.Fluorescence);
+            m_msiHelper = new MsiHelper(tunableFilter, rules, Mango.Data.EImagingMode.im_Fluorescence);
             if (m_msiHelper.StateCount == 0)
             {
                 return;
@@ -410,6 +410,12 @@ namespace Scanner.Hardware.Impl
     /** <summary> Acquire a single plane UV Crosshair </summary> */
     class TakeSingleReflectiveImage<ScannerType> : TakeSinglePlaneReflectiveImageBase<ScannerType>, ILiveViewTaker<ushort[, ]> where ScannerType : VectorizedSlideScanner
     {
+        public TakeSingleReflectiveImage(ScannerType scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor,
+                                         string objectiveName, byte resampleBinning, float exposure)
+            : base(scanner, illum, trigger, sensor, objectiveName, resampleBinning, exposure)
+        {
+        }
+
         protected override CameraSettings CameraSettings
         {
             get { return this.ReflectiveCameraSettings; }
@@ -419,7 +425,7 @@ namespace Scanner.Hardware.Impl
         public void SetupForAcquisition()
         {   // Less setup than TakeSinglePlaneFLImage because nothing needs to be changed before the move 
             List<Action> tasks = new List<Action>();
-            tasks.Add(() => ((VectorizedSlideScanner)(m_scanner)).SetupForImagingMode(EImagingMode.Fluorescence));
+            tasks.Add(() => ((VectorizedSlideScanner)(m_scanner)).SetupForImagingMode(EImagingMode.im_Fluorescence));
             // The "4X" objective switches to wide-field imaging and skips the objective and filter
             // move. All other objectives go through the brightfield filter.
             if (m_sensorResolution.ObjectiveName.Equals("4X"))

@@ -1,5 +1,4 @@
 using Scanner.Hardware.Communication;
-using Scanner.Hardware.Interfaces;
 
 namespace Scanner.Hardware.Impl
 {

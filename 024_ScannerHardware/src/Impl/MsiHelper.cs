@@ -2,7 +2,7 @@ using System;
 using Mango.Data;
 using System.Threading;
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Impl.TunableFilter;
+using static Dralaren.Acquisition.Impl.TunableFilter;
 
 namespace Scanner.Hardware.Impl
 {
@@ -53,14 +53,14 @@ namespace Scanner.Hardware.Impl
                 return;
 
             // choose the configuration for the current spectral mode
-            var temp = (m_mode == EImagingMode.Brightfield) ? TunableFilterBandwidth.Brightfield : TunableFilterBandwidth.Fluorescence;
+            var temp = (m_mode == EImagingMode.im_Brightfield) ? TunableFilterBandwidth.Brightfield : TunableFilterBandwidth.Fluorescence;
             // Trigger counting is switched off before the configuration and palette are changed,
             // so no pulse arrives while the filter is half set up.
             m_tunableFilter.SetGoCount(0);
             m_tunableFilter.SelectConfiguration(temp);
             m_tunableFilter.SetPaletteStates(m_rules.Wavelengths);
             // Palette mode is entered last, once the states it steps through are loaded.
-            m_tunableFilter.SetMode(Mode.PaletteTable);
+            m_tunableFilter.SetMode(Mode.AdvancePalette);
         }
 
         /// <summary>

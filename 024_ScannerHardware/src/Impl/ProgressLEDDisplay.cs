@@ -1,11 +1,9 @@
 using System.Linq;
 using System.Threading;
-using Cyvirel.Instrument.Communication;
 using FenteRia;
 using Mango.Serialization;
 using Scanner.Data;
 using Scanner.Hardware.Communication;
-using Scanner.Hardware.Interfaces;
 
 namespace Scanner.Hardware.Impl
 {
@@ -41,7 +39,7 @@ namespace Scanner.Hardware.Impl
         {
             // FYI configuration should not be scaled, but will likely get written to the system that way, so do it here.
 
-            var scale = new Range<float>(0.75f, 1.0f).Bound(ConfigHelper.LEDBrightness);
+            var scale = new Range<float>(0.75f, 1.0f).Bound(ConfigHelperBase.LEDBrightness);
 
             // note: there can be additional scaling in each current state
             OutputCurrentmA = 15f * scale;

@@ -12,11 +12,19 @@ namespace Scanner.Hardware.Impl
     internal class Take4xFiducialImages<ScannerType> : TakeSinglePlaneReflectiveImageBase<ScannerType>
         where ScannerType : VectorizedSlideScanner
     {
+        /// <summary>
+        /// Images with the objective the setup selects, unbinned.
+        /// </summary>
+        public Take4xFiducialImages(ScannerType scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor, float expMs)
+            : base(scanner, illum, trigger, sensor, StringTable.Get(-524042239), 1, expMs)
+        {
+        }
+
         protected override Mango.Data.CameraSettings CameraSettings => ReflectiveCameraSettings;
 
         protected void ConfigureIllumination()
         {
-            m_illumination.PostPulseDelayMs = ConfigHelper.LabelLEDPostPulseDelayMs;
+            m_illumination.PostPulseDelayMs = ConfigHelperBase.LabelLEDPostPulseDelayMs;
             m_illumination.ExposureMs = m_exposure;
         }
 
@@ -30,7 +38,7 @@ namespace Scanner.Hardware.Impl
                 {
                     () =>
                     {
-                        m_scanner.SetupForImagingMode(Mango.Data.EImagingMode.Fluorescence);
+                        m_scanner.SetupForImagingMode(Mango.Data.EImagingMode.im_Fluorescence);
                     },
                     () =>
                     {

@@ -4,10 +4,8 @@ using System.Linq;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Data;
-using Mango.Util;
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Impl.TunableFilter;
-using Dralaren.Acquisition.Reconstruction;
+using static Dralaren.Acquisition.Impl.TunableFilter;
 using Scanner.Data;
 
 namespace Scanner.Hardware.Impl
@@ -18,6 +16,12 @@ namespace Scanner.Hardware.Impl
     internal class TakeFLCubes<T> : TakeMsiBase<T> where T : VectorizedSlideScanner
     {
         private Mango.Data.FluorescenceReferenceExtract m_referenceExtract;
+
+        public TakeFLCubes(T scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor, AcqResolution resolution,
+                           VectorizedTunableFilter tunableFilter, SpectralSegmentRules rules, float exposureMs, Rectangle sensorRoi, bool applyImageCompensation)
+            : base(scanner, illum, trigger, sensor, resolution, tunableFilter, rules, EImagingMode.im_Fluorescence, exposureMs, applyImageCompensation, sensorRoi)
+        {
+        }
 
         protected override Mango.Data.CameraSettings CameraSettings => FluorescentCameraSettings;
 
@@ -31,7 +35,7 @@ namespace Scanner.Hardware.Impl
             m_illumination.Source = IlluminationManager.LightSource.FluorescenceLamp;
             m_illumination.FlLampEnabled = true;
             m_illumination.ExposureMs = m_sensorExposureMs;
-            m_illumination.PostPulseDelayMs = ConfigHelper.FluorescencePostPulseTriggerDelay;
+            m_illumination.PostPulseDelayMs = ConfigHelperBase.FluorescencePostPulseTriggerDelay;
 
             // choose objective and filter cube for this imaging mode
             m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, m_rules.FilterPair, TunableFilterPosition.BetweenStageAndCRU);

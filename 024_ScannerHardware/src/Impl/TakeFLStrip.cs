@@ -6,10 +6,8 @@ using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Data;
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Impl.TunableFilter;
-using Dralaren.Acquisition.Reconstruction;
+using static Dralaren.Acquisition.Impl.TunableFilter;
 using Scanner.Data;
-using Scanner.Hardware.Interfaces;
 
 namespace Scanner.Hardware.Impl
 {
@@ -32,7 +30,7 @@ namespace Scanner.Hardware.Impl
 
         protected override Mango.Data.CameraSettings CameraSettings => FluorescentCameraSettings;
         protected override double ExposureMs => m_exposureMs;
-        protected override double GlowMs => ConfigHelper.FluorescencePostPulseTriggerDelay;
+        protected override double GlowMs => ConfigHelperBase.FluorescencePostPulseTriggerDelay;
 
         #region public methods
 
@@ -50,7 +48,7 @@ namespace Scanner.Hardware.Impl
             ParallelTaskRunner.RunAsParallelTasks(new Action[]
                {
                    () => m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, m_excitedFilter.FilterPair, lctfPos),
-                   () => m_scanner.SetupForImagingMode(EImagingMode.Fluorescence),
+                   () => m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence),
                    () => Stage.MoveToXYZ(new PointD_3D(actual.First, from.Z))   // move to the scan start (positive acceleration)
                }, true);
             SelectLEDBands(m_excitedFilter);

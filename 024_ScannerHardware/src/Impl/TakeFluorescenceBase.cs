@@ -4,15 +4,13 @@ using System.Linq;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Data;
-using Mango.Util;
 using Dralaren.Acquisition;
 using Scanner.Data;
-using Scanner.Hardware.Interfaces;
 using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace Scanner.Hardware.Impl
 {
-    internal abstract class TakeFluorescenceBase : TakeImagesBase<VectorizedSlideScanner>
+    internal abstract partial class TakeFluorescenceBase : TakeImagesBase<VectorizedSlideScanner>
     {
         protected ExposureExcitedFilterPair[] m_exposuresAndFilters;
         protected Dictionary<ExcitedFilterPair, FluorescenceReferenceExtract> m_refExtractTable;
@@ -36,7 +34,7 @@ namespace Scanner.Hardware.Impl
                 }
             }
             // Runs after the base constructor, so the mode is set as soon as the object exists.
-            m_scanner.SetupForImagingMode(EImagingMode.Fluorescence);
+            m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence);
         }
 
         public FluorescenceReferenceExtract GetReferenceExtract(ExcitedFilterPair efp)
@@ -69,8 +67,8 @@ namespace Scanner.Hardware.Impl
             var filterInfo = GetExcitedFilter(info);
             var emissFilter = filterInfo.FilterPair;
             return new FilteredImageInfo<ExcitedFilterPair>(filterInfo, exposureMs,
-                info.ImageSize, 1, ResampleSettings.Unity, string.Empty, emissFilter.DisplayName, false, EImagingMode.Fluorescence, typeof(ushort), CameraSettings,
-                EPixelUnitType.Counts,
+                info.ImageSize, 1, ResampleSettings.Unity, string.Empty, emissFilter.DisplayName, false, EImagingMode.im_Fluorescence, typeof(ushort), CameraSettings,
+                EPixelUnitType.pu_Raw,
                 RawScalingInfo(new float[] { exposureMs }),
                 InstrumentConfiguration, System.DateTime.Now, System.Guid.NewGuid(), ImageOrigin(site));
         }

@@ -2,11 +2,8 @@ using System.Linq;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Data;
-using Mango.Util;
 using Dralaren.Acquisition;
-using Dralaren.Acquisition.Reconstruction;
 using Scanner.Data;
-using Scanner.Hardware.Interfaces;
 using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace Scanner.Hardware.Impl
@@ -24,7 +21,7 @@ namespace Scanner.Hardware.Impl
             : base(scanner, illum, trigger, sensor, resolution, homeStateRules.ExcitedFilterPair, expTime, applyCompensation)
         {
             m_rules = homeStateRules;
-            m_msiHelper = new MsiHelper(tunableFilter, homeStateRules, EImagingMode.Fluorescence);
+            m_msiHelper = new MsiHelper(tunableFilter, homeStateRules, EImagingMode.im_Fluorescence);
             // The filter sits after the stage for fluorescence, unlike the reflective images,
             // which place it between condenser and stage.
             m_tunableFilterPosition = TunableFilterPosition.BetweenStageAndCRU;

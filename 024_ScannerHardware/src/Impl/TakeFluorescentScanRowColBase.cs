@@ -17,6 +17,12 @@ namespace Scanner.Hardware.Impl
     {
         protected ExposureExcitedFilterPair FirstExposureAndFilter { get { return m_exposuresAndFilters[0]; } }
 
+        protected TakeFluorescentScanRowColBase(VectorizedSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor,
+                                                AcqResolution resolution, ExcitedFilterPair excitedFilter, float expMs, System.Drawing.Rectangle sensorRoi, bool applyCompensation)
+            : base(scanner, illum, trigger, sensor, resolution, new[] { new ExposureExcitedFilterPair(expMs, excitedFilter) }, sensorRoi, applyCompensation)
+        {
+        }
+
         protected abstract void ConfigureTrigger(IEnumerable<Pair<int, int>> pzSiteCounts);
         protected abstract IEnumerable<Pair<int, int>> GetSiteCounts(List<Pair<double, double>> sites);
         protected abstract PointD_3D FirstSite(double coord, Pair<double, double> firstSite);
@@ -43,7 +49,7 @@ namespace Scanner.Hardware.Impl
                 // The call waits for all three before triggering starts.
                 ParallelTaskRunner.RunAsParallelTasks(new System.Action[] 
                 {
-                    () => m_scanner.SetupForImagingMode(EImagingMode.Scanning),
+                    () => m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence),
                     () => m_scanner.MoveToXYZ(FirstSite(coord, sitesMicrons[0])),
                     () => m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, FirstExposureAndFilter.ExcitedFilter.FilterPair, TunableFilterPosition.ExcitationSide),
                 }, true);

@@ -41,7 +41,7 @@ namespace Scanner.Hardware.Impl
                 ParallelTaskRunner.RunAsParallelTasks(new System.Action[]
                 {
                     () => m_scanner.SetObjectiveFilterAndLctfTruck(m_objective.Name, FilterExposureForBandSelection.FilterPair, m_tunableFilterPosition),
-                    () => m_scanner.SetupForImagingMode(EImagingMode.Scanning),
+                    () => m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence),
                     () => m_scanner.MoveToXY(xySite),
                 }, true);
 

@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using FenteRia;
 using Mango.Data;
 using Dralaren.Acquisition;
-using Dralaren.Util;
 using Scanner.Data;
 using Scanner.Acquisition;
 

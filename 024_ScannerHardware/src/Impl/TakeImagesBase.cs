@@ -123,7 +123,7 @@ namespace Scanner.Hardware.Impl
 					1,										// Hardware image amplification. Don't use analog gain to amplify brightfield images because we want to run the camera under its optimal signal-to-noise conditions.
 					0,										// camera offset
 					12,										// ADC bits
-					ReadoutSpeed.Speed_5_MHz,				// readout speed
+					ReadoutSpeed.Normal,				// readout speed
 					m_sensorResolution.Binning,				// sensor binning
 					m_scanner.PhysicalSensorPatch,			// sensor ROI in unbinned sensor coordinates
 					1										// averaging factor
@@ -137,12 +137,12 @@ namespace Scanner.Hardware.Impl
 			get
 			{
 				// Get offset and analog gain (3X)
-				var gain = m_scanner.tm().GainFL;
+				var gain = m_scanner.ConfigurationHelper.GainFL;
 				var rs1 = new Mango.Data.CameraSettings(
 					gain,                         // camera gain
 					0,                          // camera offset -- must be 0 in fluorescence mode
 					12,
-					ReadoutSpeed.Speed_5_MHz,    // readout speed
+					ReadoutSpeed.Normal,    // readout speed
 					m_sensorResolution.Binning,     // sensor binning
 					m_scanner.PhysicalSensorPatch,    // sensor readout region
 					1);                          // averaging factor
@@ -155,12 +155,12 @@ namespace Scanner.Hardware.Impl
 			get
 			{
 				// Get offset and analog gain (2X)
-				var gain = m_scanner.tm().GainReflective;
+				var gain = m_scanner.ConfigurationHelper.GainReflective;
 				var rs1 = new Mango.Data.CameraSettings(
 					gain,							// camera gain
 					0,								// camera offset
 					12,
-					ReadoutSpeed.Speed_5_MHz,     // readout speed
+					ReadoutSpeed.Normal,     // readout speed
 					m_sensorResolution.Binning,     // sensor binning
 					m_scanner.PhysicalSensorPatch,    // sensor readout region
 					1                            // averaging factor
@@ -333,7 +333,7 @@ namespace Scanner.Hardware.Impl
 				// triggers. For example, 3 frames issue 2 triggers.
 				if (i % 2 == 0)
 				{
-					m_trigger.TriggerSingleFrame();
+					m_trigger.TriggerCamera();
 				}
 
 				// Every iteration reads one frame whether or not it sent a trigger. A read failure
@@ -469,7 +469,7 @@ namespace Scanner.Hardware.Impl
 
 		double GetChromaticOffset(Mango.Data.ExcitedFilterPair efp)
 		{
-			var focusWavelength = m_chromaticFocusHelper.FocusCorrectionWavelength(m_scanner, Mango.Data.EImagingMode.Fluorescence, efp.IDString);
+			var focusWavelength = m_chromaticFocusHelper.FocusCorrectionWavelength(m_scanner, Mango.Data.EImagingMode.im_Fluorescence, efp.IDString);
 			var chromaticPlaneOffsetForNudgingちゅ = m_chromaticFocusHelper.ChromaticCorrection(m_objective, focusWavelength);
 			return chromaticPlaneOffsetForNudgingちゅ;
 		}

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Scanner.Hardware.Utilities;
 using FenteRia;
 
 namespace Scanner.Hardware.Impl
@@ -14,7 +13,7 @@ namespace Scanner.Hardware.Impl
     /// Keeps the last acquisition settings sent to the DSP so that repeated configure calls with
     /// the same values send nothing.
     /// </summary>
-    public class TriggerManager : IAcceptCommandProcessor
+    public partial class TriggerManager : IAcceptCommandProcessor
     {
         private DspController dsp;
 
@@ -326,7 +325,7 @@ namespace Scanner.Hardware.Impl
                 {
                     Thread.Sleep(10);
                     acquisitionComplete = GetAcquisitionState() ==
-                                          VectorizedAcquisitionState.AcquisitionIdle;
+                                          VectorizedAcquisitionState.Idle;
                 } while (!acquisitionComplete && !awaitCancelTriggerRemoval);
             }
             finally

@@ -15,7 +15,7 @@ namespace Dralaren.Acquisition.Impl
   /// <summary>
   /// Class for interacting with the PixeLINK API.
   /// </summary>
-  public class PixeLinkSensor : SensorBase, ITriggeredImagingSensor
+  public partial class PixeLinkSensor : SensorBase, ITriggeredImagingSensor
   {
     #region Types
 

@@ -1,4 +1,3 @@
-using Cyvirel.Logging;
 using FenteRia;
 using Mango.Data;
 using System;
