@@ -34,7 +34,7 @@ namespace Lego.Core
                 throw new ArgumentException("Missing black cycle, blank cycle is required for AcdRNA");
             DapiWellName = blankCycle.WellName;
             // Throws unless exactly one active well has the blank cycle's well name.
-            var dapiRef = ActiveWells.Single(e => e.wellName == DapiWellName).items.ToDictionary(e => e.channel, e => e.exposure);
+            var dapiRef = ActiveWells.Single(e => e.wellName == DapiWellName).items.ToDictionary(e => e.channel, e => (float)e.exposure);
 
             // The DAPI exposures open and close the table, matching the blank cycle added first
             // and last.
@@ -127,7 +127,7 @@ namespace Lego.Core
             dictionary = new Dictionary<string, float>();
             foreach (var cycle in cycles)
             {
-                Dictionary<string, float> expDic = ActiveWells.Single(e => e.wellName == cycle.WellName).items.ToDictionary(e => e.channel, e => e.exposure);
+                Dictionary<string, float> expDic = ActiveWells.Single(e => e.wellName == cycle.WellName).items.ToDictionary(e => e.channel, e => (float)e.exposure);
                 if (dictionary.Count != 0)
                 {
                     foreach (var key in dictionary.Keys)// the keys are FITC, cy3 etc

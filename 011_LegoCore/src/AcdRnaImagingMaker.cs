@@ -1,9 +1,5 @@
-using ChannelNames;
 using LibTIFF;
-using Lsp.Itc.Util;
-using Mango.Util;
 using Scanner.Data;
-using ScanOperations;
 using System;
 using System.Collections.Generic;
 using System.Linq;

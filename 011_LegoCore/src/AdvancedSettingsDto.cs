@@ -3,10 +3,10 @@ using Mango.Data;
 using Scanner.Data;
 using System.Collections.Generic;
 using System.Windows;
-using LibTIFF = LibTIFF.CompressionType;
 
 namespace Lego.Core
 {
+    using LibTIFF = global::LibTIFF.CompressionType;
     /// <summary>
     /// DTO for data needed by the advanced settings UI layer.
     /// </summary>

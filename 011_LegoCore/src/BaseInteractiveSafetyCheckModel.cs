@@ -1,11 +1,10 @@
 using Prinera.Fluidics;
-using Cyvirel.Runtime;
 using FenteRia;
 using Lego.Core;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Input;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -252,7 +251,7 @@ namespace Lego.Core
         protected void GetLeakSensorStatus()
         {
             // Any state other than IsDry counts as not dry.
-            IsLeakSensorDry = m_instrument.LeakSensorState == Instrument.LeakState.IsDry;
+            IsLeakSensorDry = m_instrument.LeakSensorState == Instrument.LeakState.Dry;
             LeakSensorValue = m_instrument.LeakSensorValue;
         }
 

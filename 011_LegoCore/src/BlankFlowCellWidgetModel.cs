@@ -1,6 +1,6 @@
 using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using FenteRia;
 using Lego.Util;
 using System;

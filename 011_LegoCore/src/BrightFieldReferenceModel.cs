@@ -7,12 +7,10 @@ using Lego.Util;
 using Mango.Data;
 using Mango.Tiff;
 using Scanner.Acquisition;
-using ImageMath;
 using System.Drawing.Imaging;
 using System;
 using Dralaren.Acquisition;
 using System.IO;
-using Mango.Raster;
 
 namespace Lego.Core
 {

@@ -1,5 +1,4 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Util;
 using CodexOperations;
 using System;
 

@@ -9,7 +9,7 @@ using Lego.Util;
 using Prinera.Fluidics;
 using CodexOperations;
 using FenteRia;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System.Threading;
 using static Prinera.Fluidics.Instrument;
 

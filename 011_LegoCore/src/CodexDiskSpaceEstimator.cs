@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Lego.Data;
 using Scanner.Data;
-using AppExperimentData;
 
 namespace Lego.Core
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lego.Acquisition;
-using Lego.Encoding;
 using Scanner;
 using Scanner.Data;
-using Scanner.Processing;
 
 namespace Lego.Core
 {

@@ -1,5 +1,3 @@
-using Lego.Components.Properties;
-using Lego.FluidicsControl;
 using Scanner.Data;
 
 namespace Lego.Core

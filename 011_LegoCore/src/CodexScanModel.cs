@@ -12,8 +12,8 @@ using Lego.Data;
 using Lego.Util;
 using Lego.Acquisition;
 using Lego.Core;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using static Lego.Util.LegoUtil;
 
 namespace Lego.Core

@@ -16,6 +16,8 @@ namespace Lego.Core
         public static string INVALID_SAMPLE_NAME = AppResources.Instance.InvalidSampleName;
         public static string INVALID_EMAIL = AppResources.Instance.InvalidEmail;
        
+        public CodexScanValidator(string dataDirectory) : base(dataDirectory) { }
+
         public event Action<string> EmailChangedEvent;
         public event Action<string> SampleNameChangedEvent;
 

@@ -1,9 +1,5 @@
-using Prinera.CodexInstrument.ImageProcessing;
-using Prinera.OperationBuilder;
 using CodexOperations;
-using Mango.Logging;
 using Newtonsoft.Json;
-using ScannerDataLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;

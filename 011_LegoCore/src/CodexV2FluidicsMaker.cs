@@ -1,6 +1,5 @@
 using Prinera.Fluidics;
 using CodexOperations;
-using ScannerDataLibrary;
 using System.Collections.Generic;
 using System.Linq;
 

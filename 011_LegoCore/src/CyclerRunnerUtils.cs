@@ -3,7 +3,7 @@ using CodexOperations;
 using FenteRia;
 using Lego.Util;
 using Mango.Data;
-using Microsoft.Toolkit.Mvvm.Messaging;
+using CommunityToolkit.Mvvm.Messaging;
 using Dralaren.Acquisition;
 using System;
 using System.Collections.Generic;
@@ -70,6 +70,11 @@ namespace Lego.Core
     {
       instrument.MoveToHome();
       instrument.LatchDoor(false);
+    }
+
+    public static void RunFluidicsExperiment(CodexExperiment fluidics)
+    {
+      RunFluidicsExperiment(fluidics, null, null);
     }
 
     public static void RunFluidicsExperiment(CodexExperiment fluidics, Action<string> newsCallback, Action<string> detailsCallback)

@@ -1,6 +1,7 @@
 using Mango.Data;
 using Scanner.Data;
 using System;
+using static Lego.Core.ProtocolConstants;
 
 namespace Lego.Core
 {

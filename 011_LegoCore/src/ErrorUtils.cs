@@ -1,7 +1,6 @@
 using Prinera.Fluidics.Hardware;
-using FenteRias;
 using Lego.Hardware;
-using Scanner.Hardware.CommandProcessor;
+using static Scanner.Hardware.CommandProcessor;
 using System;
 using System.Linq;
 

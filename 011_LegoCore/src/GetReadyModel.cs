@@ -1,11 +1,9 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Instrument.Events;
-using Prinera.Fluidics.Protocol;
 using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

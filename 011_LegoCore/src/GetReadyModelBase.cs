@@ -1,12 +1,10 @@
 using Prinera.Fluidics;
-using Prinera.Fluidics.Instrument.Events;
-using Prinera.Fluidics.Protocol;
 using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Core;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -238,7 +236,7 @@ namespace Lego.Core
 
                 Log.TraceInformation("Initializing Instrument");
 
-                if (FluidicsInstrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.OPEN)
+                if (FluidicsInstrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.Open)
                 {
                     errorMsg = "The " + LegoUtil.CODEX_BRAND_NAME + " door must be closed before initializing.";
                     return InstrumentInitStatus.DoorOpen;
@@ -338,7 +336,7 @@ namespace Lego.Core
         protected void CheckDoorIsClosed()
         {
             // Any door status other than CLOSED, not only OPEN, counts as not closed.
-            DoorClosed = FluidicsInstrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.CLOSED;
+            DoorClosed = FluidicsInstrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.Closed;
         }
 
         protected void CheckWasteBottleCapacity()

@@ -1,5 +1,4 @@
 using Prinera.Fluidics;
-using CodexOperations.Acquisition;
 using Lego.Util;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ using FenteRia;
 using Lego.Data;
 using Lego.Util;
 using Mango.Data;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 using Dralaren.Acquisition;
 
 

@@ -1,7 +1,6 @@
 using Acapella;
 using Cyvirel.ImageMath;
 using FenteRia;
-using FenteRia.Enums;
 using Lego.Acquisition;
 using Lego.UnsafeUtil;
 using Mango.Data;

@@ -8,6 +8,10 @@ namespace Lego.Core
     /// </summary>
     public abstract class PostProcessingTaskWithScaling : PostProcessingTaskBase
     {
+        protected PostProcessingTaskWithScaling(string execPath, string taskName, string taskDescription, string details)
+            : base(execPath, taskName, taskDescription, details)
+        {
+        }
 
         /// <summary>
         /// Ensures proper inclusion or exclusion of saturation protection arguments in processing task command line.

@@ -1,4 +1,3 @@
-using Data;
 using Lego.Acquisition;
 using Mango.Data;
 using Dralaren.Acquisition;

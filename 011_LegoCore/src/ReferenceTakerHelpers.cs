@@ -4,14 +4,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Data     = Mango.Data;
-using Acq      = Lego.Acquisition;
-using Util     = FenteRia;
 
 #endregion using ...
 
 namespace Lego.Core
 {
+    using Data     = Mango.Data;
+    using Acq      = Lego.Acquisition;
+    using Util     = FenteRia;
     /// <summary>
     /// Base for reference-taking instrument tasks; each is a PRIMARY task that drives the scanner
     /// it was constructed with.

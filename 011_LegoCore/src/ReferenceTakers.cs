@@ -2,14 +2,14 @@
 
 using System;
 
-using Data     = Mango.Data;
-using Acq      = Lego.Acquisition;
-using Util     = FenteRia;
 
 #endregion using ...
 
 namespace Lego.Core
 {
+    using Data     = Mango.Data;
+    using Acq      = Lego.Acquisition;
+    using Util     = FenteRia;
     /// <summary>
     /// Does brightfield acquisition of a reference image.
     /// </summary>

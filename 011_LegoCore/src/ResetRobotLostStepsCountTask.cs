@@ -1,14 +1,14 @@
 #region using ...
 
 
-using Data     = Mango.Data;
-using Instr    = Prinera.Fluidics;
-using Util     = FenteRia;
 
 #endregion using ...
 
 namespace Lego.Core
 {
+    using Data     = Mango.Data;
+    using Instr    = Prinera.Fluidics;
+    using Util     = FenteRia;
     public class ResetRobotLostStepsCountTask : Data.InstrumentTask<Data.IInstrumentTask>
     {
         Instr.IInstrument    m_instrument;

@@ -11,6 +11,7 @@ namespace Lego.Core
     public static class SafetyCheckV1Consts
     {
         public static string LOAD_BLANK_TRAY_MSG = "Put a blank tray into the cycler, if you haven't already done so.";
+        public static string BLANK_FLOW_POS_MSG = "the flow cell";
         public static string CONNECT_CARRIER_MSG = $"Plug the carrier into the {LegoUtil.CODEX_BRAND_NAME} Cycler.";
         /// <summary>
         /// Written as a property so the brand name is read on each access rather than once at type

@@ -3,7 +3,7 @@ using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
 using FenteRia;
 using Lego.Util;
-using Microsoft.Toolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Lego.Core
 {

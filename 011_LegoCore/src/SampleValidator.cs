@@ -2,16 +2,14 @@ using System;
 using Prinera.Fluidics;
 using Lego.Acquisition;
 using Scanner.Data;
-using ProtocolHelpers;
+using static Lego.Core.ProtocolHelpers;
 using Lego.Data;
-using Fusion.Commands;
 using FenteRia;
 using Mango.Data;
 using Cyvirel.ImageMath;
 using Mango.Tiff;
 using System.Runtime.CompilerServices;
 
-using Lego.Properties;
 
 namespace Lego.Core
 {

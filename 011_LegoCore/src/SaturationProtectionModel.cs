@@ -1,4 +1,4 @@
-using ProtocolHelpers;
+using static Lego.Core.ProtocolHelpers;
 using Scanner.Data;
 using System;
 using System.Collections.Generic;

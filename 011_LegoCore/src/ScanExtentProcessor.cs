@@ -1,6 +1,6 @@
 using Mango.Data;
 using Scanner.Data;
-using ProtocolHelpers;
+using static Lego.Core.ProtocolHelpers;
 using System.Collections.Generic;
 using System.Drawing;
 using FenteRia;

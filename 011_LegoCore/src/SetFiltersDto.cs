@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Lego.Util;
 using FenteRia;
 using Scanner.Data;
-using ViewsLibrary.Ui.BaseViews.ViewModel.StepAdvanced.FilterSetNonExcel.RGB;
 
 namespace Lego.Core
 {

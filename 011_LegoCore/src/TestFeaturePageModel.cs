@@ -1,12 +1,10 @@
 using Acapella;
-using Cyvirel.Dralaren.Imaging;
 using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
 using Lego.Util;
 using Microsoft.Win32;
 using Mango.Data;
-using Mango.FileFormats;
 using Newtonsoft.Json.Linq;
 using Dralaren.Acquisition;
 using Scanner.Acquisition;

@@ -20,7 +20,7 @@ namespace Lego.Core
 
         public bool Run(out string errorMsg)
         {
-            instrument.EnableVacuum(VacuumSource.Pump);
+            instrument.EnableVacuum(VacuumSource.VacuumPump);
             return this.CheckVacuumLevels(out errorMsg);
         }
 
@@ -28,7 +28,7 @@ namespace Lego.Core
         {
             errorMsg = null;
             // Lets the vacuum settle for the configured time before the first reading.
-            instrument.Sleep(TimeSpan.FromSeconds(Data.ConfigHelper.VacuumWaitTimeSec));
+            instrument.Sleep(TimeSpan.FromSeconds(Data.ConfigHelper.VacuumWaitTimeSec), System.Threading.CancellationToken.None);
 
             var pumpVacuums = new List<double>();
             var returnVacuums = new List<double>();
@@ -38,7 +38,7 @@ namespace Lego.Core
             {
                 pumpVacuums.Add(instrument.ReadPumpVacuum());
                 returnVacuums.Add(instrument.ReadReturnLineVacuum());
-                instrument.Sleep(WAIT_BETWEEN_READINGS_MS);
+                instrument.Sleep(WAIT_BETWEEN_READINGS_MS, System.Threading.CancellationToken.None);
             }
 
             // The vacuum is turned off before evaluating, so it is not left on when a range check

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lego.Core
+{
+    internal static class CollectionExtensions
+    {
+        /// <summary>True when the sequence is not null and holds at least one item.</summary>
+        internal static bool NonNull<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
+    }
+}
