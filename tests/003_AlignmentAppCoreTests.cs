@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using AlignmentApp.Core;
 using FenteRia;
 using Fluidics.Test;
@@ -73,35 +74,53 @@ namespace Tests
         }
 
         [Fact]
-        public void DoorLockLatchesAndUnlatchesWhileTheDoorStatePollsClosed()
+        public void DoorLockChangesTheLatchAndThePolledStateFollowsTheDoor()
         {
             var instrument = Connected(2);
             new FluidicsDoorTestModel(instrument).InitializePeripherals();
             var door = new DoorLockModel(instrument);
             door.LockDoor();
+            Assert.True(instrument.IsDoorLatched);
+            Assert.False(instrument.OpenDoor()); // the latch holds it
             Assert.Equal(Instrument.DoorState.Closed, door.DoorState);
+
             door.UnlockDoor();
-            Assert.Equal(Instrument.DoorState.Closed, door.DoorState);
+            Assert.False(instrument.IsDoorLatched);
+            Assert.Equal(Instrument.DoorState.Closed, door.DoorState); // unlocking does not open it
+            Assert.True(instrument.OpenDoor());
+            Assert.Equal(Instrument.DoorState.Open, door.DoorState);
         }
 
         [Fact]
-        public void WeightStationTareShowsNetWeightsAndStoresTheStationsVoltagesAsItsZero()
+        public void WeightStationTareZeroesTheNetWeightsAndStoresTheStationsVoltages()
         {
             var instrument = Connected(1);
             var model = new WeightStationTareModel(instrument);
             model.InitializeAndHome();
             model.UpdateWeights();
             Assert.Equal(instrument.NetWeight(instrument.WaterBottle), model.WeightDIWater);
-            Assert.Equal(instrument.NetWeight(instrument.DmsoBottle), model.WeightDmso);
-            Assert.Equal(instrument.NetWeight(instrument.BufferBottle), model.WeightBuffer);
-            Assert.Equal(instrument.NetWeight(instrument.WasteBottle), model.WeightWaste);
             Assert.False(model.AllInRange); // full bottles on the station
 
+            // Empty bottles read off zero until the station is tared: the template's zero is not this station's.
+            var bottles = new Bottle[] { instrument.WaterBottle, instrument.DmsoBottle, instrument.BufferBottle, instrument.WasteBottle };
+            Func<double[]> weights = () => { model.UpdateWeights(); return new[] { model.WeightDIWater, model.WeightDmso, model.WeightBuffer, model.WeightWaste }.Select(w => Math.Round(w, 6)).ToArray(); };
+            foreach (Bottle b in bottles)
+                instrument.PlaceBottle(b, 0);
+            Assert.DoesNotContain(0.0, weights());
+
+            // As the wizard asks: empty the station, tare, then reseat the bottles.
             var sensed = new Dictionary<string, double>();
-            foreach (Bottle b in new Bottle[] { instrument.WaterBottle, instrument.DmsoBottle, instrument.BufferBottle, instrument.WasteBottle })
+            foreach (Bottle b in bottles)
+            {
+                instrument.RemoveBottle(b);
                 sensed[b.ID] = instrument.SensedVoltage(b);
+            }
             model.Tare();
             Assert.Equal(sensed, StoredTares(instrument.InstrumentConfigFilePath));
+            foreach (Bottle b in bottles)
+                instrument.PlaceBottle(b, 0);
+            Assert.Equal(new[] { 0.0, 0.0, 0.0, 0.0 }, weights());
+            Assert.True(model.AllInRange);
         }
 
         private static Dictionary<string, double> StoredTares(string file)
@@ -202,6 +221,7 @@ namespace Tests
             var stored = StoredTares(instrument.InstrumentConfigFilePath);
             Assert.Equal(cab1, stored[instrument.Cab1Bottle.ID]);
             Assert.Equal(cab2, stored[instrument.Cab2Bottle.ID]);
+            model.UpdateWeights(); // bottles still seated: less only their stored empty-bottle tares
 
             double largest = Math.Max(Math.Max(Math.Abs(model.WeightCab1), Math.Abs(model.WeightCab2)), Math.Max(Math.Abs(model.WeightBuffer), Math.Abs(model.WeightWaste)));
             ConfigUtils.Set("weightStationTare_valveForbidFlow", (int)Math.Floor(largest) - 1);

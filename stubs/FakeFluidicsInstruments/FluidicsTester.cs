@@ -33,7 +33,12 @@ namespace Fluidics.Test
         private Point _xy;
         private int _z;
 
-        private bool _doorLatched;
+        /// <summary>Peripheral board digital outputs, one bit per DigitalOutputChannel, High = 1.</summary>
+        private int _digitalOutputs;
+        /// <summary>The door itself: shut, or opened by the operator.</summary>
+        private bool _doorOpen;
+        /// <summary>Bottles the operator has taken off their load cells, by bottle ID.</summary>
+        private readonly HashSet<string> _bottlesOffStation = new HashSet<string>();
         private LeakState _leakState = LeakState.Unknown;
 
         private bool _vacuumPumpOn;
@@ -70,6 +75,29 @@ namespace Fluidics.Test
 
         /// <summary>Microliters pushed out through each pump port so far.</summary>
         public IReadOnlyDictionary<PumpChannel, int> DispensedUlByPort => _dispensedUl;
+
+        /// <summary>Whether the door latch output is driven (High), as LatchDoor(true) drives it.</summary>
+        public bool IsDoorLatched => (_digitalOutputs & (1 << (int)DigitalOutputChannel.Door)) != 0;
+
+        /// <summary>The operator pulls the door: it opens unless the latch holds it. Returns whether it opened.</summary>
+        public bool OpenDoor()
+        {
+            _doorOpen = !IsDoorLatched;
+            return _doorOpen;
+        }
+
+        /// <summary>The operator pushes the door shut.</summary>
+        public void CloseDoor() => _doorOpen = false;
+
+        /// <summary>The operator lifts a bottle off its load cell.</summary>
+        public void RemoveBottle(Bottle b) => _bottlesOffStation.Add(b.ID);
+
+        /// <summary>The operator seats a bottle holding the given liquid on its load cell.</summary>
+        public void PlaceBottle(Bottle b, double liquidMl)
+        {
+            _bottlesOffStation.Remove(b.ID);
+            _bottleMl[b.ID] = liquidMl;
+        }
 
         #region Layout and calibration (the instrument file)
 
@@ -450,18 +478,21 @@ namespace Fluidics.Test
         #region Load cells
 
         /// <summary>
-        /// The load cell reads the fixture tare voltage plus the bottle's weight (empty bottle and
-        /// liquid) scaled by the calibrated grams per volt.
+        /// The load cell reads its own unloaded voltage plus the load on it (the empty bottle and its
+        /// liquid, nothing when the bottle is off the station) scaled by the calibrated grams per
+        /// volt. The stored fixture tare plays no part: it only takes effect in GrossWeight.
         /// </summary>
         public double SensedVoltage(Bottle b)
         {
             CheckConnected();
             _calibration.m_bottleLayout.ValidateBottle(b);
-            double nominal = _calibration.m_bottleLayout.GetFixtureTareForWeighedBottle(b);
+            AnalogInputChannel channel = _calibration.m_bottleLayout.GetInputChannelForWeighedBottle(b);
+            // Each simulated cell has its own unloaded offset, as real cells and fixtures differ.
+            double unloaded = 0.5 + 0.05 * (int)channel;
             double gramsPerVolt = _calibration.GramsPerVolt;
             double density = b is ReagentBottle reagent ? reagent.DensityInGramsPerCm3 : 1.0;
-            double grams = b.EmptyWeightGrams + BottleMl(b) * density;
-            return gramsPerVolt > 0 ? nominal + grams / gramsPerVolt : nominal;
+            double grams = _bottlesOffStation.Contains(b.ID) ? 0.0 : b.EmptyWeightGrams + BottleMl(b) * density;
+            return gramsPerVolt > 0 ? unloaded + grams / gramsPerVolt : unloaded;
         }
 
         public double GrossWeight(Bottle b)
@@ -515,20 +546,26 @@ namespace Fluidics.Test
             return _vacuumPumpOn && _wasteValveOpen ? VacuumKPa : 0.0;
         }
 
-        /// <summary>The simulated door stays shut; the latch only holds it.</summary>
+        /// <summary>
+        /// As the instrument reads it: the door input bit is High while the door is open, and any
+        /// other input reads Closed. A latched door is held shut, so it reads Closed.
+        /// </summary>
         public DoorState DoorStatus
         {
             get
             {
                 CheckConnected();
-                return DoorState.Closed;
+                int digitalInputs = _doorOpen ? 1 << (int)DigitalInputChannel.Door : 0;
+                return (digitalInputs & (1 << (int)DigitalInputChannel.Door)) != 0 ? DoorState.Open : DoorState.Closed;
             }
         }
 
+        /// <summary>Drives the door latch output High to lock, Low to release; releasing does not open the door.</summary>
         public void LatchDoor(bool locked)
         {
             CheckConnected();
-            _doorLatched = locked;
+            int bit = 1 << (int)DigitalOutputChannel.Door;
+            _digitalOutputs = locked ? _digitalOutputs | bit : _digitalOutputs & ~bit;
         }
 
         public int LeakSensorValue
