@@ -140,6 +140,7 @@ namespace Mango.Data
         Unknown = -1,
         Normal = 0,
         High = 1,
+        QualityOfService = 2,
     }
 
     public enum AutoExposeType

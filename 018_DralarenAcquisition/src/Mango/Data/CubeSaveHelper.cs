@@ -54,7 +54,7 @@ namespace Mango.Data
         public static ViewSettings MakeCubeViewSettings(EImagingMode imagingMode, CubeWeightingBase colorWeighting, bool useEnhancedContrast)
         {
             var viewSettings = new ViewSettings();
-            viewSettings.CurrentType = ViewSettings.ViewType.Image;
+            viewSettings.CurrentType = ViewSettings.ViewType.EView_Image;
             var imageViewSettings = viewSettings.ImageViewSettings;
             imageViewSettings.CurrentType = ImageViewType.EImageView_Cube;
             CubeImageViewSettings cubeViewSettings = (CubeImageViewSettings)imageViewSettings.CurrentSettings;
