@@ -75,5 +75,79 @@ namespace Tests
             Assert.InRange(map.Image[40, 45] / 10.0, plane(455, 405) - 0.5, plane(455, 405) + 0.5);
             Assert.InRange(map.Image[30, 40] / 10.0, plane(405, 305) - 0.5, plane(405, 305) + 0.5);
         }
+
+        [Fact]
+        public void Protocol_SavedAndLoaded_KeepsItsSettings()
+        {
+            var protocol = new Protocol("Original", EImagingMode.im_Brightfield,
+                new AcqResolution("10x", 10, 1), new AcqResolution("20x", 20, 1));
+            protocol.ScanSaturationProtectionType = SaturationProtectionType.EnhancedDynamicRange;
+            protocol.CoverslipThickness = CoverslipThickness.Four;
+            protocol.OpalKitType = OpalKitType.Opal7;
+            protocol.JPEGQuality = 77;
+            var path = Path.Combine(_dir, "Tonsil.prot");
+
+            protocol.Save(path);
+            var loaded = Protocol.Load(path);
+
+            // The file name becomes the name; the settings come back as saved.
+            Assert.Equal("Tonsil", loaded.Name);
+            Assert.Equal(EImagingMode.im_Brightfield, loaded.ImagingMode);
+            Assert.Equal(DataUtilitiesBase.BFScanFocusBandName, loaded.ScanFocusBand);
+            Assert.Equal(SaturationProtectionType.EnhancedDynamicRange, loaded.ScanSaturationProtectionType);
+            Assert.Equal(CoverslipThickness.Four, loaded.CoverslipThickness);
+            Assert.Equal(OpalKitType.Opal7, loaded.OpalKitType);
+            Assert.Equal(77, loaded.JPEGQuality);
+            Assert.Equal("20x", loaded.MsiResolution.ObjectiveName);
+            Assert.False(loaded.IsDirty);
+            // A file that is not a protocol loads as null.
+            File.WriteAllText(Path.Combine(_dir, "bad.prot"), "not a protocol");
+            Assert.Null(Protocol.Load(Path.Combine(_dir, "bad.prot")));
+        }
+
+        [Fact]
+        public void TaskUtilities_BuildsScanAndAnnotationPaths()
+        {
+            var archive = Path.Combine(_dir, "archive");
+            var config = Path.Combine(_dir, "PathsConfig.xml");
+            Serializer.SerializeToFile(config, new Dictionary<string, string> { { "ArchiveRoot", archive } }, "Configuration");
+            ConfigUtils.ConfigFilePath = config;
+            var task = new TaskItem { StudyName = "Study", SlideId = "S1", SequenceNumber = 3, ImagingCycleIndex = -1 };
+
+            var scanPath = task.GetScanPath();
+            Assert.Equal(Path.Combine(archive, "Study", "S1", "Scan3", "S1_Scan3.tif"), scanPath);
+
+            Directory.CreateDirectory(Path.GetDirectoryName(scanPath));
+            File.WriteAllText(scanPath, "");
+            var annoPath = TaskUtilities.AnnotationsPathForExistingScan(task);
+            Assert.Equal(Path.Combine(archive, "Study", "S1", "Scan3", "S1_Scan3_annotations.xml"), annoPath);
+            Assert.Equal(scanPath, TaskUtilities.ScanPathFromAnnotationPath(annoPath));
+            // The next scan of the slide takes the number after the highest existing one.
+            Assert.Equal(4, TaskUtilities.FindNextScanSequenceNumber(task));
+        }
+
+        [Fact]
+        public void LabelTextDecoder_DecodesADrawnBarcode()
+        {
+            var writer = new ZXing.BarcodeWriter
+            {
+                Format = ZXing.BarcodeFormat.QR_CODE,
+                Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 4 },
+            };
+            using (var bitmap = writer.Write("SLIDE-0042"))
+            {
+                var rgb = new byte[bitmap.Height, bitmap.Width, 3];
+                for (int y = 0; y < bitmap.Height; y++)
+                    for (int x = 0; x < bitmap.Width; x++)
+                    {
+                        var c = bitmap.GetPixel(x, y);
+                        rgb[y, x, 0] = c.R; rgb[y, x, 1] = c.G; rgb[y, x, 2] = c.B;
+                    }
+                var image = new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, bitmap.Width * 38, bitmap.Height * 38) };
+
+                Assert.Equal("SLIDE-0042", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.QRCode));
+                Assert.Null(LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.NoFormat));
+            }
+        }
     }
 }
