@@ -31,6 +31,9 @@ namespace Mango.Data
 		public static FilterPair BrightfieldFilterPair => Make("Brightfield", new (string, float, float)[0],
 			new[] { ("Blue", 420f, 490f), ("Green", 500f, 570f), ("Red", 580f, 680f) });
 
+		public static FilterPair PatternedHsoFilter => Make("PatternedHso", new[] { ("HSO", 620f, 640f) }, new[] { ("HSO", 650f, 700f) });
+		public static FilterPair SemrockCALI0423 => Make("CALI0423", new[] { ("FITC", 470f, 490f), ("Cy5", 620f, 640f) }, new[] { ("FITC", 510f, 540f), ("Cy5", 660f, 720f) });
+		public static FilterPair SemrockCALI0428 => Make("CALI0428", new[] { ("DAPI", 380f, 400f), ("ATTO 550", 540f, 560f), ("AF750", 730f, 750f) }, new[] { ("DAPI", 430f, 470f), ("ATTO 550", 570f, 610f), ("AF750", 770f, 820f) });
 		public static FilterPair SemrockCALI0359 => Make("CALI0359",
 			new[] { ("DAPI", 380f, 400f), ("FITC", 470f, 490f), ("Red", 550f, 570f) },
 			new[] { ("DAPI", 430f, 470f), ("FITC", 510f, 540f), ("Red", 590f, 640f) });

@@ -38,6 +38,9 @@ namespace Scanner.Data
 
         #region Public Properties
 
+        /// <summary>The objective whose stage coordinates are the nominal ones.</summary>
+        public static string NominalObjective { get { return m_nominalCoordObjectiveName; } }
+
         /// <summary>
         /// File extension used for tiff images. 
         /// </summary>

@@ -72,7 +72,7 @@ namespace Lego.Data
             var elemType = cube.Info.ElementType;
             if (Type.GetTypeCode(elemType) != TypeCode.UInt16)
                 throw new ArgumentException("Shading reference has to be in raw intensity units(ushort)");
-            if (cube.Info.NativePixelUnits != Mango.Data.EPixelUnitType.Intensity)
+            if (cube.Info.NativePixelUnits != Mango.Data.EPixelUnitType.pu_Raw)
                 throw new ArgumentException("Shading reference has to be in raw intensity units");
             var sr = (SpectralSegmentRules)cube.Info.SpectralSegments.First();
             if (!sr.TunableFilterEngaged)
@@ -92,7 +92,7 @@ namespace Lego.Data
 
         public void SaveLabelReference(ColorImage<ushort> labelShading)
         {
-            if (labelShading.Info.NativePixelUnits != Mango.Data.EPixelUnitType.Intensity)
+            if (labelShading.Info.NativePixelUnits != Mango.Data.EPixelUnitType.pu_Raw)
                 throw new ArgumentException("Shading reference has to be in raw intensity units");
 
             m_labelShading = labelShading;
@@ -203,7 +203,7 @@ namespace Lego.Data
                 string.Empty, // Destination root folder is irrelevant for the bf compensation class since we do not save the image
                 string.Empty,
                 false, // we don't do onboard rendering
-                EImagingMode.Brightfield, 
+                EImagingMode.im_Brightfield, 
                 typeof(ushort), 
                 info.CameraSettings, 
                 shadingInfo.NativePixelUnits, 
@@ -483,8 +483,8 @@ namespace Lego.Data
                 name: string.Empty, 
                 isOD: false,
                 im3FromTiff: false,
-                format: EImageFormat.Tiff, 
-                mode: EImagingMode.Brightfield,
+                format: EImageFormat.cft_Cube, 
+                mode: EImagingMode.im_Brightfield,
                 elementType: typeof(ushort), 
                 nativePixelUnits: info.NativePixelUnits, 
                 scalingInfo: info.ScalingInfoTable, 

@@ -224,7 +224,7 @@ namespace Lego.Data
         /// </summary>
         public static void SetDefaultFilterColors(Protocol p)
         {
-            if (p.ImagingMode == EImagingMode.Brightfield) return;
+            if (p.ImagingMode == EImagingMode.im_Brightfield) return;
 
             foreach (var band in p.ScanBands.ToList())
             {
