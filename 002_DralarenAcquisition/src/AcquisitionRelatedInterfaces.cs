@@ -174,6 +174,10 @@ namespace Dralaren.Acquisition
         Range<double>? CurrentFocusRange { get; }
 
         bool SlideOnStage { get; }
+
+        PointD_3D Speed { get; }
+
+        PointD_3D Acceleration { get; }
     }
 
     /// <summary>
