@@ -5,6 +5,7 @@ using System.Linq;
 using AlignmentApp.Core;
 using FenteRia;
 using Fluidics.Test;
+using Lego.Util;
 using Lego.Widgets;
 using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
@@ -183,6 +184,97 @@ namespace Tests
             string lv2 = "Beginning,A1,H1,A12,H12,WastePort,Reservoir1L,Reservoir4L,Reservoir1R,Completed";
             Assert.Equal(lv1, walk(lv1));
             Assert.Equal(lv2, walk(lv2));
+        }
+
+        [Fact]
+        public void HomeConnectsWithFirmwareVersionsAndSwitchingLayoutRebuildsTheInstrumentAsLayout2()
+        {
+            var instrument = new FluidicsTester(InstrumentFile(1), true);
+            var home = new PCHomeEditorModel(instrument);
+            var firmware = new List<string>();
+            home.ConnectedToBoardEvent += (ok, port, version) => firmware.Add(version);
+            home.ConnectedToPumpEvent += (ok, port, version) => firmware.Add(version);
+            Assert.True(home.ConnectToInstrument(out MessageForUserDto message));
+            Assert.Null(message);
+            Assert.True(instrument.IsConnected);
+            Assert.Equal(new[] { instrument.PeripheralFirmwareVersion, instrument.PumpFirmwareVersion }, firmware);
+            Assert.DoesNotContain(firmware, string.IsNullOrEmpty);
+
+            Scanner.Data.ConfigHelperBase.UseFakeHardware = true;
+            home.SwitchConfiguration(2, out message);
+            Assert.Null(message);
+            Assert.Equal(2, new FluidicsTester(instrument.InstrumentConfigFilePath, true).LayoutVersion);
+        }
+
+        [Fact]
+        public void CalibrationSavesCornersToTheInstrumentFileAndRefusesABrokenPlate()
+        {
+            var instrument = Connected(1);
+            var model = new FluidicsCalibrationModel(instrument);
+            PointD_3D a1 = model.GetWellPlateLocation(model.WellPlateA1), a12 = model.GetWellPlateLocation(model.WellPlateA12);
+            PointD_3D h1 = model.GetWellPlateLocation(model.WellPlateH1), h12 = model.GetWellPlateLocation(model.WellPlateH12);
+            var moved = new PointD_3D(a1.X + 100, a1.Y + 100, a1.Z + 10);
+            model.WellPlateA1Point3D = moved; model.WellPlateA12Point3D = a12; model.WellPlateH1Point3D = h1; model.WellPlateH12Point3D = h12;
+            model.SaveWellPlateLocations();
+            var reloaded = new FluidicsTester(instrument.InstrumentConfigFilePath, true);
+            Assert.Equal(new System.Drawing.Point((int)moved.X, (int)moved.Y), reloaded.GetXYPosition(reloaded.Plate96.GetWell(0, 0)));
+            Assert.Equal((int)moved.Z, reloaded.GetHeight(reloaded.Plate96.GetWell(0, 0)));
+
+            // A12 dragged far off the row: the plate's scale no longer fits, and the locator says so.
+            model.WellPlateA12Point3D = new PointD_3D(a12.X + (a12.X - a1.X), a12.Y + (a12.Y - a1.Y), a12.Z);
+            Exception e = Assert.ThrowsAny<Exception>(() => model.ValidateWellPlateLocations());
+            Exception locator = Assert.ThrowsAny<Exception>(() => new Plate96Locator(model.WellPlateA1Point3D, model.WellPlateA12Point3D, model.WellPlateH1Point3D,
+                ConfigVariables.WellPlateScaleTolerance, ConfigVariables.WellPlateSkewTolerance, ConfigVariables.WellPlateZRangeMax));
+            Assert.Equal(locator.Message, e.Message);
+        }
+
+        private class Reports : IProgress<string>
+        {
+            public readonly List<string> All = new List<string>();
+            public void Report(string value) => All.Add(value);
+        }
+
+        [Fact]
+        public void PumpPortTestPurgesAndTestsEachBottlePortThroughThePump()
+        {
+            var instrument = Connected(1);
+            var model = new PumpPortTestModel(instrument);
+            Assert.NotEmpty(model.BottlePorts);
+            foreach (string port in model.BottlePorts)
+            {
+                PumpChannel channel = instrument.AvailablePumpPorts[port];
+                int before = instrument.DrawnUlByPort.TryGetValue(channel, out int d) ? d : 0;
+                var progress = new Reports();
+                model.PurgeLine(port, progress);       // as the VM does once the user confirms the purge
+                model.TestBottlePort(port, progress);  // then the test the user inspects
+                Assert.Equal(before + 4 * 5000, instrument.DrawnUlByPort[channel]);
+                Assert.Equal(4, progress.All.Count(r => r == "Expelling to waste port"));
+            }
+        }
+
+        [Fact]
+        public void RobotStressTestRunsAndCountsTheRequestedCycles()
+        {
+            var instrument = Connected(2);
+            instrument.InitializeRobot();
+            instrument.Pause = 0;
+            var model = new RobotStressTestModel(instrument);
+            var progress = new Reports();
+            model.RunStressTest(new System.Threading.CancellationTokenSource(), progress, 3);
+            Assert.Equal(new[] { "Cycle 1 of 3.", "Cycle 2 of 3.", "Cycle 3 of 3." }, progress.All.Select(r => r.Substring(0, r.IndexOf('.') + 1)).ToArray());
+            Assert.Equal(instrument.GetXYPosition(instrument.Home), instrument.GetMotorXYPositionInMicrons());
+        }
+
+        [Fact]
+        public void ZSlipTestReportsMissedMicronsPerAxis()
+        {
+            var instrument = Connected(1);
+            instrument.Pause = 0;
+            var model = new ZRobotSlipTestModel(instrument);
+            var progress = new Reports();
+            model.RunSlipTest(new System.Threading.CancellationTokenSource(), progress, 2);
+            Assert.Equal(2, progress.All.Count);
+            Assert.Equal("X missed microns: 0, Y missed microns: 0, Z missed microns: 0 ", model.TestResults);
         }
 
         // ---- rules, grouped per model ----
