@@ -70,6 +70,11 @@ namespace Mango.Data
                 r.TuningInfo.Band.Name + $"_SUBRANGE_COUNT_{stateCount}");
         }
 
+        public static SpectralSegmentRules SubRange(this SpectralSegmentRules r, IEnumerable<float> wavelengths)
+        {
+            return r.SubRange(wavelengths, r.TuningInfo.Band.Name + "_SUBRANGE");
+        }
+
         public static SpectralSegmentRules SubRange(this SpectralSegmentRules r, IEnumerable<float> wavelengths, String name)
         {
             var ex = r.FilterPair.ExcitationFilter;

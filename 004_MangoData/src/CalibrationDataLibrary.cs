@@ -161,7 +161,8 @@ namespace Mango.Data
             /// </summary>
             Unknown = 0,
             BluePlastic = 1,
-            YellowPlastic = 2
+            YellowPlastic = 2,
+            ISSReferenceSlideAbsolute = 3
         }
         #endregion
 

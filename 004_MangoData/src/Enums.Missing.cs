@@ -35,8 +35,18 @@ namespace Mango.Data
         im_Unknown = 0,
         im_Brightfield = 1,
         im_Fluorescence = 2,
+        Widefield = im_Fluorescence,
         im_OvenOpen = 3,
         FL_AND_BRIGHTFIELD = 4,
+        SinglePlane = 5,
+        CytAssist,
+        Laser,
+        Free,
+        FluorescentWidefield,
+        BrightFieldSingleObjective,
+        MotifSpectraSingleObjective,
+        White,
+        Epifluorescence,
     }
 
     /// <summary>Kind of image data held by a cube.</summary>
@@ -69,6 +79,7 @@ namespace Mango.Data
         NotPresent = 5,
         MultiCAMS6100 = 6,
         MultiCAMS9000S = 7,
+        BRIGHTFIELD_TRIGGERED = 8,
     }
 
     public enum InstrumentType

@@ -26,6 +26,11 @@ namespace Mango.Data
 
         #region Public Properties
 
+        /// <summary>Separator between a filter's name and its X and Y wedge values when listed as text.</summary>
+        public const String NAME_VALUE_DELIMITER = "\t";
+        /// <summary>Number format of a listed wedge value (microns).</summary>
+        public const String VALUE_FORMAT = "0.00";
+
         /// <summary>
         /// Only one filter may be the reference filter.  This is its name.
         /// </summary>

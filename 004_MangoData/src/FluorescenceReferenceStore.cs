@@ -97,7 +97,7 @@ namespace Mango.Data
 
 
 
-        public void AddMultispectralReference(ICube reference, float? centralSignalLevel)
+        public void AddMultispectralReference(ICube reference, float? centralSignalLevel = null)
         {
             ICubeInfo info = reference.Info;
 
@@ -115,7 +115,7 @@ namespace Mango.Data
 
 
         
-        public void AddSimpleReference(Array image, FilteredImageInfo<ExcitedFilterPair> imageInfo, float? centralSignalLevel)
+        public void AddSimpleReference(Array image, FilteredImageInfo<ExcitedFilterPair> imageInfo, float? centralSignalLevel = null)
         {
             AddReference(image, imageInfo, centralSignalLevel, false);
         }

@@ -141,6 +141,7 @@ namespace Mango.Data
 
     public interface IInstrumentTaskWithProgress : IInstrumentTask, IHaveProgressEvents
     {
+        void Process(CancellationToken cancelToken, int allottedProgress = 0);
     }
 
     /// <summary>Classifies a whole slide with an external analysis algorithm.</summary>

@@ -131,7 +131,7 @@ namespace Mango.Data
         private float m_wavelength;
         private float[] m_retardance;
 
-        public TunableFilterState(float wavelength, float[] retardance)
+        public TunableFilterState(float wavelength, float[] retardance = null)
         {
             m_wavelength = wavelength;
             m_retardance = retardance;

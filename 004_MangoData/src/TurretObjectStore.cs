@@ -113,6 +113,16 @@ namespace Mango.Data
                 return ItemsInTurret.Length;
             }
         }
+
+        /// <summary>
+        /// The turret position of a slot, counting from 0; a slot the turret lacks throws.
+        /// </summary>
+        public int SlotIndex(int slot)
+        {
+            if (slot < 0 || slot >= TurretSize)
+                throw new ArgumentOutOfRangeException(nameof(slot), slot, "The turret has " + TurretSize + " positions.");
+            return slot;
+        }
         #endregion
 
         #region Private Methods

@@ -357,6 +357,11 @@ namespace Scanner.Data
         {
             get { return ConfigUtils.Get("FocusDriftUpdateIntervalSeconds4xObjective", 300); }
         }
+        /// <summary>The name of the objective height sensing images with; the nominal objective unless set.</summary>
+        public static string HsoObjectiveNumber
+        {
+            get { return ConfigUtils.Get("HsoObjectiveNumber", DataUtilitiesBase.NominalObjective); }
+        }
         public static double FocusInfoEdgeInsetMm
         {
             get { return ConfigUtils.Get("FocusInfoEdgeInsetMm", 0.4); }

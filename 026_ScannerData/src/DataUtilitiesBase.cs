@@ -41,6 +41,9 @@ namespace Scanner.Data
         /// <summary>The objective whose stage coordinates are the nominal ones.</summary>
         public static string NominalObjective { get { return m_nominalCoordObjectiveName; } }
 
+        /// <summary>The objective slide focus is measured with: the nominal one, as HsoHelper focuses.</summary>
+        public static string AF_OBJECTIVE_NAME => NominalObjective;
+
         /// <summary>
         /// File extension used for tiff images. 
         /// </summary>

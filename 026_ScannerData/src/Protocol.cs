@@ -502,6 +502,14 @@ namespace Scanner.Data
             }
         }
 
+        /// <summary>
+        /// The MSI bands with their exposures, named after this protocol.
+        /// </summary>
+        public ExposuresSpecification MsiExposuresSpecification
+        {
+            get { return new ExposuresSpecification(this.Name, this.MsiBands); }
+        }
+
         #endregion
 
         #region Overview Band

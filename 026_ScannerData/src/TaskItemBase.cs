@@ -10,7 +10,7 @@ namespace Scanner.Data
 
         public enum Completion
         {
-            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning
+            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning, SuccessNoImages, SuccessWithAcquisitionWarning, Queued, NotDone
         }
 
         #region Private Members

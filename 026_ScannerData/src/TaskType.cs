@@ -16,6 +16,14 @@ namespace Scanner.Data
         /// </summary>
         ScanChooseMsiRegionsAndHold,
         ScanChooseMsiRegionsAndAcquire,
-        AcquireMsiRegionsOnly
+        AcquireMsiRegionsOnly,
+        SampleAutoFocus,
+        eNoAcquisition,
+        Undefined,
+        NeedsSlide,
+        Scan,
+        ScanMacro,
+        Snapshot,
+        CarrierImaging
     }
 }

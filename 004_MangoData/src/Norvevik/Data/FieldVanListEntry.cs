@@ -6,7 +6,7 @@ namespace Norvevik.Data
     /// Wraps one FieldVan for a selectable list and tells listeners when its selection changes or
     /// when it is removed.
     /// </summary>
-    public class FieldVanListEntry
+    public partial class FieldVanListEntry
     {
         public delegate void FieldVanListEntryChangedHandler(FieldVanListEntry entry);
         private FieldVan data;
