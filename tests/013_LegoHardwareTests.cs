@@ -1,5 +1,10 @@
 using System;
+using System.IO;
+using Dralaren.Acquisition;
+using Lego.Hardware;
 using Lego.Hardware.Communication;
+using Mango.Data;
+using Scanner.Data;
 using Xunit;
 using Op = Lego.Hardware.Communication.DspOpCode.LegoDspOpCodes;
 
@@ -33,6 +38,27 @@ namespace Tests
         {
             Assert.Throws<ArgumentNullException>(() => new DspOpCode(Op.SendExtraZEntries).BlockSize);
             Assert.Throws<ArgumentNullException>(() => new DspOpCode(Op.ReadExtraPositionTableEntries).BlockSize);
+        }
+
+        // Both scanner factories open the DSP board first; with no FTDI device attached they fail
+        // with the no-device error before any hardware file is read.
+        [Fact]
+        public void ScannerFactoriesReportNoDspBoard()
+        {
+            var dir = Path.GetTempPath();
+            var info = new Instrument.ConnectionInformation("Lego", new[] { 1 }, new[] { new FenteRia.Range<int>(0, 1000) }, 0);
+            Assert.Throws<FTDIDeviceNotFoundException>(() => SlideScannerUtils.FromConfigFile(dir, dir, info, true, false));
+            Assert.Throws<FTDIDeviceNotFoundException>(() => LegoServiceSlideScannerUtils.FromConfigFile(dir, dir, info, true, false));
+        }
+
+        // The LCTF centre is kept 10 nm inside the nearest excited emission band (570-600 or 690-740)
+        // and snapped to the 10 nm tuning grid.
+        [Fact]
+        public void LctfWavelengthStaysInsideNearestEmissionBand()
+        {
+            var pair = FilterFileMakerHelper.SemrockCALI0361;
+            Assert.Equal(590f, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(pair, 600f, 10f, 10));
+            Assert.Equal(700f, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(pair, 650f, 10f, 10));
         }
     }
 }

@@ -27,7 +27,18 @@ namespace Scanner.Hardware {
 		/// <summary>
 		/// All enabled is 0x37.
 		/// </summary>
-		AllEnabledMask = AtlasStepperModeMask | PositionLoopEnabledMask
+		AllEnabledMask = AtlasStepperModeMask | PositionLoopEnabledMask,
+		/// <summary>No part of the axis enabled.</summary>
+		Disabled = 0,
+		/// <summary>
+		/// Current (field oriented) control with the axis and motor output on but no position loop or
+		/// trajectory, as phase initialization needs.
+		/// </summary>
+		FieldOrientedControl = AxisEnabledMask | MotorOutputEnabledMask | CurrentControlEnabledMask,
+		/// <summary>The position loop closed on the encoder (with the axis, output and trajectory on).</summary>
+		EncoderFeedBackL = BrushlessLinearModeMask,
+		/// <summary>The field oriented current loop commutated from the encoder.</summary>
+		EncoderFeedbackC = FieldOrientedControl
 	}
 	
 	// Can be read from axis.MotorType
@@ -296,6 +307,8 @@ namespace Scanner.Hardware {
 		EventStatus = 1,
 		ActivityStatus = 2,
 		SignalStatus = 3,
-		DriveStatus = 4
+		DriveStatus = 4,
+		/// <summary>Source register 2.</summary>
+		Out2 = ActivityStatus
 	}
 }

@@ -18,7 +18,9 @@ namespace Scanner.Hardware {
     public enum PMDCommutationMode {
 		// Standard sinusoidal
         Sinusoidal = 0,
-        HallBased = 1
+        HallBased = 1,
+        /// <summary>Field oriented control commutates sinusoidally.</summary>
+        FOC = Sinusoidal
     }
 
 	public enum PMDPhaseInitializeMode {
@@ -32,7 +34,9 @@ namespace Scanner.Hardware {
 		PrescaleOff = 0,
 		Prescale64 = 1,
 		Prescale128 = 2,
-		Prescale256 = 3
+		Prescale256 = 3,
+		/// <summary>Divide by 2^8.</summary>
+		Div8 = Prescale256
 	}
 
     public enum PMDPhaseCorrectionMode {

@@ -22,6 +22,7 @@ namespace Lego.Data
             FourBand,
             FiveBand,
             SixBand,
+            ThirdBandDownAndQuarterBand,
         }
         public const ColorFilterSet OVERVIEW_FILTER_SET = ColorFilterSet.ThreeBand;
         public const ColorFilterSet SCAN_FILTER_SET = ColorFilterSet.ThreeBand;

@@ -10,6 +10,13 @@ namespace Lego.Data
         {
 
             #region Filters
+
+            /// <summary>Channel names of the Codex filters, as experiments name them.</summary>
+            public const string DAPI = "DAPI";
+            public const string FITC = "FITC";
+            public const string ATTO550 = "ATTO550";
+            public const string CY5 = "CY5";
+            public const string AF750 = "AF750";
             /// <summary>
             /// Each property builds its value on every access. The excited IDs select one band of a
             /// multi-band pair by index: 0, 1 or 2.

@@ -237,7 +237,8 @@ namespace Lego.Data
         public enum SweepDirection
         {
             TowardHigherZ,  // The "W/ objective UP" direction (points 0 -> n)
-            TowardLowerZ
+            TowardLowerZ,
+            BMinusA = TowardHigherZ,  // older name: from point A (0) toward B (n)
         }
 
         /// <summary>

@@ -44,13 +44,25 @@ namespace Lego.Data
             Missing = 0,
             NotSeated,   //not present / not seated correctly
             Codex,
-            Slide
+            Slide,
+            FlowCellCarrierL2FloatV1,
+            FlowCellCarrierL2FixedV1,
+            FlowCellCarrierL2FixedV2,
+            GlassSlideCarrierV1,
+            Lego25x75Carrier,
+            ClipAdapter_Four_Slide,
+            CODEX_REFERENCEDVDSLIDEGJB,
+            LipSoakTrough,
+            Default_W300,
         }
         public enum FlowCellCarrierType
         {
             None = 0,
             Single = 1,
-            Dual = 2
+            Dual = 2,
+            /// <summary>Flow-cell layout versions 1 and 2, as the carrier reports them.</summary>
+            Version1 = 1,
+            Version2 = 2
         }
     }
 }

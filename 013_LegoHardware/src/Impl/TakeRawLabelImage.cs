@@ -136,7 +136,7 @@ namespace Lego.Hardware.Impl
 				EImagingMode.im_Unknown,
 				typeof(ushort),
 				CameraSettings,
-				EPixelUnitType.Arb,
+				EPixelUnitType.pu_Raw,
 				RawScalingInfo(m_exposuresMs),
 				InstrumentConfiguration,
 				DateTime.Now,

@@ -223,7 +223,9 @@ namespace Scanner.Hardware.Communication
     {
         X = 0,
         Y = 1,
-        Z = 2
+        Z = 2,
+        /// <summary>The barcode reader's axis shares axis number 2.</summary>
+        BarCode = Z
     }
 
     [Flags]
@@ -275,7 +277,9 @@ namespace Scanner.Hardware.Communication
         LABEL = 1 << 1,
         HSO = 1 << 2,
         CARRIER = 1 << 3,
-        BF = 1 << 4
+        BF = 1 << 4,
+        /// <summary>Source 3, counting from FL as source 0.</summary>
+        IllumSource3 = CARRIER
     }
 
     [Flags]

@@ -28,7 +28,13 @@ namespace Scanner.Hardware.Impl
             Label_Green,        // 5
             Label_Blue,         // 6
             CarrierBarcode,     // 7
-            None                // 8
+            None,               // 8
+            Red,
+            Green,
+            Blue,
+            WhiteLed,
+            BrightfieldLedRed,
+            MercuryAndLampTransmission
         }
 
         private const int MangoSerialVersionNum = 2;

@@ -23,6 +23,13 @@ namespace Scanner.Hardware.Impl
         {
         }
 
+        /// <summary>One exposure and excited filter per band, each band at its first exposure.</summary>
+        protected TakeFluorescentScanRowColBase(VectorizedSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor,
+                                                AcqResolution resolution, SpectralSegmentBasis[] bands, System.Drawing.Rectangle sensorRoi, bool applyCompensation)
+            : base(scanner, illum, trigger, sensor, resolution, bands.Select(b => new ExposureExcitedFilterPair(b.Exposure[0], ((SpectralSegmentRules)b).ExcitedFilterPair)), sensorRoi, applyCompensation)
+        {
+        }
+
         protected abstract void ConfigureTrigger(IEnumerable<Pair<int, int>> pzSiteCounts);
         protected abstract IEnumerable<Pair<int, int>> GetSiteCounts(List<Pair<double, double>> sites);
         protected abstract PointD_3D FirstSite(double coord, Pair<double, double> firstSite);
