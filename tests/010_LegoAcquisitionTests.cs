@@ -1,4 +1,12 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using FenteRia;
 using Lego.Acquisition;
+using Mango.Data;
+using Scanner.Data;
+using Scanner.Hardware;
 using Xunit;
 
 namespace Tests
@@ -30,6 +38,74 @@ namespace Tests
             Assert.Equal("", codes.CellNumber);
             Assert.Equal("", codes.Checksum);
             Assert.Equal(TrayType.Unknown, codes.TrayTypeOf);
+        }
+
+        // Camera side of the live view: hands out numbered frames, or throws a dropped frame when told to.
+        private class FrameSource : ILiveViewTaker<ushort[,]>
+        {
+            public int Taken, Setups;
+            public bool DropFrames, Recover;
+            public InstrumentConfiguration InstrumentConfiguration => null;
+            public void SetupForAcquisition() => Interlocked.Increment(ref Setups);
+            public ushort[,] AcquireAtCurrentLocation()
+            {
+                if (DropFrames) throw new ImagingSensorDroppedFrameException("dropped", 1);
+                var n = Interlocked.Increment(ref Taken);
+                return new ushort[,] { { (ushort)n } };
+            }
+            public bool RecoverAfterDroppedFrame(ImagingSensorDroppedFrameException e) => Recover;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 500 && !condition(); i++) Thread.Sleep(10);
+            return condition();
+        }
+
+        // Job: the live view streams camera frames, in order, to its subscribers until stopped.
+        [Fact]
+        public void LegoMonoStream_DeliversFramesInOrderUntilStopped()
+        {
+            var source = new FrameSource();
+            var stream = new LegoMonoStream(null, new ManualResetEvent(true), source);
+            var frames = new ConcurrentQueue<ushort>();
+            stream.FrameUpdatedEvent += f => frames.Enqueue(f[0, 0]);
+            stream.SetupForAcquisition();
+            stream.Start();
+            Assert.True(WaitFor(() => frames.Count >= 3));
+            stream.RequestStop();
+            stream.WaitForStopComplete();
+            Assert.Equal(1, source.Setups);
+            Assert.Equal(new ushort[] { 1, 2, 3 }, frames.Take(3));
+        }
+
+        // A dropped frame the camera cannot recover from ends the stream by itself.
+        [Fact]
+        public void LegoMonoStream_UnrecoveredDroppedFrame_StopsTheStream()
+        {
+            var source = new FrameSource { DropFrames = true, Recover = false };
+            var stream = new LegoMonoStream(null, new ManualResetEvent(true), source);
+            stream.Start();
+            var stopped = new Thread(stream.WaitForStopComplete);
+            stopped.Start();
+            Assert.True(stopped.Join(5000));
+        }
+
+        // Job: a Codex scan needs overview, label and mask; a task with no acquisition passes through untouched.
+        [Fact]
+        public void CodexScanAcquirer_RequiresOverviewAndMask_AndPassesNoAcquisitionTasks()
+        {
+            var image = new RgbImageWithExtent { Image = new byte[1, 1, 3], Extent = new RectangleD(0, 0, 1, 1) };
+            var mask = new MonoImageWithExtent<byte> { Image = new byte[1, 1], Extent = new RectangleD(0, 0, 1, 1) };
+            var overview = new SlideOverview(image, image, "id", true);
+            Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, new SlideOverview(null, image, "id", true)));
+            Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), null, overview));
+
+            var acquirer = new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, overview);
+            var task = new TaskItem { Task = TaskType.eNoAcquisition };
+            acquirer.SetupForProcessing(task);
+            acquirer.Process(CancellationToken.None, 100);
+            Assert.Equal(TaskItemBase.Completion.SuccessNoImages, task.CompletionStatus);
         }
     }
 }

@@ -1,13 +1,120 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using Dralaren.Acquisition;
+using FenteRia;
+using Lego.Acquisition;
 using Lego.Data;
+using Scanner.Data;
 using Xunit;
 
 namespace Tests
 {
-    public class LegoTests
+    [Collection("ConfigUtils")]
+    public class LegoTests : IDisposable
     {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "lego_" + Guid.NewGuid().ToString("N"));
+
+        public LegoTests()
+        {
+            Directory.CreateDirectory(m_dir);
+            ConfigUtils.ConfigFilePath = Path.Combine(m_dir, "Config.xml");
+            // The focusers ask the log for its level, so it is set up as the program's start sets it up.
+            string log = Path.Combine(m_dir, "NLog.config");
+            File.WriteAllText(log, "<nlog xmlns=\"http://www.nlog-project.org/schemas/NLog.xsd\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">" +
+                "<targets><target xsi:type=\"Null\" name=\"n\" /></targets><rules><logger name=\"*\" minlevel=\"Info\" writeTo=\"n\" /></rules></nlog>");
+            Log.Init(log);
+        }
+
+        public void Dispose() => Directory.Delete(m_dir, true);
+
+        // A scanner that answers only the height-sensing sweep: each image is a checkerboard whose
+        // contrast peaks (Gaussian, 60 um wide) at each surface's Z.
+        private sealed class HeightSensingScanner : RealProxy
+        {
+            private readonly (double Z, double Contrast)[] m_surfaces;
+
+            public HeightSensingScanner(params (double Z, double Contrast)[] surfaces) : base(typeof(ILegoSlideScanner))
+            {
+                m_surfaces = surfaces;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (call.MethodName != nameof(ILegoSlideScanner.TakeHeightSensingImages))
+                    return new ReturnMessage(new NotSupportedException(call.MethodName), call);
+                double zStart = (double)call.Args[1], zStep = (double)call.Args[2];
+                var func = (Delegate)call.Args[4];
+                var results = new List<AutoFocusBase.SharpnessReading>();
+                for (int i = 0; i < (int)call.Args[3]; i++)
+                {
+                    double z = zStart + i * zStep;
+                    double a = m_surfaces.Sum(f => f.Contrast * Math.Exp(-Math.Pow((z - f.Z) / 60, 2)));
+                    var image = new ushort[32, 32];
+                    for (int y = 0; y < 32; y++)
+                        for (int x = 0; x < 32; x++)
+                            image[y, x] = (ushort)(2000 + ((x + y) % 2 == 0 ? a : -a));
+                    var pin = GCHandle.Alloc(image, GCHandleType.Pinned);
+                    try { results.Add((AutoFocusBase.SharpnessReading)func.DynamicInvoke(new ImagePipelineInfo(pin.AddrOfPinnedObject(), new Size(32, 32), i, 0))); }
+                    finally { pin.Free(); }
+                }
+                return new ReturnMessage(results, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private static double HsoFocus(HsoHelper.SweepDirection direction, params (double Z, double Contrast)[] surfaces)
+        {
+            // The sweep HsoHelper makes without an expected surface: 54 images, 20 um apart, from
+            // 600 um below the HSO point; 560 um is the default minimum peak separation.
+            var focuser = new HsoAutoFocuser((ILegoSlideScanner)new HeightSensingScanner(surfaces).GetTransparentProxy(), "10x", 560);
+            focuser.SetupForProcessing(new PointD(10, 20), new HsoHelper.SearchPars(-1920, 20, 54), direction);
+            focuser.Process(CancellationToken.None, 54);
+            Assert.True(focuser.Reading.SharpnessIsValid);
+            return focuser.Reading.Z;
+        }
+
+        [Fact]
+        public void HsoFocusFindsTheSharpestSurfaceAndPrefersAStrongOneAPeakSeparationBelow()
+        {
+            Assert.Equal(-1220, HsoFocus(HsoHelper.SweepDirection.TowardHigherZ, (-1220, 1000)), 6);
+            Assert.Equal(-1220, HsoFocus(HsoHelper.SweepDirection.TowardLowerZ, (-1220, 1000)), 6);
+            // A surface 560 um lower with at least half the variance and signal is the focus plane;
+            // a weaker one is not.
+            Assert.Equal(-1780, HsoFocus(HsoHelper.SweepDirection.TowardHigherZ, (-1220, 1000), (-1780, 800)), 6);
+            Assert.Equal(-1220, HsoFocus(HsoHelper.SweepDirection.TowardHigherZ, (-1220, 1000), (-1780, 300)), 6);
+        }
+
+        [Fact]
+        public void ShadingSitesAreWholeSpotsInsideTheLargeSampleOnly()
+        {
+            // 50 um pixels: a 150 x 100 pixel sample (7.5 x 5 mm) and a 20 x 20 pixel speck, far
+            // below the four-spot minimum (a spot is 1250 x 1000 um).
+            var image = new ushort[200, 300];
+            for (int y = 0; y < 200; y++)
+                for (int x = 0; x < 300; x++)
+                    image[y, x] = (ushort)((x >= 50 && x < 200 && y >= 50 && y < 150) || (x >= 250 && x < 270 && y >= 160 && y < 180) ? 3000 : 100);
+            var mosaic = new Mango.Data.MonoImageWithExtent<ushort> { Image = image, Extent = new RectangleD(0, 0, 15000, 10000) };
+
+            var sites = new ShadingSiteFinder { DiagnosticImageFolder = null }.FindAllSites(mosaic);
+
+            // Windows (25 x 20 pixels) step half a spot over the sample; each site is a window
+            // centre, so at least 12 pixels in from the sample's left and right edges and 10 from
+            // its top and bottom.
+            Assert.InRange(sites.Count, 70, 88);
+            Assert.All(sites, p =>
+            {
+                Assert.InRange(p.X, 2500 + 600, 10000 - 600);
+                Assert.InRange(p.Y, 2500 + 500, 7500 - 500);
+            });
+        }
+
         [Fact]
         public void StageRegionsWithOrigins_GiveEachCarrierRegionItsTypeLimitsAndOrigin()
         {

@@ -75,6 +75,24 @@ namespace Mango.Data
 		public static string LegacyOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363AsLegacyOpal520, 0).IDString;
 		public static string ReplacementOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363, 0).IDString;
 
+		/// <summary>Single-band filters of the MSI and protocol defaults (stand-in ranges, as above).</summary>
+		public static FilterPair Chroma49012ETFITCEGFP => Make("49012ET-FITC-EGFP",
+			new[] { ("FITC", 460f, 500f) }, new[] { ("FITC", 510f, 560f) });
+		public static FilterPair Chroma48032SPRPlus91018 => Make("48032-SpR-91018",
+			new[] { ("SpectrumRed", 540f, 580f) }, new[] { ("SpectrumRed", 600f, 660f) });
+		public static FilterPair SemrockmCherry22BPAOMFZero => Make("mCherry-B-000",
+			new[] { ("mCherry", 542f, 582f) }, new[] { ("mCherry", 604f, 679f) });
+		public static FilterPair SemrockDAPI5060C => Make("DAPI-5060C",
+			new[] { ("DAPI", 352f, 402f) }, new[] { ("DAPI", 417f, 477f) });
+		/// <summary>Transmitted light through one narrow green band.</summary>
+		public static FilterPair Bandpass5054 => Make("Bandpass505-4", new (string, float, float)[0],
+			new[] { ("Bandpass", 503f, 507f) });
+
+		/// <summary>Excited band names of the Codex channels that the fresh-frozen and the FFPE
+		/// channel sets leave out.</summary>
+		public static string TrnBackgroundFluorophoreBandString => "AF750";
+		public static string TrnAutofluorescenceFluorophoreBandString => "FITC";
+
 		private static FilterPair SemrockCALI0363AsLegacyOpal520 => Make("CALI0363-Opal520",
 			new[] { ("Opal 520", 490f, 505f) }, new[] { ("Opal 520", 515f, 545f) });
 	}

@@ -41,7 +41,7 @@ public class BrightfieldReferenceTaker :
 		var slot = Scanner.StageInfo.SelectedSlideIndex;
 		StageRegionUtilities.MoveToSlideCenter(Scanner,
 			Data.ConfigHelper.SetupCarrierGridSlide,
-			EImagingMode.eRawBF);
+			EImagingMode.im_Brightfield);
 
 		FailedReferences.Clear();
 		var upperLeftGridCoordinate = new PointD(10000, 44000);

@@ -55,7 +55,7 @@ public class CodexScanAcquirer : LegoScanAcquirerBase
 	{
 		// Unexpectedly, the task may get to this processor for a NoAcquisition task, 
 		// so just let it pass through to the backup.
-		if (m_task.Task == TaskType.eNoAcquisition)
+		if (m_task.Task == Scanner.Data.TaskType.eNoAcquisition)
 		{
 			// The task is marked as succeeding with no images, so it still flows on to the later
 			// stages.

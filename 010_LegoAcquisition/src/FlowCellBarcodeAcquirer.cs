@@ -51,7 +51,7 @@ public class FlowCellBarcodeAcquirer
 			DirectoryUtils.ValidateFolder(m_saveDirectory);
 			string path = string.Format("RawLabel_Agm_Slot{0}.tiff", m_slot);
 			string fn = Path.Combine(m_saveDirectory, path);
-			Support.WriteRgb(flowCellBarcodeImage.Image, fn);
+			Support.WriteRgb(flowCellBarcodeImage.Image, fn, false);
 		}
 
 		// The full image is kept, but it is given the fixed label extent. The later crops use
@@ -112,7 +112,7 @@ public class FlowCellBarcodeAcquirer
 			DirectoryUtils.ValidateFolder(m_saveDirectory);
 			string path = string.Format("Barcode_{0}_{1}.tiff", slot, "CabCodeSplit");
 			string fnCabFile = Path.Combine(m_saveDirectory, path);
-			Support.WriteRgb(roicqb.Image, fnCabFile);
+			Support.WriteRgb(roicqb.Image, fnCabFile, false);
 		}
 
 		return LabelTextDecoder.Decode(roicqb, m_bcOptions);
@@ -127,7 +127,7 @@ public class FlowCellBarcodeAcquirer
 			DirectoryUtils.ValidateFolder(m_saveDirectory);
 			string fileToDecode = string.Format("Barcode_{0}_{1}.tiff", slot, "FlowCellALL");
 			string fn = Path.Combine(m_saveDirectory, fileToDecode);
-			Support.WriteRgb(brfLabelSlide.Image, fn);
+			Support.WriteRgb(brfLabelSlide.Image, fn, false);
 		}
 
 		return LabelTextDecoder.Decode(brfLabelSlide, m_bcOptions);

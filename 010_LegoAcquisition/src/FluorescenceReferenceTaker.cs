@@ -72,9 +72,9 @@ namespace Lego.Acquisition
                 ExpectedSurfaceFocusZ = 200.0
             };
             location = Scanner.StageInfo.CurrentPosition;
-            // A bidirectional sweep is used; an invalid reading throws a focus error instead of
+            // The sweep runs toward higher Z; an invalid reading throws a focus error instead of
             // returning a height.
-            var r = hso.TakeHsoReading(location.XY, Lego.Data.HsoHelper.SweepDirection.Bidirectional,
+            var r = hso.TakeHsoReading(location.XY, Lego.Data.HsoHelper.SweepDirection.TowardHigherZ,
                 m_cancelToken);
             if (!r.Valid)
                 throw new FocusMeasurementException(StringTable.aw(-24844084));

@@ -13,7 +13,7 @@ namespace Lego.Acquisition
     /// Shared acquisition steps for slide scans: brightfield overview, label barcode and coverslip
     /// height measurements that set focus.
     /// </summary>
-    public abstract class LegoScanAcquirerBase : ScanAcquirerBase<ILegoSlideScanner>
+    public abstract partial class LegoScanAcquirerBase : ScanAcquirerBase<ILegoSlideScanner>
     {
         protected List<HsoReading> m_overviewHeightReadings;
         protected string m_identifierText;

@@ -71,9 +71,9 @@ namespace Lego.Acquisition
             var labelImage = m_scanner.TakeLabelImage(pos);
             if (Log.IsDebug)
             {
-                ConfigHelperBase.ConfigFolder.ValidateFolder();
+                DirectoryUtils.ValidateFolder(ConfigHelperBase.ConfigFolder);
                 var filename = Path.Combine(ConfigHelperBase.ConfigFolder, @"Label.tif");
-                Support.WriteRgb(labelImage.Image, filename);
+                Support.WriteRgb(labelImage.Image, filename, false);
             }
 
             m_scanner.MoveToRegionCenter(m_scanner.IndexOfFirstRegion(m_slideType) + m_slot);
@@ -96,7 +96,7 @@ namespace Lego.Acquisition
             if (Log.IsDebug)
             {
                 var filename = Path.Combine(ConfigHelperBase.ConfigFolder, "overview.levelset.tiff");
-                Support.WriteRgb(bfImage.Image, filename);
+                Support.WriteRgb(bfImage.Image, filename, false);
             }
 
             // Always true here, so a failed barcode decode does not mark the overview as bad.

@@ -16,7 +16,7 @@ namespace Lego.Acquisition
 	/// column scan that yields both a binned fluorescence flow-cell overview and an RGB overview
 	/// sharing one mosaic extent.
 	/// </summary>
-	public class OverviewFlowCellAcquirer : InstrumentTaskWithProgress
+	public partial class OverviewFlowCellAcquirer : InstrumentTaskWithProgress
 	{
 		private readonly ILegoSlideScanner m_scanner;
 
@@ -108,7 +108,7 @@ namespace Lego.Acquisition
 			// The expected surface height is negated to give the coverslip top below the stage;
 			// the same starting estimate feeds both the height sweep and the focus model.
 			double num3 = EstimateCoverslipTopBelowStage();
-			MeasureCoverslipTop measureCoverslipTop = new MeasureCoverslipTop(m_scanner, mask, null, null, num3, calibrateHeightSensor: true);
+			MeasureCoverslipTop measureCoverslipTop = new MeasureCoverslipTop(m_scanner, mask, null, null, num3, includeDiamondPoints: true);
 			measureCoverslipTop.Process(m_cancelToken, 0);
 			List<HsoReading> readings = measureCoverslipTop.Readings;
 			// At least three valid height readings are required; fewer ends the task with a focus
@@ -119,7 +119,7 @@ namespace Lego.Acquisition
 				throw new FocusMeasurementException("insufficient height sensor readings");
 			}
 			FocusInfoWithHso focusInfoWithHso = new FocusInfoWithHso(m_coverslipThicknessMicrons, num3);
-			focusInfoWithHso.SetCoverSlipMeasurements(readings);
+			focusInfoWithHso.SetCoverSlipMeasurements(readings, 0);
 			// Checks slide seating from the coverslip readings before scanning so a badly seated
 			// slide stops here.
 			Scanner.Acquisition.AcqUtilities.Validate(focusInfoWithHso.SlideSeatingStatus);

@@ -11,7 +11,7 @@ namespace Lego.Acquisition
         /// <summary>
         /// Arguments are stored as given; nothing is copied or checked for null.
         /// </summary>
-        public SlideOverview(RgbImageWithExtent label, RgbImageWithExtent sample, string labelText, bool slidePresent)
+        public SlideOverview(RgbImageWithExtent label, RgbImageWithExtent sample, string labelText, bool slidePresent = true)
         {
             sampleBfOverview = sample;
             _label = label;

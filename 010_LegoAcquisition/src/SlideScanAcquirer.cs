@@ -9,7 +9,7 @@ using Scanner.Data;
 
 namespace Lego.Acquisition
 {
-    public class SlideScanAcquirer : LegoScanAcquirerBase
+    public partial class SlideScanAcquirer : LegoScanAcquirerBase
     {
         /// <summary>
         /// Takes a BF overview, detects tissue, takes BF colour and FL image scans.
@@ -17,7 +17,7 @@ namespace Lego.Acquisition
         protected override void ProcessImpl()
         {
             // Sample autofocus tasks need no scan here and are reported as done straight away.
-            if (m_task.Task == TaskType.SampleAutoFocus)
+            if (m_task.Task == Scanner.Data.TaskType.SampleAutoFocus)
             {
                 m_task.CompletionStatus = TaskItemBase.Completion.Success;
                 return;
@@ -33,8 +33,9 @@ namespace Lego.Acquisition
                 // that later focus steps use.
                 this.TakeHsoStrip(slot);
                 this.TakeBfOverview(StageRegionType.Slide, StageRegionType.SampleLabel);
-                // Brightfield is scanned unless the protocol asks for fluorescence only.
-                this.PerformScan(m_task.Protocol.ImagingMode != ImagingMode.FluorescenceOnly);
+                // Only fluorescence scans are written straight to the scan folder; others go through
+                // the temporary folder.
+                this.PerformScan(m_task.Protocol.ImagingMode != EImagingMode.im_Fluorescence);
 
                 // Any warning collected during the scan downgrades the result, and all warnings
                 // are joined one per line.

@@ -9,7 +9,7 @@ namespace Lego.Acquisition
     /// <summary>
     /// Makes the raster acquirers for snapshots of a slide scanner.
     /// </summary>
-    public class SnapshotTaker : SnapshotTakerBase<ILegoSlideScanner>
+    public partial class SnapshotTaker : SnapshotTakerBase<ILegoSlideScanner>
     {
         protected override IRasterAcquirer MakeRasterAcquirerBF(FocusInfo focusInfo, Scanner.Data.Protocol protocol, MonoImageWithExtent<Byte> sampleMask, RgbImageWithExtent overview, RgbImageWithExtent label)
         {

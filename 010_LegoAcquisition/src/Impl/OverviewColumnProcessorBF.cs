@@ -43,7 +43,7 @@ namespace Lego.Acquisition.Impl
                 if (backwards)
                     results.Reverse();
                 var images = m_scanner.TakeRenderedBFImages(results, m_resolution.ObjectiveName,
-                    Lego.Data.BFCompensation.ColorFilterSet.BF, Rectangle.Empty, m_resolution.Binning);
+                    Lego.Data.BFCompensation.OVERVIEW_FILTER_SET, Rectangle.Empty, m_resolution.Binning);
                 if (backwards)
                     images.Reverse();
 

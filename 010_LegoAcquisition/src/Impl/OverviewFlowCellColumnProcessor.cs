@@ -15,7 +15,7 @@ namespace Lego.Acquisition.Impl
     /// Builds two overviews per column group: a summed-plane flow image from the difference between
     /// focus and offset-Z cubes, and a rendered RGB image.
     /// </summary>
-    public class OverviewFlowCellColumnProcessor : ColumnProcessor
+    public partial class OverviewFlowCellColumnProcessor : ColumnProcessor
     {
         public ushort[,] FlowCellOverview => m_flowOverview;
         public byte[,,] RgbOverview => m_rgbOverview;

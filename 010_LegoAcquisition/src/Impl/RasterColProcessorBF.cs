@@ -47,7 +47,7 @@ namespace Lego.Acquisition.Impl {
         // Odd columns run in reverse (serpentine scan), so the sites are flipped here and the
         // captured fields are flipped back to top-to-bottom order.
         bool reverse = colIndex%2!=0;
-        ImageSite[] sites = reverse ? col.Reverse().ToArray() : col;
+        ImageSite[] sites = reverse ? Enumerable.Reverse(col).ToArray() : col;
 
 
         List<Field> colFields = TakeColFields(sites);
@@ -136,7 +136,7 @@ namespace Lego.Acquisition.Impl {
       ImageSite[] processedSites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(scanner, sitesCopy, focusInfo, objectiveName, imagingMode, color.ToString(), SizeD.Empty);
       var pts = processedSites.Select((site) => site.Location).ToList();
 
-      return m_scanner.TakeRenderedBFFields(pts, ObjectiveName, Lego.Data.BFCompensation.ColorFilterSet.Any, Rectangle.Empty, m_resolution.Binning, m_pb);
+      return m_scanner.TakeRenderedBFFields(pts, ObjectiveName, Lego.Data.BFCompensation.SCAN_FILTER_SET, Rectangle.Empty, m_resolution.Binning, m_pb);
     }
 
     #endregion

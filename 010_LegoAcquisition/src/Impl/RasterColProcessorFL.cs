@@ -30,7 +30,7 @@ namespace Lego.Acquisition.Impl {
     #region Constructor
 
     public RasterColProcessorFL(ILegoSlideScanner scanner, AcqResolution resolution, MonoImageWithExtent<byte> slideRegionImage, SizeD tileSize, Size mosaicGrid, IEnumerable<SpectralSegmentBasis> bands, FocusInfo focusInfo, IArrayPool<byte> pool, TypeCode dataType, ushort? spoofSaturationValueMax, out List<string> missingWedgeOffsetErrors) :
-      base(scanner, resolution, slideRegionImage, tileSize, mosaicGrid, new RectangleD(scanner.StageInfo.RegionMotionLimits), EImagingMode.Multispectral, bands, focusInfo, "scan_Fluorescence", "FL") {
+      base(scanner, resolution, slideRegionImage, tileSize, mosaicGrid, new RectangleD(scanner.StageInfo.RegionMotionLimits), EImagingMode.im_Fluorescence, bands, focusInfo, "scan_Fluorescence", "FL") {
       // Group size depends on the band set, so m_bands must already be set by the base
       // constructor.
       GroupSize = ColumnsPerGroup();
@@ -105,13 +105,13 @@ namespace Lego.Acquisition.Impl {
           // per pixel.
           var correctedOffsetForFilterPair = m_wedgeOffsets[filterPair.IDString] * m_scanner.Get_MPP(this.m_resolution.ObjectiveName);
 
-          ImageSite[] processedSites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(m_scanner, col, m_focusInfo, m_resolution.ObjectiveName, EImagingMode.Multispectral,
+          ImageSite[] processedSites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(m_scanner, col, m_focusInfo, m_resolution.ObjectiveName, EImagingMode.im_Fluorescence,
             DataExtensionHelper.ExcitedBandIDString(bandsForFilter[0]), correctedOffsetForFilterPair);
 
           // Same serpentine rule as brightfield: odd column indices are scanned bottom to top.
           bool reverse = colIndex%2>0;
           if(reverse) {
-            processedSites = processedSites.Reverse().ToArray();
+            processedSites = Enumerable.Reverse(processedSites).ToArray();
           }
 
           List<ImageSite> imageSites = processedSites.Where(site => !site.IsBlank).ToList();

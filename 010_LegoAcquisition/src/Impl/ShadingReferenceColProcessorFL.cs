@@ -6,6 +6,7 @@ using Cyvirel.ImageMath;
 using FenteRia;
 using Mango.Data;
 using Mango.Tiff;
+using Dralaren.Acquisition;
 using Scanner.Acquisition;
 using Scanner.Data;
 
@@ -62,7 +63,7 @@ namespace Lego.Acquisition.Impl
 
         protected override void ProcessColumnGroup(List<ImageSite[]> columnSiteList)
         {
-            ss.SetupForImagingMode(EImagingMode.Contrast);
+            ss.SetupForImagingMode(EImagingMode.im_Fluorescence);
 
             var emptyFrameOffset = SizeD.Empty;
             var objectiveOffset = DataUtilitiesBase.ObjectiveOffsetFromNominal(m_fluorResolution.ObjectiveName);
