@@ -361,3 +361,334 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System.Drawing;
+    using System.Runtime.Remoting;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
+    using CommunityToolkit.Mvvm.Messaging;
+    using Dralaren.Acquisition;
+    using Lego.Acquisition;
+    using Lego.Data;
+    using Lego.Hardware;
+    using Mango.Data;
+
+    // The microscope-alignment models. No simulated scanner exists, so each model gets an
+    // ILegoServiceScanner that answers only the members named by the test; any other call fails it.
+    [Collection("ConfigUtils")]
+    public class MicroscopeAlignmentTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "microscope_" + Guid.NewGuid().ToString("N"));
+
+        public MicroscopeAlignmentTests()
+        {
+            Directory.CreateDirectory(m_dir);
+            ConfigUtils.ConfigFilePath = Path.Combine(m_dir, "Config.xml");
+        }
+
+        public void Dispose() => Directory.Delete(m_dir, true);
+
+        private sealed class Answering : RealProxy, IRemotingTypeInfo
+        {
+            private readonly Dictionary<string, Func<object[], object>> m_answers;
+
+            public Answering(Type type, Dictionary<string, Func<object[], object>> answers) : base(type) { m_answers = answers; }
+
+            public string TypeName { get; set; }
+
+            public bool CanCastTo(Type fromType, object o) => true;
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (!m_answers.TryGetValue(call.MethodName, out var answer))
+                    return new ReturnMessage(new NotSupportedException(call.MethodName), call);
+                try { return new ReturnMessage(answer(call.Args), null, 0, call.LogicalCallContext, call); }
+                catch (Exception e) { return new ReturnMessage(e, call); }
+            }
+        }
+
+        private static T Answer<T>(Dictionary<string, Func<object[], object>> answers) => (T)new Answering(typeof(T), answers).GetTransparentProxy();
+
+        private static ILegoServiceScanner ScannerAt(Func<PointD_3D> position, double zOffsetMm = 0) =>
+            Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["get_StageInfo"] = a => Answer<IStageInfo>(new Dictionary<string, Func<object[], object>>
+                {
+                    ["get_CurrentPosition"] = b => position(),
+                    ["get_ZOffsetMmFromIdealNominal"] = b => zOffsetMm,
+                }),
+            });
+
+        private static Enum[] Walk(Lego.Widgets.BaseWizardModel wizard)
+        {
+            var states = new List<Enum> { wizard.CurrentStep.Status };
+            while (wizard.CurrentStep.NextStep != null)
+            {
+                wizard.OnNextStep();
+                states.Add(wizard.CurrentStep.Status);
+            }
+            return states.ToArray();
+        }
+
+        [Fact]
+        public void ObjectiveOffsetsAreMeasuredFromTheirOwnOriginAndHeldToTheTolerances()
+        {
+            var at = new PointD_3D(1000, 2000, 300);
+            var model = new ObjectiveOffsetModel(ScannerAt(() => at))
+            {
+                ObjectiveTable = new Dictionary<ObjectiveOffsetWizardModel.ProgressState, string>
+                {
+                    [ObjectiveOffsetWizardModel.ProgressState.Align10x] = "10x",
+                    [ObjectiveOffsetWizardModel.ProgressState.Align20xLWD] = "20xLWD",
+                },
+                OffsetTable = new Dictionary<string, PointD_3D>(),
+            };
+            model.Set4XOrigin(false);
+            at = new PointD_3D(5000, 5000, 50);
+            model.Set4XOrigin(true);
+
+            at = new PointD_3D(1100, 1900, 310);
+            model.UpdateTable(ObjectiveOffsetWizardModel.ProgressState.Align10x, false);
+            model.UpdateTable(ObjectiveOffsetWizardModel.ProgressState.Align4x, false);   // no objective: ignored
+            at = new PointD_3D(5200, 5000, 50);
+            model.UpdateTable(ObjectiveOffsetWizardModel.ProgressState.Align20xLWD, true);
+
+            Assert.Equal(new PointD_3D(100, -100, 10), model.OffsetTable["10x"]);
+            Assert.Equal(new PointD_3D(200, 0, 0), model.OffsetTable["20xLWD"]);
+            Assert.Equal(2, model.OffsetTable.Count);
+            // 150 um is the default XY and Z tolerance: 200 in X fails, 100 passes.
+            Assert.False(model.IsOffsetTableValid(out string msg));
+            Assert.StartsWith("20xLWD X > 150", msg);
+            Assert.DoesNotContain("10x", msg);
+            model.OffsetTable.Remove("20xLWD");
+            Assert.True(model.IsOffsetTableValid(out msg));
+        }
+
+        [Fact]
+        public void ObjectiveWizardsAddTheLwdStepsOnlyOnAScantrex()
+        {
+            Assert.Equal(new Enum[] { ObjectiveMagWizardModel.ProgressState.Start, ObjectiveMagWizardModel.ProgressState.Set4x,
+                ObjectiveMagWizardModel.ProgressState.Set10x, ObjectiveMagWizardModel.ProgressState.Set20x, ObjectiveMagWizardModel.ProgressState.Done },
+                Walk(new ObjectiveMagWizardModel()));
+            Assert.Equal(5, Walk(new ObjectiveOffsetWizardModel()).Length);
+
+            ConfigHelper.IsScantrex = true;
+            try
+            {
+                Assert.Equal(ObjectiveMagWizardModel.ProgressState.Set20xLWD, Walk(new ObjectiveMagWizardModel())[4]);
+                Assert.Equal(new Enum[] { ObjectiveOffsetWizardModel.ProgressState.Beginning, ObjectiveOffsetWizardModel.ProgressState.Align4x,
+                    ObjectiveOffsetWizardModel.ProgressState.Align10x, ObjectiveOffsetWizardModel.ProgressState.Align20x,
+                    ObjectiveOffsetWizardModel.ProgressState.Align4xForLWD, ObjectiveOffsetWizardModel.ProgressState.Align20xLWD,
+                    ObjectiveOffsetWizardModel.ProgressState.Completed }, Walk(new ObjectiveOffsetWizardModel()));
+            }
+            finally
+            {
+                ConfigHelper.IsScantrex = false;
+            }
+        }
+
+        [Fact]
+        public void AlignmentWizardsWalkTheirStepsInOrder()
+        {
+            Assert.Equal(new Enum[] { CamRotateWizardModel.ProgressState.Start, CamRotateWizardModel.ProgressState.Focus,
+                CamRotateWizardModel.ProgressState.Rotate, CamRotateWizardModel.ProgressState.Done }, Walk(new CamRotateWizardModel()));
+            Assert.Equal(new Enum[] { CondenserAlignmentWizardModel.ProgressState.Start, CondenserAlignmentWizardModel.ProgressState.AdjustCenteringAndHeight,
+                CondenserAlignmentWizardModel.ProgressState.AdjustFieldStop, CondenserAlignmentWizardModel.ProgressState.Done }, Walk(new CondenserAlignmentWizardModel()));
+            Assert.Equal(new Enum[] { HSOCalibrationWizardModel.ProgressState.Start, HSOCalibrationWizardModel.ProgressState.CalculateHso },
+                Walk(new HSOCalibrationWizardModel()));
+            Assert.Equal(new Enum[] { NominalFocusWizardModel.ProgressState.Beginning, NominalFocusWizardModel.ProgressState.NominalFocus,
+                NominalFocusWizardModel.ProgressState.Completed }, Walk(new NominalFocusWizardModel()));
+            Assert.Equal(new Enum[] { OpticalResolutionWizardModel.ProgressState.Start, OpticalResolutionWizardModel.ProgressState.FourX,
+                OpticalResolutionWizardModel.ProgressState.TenX, OpticalResolutionWizardModel.ProgressState.TwentyX, OpticalResolutionWizardModel.ProgressState.Done },
+                Walk(new OpticalResolutionWizardModel()));
+            Assert.Equal(new Enum[] { StageCoordinatesWizardModel.ProgressState.Beginning, StageCoordinatesWizardModel.ProgressState.Align4x,
+                StageCoordinatesWizardModel.ProgressState.WFOV, StageCoordinatesWizardModel.ProgressState.Completed }, Walk(new StageCoordinatesWizardModel()));
+            Assert.Equal(new Enum[] { WedgeCorrectionWizardModel.ProgressState.Beginning, WedgeCorrectionWizardModel.ProgressState.PerformFocus,
+                WedgeCorrectionWizardModel.ProgressState.CalculateWedge, WedgeCorrectionWizardModel.ProgressState.Completed }, Walk(new WedgeCorrectionWizardModel()));
+            // Leveling undoes its set-up in reverse: objective, field stop, then EPI.
+            Assert.Equal(new Enum[] { StageLevelingWizardModel.ProgressState.Start, StageLevelingWizardModel.ProgressState.SetEPI,
+                StageLevelingWizardModel.ProgressState.SetFieldStop, StageLevelingWizardModel.ProgressState.SetObj, StageLevelingWizardModel.ProgressState.Mirror1,
+                StageLevelingWizardModel.ProgressState.Mirror2, StageLevelingWizardModel.ProgressState.FixObj, StageLevelingWizardModel.ProgressState.FixFieldStop,
+                StageLevelingWizardModel.ProgressState.FixEPI, StageLevelingWizardModel.ProgressState.Completed }, Walk(new StageLevelingWizardModel()));
+        }
+
+        [Fact]
+        public void NominalFocusOffsetMustLieBetweenMinus400AndTheConfiguredBoundInWholeMicrons()
+        {
+            Assert.True(new NominalFocusModel(ScannerAt(() => default, -0.4009)).ValidateRange(out string msg));   // -400.9 truncates to -400
+            Assert.Equal(string.Empty, msg);
+            Assert.True(new NominalFocusModel(ScannerAt(() => default, 0.2)).ValidateRange(out msg));
+            Assert.False(new NominalFocusModel(ScannerAt(() => default, -0.401)).ValidateRange(out msg));
+            Assert.Equal("Offset -401um is outside range -400um -> 200um", msg);
+            Assert.False(new NominalFocusModel(ScannerAt(() => default, 0.201)).ValidateRange(out msg));
+        }
+
+        [Fact]
+        public void StageCoordinatesCheckTheWfovAgainstThe4xOffsetAndShiftEveryRegion()
+        {
+            var model = new StageCoordinatesModel(null);
+            model.ResetEditor(new PointD(300, 400));
+            Assert.Equal(new PointD(-300, -400), model.WFOVOffset);
+            Assert.True(model.ReportOnCoordinateOffsets(out _));
+
+            model.WFOVOffset = new PointD(-300 + 499, -400 - 500);
+            Assert.True(model.ReportOnCoordinateOffsets(out _));
+            model.WFOVOffset = new PointD(-300 + 500, -400);
+            Assert.False(model.ReportOnCoordinateOffsets(out string msg));
+            Assert.EndsWith("{X=500,Y=0}", msg);
+
+            var before = StageRegionDefaults.StageRegionsWithOrigins.Select(r => r.RegionStageOrigin).ToList();
+            var after = model.ApplyOffsetsToStageRegions().Select(r => r.RegionStageOrigin).ToList();
+            Assert.Equal(before.Select(p => p + new Size(-300, -400)), after);
+        }
+
+        [Fact]
+        public void StageLimitCheckVisitsTheFourExtremesAndNamesTheOneThatFails()
+        {
+            var regions = StageRegionDefaults.StageRegionsWithOrigins.ToList();
+            var margin = new Size(50, 50);
+            var moves = new List<string>();
+            int timeout = 300;
+            double refuseYBeyond = double.MaxValue;
+            var scanner = Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["MoveToRegionCenter"] = a => null,
+                ["get_XStageMotionTimeoutMs"] = a => timeout,
+                ["set_XStageMotionTimeoutMs"] = a => { timeout = (int)a[0]; return null; },
+                ["get_YStageMotionTimeoutMs"] = a => timeout,
+                ["set_YStageMotionTimeoutMs"] = a => { timeout = (int)a[0]; return null; },
+                ["MoveToXAbsolute"] = a => { Assert.Equal(1000, timeout); moves.Add("X" + a[0]); return null; },
+                ["MoveToYAbsolute"] = a =>
+                {
+                    if ((double)a[0] > refuseYBeyond) throw new TimeoutException();
+                    moves.Add("Y" + a[0]);
+                    return null;
+                },
+            });
+            var checker = new StageLimitChecker(scanner);
+
+            Assert.True(checker.CanVisitRegionLimits(regions, margin, out _));
+            int left = regions.Min(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Left - 50);
+            int right = regions.Max(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Right + 50);
+            int top = regions.Min(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Top - 50);
+            int bottom = regions.Max(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Bottom + 50);
+            Assert.Equal(new[] { "X" + left, "X" + right, "Y" + top, "Y" + bottom }, moves);
+            Assert.Equal(300, timeout);
+
+            refuseYBeyond = bottom - 1;
+            Assert.False(checker.CanVisitRegionLimits(regions, margin, out string whyNot));
+            Assert.Equal("The Bottom stage limit region might be too close to the stage limits.", whyNot);
+            Assert.Equal(300, timeout);
+        }
+
+        [Fact]
+        public void FineMagnificationGivesEachObjectiveItsBrightfieldExposure()
+        {
+            var exposures = new Dictionary<string, float>();
+            var scanner = Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["BFMonoInPlaceTaker"] = a => { exposures[(string)a[0]] = (float)a[1]; return null; },
+            });
+            var model = new FineMagAdjustModel(scanner);
+            foreach (var name in new[] { "4x", "10x", "20x", "20xLWD" })
+                model.CreateBFMonoInPlaceTaker(new Objective(name, 1f));
+
+            Assert.Equal(new[] { ConfigHelper.BrightfieldExposure4x, ConfigHelper.BrightfieldExposure10x, ConfigHelper.BrightfieldExposure20x,
+                ConfigHelper.BrightfieldExposure20x }, new[] { "4x", "10x", "20x", "20xLWD" }.Select(n => exposures[n]));
+            Assert.Throws<ArgumentException>(() => model.CreateBFMonoInPlaceTaker(new Objective("2x", 2f)));
+        }
+
+        // A six-position objective turret kept in memory only.
+        private class Turret : ObjectiveStore
+        {
+            public Turret(Objective[] byPosition, params Objective[] spare)
+            {
+                DisableSaveForTesting = true;
+                foreach (var o in byPosition.Where(o => o != null).Concat(spare)) AddItem(o);
+                ItemsInTurret = byPosition;
+            }
+        }
+
+        [Fact]
+        public void HardwareSetupOffersTheMountedItemThenEmptyThenTheSparesAndStepsTheTurretRound()
+        {
+            Objective x4 = new Objective("4x", 4f), x10 = new Objective("10x", 10f), x20 = new Objective("20x", 20f), x40 = new Objective("40x", 40f);
+            var turret = new Turret(new[] { x4, null, x10, null, null, null }, x20, x40);
+            var scope = new SimulatedScope(new Range<int>(0, 4095)) { ObjectiveStore = turret };
+            var accessible = new List<int>();
+            var model = new HardwareSetupModel(Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["get_ScopeInfo"] = a => scope,
+                ["MakeObjectiveAccessible"] = a => { accessible.Add((int)a[0]); return null; },
+                ["MakeEpiFilterAccessible"] = a => null,
+            }));
+            model.Setup();
+            model.CurrentMode = HardwareSetupModel.StoreType.Objective;
+
+            Assert.Equal(new[] { x4.DisplayName, "Empty", x10.DisplayName, "Empty", "Empty", "Empty" }, model.GetMountedStoreItems());
+            Assert.Equal(new[] { x10.DisplayName, "Empty", x20.DisplayName, x40.DisplayName }, model.GetAssignableItems(2));
+            Assert.Equal(new[] { "Empty", x20.DisplayName, x40.DisplayName }, model.GetAssignableItems(1));
+
+            model.AssignItemToTurret(1, x40.DisplayName);
+            model.AssignItemToTurret(2, "Empty");
+            Assert.Equal(new[] { x4, x40, null, null, null, null }, turret.MountedByPosition);
+            Assert.Equal(new[] { x10, x20 }, turret.Unmounted.OrderBy(o => o.NominalMag));
+
+            Assert.Equal(0, model.MakeTurretItemAvailable(5, 1));
+            Assert.Equal(5, model.MakeTurretItemAvailable(0, -1));
+            Assert.Equal(new[] { 0, 0, 5 }, accessible);   // Setup brings position 0 in first
+        }
+
+        [Fact]
+        public void CondenserCenteringGoesToTheGridSlidesSmallCrosshairInsideA3By2mmBox()
+        {
+            // One fluorescence region, then the four brightfield slide regions: grid slide 3 (the
+            // default) is region 4.
+            var regions = new List<StageRegion> { new StageRegion { Type = StageRegionType.Fluorescence } };
+            regions.AddRange(Enumerable.Repeat(new StageRegion { Type = StageRegionType.BrightField }, 4));
+            var moves = new List<object>();
+            var scanner = Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["get_StageInfo"] = a => Answer<IStageInfo>(new Dictionary<string, Func<object[], object>> { ["get_Regions"] = b => regions }),
+                ["MoveToRegionCenter"] = a => { moves.Add(a[0]); return null; },
+                ["MoveToXY"] = a => { moves.Add(a[0]); return null; },
+            });
+            var limits = new List<RectangleD>();
+            var recipient = new object();
+            WeakReferenceMessenger.Default.Register<Lego.Util.XYStageLimitsMessage>(recipient, (r, m) => limits.Add(m.Limit));
+            try
+            {
+                new CondenserAlignmentModel(scanner).SetupForCenteringAndHeightAdjustment();
+            }
+            finally
+            {
+                WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            }
+
+            Assert.Equal(new object[] { 4, new PointD(19000, 40000) }, moves);
+            Assert.Equal(new[] { RectangleD.Empty, new RectangleD(17500, 39000, 3000, 2000) }, limits);
+        }
+
+        [Fact]
+        public void SystemTestsOpenOnlyOnAConnectedScannerAndSeeACarrierUnlessItIsMissing()
+        {
+            var carrier = LegoCarrierStatus.LegoCarrierType.Missing;
+            bool connected = false;
+            var model = new SysConfTestModel(Answer<ILegoServiceScanner>(new Dictionary<string, Func<object[], object>>
+            {
+                ["get_IsConnected"] = a => connected,
+                ["GetCarrierType"] = a => carrier,
+            }));
+            Assert.False(model.CheckCanOpen());
+            connected = true;
+            Assert.True(model.CheckCanOpen());
+            Assert.False(model.IsAnyCarrierOnStage());
+            carrier = LegoCarrierStatus.LegoCarrierType.Slide;
+            Assert.True(model.IsAnyCarrierOnStage());
+            Assert.False(new SysConfTestModel(null).CheckCanOpen());
+        }
+    }
+}

@@ -94,12 +94,12 @@ namespace Tests
         [Fact]
         public void ShadingSitesAreWholeSpotsInsideTheLargeSampleOnly()
         {
-            // 50 um pixels: a 150 x 100 pixel sample (7.5 x 5 mm) and a 20 x 20 pixel speck, far
-            // below the four-spot minimum (a spot is 1250 x 1000 um).
+            // 50 um pixels: a 150 x 100 pixel sample (7.5 x 5 mm) and a 40 x 30 pixel blob that
+            // holds a spot (1250 x 1000 um) but is under the four-spot minimum area.
             var image = new ushort[200, 300];
             for (int y = 0; y < 200; y++)
                 for (int x = 0; x < 300; x++)
-                    image[y, x] = (ushort)((x >= 50 && x < 200 && y >= 50 && y < 150) || (x >= 250 && x < 270 && y >= 160 && y < 180) ? 3000 : 100);
+                    image[y, x] = (ushort)((x >= 50 && x < 200 && y >= 50 && y < 150) || (x >= 220 && x < 260 && y >= 155 && y < 185) ? 3000 : 100);
             var mosaic = new Mango.Data.MonoImageWithExtent<ushort> { Image = image, Extent = new RectangleD(0, 0, 15000, 10000) };
 
             var sites = new ShadingSiteFinder { DiagnosticImageFolder = null }.FindAllSites(mosaic);

@@ -75,7 +75,7 @@ namespace AlignmentApp.Core
          WeakReferenceMessenger.Default.Send(new XYStageLimitsMessage(RectangleD.Empty));
 
          // Move to the center of the indicated slide
-         Scanner.MoveToSlideCenter(slideIndex);
+         Scanner.MoveToSlideCenter(slideIndex, EImagingMode.im_Brightfield);
 
          // Now go to this (cached) position
          Scanner.MoveToXY(site);

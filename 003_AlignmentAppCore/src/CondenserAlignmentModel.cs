@@ -1,6 +1,6 @@
+using FenteRia;
 using Lego.Acquisition;
 using Lego.Data;
-using Lego.Messaging;
 using Mango.Data;
 using Dralaren.Acquisition;
 using Scanner.Data;

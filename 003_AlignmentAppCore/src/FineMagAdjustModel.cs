@@ -3,7 +3,6 @@ using Lego.Data;
 using Lego.Util;
 using FenteRia;
 using Cyvirel.ImageMath;
-using Cyvirel.ImageMath.Filters;
 using Scanner.Data;
 using Scanner.Hardware;
 using Mango.Data;
@@ -18,13 +17,10 @@ using System.Drawing.Imaging;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Runtime.InteropServices;
 using System.Diagnostics.CodeAnalysis;
-using Lego.MVVM;
-using Scanner.Hardware.CyvirelFile;
-using Lego.Acquisition.Models;
 
 namespace AlignmentApp.Core
 {
-    public class FineMagAdjustModel : BaseAlignmentAppModel
+    public partial class FineMagAdjustModel : BaseAlignmentAppModel
     {
         readonly SizeD ImageSize = new SizeD(3000.0, 2000.0);
 
@@ -127,7 +123,7 @@ namespace AlignmentApp.Core
 
         public void SaveObjectiveStore()
         {
-            Scanner.ScopeInfo.ObjectiveStore.Save();
+            (Scanner.ScopeInfo as Scope).ObjectiveStore.Save();
         }
 
         public void MoveToTargetAndFocus(Objective objective)

@@ -34,7 +34,7 @@ namespace AlignmentApp.Core
             get
             {
                 string key = DataUtilitiesBase.AF_OBJECTIVE_NAME;
-                return  MakeBFLiveViewTaker(key: key, exposureMs: _20xBrightfieldExposureMs, colorWheelSlot: ColorWheelColor.Brightfield);
+                return  MakeBFLiveViewTaker(key, _20xBrightfieldExposureMs, ColorWheelColor.Brightfield);
             }
         }
 
@@ -43,7 +43,7 @@ namespace AlignmentApp.Core
             get
             {
                 string key = DataUtilitiesBase.AF_OBJECTIVE_NAME;
-                return MakeSharpnessTabulatorBF(key: key, colorWheel: ColorWheelColor.Brightfield);
+                return MakeSharpnessTabulatorBF(key, ColorWheelColor.Brightfield);
             }
         }
 
@@ -53,14 +53,14 @@ namespace AlignmentApp.Core
             var region = GridSlideInfo.CrossHairLargeLocation;
 
             // The autofocus region is 3000 by 2000 at the large crosshair of the setup grid slide.
-            MoveToAlignmentRegion(slot, point:  region.ToPointD, afrSize: new SizeD(width: 3000, height: 2000));
+            MoveToAlignmentRegion(slot, region.ToPointD, new SizeD(3000, 2000));
             
             Scanner.MoveToZ(0);
         }
 
         public void CalculateHso(string saveFolder, CancellationToken token)
         {
-            var offsets = DataUtilitiesBase.ObjectiveOffsetFromNominal(in_objective: DataUtilitiesBase.AF_OBJECTIVE_NAME);
+            var offsets = DataUtilitiesBase.ObjectiveOffsetFromNominal(DataUtilitiesBase.AF_OBJECTIVE_NAME);
             // Subtracting the objective offset gives the slide focus position in nominal
             // coordinates, which the HSO reading is compared against.
             var position = Scanner.StageInfo.CurrentPosition - offsets;
@@ -129,7 +129,7 @@ namespace AlignmentApp.Core
 
             var pos = new PointD_3D(currentPos.XY, z);
 
-            var image = hsoSharpnessTaker.TakeSingleTargetImage(in_pos: pos);
+            var image = hsoSharpnessTaker.TakeSingleTargetImage(pos);
 
             // A timestamp to the second in the file name keeps repeated runs from overwriting each
             // other.

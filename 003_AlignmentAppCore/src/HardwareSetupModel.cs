@@ -18,6 +18,8 @@ namespace AlignmentApp.Core
   /// </summary>
   public class HardwareSetupModel : BaseAlignmentAppModel
   {
+    public HardwareSetupModel(Lego.Acquisition.ILegoServiceScanner scanner) : base(scanner) { }
+
     public enum StoreType
     {
       Objective,

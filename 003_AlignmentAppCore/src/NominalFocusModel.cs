@@ -23,7 +23,7 @@ namespace AlignmentApp.Core
     }
 
     /// <summary>
-    /// Each read builds a new tabulator on the 4x(0.13) objective with high gain and the yellow
+    /// Each read builds a new tabulator on the 4x(0.13) objective (binning 1) and the yellow
     /// channel.
     /// </summary>
     internal Lego.Acquisition.SharpnessTabulatorBF SharpnessTabulator
@@ -33,7 +33,7 @@ namespace AlignmentApp.Core
         return new Lego.Acquisition.SharpnessTabulatorBF(
            Scanner, 
            new AcqResolution(
-             Scanner.ScopeInfo.GetObjectiveByName("4x(0.13)"), ThReadoutGain.High),
+             Scanner.ScopeInfo.GetObjectiveByName("4x(0.13)")),
            ColorWheelColor.Yellow.ToString()); 
           
       }

@@ -22,6 +22,8 @@ namespace AlignmentApp.Core
     /// </summary>
     public class ObjectiveMagModel : BaseAlignmentAppModel
     {
+        public ObjectiveMagModel(ILegoServiceScanner scanner) : base(scanner) { }
+
         #region fields
 
         /// <summary>
@@ -318,7 +320,7 @@ namespace AlignmentApp.Core
             PointD_3D currentLoc = this.Scanner.StageInfo.CurrentPosition;
             // Searches a range of eight focus steps around the current position with the
             // per-objective step size.
-            spotAutoFocuser.SetupForProcessing(currentLoc, focusStep * 8, EImagingMode.Brightfield, focusStep);
+            spotAutoFocuser.SetupForProcessing(currentLoc, focusStep * 8, EImagingMode.im_Brightfield, focusStep);
 
             spotAutoFocuser.Process(cancelToken);
 

@@ -18,6 +18,8 @@ namespace AlignmentApp.Core
 
     public class ObjectiveOffsetModel : BaseAlignmentAppModel
     {
+        public ObjectiveOffsetModel(ILegoServiceScanner scanner) : base(scanner) { }
+
         private PointD_3D posAtOrigin;
         private PointD_3D posAtOriginLWD;
 

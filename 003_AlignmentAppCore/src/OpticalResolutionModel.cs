@@ -12,6 +12,8 @@ namespace AlignmentApp.Core
     /// </summary>
     public class OpticalResolutionModel : BaseAlignmentAppModel
     {
+        public OpticalResolutionModel(ILegoServiceScanner scanner) : base(scanner) { }
+
         private double zPosAtOrigin;
         private ILiveViewTaker<ushort[,]> bfLiveViewTaker;
         private SharpnessTabulatorBF sharpnessTabulator;
@@ -34,7 +36,7 @@ namespace AlignmentApp.Core
         /// </summary>
         public void SetupForFourX()
         {
-            var objName = CommonStrings.Obj4xString;
+            var objName = Localizer.FourX;
             var slideIdx = ConfigHelper.SetupCarrierGridSlide;
             var info = GridSlideInfo.CheckerBoard3Location;
             var exposure = ConfigHelper.BrightfieldExposure4x;
@@ -42,7 +44,7 @@ namespace AlignmentApp.Core
         }
         public void SetupForTenX()
         {
-            var objName = CommonStrings.Obj10xString;
+            var objName = Localizer.TenX;
             var slideIdx = ConfigHelper.SetupCarrierGridSlide;
             var info = GridSlideInfo.CheckerBoard2Location;
             var exposure = ConfigHelper.BrightfieldExposure10x;
@@ -50,7 +52,7 @@ namespace AlignmentApp.Core
         }
         public void SetupForTwentyX()
         {
-            var objName = CommonStrings.Obj20xString;
+            var objName = Localizer.TwentyX;
             var slideIdx = ConfigHelper.SetupCarrierGridSlide;
             var info = GridSlideInfo.CheckerBoard1Location;
             var exposure = ConfigHelper.BrightfieldExposure20x;

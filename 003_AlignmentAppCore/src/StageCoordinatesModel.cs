@@ -171,7 +171,7 @@ namespace AlignmentApp.Core
         {
             foreach (var imagePath in _rejectedImages)
             {
-                var acceptedFilename = Path.GetFileName(imagePath).Replace(PinAlignment.SavePrefix, PinAlignment.SaveAcceptPrefix);
+                var acceptedFilename = Path.GetFileName(imagePath).Replace(REJECTED, ACCEPTED);
                 var acceptedPath = Path.Combine(Path.GetDirectoryName(imagePath), acceptedFilename);
                 try
                 {

@@ -1,4 +1,5 @@
 using Lego.Widgets;
+using Wizard = Lego.Widgets.Wizard;
 
 namespace AlignmentApp.Core
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Lego.Widgets;
 using Lego.Widgets.Wizard;
-using Dralaren.R88;
 
 namespace AlignmentApp.Core
 {

@@ -8,6 +8,8 @@ namespace AlignmentApp.Core
     /// </summary>
     public class SysConfTestModel : BaseAlignmentAppModel
     {
+        public SysConfTestModel(Lego.Acquisition.ILegoServiceScanner scanner) : base(scanner) { }
+
         /// <summary>
         /// Used for running tests with TestRunner
         /// </summary>
@@ -94,7 +96,7 @@ namespace AlignmentApp.Core
         /// </summary>
         public bool IsAnyCarrierOnStage()
         {
-            return Scanner.GetCarrierType() != CarrierType.None;
+            return Scanner.GetCarrierType() != Lego.Data.LegoCarrierStatus.LegoCarrierType.Missing;
         }
     }
 }
