@@ -82,8 +82,16 @@ namespace Mango.Data
 			new[] { ("SpectrumRed", 540f, 580f) }, new[] { ("SpectrumRed", 600f, 660f) });
 		public static FilterPair SemrockmCherry22BPAOMFZero => Make("mCherry-B-000",
 			new[] { ("mCherry", 542f, 582f) }, new[] { ("mCherry", 604f, 679f) });
-		public static FilterPair SemrockDAPI5060C => Make("DAPI-5060C",
-			new[] { ("DAPI", 352f, 402f) }, new[] { ("DAPI", 417f, 477f) });
+		/// <summary>Named after its band, which protocols look the DAPI scan band up by.</summary>
+		public static FilterPair SemrockDAPI5060C
+		{
+			get
+			{
+				var pair = Make("DAPI-5060C", new[] { ("DAPI", 352f, 402f) }, new[] { ("DAPI", 417f, 477f) });
+				pair.DisplayName = "DAPI";
+				return pair;
+			}
+		}
 		/// <summary>Transmitted light through one narrow green band.</summary>
 		public static FilterPair Bandpass5054 => Make("Bandpass505-4", new (string, float, float)[0],
 			new[] { ("Bandpass", 503f, 507f) });

@@ -9,6 +9,12 @@ namespace Lego.Core
 {
     public class AcdRnaImagingMaker : ImagingRunMaker
     {
+        public AcdRnaImagingMaker(Lego.Acquisition.ILegoSlideScanner scanner, Acapella.AcapellaEngine engine, FenteRia.ArrayPool<byte> pool,
+            Mango.Data.MonoImageWithExtent<byte> sampleMask, Lego.Acquisition.SlideOverview slideOverview, Prinera.Fluidics.SampleChamber chamber)
+            : base(scanner, engine, pool, sampleMask, slideOverview, chamber)
+        {
+        }
+
         /// <summary>
         /// Builds one scan operation per cycle; names supplies the label for each cycle index.
         /// </summary>
@@ -32,7 +38,7 @@ namespace Lego.Core
                         ,task.SlideId, task.StudyName, task.SequenceNumber, task.SampleDescription
                         ,acExp, m_focusChannel, m_sampleMask, m_overview
                         , cycle, scanCondition, names[cycle], m_arrayPool, task.Location.Slot, isTma
-                        , LabelTextDecoder.BarcodeFormats.Cartridge );
+                        , LabelTextDecoder.BarcodeFormats.PDF417 );
 
                 ops.Add(op);
             }

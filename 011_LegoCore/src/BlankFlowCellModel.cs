@@ -67,7 +67,7 @@ namespace Lego.Core
             // The starting carrier state is read straight from the scanner and written to the
             // field. This skips the setter's change log, and no property change is raised during
             // construction.
-            bool carrierRemoved = Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.NoCarrier;
+            bool carrierRemoved = Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.Missing;
             Log.TraceInformation(!carrierRemoved ? "Blank Flow Cell Safety Check: Carrier connected" : "Blank Flow Cell Safety Check: No Carrier connected");
             m_carrierRemoved = carrierRemoved;
             m_vacuumChecker = new VacuumChecker(inst);
@@ -166,7 +166,7 @@ namespace Lego.Core
         {
             //Check when the carrier is removed if the leak is wet
            
-            CarrierRemoved = Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.NoCarrier;
+            CarrierRemoved = Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.Missing;
             // Leaks are checked only once the blank is loaded and the carrier reconnected, because
             // before that the leak sensor reading has no bearing on the blank flow cell.
             bool canCheckLeaks = CarrierRemoved && BlankFlowCellLoaded && CarrierConnected;

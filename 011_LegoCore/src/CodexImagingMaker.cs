@@ -12,6 +12,12 @@ namespace Lego.Core
     /// </summary>
     public class CodexImagingMaker : ImagingRunMaker
     {
+        public CodexImagingMaker(ILegoSlideScanner scanner, Acapella.AcapellaEngine engine, FenteRia.ArrayPool<byte> pool,
+            Mango.Data.MonoImageWithExtent<byte> sampleMask, SlideOverview slideOverview, Prinera.Fluidics.SampleChamber chamber)
+            : base(scanner, engine, pool, sampleMask, slideOverview, chamber)
+        {
+        }
+
         /// <inheritdoc />
         public override IEnumerable<CodexScanOperation> CreateImagingRuns(TaskItem partialTaskItem,
             ExperimentDescription exp,

@@ -311,7 +311,7 @@ namespace Lego.Core
 
             // A non-successful result is expected only when both samples ran and one was halted.
             // Any other combination throws.
-            if (expResults == RunStatus.Successful)
+            if (expResults == RunStatus.Healthy)
             {
 
                 experimentCompleteTitle = bothSamplesUsed ? "Experiments Complete" : "Experiment Complete";
@@ -548,7 +548,7 @@ namespace Lego.Core
 
         private bool IsFeederEmpty()
         {
-            return _scanner.GetCarrierType() == LegoCarrierStatus.LegoCarrierType.None;
+            return _scanner.GetCarrierType() == LegoCarrierStatus.LegoCarrierType.Missing;
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace Lego.Core
                 StudyName = study,
                 UsePostProcessing = true,
                 Location = new SlideLocation(0, slot),
-                Task = TaskType.ScanMacro
+                Task = Scanner.Data.TaskType.ScanMacro
             };
             // The exposure table is indexed by cycle number, so a cycle with no entry fails here,
             // before any protocol is built.
@@ -214,7 +214,7 @@ namespace Lego.Core
             // The name uses the one-based cycle, so well "A1" at cycle index 2 gives "A1_cycle3".
             protocol.Name = $"{well}_cycle{_taskItem.ImagingCycleIndex + 1}";
 
-            protocol.SetDefaultFilterColors();
+            DataUtilities.SetDefaultFilterColors(protocol);
             return protocol ;
         }
 

@@ -10,5 +10,11 @@ namespace Lego.Core
         {
             return items != null && items.Any();
         }
+
+        /// <summary>True when the sequence is not null and holds at least one item.</summary>
+        internal static bool HasItems<T>(this IEnumerable<T> items)
+        {
+            return items != null && items.Any();
+        }
     }
 }

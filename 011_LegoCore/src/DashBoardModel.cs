@@ -143,7 +143,7 @@ namespace Lego.Core
         var e = new ShowMessageArgs(
           ShowMessageArgs.MessageBoxTypeEnum.Error,
           new MessageForUserDto(
-            message: $"{name} objective or reference resolution not configured for this scanner.",
+            msg: $"{name} objective or reference resolution not configured for this scanner.",
             title: "Missing Objective or Reference Resolution"));
 
         ShowInfoEvent(this, e);
@@ -179,7 +179,7 @@ namespace Lego.Core
         var e = new ShowMessageArgs(
           ShowMessageArgs.MessageBoxTypeEnum.Error,
           new MessageForUserDto(
-            message: "Missing filter(s) needed for fluorescence reference setup: " +
+            msg: "Missing filter(s) needed for fluorescence reference setup: " +
                        $"{missingFilterStr}{Environment.NewLine}Please contact Prinera support to resolve this problem.",
             title: "Missing Filter Needed"));
 

@@ -13,7 +13,7 @@ namespace Lego.Core
         /// <summary>
         ///  The DAPI filter should always be the first channel scanned in a CODEX experiment.
         /// </summary>
-        public static string CODEX_DAPI_FILTER_ID = FilterInfo.DAPI_ATTO550_AF750_FILTER;
+        public static string CODEX_DAPI_FILTER_ID = FilterInfo.DAPI_ATTO550_AF750_FILTER_ID;
 
         /// <summary>
         /// Gets the filters to scan a Codex slide

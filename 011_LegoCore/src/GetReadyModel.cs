@@ -12,6 +12,11 @@ namespace Lego.Core
 {
     public class GetReadyModel : GetReadyModelBase
     {
+        public GetReadyModel(IInstrument fluidicsInstrument, ILegoSlideScanner scanner, RunExperimentDto runExperimentDto)
+            : base(fluidicsInstrument, scanner, runExperimentDto)
+        {
+        }
+
         [ExcludeFromCodeCoverage]
         public string BottleFreshnessText { get { return SafetyCheckV2Consts.DMSO_FRESHNESS_MSG; } }
         private bool m_bottleFreshnessIsChecked;

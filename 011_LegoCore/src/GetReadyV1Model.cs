@@ -11,6 +11,11 @@ namespace Lego.Core
     /// </summary>
     public class GetReadyV1Model : GetReadyModelBase
     {
+        public GetReadyV1Model(IInstrument fluidicsInstrument, Lego.Acquisition.ILegoSlideScanner scanner, RunExperimentDto runExperimentDto)
+            : base(fluidicsInstrument, scanner, runExperimentDto)
+        {
+        }
+
         private double m_dmsoMlRequired;
         private double m_waterOfflineMlRequired;
         private double m_waterOfflineMlBottle;

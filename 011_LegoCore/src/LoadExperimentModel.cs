@@ -382,7 +382,7 @@ namespace Lego.Core
             {
                 foreach(var excitedFilterPair in excitedFilterPairs)
                 {
-                    if (!filters.ContainsReferenceFor(objective, excitedFilterPair))
+                    if (!filters.ContainsReferenceFor(objective, excitedFilterPair, false))
                     {
                         missingFiltersMsg.Add($"{excitedFilterPair.ExcitedBand} at {objective.Name} objective.");
                     }

@@ -59,7 +59,7 @@ namespace Lego.Core
             m_scanner = scanner;
             m_engine = engine;
             m_sampleMaskBorderPixels = ConfigHelperBase.SampleMaskBorder;
-            m_tileSizeMicrons = m_scanner.GetUsableFieldSize(Scanner.Acquisition.Usage.Acquisition);
+            m_tileSizeMicrons = m_scanner.GetUsableFieldSize(AppResources.Instance.Objective20xHalfNA);
         }
 
         internal ushort[,] BlobImageForTest
@@ -202,7 +202,7 @@ namespace Lego.Core
                     new OverviewFlowCellAcquirer(m_scanner,
                         CoverslipThicknessHelper.NominalMicrons(CoverslipThickness.Normal_150),
                         StageRegionType.CoverslipWithSample,
-                        StageRegionType.CoverslipWithMarks, sampleIndex);
+                        StageRegionType.CoverslipWithMarks, sampleIndex, 2, 10, Lego.Data.ConfigHelper.OverviewFlowCellStepMicrons);
                 overviewFlowCellAcquirer.Process(token);
                 // Checked after Process so a cancelled run leaves the label, brightfield and
                 // overview images as they were.
@@ -252,7 +252,7 @@ namespace Lego.Core
                 Rectangle value2 = ((value == Rectangle.Empty) ? v.First() : value);
                 maskRect = maskRect.FitWithin(value2);
 
-                Insert.RegionToBackground(ref m_selectedBlobs, array, maskRect.Location);
+                Insert.RegionToBackground(ref m_selectedBlobs, array, maskRect.Location, 0);
                 UpdateScanSampleMask();
             }
         }
@@ -293,7 +293,7 @@ namespace Lego.Core
         private static void MoveMaskRegion(byte[,] image, byte[,] insertSrc, byte[,] maskImage, Rectangle maskRect)
         {
             Combine.MaskComplementImageRegion(ref image, image, maskImage, maskRect);
-            Insert.RegionToBackground(ref insertSrc, maskImage, maskRect.Location);
+            Insert.RegionToBackground(ref insertSrc, maskImage, maskRect.Location, 0);
         }
 
         private void UpdateSampleMask()

@@ -11,6 +11,11 @@ namespace Lego.Core
 	/// </summary>
 	public class PhenoCyclerReferenceModel : FluorescenceBaseReferenceModel
 	{
+		public PhenoCyclerReferenceModel(Lego.Acquisition.ILegoSlideScanner scanner, bool secretMode)
+			: base(scanner, secretMode)
+		{
+		}
+
 		public override ReferenceType ReferenceTypeOf => ReferenceType.PhenoCycler;
 
 		protected override IEnumerable<Objective> Objectives => DataUtilities.PhenoCyclerReferenceObjectives(Scanner);

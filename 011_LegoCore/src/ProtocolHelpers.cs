@@ -46,14 +46,14 @@ namespace Lego.Core
                 return string.Format("The Scanner does not support the required objective: {0}", proto.ScanObjective);
             }
 
-            // The Normal-bandwidth brightfield rules are used for both the scan-objective and
+            // The Narrow-bandwidth brightfield rules are used for both the scan-objective and
             // overview-objective checks below.
-            SpectralSegmentRules bfImagingWaveband = DataUtilities.BFMsiRules(scanner, Mango.Data.TunableFilterBandwidth.Normal);
+            SpectralSegmentRules bfImagingWaveband = DataUtilities.BFMsiRules(scanner, Mango.Data.TunableFilterBandwidth.Narrow);
 
             List<string> missingExcitedFilterReferences = new List<string>();
             bool missingBFReference = false;
 
-            if (proto.ImagingMode == EImagingMode.Fluorescence)
+            if (proto.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 // Determine if a reference is present for each excited band for both the overview and scan objectives
                 ExcitedFilterPair overviewBand = scanner.GetExcitedFilterByID(proto.OverviewBand);

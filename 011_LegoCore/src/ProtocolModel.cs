@@ -7,7 +7,6 @@ using Lego.Hardware;
 using Lego.Util;
 using Mango.Data;
 using Scanner.Data;
-using static Scanner.Data.ConfigPrefKeys;
 using static Scanner.Data.DataExtensionHelper;
 using static Scanner.Data.Protocol;
 using static Lego.Data.DataUtilities;
@@ -68,7 +67,7 @@ namespace Lego.Core
         /// </summary>
         public void MakeProtocol(NewProtocolDto newProtocolOptions)
         {
-            bool isFluorescence = newProtocolOptions.ImagingMode == EImagingMode.FLUORESCENCE;
+            bool isFluorescence = newProtocolOptions.ImagingMode == EImagingMode.im_Fluorescence;
 
             FilterKit = newProtocolOptions.FilterKit;
             AcqResolution overviewAcqResolution = isFluorescence
@@ -99,7 +98,7 @@ namespace Lego.Core
                 SpectralSegmentBasis[] scanBands = MakeScanBands(protocol.OpalKitType);
                 SpectralSegmentBasis[] msiBands = GetAvailableMSIBands();
                 protocol.ScanBands = scanBands;
-                protocol.BarcodeFormats = global::Scanner.Data.LabelTextDecoder.BarcodeFormats.NONE_UPC;
+                protocol.BarcodeFormats = global::Scanner.Data.LabelTextDecoder.BarcodeFormats.TwoDFormats;
                 protocol.CompressionType = LibTIFF.CompressionType.LZW;
                 // First throws if no scan band carries the DAPI display name, so the kit's bands
                 // must include it; it becomes both focus and overview band.
@@ -204,7 +203,7 @@ namespace Lego.Core
         public System.Collections.Generic.List<(SpectralSegmentBasis basis, Color opal)> GetFiltersAndColors()
         {
             var result = new System.Collections.Generic.List<(SpectralSegmentBasis basis, Color opal)>();
-            if (Protocol?.ImagingMode == EImagingMode.FLUORESCENCE)
+            if (Protocol?.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 foreach (SpectralSegmentBasis basis in Protocol.ScanBands)
                 {
@@ -248,14 +247,14 @@ namespace Lego.Core
                 return availResList;
             }
 
-            if (Protocol.ImagingMode == EImagingMode.BRIGHTFIELD)
+            if (Protocol.ImagingMode == EImagingMode.im_Brightfield)
             {
                 foreach (AcqResolution res in LegoResolutionHelper.GetAvailableBFAcqResolutions(Scanner))
                 {
                     availResList.Add(new FenteRia.DisplayPair(res, res.DisplayName));
                 }
             }
-            else // (Protocol.ImagingMode == EImagingMode.FLUORESCENCE)
+            else // (Protocol.ImagingMode == EImagingMode.im_Fluorescence)
             {
                 // 10x resolutions are not offered for fluorescence.
                 foreach (AcqResolution res in LegoResolutionHelper.GetAvailableFLAcqResolutions(Scanner)

@@ -153,7 +153,7 @@ namespace Lego.Core
         }
 
 
-        protected System.Drawing.Image UnavailableReferenceImage
+        protected System.Drawing.Bitmap UnavailableReferenceImage
         {
             get
             {

@@ -20,6 +20,25 @@ namespace Lego.Core
         {
             UpdateEstimatedRunTime( BrightfieldReferenceEstimatedTime );
         }
+
+        protected override void ProcessImpl()
+        {
+            ReferenceFailures = new System.Collections.Generic.List<string>();
+
+            var bf_ref_taker = new Acq.BrightfieldReferenceTaker( m_scanner );
+            try
+            {
+                bf_ref_taker.NewsEvent += OnNewsEvent;
+                bf_ref_taker.StatusDetailsEvent += OnStatusDetails;
+
+                bf_ref_taker.Process( m_cancelToken );
+            }
+            finally
+            {
+                bf_ref_taker.StatusDetailsEvent -= OnStatusDetails;
+                bf_ref_taker.NewsEvent -= OnNewsEvent;
+            }
+        }
     }
 
     /// <summary>
@@ -45,7 +64,7 @@ namespace Lego.Core
         {
             if( forCodex )
             {
-                m_coverage = Acq.FluorescenceReferenceTaker.Coverage.CODEX;
+                m_coverage = Acq.FluorescenceReferenceTaker.Coverage.Microfluidics;
                 m_filters = FiltersHelper.CodexFilters;
                 m_useFlowCellArtifact = true;
 
@@ -53,7 +72,7 @@ namespace Lego.Core
             }
             else
             {
-                m_coverage = Acq.FluorescenceReferenceTaker.Coverage.FULL_SLIDE;
+                m_coverage = Acq.FluorescenceReferenceTaker.Coverage.Slides;
                 m_useFlowCellArtifact = false;
                 m_filters = FiltersHelper.GetSlideFiltersBasedOnIsScantrex;
 

@@ -96,7 +96,7 @@ namespace Lego.Core
         /// <param name="sampleId">The sample id.</param>
         /// <param name="expDescPath">The exp desc path.</param>
         /// <param name="isRna">if set to <c>true</c> [is rna].</param>
-        public SampleSettings(SampleCell sampleId, string expDescPath, bool isRna = false)
+        public SampleSettings(SampleCell sampleId, string expDescPath = null, bool isRna = false)
         {
             // SampleDescription starts empty rather than null, so MakeTaskItem copies an empty
             // string when the user never enters one.

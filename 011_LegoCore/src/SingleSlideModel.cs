@@ -1,4 +1,5 @@
 using Scanner.Data;
+using Lego.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

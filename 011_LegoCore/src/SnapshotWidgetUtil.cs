@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Scanner.Data;
+using Lego.Data;
 
 namespace Lego.Core
 {

@@ -119,7 +119,7 @@ namespace Lego.Core
         {
             // Going to the slide centre first puts the stage on the right slide region before the
             // exact cached XYZ move.
-            _Scanner.MoveToSlideCenter(slideIndex: CurrentSlide); 
+            _Scanner.MoveToSlideCenter(CurrentSlide, Protocol.ImagingMode);
             var previousPark = _parkedLocations[CurrentSlide];
             _Scanner.MoveToXYZ(previousPark);
         }

@@ -86,11 +86,11 @@ namespace Lego.Core
     }
     public ExcitedFilterPair[] FreshFrozenFilters => ChannelNameUtilities.ChannelsInAcquisitionOrder(
       Scanner,
-      FF.Fitc, FF.AF488, FF.AF546, FF.AF647).Select(GetFilter).ToArray();
+      new[] { FF.Fitc, FF.AF488, FF.AF546, FF.AF647 }).Select(GetFilter).ToArray();
 
     public ExcitedFilterPair[] FfpeFilters => ChannelNameUtilities.ChannelsInAcquisitionOrder(
       Scanner,
-      FF.Fitc, FF.AF546, FF.AF647, FF.AF750).Select(GetCameraFilter).ToArray();
+      new[] { FF.Fitc, FF.AF546, FF.AF647, FF.AF750 }).Select(GetCameraFilter).ToArray();
 
     public ObservableCollection<DisplayPair> WellPlateColumns { get; }
     public ObservableCollection<DisplayPair> WellPlateRows { get; }
@@ -727,12 +727,12 @@ namespace Lego.Core
       DirectoryUtils.ValidateFolder(path);
       {
         string pathBf = System.IO.Path.Combine(path, String.Format("BfOverview{0}.jpg", count));
-        slideOverview.SampleBfOverview.Image.WriteRgb(pathBf, false);
+        Mango.Tiff.Support.WriteRgb(slideOverview.SampleBfOverview.Image, pathBf, false);
 
       }
       {
         string pathLabel = System.IO.Path.Combine(path, String.Format("Label{0}.jpg", count));
-        slideOverview.Label.Image.WriteRgb(pathLabel, false);
+        Mango.Tiff.Support.WriteRgb(slideOverview.Label.Image, pathLabel, false);
       }
     }
 
@@ -882,7 +882,7 @@ namespace Lego.Core
       overview.Process(token, 0);
       var path = Path.Combine(ConfigHelperBase.ArchiveRoot, LegoScanAcquirerBase.DefaultStudyName, sendslide + ".tif");
       DirectoryUtils.ValidateParentFolder(path);
-      overview.FlowCellOverview.Image.Write(path, null);
+      Mango.Tiff.Support.Write(overview.FlowCellOverview.Image, path, (string)null);
       Scanner.ParkSafelyAtLoadPoint();
     }
 

@@ -12,6 +12,10 @@ namespace Lego.Core
     /// </summary>
     public class TubingCheckModel : BaseInteractiveSafetyCheckModel
     {
+        // Help lines appended to a failed tray check.
+        private const string fluidicsHelpString = "Remove the blocking tray from the flow cell, then check the fluidics.";
+        private const string missingBlockTrayHelpString = "Place a blocking tray in each flow cell, then run the check again.";
+
         public TubingCheckModel(ILegoSlideScanner scanner, IInstrument inst, ITubingChecker tubingChecker, RunExperimentDto runExperimentDto)
             : base(inst, scanner, runExperimentDto)
         {

@@ -20,7 +20,20 @@ namespace Lego.Util
             News,
             Details,
             CycleChanged,
-            EstimatedCompletionTime
+            EstimatedCompletionTime,
+            GeneralStatus,
+            Status,
+            StatusUpdate,
+            OvwStatusUpdate,
+            OvwSampleNameUpdate,
+            Warning,
+            Error,
+            Estimation,
+            RunningFinalTasks,
+            eLogToScanner,
+            eLogToConsole,
+            eFluidicsStatus,
+            eStatusUpdate
         }
 
         public ScanEventType EventType 

@@ -5,7 +5,8 @@ namespace Lego.Util
         Yes,
         No,
         Cancel,
-        OK
+        OK,
+        Continue
     }
 
     /// <summary>
@@ -18,6 +19,13 @@ namespace Lego.Util
         InfoOKCancel,
         WarnOK,
         WarnYesNo,
-        WarnOKCancel
+        WarnOKCancel,
+        Info,
+        Warning,
+        Error,
+        Question,
+        Confirmation,
+        eInformationWithContinue,
+        ErrorLeakSensor
     }
 }

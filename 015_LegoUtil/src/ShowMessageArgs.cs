@@ -10,7 +10,10 @@ namespace Lego.Util
         public enum MessageBoxTypeEnum
         {
             YesNo = 0,
-            Ok = 1
+            Ok = 1,
+            OKCancel = 2,
+            Info = 3,
+            Error = 4
         }
 
         private MessageForUserDto messageDTO;

@@ -10,7 +10,7 @@ namespace Scanner.Data
 
         public enum Completion
         {
-            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning, SuccessNoImages, SuccessWithAcquisitionWarning, Queued, NotDone
+            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning, SuccessNoImages, SuccessWithAcquisitionWarning, Queued, NotDone, Processed
         }
 
         #region Private Members

@@ -23,6 +23,8 @@ namespace Lego.Data
             FiveBand,
             SixBand,
             ThirdBandDownAndQuarterBand,
+            Unit,
+            Glass,
         }
         public const ColorFilterSet OVERVIEW_FILTER_SET = ColorFilterSet.ThreeBand;
         public const ColorFilterSet SCAN_FILTER_SET = ColorFilterSet.ThreeBand;

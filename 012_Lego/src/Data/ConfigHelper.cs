@@ -22,6 +22,13 @@ namespace Lego.Data
       FL_OVERVIEW_EXPOSURE_FACTOR = 0.5f;
     }
 
+    /// <summary>Objectives, protocol/study name and time-stamp format (ISO 8601 with milliseconds)
+    /// of the service page's test scans.</summary>
+    public const string OBJECTIVE_10x = DataUtilitiesBase.ObjectiveName10x;
+    public const string OBJECTIVE_20x = DataUtilitiesBase.ObjectiveName20x;
+    public const string PROTOCOL_NAME = "TestFeatures";
+    public const string ISO8601MS = "yyyy-MM-dd HH:mm:ss.fff";
+
     #region Connection info
 
     public static ConnectionInformation ConnectionInfo

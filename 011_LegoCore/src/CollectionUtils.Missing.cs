@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Lego.Core
+{
+    internal static class CollectionUtils
+    {
+        /// <summary>True when the list of failures exists and holds at least one entry.</summary>
+        internal static bool AnyFailures<T>(IEnumerable<T> failures)
+        {
+            return failures != null && failures.Any();
+        }
+    }
+}
