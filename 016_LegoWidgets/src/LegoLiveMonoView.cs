@@ -1,4 +1,3 @@
-using Cyvirel.Common.Properties;
 using Cyvirel.ImageMath;
 using FenteRia;
 using Lego.Acquisition;
@@ -9,7 +8,6 @@ using Scanner.Hardware;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using ColorStateSettings=Mango.Views.ImageViewTypeSettings.ColorStateSettings;
 
 namespace Lego.Widgets;
 
@@ -53,7 +51,7 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
     /// These are the settings for the Multichrome type, the type selected in InitializeLocal. They
     /// are only usable after m_viewSettings has been created there.
     /// </summary>
-    public MonoImageViewSettings MonoImageViewSettings => (MonoImageViewSettings)m_viewSettings.ImageViewSettings.GetForType(ImageViewType.Multichrome);
+    public MonoImageViewSettings MonoImageViewSettings => (MonoImageViewSettings)m_viewSettings.ImageViewSettings.GetForType(ImageViewType.EImageView_Mono);
 
     /// <summary>
     /// Reached only through this() from the public constructor, so the designer layout exists
@@ -93,9 +91,9 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
         };
 
         m_viewSettings = new ViewSettings();
-        m_viewSettings.CurrentType = ViewSettings.ViewType.ImageViewSettings;
+        m_viewSettings.CurrentType = ViewSettings.ViewType.EView_Image;
         // The current type is chosen before the settings are attached to the view.
-        m_viewSettings.ImageViewSettings.CurrentType = ImageViewType.Multichrome;
+        m_viewSettings.ImageViewSettings.CurrentType = ImageViewType.EImageView_Mono;
         m_view.AttachSettings(m_viewSettings);
         m_view.ShowFileNameLabel = false;
 
@@ -103,16 +101,17 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
         // Set the gamma, scaling
         MonoImageViewSettings.SetGammaAllLayers(gamma);
         // Raw scaling fixes the display range at 0 to 1024 and forces saturated pixels to be shown
-        // in the colour set below. User scaling allows limits from 0 to 4095.
+        // in the colour set below. User scaling is the view's clip-stretch, which the user's limits
+        // override; its raw limits (0 to 4095) apply only if raw scaling is chosen later.
         if (m_useRawScaling)
         {
-            MonoImageViewSettings.ScalingType = ScalingType.RawScaling;
+            MonoImageViewSettings.ScalingType = ScalingType.est_Raw;
             MonoImageViewSettings.ForceSaturatedDisplay = true;
             MonoImageViewSettings.RawScaleLimits = new[] { new SerializableRange<decimal>(0, 1024) };
         }
         else
         {
-            MonoImageViewSettings.ScalingType = ScalingType.UserScaling;
+            MonoImageViewSettings.ScalingType = ScalingType.est_ClipStretch;
             MonoImageViewSettings.RawScaleLimits = new SerializableRange<decimal>[] { new SerializableRange<decimal>(0, 4095) };
         }
         MonoImageViewSettings.SaturationColor = Color.Red;
@@ -176,9 +175,9 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
     private ICubeInfo MakeMonoCubeInfo(Size imSize)
     {
         LinearScaleInfo<double> scaleInfo = new LinearScaleInfo<double>(0, new[] { 1.0 });
-        UnitConversionTable convTable = new UnitConversionTable(EPixelUnitType.ScanSpecificCCD, scaleInfo);
+        UnitConversionTable convTable = new UnitConversionTable(EPixelUnitType.pu_Raw, scaleInfo);
         ExposureFilterStatePair efsp = new ExposureFilterStatePair(1, new TunableFilterState(540, null));
-        SpectralSegmentBasis[] basis = new[] { new SpectralSegmentBasis(new[] { efsp }) };
+        SpectralSegmentBasis[] basis = new[] { new SpectralSegmentBasis(new[] { efsp }, TunableFilterBandwidth.Unknown, null) };
 
         // The timestamp is taken each time a stream cube is created.
         return new CubeInfo(
@@ -189,15 +188,17 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
             string.Empty,
             false,
             false,
-            EImageFormat.MonoPlaneImage,
+            EImageFormat.cft_Monochrome,
             m_mode,
             typeof(byte),
-            EPixelUnitType.Normalized01,
+            EPixelUnitType.pu_NormalizedCounts,
             convTable,
             basis,
             null,
             null,
-            DateTime.Now);
+            DateTime.Now,
+            Guid.NewGuid(),
+            null);
     }
     #endregion
 

@@ -1,8 +1,6 @@
 using FenteRia;
 using Lego.Acquisition;
-using Fusion.Data;
 using Mango.Data;
-using Mango.Imaging;
 using Mango.Views;
 using System;
 using System.Drawing;
@@ -130,7 +128,7 @@ namespace Lego.Widgets
             this.m_streamLock = new System.Threading.AutoResetEvent(false);
             m_streamVan = new Dralaren.Acquisition.StreamVan();
             // create data entry
-            m_view.DataEntry = new Mango.Data.FieldVanListEntry(m_streamVan);
+            m_view.DataEntry = new Norvevik.Data.FieldVanListEntry(m_streamVan);
             // Request that the window handle be created (if not already)
             IntPtr h = this.Handle;
         }

@@ -6,7 +6,6 @@ using Mango.Views;
 using Mango.Serialization;
 using System.Windows.Forms.Integration;
 using Mango.Data;
-using Mango.Acquisition;
 
 namespace Lego.Widgets 
 {
@@ -41,7 +40,7 @@ namespace Lego.Widgets
 			{
 				// The view is built from the new view model's scanner and taker, so a later data
 				// context gets a fresh view.
-				m_monoLiveView = new LegoLiveMonoView(Vm.GetScanner(), Vm.LiveViewTaker, EImagingMode.Auto, Vm.UseRawScaling, 1.8f);
+				m_monoLiveView = new LegoLiveMonoView(Vm.GetScanner(), Vm.LiveViewTaker, EImagingMode.im_Unknown, Vm.UseRawScaling, 1.8f);
 
 				// Live view events
 				LiveViewVM vm = (LiveViewVM)DataContext;

@@ -120,7 +120,7 @@ namespace Lego.Widgets {
 		public void PrepareToHide()
 		{
 			// The stream is stopped before unregistering so the scanner is left in
-			// EImagingMode.None when hidden.
+			// EImagingMode.im_Unknown when hidden.
 			StopStream();
 
 			WeakReferenceMessenger.Default.UnregisterAll(this);
@@ -191,7 +191,7 @@ namespace Lego.Widgets {
             // Sharpness is reset so the last value from a stopped stream is not kept on show.
             Sharpness = 0;
             ShowStream = false;
-			m_scanner.SetupForImagingMode(EImagingMode.None);
+			m_scanner.SetupForImagingMode(EImagingMode.im_Unknown);
 			StartStopStreamEvent?.Invoke(false);
 		}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using Mango.Serialization;
-using Mango.Util;
 using Mango.Views;
 using Mango.Data;
 

@@ -137,7 +137,7 @@ namespace Lego.Widgets
 
             // The door is latched only if it already reads closed. A failed check does not latch
             // or prompt here.
-            var doorClosed = (Instrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.DOOR_CLOSED);
+            var doorClosed = (Instrument.DoorStatus == Prinera.Fluidics.Instrument.DoorState.Closed);
             if (doorClosed)
             {
                 Instrument.LatchDoor(true);
@@ -154,7 +154,7 @@ namespace Lego.Widgets
                 $" take {ConfigHelper.VacuumWaitTimeSec} seconds.");
             // The vacuum stays on until CheckVacuumReading disables it after sampling. If an
             // exception occurs first, RunSafetyCheck cancels and ResetInstrument turns it off.
-            Instrument.EnableVacuum(VacuumSource.Pump);
+            Instrument.EnableVacuum(VacuumSource.VacuumPump);
             return CheckVacuumReading();
         }
 
@@ -188,7 +188,7 @@ namespace Lego.Widgets
         private bool CheckVacuumReading()
         {
             // Lets pressure settle for the configured time before sampling.
-            Instrument.Sleep(TimeSpan.FromSeconds(ConfigHelper.VacuumWaitTimeSec));
+            Instrument.Sleep(TimeSpan.FromSeconds(ConfigHelper.VacuumWaitTimeSec), CancellationToken.None);
             
             // Seven samples 500 ms apart, about 3.5 s. An odd count gives the median a single
             // middle sample.
@@ -200,7 +200,7 @@ namespace Lego.Widgets
             {
                 pumpLineReadings.Add(Instrument.ReadPumpVacuum());
                 returnLineReadings.Add(Instrument.ReadReturnLineVacuum());
-                Instrument.Sleep(MILLISECOND_DELAY);
+                Instrument.Sleep(MILLISECOND_DELAY, CancellationToken.None);
             }
             Instrument.DisableVacuum();
             LogPressureSensorReadings(pumpLineReadings, returnLineReadings);

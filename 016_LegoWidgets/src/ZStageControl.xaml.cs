@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 
-using ViewsLibrary;
-
 namespace Lego.Widgets
 {
     /// <summary>
