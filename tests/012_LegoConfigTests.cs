@@ -1,4 +1,3 @@
-// Include in tests/Tests.csproj once 012_Lego compiles ConfigHelper.cs (it waits for 026's DataUtilitiesBase).
 using System;
 using System.IO;
 using FenteRia;
