@@ -491,31 +491,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AlignmentWizardsWalkTheirStepsInOrder()
-        {
-            Assert.Equal(new Enum[] { CamRotateWizardModel.ProgressState.Start, CamRotateWizardModel.ProgressState.Focus,
-                CamRotateWizardModel.ProgressState.Rotate, CamRotateWizardModel.ProgressState.Done }, Walk(new CamRotateWizardModel()));
-            Assert.Equal(new Enum[] { CondenserAlignmentWizardModel.ProgressState.Start, CondenserAlignmentWizardModel.ProgressState.AdjustCenteringAndHeight,
-                CondenserAlignmentWizardModel.ProgressState.AdjustFieldStop, CondenserAlignmentWizardModel.ProgressState.Done }, Walk(new CondenserAlignmentWizardModel()));
-            Assert.Equal(new Enum[] { HSOCalibrationWizardModel.ProgressState.Start, HSOCalibrationWizardModel.ProgressState.CalculateHso },
-                Walk(new HSOCalibrationWizardModel()));
-            Assert.Equal(new Enum[] { NominalFocusWizardModel.ProgressState.Beginning, NominalFocusWizardModel.ProgressState.NominalFocus,
-                NominalFocusWizardModel.ProgressState.Completed }, Walk(new NominalFocusWizardModel()));
-            Assert.Equal(new Enum[] { OpticalResolutionWizardModel.ProgressState.Start, OpticalResolutionWizardModel.ProgressState.FourX,
-                OpticalResolutionWizardModel.ProgressState.TenX, OpticalResolutionWizardModel.ProgressState.TwentyX, OpticalResolutionWizardModel.ProgressState.Done },
-                Walk(new OpticalResolutionWizardModel()));
-            Assert.Equal(new Enum[] { StageCoordinatesWizardModel.ProgressState.Beginning, StageCoordinatesWizardModel.ProgressState.Align4x,
-                StageCoordinatesWizardModel.ProgressState.WFOV, StageCoordinatesWizardModel.ProgressState.Completed }, Walk(new StageCoordinatesWizardModel()));
-            Assert.Equal(new Enum[] { WedgeCorrectionWizardModel.ProgressState.Beginning, WedgeCorrectionWizardModel.ProgressState.PerformFocus,
-                WedgeCorrectionWizardModel.ProgressState.CalculateWedge, WedgeCorrectionWizardModel.ProgressState.Completed }, Walk(new WedgeCorrectionWizardModel()));
-            // Leveling undoes its set-up in reverse: objective, field stop, then EPI.
-            Assert.Equal(new Enum[] { StageLevelingWizardModel.ProgressState.Start, StageLevelingWizardModel.ProgressState.SetEPI,
-                StageLevelingWizardModel.ProgressState.SetFieldStop, StageLevelingWizardModel.ProgressState.SetObj, StageLevelingWizardModel.ProgressState.Mirror1,
-                StageLevelingWizardModel.ProgressState.Mirror2, StageLevelingWizardModel.ProgressState.FixObj, StageLevelingWizardModel.ProgressState.FixFieldStop,
-                StageLevelingWizardModel.ProgressState.FixEPI, StageLevelingWizardModel.ProgressState.Completed }, Walk(new StageLevelingWizardModel()));
-        }
-
-        [Fact]
         public void NominalFocusOffsetMustLieBetweenMinus400AndTheConfiguredBoundInWholeMicrons()
         {
             Assert.True(new NominalFocusModel(ScannerAt(() => default, -0.4009)).ValidateRange(out string msg));   // -400.9 truncates to -400

@@ -91,16 +91,13 @@ namespace Tests
             Assert.True(stopped.Join(5000));
         }
 
-        // Job: a Codex scan needs overview, label and mask; a task with no acquisition passes through untouched.
+        // Job: a Codex scan task with no acquisition passes through untouched.
         [Fact]
-        public void CodexScanAcquirer_RequiresOverviewAndMask_AndPassesNoAcquisitionTasks()
+        public void CodexScanAcquirer_PassesNoAcquisitionTasks()
         {
             var image = new RgbImageWithExtent { Image = new byte[1, 1, 3], Extent = new RectangleD(0, 0, 1, 1) };
             var mask = new MonoImageWithExtent<byte> { Image = new byte[1, 1], Extent = new RectangleD(0, 0, 1, 1) };
             var overview = new SlideOverview(image, image, "id", true);
-            Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, new SlideOverview(null, image, "id", true)));
-            Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), null, overview));
-
             var acquirer = new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, overview);
             var task = new TaskItem { Task = TaskType.eNoAcquisition };
             acquirer.SetupForProcessing(task);

@@ -16,7 +16,7 @@ namespace Lego.Acquisition
 	/// column scan that yields both a binned fluorescence flow-cell overview and an RGB overview
 	/// sharing one mosaic extent.
 	/// </summary>
-	public partial class OverviewFlowCellAcquirer : InstrumentTaskWithProgress
+	public class OverviewFlowCellAcquirer : InstrumentTaskWithProgress
 	{
 		private readonly ILegoSlideScanner m_scanner;
 

@@ -67,7 +67,7 @@ namespace Lego.Core
             List<string> outputChannels = new List<string>();
 
             AcqResolution res = new AcqResolution(m_scanner.ScopeInfo.GetObjectiveByName("40x"), exp.ScanResolution.Binning);
-            partialTaskItem.Protocol = new Protocol(string.Empty, EImagingMode.FluorescentWidefield, res, res);
+            partialTaskItem.Protocol = new Protocol(string.Empty, EImagingMode.im_Fluorescence, res, res);
             partialTaskItem.Protocol.ScanSaturationProtectionType = satProtectionType;
             partialTaskItem.ImagingCycleIndex = 0;
             // Intermediate output is written under the last cycle's post-processing path.

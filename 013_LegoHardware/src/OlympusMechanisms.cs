@@ -60,7 +60,7 @@ namespace Lego.Hardware {
             SetParameter(FilterEnableNotificationsKey, OFF);
             // The order matters: notifications are turned off before the mode, shutter and channel
             // amount are set.
-            SetImagingMode(EImagingMode.Widefield);
+            SetImagingMode(EImagingMode.im_Fluorescence);
             SetFlShutterInternally(false);
             SetExposureTimeChAmount(2);  // fluorescence fix
             // Get the initial filter/objective positions
@@ -145,8 +145,8 @@ namespace Lego.Hardware {
 		/// Sets the imaging mode on the controller
 		/// </summary>
 		private void SetImagingMode(EImagingMode mode) {
-			// Widefield maps to 4 and every other mode maps to 1.
-			int modeIndex = mode == EImagingMode.Widefield ? 4 : 1;
+			// Widefield fluorescence maps to 4 and every other mode maps to 1.
+			int modeIndex = mode == EImagingMode.im_Fluorescence ? 4 : 1;
 			SetParameterOnlyIfDifferent("AM1", "ctlr3", modeIndex.ToString(), "what");
 			Log.TraceInformation("Imaging mode set to {0} ({1}).", modeIndex, MsiProperNames.PublicName(mode));
 		}

@@ -28,12 +28,12 @@ namespace Lego.Util
             OvwSampleNameUpdate,
             Warning,
             Error,
-            Estimation,
             RunningFinalTasks,
             eLogToScanner,
             eLogToConsole,
             eFluidicsStatus,
-            eStatusUpdate
+            eStatusUpdate = StatusUpdate,
+            Estimation = EstimatedCompletionTime
         }
 
         public ScanEventType EventType 

@@ -507,7 +507,7 @@ namespace Scanner.Data
         /// </summary>
         public ExposuresSpecification MsiExposuresSpecification
         {
-            get { return new ExposuresSpecification(this.Name, this.MsiBands); }
+            get { return new ExposuresSpecification(this.Name); }
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace Scanner.Data
 
         public enum Completion
         {
-            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning, SuccessNoImages, SuccessWithAcquisitionWarning, Queued, NotDone, Processed
+            Ignored, Pending, Invalid, InProgress, Success, Failure, Warning, SuccessNoImages, Queued, NotDone, Processed, SuccessWithAcquisitionWarning = Warning
         }
 
         #region Private Members

@@ -19,11 +19,11 @@ namespace Scanner.Data
         AcquireMsiRegionsOnly,
         SampleAutoFocus,
         eNoAcquisition,
-        Undefined,
         NeedsSlide,
         Scan,
         ScanMacro,
         Snapshot,
-        CarrierImaging
+        CarrierImaging,
+        Undefined = None
     }
 }
