@@ -48,7 +48,7 @@ namespace Lego.Core
             RetainingGateMsg = SafetyCheckV2Consts.RETAINING_GATE_MSG;
             var carrierTypeisLipSoakTrough = (Scanner.GetCarrierType() ==
                                               Data.LegoCarrierStatus.LegoCarrierType.LipSoakTrough);
-            FenteRia.Log.TraceInformation(carrierTypeisLipSoakTrough ? "|SSFSafetyCheck| Carrier type is not Trough" : "|SSFSafetyCheck| Carrier type is Trough");
+            FenteRia.Log.TraceInformation(carrierTypeisLipSoakTrough ? "|SSFSafetyCheck| Carrier type is Trough" : "|SSFSafetyCheck| Carrier type is not Trough");
             // Seeds the initial carrier state; PollSafetyStatus keeps it current afterwards using
             // the same carrier-type test.
             carrierOnStage = carrierTypeisLipSoakTrough;
