@@ -43,13 +43,13 @@ namespace Tests
         // Camera side of the live view: hands out numbered frames, or throws a dropped frame when told to.
         private class FrameSource : ILiveViewTaker<ushort[,]>
         {
-            public int Taken, Setups;
+            public int Taken, Setups, Calls, DropCall;
             public bool DropFrames, Recover;
             public InstrumentConfiguration InstrumentConfiguration => null;
             public void SetupForAcquisition() => Interlocked.Increment(ref Setups);
             public ushort[,] AcquireAtCurrentLocation()
             {
-                if (DropFrames) throw new ImagingSensorDroppedFrameException("dropped", 1);
+                if (DropFrames || Interlocked.Increment(ref Calls) == DropCall) throw new ImagingSensorDroppedFrameException("dropped", 1);
                 var n = Interlocked.Increment(ref Taken);
                 return new ushort[,] { { (ushort)n } };
             }
@@ -103,6 +103,33 @@ namespace Tests
             acquirer.SetupForProcessing(task);
             acquirer.Process(CancellationToken.None, 100);
             Assert.Equal(TaskItemBase.Completion.SuccessNoImages, task.CompletionStatus);
+        }
+
+        // A dropped frame the camera recovers from sets the camera up again and the stream goes on.
+        [Fact]
+        public void LegoMonoStream_RecoveredDroppedFrame_SetsUpAgainAndKeepsStreaming()
+        {
+            var source = new FrameSource { Recover = true, DropCall = 2 };
+            var stream = new LegoMonoStream(null, new ManualResetEvent(true), source);
+            var frames = new ConcurrentQueue<ushort>();
+            stream.FrameUpdatedEvent += f => frames.Enqueue(f[0, 0]);
+            stream.Start();
+            Assert.True(WaitFor(() => frames.Contains((ushort)3)));
+            stream.RequestStop();
+            stream.WaitForStopComplete();
+            Assert.Equal(1, source.Setups);
+        }
+
+        // A Codex scan needs the tissue overview, the label and the sample mask.
+        [Theory]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        public void CodexScanAcquirer_MissingOverviewOrMask_IsRefused(bool withOverview, bool withMask)
+        {
+            var image = new RgbImageWithExtent { Image = new byte[1, 1, 3], Extent = new RectangleD(0, 0, 1, 1) };
+            var mask = withMask ? new MonoImageWithExtent<byte> { Image = new byte[1, 1], Extent = new RectangleD(0, 0, 1, 1) } : null;
+            var overview = new SlideOverview(image, withOverview ? image : null, "id", true);
+            Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, overview));
         }
     }
 }

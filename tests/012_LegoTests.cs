@@ -141,5 +141,77 @@ namespace Tests
             Assert.Equal(new[] { new Point(55000, 10700), new Point(115000, 10700) }, flowCellLabels.Select(r => r.RegionStageOrigin));
             Assert.All(flowCellLabels, r => Assert.Equal(new Rectangle(5500, 10500, 18000, 3000), r.StageRegion.UserLimits));
         }
+
+        // Scan exposure defaults: sample AF before narrow before wide, scaled by (NA 10x / NA objective)^2.
+        [Theory]
+        [InlineData("10x", 0, 100f)]
+        [InlineData("10x", 1, 12f)]
+        [InlineData("10x", 2, 4f)]
+        [InlineData("20x", 2, 1.4f)]
+        public void ScanDefaultExposureTime_FollowsFilterKindAndObjectiveAperture(string objective, int kind, float expected)
+        {
+            var filter = new[] { FilterInfo.SAMPLE_AF_FILTER, FilterInfo.DAPI_OPAL570_690_FILTER, FilterInfo.DAPI_OPAL780_MSI_FILTER }[kind];
+            Assert.Equal(expected, DataUtilities.GetScanDefaultExposureTime(new Mango.Data.Objective(objective), filter), 3);
+        }
+
+        // Multispectral needs the sample AF band and otherwise only bands of the narrow multi-band filters.
+        [Theory]
+        [InlineData(true, 0, 1)]      // sample AF + DAPI/Opal570/690 band 1
+        [InlineData(false, 1)]        // no sample AF band
+        [InlineData(false, 0, 2)]     // sample AF + a wide filter's band
+        public void SupportMultispectral_NeedsSampleAFAndOnlyNarrowBands(bool expected, params int[] bands)
+        {
+            var pairs = new[]
+            {
+                new Mango.Data.ExcitedFilterPair(FilterInfo.SAMPLE_AF_FILTER, 0),
+                new Mango.Data.ExcitedFilterPair(FilterInfo.DAPI_OPAL570_690_FILTER, 1),
+                new Mango.Data.ExcitedFilterPair(FilterInfo.DAPI_OPAL780_MSI_FILTER, 0),
+            };
+            var rules = bands.Select(b => new Mango.Data.SpectralSegmentRules(pairs[b], b == 1 ? 1 : 0, true));
+            Assert.Equal(expected, DataUtilities.SupportMultispectral(rules));
+        }
+
+        // Brightfield rendering gamma: black stays black, the shading white point renders at 240, brighter clamps.
+        [Fact]
+        public void GammaLut_MapsShadingWhitePointToRenderingWhitePoint()
+        {
+            var lut = BFCompensation.GammaLut;
+            Assert.True(lut.Length > BFCompensation.ShadingWhitePoint * 1.1);
+            Assert.Equal(0, lut[0]);
+            Assert.Equal(BFCompensation.RenderingWhitePoint, lut[BFCompensation.ShadingWhitePoint]);
+            Assert.Equal(163, lut[BFCompensation.ShadingWhitePoint / 2]);   // 240 * 0.5^(1.8 / 3.24)
+            Assert.True(lut.Zip(lut.Skip(1), (a, b) => a <= b).All(x => x));
+        }
+
+        // The buffered TIFF writers refuse fields they cannot cut into quarter tiles and bands they were not given.
+        [Fact]
+        public void BufferedTiffCreators_RefuseUnquarterableFieldsAndUnknownBands()
+        {
+            var pool = new ArrayPool<byte>();
+            Assert.Throws<ArgumentException>(() => new BufferedRowTiffCreatorBF(null, null, 2050, pool));
+            Assert.Throws<ArgumentException>(() => new BufferedColTiffCreatorBF(null, null, 2050, pool));
+            var fl = new BufferedColTiffCreatorFL(null, new PelbeTor.PelbeTorInfo[0], pool, TypeCode.UInt16, 1, false);
+            Assert.Throws<KeyNotFoundException>(() => fl.RecordColumn("DAPI", new List<Mango.Data.ImageTile<byte[]>>()));
+        }
+
+        // Flow-cell overview: a side is blanked past its edge line (plus a 6-pixel margin) only when
+        // at least three of the eight slices see the line; the sample inside is kept.
+        [Theory]
+        [InlineData(80, true)]
+        [InlineData(20, false)]
+        public void TrimSampleToEdges_BlanksPastALineSeenInThreeSlices(int lineRows, bool trimmed)
+        {
+            var image = new ushort[80, 256];
+            for (int y = 0; y < 80; y++)
+                for (int x = 0; x < 256; x++)
+                    image[y, x] = (ushort)(x >= 20 && x <= 28 && y < lineRows ? 5000 : x >= 60 && x < 120 ? 3000 : 100);
+
+            var lines = SampleEdgeLineDetector.TrimSampleToEdges(image);
+
+            Assert.Equal(lineRows / 10, lines.Count(l => l.frontLineX == 24));
+            Assert.All(lines, l => Assert.Null(l.backLineX));
+            Assert.Equal(trimmed ? 100 : 5000, image[0, 24]);
+            Assert.Equal(3000, image[0, 60]);
+        }
     }
 }

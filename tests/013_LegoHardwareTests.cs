@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Dralaren.Acquisition;
 using Lego.Hardware;
 using Lego.Hardware.Communication;
@@ -59,6 +61,65 @@ namespace Tests
             var pair = FilterFileMakerHelper.SemrockCALI0361;
             Assert.Equal(590f, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(pair, 600f, 10f, 10));
             Assert.Equal(700f, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(pair, 650f, 10f, 10));
+        }
+
+        // A query reply is read three ways: "<key>+" is a bare acknowledgement (one empty value),
+        // "<key>=a,b" carries comma separated values, anything else is an error. Queries end "?1\r".
+        [Fact]
+        public void OlympusRepliesSplitIntoAcknowledgementValuesOrError()
+        {
+            var olympus = new OlympusProbe();
+            Assert.Equal("MU?1\r", olympus.Query("MU"));
+            Assert.Equal(new[] { "" }, olympus.Values("1MU+\r", "MU"));
+            Assert.Equal(new[] { "3", "4" }, olympus.Values("MU=3,4", "MU"));
+            Assert.Throws<ArgumentException>(() => olympus.Values("x\r", "MU").ToList());
+        }
+
+        private class OlympusProbe : OlympusCommandHelper
+        {
+            public string Query(string key) => MakeQueryString(key);
+            public IEnumerable<string> Values(string reply, string key) => GetValueStrings(reply, key);
+        }
+
+        // Wheel and nosepiece positions outside their ranges, and the not-loaded shutter state, are
+        // refused before anything is sent; an in-range request that cannot be sent (no controller)
+        // leaves the recorded position and shutter state unchanged.
+        [Fact]
+        public void OlympusMechanismsRefuseBadSelectionsAndKeepStateWhenSendFails()
+        {
+            var m = new OlympusMechanisms();
+            Assert.Throws<ArgumentOutOfRangeException>(() => m.SelectEpiFilter(-1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => m.SelectEpiFilter(8));
+            Assert.Throws<ArgumentOutOfRangeException>(() => m.SelectObjective(7));
+            Assert.Throws<ArgumentException>(() => m.SetFLShutter(Dralaren.Acquisition.ShutterState.NotLoaded));
+
+            Assert.IsNotType<ArgumentOutOfRangeException>(Record.Exception(() => m.SelectEpiFilter(0)));
+            Assert.IsNotType<ArgumentOutOfRangeException>(Record.Exception(() => m.SelectObjective(0)));
+            Assert.NotNull(Record.Exception(() => m.SetFLShutter(Dralaren.Acquisition.ShutterState.Open)));
+            Assert.Equal(-1, m.EpiWheelPosition);
+            Assert.Equal(-1, m.NosepiecePosition);
+            Assert.Equal(Dralaren.Acquisition.ShutterState.NotLoaded, m.ShutterState);
+        }
+
+        // The other LCTF centring branches: a target well inside a band is kept, one near a band's
+        // lower edge moves up by the overlap, and a band narrower than twice the overlap gives its
+        // middle (570-600 with 20 nm overlap: 585, on the grid 590).
+        [Theory]
+        [InlineData(720f, 10f, 720f)]
+        [InlineData(695f, 10f, 700f)]
+        [InlineData(595f, 20f, 590f)]
+        public void LctfWavelengthBranches(float target, float overlap, float expected)
+        {
+            Assert.Equal(expected, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(FilterFileMakerHelper.SemrockCALI0361, target, overlap, 10));
+        }
+
+        // Only the supported camera sensor is configured; any other sensor is refused.
+        [Fact]
+        public void SensorConfigurationRefusesUnknownSensor()
+        {
+            CameraDescription Camera(string sensor) => new CameraDescription(0, "", "", "", 12, new System.Drawing.Point(2048, 2048), sensor, "cam");
+            Assert.Equal(SensorType.BRIGHTFIELD_TRIGGERED, new SensorConfigurationHelper(Camera("ON PYTHON")).CameraType);
+            Assert.Throws<ArgumentException>(() => new SensorConfigurationHelper(Camera("on python")));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Dralaren.Acquisition;
 using System.IO;
 using System.Threading;
 using FenteRia;
@@ -64,6 +65,57 @@ namespace Tests
 
             Assert.Equal(10f, AcqUtilities.AdjustForBinning(40f, 1, 2));
             Assert.Equal(160f, AcqUtilities.AdjustForBinning(40f, 2, 1));
+        }
+
+        // The alignment artefact for a filter: blue excitation with far-red emission goes to the
+        // rainbow target before the white-lamp test; otherwise excitation ending at or below 445 nm
+        // uses the white lamp and everything else the rainbow target.
+        [Theory]
+        [InlineData(380f, 400f, 650f, 700f, StageRegionType.Rainbow)]
+        [InlineData(420f, 445f, 460f, 500f, StageRegionType.WhiteLamp)]
+        [InlineData(440f, 460f, 470f, 500f, StageRegionType.Rainbow)]
+        public void AcqUtilities_PicksTheArtifactRegionForAFilter(float exMin, float exMax, float emMin, float emMax, StageRegionType expected)
+        {
+            var pair = new FilterPair(
+                new ExcitationFilter(new FixedFilter("ex", "m", "ex", new[] { new Range<float>(exMin, exMax) }), new[] { "X" }),
+                new EmissionFilter(new FixedFilter("em", "m", "em", new[] { new Range<float>(emMin, emMax) }), new Band[0]), true);
+            Assert.Equal(expected, new ExcitedFilterPair(pair, 0).GetArtifactForFilter());
+        }
+
+        // The central patch is the middle quarter of each dimension (of 8x8: rows and columns 3-4),
+        // and its mean is reported; the bright border around it is left out.
+        [Fact]
+        public void ReferenceUtils_CentralPatchIntensityIsTheMeanOfTheMiddleQuarter()
+        {
+            var image = new ushort[8, 8];
+            for (int r = 0; r < 8; r++)
+                for (int c = 0; c < 8; c++)
+                    image[r, c] = 60000;
+            image[3, 3] = 1000; image[3, 4] = 1000; image[4, 3] = 3000; image[4, 4] = 3000;
+            Assert.Equal((ushort)2000, image.CentralPatchIntensity());
+        }
+
+        // A brightfield reference is the per-pixel, per-plane median of the frames taken.
+        [Fact]
+        public void BrightfieldReference_TakesThePerPixelMedianOfEachPlane()
+        {
+            ushort[,,] Cube(ushort a, ushort b, ushort c, ushort d)
+            {
+                var cube = new ushort[1, 2, 2];
+                cube[0, 0, 0] = a; cube[0, 1, 0] = b; cube[0, 0, 1] = c; cube[0, 1, 1] = d;
+                return cube;
+            }
+            var median = new BrightfieldProbe().Median(new List<ushort[,,]> { Cube(10, 90, 5, 70), Cube(30, 20, 50, 60), Cube(20, 40, 1, 80) });
+            Assert.Equal(Cube(20, 40, 5, 70), median);
+        }
+
+        private class BrightfieldProbe : BrightfieldReferenceTakerBase<IVectorizedSlideScanner>
+        {
+            public BrightfieldProbe() : base(null, "probe") { }
+            public ushort[,,] Median(List<ushort[,,]> frames) => RankedFilter(frames, MedianRank(frames));
+            protected override void ProcessImpl() { }
+            protected override void RestoreBrightfieldReferences() { }
+            protected override void SaveBrightfieldReferences() { }
         }
     }
 }

@@ -247,9 +247,8 @@ namespace Lego.Hardware {
         protected IEnumerable<string> GetValueStrings(string msg, string key) {
             // First, make sure that the command was acknowledged
             string acknowledgeKey = key + AcknowledgmentKey;
-            // The key is used as a regular expression, so regex characters such as "?" in a key
-            // change what matches.
-            if (Regex.IsMatch(msg, acknowledgeKey)) { return new[] { string.Empty }; }
+            // The acknowledgement is matched literally ("+" would otherwise let "MU=3" pass as "MU+").
+            if (Regex.IsMatch(msg, Regex.Escape(acknowledgeKey))) { return new[] { string.Empty }; }
 
             // Then parse out the value string
             string valSeek = key + ValueMarker;
