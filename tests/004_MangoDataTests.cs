@@ -193,8 +193,8 @@ namespace Tests
             Assert.Equal(500.0, (double)features[1]["geometry"]["coordinates"][0][0][0]);
         }
 
-        // A one-band 16-bit whole-slide file of 2100 x 40 pixels.
-        private string WriteSlide()
+        // A one-band 16-bit whole-slide file of 2100 x 40 pixels, every pixel set to fill.
+        private string WriteSlide(Action<PelbeTorInfo> adjust = null, ushort fill = 0)
         {
             var info = new PelbeTorInfo
             {
@@ -205,11 +205,13 @@ namespace Tests
                 Identifier = Guid.NewGuid(), Name = "DAPI", Color = Color.Blue, ScanProfile = "<Name>test</Name>",
                 IsUnmixedComponent = true,
             };
+            adjust?.Invoke(info);
+            var pixels = Enumerable.Range(0, 2100 * 20 * 2).Select(i => (byte)(i % 2 == 0 ? fill & 0xFF : fill >> 8)).ToArray();
             var rows = new List<FieldRow>();
             for (int y = 0; y < 40; y += 20)
             {
                 var extent = new Rectangle(0, y, 2100, 20);
-                rows.Add(new FieldRow(new List<PelbeTor.Field> { new PelbeTor.Field(new byte[2100 * 20 * 2], extent, extent, 1, 2, TypeCode.UInt16) }));
+                rows.Add(new FieldRow(new List<PelbeTor.Field> { new PelbeTor.Field((byte[])pixels.Clone(), extent, extent, 1, 2, TypeCode.UInt16) }));
             }
             string path = Path.Combine(_dir, "slide.tif");
             using (var assembler = new PelbeTorDirectToFileAssembler())
@@ -261,6 +263,170 @@ namespace Tests
             Assert.Equal(20, annotation.Fields.Count);
             Assert.Equal(10, picked.Count);
             Assert.All(picked, f => Assert.True(f.Bounds.Right <= extent.Left + extent.Width / 2 + 1e-6));
+        }
+            public static IEnumerable<object[]> LegacyPairs() => new[]
+        {
+            new object[] { FilterFileMakerHelper.SemrockCALI0359AsDAPI, FilterFileMakerHelper.SemrockCALI0359 },
+            new object[] { FilterFileMakerHelper.SemrockCALI0360AsCy5, FilterFileMakerHelper.SemrockCALI0360 },
+            new object[] { FilterFileMakerHelper.SemrockCALI0361AsOpal570, FilterFileMakerHelper.SemrockCALI0361 },
+            new object[] { FilterFileMakerHelper.SemrockCALI0362AsOpal620, FilterFileMakerHelper.SemrockCALI0362 },
+            new object[] { FilterFileMakerHelper.Chroma49012ETFITCEGFP, FilterFileMakerHelper.Chroma49012ETFITCEGFP },
+        };
+
+        [Theory, MemberData(nameof(LegacyPairs))]
+        public void ExcitedFilterPair_FromLegacyFilterPair_ExcitesTheBandTheLegacyCubeNamed(FilterPair legacy, FilterPair replacement)
+        {
+            var excited = ExcitedFilterPair.FromLegacyFilterPair(legacy);
+
+            Assert.Equal(replacement.IDString, excited.FilterPair.IDString);
+            Assert.Equal(legacy.ExcitationFilter.BandNames[0], excited.ExcitedBand);
+        }
+
+        [Theory]
+        [InlineData("dapi", 0, 430f)]
+        [InlineData("OPAL 570", 1, 570f)]
+        [InlineData("Opal 690", 2, 690f)]
+        public void ExcitedFilterPair_ByBandName_FindsTheBandAndTheEmissionBandAboveIt(string name, int index, float emissionMin)
+        {
+            var pair = FilterFileMakerHelper.SemrockCALI0361;
+            var excited = new ExcitedFilterPair(pair, name);
+
+            Assert.Equal(index, excited.ExcitedBandIndex);
+            Assert.Equal(emissionMin, excited.ExcitedEmissionBand.Min);
+            Assert.Equal(ExcitedFilterPair.AllExcitedBandIDStrings(pair)[index], excited.IDString);
+            Assert.Equal(pair.ExcitedFilterIDs()[index], excited.IDString);
+        }
+
+        [Fact]
+        public void EmissionFilter_GetBandIndex_ReusesEqualBandsAndRenamesMillisecondBands()
+        {
+            var filter = FilterFileMakerHelper.SemrockCALI0361.EmissionFilter;
+            Band MakeBand(string name) => new Band(500, new WavelengthGroup(TunableFilterBandwidth.Unknown, new[] { 500f }), AutoExposeType.Enabled, name, false);
+
+            Assert.Equal(3, filter.GetBandIndex(MakeBand("Extra")));
+            Assert.Equal(3, filter.GetBandIndex(MakeBand("Extra")));
+            Assert.Equal(4, filter.GetBandIndex(MakeBand("500ms")));
+            Assert.Equal("500e", filter.Bands[4].Name);
+            Assert.Equal(4, filter.GetBandIndex(MakeBand("500e")));
+            Assert.Equal(5, filter.Bands.Count);
+        }
+
+        private static void AssertInverse<TM, TT>(Func<TM, TT> toTiff, Func<TT, TM> toMango) where TM : struct, Enum where TT : struct, Enum
+        {
+            bool Known(Enum value) => value.ToString() != "Unknown";
+            foreach (TM m in Enum.GetValues(typeof(TM)))
+                if (Known(toTiff(m)))
+                    Assert.Equal(m, toMango(toTiff(m)));
+            foreach (TT t in Enum.GetValues(typeof(TT)))
+                if (Known(toMango(t)))
+                    Assert.Equal(t, toTiff(toMango(t)));
+        }
+
+        [Fact]
+        public void InstrumentEnums_SurviveTheRoundTripThroughTiffMetadata()
+        {
+            AssertInverse<InstrumentType, PelbeTorInfo.ImagingInstrument>(InstrumentTypeHelpers.ToTiffEunum, InstrumentTypeHelpers.ToMangoEnum);
+            AssertInverse<FluorescenceLampType, PelbeTorInfo.LampType>(InstrumentTypeHelpers.ToTiffEnum, InstrumentTypeHelpers.ToMangoEnum);
+            AssertInverse<SensorType, PelbeTorInfo.SensorType>(InstrumentTypeHelpers.ToTiffEnum, InstrumentTypeHelpers.ToMangoEnum);
+        }
+
+        // A fluorescence reference store with no file behind it, and the image information of one 8 x 8 reference.
+        private FluorescenceReferenceStore EmptyStore() =>
+            new FluorescenceReferenceStore(Path.Combine(_dir, "fl.references"), null) { DisableSaveForTesting = true };
+
+        private static CameraSettings Camera(Rectangle roi) => new CameraSettings(2, 0, 12, ReadoutSpeed.Normal, 1, roi, 1);
+
+        private static FilteredImageInfo<ExcitedFilterPair> ReferenceInfo(ExcitedFilterPair filter) =>
+            new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(8, 8), 1, ResampleSettings.Unity, "ref", "ref", false,
+                EImagingMode.im_Fluorescence, typeof(ushort), Camera(new Rectangle(0, 0, 8, 8)), EPixelUnitType.pu_Raw, null,
+                new InstrumentConfiguration(new Objective("20x"), 500f, FluorescenceLampType.SolaLed, TunableFilterType.NotPresent,
+                    InstrumentType.Vectra, SensorType.IMX265), DateTime.Now, Guid.NewGuid(), null);
+
+        private static ushort[,] Ramp(int scale)
+        {
+            var image = new ushort[8, 8];
+            for (int y = 0; y < 8; y++)
+                for (int x = 0; x < 8; x++)
+                    image[y, x] = (ushort)(scale * (8 * y + x));
+            return image;
+        }
+
+        [Fact]
+        public void FluorescenceReferenceStore_KeepsOneReferencePerObjectiveBandAndTunableState()
+        {
+            var store = EmptyStore();
+            var band0 = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, 0);
+            var band1 = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, 1);
+            var objective = new Objective("20x");
+
+            store.AddSimpleReference(Ramp(32), ReferenceInfo(band0));
+            store.AddSimpleReference(Ramp(64), ReferenceInfo(band0));
+            store.AddSimpleReference(Ramp(64), ReferenceInfo(band1));
+
+            Assert.True(store.ContainsReferenceFor(objective, band0, false));
+            Assert.False(store.ContainsReferenceFor(objective, band0, true));
+            Assert.False(store.ContainsReferenceFor(new Objective("40x"), band0, false));
+            var extract = store.GetExtract(objective, band0, Camera(new Rectangle(0, 0, 8, 8)), Rectangle.Empty, 1, false);
+            Assert.InRange(extract.Array[7, 7], 63 * 64 * 255 / 4095 - 1, 63 * 64 * 255 / 4095 + 1);   // the later image replaced the first
+
+            Assert.Throws<ArgumentException>(() => store.ClearReference(objective, band1, true));
+            store.ClearReference(objective, band1, false);
+            Assert.False(store.ContainsReferenceFor(objective, band1, false));
+            Assert.True(store.ContainsReferenceFor(objective, band0, false));
+        }
+
+        [Fact]
+        public void FluorescenceReferenceStore_GetExtract_TakesTheRoiWithinTheCameraRoiAndRejectsOthers()
+        {
+            var store = EmptyStore();
+            var band0 = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, 0);
+            var objective = new Objective("20x");
+            store.AddSimpleReference(Ramp(64), ReferenceInfo(band0));
+
+            var extract = store.GetExtract(objective, band0, Camera(new Rectangle(2, 2, 4, 4)), new Rectangle(1, 1, 2, 2), 1, false);
+
+            Assert.Equal(2, extract.Array.GetLength(0));
+            Assert.Equal(2, extract.Array.GetLength(1));
+            Assert.InRange(extract.Array[0, 0], (8 * 3 + 3) * 64 * 255 / 4095 - 1, (8 * 3 + 3) * 64 * 255 / 4095 + 1);
+            Assert.InRange(extract.Array[1, 0], (8 * 4 + 3) * 64 * 255 / 4095 - 1, (8 * 4 + 3) * 64 * 255 / 4095 + 1);
+            Assert.Throws<ArgumentException>(() => store.GetExtract(objective, band0, Camera(new Rectangle(2, 2, 4, 4)), new Rectangle(3, 3, 2, 2), 1, false));
+            Assert.Throws<ArgumentOutOfRangeException>(() => store.GetExtract(objective, band0, Camera(new Rectangle(4, 4, 8, 8)), Rectangle.Empty, 1, false));
+        }
+            [Theory]
+        [InlineData(PelbeTorInfo.SensorType.IMX265, false, 3.0)]
+        [InlineData(PelbeTorInfo.SensorType.IMX421, false, 4.0)]
+        [InlineData(PelbeTorInfo.SensorType.IMX265, true, null)]
+        public void LegacyCountsSignalInterrogator_ScalesTwelveBitCountsToEightBitsPerSensorUnlessAutofluorescenceWasSubtracted(
+            PelbeTorInfo.SensorType sensor, bool afSubtracted, double? wellsPerFullScale)
+        {
+            string slide = WriteSlide(info =>
+            {
+                info.CameraType = sensor;
+                info.CameraSettings = new PelbeTorInfo.CameraSettingsInfo { Gain = 1, Binning = 1, BitDepth = 12 };
+                info.AutofluorescenceSubtracted = afSubtracted;
+            }, 1000);
+
+            using (var reader = new PelbeTorReader(slide))
+            {
+                var extent = reader.SlideInfo.ImageExtent;
+                var signal = new LegacyCountsSignalInterrogator(reader).GetScaledPixelSignals(
+                    new PointD(extent.Left + extent.Width / 2, extent.Top + extent.Height / 2), out _);
+
+                Assert.Equal(wellsPerFullScale.HasValue ? 1000 * 255 / (4095 / wellsPerFullScale.Value) : 1000, signal[0], 6);
+            }
+        }
+
+        [Fact]
+        public void LegacyCountsSignalInterrogator_RejectsAScanFromAnUnsupportedSensor()
+        {
+            string slide = WriteSlide(info =>
+            {
+                info.CameraType = PelbeTorInfo.SensorType.SonyICX285AL;
+                info.CameraSettings = new PelbeTorInfo.CameraSettingsInfo { Gain = 1, Binning = 1, BitDepth = 12 };
+            });
+
+            using (var reader = new PelbeTorReader(slide))
+                Assert.Throws<ArgumentException>(() => new LegacyCountsSignalInterrogator(reader));
         }
     }
 }

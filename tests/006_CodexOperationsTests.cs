@@ -142,5 +142,64 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => new TransferWellPlateToSample(inst, "t", "", inst.ReservoirLeftB1, 100, inst.SampleChamber));
             Assert.Throws<ArgumentException>(() => new CodexExperimentBuilder(inst).BuildEmptyReservoirs(6000, 100));
         }
+
+        [Fact]
+        public void TimeEstimatesPadWasteMoreThanWashAndLetACallersWaitReplaceThePadding()
+        {
+            double Pump(int ul) => InstrumentUtils.PumpOperationTimeMsec(ul, 5);
+
+            Assert.Equal(2500, EstimatedTimeCalculator.DrawAndDispenseTimeMsec(1000, 5, 800, 5, isWaste: true)
+                             - EstimatedTimeCalculator.DrawAndDispenseTimeMsec(1000, 5, 800, 5, isWaste: false), 6);
+            Assert.Equal(3 * 500, EstimatedTimeCalculator.DrawAndDispenseByStepsTimeMsec(1000, 5, 200, 5, 3, useWait: false, waitTimeMs: 100)
+                                - EstimatedTimeCalculator.DrawAndDispenseByStepsTimeMsec(1000, 5, 200, 5, 3, useWait: true, waitTimeMs: 100), 6);
+            Assert.Equal(Pump(1000) + 2000, EstimatedTimeCalculator.DrawAndDispenseByStepsTimeMsec(1000, 5, 200, 5, 0), 6);
+            Assert.Equal(Pump(300) + Pump(100) + 10 + Pump(200) + 20 + 2000,
+                EstimatedTimeCalculator.DrawAndVaryDispenseTimeMsec(300, 5, new System.Collections.Generic.List<(int, int)> { (100, 10), (200, 20) }, 5), 6);
+
+            var lv1 = new Instrument(1);
+            Assert.Equal(9000, EstimatedTimeCalculator.ZeroPumpTimeMsec(lv1));
+            Assert.Equal(20000, EstimatedTimeCalculator.ZeroPumpTimeMsec(lv1, lv1.ReservoirLeftB1));
+            Assert.Equal(31000, EstimatedTimeCalculator.ZeroPumpTimeMsec(new Instrument(2), lv1.ReservoirLeftB1));
+        }
+
+        [Theory]
+        [InlineData(5000, 100, "5000,2500,2600")]
+        [InlineData(5000, 7500, "5000,2500,5000,5000,0")]
+        public void FinalEmptyReservoirSplitsEachVolumePlus2500IntoFullStrokesAndARemainder(int res1Ul, int res2Ul, string strokesUl)
+        {
+            var inst = new Instrument(1);
+            var builder = new CodexExperimentBuilder(inst);
+            new CodexDirector { CodexBuilder = builder }.BuildFinalEmptyReservoir(res1Ul, res2Ul);
+            CodexExperiment empty = builder.GetExperimentResult();
+
+            Assert.Equal(strokesUl, string.Join(",", empty.GetTasks().OfType<ReservoirWithdrawer>().Select(t => t.MicroLitersWasteProduced())));
+            Assert.Equal((res1Ul + 2500) / 1000.0, empty.GetTotalMlDrawnFromRes1(), 6);
+            Assert.Equal((res2Ul + 2500) / 1000.0, empty.GetTotalMlDrawnFromRes2(), 6);
+            Assert.Throws<ArgumentException>(() => builder.BuildEmptyReservoir(inst.Plate96.GetWell(0, 0)));
+        }
+
+        [Fact]
+        public void AcdRnaPrimingFillsReservoir4MoreOnTheFirstCycleAndCountsTheSecondChamberAsWaste()
+        {
+            var inst = new Instrument(2);
+            var builder = new AcdRnaExperimentBuilder(inst, inst.SampleChamber2);
+            var director = new AcdRnaDirector { AcdRnaBuilder = builder };
+            director.BuildPrimeLines(firstCycle: true);
+            CodexExperiment first = builder.GetExperimentResult();
+            director.BuildPrimeLines(firstCycle: false);
+            CodexExperiment later = builder.GetExperimentResult();
+
+            // Reservoir 4 gets 4000 + 5000 ul on the first cycle, 3250 later; the buffer prime adds 3000 from the bottle.
+            Assert.Equal(9.0, first.GetTotalMlDispensedToRes4(), 6);
+            Assert.Equal(3.25, later.GetTotalMlDispensedToRes4(), 6);
+            Assert.Equal(12.0, first.GetBufferMlNeeded(), 6);
+            Assert.Equal(6.5, first.GetACDMlNeeded(), 6);
+            // The 2500 ul ACD sample prime goes to the chamber the builder was given.
+            Assert.Equal(2.5, first.GetTotalDispensedToSample(inst.SampleChamber2), 6);
+            Assert.Equal(0.0, first.GetTotalDispensedToSample(inst.SampleChamber), 6);
+            // Waste: 3000 buffer prime and 4000 ACD prime to the waste port, 2500 through chamber 2.
+            Assert.Equal(9.5, first.GetWasteMlProduced(), 6);
+            Assert.Equal(9.5, later.GetWasteMlProduced(), 6);
+        }
     }
 }

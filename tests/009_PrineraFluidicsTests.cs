@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using FenteRia;
 using Prinera.Fluidics;
 using Prinera.Fluidics.Hardware;
@@ -128,6 +129,50 @@ namespace Tests
             Assert.Equal(PumpChannel.ACDBufferBottle, lv2.GetPumpChannelFromId(lv2.ACDBufferBottle.ID));
             Assert.Equal(PumpChannel.SampleChamber2, lv2.GetPumpChannelFromId(lv2.SampleChamber2.ID));
             Assert.Throws<InvalidOperationException>(() => lv1.GetPumpChannelFromId(lv2.Cab1Bottle.ID));
+        }
+
+        [Theory]
+        [InlineData(100000, 249000, 37000, 150000, typeof(PlateNumericStepException))]        // A12 on the wrong side of A1
+        [InlineData(100000, 51000, 35600, 150000, typeof(PlateNormalizedWidthException))]     // rows 9.2 mm apart
+        [InlineData(100000, 51000, 37000, 152800, typeof(PlateRelativeXYContributionException))] // rows drift in Y
+        [InlineData(104400, 51000, 37000, 150000, typeof(PlateRelativeYXContributionException))] // columns drift in X
+        public void Plate96LocatorNamesEachWayTheCornersMissTheNominalGrid(double a12x, double a12y, double h1x, double h1y, Type rejection)
+        {
+            var a1 = new PointD_3D(100000, 150000, 20000);
+            Assert.Throws(rejection, () => new Plate96Locator(a1, new PointD_3D(a12x, a12y, 20000), new PointD_3D(h1x, h1y, 20000)));
+        }
+
+        [Theory]
+        [InlineData(0x00, RobotEnums.ErrorCode.NoError, RobotEnums.MotorStatus.Busy, false, false)]
+        [InlineData(0x20, RobotEnums.ErrorCode.NoError, RobotEnums.MotorStatus.Ready, false, false)]
+        [InlineData(0x44, RobotEnums.ErrorCode.LimitSwitchActivated, RobotEnums.MotorStatus.Busy, false, true)]
+        [InlineData(0xA2, RobotEnums.ErrorCode.BadCommand, RobotEnums.MotorStatus.Ready, true, false)]
+        public void RobotStatusByteSplitsIntoErrorReadinessAndLimitsAndTheDataFollowsIt(int status, RobotEnums.ErrorCode error,
+            RobotEnums.MotorStatus motor, bool positiveLimit, bool negativeLimit)
+        {
+            int[] reply = { '#', 'X', status, '-', '4', '2' };
+
+            Assert.Equal(error, RobotHelpers.ParseErrorCode(reply));
+            Assert.Equal(motor, RobotHelpers.ParseMotorStatus(reply));
+            Assert.Equal(positiveLimit, RobotHelpers.ParsePositiveLimitActive(reply));
+            Assert.Equal(negativeLimit, RobotHelpers.ParseNegativeLimitActive(reply));
+            Assert.Equal(-42, RobotHelpers.ParseData(reply));
+        }
+
+        [Fact]
+        public void RobotCommandsNameTheAxisFirstAndAReplyEndsOnlyOnCrLfAfterItsStatus()
+        {
+            Assert.Equal("XV100" + RobotCommands.RunCmd, RobotHelpers.CreateCommand(RobotEnums.Axis.X, "V", "100"));
+            Assert.Equal("Z" + RobotCommands.MotorStatusQuery, RobotHelpers.CreateQuery(RobotEnums.Axis.Z, RobotCommands.MotorStatusQuery));
+            Assert.Equal("Y" + RobotCommands.QueryStr + "V", RobotHelpers.CreateQuery(RobotEnums.Axis.Y, "V"));
+
+            var robot = new AccelCtrlCommands();
+            bool Complete(string received) => robot.IsResponseComplete(new List<int>(received.Select(c => (int)c)));
+            Assert.True(Complete("#X\x20\r\n"));
+            Assert.True(Complete("#X\x20" + "42\r\n"));
+            Assert.False(Complete("#X\r\n"));
+            Assert.False(Complete("#X\x20\n\r"));
+            Assert.False(Complete("#X\x20\r\n4"));
         }
     }
 }

@@ -118,5 +118,61 @@ namespace Tests
             var e = Assert.Throws<FTDI.FT_EXCEPTION>(() => FtdiHelper.GetComPortName("Pump"));
             Assert.Contains("No FTDI devices", e.Message);
         }
+            // Two slide positions side by side, 39000 apart.
+        private static SimulatedStage TwoSlideStage()
+        {
+            var stage = new SimulatedStage(SlideOrientation.Landscape);
+            var limits = new Rectangle(0, 0, 25000, 75000);
+            stage.SetRegionWithOrigins(new List<StageRegionWithOrigin>
+            {
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(1000, 2000), StageRegion = new StageRegion { Type = StageRegionType.Slide, UserLimits = limits } },
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(40000, 2000), StageRegion = new StageRegion { Type = StageRegionType.Slide, UserLimits = limits } },
+            });
+            return stage;
+        }
+
+        [Fact]
+        public void Stage_ReportsPositionsInTheSlideRegionItStandsIn()
+        {
+            var stage = TwoSlideStage();
+            stage.MoveToRegionCenter(1);
+            Assert.Equal(new PointD(12500, 37500), stage.CurrentPosition.XY);
+
+            stage.DriveToLocationForTest(new PointD(-30000, 100));   // over the first slide
+            Assert.Equal(0, stage.SelectedSlideIndex);
+            Assert.Equal(new PointD(9000, 100), stage.CurrentPosition.XY);
+        }
+
+        [Fact]
+        public void Stage_NewUserOriginShiftsEveryRegionAlike()
+        {
+            var stage = TwoSlideStage();
+            stage.MoveToRegionCenter(0);
+            stage.AssignUserCoordinatesFromCurrentPosition(new PointD(100, 200));
+            Assert.Equal(new PointD(100, 200), stage.CurrentPosition.XY);
+
+            stage.MakeCurrentPositionUserOrigin(true, false);
+            Assert.Equal(new PointD(0, 200), stage.CurrentPosition.XY);
+            var origins = stage.StageRegionsWithOrigins.Select(r => r.RegionStageOrigin).ToList();
+            Assert.Equal(new Size(39000, 0), new Size(origins[1].X - origins[0].X, origins[1].Y - origins[0].Y));
+        }
+
+        [Fact]
+        public void Device_MustBeConnectedThenMadeSafeBeforeItInitializes()
+        {
+            var scope = new PanelScope();
+            var seen = new List<ConnectionStatus>();
+            scope.ConnectionChangedEvent += (o, e) => seen.Add(e.ConnectionActivity);
+            Assert.Throws<InvalidOperationException>(() => scope.MakeSafeToInitialize());
+            scope.Connect();
+            Assert.Throws<InvalidOperationException>(() => scope.InitializeAfterConnect());
+            scope.MakeSafeToInitialize();
+            scope.InitializeAfterConnect();
+            Assert.True(scope.IsInitialized);
+            scope.ShutdownBeforeDisconnect();
+            scope.Disconnect();
+            Assert.False(scope.IsInitialized || scope.IsConnected);
+            Assert.Equal(new List<ConnectionStatus> { ConnectionStatus.Connected, ConnectionStatus.Disconnected }, seen);
+        }
     }
 }

@@ -172,5 +172,72 @@ namespace Tests
                 File.Delete(path);
             }
         }
+            // Frames of a slide from a layout: F band, f band at another resolution, T thumbnail, t grey
+        // thumbnail, R reduced at half resolution, r reduced at a wrong resolution, O overview, L label.
+        static List<PelbeTorInfo> Frames(string layout, bool rgb = false, bool unmixed = false)
+        {
+            var frames = new List<PelbeTorInfo>();
+            foreach (char c in layout)
+            {
+                bool colour = "TOL".IndexOf(c) >= 0 || (rgb && "FR".IndexOf(c) >= 0);
+                frames.Add(new PelbeTorInfo
+                {
+                    ImageType = "Ff".IndexOf(c) >= 0 ? ImageType.FullResolution : "Rr".IndexOf(c) >= 0 ? ImageType.ReducedResolution
+                        : "Tt".IndexOf(c) >= 0 ? ImageType.Thumbnail : c == 'O' ? ImageType.Overview : ImageType.Label,
+                    Photometric = colour ? PhotometricType.RGB : PhotometricType.MINISBLACK,
+                    Resolution = c == 'R' ? 10000 : c == 'r' ? 9000 : c == 'f' ? 10000 : 20000,
+                    ScanProfile = frames.Count == 0 ? "<Name>p</Name>" : null,
+                    IsUnmixedComponent = unmixed,
+                    Width = 2000,
+                    Length = 1000,
+                });
+            }
+            return frames;
+        }
+
+        [Theory]
+        [InlineData("FFTRROL", false, false, DRALARENFileType.pft_wholeSlideFL)]
+        [InlineData("FFTRRO", false, true, DRALARENFileType.pft_unmixedMSI)]
+        [InlineData("FTRO", true, false, DRALARENFileType.pft_wholeSlideBF)]
+        [InlineData("FTR", true, false, DRALARENFileType.pft_simpleRGB)]
+        [InlineData("FFRR", false, false, DRALARENFileType.pft_wholeSlideMemMask)]
+        public void SlideInfoTakesItsTypeAndFrameLayoutFromTheFrames(string layout, bool rgb, bool unmixed, DRALARENFileType type)
+        {
+            var info = new DRALARENSlideInfo(Frames(layout, rgb, unmixed));
+            int bands = layout.Split('T', 'R')[0].Length;
+            Assert.Equal(type, info.Type);
+            Assert.Equal(bands, info.NumberOfBands);
+            Assert.Equal(1, info.NumberOfReductions);
+            Assert.Equal(layout.IndexOf('O'), info.OverviewFrameIndex);
+            // Reduced frames follow the bands and the thumbnail, if there is one.
+            Assert.Equal(layout.IndexOf('R') + bands - 1, info.GetFrameIndex(1, bands - 1));
+            Assert.Equal(1.0, info.GetPixelScale(1), 6);
+            Assert.Throws<InvalidDataException>(() => info.GetFrameIndex(2, 0));
+            Assert.Throws<InvalidDataException>(() => info.GetFrameIndex(0, bands));
+        }
+
+        [Theory]
+        [InlineData("")]          // no frames
+        [InlineData("FRTR")]      // thumbnail after a reduced frame
+        [InlineData("FFTRRR")]    // reduced frames not a whole number of layers
+        [InlineData("FTr")]       // reduced frame not at half resolution
+        [InlineData("FfTRR")]     // band at another resolution
+        [InlineData("FTTR")]      // second thumbnail
+        [InlineData("FtR")]       // grey thumbnail
+        [InlineData("FRO")]       // no thumbnail on a slide that is not a mask
+        public void SlideInfoRejectsAMalformedFrameList(string layout)
+        {
+            Assert.Throws<FileFormatException>(() => new DRALARENSlideInfo(Frames(layout)));
+        }
+
+        [Theory]
+        [InlineData(20, 150, 20, 71, 91, 60)]
+        [InlineData(90, 179, 90, 1, 91, 89)]   // the first tile is nearest only at the first column kept
+        public void OverlappingTilesEachKeepTheColumnsNearestTheirCentre(int min, int max, int aX, int aWidth, int bX, int bWidth)
+        {
+            var resolved = FieldRowResolveOverlaps.ResolveOverlaps(
+                new List<Rectangle> { new Rectangle(0, 5, 100, 10), new Rectangle(80, 5, 100, 10) }, new FenteRia.Range<int>(min, max));
+            Assert.Equal(new[] { new Rectangle(aX, 5, aWidth, 10), new Rectangle(bX, 5, bWidth, 10) }, resolved);
+        }
     }
 }

@@ -82,5 +82,107 @@ namespace Tests
             // A parameter count other than the opcode's is refused.
             Assert.Throws<ArgumentException>(() => builder.MakeCommand(new DspOpCode(DspOpCode.DspOpCodes.SetIlluminationMask), default(EndPoint), 1, 2));
         }
+            [Fact]
+        public void PmdAxisCommandsCarryChipAndAxisAndTheVersionReplyIsSplitIntoFields()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var axis = new MotionAxisController(new EndPoint { ChipID = 1, AxisID = 2 }, cp);
+
+                axis.ActualPosition = -2;
+                Assert.Equal(new byte[] { 0x01, 0x03, 0x02, 77, 0xFF, 0xFF, 0xFF, 0xFE }, link.Sent[0]);
+                // Clearing an event sends every other bit set.
+                axis.ResetEventStatus(PMDEventMask.MotionComplete);
+                Assert.Equal(new byte[] { 0x01, 0x02, 0x02, 52, 0xFF, 0xFE }, link.Sent[1]);
+
+                link.ReplyWords = new ushort[] { 0x1334, 0x5678 };
+                Assert.EndsWith(": 1.BrushlessServo.3.4.86.7.8", axis.GetVersionString());
+            }
+        }
+
+        [Fact]
+        public void MultiBandSettingsArePackedIntoThirteenWordsAndTheReplyIsScaledBack()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var dsp = new DspController(cp);
+                var bands = new List<MultiBandSettingsItem>
+                {
+                    new MultiBandSettingsItem { ZOffsetCountsX2 = -2, ExposureMicroseconds = 0x00012345, LEDSelectionBits = IlluminationSource.FLExcitationBand1 },
+                    new MultiBandSettingsItem { ZOffsetCountsX2 = 5, ExposureMicroseconds = 500, LEDSelectionBits = IlluminationSource.LabelRed | IlluminationSource.FLExcitationBand2 },
+                };
+
+                dsp.SetMultiBandParameters(bands);
+                // Count, offsets as bytes two to a word, LED low bytes two to a word, then four exposures
+                // high word first; the two unused slots are zero.
+                var words = link.Sent[0].Skip(4).ToArray().AsWordArray();
+                Assert.Equal(new ushort[] { 2, 0xFE05, 0x0000, 0x0204, 0x0000, 0x0001, 0x2345, 0x0000, 500, 0, 0, 0, 0 }, words);
+                Assert.Throws<ArgumentOutOfRangeException>(() => dsp.SetMultiBandParameters(Enumerable.Repeat(new MultiBandSettingsItem(), 5).ToList()));
+
+                // The reply gives offsets at twice the scale and exposures in ticks of 1/50 microsecond.
+                link.ReplyWords = new ushort[] { 2, 7, unchecked((ushort)-7), 0, 0, 0x0104, 0x0001, 0, 0, 0, 25000, 0x0001, 0x0000, 0, 0, 0, 0 };
+                var read = dsp.GetMultiBandParameters();
+                Assert.Equal(new sbyte[] { 3, -3 }, read.Select(b => b.ZOffsetCountsX2));
+                Assert.Equal(new[] { 500, 65536 / 50 }, read.Select(b => b.ExposureMicroseconds));
+                Assert.Equal(IlluminationSource.LabelRed | IlluminationSource.FLExcitationBand2, read[0].LEDSelectionBits);
+
+                link.ReplyWords[0] = 5;
+                Assert.Throws<ArgumentException>(() => dsp.GetMultiBandParameters());
+            }
+        }
+
+        [Fact]
+        public void DspMemoryIsWrittenInPaddedNumberedBlocksAndReadBackToTheAskedSize()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var dsp = new DspController(cp);
+                var image = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+
+                dsp.WriteMemory(image);
+                // Enable operations and writes, three blocks, then disable both.
+                var blocks = link.Sent.Skip(2).Take(3).Select(b => b.Skip(4).ToArray()).ToList();
+                Assert.Equal(7, link.Sent.Count);
+                Assert.Equal(new[] { 0, 1, 2 }, blocks.Select(b => (b[0] << 8) | b[1]));
+                Assert.Equal(image.Skip(256), blocks[2].Skip(2).Take(44));
+                Assert.All(blocks[2].Skip(2 + 44), b => Assert.Equal(0xFF, b));
+                Assert.Equal(128, blocks[2].Length - 2);
+
+                // Each read returns a whole block of 64 words; the last is cut to the remaining bytes.
+                link.Sent.Clear();
+                link.ReplyWords = Enumerable.Range(0, 64).Select(i => (ushort)(i * 0x0202 + 0x0001)).ToArray();
+                var read = dsp.ReadMemory(300);
+                Assert.Equal(300, read.Length);
+                Assert.Equal(new[] { 0, 1, 2 }, link.Sent.Select(b => (b[4] << 8) | b[5]));
+                Assert.Equal(link.ReplyWords.AsByteArray().Take(44), read.Skip(256));
+            }
+        }
+
+        [Theory]
+        [InlineData(15625, 262144, 67, 1125)]
+        [InlineData(3906, 65531, 16, 281)]
+        public void PmdUnitsAreScaledByTheChipCycleTime(long value, int velocity, uint acceleration, uint jerk)
+        {
+            Assert.Equal(velocity, PMDUtils.PMDConvertVelocity(value));
+            Assert.Equal(acceleration, PMDUtils.PMDConvertAcceleration(value));
+            Assert.Equal(jerk, PMDUtils.PMDConvertJerk(value));
+        }
+
+        [Theory]
+        [InlineData(PMDEventMask.CurrentFoldback | PMDEventMask.MotionComplete, true)]
+        [InlineData(PMDEventMask.CommutationError, true)]
+        [InlineData(PMDEventMask.MotionComplete | PMDEventMask.InPositiveLimit | PMDEventMask.MotionError, false)]
+        public void OnlyDriveAndInstructionFaultsStopAnAxis(PMDEventMask mask, bool throws)
+        {
+            var ex = Record.Exception(() => PMDUtils.HandleErrors(null, mask));
+            Assert.Equal(throws, ex is MotionAxisException);
+            Assert.Equal(throws, ex != null);
+        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using FenteRia;
 using Mango.Data;
 using Mango.Serialization;
@@ -148,6 +149,43 @@ namespace Tests
                 Assert.Equal("SLIDE-0042", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.QRCode));
                 Assert.Null(LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.NoFormat));
             }
+        }
+            [Theory]
+        [InlineData("", TaskType.None, 0)]
+        [InlineData("  scan ONLY ", TaskType.ScanOnly, 0)]
+        [InlineData("Acquire MSI Regions Only 3", TaskType.AcquireMsiRegionsOnly, 3)]
+        [InlineData("acquire msi regions only", TaskType.AcquireMsiRegionsOnly, 0)]
+        public void TaskTypeParser_ReadsTaskTextsAndPassNumbers(string text, TaskType expected, int pass)
+        {
+            int number = 0;
+            Assert.Equal(expected, TaskTypeParser.ParseTaskType(text, ref number));
+            Assert.Equal(pass, number);
+            Assert.Throws<ArgumentException>(() => TaskTypeParser.ParseTaskType("Scan Twice", ref number));
+        }
+
+        [Theory]
+        [InlineData("20x", "10x", 100f, 277.78f)]
+        [InlineData("Nikon", "20x", 100f, 87.11f)]
+        public void ExposureRules_ScaleExposureWithTheSquareOfTheApertureRatio(string from, string to, float exposure, float expected)
+        {
+            Assert.Equal(expected, ExposureRules.ScaleExposureTimeToObjective(from, exposure, to), 2);
+            Assert.Throws<ArgumentException>(() => ExposureRules.ScaleExposureTimeToObjective(from, exposure, "40x"));
+        }
+
+        [Fact]
+        public void SelectCoplanarPoints_LeavesOutAPointOffThePlane()
+        {
+            Func<double, double, double> plane = (x, y) => 1 + 0.01 * x - 0.02 * y;
+            var points = new List<PointD_3D>();
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    points.Add(new PointD_3D(i * 1000, j * 700, plane(i * 1000, j * 700)));
+            var outlier = new PointD_3D(1500, 300, plane(1500, 300) + 40);
+            points.Insert(4, outlier);
+
+            var kept = points.SelectCoplanarPoints(1.0).ToList();
+
+            Assert.Equal(points.Where(p => !p.Equals(outlier)), kept);
         }
     }
 }

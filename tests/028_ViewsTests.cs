@@ -146,5 +146,140 @@ namespace Tests
                 File.Delete(path);
             }
         }
+    
+
+        private static Bitmap DrawMono(MonoImageViewSettings settings, byte[,,] data)
+        {
+            var info = new CubeInfo(new Size(data.GetLength(1), data.GetLength(0)), 1, ResampleSettings.Unity, "", "mono", false, false,
+                EImageFormat.cft_Monochrome, EImagingMode.im_Fluorescence, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var image = new Bitmap(data.GetLength(1), data.GetLength(0));
+            new Cube(data, info).RenderToImage(image, settings);
+            return image;
+        }
+
+        // Left half 10, right half 200: the scaling type (or the raw/custom limits it uses) decides the range
+        // that is stretched onto 0..255, so it decides how bright the dim half is shown.
+        [Theory]
+        [InlineData(ScalingType.est_ClipStretch, null, null, 0)]
+        [InlineData(ScalingType.est_ZeroMax, null, null, 13)]
+        [InlineData(ScalingType.est_Raw, 100, null, 26)]
+        [InlineData(ScalingType.est_ClipStretch, null, 100, 26)]
+        public void MonoViewStretchesTheRangeItsScalingChooses(ScalingType scaling, int? rawMax, int? customMax, int dimGray)
+        {
+            var data = new byte[20, 20, 1];
+            for (int i = 0; i < 20; i++)
+                for (int j = 0; j < 20; j++)
+                    data[i, j, 0] = (byte)(j < 10 ? 10 : 200);
+            var settings = new MonoImageViewSettings();
+            settings.ScalingType = scaling;
+            if (rawMax.HasValue)
+                settings.RawScaleLimits = new[] { new SerializableRange<decimal>(0, rawMax.Value) };
+            if (customMax.HasValue)
+                settings.CustomScaleLimits = new[] { new SerializableRange<decimal>(0, customMax.Value) };
+
+            using (Bitmap image = DrawMono(settings, data))
+            {
+                Assert.InRange(image.GetPixel(5, 10).R, dimGray - 2, dimGray + 2);
+                Assert.InRange(image.GetPixel(15, 10).R, 253, 255);
+            }
+        }
+    
+
+        // Pixels at the camera maximum show the saturation colour only while the displayed range
+        // reaches that maximum, unless saturated display is forced.
+        [Theory]
+        [InlineData(null, false, "Black", "Red")]
+        [InlineData(50, false, "White", "White")]
+        [InlineData(50, true, "Red", "Red")]
+        public void MonoViewShowsTheSaturationColourOnlyWhenTheRangeReachesTheMaximum(int? customMax, bool force, string left, string right)
+        {
+            var data = new byte[20, 20, 1];
+            for (int i = 0; i < 20; i++)
+                for (int j = 0; j < 20; j++)
+                    data[i, j, 0] = (byte)(j < 10 ? 100 : 255);
+            var settings = new MonoImageViewSettings { SaturationColor = Color.Red, ForceSaturatedDisplay = force };
+            settings.ScalingType = ScalingType.est_MinMax;
+            if (customMax.HasValue)
+                settings.CustomScaleLimits = new[] { new SerializableRange<decimal>(0, customMax.Value) };
+
+            using (Bitmap image = DrawMono(settings, data))
+            {
+                foreach (var (x, name) in new[] { (5, left), (15, right) })
+                {
+                    Color expected = Color.FromName(name), actual = image.GetPixel(x, 10);
+                    Assert.True(Math.Abs(expected.R - actual.R) + Math.Abs(expected.G - actual.G) + Math.Abs(expected.B - actual.B) <= 6, name + " " + actual);
+                }
+            }
+        }
+
+        [Fact]
+        public void DisplaySpaceMapsTheViewOntoTheDisplayAndBack()
+        {
+            var world = new Rectangle(0, 0, 1000, 1000);
+            var space = new DisplaySpace(world, new Rectangle(100, 50, 200, 100), new Rectangle(0, 0, 400, 300));
+            Assert.Equal(new Point(0, 0), space.WorldToDisplay(new Point(100, 50)));
+            Assert.Equal(new Point(200, 150), space.WorldToDisplay(new Point(200, 100)));
+            Assert.Equal(new Point(200, 100), space.DisplayToWorld(new Point(200, 150)));
+            Assert.Equal(new Rectangle(0, 0, 100, 30), space.WorldToDisplay(new Rectangle(100, 50, 50, 10)));
+
+            // An empty view leaves the transforms as they were (identity here) rather than dividing by zero.
+            var empty = new DisplaySpace(world, new Rectangle(10, 10, 0, 0), new Rectangle(0, 0, 400, 300));
+            Assert.Equal(new Point(7, 9), empty.WorldToDisplay(new Point(7, 9)));
+            Assert.Equal(new Point(7, 9), empty.DisplayToWorld(new Point(7, 9)));
+        }
+
+        [Theory]
+        [InlineData(PseudocolorScheme.ps_GrayWithSaturation, 254, 254, 254, 254)]
+        [InlineData(PseudocolorScheme.ps_GrayWithSaturation, 255, 255, 0, 0)]
+        [InlineData(PseudocolorScheme.ps_Jet, 0, 0, 0, 255)]
+        [InlineData(PseudocolorScheme.ps_Jet, 128, 3, 255, 0)]
+        [InlineData(PseudocolorScheme.ps_Jet, 255, 255, 0, 0)]
+        [InlineData(PseudocolorScheme.ps_Spectrum, 0, 255, 0, 0)]
+        [InlineData(PseudocolorScheme.ps_PassFailHiLow, 63, 33, 102, 172)]
+        [InlineData(PseudocolorScheme.ps_PassFailHiLow, 192, 0, 255, 0)]
+        [InlineData(PseudocolorScheme.ps_PassFailHiLow, 193, 239, 138, 98)]
+        [InlineData(PseudocolorScheme.ps_Divergent7Steps, 255, 178, 24, 43)]
+        public void PseudocolorSchemesMapEachLevelToTheirBand(PseudocolorScheme scheme, int level, int r, int g, int b)
+        {
+            Color[] lut = scheme.MakeLut();
+            Assert.Equal(256, lut.Length);
+            Assert.Equal(Color.FromArgb(r, g, b).ToArgb(), lut[level].ToArgb());
+        }
+
+        // Brightness/contrast/gamma table: neutral settings keep each level; gamma 2 is a square root;
+        // full contrast turns the ramp into a step at mid-level; positive brightness lifts the mid-level.
+        [Theory]
+        [InlineData(0f, 0f, 1f, 128, 128)]
+        [InlineData(0f, 0f, 2f, 64, 127)]
+        [InlineData(0f, 1f, 1f, 120, 4)]
+        [InlineData(0f, 1f, 1f, 135, 251)]
+        [InlineData(0.5f, 0f, 1f, 128, 233)]
+        public void BcgTableFollowsBrightnessContrastAndGamma(float brightness, float contrast, float gamma, int level, int expected)
+        {
+            byte[] lut = PaletteHelper.MakeBcgLut(brightness, contrast, gamma);
+            Assert.Equal(256, lut.Length);
+            Assert.InRange(lut[level], expected - 3, expected + 3);
+        }
+
+        [Fact]
+        public void ZoomRectangleIsMovedInsideTheImageWithoutResizing()
+        {
+            var image = new Rectangle(0, 0, 100, 100);
+            Assert.Equal(new Rectangle(10, 10, 30, 30), new Rectangle(10, 10, 30, 30).KeepRectangleWithin(image));
+            Assert.Equal(new Rectangle(0, 5, 30, 30), new Rectangle(-10, 5, 30, 30).KeepRectangleWithin(image));
+            Assert.Equal(new Rectangle(70, 70, 30, 30), new Rectangle(90, 80, 30, 30).KeepRectangleWithin(image));
+            Assert.Throws<InvalidOperationException>(() => new Rectangle(0, 0, 120, 30).KeepRectangleWithin(image));
+        }
+
+        [Fact]
+        public void ProcessRegionOverlayIsMovedToDrawLast()
+        {
+            var process = new ProcessRegionRenderer();
+            var overlays = new System.Collections.Generic.List<IOverlayRenderer<FieldVan>> { new PreviewRegionRenderer(), process, new PreviewRegionRenderer() };
+            overlays.MakeProcessRendererLastToDraw();
+            Assert.Same(process, overlays[2]);
+            Assert.Equal(3, overlays.Count);
+        }
     }
 }

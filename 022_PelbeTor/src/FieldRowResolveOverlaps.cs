@@ -82,6 +82,7 @@ namespace PelbeTor
       int min = Math.Max(0, limits.Min - rectLeft), max = Math.Min(closest.Length - 1, limits.Max - rectLeft);
       int current = closest[min];
       firstColumns[current] = min;
+      lastColumns[current] = min;
       for (int j = min + 1; j <= max; j++)
       {
         int next = closest[j];
@@ -92,8 +93,6 @@ namespace PelbeTor
           firstColumns[next] = j;
         }
         current = next;
-        // If the first clipped column is the tile's only column, lastColumns stays -1 and the tile
-        // comes back empty.
         lastColumns[next] = j;
       }
 

@@ -19,7 +19,7 @@ namespace Scanner.Data
                       { "4x" , 0.2f },
                       { "10x", 0.45f },
                       { "20x", 0.75f },
-                      { "Nikon", 0.70f }
+                      { "nikon", 0.70f }
                     };
                 }
                 return lensToApertureDataBase;
@@ -34,8 +34,6 @@ namespace Scanner.Data
         }
         public static float GetNumericalAperture(string objName)
         {
-            // Keys are lower-cased before lookup, so the mixed-case "Nikon" entry can never be
-            // matched.
             string objNameInvariant = objName.ToLowerInvariant();
             if (!HasTabulatedNumericalAperture(objNameInvariant))
             {

@@ -143,8 +143,8 @@ namespace Prinera.Fluidics.Hardware
         }
         public static RobotEnums.MotorStatus ParseMotorStatus(int[] cmdResponse)
         {
-            // Result is either 0 or 0x20, so MotorStatus members must use those raw values.
-            return (RobotEnums.MotorStatus)(cmdResponse[RobotCommands.ResStatusIndex] & RobotHelpers.MotorReadyMask);
+            // The ready bit set means Ready, clear means Busy.
+            return (cmdResponse[RobotCommands.ResStatusIndex] & RobotHelpers.MotorReadyMask) != 0 ? RobotEnums.MotorStatus.Ready : RobotEnums.MotorStatus.Busy;
         }
         public static bool ParsePositiveLimitActive(int[] cmdResponse)
         {

@@ -663,7 +663,7 @@ namespace Scanner.Hardware.Communication
             // definite assignment.
             PMDMotorTypeVersion mt = PMDMotorTypeVersion.AllMotor;
             GetVersion(out family, out mt, out nAxes, out spec_and_count, out custom, out major, out minor);
-            return String.Format("MEI Firmware Version: {0}.{1}.{2}.{3}.{4}.{5}",
+            return String.Format("MEI Firmware Version: {0}.{1}.{2}.{3}.{4}.{5}.{6}",
                     family,
                     mt,
                     nAxes,

@@ -276,8 +276,8 @@ namespace Dralaren.Acquisition
                 for (int i = 0; i < slides.Length; i++)
                 {
                     // Create for every (index+1)'th slide
-                    slides[i] = (i % (slotIndex + 1) == 0)
-                        ? new Slide("", $"Cassette{slotIndex + 1}_Slide{i + 1}")
+                    slides[i] = (i % (cassetteIndex + 1) == 0)
+                        ? new Slide("", $"Cassette{cassetteIndex + 1}_Slide{i + 1}")
                         : null;
                 }
             }

@@ -195,9 +195,7 @@ namespace Mango.Views
                 ISignalScalable<FieldVan> isc = PictureRenderer as ISignalScalable<FieldVan>;
                 if (value != isc.CustomScaleLimits)
                 {
-                    // The comparison is against CustomScaleLimits, but the value goes into
-                    // RawScaleLimits.
-                    isc.RawScaleLimits = value;
+                    isc.CustomScaleLimits = value;
                 }
             }
         }
