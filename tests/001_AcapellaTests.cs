@@ -92,5 +92,32 @@ namespace Tests
                 Assert.Contains(missing, ex.Message);
             }
         }
+
+        [Fact]
+        public void OnlyTwoDimensionalArraysReadBackAsArrays()
+        {
+            using (var c = new AcapellaContainer())
+            {
+                c.SetScalar(3, "n");
+                c.SetArray(new int[] { 1, 2, 3 }, "v");
+                Assert.Throws<AcapellaException>(() => c.GetArray<int>("n"));
+                Assert.Throws<AcapellaException>(() => c.GetArray<int>("absent"));
+                var ex = Assert.Throws<AcapellaException>(() => c.GetArray<int>("v"));
+                Assert.Contains("two-dimensional", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void XmlWriterIndentsOneSpaceWithoutDeclaration()
+        {
+            var sb = new System.Text.StringBuilder();
+            using (var w = AcapellaContainer.MakeAcapellaXmlWriter(sb))
+            {
+                w.WriteStartElement("a");
+                w.WriteElementString("b", "1");
+                w.WriteEndElement();
+            }
+            Assert.Equal("<a>\n <b>1</b>\n</a>", sb.ToString().Replace("\r\n", "\n"));
+        }
     }
 }

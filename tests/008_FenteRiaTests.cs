@@ -154,5 +154,162 @@ namespace Tests
             Assert.Equal(new SegmentD<PointD>(a, b), new SegmentD<PointD>(b, a));
             Assert.NotEqual(new SegmentD<PointD>(a, b), new SegmentD<PointD>(a, new PointD(2, 1)));
         }
+
+        public class Item : IMangoSerializable
+        {
+            public int Value;
+            public virtual void Serialize(Serializer ser) { ser.Serialize(Value, "Value"); }
+            public virtual void Deserialize(Serializer ser) { Value = ser.Deserialize<int>("Value"); }
+        }
+
+        [MangoSerialization(SerializeAs = "FenteRiaTests.Special")]
+        public class SpecialItem : Item
+        {
+            public string Label;
+            public override void Serialize(Serializer ser) { base.Serialize(ser); ser.Serialize(Label, "Label"); }
+            public override void Deserialize(Serializer ser) { base.Deserialize(ser); Label = ser.Deserialize<string>("Label"); }
+        }
+
+        public class Holder : IMangoSerializable
+        {
+            public Item First, Second, Special, Missing;
+            public FileAttributes Flags;
+            public int? Maybe;
+
+            public void Serialize(Serializer ser)
+            {
+                ser.Serialize(First, "First");
+                ser.Serialize(Second, "Second");
+                ser.Serialize(Special, "Special");
+                ser.Serialize(Missing, "Missing");
+                ser.Serialize(Flags, "Flags");
+                ser.Serialize(Maybe, "Maybe");
+            }
+
+            public void Deserialize(Serializer ser)
+            {
+                First = ser.Deserialize<Item>("First");
+                Second = ser.Deserialize<Item>("Second");
+                Special = ser.Deserialize<Item>("Special");
+                Missing = ser.Deserialize<Item>("Missing");
+                Flags = ser.Deserialize<FileAttributes>("Flags");
+                Maybe = ser.Deserialize<int?>("Maybe");
+            }
+        }
+
+        [Fact]
+        public void SerializerKeepsSharedObjectsAliasedSubclassesFlagsAndNulls()
+        {
+            TypeRegistry.Register("FenteRiaTests.Special", typeof(SpecialItem));
+            var shared = new Item { Value = 5 };
+            var holder = new Holder
+            {
+                First = shared, Second = shared, Special = new SpecialItem { Value = 2, Label = "s" },
+                Flags = FileAttributes.Hidden | FileAttributes.ReadOnly, Maybe = 4,
+            };
+            var back = (Holder)Serializer.DeepCopyOf(holder);
+
+            Assert.Same(back.First, back.Second);
+            Assert.Equal(5, back.First.Value);
+            var special = Assert.IsType<SpecialItem>(back.Special);
+            Assert.Equal("s", special.Label);
+            Assert.Null(back.Missing);
+            Assert.Equal(holder.Flags, back.Flags);
+            Assert.Equal(4, back.Maybe);
+        }
+
+        [Fact]
+        public void SerializerRejectsWrongTagsUnknownSubtypesAndTakenAliases()
+        {
+            var xml = System.Text.Encoding.UTF8.GetBytes(Serializer.CreateMemento(new Holder()));
+            Assert.Throws<System.Xml.XmlException>(() => Serializer.DeserializeFromStream<Holder>(new MemoryStream(xml), "Other"));
+
+            var unknown = "<root s_v=\"1\"><First subtype=\"NoSuchAlias\"><Value>1</Value></First></root>";
+            Assert.Throws<System.Xml.XmlException>(() => Serializer.DeserializeChildFromString<Item>(unknown, "First"));
+
+            TypeRegistry.Register("FenteRiaTests.Taken", typeof(Item));
+            TypeRegistry.Register("FenteRiaTests.Taken", typeof(Item));
+            Assert.Throws<ArgumentException>(() => TypeRegistry.Register("FenteRiaTests.Taken", typeof(Holder)));
+        }
+
+        [Theory]
+        [InlineData(3, 2)]
+        [InlineData(6, 5)]
+        [InlineData(8, 17)]
+        [InlineData(0, 4)]
+        public void FileHashLeavesOutExactlyTheExcludedRange(int location, int size)
+        {
+            var path = Path.Combine(TempDir(), "asset.bin");
+            var bytes = Enumerable.Range(0, 40).Select(i => (byte)i).ToArray();
+            Func<int, string> hashWithChangeAt = index =>
+            {
+                var copy = (byte[])bytes.Clone();
+                if (index >= 0) copy[index] ^= 0xFF;
+                File.WriteAllBytes(path, copy);
+                return HashUtil.ComputeHash(path, size, location, 8);
+            };
+            var original = hashWithChangeAt(-1);
+
+            Assert.Equal(original, hashWithChangeAt(location));
+            Assert.Equal(original, hashWithChangeAt(location + size - 1));
+            Assert.NotEqual(original, hashWithChangeAt(location + size));
+            if (location > 0)
+                Assert.NotEqual(original, hashWithChangeAt(location - 1));
+        }
+
+        [Theory]
+        [InlineData(7, 4, 8, 4)]
+        [InlineData(-7, 4, -4, -8)]
+        [InlineData(8, 4, 8, 8)]
+        [InlineData(5, 0, 5, 5)]
+        public void RoundUpAndDownMoveToTheMultipleOnTheirSide(int value, int step, int up, int down)
+        {
+            Assert.Equal(up, value.RoundUp(step));
+            Assert.Equal(down, value.RoundDown(step));
+        }
+
+        [Theory]
+        [InlineData(1, 0, 0)]
+        [InlineData(5, 2, 3)]
+        [InlineData(8, 3, 3)]
+        [InlineData(9, 3, 4)]
+        public void Log2RoundsDownAndUp(int number, int floor, int ceiling)
+        {
+            Assert.Equal(floor, number.FloorLog2());
+            Assert.Equal(ceiling, number.CeilingLog2());
+        }
+
+        [Fact]
+        public void MinAndMaxIndexPickTheFirstExtremeAtFullPrecision()
+        {
+            Assert.Equal(1, new[] { 3, 1, 1 }.MinIndex());
+            Assert.Equal(0, new[] { 3, 1, 3 }.MaxIndex());
+            Assert.Equal(1, new[] { 2f, -1f, -1f }.MinIndex());
+            Assert.Equal(1, new[] { 1.0, 1.0 - 1e-12, 1.0 - 1e-12 }.MinIndex());
+            Assert.Equal(1, new[] { 1.0, 1.0 + 1e-12, 1.0 + 1e-12 }.MaxIndex());
+        }
+
+        [Fact]
+        public void SlicingAndSelectionKeepTheChosenElementsInOrder()
+        {
+            var a = Enumerable.Range(0, 10).ToArray();
+            Assert.Equal(new[] { 2, 3, 4, 5, 6, 7 }, a.Slice(2, -2));
+            Assert.Empty(a.Slice(3, 3));
+            Assert.Throws<ArgumentOutOfRangeException>(() => a.Slice(5, 4));
+            Assert.Equal(new[] { 0, 2 }, new[] { 0, 1, 2 }.Extract(new[] { true, false, true }));
+
+            var grid = new[,] { { 1, 2, 3, 4 }, { 5, 6, 7, 8 } };
+            Assert.Equal(new[,] { { 1, 3 }, { 5, 7 } }, grid.ExtractColumns(new[] { true, false, true, false }));
+            Assert.Equal(grid, grid.ToJagged().ToRegular());
+            Assert.Throws<ArgumentException>(() => new[] { new[] { 1, 2 }, new[] { 3 } }.ToRegular());
+        }
+
+        [Fact]
+        public void CircularCollectionRunsMaxIterationsFullPasses()
+        {
+            Assert.Equal(new[] { 'a', 'b', 'a', 'b' }, new CircularCollection<char>("ab", 2));
+            Assert.Empty(new CircularCollection<char>("ab", 0));
+            Assert.Throws<ArgumentException>(() => new CircularCollection<char>(""));
+        }
     }
 }

@@ -4,13 +4,16 @@ using System.IO;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Windows;
+using CommunityToolkit.Mvvm.Messaging;
 using FenteRia;
 using Fluidics.Test;
 using Lego.Acquisition;
 using Lego.Core;
 using Lego.Data;
+using Lego.Util;
 using Lego.Widgets;
 using Lego.Widgets.Wizard;
+using Mango.Data;
 using Mango.WPFWidgets;
 using Prinera.Fluidics;
 using Xunit;
@@ -71,6 +74,98 @@ namespace Tests
             wizard.OnNextStep();
             Assert.Equal(Progress.Middle, wizard.CurrentStep.Status);
         }
+
+        /// <summary>A wizard that brings no start step: it starts at the first ProgressState.</summary>
+        private class ObjectiveWizard : BaseWizardModel
+        {
+            public enum ProgressState { Begin, Align, Done }
+
+            public override void CreateSteps()
+            {
+                OrganizeSteps(new List<Step> { StartStep, new Step("Continue with the 10x objective", "Align.", ProgressState.Align),
+                    new Step("Restart", "Save.", ProgressState.Done, "Restart the wizard") });
+            }
+        }
+
+        [Fact]
+        public void WizardViewShrinksLongButtonLabelsAndShowsRestartAsStart()
+        {
+            var vm = new BaseWizardVM(new ObjectiveWizard());
+            vm.PrepareToShow();
+            Assert.Equal(ObjectiveWizard.ProgressState.Begin, vm.Status);
+            Assert.Equal((11, "Normal"), (vm.NextButtonFontSize, vm.NextButtonFontWeight)); // 31 characters
+
+            vm.NextStepCommand.Execute(null);
+            Assert.Equal((14, "Bold"), (vm.NextButtonFontSize, vm.NextButtonFontWeight));
+            Assert.Equal("Instructions (Continue with the 10x objective)", vm.InstructionsText);
+
+            vm.NextStepCommand.Execute(null);
+            Assert.Equal(ObjectiveWizard.ProgressState.Done, vm.Status);
+            Assert.Equal("Instructions (Start)", vm.InstructionsText);
+
+            vm.AllowNextButton = false;
+            Assert.False(vm.NextStepCommand.CanExecute(null));
+        }
+
+        /// <summary>The scanner as the stage and live-view models drive it: records each call.</summary>
+        private class ScannerCalls : RealProxy
+        {
+            public readonly List<(string Name, object Arg)> Calls = new List<(string, object)>();
+            public ScannerCalls() : base(typeof(ILegoSlideScanner)) { }
+            public ILegoSlideScanner Proxy => (ILegoSlideScanner)GetTransparentProxy();
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Calls.Add((call.MethodName, call.ArgCount > 0 ? call.GetArg(0) : null));
+                return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void StageMovesOutsideTheLimitsAreDropped()
+        {
+            var scanner = new ScannerCalls();
+            var xy = new XYStageVM(scanner.Proxy);
+            WeakReferenceMessenger.Default.Send(new XYStageLimitsMessage(new RectangleD(0, 0, 100, 100)));
+            xy.XSliderMoveCommand.Execute(50.0);
+            xy.XSliderMoveCommand.Execute(100.0); // the right edge is outside
+            Assert.Equal(100, xy.XRegionMax);
+            WeakReferenceMessenger.Default.Send(new XYStageLimitsMessage(RectangleD.Empty)); // no limits
+            xy.XSliderMoveCommand.Execute(500.0);
+            Assert.Equal(new[] { 50.0, 500.0 }, scanner.Calls.ConvertAll(c => ((PointD)c.Arg).X));
+
+            scanner.Calls.Clear();
+            var z = new ZStageVM(scanner.Proxy); // -100 to 100 until an objective sets the range
+            foreach (double target in new[] { 100.0, 100.5, -100.0, -100.5 })
+                z.ZSliderMoveCommand.Execute(target);
+            Assert.Equal(new object[] { 100.0, -100.0 }, scanner.Calls.ConvertAll(c => c.Arg));
+        }
+
+        [Fact]
+        public void LiveViewStreamsOnlyWhileShownAndStopsOnce()
+        {
+            var scanner = new ScannerCalls();
+            var vm = new LiveViewVM(scanner.Proxy);
+            bool streaming = false;
+            var switches = new List<bool>();
+            vm.GetIsStreamingEvent += () => streaming;
+            vm.StartStopStreamEvent += on => { switches.Add(on); streaming = on; };
+            vm.PrepareToShow();
+
+            WeakReferenceMessenger.Default.Send(new LiveViewStreamingMessage(true));
+            WeakReferenceMessenger.Default.Send(new LiveViewStreamingMessage(true));
+            Assert.True(vm.ShowStream);
+            vm.Sharpness = 42;
+            WeakReferenceMessenger.Default.Send(new LiveViewStreamingMessage(false));
+            WeakReferenceMessenger.Default.Send(new LiveViewStreamingMessage(false));
+            Assert.Equal(new[] { true, false }, switches);
+            Assert.Equal((0, false), (vm.Sharpness, vm.ShowStream));
+            Assert.Equal(new[] { ("SetupForImagingMode", (object)EImagingMode.im_Unknown) }, scanner.Calls);
+
+            vm.PrepareToHide();
+            WeakReferenceMessenger.Default.Send(new LiveViewStreamingMessage(true));
+            Assert.Equal(2, switches.Count);
+        }
     }
 
     // The preflight routine on the simulated instrument: door, bottles, vacuum, disk, then the
@@ -111,7 +206,8 @@ namespace Tests
             public void ShowInfoMessageBoxWithOK(string message, string title) { }
             public bool ShowInfoMessageBoxWithYesNo(string message, string title) => true;
             public bool ShowInfoMessageBoxWithOKCancel(string message, string title) => true;
-            public void ShowWarningMessageBoxWithOK(string message, string title) => Warnings.Add(title);
+            public string LastWarning;
+            public void ShowWarningMessageBoxWithOK(string message, string title) { Warnings.Add(title); LastWarning = message; }
             public bool ShowWarningMessageBoxWithOKCancel(string message, string title) => Answers.Count == 0 || Answers.Dequeue();
             public MessageBoxResult ShowInfoMessageBoxWithYesNoCancel(string message, string title) => MessageBoxResult.Yes;
         }
@@ -170,6 +266,27 @@ namespace Tests
             var preflight = new Preflight(m_user, m_scanner.Proxy, m_instrument, bottles, mbNeeded);
             preflight.RunSafetyCheck(new Recorder(m_progress));
             return preflight;
+        }
+
+        private class Drive : IDiskSpaceInfo
+        {
+            public Drive(ulong availableMB) { AvailableMB = availableMB; }
+            public string DrivePath => "D:\\";
+            public string DriveName => "D:";
+            public ulong AvailableMB { get; }
+            public ulong TotalMB => AvailableMB;
+        }
+
+        [Theory]
+        [InlineData(101, 100, null)]
+        [InlineData(100, 100, "1 MB")] // equal is not enough
+        [InlineData(0, 2047, "2 GB")]
+        public void DiskNeedsMoreThanTheEstimateAndNamesWhatToDelete(ulong availableMB, ulong neededMB, string toDelete)
+        {
+            var preflight = new Preflight(m_user, m_scanner.Proxy, m_instrument, null, neededMB) { m_diskSpaceInfo = new Drive(availableMB) };
+            Assert.Equal(toDelete == null, preflight.CheckDiskSpace());
+            if (toDelete != null)
+                Assert.Contains($"delete at least {toDelete} from the D: drive", m_user.LastWarning);
         }
 
         [Fact]

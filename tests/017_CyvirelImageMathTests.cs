@@ -147,5 +147,77 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => InteropUtils.ValidateRegion(size, new RectanglePI(10, 0, 0, 1)));
             Assert.Throws<ArgumentException>(() => InteropUtils.ValidateRegion(size, new RectanglePI(2, 2, 9, 8)));
         }
+
+        [Fact]
+        public void ObjectStatistics_PerLabelMedianAndMeanLeaveOutBackground()
+        {
+            var labels = new[,] { { 0, 2, 2, 2, 2 }, { 5, 5, 5, 0, 0 } };
+            var data = new[,] { { 100, 4, 1, 3, 2 }, { 9, 7, 8, 50, 60 } };
+            Dictionary<int, int> medians = null;
+            // Four values 1..4: the upper middle (3), no averaging; 7, 8, 9: 8; 50, 60, 100: 60.
+            ShapeDescriptors.ObjectMedian(ref medians, data, labels, false);
+            Assert.Equal(new Dictionary<int, int> { { 0, 60 }, { 2, 3 }, { 5, 8 } }, medians);
+
+            var fdata = new float[,] { { 100, 4, 1, 3, 2 }, { 9, 7, 8, 50, 60 } };
+            var mask = new byte[,] { { 1, 1, 1, 0, 0 }, { 1, 1, 1, 1, 1 } };
+            Dictionary<int, float> means = null;
+            ShapeDescriptors.ObjectMeanMask(ref means, fdata, labels, mask, true);
+            Assert.False(means.ContainsKey(0));
+            Assert.Equal(2.5f, means[2]);
+            Assert.Equal(8f, means[5]);
+        }
+
+        [Fact]
+        public void GetMinMaxAxes_NearestAndFarthestPixelFromCentreWithinMask()
+        {
+            var labels = new[,] { { 1, 1, 1, 1 }, { 0, 0, 0, 3 } };
+            var centers = new Dictionary<int, PointF> { { 1, new PointF(0, 0) }, { 3, new PointF(3, 1) } };
+            Dictionary<int, float> min = null, max = null;
+            // The mask keeps background pixels (whose label has no centre) out.
+            ShapeDescriptors.GetMinMaxAxesMask(ref min, ref max, labels, centers, new byte[,] { { 1, 1, 1, 1 }, { 0, 0, 0, 1 } });
+            Assert.Equal(new[] { 0f, 3f, 0f, 0f }, new[] { min[1], max[1], min[3], max[3] });
+            // Only masked pixels count: label 1 keeps columns 1 and 2.
+            var mask = new byte[,] { { 0, 1, 1, 0 }, { 0, 0, 0, 1 } };
+            ShapeDescriptors.GetMinMaxAxesMask(ref min, ref max, labels, centers, mask);
+            Assert.Equal(new[] { 1f, 2f }, new[] { min[1], max[1] });
+            Assert.Equal(0f, max[0]);
+        }
+
+        [Fact]
+        public void RegionArithmetic_PairsRegionWithOffsetInBAndClampsOnlyInside()
+        {
+            var a = new byte[,] { { 10, 20, 30, 40 } };
+            var b = new byte[,] { { 5, 25, 1, 1 } };
+            byte[,] outIm = null;
+            // a's columns 1..2 pair with b's columns 0..1: 20 - 5 = 15, 30 - 25 = 5 held at 6.
+            Combine.SubtractRegion(ref outIm, a, b, new Rectangle(1, 0, 2, 1), Point.Empty, 6, 200);
+            Assert.Equal(new byte[,] { { 10, 15, 6, 40 } }, outIm);
+            Assert.Throws<ArgumentException>(() => Combine.SubtractRegion(ref outIm, a, b, new Rectangle(1, 0, 2, 1), new Point(3, 0), 0, 255));
+            // Division by zero gives the upper limit, 0 / 0 the lower one.
+            float[,] q = null;
+            Combine.Divide(ref q, new float[,] { { 6, 3, 0 } }, new float[,] { { 2, 0, 0 } }, -1f, 100f);
+            Assert.Equal(new float[,] { { 3, 100, -1 } }, q);
+        }
+
+        [Fact]
+        public unsafe void StripAccumulate_FillsColumnsUpToTileCountThenNormalizes()
+        {
+            var strip = new ushort[1, 4];
+            var weights = new byte[4];
+            var tile = new ushort[] { 10, 20 };
+            fixed (ushort* t = tile)
+            {
+                // Tiles at columns 1 and 2 overlap at column 2; a third at 1 adds to column 1 only,
+                // column 2 having taken its two tiles.
+                Combine.StripAccumulate(strip, weights, (IntPtr)t, new Size(2, 1), 1, 2);
+                Combine.StripAccumulate(strip, weights, (IntPtr)t, new Size(2, 1), 2, 2);
+                Combine.StripAccumulate(strip, weights, (IntPtr)t, new Size(2, 1), 1, 2);
+            }
+            Assert.Equal(new byte[] { 0, 2, 2, 1 }, weights);
+            Assert.Equal(new ushort[,] { { 0, 20, 30, 20 } }, strip);
+            ushort[,] norm = null;
+            Combine.StripNormalizeByColumn(ref norm, strip, weights);
+            Assert.Equal(new ushort[,] { { 0, 10, 15, 20 } }, norm);
+        }
     }
 }

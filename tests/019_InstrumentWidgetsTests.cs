@@ -45,5 +45,46 @@ namespace Tests
                 Assert.Equal(Color.FromArgb(110, 110, 110), control.Picture.GetPixel(2, 1));
             }
         }
+
+        class SwitchingFLReferences : ViewFLReferencesControl
+        {
+            public string Available => m_refAvailValue.Text;
+            public string Responsivity => m_responsivityValue.Text;
+            public Bitmap Picture => (Bitmap)m_pictureBox.Image;
+            public void SelectFilter(int filterIndex) => m_filterComboBox.SelectedIndex = filterIndex;
+            public void Export(string file) => SaveReferenceImage(file);
+        }
+
+        [Fact]
+        public void AFilterWithoutReferenceClearsTheViewAndRefusesExport()
+        {
+            var objective = new Objective("20x", 20f);
+            var withRef = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
+            var withoutRef = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0360, 0);
+            var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
+            var info = new FilteredImageInfo<ExcitedFilterPair>(withRef, 100f, new Size(8, 8), 1, FenteRia.ResampleSettings.Unity, null, "ref",
+                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
+                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null)
+                { DisableSaveForTesting = true };
+            var image = new byte[8, 8];
+            for (int i = 0; i < 64; i++)
+                image[i / 8, i % 8] = 200;
+            store.AddSimpleReference(image, info, 51f);
+
+            using (var control = new SwitchingFLReferences())
+            {
+                control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { withRef, withoutRef });
+                var export = control.Controls.Find("m_exportRefButton", true)[0];
+                Assert.True(export.Enabled);
+
+                control.SelectFilter(1);
+                Assert.Equal("No", control.Available);
+                Assert.Equal("", control.Responsivity);
+                Assert.False(export.Enabled);
+                Assert.Equal(Color.FromArgb(0, 0, 0), control.Picture.GetPixel(7, 7));
+                Assert.Throws<InvalidOperationException>(() => control.Export(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())));
+            }
+        }
     }
 }

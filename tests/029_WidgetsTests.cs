@@ -196,6 +196,97 @@ namespace Tests
             }
         }
 
+        private class KeyedBox : NumericTextBox
+        {
+            public bool Swallows(char c) { var e = new KeyPressEventArgs(c); OnKeyPress(e); return e.Handled; }
+        }
+
+        [Theory]
+        [InlineData('7', false)]
+        [InlineData('-', false)]
+        [InlineData('\b', false)]
+        [InlineData('a', true)]
+        [InlineData('.', true)]
+        public void NumericTextBoxLetsThroughOnlyWholeNumberKeys(char key, bool swallowed)
+        {
+            using (var box = new KeyedBox())
+                Assert.Equal(swallowed, box.Swallows(key));
+        }
+
+        [Theory]
+        [InlineData(SortOrder.Ascending, "apple", "Banana", -1)]
+        [InlineData(SortOrder.Descending, "apple", "Banana", 1)]
+        [InlineData(SortOrder.Ascending, "apple", "APPLE", 0)]
+        [InlineData(SortOrder.None, "apple", "Banana", 0)]
+        public void ListViewSorterComparesTheChosenColumnInTheChosenOrder(SortOrder order, string x, string y, int sign)
+        {
+            // Column 0 sorts the other way, so comparing the wrong column shows.
+            var sorter = new ListViewColumnSorter { SortColumn = 1, SortOrder = order };
+            var itemX = new ListViewItem(new[] { "2", x });
+            var itemY = new ListViewItem(new[] { "1", y });
+            Assert.Equal(sign, Math.Sign(sorter.Compare(itemX, itemY)));
+        }
+
+        [Theory]
+        [InlineData(new[] { "c", "b" }, false, 1)]
+        [InlineData(new[] { "x", "y" }, true, 0)]
+        [InlineData(new[] { "x", "y" }, false, -1)]
+        public void RefilledComboKeepsItsSelectionByText(string[] newItems, bool orFirst, int expectedIndex)
+        {
+            using (var box = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList })
+            {
+                box.Items.AddRange(new object[] { "a", "b" });
+                box.SelectedIndex = 1;
+                if (orFirst) box.RefillAndKeepSelectionOrFirst(newItems);
+                else box.RefillAndKeepSelection(newItems);
+                Assert.Equal(expectedIndex, box.SelectedIndex);
+            }
+        }
+
+        [Theory]
+        [InlineData(0, 5, 2, 10, 20, 15)]
+        [InlineData(10, 20, 15, 0, 5, 2)]
+        [InlineData(0, 100, 50, 40, 60, 45)]
+        public void NumericUpDownMovesToAnyRangeAndValue(int oldMin, int oldMax, int oldValue, int min, int max, int value)
+        {
+            using (var upDown = new CyvirelNumericUpDown { Minimum = oldMin, Maximum = oldMax, Value = oldValue })
+            {
+                upDown.SetRangeAndValue(new FenteRia.Range<decimal>(min, max), value);
+                Assert.Equal(new decimal[] { min, max, value }, new[] { upDown.Minimum, upDown.Maximum, upDown.Value });
+            }
+        }
+
+        [Theory]
+        [InlineData(Keys.Control | Keys.Shift, Keys.Control, true, false)]
+        [InlineData(Keys.Control | Keys.Shift, Keys.Control | Keys.Shift, true, true)]
+        [InlineData(Keys.Control, Keys.Control | Keys.Shift, false, false)]
+        public void SimulatedModifiersAreIncludedOrMatchedAndUnwind(Keys held, Keys asked, bool included, bool matched)
+        {
+            using (new MouseKeysSimulator(Keys.Alt))
+            {
+                using (new MouseKeysSimulator(held))
+                {
+                    Assert.Equal(included, MouseKeys.Include(asked));
+                    Assert.Equal(matched, MouseKeys.Match(asked));
+                }
+                Assert.True(MouseKeys.Match(Keys.Alt));
+            }
+        }
+
+        [Theory]
+        [InlineData(2, 2)]
+        [InlineData(3, 1)]
+        public void ResampleSelectorSelectsTheGivenBinSizeOrTheFirst(int factor, int expectedFactor)
+        {
+            var selector = new ResampleSelector();
+            using (var form = ShowForm(selector))
+            {
+                selector.SetBinSizeEntries(new[] { FenteRia.ResampleSettings.Unity, new FenteRia.ResampleSettings(2, FenteRia.SampleType.Down) });
+                selector.ResampleValue = new FenteRia.ResampleSettings(factor, FenteRia.SampleType.Down);
+                Assert.Equal(expectedFactor, selector.ResampleValue.Factor);
+            }
+        }
+
         private static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
         {
             foreach (Control child in c.Controls)

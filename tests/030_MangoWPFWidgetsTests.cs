@@ -60,5 +60,45 @@ namespace Tests
             await Assert.ThrowsAsync<ApplicationException>(() => run);
             Assert.False(vm.IsBusy);
         }
+
+        private class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => d(state);
+        }
+
+        [Fact]
+        public void DialogFollowsOnlyTheCurrentWorkloadsProgress()
+        {
+            var saved = SynchronizationContext.Current;
+            // Progress reports arrive at once on this context, so a report that is ignored shows.
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            try
+            {
+                var oldMessage = new Progress<string>();
+                var oldTitle = new Progress<string>();
+                var newMessage = new Progress<string>();
+                var dlg = new BusyContentDialogVM();
+                dlg.Workload = new BusyOverlayWorkload(() => { }, "", "start", oldMessage, oldTitle, cancellationToken: new CancellationTokenSource());
+                Assert.Equal("Working...", dlg.PleaseWaitTitle);
+                Assert.True(dlg.ShowCancel);
+                ((IProgress<string>)oldMessage).Report("half done");
+                ((IProgress<string>)oldTitle).Report("Step 2");
+                Assert.Equal("half done", dlg.PleaseWaitMessage);
+                Assert.Equal("Step 2", dlg.PleaseWaitTitle);
+
+                dlg.Workload = new BusyOverlayWorkload(() => { }, "Saving", "", newMessage);
+                Assert.False(dlg.ShowCancel);
+                ((IProgress<string>)oldMessage).Report("stale");
+                ((IProgress<string>)oldTitle).Report("stale");
+                Assert.Equal("", dlg.PleaseWaitMessage);
+                Assert.Equal("Saving", dlg.PleaseWaitTitle);
+                ((IProgress<string>)newMessage).Report("file 1");
+                Assert.Equal("file 1", dlg.PleaseWaitMessage);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(saved);
+            }
+        }
     }
 }

@@ -2551,7 +2551,7 @@ namespace FenteRia
             int iMin = 0;
             foreach (double dx in a)
             {
-                var x = (float)dx;
+                var x = dx;
                 if (x < min) { min = x; iMin = index; }
                 index++;
             }
