@@ -667,3 +667,280 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System.Reflection;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
+    using System.Threading;
+    using Dralaren.Acquisition;
+    using Lego.Acquisition;
+    using Lego.Data;
+    using Lego.Hardware;
+    using Mango.Data;
+    using Prinera.Fluidics;
+
+    // Rules of the fluidics and microscope models that the job tests above do not reach: the
+    // calibration's plate checks and reservoir geometry, the stress and slip tests' counting,
+    // cancelling and failure reports, and the objective-magnification setup check.
+    [Collection("ConfigUtils")]
+    public class AlignmentRuleTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "alignrules_" + Guid.NewGuid().ToString("N"));
+
+        public AlignmentRuleTests()
+        {
+            Directory.CreateDirectory(m_dir);
+            ConfigUtils.ConfigFilePath = Path.Combine(m_dir, "Config.xml");
+        }
+
+        public void Dispose() => Directory.Delete(m_dir, true);
+
+        private FluidicsTester Connected(int layout)
+        {
+            string path = Path.Combine(m_dir, "FluidicsInstrument.xml");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV" + layout), path, true);
+            var instrument = new FluidicsTester(path, true);
+            instrument.Connect();
+            return instrument;
+        }
+
+        // Passes each call to the target (if any) unless the test answers it itself.
+        private sealed class Intercept<T> : RealProxy
+        {
+            private readonly object m_target;
+            private readonly Dictionary<string, Func<object[], object>> m_answers;
+
+            private Intercept(object target, Dictionary<string, Func<object[], object>> answers) : base(typeof(T)) { m_target = target; m_answers = answers; }
+
+            public static T Over(object target, Dictionary<string, Func<object[], object>> answers) => (T)new Intercept<T>(target, answers).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                try
+                {
+                    object result = m_answers.TryGetValue(call.MethodName, out var answer) ? answer(call.Args)
+                        : m_target != null ? call.MethodBase.Invoke(m_target, call.Args) : throw new NotSupportedException(call.MethodName);
+                    return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e) { return new ReturnMessage(e.InnerException, call); }
+                catch (Exception e) { return new ReturnMessage(e, call); }
+            }
+        }
+
+        private class Reports : IProgress<string>
+        {
+            public readonly List<string> All = new List<string>();
+            public void Report(string value) => All.Add(value);
+        }
+
+        [Fact]
+        public void CalibrationHoldsTheRecordedH12ToThePlatesPredictionAndThePlateBelowTheZTravel()
+        {
+            var instrument = Connected(1);
+            var model = new FluidicsCalibrationModel(instrument);
+            var warnings = new List<string>();
+            model.ShowOKWarningDialogEvent += (message, title) => warnings.Add(title);
+            PointD_3D a1 = model.WellPlateA1Point3D, a12 = model.WellPlateA12Point3D, h1 = model.WellPlateH1Point3D;
+            int max = instrument.RobotMaxMoveZMicrons, z = max / 2;
+            // Corners at the given heights; H12 recorded where the plate puts it, plus an error.
+            Func<double, double, double, double, double, Exception> validate = (zA1, zA12, zH1, dx, dz) =>
+            {
+                model.WellPlateA1Point3D = new PointD_3D(a1.X, a1.Y, zA1);
+                model.WellPlateA12Point3D = new PointD_3D(a12.X, a12.Y, zA12);
+                model.WellPlateH1Point3D = new PointD_3D(h1.X, h1.Y, zH1);
+                model.WellPlateH12Point3D = new PointD_3D(h1.X + a12.X - a1.X + dx, h1.Y + a12.Y - a1.Y, zH1 + zA12 - zA1 + dz);
+                return Record.Exception(() => model.ValidateWellPlateLocations());
+            };
+
+            Assert.Null(validate(z, z, z, 1000, 1000));   // both 1000 um tolerances are inclusive
+            Assert.IsType<WellPlateWarningException>(validate(z, z, z, 1001, 0));
+            Assert.IsType<WellPlateWarningException>(validate(z, z, z, 0, 1001));
+            Assert.Null(validate(max - 2005, max - 1005, max - 1005, 0, 0));   // H12 at 5 um below the travel
+            Assert.IsType<PlateZMaxException>(validate(max - 2004, max - 1004, max - 1004, 0, 0));
+            Assert.Empty(warnings);
+            Assert.Null(validate(z, z + 1500, z, 0, 0));
+            Assert.Empty(warnings);
+            Assert.Null(validate(z, z + 1501, z, 0, 0));   // a tilted plate only warns
+            Assert.Equal(new[] { "Validation Warning" }, warnings);
+
+            Assert.True(model.IsZBeyondMaxTravel(max));
+            Assert.False(model.IsZBeyondMaxTravel(max - 1));
+        }
+
+        [Fact]
+        public void ReservoirCalibrationPlacesTheColumn23mmEachSideOfBAndRefusesOtherColumns()
+        {
+            var lv1 = Connected(1);
+            var model = new FluidicsCalibrationModel(lv1);
+            model.SetLeftReservoirLocations(1, new PointD_3D(50000, 30000, 1234.9));
+            Assert.Equal(new System.Drawing.Point(73000, 30000), lv1.GetXYPosition(lv1.ReservoirLeftA2));
+            Assert.Equal(new System.Drawing.Point(50000, 30000), lv1.GetXYPosition(lv1.ReservoirLeftB2));
+            Assert.Equal(new System.Drawing.Point(27000, 30000), lv1.GetXYPosition(lv1.ReservoirLeftC2));
+            Assert.Equal(1234, lv1.GetHeight(lv1.ReservoirLeftB2));
+            Assert.Throws<ArgumentException>(() => model.SetLeftReservoirLocations(2, new PointD_3D(50000, 30000, 0)));
+
+            var lv2 = Connected(2);
+            new FluidicsCalibrationModel(lv2).SetRightReservoirLocations(new PointD_3D(60000, 20000, 900));
+            Assert.Equal(new System.Drawing.Point(83000, 20000), lv2.GetXYPosition(lv2.ReservoirRightA1));
+            Assert.Equal(new System.Drawing.Point(60000, 20000), lv2.GetXYPosition(lv2.ReservoirRightB1));
+            Assert.Equal(900, lv2.GetHeight(lv2.ReservoirRightB1));
+        }
+
+        [Theory]
+        [InlineData(1, "Estimated Run Time = 0 hours 7 minutes 30 seconds")]    // 5 cycles at 90 s
+        [InlineData(2, "Estimated Run Time = 0 hours 9 minutes 10 seconds")]    // 5 cycles at 110 s
+        public void RobotTestEstimatesFollowTheLayoutAndTheCycleCount(int layout, string stress)
+        {
+            var instrument = Connected(layout);
+            Assert.Equal(stress, new RobotStressTestModel(instrument).EstimatedRunTimeText);
+            var slip = new ZRobotSlipTestModel(instrument);
+            Assert.Equal("00:03:00", slip.EstimatedTimeText);   // 10 cycles at 18 s
+            slip.NumberOfCycles = 200;
+            Assert.Equal("01:00:00", slip.EstimatedTimeText);
+        }
+
+        [Fact]
+        public void StressTestCancelStopsBeforeTheNextMoveRehomesAndCountsNoPartCycle()
+        {
+            var tester = Connected(2);
+            tester.InitializeRobot();
+            var cancel = new CancellationTokenSource();
+            int moves = 0, logged = 0;
+            var instrument = Intercept<IConfigurableInstrument>.Over(tester, new Dictionary<string, Func<object[], object>>
+            {
+                ["MoveToZNoRetry"] = a =>
+                {
+                    tester.MoveToZNoRetry((DeckLocation)a[0], (int)a[1]);
+                    if (++moves == 3) cancel.Cancel();
+                    return null;
+                },
+                ["GetEncoderPosition"] = a => { logged++; return tester.GetEncoderPosition(); },
+            });
+            var progress = new Reports();
+            new RobotStressTestModel(instrument).RunStressTest(cancel, progress, 2);
+
+            Assert.Equal(3, moves);
+            Assert.Equal(0, logged);
+            Assert.Equal(2, progress.All.Count);
+            Assert.StartsWith("Cycle 1 of 2.", progress.All[0]);
+            Assert.Equal("Cancelling Robot Test", progress.All[1]);
+            Assert.Equal(System.Drawing.Point.Empty, tester.GetMotorXYPositionInMicrons());
+        }
+
+        [Theory]
+        [InlineData(1, "invalid", "Homing in progress. Home robot before starting a test")]
+        [InlineData(2, "invalid", "Test completed, but homing encountered an error. Verify that robot is in a safe position.")]
+        [InlineData(1, "other", "Z-Robot slip Test: Failed. Abort")]
+        [InlineData(0, "critical", "Z-Robot slip Test: Failed. Abort")]
+        public void SlipTestReportsWhichStepFailed(int failingHoming, string failure, string result)
+        {
+            var tester = Connected(1);
+            tester.Pause = 0;
+            int homings = 0;
+            Func<Exception> fault = () => failure == "invalid" ? new InvalidOperationException() : failure == "other" ? (Exception)new TimeoutException() : new Prinera.Fluidics.Hardware.RobotCriticalMotionException("slip");
+            var instrument = Intercept<IConfigurableInstrument>.Over(tester, new Dictionary<string, Func<object[], object>>
+            {
+                ["HomeFromCurrentPosition"] = a => { if (++homings == failingHoming) throw fault(); tester.HomeFromCurrentPosition(); return null; },
+                ["MoveToZNoRetry"] = a => { if (failingHoming == 0 && (int)a[1] > 0) throw fault(); tester.MoveToZNoRetry((DeckLocation)a[0], (int)a[1]); return null; },
+            });
+            var model = new ZRobotSlipTestModel(instrument);
+            model.RunSlipTest(new CancellationTokenSource(), new Reports(), 2);
+            Assert.Equal(result, model.TestResults);
+        }
+
+        [Fact]
+        public void SlipTestCancelHomesAndLeavesNoResult()
+        {
+            var tester = Connected(1);
+            tester.Pause = 0;
+            var model = new ZRobotSlipTestModel(tester);
+            model.RunSlipTest(new CancellationTokenSource(), new Reports(), 1);
+            Assert.NotEmpty(model.TestResults);
+
+            var cancel = new CancellationTokenSource();
+            var progress = new Reports();
+            model.RunSlipTest(cancel, new Progress(r => { progress.Report(r); if (r == "Cycle number: 2") cancel.Cancel(); }), 3);
+            Assert.Equal(new[] { "Cycle number: 1", "Cycle number: 2", "Received stop request, canceling task..." }, progress.All);
+            Assert.Equal(string.Empty, model.TestResults);
+            Assert.Equal(System.Drawing.Point.Empty, tester.GetMotorXYPositionInMicrons());
+        }
+
+        private sealed class Progress : IProgress<string>
+        {
+            private readonly Action<string> m_report;
+            public Progress(Action<string> report) { m_report = report; }
+            public void Report(string value) => m_report(value);
+        }
+
+        // A 200 um square of a smooth test pattern at 1 um per pixel; (cx, cy) is where the view's
+        // corner falls on the pattern, in pixels.
+        private static MonoImageWithExtent<ushort> View(double left, double top, int cx, int cy)
+        {
+            var image = new ushort[200, 200];
+            for (int y = 0; y < 200; y++)
+                for (int x = 0; x < 200; x++)
+                {
+                    double px = x + cx, py = y + cy;
+                    image[y, x] = (ushort)(15000 + 5000 * Math.Sin(px / 7.0) * Math.Cos(py / 11.0) + 4000 * Math.Sin((px + 2 * py) / 13.0) + 3000 * Math.Cos((3 * px - py) / 17.0));
+                }
+            return new MonoImageWithExtent<ushort> { Image = image, Extent = new RectangleD(left, top, 200, 200) };
+        }
+
+        [Theory]
+        [InlineData(50, MagCalculationResult.CalculationStatus.Success)]              // Y within 1/50 of X
+        [InlineData(200, MagCalculationResult.CalculationStatus.Marginal)]            // within 5/200
+        [InlineData(1000, MagCalculationResult.CalculationStatus.XYMismatchExcessive)]
+        public void MagnificationComesFromTheRegisteredShiftsAndYIsJudgedAgainstXBySensorWidth(int sensorWidth, MagCalculationResult.CalculationStatus status)
+        {
+            var scanner = Intercept<ILegoSlideScanner>.Over(null, new Dictionary<string, Func<object[], object>>
+            {
+                ["get_VirtualSensorPatch"] = a => new System.Drawing.Rectangle(0, 0, sensorWidth, sensorWidth),
+            });
+            // A 100 um stage move shifts the view 100 px in X (true 10x) but only 99 px in Y.
+            MagCalculationResult result = ObjectiveMagCalculator.Calculate(scanner, View(0, 0, 0, 0), View(100, 0, 100, 0), View(0, 100, 0, 99), new Objective("10x", 10f));
+            Assert.Equal(status, result.Status);
+            Assert.Equal(10, result.ActualMagnificationX, 6);
+            Assert.Equal(10.0 * 100 / 101, result.ActualMagnificationY, 6);
+            Assert.Equal((10 + 10.0 * 100 / 101) / 2, result.ActualMeanMagnification, 6);
+        }
+
+        [Fact]
+        public void ObjectiveMagSetupNeedsAConnectedScannerWith10xAndOnAScantrexThe20xLwd()
+        {
+            var mounted = new List<Objective> { new Objective("4x", 4f), new Objective("20x", 20f) };
+            bool connected = false;
+            var scope = Intercept<IMicroscopeInfo>.Over(null, new Dictionary<string, Func<object[], object>> { ["get_Objectives"] = a => mounted });
+            var scanner = Intercept<ILegoServiceScanner>.Over(null, new Dictionary<string, Func<object[], object>>
+            {
+                ["get_IsConnected"] = a => connected,
+                ["get_ScopeInfo"] = a => scope,
+            });
+            var model = new ObjectiveMagModel(scanner);
+
+            Assert.False(model.IsSetUp(out MessageForUserDto msg));
+            Assert.Equal("Connect to the hardware first.", msg.Message);
+            connected = true;
+            Assert.False(model.IsSetUp(out msg));
+            Assert.Equal("These objectives are not installed: 10x,", msg.Message);
+            mounted.Add(new Objective("10x", 10f));
+            Assert.True(model.IsSetUp(out msg));
+            Assert.Null(msg);
+
+            ConfigHelper.IsScantrex = true;
+            try
+            {
+                Assert.False(model.IsSetUp(out msg));
+                Assert.Equal("These objectives are not installed: 20xLWD,", msg.Message);
+                mounted.Add(new Objective("20xLWD", 20f));
+                Assert.True(model.IsSetUp(out msg));
+            }
+            finally
+            {
+                ConfigHelper.IsScantrex = false;
+            }
+        }
+    }
+}

@@ -145,4 +145,251 @@ namespace Tests
             Assert.Equal(System.Windows.Media.Brushes.Green, screen.LeakSensorStatus);
         }
     }
+    // The rules inside the screens' view-models, one group per screen, on the same fake instrument
+    // as above; the user's answers are queued and the warnings they were shown are kept.
+    [Collection("ConfigUtils")]
+    public class FluidicsAlignmentScreenRuleTests : IDisposable
+    {
+        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "alignment023r_" + Guid.NewGuid().ToString("N"));
+        private readonly bool m_placedInstrumentFile;
+        private readonly Answers m_user = new Answers();
+        private readonly MainWindowViewModel m_window = new MainWindowViewModel();
+
+        public FluidicsAlignmentScreenRuleTests()
+        {
+            Directory.CreateDirectory(m_dir);
+            string config = Path.Combine(m_dir, "Config.xml");
+            Serializer.SerializeToFile(config, new Dictionary<string, string> { { "UseFakeHardware", "True" } }, "Configuration");
+            ConfigHelper.InitConfig(config);
+            if (!File.Exists(Instrument.ConfigFilePath))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Instrument.ConfigFilePath));
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV2"), Instrument.ConfigFilePath);
+                m_placedInstrumentFile = true;
+            }
+            AutoFacAppBuilder.CreateBuilder(m_user, (IConfigurableInstrument)FakeInstrumentHelper.CreateFakeFluidicsInstrument());
+            m_window.BusyOverlayViewModel = new BusyOverlayViewModel(500);
+            GlobalCommands.ShowBusyCommand = m_window.BusyOverlayViewModel.ShowBusyCommand;
+            Robot.Connect(); // as the home screen's Connect does
+        }
+
+        public void Dispose()
+        {
+            WeakReferenceMessenger.Default.UnregisterAll(m_window);
+            WeakReferenceMessenger.Default.UnregisterAll(m_window.BusyOverlayViewModel);
+            AutoFacAppBuilder.Container.Dispose();
+            if (m_placedInstrumentFile)
+                File.Delete(Instrument.ConfigFilePath);
+            Directory.Delete(m_dir, true);
+        }
+
+        private static IConfigurableInstrument Robot => AutoFacAppBuilder.Container.Resolve<IConfigurableInstrument>();
+
+        private static AlignmentApp.Core.FluidicsCalibrationModel Deck => AutoFacAppBuilder.Container.Resolve<AlignmentApp.Core.FluidicsCalibrationModel>();
+
+        private static T Build<T>(EditorType editor) where T : EditorViewModel => (T)new AppEditorBuilder().GetEditorViewModel(new ChangeEditorMessage(editor));
+
+        private Task Overlay() => GlobalCommands.ShowBusyCommand.ExecutionTask ?? Task.CompletedTask;
+
+        private class Answers : IModalDialogService
+        {
+            public readonly Queue<bool> YesNo = new Queue<bool>();
+            public readonly List<string> Warnings = new List<string>();
+            public void ShowInfoMessageBoxWithOK(string message, string title) { }
+            public bool ShowInfoMessageBoxWithYesNo(string message, string title) => YesNo.Dequeue();
+            public bool ShowInfoMessageBoxWithOKCancel(string message, string title) => true;
+            public void ShowWarningMessageBoxWithOK(string message, string title) => Warnings.Add(message);
+            public bool ShowWarningMessageBoxWithOKCancel(string message, string title) { Warnings.Add(message); return true; }
+            public MessageBoxResult ShowInfoMessageBoxWithYesNoCancel(string message, string title) => MessageBoxResult.Yes;
+        }
+
+        /// <summary>Shows the calibration screen and steps its wizard forward the given number of times.</summary>
+        private async Task<FluidicsCalibrationVM> CalibrationAt(int steps)
+        {
+            var screen = Build<FluidicsCalibrationVM>(EditorType.RoboticsCalibration);
+            screen.PrepareToShow();
+            for (int i = 0; i < steps; i++)
+            {
+                screen.WizardVM.NextStepCommand.Execute(null);
+                await Overlay();
+            }
+            return screen;
+        }
+
+        // A corner is recorded 10200 above the needle; a point whose recorded Z reaches the Z travel
+        // limit is refused with a warning and nothing is marked recorded.
+        [Theory]
+        [InlineData(10201, true)]
+        [InlineData(10200, false)]
+        public async Task CalibrationRefusesACornerWhoseRecordedHeightReachesTheZLimit(int belowLimit, bool recorded)
+        {
+            var screen = await CalibrationAt(1);
+            Assert.Equal(AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.A1, screen.State);
+            Robot.MoveToZ(Deck.WellPlateA1, Robot.RobotMaxMoveZMicrons - belowLimit);
+
+            screen.RecordLocationCommand.Execute(null);
+
+            Assert.Equal(recorded, screen.UnsavedWellLocations);
+            Assert.Equal(recorded, screen.ShowLocationRecordSaveLabel);
+            Assert.Equal(recorded ? 0 : 1, m_user.Warnings.Count);
+        }
+
+        // Leaving H12 forwards with unrecorded corners asks first: yes stays on H12, no goes on to the
+        // waste port; going back from H12 asks nothing and returns to the start.
+        [Theory]
+        [InlineData(true, true, AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.H12)]
+        [InlineData(true, false, AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.WastePort)]
+        [InlineData(false, false, AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.Beginning)]
+        public async Task CalibrationAsksBeforeLeavingH12WithUnsavedCorners(bool forward, bool stay, AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState expected)
+        {
+            var screen = await CalibrationAt(4);
+            Assert.Equal(AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.H12, screen.State);
+            screen.RecordLocationCommand.Execute(null);
+            Assert.True(screen.UnsavedWellLocations);
+
+            if (forward)
+                m_user.YesNo.Enqueue(stay);
+            (forward ? screen.WizardVM.NextStepCommand : screen.WizardVM.PreviousStepCommand).Execute(null);
+            await Overlay();
+
+            Assert.Equal(expected, screen.State);
+            Assert.Empty(m_user.YesNo);
+        }
+
+        // On a reservoir step the user confirms the needle can reach it: yes lowers it to the A1
+        // height less 5000 and stays; no sends the robot home, returns to Home and closes unasked.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task CalibrationReservoirStepFollowsTheUsersHeightAnswer(bool reachable)
+        {
+            m_user.YesNo.Enqueue(reachable);
+            var screen = await CalibrationAt(6);
+            Assert.Equal(AlignmentApp.Core.FluidicsCalibrationWizardModel.ProgressState.Reservoir1L, screen.State);
+            Assert.Empty(m_user.YesNo);
+
+            var deck = Deck;
+            if (reachable)
+            {
+                Assert.Equal(Robot.GetXYPosition(deck.LeftReservoirB1), Robot.GetMotorXYPositionInMicrons());
+                Assert.Equal((uint)(Robot.GetHeight(deck.WellPlateA1) - 5000), Robot.GetMotorZPositionInMicrons());
+            }
+            else
+            {
+                Assert.True(SpinWait.SpinUntil(() => m_window.ContentViewModel is PCHomeEditorViewModel, 5000));
+                Assert.Equal((uint)Robot.GetHeight(new Home()), Robot.GetMotorZPositionInMicrons());
+            }
+            m_user.Warnings.Clear();
+            Assert.True(screen.AbleToClose);
+            Assert.Equal(reachable ? 1 : 0, m_user.Warnings.Count); // the unsaved-data prompt
+        }
+
+        // Tare is offered only on the remove-bottles steps (also when reached back from
+        // confirmation); finishing the wizard returns to Home.
+        [Fact]
+        public async Task WeightStationTareEnablesTareOnlyWhileBottlesAreOff()
+        {
+            var screen = Build<WeightStationTareVM>(EditorType.WeightStationTare);
+            screen.PrepareToShow();
+            try
+            {
+                var wizard = screen.WizardVM;
+                var seen = new List<bool> { screen.EnableTareButton };
+                foreach (var step in new[] { wizard.NextStepCommand, wizard.NextStepCommand, wizard.PreviousStepCommand, wizard.NextStepCommand })
+                {
+                    step.Execute(null);
+                    seen.Add(screen.EnableTareButton);
+                }
+                Assert.Equal(new[] { false, true, false, true, false }, seen);
+
+                wizard.NextStepCommand.Execute(null);
+                await Overlay();
+                Assert.IsType<PCHomeEditorViewModel>(m_window.ContentViewModel);
+            }
+            finally
+            {
+                screen.PrepareToHide();
+            }
+        }
+
+        // The pressure verdict shows only while the vacuum runs: reaching the last step starts it,
+        // closing the screen switches it off.
+        [Fact]
+        public async Task PressureCheckJudgesOnlyWhileTheVacuumRuns()
+        {
+            var screen = Build<PressureCheckVM>(EditorType.PressureCheck);
+            screen.PrepareToShow();
+            Assert.False(screen.IsChecking);
+            Assert.Equal(string.Empty, screen.PressureStateMessage);
+
+            screen.WizardVM.NextStepCommand.Execute(null);
+            await Overlay();
+            Assert.True(screen.IsChecking);
+            Assert.StartsWith("Pump line passed", screen.PressureStateMessage);
+            Assert.True(Robot.ReadPumpVacuum() < 0);
+
+            screen.PrepareToHide();
+            Assert.False(screen.IsChecking);
+            Assert.Equal(string.Empty, screen.PressureStateMessage);
+            Assert.Equal(0.0, Robot.ReadPumpVacuum());
+        }
+
+        // The door buttons show the last command sent to the latch; leaving the screen unlocks.
+        [Fact]
+        public void DoorTestLatchesAndReleasesTheDoor()
+        {
+            var screen = Build<FluidicsDoorTestVM>(EditorType.FluidicsDoorTest);
+            var door = screen.DoorLockVM;
+            var latch = (Fluidics.Test.FluidicsTester)Robot;
+            screen.PrepareToShow();
+            Assert.True(SpinWait.SpinUntil(() => door.DoorStatusMessage == "Door: Closed", 5000));
+
+            door.LockDoorCommand.Execute(null);
+            Assert.True(latch.IsDoorLatched);
+            Assert.Equal(new[] { "Locked", "Unlock" }, new[] { door.LockButtonText, door.UnlockButtonText });
+
+            door.UnlockDoorCommand.Execute(null);
+            Assert.False(latch.IsDoorLatched);
+            Assert.Equal(new[] { "Lock", "Unlocked" }, new[] { door.LockButtonText, door.UnlockButtonText });
+
+            door.LockDoorCommand.Execute(null);
+            screen.PrepareToHide();
+            Assert.False(latch.IsDoorLatched);
+            Assert.False(Robot.IsInitialized);
+        }
+
+        // Choosing the configuration already in use does nothing; choosing the other one and
+        // declining the restart puts the toggle back, keeps the instrument and still resets it.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task HomeSwitchesConfigurationOnlyWhenTheUserAgrees(bool sameConfiguration)
+        {
+            GlobalCommands.GoToEditor(EditorType.Home);
+            await Overlay();
+            var home = (PCHomeEditorViewModel)m_window.ContentViewModel;
+            int layout = Robot.LayoutVersion;
+            bool current2 = layout == 2;
+            var resets = new List<ResetFluidicsInstrumentMessage>();
+            object listener = new object();
+            WeakReferenceMessenger.Default.Register<ResetFluidicsInstrumentMessage>(listener, (r, m) => resets.Add(m));
+            try
+            {
+                bool chosen2 = sameConfiguration ? current2 : !current2;
+                if (!sameConfiguration)
+                    m_user.YesNo.Enqueue(false);
+                home.IsPhenoCycler2_0 = chosen2; // the view's toggle
+                await home.ConfigureCommand.ExecuteAsync(chosen2 ? PCHomeEditorViewModel.PHENOCYCLER2_0 : PCHomeEditorViewModel.PHENOCYCLER1_0);
+
+                Assert.Empty(m_user.YesNo);
+                Assert.Equal(current2, home.IsPhenoCycler2_0);
+                Assert.Equal(sameConfiguration ? 0 : 1, resets.Count);
+                Assert.Equal(layout, Robot.LayoutVersion);
+            }
+            finally
+            {
+                WeakReferenceMessenger.Default.UnregisterAll(listener);
+            }
+        }
+    }
 }

@@ -123,7 +123,7 @@ namespace AlignmentApp.Core
             }
             catch (Exception ex)
             {
-                HandleHomingError(ex, true);
+                HandleHomingError(ex, false);
                 return;
             }
 
@@ -197,7 +197,7 @@ namespace AlignmentApp.Core
             }
             catch (Exception ex)
             {
-                HandleHomingError(ex, false);
+                HandleHomingError(ex, true);
                 return;
             }
 
