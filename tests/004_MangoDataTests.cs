@@ -36,20 +36,21 @@ namespace Tests
                 new SpectralSegmentRules(new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, band), band, true),
                 new[] { 0.25f * (band + 1) })).ToArray();
 
-        private static Cube MakeCube()
+        private static Cube MakeCube(Type elementType = null)
         {
+            elementType = elementType ?? typeof(ushort);
             var segments = Segments();
             var camera = new CameraSettings(2, 0, 12, ReadoutSpeed.Normal, 1, new Rectangle(0, 0, 4, 3), 1);
             var instrument = new InstrumentConfiguration(new Objective("20x"), 500f, FluorescenceLampType.SolaLed,
                 TunableFilterType.NotPresent, InstrumentType.Vectra, SensorType.IMX265);
             var table = camera.MakeUnitConversionTable(segments.Select(s => s.Exposure[0]).ToArray(), 100, instrument);
-            var data = new ushort[3, 4, 2];   // [row, column, layer]
+            var data = Array.CreateInstance(elementType, 3, 4, 2);   // [row, column, layer]
             for (int y = 0; y < 3; y++)
                 for (int x = 0; x < 4; x++)
                     for (int l = 0; l < 2; l++)
-                        data[y, x, l] = (ushort)(1000 * l + 10 * y + x);
+                        data.SetValue(Convert.ChangeType((100 * l + 10 * y + x) * (elementType == typeof(byte) ? 1 : 10), elementType), y, x, l);
             var info = new CubeInfo(new Size(4, 3), 2, ResampleSettings.Unity, "field.im3", "field", false, false,
-                EImageFormat.cft_Cube, EImagingMode.im_Fluorescence, typeof(ushort), EPixelUnitType.pu_Raw, table, segments,
+                EImageFormat.cft_Cube, EImagingMode.im_Fluorescence, elementType, EPixelUnitType.pu_Raw, table, segments,
                 camera, instrument, new DateTime(2020, 5, 6, 7, 8, 9), Guid.NewGuid(), new PointD_3D(1.5, 2.5, 3.5));
             return new Cube(data, info);
         }
@@ -77,6 +78,22 @@ namespace Tests
                          back.Info.SpectralSegments.Select(s => s.ExcitedFilterPair.IDString));
             Assert.Equal(cube.Info.ScalingInfoTable[EPixelUnitType.pu_NormalizedCounts].ScaleFactors,
                          back.Info.ScalingInfoTable[EPixelUnitType.pu_NormalizedCounts].ScaleFactors);
+        }
+
+        [Theory]
+        [InlineData(typeof(byte))]
+        [InlineData(typeof(float))]
+        public void Cube_SavedAsIm3_KeepsByteAndFloatPixels(Type elementType)
+        {
+            var cube = MakeCube(elementType);
+            string path = Path.Combine(_dir, "field.im3");
+
+            cube.SaveAsIm3(path);
+            var back = Cube.FromIm3(path);
+
+            Assert.Equal(elementType, back.Info.ElementType);
+            Assert.Equal(cube.Data, back.Data);
+            Assert.Equal(cube.GetSignalsAt(new Point(3, 2)), back.GetSignalsAt(new Point(3, 2)));
         }
 
         [Fact]
@@ -427,6 +444,106 @@ namespace Tests
 
             using (var reader = new PelbeTorReader(slide))
                 Assert.Throws<ArgumentException>(() => new LegacyCountsSignalInterrogator(reader));
+        }
+
+        [Theory]
+        [InlineData(0, 450f)]   // 430-470: half the span
+        [InlineData(1, 585f)]   // 570-600: half the span
+        [InlineData(2, 710f)]   // 690-740: capped 20 nm above the band's start
+        public void SpectralSegmentRules_WithTheTunableFilterOut_TakeOneWavelengthFromTheExcitedEmissionBand(int band, float wavelength)
+        {
+            var rules = new SpectralSegmentRules(new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, band), band, false);
+
+            Assert.Equal(new[] { wavelength }, rules.Wavelengths);
+            Assert.Equal(wavelength, rules.HomeWavelength);
+            Assert.Throws<InvalidOperationException>(() => rules.TuningInfo);
+        }
+
+        // Rules tuned through one emission band of five wavelengths with its home at 490.
+        private static SpectralSegmentRules TunedRules(int excitedBand = 0)
+        {
+            var pair = FilterFileMakerHelper.SemrockCALI0361;
+            var band = new Band(490f, new WavelengthGroup(TunableFilterBandwidth.Unknown, new[] { 480f, 488f, 495f, 500f, 510f }), AutoExposeType.Enabled, "Wide", false);
+            var tuned = new FilterPair(pair.ExcitationFilter, new EmissionFilter(pair.EmissionFilter.FixedFilter, new[] { band }), false);
+            return new SpectralSegmentRules(new ExcitedFilterPair(tuned, excitedBand), 0, true);
+        }
+
+        [Fact]
+        public void BandUtilities_SubRangeAndHomeState_NarrowTheTunedBand()
+        {
+            var rules = TunedRules();
+            var basis = new SpectralSegmentBasis(rules, new[] { 1f, 2f, 3f, 4f, 5f });
+
+            var tail = rules.SubRange(2);
+            var home = basis.HomeStateOnly();
+
+            Assert.Equal(new[] { 495f, 500f, 510f }, tail.Wavelengths);
+            Assert.Equal("Wide_SUBRANGE_COUNT_3", tail.TuningInfo.Band.Name);
+            Assert.Equal(new[] { 490f }, home.Wavelengths);
+            Assert.Equal(new[] { 2f }, home.Exposure);   // 488 is the state nearest the home
+            Assert.True(rules.SpansRules(tail));
+            Assert.False(tail.SpansRules(rules));
+            Assert.False(TunedRules(1).SpansRules(tail));   // another excited band
+        }
+
+        [Theory]
+        [InlineData(-1, 1)]
+        [InlineData(3, 3)]
+        [InlineData(0, -1)]
+        public void BandUtilities_SubRange_RejectsRangesOutsideTheBand(int index, int count)
+        {
+            Assert.Throws<ArgumentOutOfRangeException>(() => TunedRules().SubRange(index, count));
+        }
+
+        [Fact]
+        public void BandUtilities_AdjustExposureForCameraSettings_ScalesByGainTimesBinningSquared()
+        {
+            var segments = new[] { new SpectralSegmentBasis(TunedRules(), new[] { 1f, 2f, 3f, 4f, 5f }), Segments()[1] };
+            var from = new CameraSettings(2, 0, 12, ReadoutSpeed.Normal, 2, new Rectangle(0, 0, 4, 4));
+            var to = new CameraSettings(1, 0, 12, ReadoutSpeed.Normal, 1, new Rectangle(0, 0, 4, 4));
+
+            var adjusted = segments.AdjustExposureForCameraSettings(to, from);
+
+            Assert.Equal(new[] { 8f, 16f, 24f, 32f, 40f }, adjusted[0].Exposure);
+            Assert.Equal(new[] { 4f }, adjusted[1].Exposure);
+            Assert.Equal(segments.Wavelengths(), adjusted.Wavelengths());
+            Assert.Throws<ArgumentException>(() => segments.StripExposureTimes().ApplyExposureTimes(new[] { 1f, 2f }));
+        }
+
+        [Fact]
+        public void CubeUtilities_ConcatenateCubes_StacksLayersScaleFactorsAndSegmentsInOrder()
+        {
+            var first = MakeCube();
+            var second = MakeCube();
+            var secondData = (ushort[,,])second.Data;
+            for (int y = 0; y < 3; y++)
+                for (int x = 0; x < 4; x++)
+                    secondData[y, x, 0] += 5000;
+
+            var joined = CubeUtilities.ConcatenateCubes(new ICube[] { first, second });
+
+            var data = (ushort[,,])joined.Data;
+            Assert.Equal(4, data.GetLength(2));
+            Assert.Equal(4u, joined.Info.NumChannels);
+            Assert.Equal(new ushort[] { 230, 1230, 5230, 1230 }, Enumerable.Range(0, 4).Select(l => data[2, 3, l]));
+            var scales = first.Info.ScalingInfoTable[EPixelUnitType.pu_NormalizedCounts].ScaleFactors;
+            Assert.Equal(scales.Concat(scales), joined.Info.ScalingInfoTable[EPixelUnitType.pu_NormalizedCounts].ScaleFactors);
+            Assert.Equal(4, joined.Info.SpectralSegments.Count());
+            Assert.Equal(2, CubeUtilities.FindPeakSignalIndex(joined));
+            Assert.Same(first, CubeUtilities.ConcatenateCubes(new ICube[] { first }));
+        }
+
+        [Theory]
+        [InlineData(EPixelUnitType.pu_NormalizedCountsPeak, EPixelUnitType.pu_NormalizedCounts, EPixelUnitType.pu_Peak)]
+        [InlineData(EPixelUnitType.pu_DarkMeanSubtractTotal, EPixelUnitType.pu_DarkMeanSubtract, EPixelUnitType.pu_Total)]
+        [InlineData(EPixelUnitType.pu_OpticalDensity, EPixelUnitType.pu_OpticalDensity, EPixelUnitType.pu_Raw)]
+        public void PixelUnitHelpers_SplitAUnitIntoItsBaseAndWeight(EPixelUnitType unit, EPixelUnitType baseUnit, EPixelUnitType weight)
+        {
+            Assert.Equal(baseUnit, unit.BaseUnitType());
+            Assert.Equal(weight, unit.WeightType());
+            Assert.Equal(weight == EPixelUnitType.pu_Raw, unit.IsMeanWeight());
+            if (weight == EPixelUnitType.pu_Raw) unit.ValidateMeanWeight();
+            else Assert.Throws<InvalidOperationException>(() => unit.ValidateMeanWeight());
         }
     }
 }

@@ -202,4 +202,136 @@ namespace Tests
             Assert.Equal(9.5, later.GetWasteMlProduced(), 6);
         }
     }
+
+    public class CodexOperationCycleTests
+    {
+        static CodexOperationCycleTests() => Log.TraceInformation("codex operation cycle tests");
+
+        [Theory]
+        [InlineData(true, 3.04, 3.04, 11.58)]
+        [InlineData(false, 3.24, 4.52, 13.26)]
+        public void CodexDehybridizationDrawsEachReservoirTwiceAndEmptiesThemOnlyAfterTheFirstCycle(bool firstCycle, double res1Ml, double res2Ml, double wasteMl)
+        {
+            var inst = new Instrument(1);
+            var builder = new CodexExperimentBuilder(inst);
+            new CodexDirector { CodexBuilder = builder }.BuildDeHybridization(inst.Plate96.GetWell(1, 1), firstCycle);
+            CodexExperiment dehyb = builder.GetExperimentResult();
+
+            // Two rounds of 520 + 1000 from B2 then from B1; later cycles also withdraw 200 (B1) and 1480 (B2) to waste.
+            Assert.Equal(res1Ml, dehyb.GetTotalMlDrawnFromRes1(), 6);
+            Assert.Equal(res2Ml, dehyb.GetTotalMlDrawnFromRes2(), 6);
+            // Sample: 2 x (520 + 5 x 200 + 1500 + 520 + 1000) plus the 2500 anti-syphon buffer push.
+            Assert.Equal(11.58, dehyb.GetTotalDispensedToSample(inst.SampleChamber), 6);
+            Assert.Equal(5.5, dehyb.GetBufferMlNeeded(), 6);
+            Assert.Equal(wasteMl, dehyb.GetWasteMlProduced(), 6);
+        }
+
+        [Theory]
+        [InlineData(true, 4.0, 10.08)]
+        [InlineData(false, 3.0, 9.08)]
+        public void ProteinDehybridizationPushesBufferAgainstSiphoningOnlyOnTheLastCycle(bool lastCycle, double bufferMl, double sampleMl)
+        {
+            var inst = new Instrument(2);
+            var builder = new ProteinExperimentBuilder(inst, inst.SampleChamber);
+            new ProteinDirector { Builder = builder }.BuildDehybridization(inst.Plate96.GetWell(0, 0), lastCycle);
+            CodexExperiment dehyb = builder.GetExperimentResult();
+
+            // Two rounds of CAB2 1520, buffer 1500, CAB1 520 + 1000; then CAB1 1000 to the waste port.
+            Assert.Equal(3.04, dehyb.GetCAB2MlNeeded(), 6);
+            Assert.Equal(4.04, dehyb.GetCAB1MlNeeded(), 6);
+            Assert.Equal(bufferMl, dehyb.GetBufferMlNeeded(), 6);
+            Assert.Equal(sampleMl, dehyb.GetTotalDispensedToSample(inst.SampleChamber), 6);
+            Assert.Equal(sampleMl + 1.0, dehyb.GetWasteMlProduced(), 6);
+        }
+
+        [Theory]
+        [InlineData("dapi", 1.95)]
+        [InlineData("on", 8.85)]
+        [InlineData("off", 11.95)]
+        public void AcdRnaStagesPushOutEverythingTheyDrawIncludingWhatAWellLeftInTheLine(string stage, double throughputMl)
+        {
+            var inst = new Instrument(2);
+            var builder = new AcdRnaExperimentBuilder(inst, inst.SampleChamber);
+            var director = new AcdRnaDirector { AcdRnaBuilder = builder };
+            Well w1 = inst.Plate96.GetWell(0, 0), w2 = inst.Plate96.GetWell(0, 1), w3 = inst.Plate96.GetWell(0, 2);
+            if (stage == "dapi") director.BuildDeliverDapi(w1);
+            else if (stage == "on") director.BuildReportersOn(w1, w2, w3);
+            else director.BuildReportersOff(w1);
+            CodexExperiment exp = builder.GetExperimentResult();
+
+            double plateMl = exp.GetTasks().Sum(t => t.PlateWellDrawUl(w1) + t.PlateWellDrawUl(w2) + t.PlateWellDrawUl(w3)) / 1000.0;
+            double drawnMl = plateMl + exp.GetTotalMlDrawnFromRightRes0() + exp.GetTotalMlDrawnFromRes4()
+                           + exp.GetBufferMlNeeded() + exp.GetACDMlNeeded();
+            Assert.Equal(throughputMl, drawnMl, 6);
+            Assert.Equal(throughputMl, exp.GetWasteMlProduced(), 6);
+            if (stage == "on")
+            {
+                // Reporters-on draws from reservoir 4 exactly what a later cycle's priming refills (3250).
+                Assert.Equal(3.25, exp.GetTotalMlDrawnFromRes4(), 6);
+                Assert.Equal(0.6, plateMl, 6);
+            }
+        }
+
+        [Fact]
+        public void MaintenanceWashOnLayout2WashesBothChambersAndTheCabAndAcdLines()
+        {
+            var inst = new Instrument(2);
+            var builder = new MaintenanceExperimentBuilder(inst);
+            new MaintenanceDirector { MaintenanceBuilder = builder }.BuildMaintenanceWash();
+            CodexExperiment wash = builder.GetExperimentResult();
+
+            Assert.Equal(15.0, wash.GetWaterMlNeeded(), 6);
+            Assert.Equal(5.0, wash.GetTotalDispensedToSample(inst.SampleChamber), 6);
+            Assert.Equal(5.0, wash.GetTotalDispensedToSample(inst.SampleChamber2), 6);
+            Assert.Equal(15.0, wash.GetCAB1MlNeeded() + wash.GetCAB2MlNeeded() + wash.GetACDMlNeeded(), 6);
+            Assert.Equal(35.0, wash.GetWasteMlProduced(), 6);
+        }
+
+        [Fact]
+        public void SplitDispensesOnTheSimulatedInstrumentMoveWhatTheTasksBookedEachStroke()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV2");
+            using (var tester = new FluidicsTester(config, false))
+            {
+                tester.Connect();
+                tester.Initialize();
+                var exp = new CodexExperiment(tester);
+                // 100 first, then 3 x 50; 5 x 200 from one 1000 draw; 150 + 250 from one 400 draw.
+                exp.AddTask(new TransferCAB2ToSample(tester, "t", "", 250, 100, 50, 4, 0, tester.SampleChamber));
+                exp.AddTask(new TransferReservoirToSample(tester, "t", "", tester.ReservoirLeftB1, 1000, 200, 5, 0, tester.SampleChamber));
+                exp.AddTask(new TransferResToSampleVaryDispense(tester, "t", "", tester.ReservoirRightB1, 400,
+                    new System.Collections.Generic.List<(int, int)> { (150, 0), (250, 0) }, tester.SampleChamber));
+                foreach (IFluidicsTask task in exp.GetTasks())
+                    task.Process(CancellationToken.None);
+
+                Assert.Equal(250, tester.DrawnUlByPort[PumpChannel.CAB2Bottle]);
+                Assert.Equal(exp.GetCAB2MlNeeded() * 1000, tester.DrawnUlByPort[PumpChannel.CAB2Bottle], 6);
+                Assert.Equal((exp.GetTotalMlDrawnFromRes1() + exp.GetTotalMlDrawnFromRightRes0()) * 1000, tester.DrawnUlByPort[PumpChannel.Cannula], 6);
+                Assert.Equal(1650, tester.DispensedUlByPort[PumpChannel.SampleChamber1]);
+                Assert.Equal(exp.GetTotalDispensedToSample(tester.SampleChamber) * 1000, tester.DispensedUlByPort[PumpChannel.SampleChamber1], 6);
+            }
+        }
+
+        [Fact]
+        public void StepsRefuseCountsAndVolumesOutOfRange()
+        {
+            var inst = new Instrument(2);
+            SampleChamber chamber = inst.SampleChamber;
+            // CAB2: at least one dispense, no negative incubation, and the draw must equal first + (n - 1) x later.
+            Assert.Throws<ArgumentOutOfRangeException>(() => new TransferCAB2ToSample(inst, "t", "", 0, 0, 0, 0, 0, chamber));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new TransferCAB2ToSample(inst, "t", "", 100, 100, 0, 1, -1, chamber));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new TransferCAB2ToSample(inst, "t", "", 251, 100, 50, 4, 0, chamber));
+            Assert.Equal(100, new TransferCAB2ToSample(inst, "t", "", 100, 100, 999, 1, 0, chamber).MicroLitersToDispense(chamber));
+            // Incubation: 1 to 2000 s.
+            Assert.Throws<ArgumentException>(() => new Incubate(inst, 0));
+            Assert.Throws<ArgumentException>(() => new Incubate(inst, 2001));
+            new Incubate(inst, 2000);
+            // Mixing: a reservoir well, at least one pass, a positive volume.
+            Assert.Throws<ArgumentException>(() => new DMSOMixer(inst, "t", "", 100, inst.Plate96.GetWell(0, 0), 1));
+            Assert.Throws<ArgumentException>(() => new DMSOMixer(inst, "t", "", 100, inst.ReservoirLeftB1, 0));
+            Assert.Throws<ArgumentException>(() => new DMSOMixer(inst, "t", "", 0, inst.ReservoirLeftB1, 1));
+            Assert.Throws<ArgumentException>(() => new TransferResToSampleVaryDispense(inst, "t", "", inst.Plate96.GetWell(0, 0), 100,
+                new System.Collections.Generic.List<(int, int)> { (100, 0) }, chamber));
+        }
+    }
 }

@@ -174,5 +174,196 @@ namespace Tests
             Assert.False(Complete("#X\x20\n\r"));
             Assert.False(Complete("#X\x20\r\n4"));
         }
+
+        private static string V1File(bool withHome) =>
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FluidicsInstrument s_v=\"1\" ref=\"ref0\" subtype=\"FluidicsInstrument\">\n <Version>1</Version>\n" +
+            " <DeckPositions ref=\"ref1\">\n" +
+            "  <DeckPositions-k>Waste_Port</DeckPositions-k>\n  <DeckPositions-v ref=\"ref2\"><V>1</V><X>220000</X><Y>70000</Y><Z>15000</Z></DeckPositions-v>\n" +
+            (withHome ? "  <DeckPositions-k>Home_Location</DeckPositions-k>\n  <DeckPositions-v ref=\"ref3\"><V>1</V><X>500</X><Y>600</Y><Z>700</Z></DeckPositions-v>\n" : "") +
+            " </DeckPositions>\n <NominalVoltages ref=\"ref4\">\n" +
+            "  <NominalVoltages-k>Water Bottle</NominalVoltages-k><NominalVoltages-v>0.71</NominalVoltages-v>\n" +
+            "  <NominalVoltages-k>DMSO Bottle</NominalVoltages-k><NominalVoltages-v>0.72</NominalVoltages-v>\n" +
+            "  <NominalVoltages-k>Buffer Bottle</NominalVoltages-k><NominalVoltages-v>0.73</NominalVoltages-v>\n" +
+            "  <NominalVoltages-k>Vacuum Waste Bottle</NominalVoltages-k><NominalVoltages-v>0.74</NominalVoltages-v>\n" +
+            " </NominalVoltages>\n <BottleTares ref=\"ref5\">\n" +
+            "  <BottleTares-k>Water Bottle</BottleTares-k><BottleTares-v>61</BottleTares-v>\n" +
+            "  <BottleTares-k>DMSO Bottle</BottleTares-k><BottleTares-v>62</BottleTares-v>\n" +
+            "  <BottleTares-k>Buffer Bottle</BottleTares-k><BottleTares-v>63</BottleTares-v>\n" +
+            "  <BottleTares-k>Vacuum Waste Bottle</BottleTares-k><BottleTares-v>64</BottleTares-v>\n" +
+            " </BottleTares>\n <GramsPerVolt>900</GramsPerVolt>\n <VacuumTareVoltage>0.5</VacuumTareVoltage>\n <KPaPerVolt>20</KPaPerVolt>\n</FluidicsInstrument>\n";
+
+        [Fact]
+        public void Version1InstrumentFileLoadsAsLayout1WithItsOwnTaresAndAHomeAtTheOriginIfItHasNone()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "fluidics_v1_" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                File.WriteAllText(path, V1File(withHome: false));
+                Instrument v1 = Instrument.LoadFromFile(path);
+
+                Assert.Equal(1, v1.LayoutVersion);
+                Assert.Equal(0.72, v1.m_bottleLayout.GetFixtureTareForWeighedBottle(v1.DmsoBottle));
+                Assert.Equal(0.74, v1.m_bottleLayout.GetFixtureTareForWeighedBottle(v1.WasteBottle));
+                Assert.Equal(63, v1.m_bottleLayout.GetBottleTareForWeighedBottle(v1.BufferBottle));
+                Assert.Equal(15000, v1.GetHeight(v1.WastePort));
+                Assert.Equal(Point.Empty, v1.GetXYPosition(v1.Home));
+                Assert.Equal(0, v1.GetHeight(v1.Home));
+
+                File.WriteAllText(path, V1File(withHome: true));
+                Assert.Equal(new Point(500, 600), Instrument.LoadFromFile(path).GetXYPosition(v1.Home));
+
+                File.WriteAllText(path, V1File(withHome: true).Replace("<Version>1</Version>", "<Version>3</Version>"));
+                Assert.Throws<ArgumentOutOfRangeException>(() => Instrument.LoadFromFile(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void EachWeighedBottleTaresAtItsOwnScalePositionAndOtherBottlesAreRefused(int layout)
+        {
+            var inst = new Instrument(layout);
+            PhenoCyclerBottleLayout bottles = inst.m_bottleLayout;
+            var nominal = new Dictionary<AnalogInputChannel, double>
+            {
+                { AnalogInputChannel.RearLeftBottle, 0.580 }, { AnalogInputChannel.FrontLeftBottle, 0.765 },
+                { AnalogInputChannel.FrontRightBottle, 0.715 }, { AnalogInputChannel.RearRightBottle, 0.740 },
+            };
+            Bottle[] weighed = layout == 1
+                ? new Bottle[] { inst.WaterBottle, inst.DmsoBottle, inst.BufferBottle, inst.WasteBottle }
+                : new Bottle[] { inst.Cab2Bottle, inst.BufferBottle, inst.Cab1Bottle, inst.WasteBottle };
+
+            foreach (Bottle b in weighed)
+            {
+                Assert.Equal(nominal[bottles.GetInputChannelForWeighedBottle(b)], bottles.GetFixtureTareForWeighedBottle(b));
+                Assert.Equal(b.EmptyWeightGrams, bottles.GetBottleTareForWeighedBottle(b));
+            }
+            Assert.Equal(4, weighed.Select(bottles.GetInputChannelForWeighedBottle).Distinct().Count());
+
+            Bottle[] otherGeneration = layout == 1
+                ? new Bottle[] { new AC1BottleV2(), new Cab1BufferBottle(), new ACDBufferBottle() }
+                : new Bottle[] { new AC1BottleV1(), new DmsoBottle() };
+            foreach (Bottle b in otherGeneration)
+            {
+                Assert.Throws<InvalidOperationException>(() => bottles.ValidateBottle(b));
+            }
+            if (layout == 2)
+            {
+                Assert.Throws<InvalidOperationException>(() => inst.SetNominalVoltage(inst.WaterBottle, 0.7));
+                Assert.Throws<InvalidOperationException>(() => inst.SetBottleTare(inst.ACDBufferBottle, 40));
+            }
+        }
+
+        [Theory]
+        [InlineData(0.0, true)]
+        [InlineData(5.0, true)]
+        [InlineData(-0.01, false)]
+        [InlineData(5.01, false)]
+        public void VacuumTareVoltageIsKeptInTheFileOnlyWithinZeroToFiveVolts(double volts, bool accepted)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "fluidics_vac_" + Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                Instrument inst = CalibratedLayout2();
+                inst.ConfigPath = path;
+                if (accepted)
+                {
+                    inst.VacuumTareVoltage = volts;
+                    Assert.Equal(volts, Instrument.LoadFromFile(path).VacuumTareVoltage);
+                }
+                else
+                {
+                    Assert.Throws<ArgumentException>(() => inst.VacuumTareVoltage = volts);
+                    Assert.False(File.Exists(path));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void DeckLocationsOutsideTheLayoutAreRefusedAndTheRightReservoirColumnSharesItsHeight()
+        {
+            Instrument lv2 = CalibratedLayout2();
+            var lv1 = new Instrument(1);
+
+            Assert.Throws<ArgumentException>(() => lv2.SetXYLocation(lv2.Plate96.GetWell(3, 4), new Point(1, 1)));
+            Assert.Throws<ArgumentException>(() => lv1.GetXYPosition(lv2.ReservoirLeftA4));
+            Assert.Throws<ArgumentException>(() => lv1.SetHeight(lv2.ReservoirRightA1, 100));
+            Assert.Throws<ArgumentNullException>(() => lv2.GetHeight(null));
+            Assert.Throws<NotImplementedException>(() => lv2.ReservoirLeftA2);
+            Assert.Throws<NotImplementedException>(() => lv1.ReservoirRightB1);
+            Assert.Throws<NotImplementedException>(() => lv1.SampleChamber2);
+
+            lv2.SetHeight(lv2.ReservoirRightB1, 9000);
+            Assert.Equal(9000, lv2.GetHeight(lv2.ReservoirRightA1));
+            Assert.NotEqual(9000, lv2.GetHeight(lv2.ReservoirLeftA1));
+            Assert.Equal(new Point(11000, 22000), lv2.GetXYPosition(lv2.ReservoirRightA1));
+        }
+
+        [Theory]
+        [InlineData("Plate_Well", 7, 11, WellType.SLAS96, "Plate_Well_H11", "Plate_Well_H12", "Plate_Well_711_ID")]
+        [InlineData("96wellplate", 0, 0, WellType.SLAS96, "96wellplate_A0", "96well_plate_A1", "96wellplate_00_ID")]
+        [InlineData("12wellplate", 2, 3, WellType.SLAS12, "12wellplate_C3", "12_well_plate_C4", "12wellplate_23_ID")]
+        public void WellNamesCountColumnsFromZeroDisplayNamesFromOneAndRowsStopAtThePlatesEdge(string plate, int row, int col, WellType type,
+            string name, string display, string id)
+        {
+            var well = new Well(plate, string.Empty, row, col, type);
+
+            Assert.Equal(name, well.Name);
+            Assert.Equal(display, well.DisplayName);
+            Assert.Equal(id, well.ID);
+            Assert.Throws<ArgumentOutOfRangeException>(() => Well.RowName(type.RowCount(), type));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Well.RowName(-1, type));
+        }
+
+        [Theory]
+        [InlineData(0, 17, 562)]
+        [InlineData(1000, 17, 6562)]   // a fifth of a 30 s stroke
+        [InlineData(1000, 0, 812)]     // a fifth of a 1.25 s stroke
+        public void PumpOperationTimeIsTheStrokeFractionAtTheSpeedsStrokeTimePlusTheDispenseWait(int ul, int speedCode, double expectedMs)
+        {
+            Assert.Equal(expectedMs, InstrumentUtils.PumpOperationTimeMsec(ul, speedCode), 0);
+            Assert.Throws<KeyNotFoundException>(() => InstrumentUtils.PumpOperationTimeMsec(ul, 41));
+        }
+
+        [Fact]
+        public void ParallelTasksRethrowTheFailureAndLongSleepsStopOnCancel()
+        {
+            var ran = new int[1];
+            Action ok = () => System.Threading.Interlocked.Increment(ref ran[0]);
+            Action fails = () => throw new TimeoutException("axis");
+
+            Assert.Throws<TimeoutException>(() => new[] { ok, fails }.RunAsParallelTasks());
+            Assert.Throws<AggregateException>(() => new[] { ok, fails }.RunAsParallelTasks(throwInner: false));
+            Assert.Equal(2, ran[0]);
+
+            var cancelled = new System.Threading.CancellationToken(true);
+            ParallelTaskRunner.SleepWithCancel(5, cancelled);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Assert.Throws<OperationCanceledException>(() => ParallelTaskRunner.SleepWithCancel(20000, cancelled));
+            Assert.True(watch.ElapsedMilliseconds < 5000);
+        }
+
+        [Fact]
+        public void ConnectWithoutTheBoardsLeavesTheInstrumentUnconnectedAndItWillNotInitializeOrHome()
+        {
+            using (var inst = new Instrument(2))
+            {
+                Assert.Throws<FTD2XX_NET.FTDI.FT_EXCEPTION>(() => inst.Connect());
+
+                Assert.False(inst.IsConnected);
+                Assert.Throws<InvalidOperationException>(() => inst.Initialize());
+                Assert.Throws<InvalidOperationException>(() => inst.InitializeRobot());
+                Assert.Throws<InvalidOperationException>(() => inst.ReHomeRobot());
+                Assert.False(inst.IsInitialized);
+            }
+        }
     }
 }

@@ -404,3 +404,242 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
+    using Dralaren.Acquisition;
+    using Lego.Acquisition;
+    using Lego.Util;
+    using Prinera.Fluidics.Hardware;
+    using Scanner.Data;
+    using FilterInfo = Lego.Data.FilterInfo;
+    using SatType = Scanner.Data.SaturationProtectionType;
+    using DataFormat = Lego.Core.ProtocolHelpers.DataFormatTypes;
+
+    /// <summary>Rules of the e-mail notices, the data format choice, the fault sorting that ends a run, the
+    /// vacuum (tubing) check on the simulated instrument and the reference dashboard's checks.</summary>
+    [Collection("ConfigUtils")]
+    public class LegoCoreNoticeAndCheckTests
+    {
+        private class Notices : IEmailSender
+        {
+            public readonly List<string> Sent = new List<string>();
+            public string ErrorStr => null;
+            public void Dispose() { }
+            public bool SendCancel(string cancelStr) { Sent.Add("cancel " + cancelStr); return true; }
+            public bool SendCycleStart(string sampleName, int sampleNumber, int cycle) { Sent.Add($"cycle {sampleName} {sampleNumber} {cycle}"); return true; }
+            public bool SendError(string errorStr) { Sent.Add("error " + errorStr); return true; }
+            public bool SendImagingComplete(string sampleName) { Sent.Add("imaged " + sampleName); return true; }
+            public bool SendPostProcessingComplete(string sampleName) { Sent.Add("processed " + sampleName); return true; }
+            public bool SendTest() { Sent.Add("test"); return true; }
+        }
+
+        [Theory]
+        [InlineData(EmailTaskType.StartCycle, 4, "cycle S 2 4")]
+        [InlineData(EmailTaskType.ImagingComplete, null, "imaged S")]
+        [InlineData(EmailTaskType.PostProcessingComplete, null, "processed S")]
+        [InlineData(EmailTaskType.StartCycle, null, null)]       // a cycle-start notice needs its cycle
+        public void EmailTask_SendsTheNoticeOfItsTypeAndNoneWithoutASender(EmailTaskType type, int? cycle, string expected)
+        {
+            var mail = new Notices();
+            if (expected == null)
+            {
+                Assert.Throws<ArgumentException>(() => new EmailerTask(mail, type, "S", 2, cycle));
+                return;
+            }
+            new EmailerTask(mail, type, "S", 2, cycle).Process(CancellationToken.None);
+            Assert.Equal(new[] { expected }, mail.Sent);
+            new EmailerTask(null, type, "S", 2, cycle).Process(CancellationToken.None);
+        }
+
+        [Theory]
+        [InlineData(SatType.Disabled, DataFormat.Extended)]
+        [InlineData(SatType.RelativeReferenceScaling, DataFormat.Standard)]
+        public void DataFormat_FollowsTheProtectionTypeAndSetsItsOwnDefault(SatType given, DataFormat format)
+        {
+            var model = new SaturationProtectionModel(given, SatType.LiveReferenceScaling);
+            Assert.Equal(format, model.SelectedDataFormat);
+            Assert.Equal(given, model.SaturationProtection);
+
+            model.SelectedDataFormat = format;   // choosing the same format again keeps the type
+            Assert.Equal(given, model.SaturationProtection);
+            model.SelectedDataFormat = DataFormat.Extended;
+            model.SelectedDataFormat = DataFormat.Standard;
+            Assert.Equal(SatType.LiveReferenceScaling, model.SaturationProtection);
+            model.SelectedDataFormat = DataFormat.Extended;
+            Assert.Equal(SatType.Disabled, model.SaturationProtection);
+        }
+
+        /// <summary>Which faults stop the robot, mark a leak or mean the scope is lost: one level of wrapping
+        /// or an aggregate's direct members count; the scope check does not open aggregates.</summary>
+        [Theory]
+        [InlineData("robot", true, false, false)]
+        [InlineData("wrap:motion", true, false, false)]
+        [InlineData("agg:robot", true, false, false)]
+        [InlineData("wrap:wrap:robot", false, false, false)]
+        [InlineData("leak", false, true, false)]
+        [InlineData("agg:leak", false, true, false)]
+        [InlineData("wrap:timeout", false, false, true)]
+        [InlineData("olympus", false, false, true)]
+        [InlineData("agg:timeout", false, false, false)]
+        [InlineData("systimeout", false, false, false)]
+        public void ErrorUtils_SortsTheFaultsThatEndARun(string spec, bool critical, bool leak, bool scope)
+        {
+            Exception Make(string s)
+            {
+                int colon = s.IndexOf(':');
+                string head = colon < 0 ? s : s.Substring(0, colon), rest = colon < 0 ? null : s.Substring(colon + 1);
+                switch (head)
+                {
+                    case "wrap": return new InvalidOperationException("x", Make(rest));
+                    case "agg": return new AggregateException(new Exception("other"), Make(rest));
+                    case "robot": return new RobotIrrecoverableLostStepsException("lost");
+                    case "motion": return new RobotCriticalMotionException("motion");
+                    case "leak": return new LeakDetectedException();
+                    case "timeout": return new Scanner.Hardware.CommandProcessor.TimeoutException("t", 1);
+                    case "olympus": return new Lego.Hardware.OlympusCommandException("c", "r");
+                    default: return new TimeoutException("t");
+                }
+            }
+            var ex = Make(spec);
+            Assert.Equal(critical, ErrorUtils.IsCriticalRobotError(ex));
+            Assert.Equal(leak, ErrorUtils.IsFlowCellLeaking(ex));
+            Assert.Equal(scope, ex.IsScopeCommException());
+        }
+
+        /// <summary>The simulated pump pulls -60 on the pump line and nothing on the return line.</summary>
+        [Theory]
+        [InlineData(-70, -50, -1, 1, null)]
+        [InlineData(-18, -4.5, -1, 1, "pump")]
+        [InlineData(-70, -50, -5.5, -0.3, "return")]
+        public void VacuumCheck_PassesOnlyWithBothLinesInRangeAndTurnsTheVacuumOff(double pumpMin, double pumpMax, double retMin, double retMax, string failing)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lc011v_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                ConfigUtils.ConfigFilePath = Path.Combine(dir, "Config.xml");
+                string Key(int id) => Lego.Data.TextLookup.GetKeyString(id);
+                ConfigUtils.Set(Key(-824913571), 0);
+                ConfigUtils.Set(Key(-824913423), pumpMin);
+                ConfigUtils.Set(Key(-824913429), pumpMax);
+                ConfigUtils.Set(Key(-824913659), retMin);
+                ConfigUtils.Set(Key(-824913631), retMax);
+                string instrumentFile = Path.Combine(dir, "instrument.xml");
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV2"), instrumentFile);
+                using (var instrument = new FluidicsTester(instrumentFile, false))
+                {
+                    instrument.Connect();
+                    bool ok = new VacuumChecker(instrument).Run(out string message);
+
+                    Assert.Equal(failing == null, ok);
+                    Assert.Equal(0.0, instrument.ReadPumpVacuum());
+                    if (failing == null)
+                        Assert.Null(message);
+                    else
+                        Assert.Equal(new[] { failing }, new[] { "pump", "return" }.Where(l => message.Contains($"{l} line")));
+                }
+            }
+            finally { Directory.Delete(dir, true); }
+        }
+
+        /// <summary>A scanner that answers only what the dashboard's checks ask.</summary>
+        private class Answers : RealProxy
+        {
+            private readonly Func<string, object> _answer;
+            public Answers(Type type, Func<string, object> answer) : base(type) { _answer = answer; }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(_answer(call.MethodName), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Theory]
+        [InlineData(0.19, false)]
+        [InlineData(1.01, false)]
+        [InlineData(0.2, true)]
+        [InlineData(0.5, true)]
+        public void MaskFinding_SensitivityStaysWithinItsRangeAndRoisNeedAnOverview(double sensitivity, bool accepted)
+        {
+            var scanner = (ILegoSlideScanner)new Answers(typeof(ILegoSlideScanner),
+                m => m == "Get_MPP" ? new SizeD(0.5, 0.5) : m == "get_VirtualSensorPatch" ? (object)new System.Drawing.Rectangle(0, 0, 1000, 1000) : null).GetTransparentProxy();
+            var model = new MaskFindingModel(scanner, null);
+
+            if (accepted)
+                model.Sensitivity = sensitivity;
+            else
+                Assert.Throws<ArgumentOutOfRangeException>(() => model.Sensitivity = sensitivity);
+            Assert.Equal(accepted ? sensitivity : 1.0, model.Sensitivity);
+            Assert.Throws<InvalidOperationException>(() => model.RoiCollection = new[] { new System.Drawing.Rectangle(0, 0, 5, 5) });
+        }
+
+        [Fact]
+        public void Channels_TakeTheAcquisitionOrderAndTheirBandOfTheSharedFilter()
+        {
+            ILegoSlideScanner none = null;
+            Assert.Equal(new[] { "DAPI", "ATTO550", "FITC", "CY5" },
+                none.ChannelsInAcquisitionOrder(new[] { "CY5", "Other", "FITC", "DAPI", "ATTO550", "DAPI" }));
+            var bands = new Dictionary<string, string>
+            {
+                ["DAPI"] = FilterInfo.DAPI_ATTO550_AF750_AS_DAPI_EX_FILTER_ID, ["ATTO550"] = FilterInfo.DAPI_ATTO550_AF750_AS_ATTO550_EX_FILTER_ID,
+                ["AF750"] = FilterInfo.DAPI_ATTO550_AF750_AS_AF750_EX_FILTER_ID, ["FITC"] = FilterInfo.FITC_CY5_AS_FITC_EX_FILTER_ID,
+                ["CY5"] = FilterInfo.FITC_CY5_AS_CY5_EX_FILTER_ID,
+            };
+            Assert.Equal(bands.Values, bands.Keys.Select(c => none.GetExcitedFilterPair(c).IDString));
+            Assert.Throws<ArgumentException>(() => none.GetExcitedFilterPair("dapi"));
+        }
+
+        private class FinalBlank : RegisterFinalBlankCycleTask
+        {
+            public FinalBlank() : base("ref.tif", "im.tif", "to.tif", "DAPI") { }
+            public string[] Args => m_args.ToArray();
+        }
+
+        [Fact]
+        public void FinalBlankRegistration_SubtractsNothing()
+        {
+            Assert.Equal(new[] { "-register", "\"im.tif\"", "-r", "\"ref.tif\"", "-o", "\"to.tif\"", "-rb", "\"DAPI\"" }, new FinalBlank().Args);
+        }
+
+        [Fact]
+        public void ReferenceDashboard_ChecksCarrierObjectiveAndEveryCodexFilter()
+        {
+            var filters = FiltersHelper.CodexFilters.Select(f => f.FilterPair).GroupBy(f => f.IDString).Select(g => g.First()).ToList();
+            string objective = "20XLWD";
+            var carrier = LegoCarrierStatus.LegoCarrierType.CODEX_REFERENCEDVDSLIDEGJB;
+            var scope = (IMicroscopeInfo)new Answers(typeof(IMicroscopeInfo), m =>
+                m == "get_Filters" ? filters : m == "get_Objectives" ? (object)new[] { new Objective(objective, 20) } : null).GetTransparentProxy();
+            var scanner = (ILegoSlideScanner)new Answers(typeof(ILegoSlideScanner), m =>
+                m == "get_ScopeInfo" ? scope : m == "GetCarrierType" ? (object)carrier : null).GetTransparentProxy();
+            var shown = new List<ShowMessageArgs>();
+            bool answer = true;
+            var model = new DashBoardModel(scanner);
+            model.ShowInfoEvent += (s, e) => { shown.Add(e); return answer; };
+
+            Assert.True(model.ConfirmFilters() && model.Confirm20XLWD());
+            Assert.True(model.CheckCarrierOnStage());
+            answer = false;
+            Assert.False(model.CheckCarrierOnStage());
+            Assert.Equal(2, shown.Count);
+            Assert.All(shown, e => Assert.Equal(ShowMessageArgs.MessageBoxTypeEnum.OKCancel, e.MessageBoxType));
+
+            shown.Clear();
+            answer = true;
+            var missing = filters[1];
+            filters.RemoveAt(1);
+            objective = "20xLWD";
+            carrier = LegoCarrierStatus.LegoCarrierType.GlassSlideCarrierV1;
+            Assert.False(model.ConfirmFilters());
+            Assert.False(model.Confirm20XLWD());
+            Assert.False(model.CheckCarrierOnStage());
+            Assert.All(shown, e => Assert.Equal(ShowMessageArgs.MessageBoxTypeEnum.Error, e.MessageBoxType));
+            Assert.Equal(3, shown.Count);
+            string bands = string.Join(", ", FiltersHelper.CodexFilters.Where(f => f.FilterPair.IDString == missing.IDString).Select(f => f.ExcitedBand));
+            Assert.Contains(bands + Environment.NewLine, shown[0].Message);
+            Assert.DoesNotContain(FiltersHelper.CodexFilters.First(f => f.FilterPair.IDString != missing.IDString).ExcitedBand, shown[0].Message);
+        }
+    }
+}

@@ -187,5 +187,191 @@ namespace Tests
 
             Assert.Equal(points.Where(p => !p.Equals(outlier)), kept);
         }
+
+        [Theory]
+        [InlineData(TaskType.ScanOnly, "Study", "P", "S1", Conflicts.Conflict.None)]
+        [InlineData(TaskType.None, "", "P", "", Conflicts.Conflict.MissingTask)]
+        [InlineData(TaskType.ScanOnly, "", "P", "", Conflicts.Conflict.MissingStudy)]
+        [InlineData(TaskType.ScanOnly, "Gone", "P", "S1", Conflicts.Conflict.StudyNotOnDisk)]
+        [InlineData(TaskType.AcquireMsiRegionsOnly, "Study", "", "", Conflicts.Conflict.MissingProtocol)]
+        [InlineData(TaskType.ScanOnly, "Study", "Q", "S1", Conflicts.Conflict.ProtocolNotOnDisk)]
+        [InlineData(TaskType.ScanOnly, "Study", "P", " ", Conflicts.Conflict.MissingSlideID)]
+        [InlineData(TaskType.ScanOnly, "Study", "P", "S|1", Conflicts.Conflict.InvalidSlideID)]
+        public void TaskCompleteValidator_ReportsTheFirstMissingPiece(TaskType type, string study, string protocol, string slide, Conflicts.Conflict expected)
+        {
+            var archive = Path.Combine(_dir, "archive");
+            Directory.CreateDirectory(Path.Combine(archive, "Study"));
+            File.WriteAllText(Path.Combine(archive, "Study", "P" + ConfigHelperBase.ProtocolExtension), "");
+            var config = Path.Combine(_dir, "ValidatorConfig.xml");
+            Serializer.SerializeToFile(config, new Dictionary<string, string> { { "ArchiveRoot", archive } }, "Configuration");
+            ConfigUtils.ConfigFilePath = config;
+            var task = new TaskItem { Task = type, StudyName = study, ProtocolName = protocol, SlideId = slide, Barcode = "B" };
+
+            Assert.Equal(expected, new TaskCompleteValidator().Validate(task));
+            // A finished task is not validated again.
+            task.CompletionStatus = TaskItemBase.Completion.Failure;
+            Assert.Equal(Conflicts.Conflict.None, new TaskCompleteValidator().Validate(task));
+        }
+
+        [Fact]
+        public void FocusInfoWithHso_EstimatesFocusFromOneCoverslipReading()
+        {
+            ConfigUtils.ConfigFilePath = string.Empty;
+            var info = new FocusInfoWithHso(170, 0);
+            var p = new PointD(3000, 4000);
+            double coverslipOffset = 170 / 1.51, fixedBand = 20 / 1.51 + 15;
+
+            // Without readings every site gets the nominal window: below by both margins, above by one.
+            var nominal = info.GetFocusEstimate(p);
+            Assert.Equal(-150 - 100 - 20 / 1.51, nominal.SearchRange.Min, 6);
+            Assert.Equal(150 + 20 / 1.51, nominal.SearchRange.Max, 6);
+
+            info.SetCoverSlipMeasurements(new[] { new HsoReading(new PointD(0, 0), 100, 2, "10x", System.Drawing.Size.Empty, true) }, 10);
+            var estimate = info.GetFocusEstimate(p);
+
+            // One reading at 5000 away: reading error + worst tilt * distance + fixed band + curvature.
+            double band = 2 + 0.2 / 45.6 * 5000 + fixedBand + 25 * 0.2 / 12.5;
+            Assert.Equal(100 + coverslipOffset, estimate.Z, 6);
+            Assert.Equal(estimate.Z - band, estimate.SearchRange.Min, 6);
+            Assert.Equal(estimate.Z + band + 10, estimate.SearchRange.Max, 6);
+            Assert.Equal(FocusInfo.SlideSeating.Valid, info.SlideSeatingStatus);
+        }
+
+        [Theory]
+        [InlineData(0, 0, 0, FocusInfo.SlideSeating.Valid)]
+        [InlineData(500, 0, 0, FocusInfo.SlideSeating.ZTooPositive)]
+        [InlineData(-800, 0, 0, FocusInfo.SlideSeating.ZTooNegative)]
+        [InlineData(0, 0.02, 0, FocusInfo.SlideSeating.ExcessiveTilt)]
+        [InlineData(0, 0, 100, FocusInfo.SlideSeating.Inconsistent)]
+        public void FocusInfoWithHso_JudgesSlideSeating(double height, double slope, double outlier, FocusInfo.SlideSeating expected)
+        {
+            ConfigUtils.ConfigFilePath = string.Empty;
+            var readings = new List<HsoReading>();
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    readings.Add(new HsoReading(new PointD(i * 10000, j * 10000), height + slope * i * 10000 + (i == 1 && j == 1 ? outlier : 0), 2, "10x", System.Drawing.Size.Empty, true));
+            var info = new FocusInfoWithHso(170, 0);
+
+            info.SetCoverSlipMeasurements(readings, 0);
+
+            Assert.Equal(expected, info.SlideSeatingStatus);
+        }
+
+        private class ColumnRecorder : ColumnProcessor
+        {
+            public readonly List<List<ImageSite[]>> Groups = new List<List<ImageSite[]>>();
+
+            public ColumnRecorder(byte[,] mask, RectangleD stageConstraint, int groupSize)
+                : base(new RectangleD(0, 0, 1000, 1000), mask, new SizeD(100, 100), stageConstraint, SizeD.Empty, 0, "grid", "grid")
+            {
+                GroupSize = groupSize;
+            }
+
+            protected override void ProcessColumnGroup(List<ImageSite[]> sites) => Groups.Add(sites);
+        }
+
+        [Fact]
+        public void ColumnProcessor_TilesTheMaskedSampleWithinTheSafeZone()
+        {
+            // Mask pixels are 100 microns: sample at columns 1-5 of rows 2-3, and column 1 of row 6.
+            var mask = new byte[10, 10];
+            for (int x = 1; x <= 5; x++) { mask[2, x] = 255; mask[3, x] = 255; }
+            mask[6, 1] = 255;
+
+            var grid = new ColumnRecorder(mask, RectangleD.Empty, 2);
+            grid.Process(System.Threading.CancellationToken.None);
+
+            Assert.Equal(new System.Drawing.Size(5, 5), grid.MosaicGrid);
+            Assert.Equal(new RectangleD(100, 200, 500, 500), grid.MosaicExtent);
+            Assert.Equal(new[] { 2, 2, 1 }, grid.Groups.Select(g => g.Count));
+            var columns = grid.Groups.SelectMany(g => g).ToList();
+            Assert.Equal(new PointD_3D(250, 650, 0), columns[1][4].Location);
+            Assert.Equal("..XX.|..XXX|..XXX|..XXX|..XXX",
+                string.Join("|", columns.Select(c => new string(c.Select(s => s.IsBlank ? 'X' : '.').ToArray()))));
+
+            // A safe zone 350 wide (with half a tile each side, less 5) cuts two columns, one from each side.
+            var narrowed = new ColumnRecorder(mask, new RectangleD(205, 0, 260, 2000), 2);
+            Assert.Equal(new System.Drawing.Size(3, 5), narrowed.MosaicGrid);
+            Assert.Equal(new RectangleD(200, 200, 300, 500), narrowed.MosaicExtent);
+            // A safe zone narrower than a tile leaves no column.
+            Assert.Throws<InvalidOperationException>(() => new ColumnRecorder(mask, new RectangleD(350, 0, 0, 2000), 2));
+        }
+
+        [Fact]
+        public void CoordinateTransform_NominalPositionUndoesStagePosition()
+        {
+            var transform = new CoordinateTransform(0.1, new PointD(100, 50));
+            var scan = new PointD(1000, 2000);
+
+            var stage = transform.GetStagePosition(scan);
+            var back = transform.GetNominalPosition(stage);
+
+            Assert.Equal(new PointD(10, 20) + new SizeD(100, 50), new CoordinateTransform(0, new PointD(100, 50)).GetStagePosition(new PointD(10, 20)));
+            Assert.NotEqual(scan.X + 100, stage.X, 3);
+            Assert.Equal(scan.X, back.X, 6);
+            Assert.Equal(scan.Y, back.Y, 6);
+        }
+
+        [Theory]
+        [InlineData(0, 34)]
+        [InlineData(95, 119)]
+        public void SharpnessCalculator_ScoresVarianceOverSignalAboveBackground(double background, int expected)
+        {
+            var calc = new SharpnessCalculator { BackgroundSignalLevel = background };
+            var checker = new byte[16, 16];
+            var rgb = new byte[16, 16, 3];
+            for (int y = 0; y < 16; y++)
+                for (int x = 0; x < 16; x++)
+                {
+                    checker[y, x] = (byte)((x + y) % 2 == 0 ? 200 : 0);
+                    rgb[y, x, 0] = 255; rgb[y, x, 1] = checker[y, x]; rgb[y, x, 2] = 255;
+                }
+
+            // Checker 0/200: a spread (Inspect.Variance) of 100 over a mean of 100, or over 10 at least: 50 ln(1 + 100 / 100).
+            Assert.Equal(expected, calc.Calculate(checker));
+            // Colour images are scored on their darkest plane.
+            Assert.Equal(expected, calc.Calculate(rgb));
+            Assert.Equal(0, calc.Calculate(new byte[16, 16]));
+        }
+
+        [Theory]
+        [InlineData(200, 200, 200, false)]
+        [InlineData(200, 210, 200, true)]
+        [InlineData(200, 200, 210, true)]
+        [InlineData(250, 255, 200, true)]
+        [InlineData(250, 254, 254, false)]
+        public void SlidePresentFinder_LooksForAnEdgeBrighterThanTheMiddle(byte middle, byte left, byte right, bool present)
+        {
+            // 75 x 25 mm at 100 microns a pixel; only plane 1 is read.
+            var rgb = new byte[250, 750, 3];
+            for (int y = 0; y < 250; y++)
+                for (int x = 0; x < 750; x++)
+                    rgb[y, x, 1] = x < 3 ? left : x >= 747 ? right : middle;
+            var overview = new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, 75000, 25000) };
+
+            // An edge must pass the middle by 2.5%, or 254 at most.
+            Assert.Equal(present, overview.IsSlidePresent());
+        }
+
+        [Fact]
+        public void CarrierBarcodeDecoder_ReadsACode39Label()
+        {
+            var writer = new ZXing.BarcodeWriter
+            {
+                Format = ZXing.BarcodeFormat.CODE_39,
+                Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 80, Margin = 10 },
+            };
+            using (var bitmap = writer.Write("CARRIER7"))
+            {
+                var gray = new byte[bitmap.Height, bitmap.Width];
+                for (int y = 0; y < bitmap.Height; y++)
+                    for (int x = 0; x < bitmap.Width; x++)
+                        gray[y, x] = bitmap.GetPixel(x, y).G;
+
+                Assert.Equal("CARRIER7", CarrierBarcodeDecoder.Decode(gray));
+            }
+            // Nothing to read gives an empty text.
+            Assert.Equal("", CarrierBarcodeDecoder.Decode(new byte[80, 400]));
+        }
     }
 }

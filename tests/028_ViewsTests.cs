@@ -281,5 +281,247 @@ namespace Tests
             Assert.Same(process, overlays[2]);
             Assert.Equal(3, overlays.Count);
         }
+
+        // Five nuclei scored on "CD8" (and "Ki67"), one nucleus without a value and one invalid nucleus.
+        private static SharedRowData ScoredCells()
+        {
+            var cells = new CellCompartmentCollection();
+            for (int id = 0; id < 7; id++)
+                cells.AddRegion(new CellCompartment(new Mango.Data.Region(Mask(2), new Point(3 * id, 0)), id, CellCompartment.CompartmentType.Nucleus, id != 6));
+            var cd8 = new System.Collections.Generic.Dictionary<int, float[]> { { 0, new[] { 0.5f } }, { 1, new[] { 1.5f } }, { 2, new[] { 2.5f } }, { 3, new[] { 3.5f } }, { 4, new[] { 2f } }, { 6, new[] { 0.1f } } };
+            var ki67 = new System.Collections.Generic.Dictionary<int, float[]> { { 0, new[] { 3f } }, { 1, new[] { 0f } }, { 2, new[] { 0f } }, { 3, new[] { 5f } }, { 4, new[] { 1f } }, { 6, new[] { 9f } } };
+            var values = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<CellCompartment.CompartmentType, System.Collections.Generic.Dictionary<int, float[]>>>
+            {
+                { "CD8", new System.Collections.Generic.Dictionary<CellCompartment.CompartmentType, System.Collections.Generic.Dictionary<int, float[]>> { { CellCompartment.CompartmentType.Nucleus, cd8 } } },
+                { "Ki67", new System.Collections.Generic.Dictionary<CellCompartment.CompartmentType, System.Collections.Generic.Dictionary<int, float[]>> { { CellCompartment.CompartmentType.Nucleus, ki67 } } },
+            };
+            var van = MonoVan(30, (i, j) => 50);
+            van.AddCart(new DataCart(cells, new System.Collections.Generic.Dictionary<int, byte>(), values));
+            return new SharedRowData(van);
+        }
+
+        private static ScoreViewSettings ScoreSettings(ScoreViewSettings.Histograms type, params float[] thresholds)
+        {
+            var settings = new ScoreViewSettings { ScoreWithinSelectedClass = false, ComponentName = "CD8", CompartmentType = CellCompartment.CompartmentType.Nucleus, FullScale = 10 };
+            settings.ScoreType = type;
+            settings.ThresholdsOrBinSizes = thresholds;
+            return settings;
+        }
+
+        // A value goes to the bin of the first threshold it is below (equal counts upward), cells with no
+        // value or that are invalid count nowhere, and the H-score weights bins 1..3 by 100..300.
+        [Fact]
+        public void HistogramScoresBinTheCellValuesByThreshold()
+        {
+            var fourBin = new SingleHistogramCalculationStrategy(ScoreSettings(ScoreViewSettings.Histograms.FourBin, 1, 2, 3), ScoredCells());
+            Assert.Equal(new[] { 0.2f, 0.2f, 0.4f, 0.2f }, fourBin.Scores);
+            Assert.Equal(160, fourBin.GetHScore());
+            Assert.Equal(6, fourBin.NumberOfCells);
+
+            // Ten bins of width 1 (thresholds 1..9), summed three at a time: the tenth bin is left out.
+            var tenBin = new SingleHistogramCalculationStrategy(ScoreSettings(ScoreViewSettings.Histograms.TenBin, 1), ScoredCells());
+            Assert.Equal(new[] { 1f, 2, 3, 4, 5, 6, 7, 8, 9 }, tenBin.Thresholds);
+            Assert.Equal(new[] { 0.8f, 0.2f, 0f }, tenBin.GroupedScores(3).Select(v => (float)Math.Round(v, 4)));
+
+            // Invalid settings (no full scale) give no scores and no H-score.
+            var invalid = ScoreSettings(ScoreViewSettings.Histograms.FourBin, 1, 2, 3);
+            invalid.FullScale = 0;
+            var none = new SingleHistogramCalculationStrategy(invalid, ScoredCells());
+            Assert.Empty(none.Scores);
+            Assert.Equal(-1, none.GetHScore());
+        }
+
+        // Double positivity sorts each cell by both cut-offs (n, pn, np, p) and regroups them as pn, p, n, np.
+        [Fact]
+        public void DoublePositivitySortsCellsByBothCutoffs()
+        {
+            var settings = ScoreSettings(ScoreViewSettings.Histograms.DoublePositivity, 2, 2);
+            settings.ComponentName2 = "Ki67";
+            settings.CompartmentType2 = CellCompartment.CompartmentType.Nucleus;
+            settings.FullScale2 = 10;
+            var strategy = new DoubleHistogramCalculationStrategy(settings, ScoredCells());
+            Assert.Equal(new[] { 0.2f, 0.4f, 0.2f, 0.2f }, strategy.Scores);
+            Assert.Equal(new[] { 0.4f, 0.2f, 0.2f, 0.2f }, strategy.GroupedScores(4));
+            Assert.Throws<ArgumentOutOfRangeException>(() => strategy.GroupedScores(2));
+
+            settings.FullScale2 = 0;
+            Assert.Empty(new DoubleHistogramCalculationStrategy(settings, ScoredCells()).Scores);
+        }
+
+        [Fact]
+        public void ScoreSettingsSavedWithTheSerializerLoadBackEqual()
+        {
+            var settings = ScoreSettings(ScoreViewSettings.Histograms.FourBin, 1, 2, 3);
+            settings.CompartmentType = CellCompartment.CompartmentType.Membrane;
+            settings.ComponentName2 = "Ki67";
+            settings.CompartmentType2 = CellCompartment.CompartmentType.Cytoplasm;
+            settings.FullScale2 = 7;
+            settings.SetThresholdsOrBinSizesForType(ScoreViewSettings.Histograms.TenBin, new[] { 4f });
+            settings.SetColors(new[] { Color.Red, Color.Blue });
+            settings.ScoreType = ScoreViewSettings.Histograms.DoublePositivity;
+
+            string path = Path.GetTempFileName();
+            try
+            {
+                Serializer.SerializeToFile(path, settings, "score");
+                var back = Serializer.DeserializeFromFile<ScoreViewSettings>(path, "score");
+                Assert.False(back.ScoreWithinSelectedClass);
+                Assert.Equal(CellCompartment.CompartmentType.Membrane, back.CompartmentType);
+                Assert.Equal(CellCompartment.CompartmentType.Cytoplasm, back.CompartmentType2);
+                Assert.Equal("Ki67", back.ComponentName2);
+                Assert.Equal(7f, back.FullScale2);
+                Assert.Equal(ScoreViewSettings.Histograms.DoublePositivity, back.ScoreType);
+                Assert.Equal(new[] { 1f, 2, 3 }, back.GetThresholdsOrBinSizesForType(ScoreViewSettings.Histograms.FourBin));
+                Assert.Equal(new[] { 4f }, back.GetThresholdsOrBinSizesForType(ScoreViewSettings.Histograms.TenBin));
+                Assert.Equal(new[] { Color.Red.ToArgb(), Color.Blue.ToArgb() }, back.Colors[ScoreViewSettings.Histograms.FourBin].Select(c => c.ToArgb()));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // Blue, green and red layers peak at 100, 200 and 50: scaled per layer each peaks at 255; scaled
+        // across layers all share 0..200, so blue and red keep their ratio to green.
+        [Theory]
+        [InlineData(false, 255, 255, 255)]
+        [InlineData(true, 127, 255, 63)]
+        public void RgbViewScalesEachLayerOrAllLayersTogether(bool acrossLayers, int blue, int green, int red)
+        {
+            var data = new byte[10, 10, 3];
+            for (int i = 0; i < 10; i++)
+                for (int j = 0; j < 10; j++)
+                    if (j >= 5)
+                    {
+                        data[i, j, 0] = 100;
+                        data[i, j, 1] = 200;
+                        data[i, j, 2] = 50;
+                    }
+            var info = new CubeInfo(new Size(10, 10), 3, ResampleSettings.Unity, "", "rgb", false, false,
+                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var settings = new RgbImageViewSettings { ScalingType = ScalingType.est_MinMax, ScaleAcrossLayers = acrossLayers };
+
+            byte[,,] bgr = new Cube(data, info).RenderToBgrArray(settings);
+            Assert.Equal(new[] { 0, 0, 0 }, new int[] { bgr[3, 2, 0], bgr[3, 2, 1], bgr[3, 2, 2] });
+            Assert.InRange(bgr[3, 7, 0], blue - 2, blue + 2);
+            Assert.InRange(bgr[3, 7, 1], green - 2, green + 2);
+            Assert.InRange(bgr[3, 7, 2], red - 2, red + 2);
+
+            // Only an RGB view can give BGR data.
+            Assert.Throws<InvalidOperationException>(() => new Cube(data, info).RenderToBgrArray(new MonoImageViewSettings()));
+        }
+
+        // When the composite's layers change, each new layer keeps the brightness, contrast and gamma of
+        // the old layer with its name; a new name starts at the defaults. Out-of-range values are ignored.
+        [Fact]
+        public void CompositeLayersKeepTheirBcgByNameWhenTheLayerListChanges()
+        {
+            var settings = new CompositeImageViewSettings();
+            settings.SetComponentInfo(new[] { new ComponentLayerInfo(Color.Red, 0, "A", true), new ComponentLayerInfo(Color.Green, 1, "B", true) });
+            var bcg = (IBcgAdjustable)settings.PictureRenderer;
+            bcg.SetBcg(new[] { 0.1f, 0.2f }, new[] { 0.3f, 0.4f }, new[] { 1.5f, 2f });
+            bcg.SetBcg(new[] { 2f, 0.2f }, new[] { 0.3f, 0.4f }, new[] { 1.5f, 2f });
+
+            settings.SetComponentInfo(new[] { new ComponentLayerInfo(Color.Blue, 2, "C", true), new ComponentLayerInfo(Color.Green, 1, "B", true), new ComponentLayerInfo(Color.Red, 0, "A", true) });
+            Assert.Equal(new[] { 0f, 0.2f, 0.1f }, settings.Brightness);
+            Assert.Equal(new[] { 0f, 0.4f, 0.3f }, settings.Contrast);
+            Assert.Equal(new[] { 1f, 2f, 1.5f }, settings.Gamma);
+        }
+
+        // A click with the delete tool removes the last-added training region under the point; only when
+        // none is there does it remove a process region; a click on nothing removes nothing.
+        [Fact]
+        public void DeleteToolRemovesTrainingRegionsBeforeProcessRegions()
+        {
+            var van = MonoVan(40, (i, j) => 100);
+            var info = new Cyvirel.ClassifierData.ClassInfo("Tumor", Color.Red);
+            var first = new TrainingRegion(new Mango.Data.Region(Mask(10), new Point(5, 5)), info);
+            var second = new TrainingRegion(new Mango.Data.Region(Mask(10), new Point(8, 8)), info);
+            van.TrainingRegions.AddRegion(first);
+            van.TrainingRegions.AddRegion(second);
+            van.ProcessRegions.AddRegion(new ProcessRegion(new Mango.Data.Region(Mask(20), new Point(0, 0))));
+            var view = new ImageView();
+            view.Settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_Mono;
+            using (Show(view))
+            {
+                view.DataEntry = new SnapshotVanListEntry(van);
+                view.Draw();
+                Application.DoEvents();
+                var tool = new DeleteRegionController();
+                view.Controller = tool;
+                Action<int, int> click = (x, y) =>
+                {
+                    Point p = view.Space.WorldToDisplay(new Point(x, y));
+                    var e = new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0);
+                    tool.OnMouseDown(view.PictureBox, e);
+                    tool.OnMouseUp(view.PictureBox, e);
+                };
+
+                click(10, 10);
+                Assert.Same(first, van.TrainingRegions[0]);
+                Assert.Equal(1, van.TrainingRegions.Count);
+                Assert.Equal(1, van.ProcessRegions.Count);
+                click(2, 2);
+                Assert.Equal(0, van.ProcessRegions.Count);
+                Assert.Equal(1, van.TrainingRegions.Count);
+                click(35, 35);
+                Assert.Equal(1, van.TrainingRegions.Count);
+            }
+        }
+
+        // The wheel zooms about the pixel under the pointer (which stays put) and never past the whole
+        // image; a drag pans the zoomed view, clamped to the image; the wheel is ignored during a drag.
+        [Fact]
+        public void PanToolZoomsAboutThePointerAndPansWithinTheImage()
+        {
+            var van = MonoVan(40, (i, j) => (byte)(i + j));
+            var view = new ImageView();
+            view.Settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_Mono;
+            using (Show(view))
+            {
+                view.DataEntry = new SnapshotVanListEntry(van);
+                view.Draw();
+                Application.DoEvents();
+                var tool = new PanController();
+                view.Controller = tool;
+                Rectangle world = view.Space.WorldRectangle;
+                Func<int, int, MouseEventArgs> at = (x, y) =>
+                {
+                    Point p = view.Space.WorldToDisplay(new Point(x, y));
+                    return new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 120);
+                };
+                Action<int, int, int, int> drag = (x0, y0, x1, y1) =>
+                {
+                    tool.OnMouseDown(view.PictureBox, at(x0, y0));
+                    var move = at(x1, y1);
+                    tool.OnMouseMove(view.PictureBox, move);
+                    tool.OnMouseUp(view.PictureBox, move);
+                };
+
+                Assert.Equal(world, view.Space.ViewRectangle);
+                var wheel = at(20, 20);
+                tool.OnMouseWheel(view.PictureBox, wheel);
+                Rectangle zoomed = view.Space.ViewRectangle;
+                Assert.Equal(33, zoomed.Width);
+                Point under = view.Space.DisplayToWorld(wheel.Location);
+                Assert.InRange(under.X, 19, 21);
+                Assert.InRange(under.Y, 19, 21);
+
+                drag(10, 10, 30, 30);
+                Assert.Equal(new Rectangle(Point.Empty, zoomed.Size), view.Space.ViewRectangle);
+                drag(25, 25, 2, 2);
+                Assert.Equal(new Rectangle(new Point(world.Right - zoomed.Width, world.Bottom - zoomed.Height), zoomed.Size), view.Space.ViewRectangle);
+
+                tool.OnMouseDown(view.PictureBox, at(20, 20));
+                tool.OnMouseWheel(view.PictureBox, new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120));
+                Assert.Equal(zoomed.Size, view.Space.ViewRectangle.Size);
+                tool.OnMouseUp(view.PictureBox, at(20, 20));
+
+                for (int i = 0; i < 5; i++)
+                    tool.OnMouseWheel(view.PictureBox, new MouseEventArgs(MouseButtons.None, 0, 100, 100, -120));
+                Assert.Equal(world, view.Space.ViewRectangle);
+            }
+        }
     }
 }

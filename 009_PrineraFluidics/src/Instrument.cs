@@ -36,7 +36,7 @@ namespace Prinera.Fluidics
         private const string KPaPerVoltKey = "KPaPerVolt";
         private const string NominalVoltagesKey = "NominalVoltages";
         private const string BottleTaresKey = "BottleTares";
-        private const string OriginDeckPositionKey = "Home";
+        private const string OriginDeckPositionKey = Home.NAME;
 
         private Dictionary<string, PointD_3D> _serializableDeckPositions = new Dictionary<string, PointD_3D>();
 
