@@ -195,14 +195,15 @@ namespace Tests
         [Fact]
         public void LibtiffErrorsAndWarningsReachTheLogAtTheirOwnLevels()
         {
+            // A log of its own, so rules other tests left behind play no part.
             var memory = new NLog.Targets.MemoryTarget("libtiff-test") { Layout = "${level}|${message}" };
-            var config = NLog.LogManager.Configuration;
-            if (config == null)
-                NLog.LogManager.Configuration = config = new NLog.Config.LoggingConfiguration();
+            var config = new NLog.Config.LoggingConfiguration();
             config.AddRuleForAllLevels(memory);
-            NLog.LogManager.ReconfigExistingLoggers();
+            var previous = NLog.LogManager.Configuration;
+            NLog.LogManager.Configuration = config;
             try
             {
+                LibTiff.SetDefaultErrorHandlers();
                 LibTiff.Error("mod", "broken");
                 LibTiff.Warning("mod", "odd");
                 Assert.Contains("Error|mod, broken", memory.Logs);
@@ -210,8 +211,7 @@ namespace Tests
             }
             finally
             {
-                config.RemoveTarget("libtiff-test");
-                NLog.LogManager.ReconfigExistingLoggers();
+                NLog.LogManager.Configuration = previous;
             }
         }
     }
