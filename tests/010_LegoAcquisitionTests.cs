@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using Dralaren.Acquisition;
 using System.Linq;
 using System.Threading;
 using FenteRia;
@@ -11,6 +16,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ConfigUtils")]
     public class LegoAcquisitionTests
     {
         // Job: read the flow-cell carrier and tray barcodes into carrier ID, cell number, checksum and tray type.
@@ -130,6 +136,78 @@ namespace Tests
             var mask = withMask ? new MonoImageWithExtent<byte> { Image = new byte[1, 1], Extent = new RectangleD(0, 0, 1, 1) } : null;
             var overview = new SlideOverview(image, withOverview ? image : null, "id", true);
             Assert.Throws<ArgumentNullException>(() => new CodexScanAcquirer(null, null, new ArrayPool<byte>(), mask, overview));
+        }
+    
+
+        // Test scanner: answers only the members a test names; any other call fails the test.
+        private class Device<T> : RealProxy
+        {
+            private readonly Dictionary<string, Func<object[], object>> m_answers = new Dictionary<string, Func<object[], object>>();
+            private Device() : base(typeof(T)) { }
+            public static T Make(params (string member, Func<object[], object> answer)[] answers)
+            {
+                var device = new Device<T>();
+                foreach (var a in answers) device.m_answers[a.member] = a.answer;
+                return (T)device.GetTransparentProxy();
+            }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                try
+                {
+                    if (!m_answers.TryGetValue(call.MethodName, out var answer)) throw new NotSupportedException("unexpected call " + call.MethodName);
+                    return new ReturnMessage(answer(call.InArgs), null, 0, call.LogicalCallContext, call);
+                }
+                catch (Exception e) { return new ReturnMessage(e, call); }
+            }
+        }
+
+        // A Codex scan goes to the region of its slot (first carrier-slot region + slot); a fault
+        // there marks the task failed with the fault's message and is passed on.
+        [Fact]
+        public void CodexScanAcquirer_FaultDuringScan_MarksTheTaskFailed()
+        {
+            var moved = new List<int>();
+            var regions = new[] { StageRegionType.UserSlide, StageRegionType.eCarrierSlotContainingSlide, StageRegionType.eCarrierSlotContainingSlide, StageRegionType.eCarrierSlotContainingSlide }
+                .Select(t => new StageRegion { Type = t }).ToArray();
+            var stage = Device<IStageInfo>.Make(("get_Regions", a => regions));
+            var scanner = Device<ILegoSlideScanner>.Make(("get_StageInfo", a => stage),
+                ("MoveToRegionCenter", a => { moved.Add((int)a[0]); throw new InvalidOperationException("stage jammed"); }));
+            var image = new RgbImageWithExtent { Image = new byte[1, 1, 3], Extent = new RectangleD(0, 0, 1, 1) };
+            var mask = new MonoImageWithExtent<byte> { Image = new byte[1, 1], Extent = new RectangleD(0, 0, 1, 1) };
+            var acquirer = new CodexScanAcquirer(scanner, null, new ArrayPool<byte>(), mask, new SlideOverview(image, image, "id", true));
+            var task = new TaskItem { Task = TaskType.ScanOnly, Location = new SlideLocation(0, 2) };
+            acquirer.SetupForProcessing(task);
+
+            Assert.Throws<InvalidOperationException>(() => acquirer.Process(CancellationToken.None, 100));
+            Assert.Equal(new[] { 3 }, moved.ToArray());
+            Assert.Equal(TaskItemBase.Completion.Failure, task.CompletionStatus);
+            Assert.Equal("stage jammed", task.ErrorMsg);
+        }
+
+        // This scanner refuses multispectral snapshots; the refusal still puts the FL shutter and
+        // the stage back as they were before the snapshot.
+        [Fact]
+        public void SnapshotTaker_MsiSnapshot_IsRefusedAndRestoresShutterAndStage()
+        {
+            var shutter = new List<ShutterState>();
+            var moves = new List<PointD_3D>();
+            var start = new PointD_3D(new PointD(1000, 2000), 50);
+            var scope = Device<IMicroscopeInfo>.Make(("get_FLShutterState", a => ShutterState.Closed));
+            var stage = Device<IStageInfo>.Make(("get_CurrentPosition", a => start));
+            var truck = Device<ITunableFilterTruck>.Make(("get_TunableFilterPosition", a => default(TunableFilterPosition)));
+            var scanner = Device<ILegoSlideScanner>.Make(("get_ScopeInfo", a => scope), ("get_StageInfo", a => stage),
+                ("get_TunableFilterTruckInfo", a => truck), ("SetFLShutterState", a => { shutter.Add((ShutterState)a[0]); return null; }),
+                ("SelectFLLedPower", a => null), ("MoveToXYZ", a => { moves.Add((PointD_3D)a[0]); return null; }),
+                ("Get_MPP", a => new SizeD(0.5, 0.5)), ("get_CorrectedSensorPatchSize", a => new System.Drawing.Size(100, 100)));
+            var resolution = new AcqResolution("20x", 20f, 1);
+            var task = new SnapshotTaskItem { Task = TaskType.AcquireMsiRegionsOnly, StudyName = "study", SlideId = "slide", SequenceNumber = 1, Protocol = new Protocol("p", EImagingMode.im_Fluorescence, resolution, resolution) };
+            var taker = new SnapshotTaker(scanner, task, "DAPI", new ArrayPool<byte>());
+
+            Assert.Throws<NotSupportedException>(() => taker.Process(CancellationToken.None, 100));
+            Assert.False(taker.SnapshotTaken);
+            Assert.Equal(new[] { ShutterState.Open, ShutterState.Closed }, shutter.ToArray());
+            Assert.Equal(new[] { start }, moves.ToArray());
         }
     }
 }

@@ -215,3 +215,82 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    public class LegoRuleTests
+    {
+        // Answers every call on an interface by member name ("get_ScopeInfo", ...).
+        private sealed class Answers<T> : RealProxy
+        {
+            private readonly Func<string, object> m_answer;
+            private Answers(Func<string, object> answer) : base(typeof(T)) { m_answer = answer; }
+            public static T Make(Func<string, object> answer) => (T)new Answers<T>(answer).GetTransparentProxy();
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(m_answer(call.MethodName), null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private static Dralaren.Acquisition.IMicroscopeInfo Scope(Mango.Data.Objective current, params string[] objectives) =>
+            Answers<Dralaren.Acquisition.IMicroscopeInfo>.Make(m => m == "get_CurrentObjective" ? current
+                : m == "get_Objectives" ? objectives.Select(o => new Mango.Data.Objective(o)).ToList() : throw new NotSupportedException(m));
+
+        // Chromatic focus offsets are interpolated linearly between the objective's table points;
+        // one objective gets none, and an objective without a table is refused.
+        [Theory]
+        [InlineData(-824910270, 600.0, -60.5)]   // 10x between 540 nm (-61) and 660 nm (-60)
+        [InlineData(-824910260, 719.0, -65.0)]   // 20x half-way from 660 nm (-63) to 778 nm (-67)
+        [InlineData(-824910248, 778.0, -69.0)]   // 4x at its last point
+        [InlineData(-824910289, 700.0, 0.0)]
+        [InlineData(1, 600.0, double.NaN)]
+        public void ChromaticCorrection_InterpolatesThePerObjectiveTable(int objectiveNameId, double wavelength, double expected)
+        {
+            var helper = new ChromaticFocusHelper();
+            var o = new Mango.Data.Objective(TextLookup.GetKeyString(objectiveNameId), 10);
+            if (double.IsNaN(expected))
+                Assert.Throws<ArgumentException>(() => helper.ChromaticCorrection(o, wavelength));
+            else
+                Assert.Equal(expected, helper.ChromaticCorrection(o, wavelength), 6);
+        }
+
+        // The expected flow-cell surface height depends on the carrier type; an unknown type is refused.
+        [Theory]
+        [InlineData(LegoCarrierStatus.FlowCellCarrierType.Single, -400.0)]
+        [InlineData(LegoCarrierStatus.FlowCellCarrierType.Dual, 12.58)]
+        [InlineData(LegoCarrierStatus.FlowCellCarrierType.None, double.NaN)]
+        public void ExpectedSurfaceHeight_FollowsFlowCellType(LegoCarrierStatus.FlowCellCarrierType type, double expected)
+        {
+            if (double.IsNaN(expected))
+                Assert.Throws<ArgumentException>(() => DataUtilities.GetExpectedSurfaceHeight(type));
+            else
+                Assert.Equal(expected, DataUtilities.GetExpectedSurfaceHeight(type));
+        }
+
+        // Reference objectives are those of the scanner (in its order) named in each kind's list.
+        [Fact]
+        public void ReferenceObjectives_AreTheScannersObjectivesNamedForEachKind()
+        {
+            var scope = Scope(null, "10x", "4x", "2x", "20x");
+            var scanner = Answers<Dralaren.Acquisition.ISlideScanner>.Make(m => m == "get_ScopeInfo" ? scope : throw new NotSupportedException(m));
+            Assert.Equal(new[] { "10x", "2x", "20x" }, DataUtilities.BrightfieldReferenceObjectives(scanner).Select(o => o.Name));
+            Assert.Equal(new[] { "10x", "2x", "20x" }, DataUtilities.FluorescentReferenceObjectives(scanner).Select(o => o.Name));
+            Assert.Equal(new[] { "10x" }, DataUtilities.PhenoCyclerReferenceObjectives(scanner).Select(o => o.Name));
+            Assert.Equal(new[] { "20x" }, DataUtilities.OverviewOnlyReferenceObjectives(scanner).Select(o => o.Name));
+        }
+
+        // A move to a region resets the magnification only when an objective above 10x is in place.
+        [Theory]
+        [InlineData(null, false)]
+        [InlineData("10x", false)]
+        [InlineData("20x", true)]
+        public void MoveToRegion_ResetsMagnificationAbove10x(string current, bool reset)
+        {
+            var scope = Scope(current == null ? null : new Mango.Data.Objective(current));
+            var scanner = Answers<Scanner.Acquisition.IVectorizedSlideScanner>.Make(m => m == "get_ScopeInfo" ? scope : throw new NotSupportedException(m));
+            Assert.Equal(reset ? Scanner.Data.MoveToRegionAction.ResetMagnification : Scanner.Data.MoveToRegionAction.None,
+                new Lego.Data.MoveToRegionChecker(scanner).GetActionforMoveTo(0));
+        }
+    }
+}

@@ -123,3 +123,82 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    [Collection("ConfigUtils")]
+    public class LegoHardwareRuleTests
+    {
+        // The BF shutter takes no state before calibration, brightness outside 0-4095 is refused,
+        // and an in-range brightness or an unchanged lamp state is kept without sending anything
+        // while the lamp is not in contact (no controller is attached here); only the Lego DSP
+        // controller is accepted.
+        [Fact]
+        public void BFIlluminationGuardsShutterBrightnessAndController()
+        {
+            var bf = new BFIllumination();
+            Assert.Throws<InvalidOperationException>(() => bf.ShutterState = ShutterState.Closed);
+            Assert.Throws<ArgumentOutOfRangeException>(() => bf.Brightness = 4096);
+            bf.Brightness = 4095;
+            bf.LampState = LampState.Disabled;
+            Assert.Throws<ArgumentException>(() => bf.AttachConnection(null));
+        }
+
+        // The scope refuses transmitted-lamp drive levels outside the lamp's range and keeps the
+        // last level; an in-range level is taken.
+        [Theory]
+        [InlineData(-1, false)]
+        [InlineData(4096, false)]
+        [InlineData(4095, true)]
+        public void ScopeTakesOnlyLampLevelsInTheLampsRange(int level, bool taken)
+        {
+            var scope = new LegoScope();
+            int before = scope.TransLampLevel;
+            if (taken)
+                scope.SetTransLampLevel(level);
+            else
+                Assert.Throws<ArgumentException>(() => scope.SetTransLampLevel(level));
+            Assert.Equal(taken ? level : before, scope.TransLampLevel);
+        }
+
+        private sealed class NoExclusions : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NoExclusions() : base(typeof(Scanner.Acquisition.IVectorizedSlideScanner)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                if (call.MethodName != "get_FiltersExcludedFromEpiImaging")
+                    return new System.Runtime.Remoting.Messaging.ReturnMessage(new NotSupportedException(call.MethodName), call);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(new string[0], null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        // With the LED table on, each excited band of the two Lego filter sets lights the LED the
+        // Lego table names, not every LED whose wavelengths overlap its excitation.
+        [Fact]
+        public void LedBandsOfTheLegoFilterSetsComeFromTheTable()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "t013_" + Guid.NewGuid().ToString("N")), old = FenteRia.ConfigUtils.ConfigFilePath;
+            Directory.CreateDirectory(dir);
+            try
+            {
+                FenteRia.ConfigUtils.ConfigFilePath = Path.Combine(dir, "Config.xml");
+                Scanner.Data.ConfigHelperBase.ConfigureLEDsFromTable = true;
+                var leds = new[] { "B", "Y", "R" }.Select(n => new Scanner.Hardware.LEDBand { Name = n, WavelengthRange = new FenteRia.Range<float>(300, 900) }).ToList();
+                var scanner = (Scanner.Acquisition.IVectorizedSlideScanner)new NoExclusions().GetTransparentProxy();
+                var manager = new Lego.Hardware.LEDBandSelectionManager();
+                string Led(FilterPair f, int band) => string.Join(",", manager.GetLEDBands(new ExcitedFilterPair(f, band), leds, scanner).Select(b => b.Name));
+
+                Assert.Equal("Y", Led(Lego.Data.FilterInfo.DAPI_ATTO550_AF750_FILTER, 1));
+                Assert.Equal("R", Led(Lego.Data.FilterInfo.DAPI_ATTO550_AF750_FILTER, 2));
+                Assert.Equal("B", Led(Lego.Data.FilterInfo.FITC_CY5_FILTER, 0));
+                Assert.Equal("R", Led(Lego.Data.FilterInfo.FITC_CY5_FILTER, 1));
+            }
+            finally
+            {
+                if (old != null) FenteRia.ConfigUtils.ConfigFilePath = old;
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}

@@ -174,5 +174,141 @@ namespace Tests
             Assert.False(scope.IsInitialized || scope.IsConnected);
             Assert.Equal(new List<ConnectionStatus> { ConnectionStatus.Connected, ConnectionStatus.Disconnected }, seen);
         }
+
+        // ---- Tunable filter: busy replies, block rules and calls made without a device ----
+
+        [Theory]
+        [InlineData('<', Dralaren.Acquisition.Impl.TunableFilter.BusyStatus.Busy)]
+        [InlineData('>', Dralaren.Acquisition.Impl.TunableFilter.BusyStatus.Ready)]
+        [InlineData(' ', Dralaren.Acquisition.Impl.TunableFilter.BusyStatus.Neither)]
+        public void TunableFilter_BusyReplyMapsToStatus_AndOnlyAnUnknownReplyIsRejected(char reply, Dralaren.Acquisition.Impl.TunableFilter.BusyStatus expected)
+        {
+            var status = Dralaren.Acquisition.Impl.TunableFilterHelper.ToStatus(reply);
+            Assert.Equal(expected, status);
+            var e = Record.Exception(() => Dralaren.Acquisition.Impl.TunableFilterHelper.ValidateBusyStatus(status));
+            Assert.Equal(expected == Dralaren.Acquisition.Impl.TunableFilter.BusyStatus.Neither, e is DeviceNotRespondingException);
+        }
+
+        [Fact]
+        public void TunableFilter_WithoutConnection_FailsEachCallWithItsOwnError()
+        {
+            using (var filter = new Dralaren.Acquisition.Impl.TunableFilter())
+            {
+                Assert.Throws<ArgumentNullException>(() => filter.Connect(""));
+                Assert.Throws<NotImplementedException>(() => filter.SetOpticalState(new TunableFilterState(550f, new[] { 1f })));
+                var notOpen = Assert.Throws<TunableFilterException>(() => filter.GetOpticalState());
+                Assert.Equal(Dralaren.Acquisition.Impl.TunableFilter.ErrorCode.NotOpen, notOpen.ErrorCode);
+                Assert.Equal(Dralaren.Acquisition.Impl.TunableFilter.ErrorDescription(notOpen.ErrorCode), notOpen.Message);
+                // Firmware too old for the exercise query is reported before the connection is checked.
+                var old = Assert.Throws<TunableFilterException>(() => filter.GetMinutesSinceLastExercised());
+                Assert.Equal(Dralaren.Acquisition.Impl.TunableFilter.ErrorCode.ReplyFailed, old.ErrorCode);
+                Assert.True(filter.GetEngagedInBeam());   // reported engaged until the configuration is read
+                Assert.Equal(string.Empty, Dralaren.Acquisition.Impl.TunableFilter.ErrorDescription(Dralaren.Acquisition.Impl.TunableFilter.ErrorCode.Success));
+            }
+        }
+
+        [Fact]
+        public void ConfigurableTunableFilter_ChecksBlockNumberAndSizeBeforeTransfer()
+        {
+            var filter = new Dralaren.Acquisition.Impl.ConfigurableTunableFilter();
+            Assert.Throws<ArgumentOutOfRangeException>(() => filter.ReadConfigBlock(126));
+            Assert.Throws<ArgumentOutOfRangeException>(() => filter.ReadConfigBlock(-1));
+            Assert.Throws<ArgumentOutOfRangeException>(() => filter.ReadProgramBlock(384));
+            Assert.Throws<InvalidOperationException>(() => filter.ReadProgramBlock(383));   // transfer not enabled
+            Assert.Throws<InvalidOperationException>(() => filter.WriteConfigBlock(125, new byte[128]));
+            var e = Assert.Throws<ArgumentException>(() => filter.WriteConfigBlock(0, new byte[5]));
+            Assert.Contains("must be 128, not 5", e.Message);
+        }
+
+        // ---- Scope: epi turret moves, com port settings ----
+
+        private static FilterPair Pair(string id) => new FilterPair(
+            new ExcitationFilter(new FixedFilter("ex" + id, "m", "ex" + id, new[] { new Range<float>(400, 420) }), new[] { "X" }),
+            new EmissionFilter(new FixedFilter("em" + id, "m", "em" + id, new[] { new Range<float>(500, 520) }), new Band[0]), true);
+
+        private class FilterTurret : FilterPairStore
+        {
+            public FilterTurret(params FilterPair[] slots)
+            {
+                DisableSaveForTesting = true;
+                foreach (var f in slots) if (f != null) AddItem(f);
+                ItemsInTurret = slots;
+            }
+        }
+
+        [Fact]
+        public void Scope_CountsEpiTurretMovesTheShortWayRound()
+        {
+            FilterPair a = Pair("A"), b = Pair("B");
+            var scope = new PanelScope { FilterStore = new FilterTurret(null, a, null, null, null, null, null, b) };
+            scope.SelectEpiFilter(a);
+            scope.ClearEpiPositionChangeCount();
+
+            scope.SelectEpiFilter(b);                 // 1 -> 7 on a ring of 8: two moves
+            Assert.Same(b, scope.CurrentEpiFilter);
+            Assert.Equal(2, scope.EpiPositionChangeCount);
+            scope.SelectEpiFilter(b);                 // already there: no move
+            scope.Report(new ScopeNotification(ScopeNotification.NotificationType.EpiFilterChanged, a));
+            Assert.Same(a, scope.CurrentEpiFilter);
+            Assert.Equal(4, scope.EpiPositionChangeCount);
+        }
+
+        [Fact]
+        public void Scope_SavesAndReadsBackItsComPorts()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".scope.xml");
+            try
+            {
+                var scope = new PanelScope();
+                scope.SetComPortInfos(new[] { new ComPortInfo("COM7", "Stage port", ComPortInfo.DeviceType.Stage, ComPortInfo.ComPortType.USB, "FTDI") });
+                scope.SaveToFile(path);
+
+                var loaded = new PanelScope();
+                Serializer.DeserializeFromFile(path, loaded, "Scope");
+                var port = loaded.ComPortInfos.Single();
+                Assert.Equal(new object[] { "COM7", "Stage port", ComPortInfo.DeviceType.Stage, ComPortInfo.ComPortType.USB, "FTDI" },
+                    new object[] { port.Name, port.DisplayName, port.HWDeviceType, port.PortType, port.Description });
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        // ---- Connection polling ----
+
+        private class FlakyDevice : IConnectable
+        {
+            public int Attempts;
+            public int SucceedOn;
+            public bool IsConnected => Attempts >= SucceedOn;
+            public event ConnectionEventHandler ConnectionChangedEvent { add { } remove { } }
+            public bool ConnectNow() { System.Threading.Interlocked.Increment(ref Attempts); return IsConnected; }
+            public void StartConnectionPoll(int intervalMs) { }
+            public void Disconnect() { }
+        }
+
+        [Fact]
+        public void ConnectionPoll_RetriesUntilConnectedThenStops_AndTriesOnceWithoutInterval()
+        {
+            var flaky = new FlakyDevice { SucceedOn = 3 };
+            using (var poll = new Dralaren.Acquisition.Impl.ConnectionPoll(flaky))
+            {
+                poll.Start(10);
+                var deadline = DateTime.UtcNow.AddSeconds(5);
+                while (!flaky.IsConnected && DateTime.UtcNow < deadline) System.Threading.Thread.Sleep(10);
+                System.Threading.Thread.Sleep(100);
+                Assert.Equal(3, flaky.Attempts);
+            }
+
+            var once = new FlakyDevice { SucceedOn = 99 };
+            using (var poll = new Dralaren.Acquisition.Impl.ConnectionPoll(once))
+            {
+                Assert.Throws<ArgumentOutOfRangeException>(() => poll.Start(-1));
+                poll.Start(0);
+                System.Threading.Thread.Sleep(50);
+                Assert.Equal(1, once.Attempts);
+            }
+        }
     }
 }

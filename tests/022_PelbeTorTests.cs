@@ -239,5 +239,108 @@ namespace Tests
                 new List<Rectangle> { new Rectangle(0, 5, 100, 10), new Rectangle(80, 5, 100, 10) }, new FenteRia.Range<int>(min, max));
             Assert.Equal(new[] { new Rectangle(aX, 5, aWidth, 10), new Rectangle(bX, 5, bWidth, 10) }, resolved);
         }
+
+        [Fact]
+        public void WrittenSlideReadsBackItsBandMetadataAndTileLayout()
+        {
+            var path = WriteSlide();
+            try
+            {
+                using (var reader = new PelbeTorReader(path))
+                {
+                    var band = reader.SlideInfo.FrameInfo[0];
+                    Assert.Equal(new object[] { "DAPI", Color.Blue.ToArgb(), true, "<Name>test</Name>", 20000.0, new DateTime(2020, 1, 2, 3, 4, 5) },
+                        new object[] { band.Name, band.Color.ToArgb(), band.IsUnmixedComponent, band.ScanProfile, (double)band.Resolution, band.DateTime });
+                    // Partial tiles at the edges still count: 2100 x 40 in 512-pixel tiles is 5 x 1.
+                    Assert.Equal(new[] { 5, 1, 5 }, new[] { band.TileAcross, band.TileDown, band.TileCount });
+                    Assert.Equal(DRALARENFileType.pft_unmixedMSI, reader.SlideInfo.Type);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void PixelAndVirtualTileRequestsMapOntoTheSlidesTileGrid()
+        {
+            var path = WriteSlide();
+            try
+            {
+                using (var reader = new PelbeTorReader(path))
+                {
+                    var grid = reader.SlideInfo.MakeTileGridInfo(0);
+                    Assert.Equal(new Size(5, 1), grid.ImageGrid);
+                    // Floor at the top-left, ceiling at the corner, clamped into the 5 x 1 grid.
+                    Assert.Equal(new Rectangle(0, 0, 2, 1), grid.TileGridExtentForPixels(new Rectangle(300, 0, 400, 40)));
+                    Assert.Equal(new Rectangle(3, 0, 2, 1), grid.TileGridExtentForPixels(new Rectangle(2000, 0, 500, 600)));
+                    // 5 tiles across pad to 8, a virtual world of 4096 pixels, split 4 x 4 at zoom 2.
+                    var locator = new VirtualTileLocator(reader.SlideInfo);
+                    Assert.Equal(new Rectangle(1024, 3072, 1024, 1024), locator.CalculateExtentFromXYZ(new Size(512, 512), 1, 3, 2));
+                    // A whole-world tile asks for the most reduced layer; a 512-pixel one for the base layer.
+                    Assert.Equal(reader.SlideInfo.NumberOfReductions, locator.GetTileLocation(0, 0, 0).PyramidLayer);
+                    var baseTile = locator.GetTileLocation(1, 0, 3);
+                    Assert.Equal(new[] { 0, 1 }, new[] { baseTile.PyramidLayer, baseTile.TileIndex });
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void TileCacheEvictsTheLeastRecentlyUsedEntryAndAZeroDepthCacheKeepsNothing()
+        {
+            var cache = new TileCache(2);
+            byte[] a = { 1 }, b = { 2 }, c = { 3 };
+            cache.Store(1, 23, 4, a);
+            cache.Store(12, 3, 4, b);
+            Assert.Same(a, cache.Retrieve(1, 23, 4));   // a read makes (1, 23, 4) the most recent
+            cache.Store(0, 0, 0, c);
+            Assert.Null(cache.Retrieve(12, 3, 4));
+            cache.Store(0, 0, 0, c);                     // a re-store evicts nothing
+            Assert.Same(a, cache.Retrieve(1, 23, 4));
+            Assert.Same(c, cache.Retrieve(0, 0, 0));
+            var off = new TileCache(0);
+            off.Store(0, 0, 0, c);
+            Assert.Null(off.Retrieve(0, 0, 0));
+        }
+
+        [Fact]
+        public void RowExtractsEachFieldsValidPixelsIntoTheWindow()
+        {
+            // Field a covers x 0..3 but only 0..2 is valid; field b covers x 3..6.
+            var a = new Field(new byte[] { 0, 1, 2, 3, 4, 5, 6, 7 }, new Rectangle(0, 0, 4, 2), new Rectangle(0, 0, 3, 2), 1, 1, TypeCode.Byte);
+            var b = new Field(new byte[] { 100, 101, 102, 103, 104, 105, 106, 107 }, new Rectangle(3, 0, 4, 2), new Rectangle(3, 0, 4, 2), 1, 1, TypeCode.Byte);
+            var row = new FieldRow(new List<Field> { a, b });
+            var dest = new byte[8];
+            Assert.Equal(new Rectangle(2, 0, 4, 2), row.ExtractTo(dest, new Rectangle(2, 0, 4, 2)));
+            Assert.Equal(new byte[] { 2, 100, 101, 102, 6, 104, 105, 106 }, dest);
+            Assert.Equal(Rectangle.Empty, row.ExtractTo(new byte[4], new Rectangle(10, 0, 2, 2)));
+            Assert.ThrowsAny<Exception>(() => row.ExtractTo(new byte[7], new Rectangle(2, 0, 4, 2)));
+            Assert.Throws<ArgumentException>(() => new FieldRow(new List<Field> { a, new Field(new byte[8], new Rectangle(3, 1, 4, 2), new Rectangle(3, 1, 4, 2), 1, 1, TypeCode.Byte) }));
+        }
+
+        [Theory]
+        [InlineData(8, SampleFormatType.UINT, TypeCode.Byte)]
+        [InlineData(16, SampleFormatType.UINT, TypeCode.UInt16)]
+        [InlineData(16, SampleFormatType.Int, TypeCode.Int16)]
+        [InlineData(32, SampleFormatType.IEEEFP, TypeCode.Single)]
+        [InlineData(32, SampleFormatType.UINT, TypeCode.UInt32)]
+        [InlineData(12, SampleFormatType.UINT, TypeCode.Empty)]   // other depths are rejected
+        public void PixelTypeFollowsBitsPerSampleAndSampleFormat(int bits, SampleFormatType format, TypeCode expected)
+        {
+            var info = new PelbeTorInfo { BitsPerSample = bits, SampleFormat = format };
+            if (expected == TypeCode.Empty)
+            {
+                Assert.Throws<ArgumentException>(() => Utilities.GetTypeCode(info));
+            }
+            else
+            {
+                Assert.Equal(expected, Utilities.GetTypeCode(info));
+            }
+        }
     }
 }

@@ -184,5 +184,196 @@ namespace Tests
             Assert.Equal(throws, ex is MotionAxisException);
             Assert.Equal(throws, ex != null);
         }
+
+        private static int Op(byte[] message) => message[3];
+        private static ushort Word(byte[] message, int index) => (ushort)((message[4 + 2 * index] << 8) | message[5 + 2 * index]);
+
+        [Fact]
+        public void TriggerSettingsAreSentOnlyWhenChangedAndTheSiteTableLeavesOutSiteZero()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var tm = new Scanner.Hardware.Impl.TriggerManager(new Dictionary<StageAxis, int> { { StageAxis.X, 1 }, { StageAxis.Y, 1 }, { StageAxis.Z, 2 } }, 8000);
+                tm.AttachConnection(new DspController(cp));
+                var sites = new List<FenteRia.Pair<int, int>> { new FenteRia.Pair<int, int>(10, 100), new FenteRia.Pair<int, int>(20, 200), new FenteRia.Pair<int, int>(30, 300) };
+
+                tm.ConfigureXZSeries(sites);
+                // Position and Z tables hold sites 1 and 2; the trigger count still counts site 0.
+                Assert.Equal(new[] { 0xC1, 0xC2, 0x23, 0x2E }, link.Sent.Select(Op));
+                Assert.Equal(new ushort[] { 0, 20, 0, 30 }, Enumerable.Range(0, 4).Select(k => Word(link.Sent[0], k)));
+                Assert.Equal(new ushort[] { 0, 200, 0, 300 }, Enumerable.Range(0, 4).Select(k => Word(link.Sent[1], k)));
+                Assert.Equal(new ushort[] { 3, (ushort)AcquisitionStageMotion.XZTableIteration }, new[] { Word(link.Sent[2], 0), Word(link.Sent[2], 1) });
+                Assert.Equal(8000, (Word(link.Sent[3], 0) << 16) | Word(link.Sent[3], 1));
+
+                // The same series again rewrites only the tables.
+                link.Sent.Clear();
+                tm.ConfigureXZSeries(sites);
+                Assert.Equal(new[] { 0xC1, 0xC2 }, link.Sent.Select(Op));
+
+                // The LCTF settle replaces the readout when it is longer.
+                link.Sent.Clear();
+                tm.ConfigureLCTFTrigger(2, false, 12.5f);
+                Assert.Equal(new[] { 0x23, 0x2E }, link.Sent.Select(Op));
+                Assert.Equal(12500, (Word(link.Sent[1], 0) << 16) | Word(link.Sent[1], 1));
+
+                // Recorded positions exist only for the configured triggers; bad counts and steps send nothing.
+                link.Sent.Clear();
+                link.ReplyWords = new ushort[] { 0, 5 };
+                Assert.Equal(5, tm.GetTriggeredX(1));
+                Assert.Throws<ArgumentOutOfRangeException>(() => tm.GetTriggeredX(2));
+                Assert.Throws<ArgumentOutOfRangeException>(() => tm.ConfigureZSeriesTrigger(128, 0, 10));
+                Assert.Throws<ArgumentOutOfRangeException>(() => tm.ConfigureZSeriesTrigger(5, 0, 40000));
+                Assert.Equal(new[] { 0x31 }, link.Sent.Select(Op));
+            }
+        }
+
+        [Fact]
+        public void SwitchingLightSourcesKeepsTheOtherSourcesAndTheLampFlagGatesFluorescence()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var im = new Scanner.Hardware.Impl.IlluminationManager();
+                im.AttachConnection(new DspController(cp));
+                im.ConfigureBands(new List<LEDBand> { new LEDBand { Name = "a", Mask = IlluminationSource.FLExcitationBand0 }, new LEDBand { Name = "b", Mask = IlluminationSource.FLExcitationBand2 } });
+                Func<ushort[]> sent = () => link.Sent.Select(m => Word(m, 0)).ToArray();
+
+                // Sources first, then the mask; a label colour replaces the previous one.
+                im.Source = Scanner.Hardware.Impl.IlluminationManager.LightSource.Label_Green;
+                im.Source = Scanner.Hardware.Impl.IlluminationManager.LightSource.Label_Red;
+                Assert.Equal(new[] { 0x10, 0x17, 0x10, 0x17 }, link.Sent.Select(Op));
+                Assert.Equal(new ushort[] { (ushort)(IlluminationSource.AlwaysOn | IlluminationSource.LabelGreen), (ushort)IlluminationMask.LABEL,
+                    (ushort)(IlluminationSource.AlwaysOn | IlluminationSource.LabelRed), (ushort)IlluminationMask.LABEL }, sent());
+
+                // FL bands switch without touching the label; bands not named go off.
+                link.Sent.Clear();
+                im.SelectFlLampBands(new[] { im.Bands[1] });
+                im.SelectFlLampBands(new LEDBand[0]);
+                Assert.Equal(new ushort[] { (ushort)(IlluminationSource.AlwaysOn | IlluminationSource.LabelRed | IlluminationSource.FLExcitationBand2),
+                    (ushort)(IlluminationSource.AlwaysOn | IlluminationSource.LabelRed) }, sent());
+                Assert.Throws<ArgumentException>(() => im.SelectFlLampBands(new[] { new LEDBand { Name = "a", Mask = IlluminationSource.FLExcitationBand0 } }));
+
+                // The FL mask opens only while the lamp is enabled; the same source again sends nothing.
+                link.Sent.Clear();
+                im.Source = Scanner.Hardware.Impl.IlluminationManager.LightSource.FluorescenceLamp;
+                im.Source = Scanner.Hardware.Impl.IlluminationManager.LightSource.FluorescenceLamp;
+                im.FlLampEnabled = true;
+                Assert.Equal((ushort)IlluminationMask.None, sent()[1]);
+                Assert.Equal(4, link.Sent.Count);
+                Assert.Equal((ushort)IlluminationMask.FL, sent()[3]);
+                Assert.Throws<ArgumentException>(() => im.Source = Scanner.Hardware.Impl.IlluminationManager.LightSource.Unknown);
+            }
+        }
+
+        [Theory]
+        [InlineData(0.0215f, 21, true)]
+        [InlineData(5000f, 5000000, true)]
+        [InlineData(0.02f, 0, false)]
+        [InlineData(5000.5f, 0, false)]
+        public void ExposureIsSentInWholeMicrosecondsWithinItsLegalRange(float ms, int microseconds, bool legal)
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var im = new Scanner.Hardware.Impl.IlluminationManager();
+                im.AttachConnection(new DspController(cp));
+                var ex = Record.Exception(() => im.ExposureMs = ms);
+                Assert.Equal(legal, ex == null);
+                Assert.Equal(legal ? 1 : 0, link.Sent.Count);
+                if (legal) Assert.Equal(microseconds, (Word(link.Sent[0], 0) << 16) | Word(link.Sent[0], 1));
+            }
+        }
+
+        [Theory]
+        [InlineData(2, 0, 3, 2, 1, 4, true)]
+        [InlineData(1, 9, 5, 1, 10, 5, true)]
+        [InlineData(1, 10, 5, 1, 9, 5, false)]
+        [InlineData(2, 0, 5, 2, 0, 5, false)]
+        public void FirmwareIsOlderWhenEitherPartIsBehind(int ma, int mi, int fpga, int oma, int omi, int ofpga, bool older)
+        {
+            Assert.Equal(older, new FirmwareVersion((ushort)ma, (ushort)mi, (ushort)fpga).AnyVersionOlderThan(new FirmwareVersion((ushort)oma, (ushort)omi, (ushort)ofpga)));
+        }
+
+        // A camera whose every pixel reads a dark level of 100 plus a fixed rate per millisecond.
+        private class LinearSensor : Dralaren.Acquisition.ITriggeredImagingSensor
+        {
+            public double CountsPerMs;
+            public List<float> Exposures = new List<float>();
+            public FenteRia.Range<float> ExposureTimeRange => new FenteRia.Range<float>(0.5f, 1000f);
+            public float NominalDarkSignal(byte binning, byte gain, byte bitDepth) => 100;
+            public void Acquire(float exposureMs, Mango.Data.CameraSettings settings, ref ushort[,] image)
+            {
+                Exposures.Add(exposureMs);
+                image = new ushort[64, 64];
+                for (int y = 0; y < 64; y++)
+                    for (int x = 0; x < 64; x++)
+                        image[y, x] = (ushort)Math.Min(settings.MaxSignalLevel, 100 + CountsPerMs * exposureMs);
+            }
+            public float MaxTriggerInDelayMs => throw new NotSupportedException();
+            public float MaxTriggerOutDelayMs => throw new NotSupportedException();
+            public event Action<float> ExposureTimeChangedEvent { add { } remove { } }
+            public event Action RequestTriggerEvent { add { } remove { } }
+            public void ConfigureTriggerIn(Dralaren.Acquisition.TriggerInType type, float delayMs) => throw new NotSupportedException();
+            public void ConfigureTriggerOut(Dralaren.Acquisition.TriggerOutType type, float delayMs) => throw new NotSupportedException();
+            public void AcquireMultipleFrames(float expMs, Mango.Data.CameraSettings settings, int frameCount) => throw new NotSupportedException();
+            public IntPtr GetNextFrame() => throw new NotSupportedException();
+            public List<byte> AvailableBinSizes => throw new NotSupportedException();
+            public List<byte> AvailableBitDepths => throw new NotSupportedException();
+            public List<byte> AvailableGains => throw new NotSupportedException();
+            public FenteRia.Range<ushort> AvailableOffsetRange => throw new NotSupportedException();
+            public Mango.Data.CameraDescription Description => throw new NotSupportedException();
+            public Mango.Data.CameraApiVersion ApiVersion => throw new NotSupportedException();
+            public bool HasTemperatureSensor => false;
+            public Mango.Data.PixelInformation PixelInfo => throw new NotSupportedException();
+            public bool IsConnected => true;
+            public List<Mango.Data.CameraDescription> GetAvailableCameras() => throw new NotSupportedException();
+            public void Connect(int isNumber) { }
+            public void Disconnect() { }
+            public void ValidateConnection() { }
+            public void PrepareToAcquire() { }
+            public void PutSettingsToCamera(float exposureMs, Mango.Data.CameraSettings settings) => throw new NotSupportedException();
+            public void Acquire(float exposureMs, Mango.Data.CameraSettings settings, ref byte[,] image) => throw new NotSupportedException();
+            public void CancelAcquire() { }
+            public void EnableTriggerOut(bool isEnabled) { }
+            public void WaitForLastExposureComplete(int timeoutMs) { }
+            public float ExpectedReadNoise(byte binning, byte gain, byte bitDepth) => 0;
+            public ushort RecommendedOffset(byte binning, byte gain) => 0;
+            public float ReadTemperature() => 0;
+            public void Dispose() { }
+        }
+
+        [Theory]
+        [InlineData(20, 1f, 97.375f, 39.8f, null)]  // first bright-enough shot (1, 2.5, 6.3, 15.8, 39.8 ms) scaled to half of full scale
+        [InlineData(20, 2f, 97.375f, 60.5f, null)]  // a shot below 25 x the minimum (37.6 ms) is checked once more at the geometric mean
+        [InlineData(10, 1f, 0f, 0f, Dralaren.Acquisition.Instrument.ErrorCode.FocusFailed)]
+        [InlineData(1e6, 1f, 0f, 0f, Dralaren.Acquisition.Instrument.ErrorCode.FocusSaturatedAtMinimalExposure)]
+        public void AutoExposureScalesTheFirstBrightEnoughShotToTheTargetAboveDark(double countsPerMs, float minMs, float expected, float lastShotMs, Dralaren.Acquisition.Instrument.ErrorCode? error)
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var dsp = new DspController(cp);
+                var im = new Scanner.Hardware.Impl.IlluminationManager();
+                im.AttachConnection(dsp);
+                var tm = new Scanner.Hardware.Impl.TriggerManager(new Dictionary<StageAxis, int> { { StageAxis.X, 1 }, { StageAxis.Y, 1 }, { StageAxis.Z, 2 } }, 8000);
+                tm.AttachConnection(dsp);
+                var sensor = new LinearSensor { CountsPerMs = countsPerMs };
+                var settings = new Mango.Data.CameraSettings { Bits = 12, Binning = 1 };
+                var helper = new Scanner.Hardware.Impl.AutoExposeHelper(null, im, tm, sensor, Scanner.Hardware.Impl.IlluminationManager.LightSource.BrightFieldLamp, 0.9995, 0.5, settings, 1, false);
+
+                float found = 0;
+                var ex = Record.Exception(() => found = helper.FindBestExposure(new FenteRia.Range<float>(minMs, 100f), false));
+                Assert.Equal(error, (ex as Dralaren.Acquisition.InstrumentException)?.ErrorCode);
+                if (error != null) return;
+                Assert.Null(ex);
+                Assert.Equal(expected, found, 0.25);
+                Assert.Equal(lastShotMs, sensor.Exposures.Last(), 0.1);
+            }
+        }
     }
 }

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using Dralaren.Acquisition;
 using System.IO;
 using System.Threading;
@@ -116,6 +120,82 @@ namespace Tests
             protected override void ProcessImpl() { }
             protected override void RestoreBrightfieldReferences() { }
             protected override void SaveBrightfieldReferences() { }
+        }
+    
+
+        // Test scanner: answers only the members a test names; any other call fails the test.
+        private class Device<T> : RealProxy
+        {
+            private readonly Dictionary<string, Func<object[], object>> m_answers = new Dictionary<string, Func<object[], object>>();
+            private Device() : base(typeof(T)) { }
+            public static T Make(params (string member, Func<object[], object> answer)[] answers)
+            {
+                var device = new Device<T>();
+                foreach (var a in answers) device.m_answers[a.member] = a.answer;
+                return (T)device.GetTransparentProxy();
+            }
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                try
+                {
+                    if (!m_answers.TryGetValue(call.MethodName, out var answer)) throw new NotSupportedException("unexpected call " + call.MethodName);
+                    return new ReturnMessage(answer(call.InArgs), null, 0, call.LogicalCallContext, call);
+                }
+                catch (Exception e) { return new ReturnMessage(e, call); }
+            }
+        }
+
+        // Fluorescence references are planned for every objective but the wide-field one, lowest
+        // magnification first, with the tunable filter engaged only above 4x; and for every
+        // excited band of the filters not excluded from epi imaging.
+        [Fact]
+        public void ReferenceUtils_PlansFluorescenceReferencesForTheScannersObjectivesAndFilters()
+        {
+            var x4 = new Objective("4x", 4f);
+            var x20 = new Objective("20x", 20f);
+            var wide = new Objective("s-409165332", 2f);
+            var kept = FilterFileMakerHelper.SemrockCALI0423;
+            var excluded = FilterFileMakerHelper.SemrockCALI0359;
+            var scope = Device<IMicroscopeInfo>.Make(("get_Objectives", a => new[] { x20, null, wide, x4 }),
+                ("get_Filters", a => new[] { excluded, null, kept }));
+            var scanner = Device<IVectorizedSlideScanner>.Make(("get_ScopeInfo", a => scope),
+                ("get_FiltersExcludedFromEpiImaging", a => new[] { excluded.IDString }));
+
+            var pairs = ReferenceUtils.MakeFLObjectiveTunableFilterPairsList(scanner).Cast<FLObjectiveTunableFilterPair>()
+                .Select(p => (p.Objective.Name, p.TunableFilterEngaged)).ToArray();
+            Assert.Equal(new[] { ("4x", false), ("20x", false), ("20x", true) }, pairs);
+            Assert.Equal(kept.AllExcitedFilters().Select(f => f.IDString), ReferenceUtils.GetFLReferenceFilters(scanner).Select(f => f.IDString));
+        }
+
+        // The pixel size at the sample is the sensor pitch (nm) in um over the coupler
+        // magnification, per axis.
+        [Fact]
+        public void AcqUtilities_EffectiveSensorPixelSizeIsThePitchOverTheCouplerMagnification()
+        {
+            var sensor = Device<ITriggeredImagingSensor>.Make(("get_PixelInfo", a => new PixelInformation(6500, 4000, 1, 1, 1)));
+            var coupler = Device<IOpticsCoupler>.Make(("get_Magnification", a => 20f));
+            var scanner = Device<IVectorizedSlideScanner>.Make(("get_TriggeredImagingSensor", a => sensor), ("get_OpticsCouplerInfo", a => coupler));
+            var size = scanner.EffectiveSensorPixelSize();
+            Assert.Equal(0.325, size.Width, 6);
+            Assert.Equal(0.2, size.Height, 6);
+        }
+    
+
+        // The RGB and multispectral brightfield bands are the brightfield filter's emission bands
+        // with those detector names (hidden strings, here their placeholders).
+        [Fact]
+        public void HWAccess_BrightfieldBandsAreTheNamedEmissionBandsOfTheBrightfieldFilter()
+        {
+            Band MakeBand(string name, float home) => new Band(home, new WavelengthGroup(TunableFilterBandwidth.Unknown, new[] { home }), AutoExposeType.Enabled, name, true);
+            var bf = new FilterPair(
+                new ExcitationFilter(new FixedFilter("bf ex", "m", "bf-EX", new[] { new Range<float>(400f, 700f) }), new[] { "BF" }),
+                new EmissionFilter(new FixedFilter("bf em", "m", "bf-EM", new[] { new Range<float>(400f, 500f), new Range<float>(500f, 600f), new Range<float>(600f, 700f) }),
+                    new[] { MakeBand("Blue", 450f), MakeBand("s-409165350", 550f), MakeBand("s-409165354", 650f) }), true);
+            var scope = Device<IMicroscopeInfo>.Make(("get_BrightfieldFilter", a => bf));
+            var scanner = Device<IVectorizedSlideScanner>.Make(("get_ScopeInfo", a => scope));
+            Assert.Equal(new[] { 550f }, scanner.GetRgbBFBand().Wavelengths.ToArray());
+            Assert.Equal(new[] { 650f }, scanner.GetMultispectralBFBand().Wavelengths.ToArray());
         }
     }
 }

@@ -20,6 +20,8 @@ namespace Dralaren.Acquisition
          Tonebox
       }
 
+      private ComPortInfo() { } // for the serializer, which creates the object before Deserialize
+
       public ComPortInfo(string name, string displayName, DeviceType deviceType, ComPortType portType)
          : this(name, displayName, deviceType, portType, null)
       {

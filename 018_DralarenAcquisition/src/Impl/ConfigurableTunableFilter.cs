@@ -102,9 +102,7 @@ namespace Dralaren.Acquisition.Impl
             }
             if (block.Length != BlockSize)
             {
-                // The message arguments are passed in swapped order, so the actual length appears
-                // where the expected size is named.
-                throw new ArgumentException(string.Format("Block Data array size must be {0}, not {1}", block.Length, BlockSize));
+                throw new ArgumentException(string.Format("Block Data array size must be {0}, not {1}", BlockSize, block.Length));
             }
         }
 
