@@ -139,28 +139,6 @@ namespace Tests
         }
     
 
-        // Test scanner: answers only the members a test names; any other call fails the test.
-        private class Device<T> : RealProxy
-        {
-            private readonly Dictionary<string, Func<object[], object>> m_answers = new Dictionary<string, Func<object[], object>>();
-            private Device() : base(typeof(T)) { }
-            public static T Make(params (string member, Func<object[], object> answer)[] answers)
-            {
-                var device = new Device<T>();
-                foreach (var a in answers) device.m_answers[a.member] = a.answer;
-                return (T)device.GetTransparentProxy();
-            }
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                try
-                {
-                    if (!m_answers.TryGetValue(call.MethodName, out var answer)) throw new NotSupportedException("unexpected call " + call.MethodName);
-                    return new ReturnMessage(answer(call.InArgs), null, 0, call.LogicalCallContext, call);
-                }
-                catch (Exception e) { return new ReturnMessage(e, call); }
-            }
-        }
 
         // A Codex scan goes to the region of its slot (first carrier-slot region + slot); a fault
         // there marks the task failed with the fault's message and is passed on.
@@ -208,6 +186,30 @@ namespace Tests
             Assert.False(taker.SnapshotTaken);
             Assert.Equal(new[] { ShutterState.Open, ShutterState.Closed }, shutter.ToArray());
             Assert.Equal(new[] { start }, moves.ToArray());
+        }
+    }
+
+    // Test device (scanner, stage, scope): answers only the members a test names; any other call fails
+    // the test. The 010 and 025 tests use it.
+    internal class Device<T> : RealProxy
+    {
+        private readonly Dictionary<string, Func<object[], object>> m_answers = new Dictionary<string, Func<object[], object>>();
+        private Device() : base(typeof(T)) { }
+        public static T Make(params (string member, Func<object[], object> answer)[] answers)
+        {
+            var device = new Device<T>();
+            foreach (var a in answers) device.m_answers[a.member] = a.answer;
+            return (T)device.GetTransparentProxy();
+        }
+        public override IMessage Invoke(IMessage msg)
+        {
+            var call = (IMethodCallMessage)msg;
+            try
+            {
+                if (!m_answers.TryGetValue(call.MethodName, out var answer)) throw new NotSupportedException("unexpected call " + call.MethodName);
+                return new ReturnMessage(answer(call.InArgs), null, 0, call.LogicalCallContext, call);
+            }
+            catch (Exception e) { return new ReturnMessage(e, call); }
         }
     }
 }

@@ -24,15 +24,14 @@ namespace Tests
     // FakeInstrumentHelper on the instrument file the app reads, the container from
     // AutoFacAppBuilder, and a dialog service that answers as the user does. The main window's part
     // is played as MainWindow plays it: it owns a MainWindowViewModel and publishes the busy overlay.
-    [Collection("ConfigUtils")]
-    public class FluidicsAlignmentTests : IDisposable
+    // Each test class below gets this set-up with its own dialog service.
+    public abstract class AlignmentAppSetup : IDisposable
     {
         private readonly string m_dir = Path.Combine(Path.GetTempPath(), "alignment023_" + Guid.NewGuid().ToString("N"));
         private readonly bool m_placedInstrumentFile;
-        private readonly User m_user = new User();
-        private readonly MainWindowViewModel m_window = new MainWindowViewModel();
+        protected readonly MainWindowViewModel m_window = new MainWindowViewModel();
 
-        public FluidicsAlignmentTests()
+        protected AlignmentAppSetup(IModalDialogService user)
         {
             Directory.CreateDirectory(m_dir);
             string config = Path.Combine(m_dir, "Config.xml");
@@ -49,7 +48,7 @@ namespace Tests
             }
 
             Assert.True(ConfigHelper.UseFakeHardware);
-            AutoFacAppBuilder.CreateBuilder(m_user, (IConfigurableInstrument)FakeInstrumentHelper.CreateFakeFluidicsInstrument());
+            AutoFacAppBuilder.CreateBuilder(user, (IConfigurableInstrument)FakeInstrumentHelper.CreateFakeFluidicsInstrument());
             m_window.BusyOverlayViewModel = new BusyOverlayViewModel(500);
             GlobalCommands.ShowBusyCommand = m_window.BusyOverlayViewModel.ShowBusyCommand;
         }
@@ -65,12 +64,22 @@ namespace Tests
             Directory.Delete(m_dir, true);
         }
 
-        private static EditorViewModel Build(EditorType editor) => new AppEditorBuilder().GetEditorViewModel(new ChangeEditorMessage(editor));
-
-        private static IConfigurableInstrument Robot => AutoFacAppBuilder.Container.Resolve<IConfigurableInstrument>();
+        protected static IConfigurableInstrument Robot => AutoFacAppBuilder.Container.Resolve<IConfigurableInstrument>();
 
         // Waits for the work the screen handed to the busy overlay.
-        private Task Overlay() => GlobalCommands.ShowBusyCommand.ExecutionTask ?? Task.CompletedTask;
+        protected Task Overlay() => GlobalCommands.ShowBusyCommand.ExecutionTask ?? Task.CompletedTask;
+    }
+
+    [Collection("ConfigUtils")]
+    public class FluidicsAlignmentTests : AlignmentAppSetup
+    {
+        private readonly User m_user;
+
+        public FluidicsAlignmentTests() : this(new User()) { }
+
+        private FluidicsAlignmentTests(User user) : base(user) { m_user = user; }
+
+        private static EditorViewModel Build(EditorType editor) => new AppEditorBuilder().GetEditorViewModel(new ChangeEditorMessage(editor));
 
         /// <summary>Answers each question as the user at the instrument does.</summary>
         private class User : IModalDialogService
@@ -148,48 +157,21 @@ namespace Tests
     // The rules inside the screens' view-models, one group per screen, on the same fake instrument
     // as above; the user's answers are queued and the warnings they were shown are kept.
     [Collection("ConfigUtils")]
-    public class FluidicsAlignmentScreenRuleTests : IDisposable
+    public class FluidicsAlignmentScreenRuleTests : AlignmentAppSetup
     {
-        private readonly string m_dir = Path.Combine(Path.GetTempPath(), "alignment023r_" + Guid.NewGuid().ToString("N"));
-        private readonly bool m_placedInstrumentFile;
-        private readonly Answers m_user = new Answers();
-        private readonly MainWindowViewModel m_window = new MainWindowViewModel();
+        private readonly Answers m_user;
 
-        public FluidicsAlignmentScreenRuleTests()
+        public FluidicsAlignmentScreenRuleTests() : this(new Answers()) { }
+
+        private FluidicsAlignmentScreenRuleTests(Answers user) : base(user)
         {
-            Directory.CreateDirectory(m_dir);
-            string config = Path.Combine(m_dir, "Config.xml");
-            Serializer.SerializeToFile(config, new Dictionary<string, string> { { "UseFakeHardware", "True" } }, "Configuration");
-            ConfigHelper.InitConfig(config);
-            if (!File.Exists(Instrument.ConfigFilePath))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(Instrument.ConfigFilePath));
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV2"), Instrument.ConfigFilePath);
-                m_placedInstrumentFile = true;
-            }
-            AutoFacAppBuilder.CreateBuilder(m_user, (IConfigurableInstrument)FakeInstrumentHelper.CreateFakeFluidicsInstrument());
-            m_window.BusyOverlayViewModel = new BusyOverlayViewModel(500);
-            GlobalCommands.ShowBusyCommand = m_window.BusyOverlayViewModel.ShowBusyCommand;
+            m_user = user;
             Robot.Connect(); // as the home screen's Connect does
         }
-
-        public void Dispose()
-        {
-            WeakReferenceMessenger.Default.UnregisterAll(m_window);
-            WeakReferenceMessenger.Default.UnregisterAll(m_window.BusyOverlayViewModel);
-            AutoFacAppBuilder.Container.Dispose();
-            if (m_placedInstrumentFile)
-                File.Delete(Instrument.ConfigFilePath);
-            Directory.Delete(m_dir, true);
-        }
-
-        private static IConfigurableInstrument Robot => AutoFacAppBuilder.Container.Resolve<IConfigurableInstrument>();
 
         private static AlignmentApp.Core.FluidicsCalibrationModel Deck => AutoFacAppBuilder.Container.Resolve<AlignmentApp.Core.FluidicsCalibrationModel>();
 
         private static T Build<T>(EditorType editor) where T : EditorViewModel => (T)new AppEditorBuilder().GetEditorViewModel(new ChangeEditorMessage(editor));
-
-        private Task Overlay() => GlobalCommands.ShowBusyCommand.ExecutionTask ?? Task.CompletedTask;
 
         private class Answers : IModalDialogService
         {

@@ -123,28 +123,6 @@ namespace Tests
         }
     
 
-        // Test scanner: answers only the members a test names; any other call fails the test.
-        private class Device<T> : RealProxy
-        {
-            private readonly Dictionary<string, Func<object[], object>> m_answers = new Dictionary<string, Func<object[], object>>();
-            private Device() : base(typeof(T)) { }
-            public static T Make(params (string member, Func<object[], object> answer)[] answers)
-            {
-                var device = new Device<T>();
-                foreach (var a in answers) device.m_answers[a.member] = a.answer;
-                return (T)device.GetTransparentProxy();
-            }
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                try
-                {
-                    if (!m_answers.TryGetValue(call.MethodName, out var answer)) throw new NotSupportedException("unexpected call " + call.MethodName);
-                    return new ReturnMessage(answer(call.InArgs), null, 0, call.LogicalCallContext, call);
-                }
-                catch (Exception e) { return new ReturnMessage(e, call); }
-            }
-        }
 
         // Fluorescence references are planned for every objective but the wide-field one, lowest
         // magnification first, with the tunable filter engaged only above 4x; and for every
