@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
+using FenteRia;
 
 namespace Lego.Core
 {
@@ -8,13 +8,13 @@ namespace Lego.Core
         /// <summary>True when the sequence is not null and holds at least one item.</summary>
         internal static bool NonNull<T>(this IEnumerable<T> items)
         {
-            return items != null && items.Any();
+            return !items.IsNullOrEmpty();
         }
 
         /// <summary>True when the sequence is not null and holds at least one item.</summary>
         internal static bool HasItems<T>(this IEnumerable<T> items)
         {
-            return items != null && items.Any();
+            return !items.IsNullOrEmpty();
         }
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
+using FenteRia;
 
 namespace Lego.Core
 {
@@ -8,7 +8,7 @@ namespace Lego.Core
         /// <summary>True when the list of failures exists and holds at least one entry.</summary>
         internal static bool AnyFailures<T>(IEnumerable<T> failures)
         {
-            return failures != null && failures.Any();
+            return !failures.IsNullOrEmpty();
         }
     }
 }
