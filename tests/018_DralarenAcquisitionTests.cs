@@ -310,5 +310,35 @@ namespace Tests
                 Assert.Equal(1, once.Attempts);
             }
         }
+
+        [Fact]
+        public void SimulatedStageAndScope_LoadBackFromTheFilesTheySave()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var stage = TwoSlideStage();
+                stage.SaveToFile(Path.Combine(dir, "sim.stage"));
+                var scope = new SimulatedScope(new Range<int>(0, 4095));
+                scope.SetComPortInfos(new[] {
+                    new ComPortInfo("COM3", "Scope", ComPortInfo.DeviceType.Scope, ComPortInfo.ComPortType.RS232, "serial"),
+                    new ComPortInfo("COM9", "Tonebox", ComPortInfo.DeviceType.Tonebox, ComPortInfo.ComPortType.USB, "usb") });
+                scope.SaveToFile(Path.Combine(dir, "sim.scope"));
+
+                var loadedStage = Assert.IsType<SimulatedStage>(Stage.LoadFromFile(Path.Combine(dir, "sim.stage")));
+                var loadedScope = Assert.IsType<SimulatedScope>(Scope.LoadFromFile(Path.Combine(dir, "sim.scope")));
+                Assert.Equal(2, loadedStage.SlideCapacity);
+                Assert.Equal(stage.StageRegionsWithOrigins.Select(r => (r.RegionStageOrigin, r.StageRegion)),
+                    loadedStage.StageRegionsWithOrigins.Select(r => (r.RegionStageOrigin, r.StageRegion)));
+                Assert.Equal(scope.ComPortInfos.Select(p => (p.Name, p.DisplayName, p.HWDeviceType, p.PortType, p.Description)),
+                    loadedScope.ComPortInfos.Select(p => (p.Name, p.DisplayName, p.HWDeviceType, p.PortType, p.Description)));
+                Assert.Equal(2, loadedScope.ComPortInfos.Count());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

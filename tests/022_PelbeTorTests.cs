@@ -64,12 +64,13 @@ namespace Tests
             return (ushort)(x * 7 + y * 1000);
         }
 
-        static string WriteSlide()
+        static string WriteSlide(int width = SlideWidth, int length = SlideLength, Func<int, int, ushort> pixel = null)
         {
+            pixel = pixel ?? Pixel;
             var info = new PelbeTorInfo
             {
-                Width = SlideWidth,
-                Length = SlideLength,
+                Width = width,
+                Length = length,
                 BitsPerSample = 16,
                 SamplesPerPixel = 1,
                 SampleFormat = SampleFormatType.UINT,
@@ -88,14 +89,14 @@ namespace Tests
                 IsUnmixedComponent = true,
             };
             var rows = new List<FieldRow>();
-            for (int y = 0; y < SlideLength; y += 20)
+            for (int y = 0; y < length; y += 20)
             {
-                var image = new byte[SlideWidth * 20 * 2];
-                for (int i = 0; i < SlideWidth * 20; i++)
+                var image = new byte[width * 20 * 2];
+                for (int i = 0; i < width * 20; i++)
                 {
-                    BitConverter.GetBytes(Pixel(i % SlideWidth, y + i / SlideWidth)).CopyTo(image, 2 * i);
+                    BitConverter.GetBytes(pixel(i % width, y + i / width)).CopyTo(image, 2 * i);
                 }
-                var extent = new Rectangle(0, y, SlideWidth, 20);
+                var extent = new Rectangle(0, y, width, 20);
                 rows.Add(new FieldRow(new List<Field> { new Field(image, extent, extent, 1, 2, TypeCode.UInt16) }));
             }
             var path = TempTif();
@@ -123,6 +124,35 @@ namespace Tests
                     Assert.Equal(Pixel(515, 39), BitConverter.ToUInt16(tile, (39 * 512 + 3) * 2));
                     var thumbnail = reader.GetThumbnail();
                     Assert.Equal(new[] { SlideLength / 8, SlideWidth / 8, 3 }, new[] { thumbnail.GetLength(0), thumbnail.GetLength(1), thumbnail.GetLength(2) });
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void EachReducedLevelOfASlideWiderThan4096IsTheTwoByTwoMeanOfTheLevelAbove()
+        {
+            // 4200 x 20 makes levels 0 and 1 tiled and level 2 striped; even slopes keep the means whole.
+            var path = WriteSlide(4200, 20, (x, y) => (ushort)(x * 2 + y * 6));
+            try
+            {
+                using (var reader = new PelbeTorReader(path))
+                {
+                    for (int level = 1; level <= 2; level++)
+                    {
+                        var above = reader.SlideInfo.FrameInfoForFirstBand(level - 1);
+                        var below = reader.SlideInfo.FrameInfoForFirstBand(level);
+                        byte[] a = reader.GetRawImage(level - 1, 0), b = reader.GetRawImage(level, 0);
+                        Func<byte[], int, int, int, int> at = (img, w, x, y) => BitConverter.ToUInt16(img, (y * w + x) * 2);
+                        for (int y = 0; y < below.Length; y++)
+                            for (int x = 0; x < below.Width; x++)
+                                Assert.Equal((at(a, above.Width, 2 * x, 2 * y) + at(a, above.Width, 2 * x + 1, 2 * y)
+                                    + at(a, above.Width, 2 * x, 2 * y + 1) + at(a, above.Width, 2 * x + 1, 2 * y + 1)) / 4,
+                                    at(b, below.Width, x, y));
+                    }
                 }
             }
             finally

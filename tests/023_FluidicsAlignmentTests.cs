@@ -153,6 +153,33 @@ namespace Tests
             m_window.HideCurrentControl();
             Assert.Equal(System.Windows.Media.Brushes.Green, screen.LeakSensorStatus);
         }
+
+        // The confidence test screen shows the reservoirs of the instrument's layout (left 1 and 2 on
+        // layout 1; left 1, left 4 and right 1 on layout 2), and each of them runs to the end; the
+        // template's draw sites lie where a calibration puts them, 23000 beside B.
+        [Theory]
+        [InlineData(1, new[] { 0, 1 }, new int[0])]
+        [InlineData(2, new[] { 0, 3 }, new[] { 0 })]
+        public async Task ConfidenceTestRunsTheReservoirsOfTheInstrumentsLayout(int layout, int[] left, int[] right)
+        {
+            var robot = new Fluidics.Test.FluidicsTester(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV" + layout), false);
+            AutoFacAppBuilder.CreateBuilder(m_user, robot); // as App builds it for the instrument it loaded
+            robot.Connect();
+            var deck = AutoFacAppBuilder.Container.Resolve<AlignmentApp.Core.FluidicsCalibrationModel>();
+            foreach (var (a, b) in new[] { (deck.LeftReservoirA1, deck.LeftReservoirB1), (deck.LeftReservoirA2, deck.LeftReservoirB2), (deck.LeftReservoirA4, deck.LeftReservoirB4), (deck.RightReservoirA1, deck.RightReservoirB1) }.Where(s => s.Item1 != null))
+                Assert.Equal(robot.GetXYPosition(b).X + 23000, robot.GetXYPosition(a).X);
+
+            var screen = (PhenoCyclerConfidenceTestVM)Build(EditorType.PhenoCyclerConfidenceTest);
+            Assert.Equal(layout == 2, screen.FluidicsTestsVM.IsLayoutVersion2);
+            screen.PrepareToShow();
+            foreach (var (command, id) in left.Select(i => (screen.FluidicsTestsVM.LeftReservoirTestCommand, i)).Concat(right.Select(i => (screen.FluidicsTestsVM.RightReservoirTestCommand, i))))
+            {
+                command.Execute(id.ToString());
+                await Overlay();
+            }
+            screen.PrepareToHide();
+            Assert.Equal(3000 * (left.Length + right.Length), robot.DrawnUlByPort[Prinera.Fluidics.Hardware.PumpChannel.Cannula]);
+        }
     }
     // The rules inside the screens' view-models, one group per screen, on the same fake instrument
     // as above; the user's answers are queued and the warnings they were shown are kept.

@@ -287,6 +287,31 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ProcessModalDialogShowsTheTitleAndMessageItWasGiven()
+        {
+            using (var dialog = new ProcessModalDialog("Check", "first\nsecond", new[] { "Yes", null, "No" }, null))
+            {
+                dialog.Show();
+                Application.DoEvents();
+                Assert.Equal("Check", dialog.Text);
+                var message = (MultiLineLabel)dialog.Controls.Find("textMsg", true).Single();
+                Assert.Equal(new[] { "first", "second" }, message.Lines);
+            }
+        }
+
+        [Fact]
+        public void PleaseWaitDialogShowsItsLabelAndTitle()
+        {
+            using (var dialog = new PleaseWaitDialog())
+            {
+                dialog.Show();
+                Application.DoEvents();
+                Assert.NotEmpty(dialog.Text);
+                Assert.Contains(dialog.Controls.Cast<Control>(), c => c is Label && c.Visible && c.Text.Length > 0);
+            }
+        }
+
         private static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
         {
             foreach (Control child in c.Controls)

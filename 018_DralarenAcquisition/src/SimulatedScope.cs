@@ -8,7 +8,7 @@ namespace Dralaren.Acquisition {
   /// The SerializeAs name differs from the class name. Keep it as is so saved data keeps matching.
   /// </summary>
   [MangoSerialization(SerializeAs = "SimulatorScope")]
-  public class SimulatedScope : Scope {
+  public partial class SimulatedScope : Scope {
     const string serializationVersionName = "SimulatedScope_Version";
     public SimulatedScope(Range<int> transLampRange) : base(transLampRange) {
       Name = "Simulated";

@@ -8,7 +8,7 @@ namespace Dralaren.Acquisition {
   using Mango.Serialization;
 
   [MangoSerialization(SerializeAs = "SimulatedStage")]
-  public class SimulatedStage : Stage {
+  public partial class SimulatedStage : Stage {
     const string serializationVersionName = "SimulatedStage_Version";
     protected PointD_3D m_positionStageCounts;
     /// <summary>

@@ -34,8 +34,7 @@ namespace PelbeTor
                 // the directory's info.
                 lock (m_output)
                 {
-                    if (m_output.CurrentDirectory != m_dirNum)
-                        m_output.SetDirectory(m_dirNum);
+                    m_output.SetDirectory(m_dirNum);
                     foreach (var field in fieldRow)
                     {
                         int rows = Math.Min(field.FullExtent.Height, m_output.ImageLength - field.FullExtent.Y);

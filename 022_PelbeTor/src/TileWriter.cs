@@ -35,8 +35,7 @@ namespace PelbeTor
       {
         lock (m_output)
         {
-          if (m_output.CurrentDirectory != m_dirNum)
-            m_output.SetDirectory(m_dirNum);
+          m_output.SetDirectory(m_dirNum);
           foreach (var field in row)
           {
             m_output.WriteTile(field.Image, field.FullExtent.X, field.FullExtent.Y, 0, 0);

@@ -25,8 +25,8 @@ public class MultiLineLabel: TextBox {
         get { return base.Text; }
         set {
             char[] delimiters = { '\n' };
-            // Each '\n' starts a new entry in Lines, and TextBox rebuilds Text from those entries.
-            Lines = value.Split(delimiters);
+            // Each '\n' starts a new line; the lines are joined as TextBox.Lines joins them.
+            base.Text = string.Join("\r\n", value.Split(delimiters));
         }
     }
     /// <summary>

@@ -11,6 +11,10 @@ namespace Mango.Widgets {
 		private System.ComponentModel.IContainer components = null;
 		private Label label1;
 
+		public PleaseWaitDialog() {
+			InitializeComponent();
+		}
+
 		/// <summary>
 		/// アプリケーションのリソースをクリーンアップします。
 		/// </summary>
