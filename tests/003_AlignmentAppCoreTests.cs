@@ -942,5 +942,42 @@ namespace Tests
                 ConfigHelper.IsScantrex = false;
             }
         }
+
+        [Fact]
+        public void SystemTestRunCountsPassedTestsAsPassedAndGoesOnToTheSequences()
+        {
+            // The tests do not compile against the NUnit engine's API, so its interfaces are faked by name.
+            Func<string, Type> api = name => Type.GetType("NUnit.Engine." + name + ", nunit.engine.api", true);
+            Func<string, Dictionary<string, Func<object[], object>>, object> fake = (name, answers) =>
+                typeof(Intercept<>).MakeGenericType(api(name)).GetMethod("Over").Invoke(null, new object[] { null, answers });
+            var runs = new List<string>();
+            object filters = fake("ITestFilterBuilder", new Dictionary<string, Func<object[], object>>
+            {
+                ["SelectWhere"] = a => { runs.Add((string)a[0]); return null; },
+                ["GetFilter"] = a => api("TestFilter").GetField("Empty").GetValue(null),
+            });
+            object service = fake("ITestFilterService", new Dictionary<string, Func<object[], object>> { ["GetTestFilterBuilder"] = a => filters });
+            object services = fake("IServiceLocator", new Dictionary<string, Func<object[], object>> { ["GetService"] = a => service });
+            object engine = fake("ITestEngine", new Dictionary<string, Func<object[], object>> { ["get_Services"] = a => services });
+            object nunit = fake("ITestRunner", new Dictionary<string, Func<object[], object>>
+            {
+                ["Run"] = a =>
+                {
+                    var doc = new System.Xml.XmlDocument();
+                    doc.LoadXml("<test-run><test-case fullname='T.A' result='Passed'/></test-run>");
+                    return doc.DocumentElement;
+                },
+            });
+            // The engine and its runner come from the console runner's tools; stand them in for the constructor's.
+            var runner = (TestRunner)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TestRunner));
+            foreach (var (field, value) in new (string, object)[] { ("mITestRunner", nunit), ("mTestEngine", engine), ("mStopOnError", true), ("mSaveTestRunResultsLocation", m_dir) })
+                typeof(TestRunner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(runner, value);
+
+            string summary = runner.RunAllTests();
+
+            Assert.Equal(new[] { "cat!=TEST_SEQUENCE", "cat==TEST_SEQUENCE" }, runs);
+            Assert.DoesNotContain("See log files", summary);
+            Assert.Single(Directory.GetFiles(m_dir, "Pass Two_TestRunResults_*.xml"));
+        }
     }
 }

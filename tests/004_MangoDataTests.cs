@@ -409,6 +409,24 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => store.GetExtract(objective, band0, Camera(new Rectangle(2, 2, 4, 4)), new Rectangle(3, 3, 2, 2), 1, false));
             Assert.Throws<ArgumentOutOfRangeException>(() => store.GetExtract(objective, band0, Camera(new Rectangle(4, 4, 8, 8)), Rectangle.Empty, 1, false));
         }
+
+        [Fact]
+        public void FluorescenceReferenceStore_Saved_IsReadBackByANewStoreOnTheSameFile()
+        {
+            string path = Path.Combine(_dir, "fl.references");
+            var band0 = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, 0);
+            var objective = new Objective("20x");
+            var store = new FluorescenceReferenceStore(path, null);
+            store.AddSimpleReference(Ramp(64), ReferenceInfo(band0));
+            store.Save();
+
+            var back = new FluorescenceReferenceStore(path, null);
+
+            Assert.True(back.ContainsReferenceFor(objective, band0, false));
+            var camera = Camera(new Rectangle(0, 0, 8, 8));
+            Assert.Equal(store.GetExtract(objective, band0, camera, Rectangle.Empty, 1, false).Array,
+                         back.GetExtract(objective, band0, camera, Rectangle.Empty, 1, false).Array);
+        }
             [Theory]
         [InlineData(PelbeTorInfo.SensorType.IMX265, false, 3.0)]
         [InlineData(PelbeTorInfo.SensorType.IMX421, false, 4.0)]
@@ -544,6 +562,117 @@ namespace Tests
             Assert.Equal(weight == EPixelUnitType.pu_Raw, unit.IsMeanWeight());
             if (weight == EPixelUnitType.pu_Raw) unit.ValidateMeanWeight();
             else Assert.Throws<InvalidOperationException>(() => unit.ValidateMeanWeight());
+        }
+
+        private static Mango.Data.Region Square(int size, int x, int y)
+        {
+            var mask = new byte[size, size];
+            for (int r = 0; r < size; r++)
+                for (int c = 0; c < size; c++)
+                    mask[r, c] = 255;
+            return new Mango.Data.Region(mask, new Point(x, y));
+        }
+
+        [Fact]
+        public void Region_IntersectedWithARectangleOrRegionItMisses_BecomesEmpty()
+        {
+            var drawnOffImage = Square(20, 100, 100);
+            var other = Square(20, 0, 0);
+
+            drawnOffImage.IntersectWithRectangle(new Rectangle(0, 0, 50, 50));
+            other.IntersectWithRegion(Square(8, 60, 60));
+
+            Assert.Equal(0, drawnOffImage.Area);
+            Assert.Equal(0, other.Area);
+        }
+
+        [Fact]
+        public void RegionCollection_ExcludeRegion_CutsOnlyTheRegionsItOverlaps()
+        {
+            var regions = new ProcessRegionCollection();
+            regions.AddRegion(new ProcessRegion(Square(20, 0, 0)));
+            regions.AddRegion(new ProcessRegion(Square(20, 100, 0)));
+
+            regions.ExcludeRegion(new ProcessRegion(Square(4, 10, 10)));
+
+            Assert.Equal(400 - 16, regions[0].Region.Area);
+            Assert.Equal(400, regions[1].Region.Area);
+        }
+
+        // A one-strip TIFF of the given samples per pixel, written through libtiff.
+        private string WriteTiff(Array pixels, int width, int height, int samples)
+        {
+            string path = Path.Combine(_dir, "image" + samples + ".tif");
+            int bits = pixels is ushort[] ? 16 : 8;
+            var bytes = new byte[Buffer.ByteLength(pixels)];
+            Buffer.BlockCopy(pixels, 0, bytes, 0, bytes.Length);
+            var tif = LibTiff.Open(path, "w");
+            LibTiff.SetField(tif, TiffTag.IMAGEWIDTH, (uint)width);
+            LibTiff.SetField(tif, TiffTag.IMAGELENGTH, (uint)height);
+            LibTiff.SetField(tif, TiffTag.BITSPERSAMPLE, (ushort)bits);
+            LibTiff.SetField(tif, TiffTag.SAMPLESPERPIXEL, (ushort)samples);
+            LibTiff.SetField(tif, TiffTag.ROWSPERSTRIP, (uint)height);
+            LibTiff.SetField(tif, TiffTag.PLANARCONFIG, (ushort)1);
+            LibTiff.SetField(tif, TiffTag.PHOTOMETRIC, (ushort)(samples == 3 ? TiffTag.PHOTOMETRIC_RGB : TiffTag.PHOTOMETRIC_MINISBLACK));
+            LibTiff.WriteEncodedStrip(tif, 0, bytes, bytes.Length);
+            LibTiff.Close(tif);
+            return path;
+        }
+
+        [Fact]
+        public void CubeReader_ReadsASixteenBitTiff()
+        {
+            var pixels = Enumerable.Range(0, 8 * 3).Select(i => (ushort)(1000 * i)).ToArray();
+
+            var cube = CubeReader.Read(WriteTiff(pixels, 8, 3, 1));
+
+            var data = (ushort[,,])cube.Data;
+            Assert.Equal(new[] { 3, 8, 1 }, new[] { data.GetLength(0), data.GetLength(1), data.GetLength(2) });
+            Assert.Equal(10000, data[1, 2, 0]);
+        }
+
+        [Fact]
+        public void CubeReader_ReadsAnIm3FileWhoseExtensionIsUpperCase()
+        {
+            var cube = MakeCube();
+            string path = Path.Combine(_dir, "FIELD.IM3");
+            cube.SaveAsIm3(path);
+
+            Assert.Equal((ushort[,,])cube.Data, (ushort[,,])CubeReader.Read(path).Data);
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void CubeReader_ReadsAnEightBitTiffAsOneLayerPerSample(int samples)
+        {
+            // Sample s of pixel i holds 10 * s + i; an RGB file comes back blue first.
+            var pixels = Enumerable.Range(0, 8 * 4 * samples).Select(k => (byte)(10 * (k % samples) + k / samples)).ToArray();
+
+            var cube = CubeReader.Read(WriteTiff(pixels, 8, 4, samples));
+
+            var data = (byte[,,])cube.Data;
+            Assert.Equal(samples, data.GetLength(2));
+            Assert.Equal((uint)samples, cube.Info.NumChannels);
+            Assert.Equal(10 * (samples - 1) + 10, data[1, 2, 0]);
+        }
+
+        [Theory]
+        [InlineData("bmp")]
+        [InlineData("gif")]
+        public void CubeReader_ReadsBitmapAndPaletteFilesBlueFirst(string extension)
+        {
+            string path = Path.Combine(_dir, "image." + extension);
+            using (var bitmap = new Bitmap(8, 4))
+            {
+                using (var g = Graphics.FromImage(bitmap)) g.Clear(Color.Red);
+                bitmap.Save(path, extension == "bmp" ? System.Drawing.Imaging.ImageFormat.Bmp : System.Drawing.Imaging.ImageFormat.Gif);
+            }
+
+            var data = (byte[,,])CubeReader.Read(path).Data;
+
+            Assert.Equal(0, data[1, 2, 0]);
+            Assert.InRange(data[1, 2, 2], 240, 255);   // the palette may round the red
         }
     }
 }

@@ -97,6 +97,30 @@ namespace Tests
         }
 
         [Fact]
+        public void SavedAcdRnaReportersOnExperimentLoadsBackEqual()
+        {
+            var inst = new Instrument(2);
+            var builder = new AcdRnaExperimentBuilder(inst, inst.SampleChamber);
+            new AcdRnaDirector { AcdRnaBuilder = builder }.BuildReportersOn(inst.Plate96.GetWell(0, 0), inst.Plate96.GetWell(0, 1), inst.Plate96.GetWell(0, 2));
+            CodexExperiment saved = builder.GetExperimentResult();
+            string path = TempFile();
+            try
+            {
+                saved.SaveToFile(path);
+                CodexExperiment loaded = CodexExperiment.LoadFromFile(path, inst);
+
+                Assert.Equal(saved.GetTasks().Select(t => t.GetType().Name), loaded.GetTasks().Select(t => t.GetType().Name));
+                Assert.Equal(saved.GetTotalMlDrawnFromRightRes0(), loaded.GetTotalMlDrawnFromRightRes0());
+                Assert.Equal(saved.GetTotalDispensedToSample(inst.SampleChamber), loaded.GetTotalDispensedToSample(inst.SampleChamber));
+                Assert.Equal(saved.GetEstimatedRunTimeSec(), loaded.GetEstimatedRunTimeSec());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void MaintenanceWashRunsOnTheSimulatedInstrumentAndDrawsWhatItsStepsSay()
         {
             string path = TempFile();

@@ -311,5 +311,37 @@ namespace Tests
             Assert.Empty(new CircularCollection<char>("ab", 0));
             Assert.Throws<ArgumentException>(() => new CircularCollection<char>(""));
         }
+
+        [Fact]
+        public void SerializerRoundTripsDoublesAtFullPrecisionAndRange()
+        {
+            var values = new List<double> { 0.1 + 0.2, 1.0 / 3, double.MaxValue, double.MinValue };
+            Assert.Equal(values, (List<double>)Serializer.DeepCopyOf(values));
+        }
+
+        [Fact]
+        public void SerializerKeepsWhitespaceOnlyStrings()
+        {
+            var values = new List<string> { " ", "\t", "a" };
+            Assert.Equal(values, (List<string>)Serializer.DeepCopyOf(values));
+        }
+
+        [Fact]
+        public void ConfigPointsReadBackUnderACommaDecimalCulture()
+        {
+            var previous = System.Threading.Thread.CurrentThread.CurrentCulture;
+            ConfigUtils.ConfigFilePath = Path.Combine(TempDir(), "config.xml");
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                ConfigUtils.Set("Offset", new PointD_3D(1.5, -2.25, 0.5));
+                ConfigUtils.Reset();
+                Assert.Equal(new PointD_3D(1.5, -2.25, 0.5), ConfigUtils.Get("Offset", PointD_3D.Empty));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previous;
+            }
+        }
     }
 }

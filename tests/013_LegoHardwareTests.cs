@@ -79,6 +79,28 @@ namespace Tests
         {
             public string Query(string key) => MakeQueryString(key);
             public IEnumerable<string> Values(string reply, string key) => GetValueStrings(reply, key);
+            public string Command(string key, params object[] values) => MakeCommandString(key, values);
+        }
+
+        // A reply line ends "\r\n"; the values read from it leave the terminator out, so they
+        // compare equal to the value that was set (as SetParameterOnlyIfDifferent compares them).
+        [Fact]
+        public void OlympusQueryValuesLeaveTheReplyTerminatorOut()
+        {
+            var olympus = new OlympusProbe();
+            Assert.Equal(new[] { "4" }, olympus.Values("1AM1=4\r\n", "AM1"));
+            Assert.Equal(new[] { "3", "4" }, olympus.Values("1MU=3,4\r\n", "MU"));
+        }
+
+        // A command carries its comma separated values after "<key>=", the form a query reply
+        // gives them back in; a command without values is the bare key.
+        [Fact]
+        public void OlympusCommandsPutTheirValuesAfterTheKey()
+        {
+            var olympus = new OlympusProbe();
+            Assert.Equal("MU=3\r", olympus.Command("MU", 3));
+            Assert.Equal("INIT=1,2\r", olympus.Command("INIT", 1, 2));
+            Assert.Equal("EN\r", olympus.Command("EN"));
         }
 
         // Wheel and nosepiece positions outside their ranges, and the not-loaded shutter state, are

@@ -239,5 +239,46 @@ namespace Tests
             Morphology.DiscErosion(ref er, new byte[,] { { 9, 9, 0 } }, 1, MORPHO_SE.HorLine);
             Assert.Equal(new byte[,] { { 9, 0, 0 } }, er);
         }
+
+        [Fact]
+        public void RegionCompactnessCountsOnlyTheBoundaryAsPerimeter()
+        {
+            // A 10 x 10 square: only its outer ring (36 pixels) has a gradient, so 4 pi 100 / 36^2.
+            var square = new byte[14, 14];
+            for (int y = 2; y < 12; y++) for (int x = 2; x < 12; x++) square[y, x] = 255;
+            Assert.Equal(4 * System.Math.PI * 100 / (36 * 36), ShapeDescriptors.RegionCompactness(square, 100, 1.0), 6);
+        }
+
+        [Fact]
+        public void QuadraticDistortionStretchShrinksTheImageByItsFactor()
+        {
+            // Stretch 2 gives half the size (as ImageRegistration rescales): output column x reads
+            // input column 4 + 2 (x - 2) of a ramp 10 x.
+            var ramp = new ushort[8, 8];
+            for (int y = 0; y < 8; y++) for (int x = 0; x < 8; x++) ramp[y, x] = (ushort)(10 * x);
+            ushort[,] half = null;
+            Warp.QuadraticDistortion(ref half, new Size(4, 4), ramp, 0, 2, 0);
+            Assert.Equal(new ushort[] { 0, 20, 40, 60 }, new[] { half[2, 0], half[2, 1], half[2, 2], half[2, 3] });
+        }
+
+        [Fact]
+        public void HistogramSelectBinHasABinStartingAtMax()
+        {
+            // Bins of 10 from 0 to 30 start at 0, 10, 20 and 30 (as the view's bin spec counts
+            // them), so 30 is counted apart from 25.
+            int[] hist = null;
+            Inspect.HistogramSelectBin(ref hist, new ushort[,] { { 0, 5, 25, 30 } }, 0, 30, 10);
+            Assert.Equal(new[] { 2, 0, 1, 1 }, hist);
+        }
+
+        [Fact]
+        public void StretchOfAnEmptyRangeKeepsADarkImageDark()
+        {
+            // A dark frame stretched from 0 to its 99.9% level (0 here, as the live display does it)
+            // stays black; only pixels above the range go to the top.
+            byte[,] st = null;
+            Transform.Stretch(ref st, new ushort[,] { { 0, 0, 3 } }, 0, 255, 0, 0, true);
+            Assert.Equal(new byte[,] { { 0, 0, 255 } }, st);
+        }
     }
 }

@@ -214,5 +214,27 @@ namespace Tests
                 NLog.LogManager.Configuration = previous;
             }
         }
+
+        [Fact]
+        public void LibtiffMessagesWithPercentSignsReachTheLogUnchanged()
+        {
+            var memory = new NLog.Targets.MemoryTarget("libtiff-percent") { Layout = "${level}|${message}" };
+            var config = new NLog.Config.LoggingConfiguration();
+            config.AddRuleForAllLevels(memory);
+            var previous = NLog.LogManager.Configuration;
+            NLog.LogManager.Configuration = config;
+            try
+            {
+                LibTiff.SetDefaultErrorHandlers();
+                LibTiff.Error("mod", "disk 100% done");
+                LibTiff.Warning("mod", "at 5% duty");
+                Assert.Contains("Error|mod, disk 100% done", memory.Logs);
+                Assert.Contains("Warn|mod, at 5% duty", memory.Logs);
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = previous;
+            }
+        }
     }
 }

@@ -36,6 +36,23 @@ namespace Tests
         }
 
         [Fact]
+        public void RgbPageWrittenWithSwapReadsBackWithRedAndBlueExchanged()
+        {
+            var image = new byte[1, 2, 3] { { { 1, 2, 3 }, { 4, 5, 6 } } };
+            var path = TempTif();
+            try
+            {
+                Support.WriteRgb(image, path, true);
+                Support.ReadRgb(path, out byte[,,] read);
+                Assert.Equal(new byte[1, 2, 3] { { { 3, 2, 1 }, { 6, 5, 4 } } }, read);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void RgbPageWrittenBySupportReadsBack()
         {
             var image = new byte[2, 3, 3];
@@ -124,6 +141,28 @@ namespace Tests
                     Assert.Equal(Pixel(515, 39), BitConverter.ToUInt16(tile, (39 * 512 + 3) * 2));
                     var thumbnail = reader.GetThumbnail();
                     Assert.Equal(new[] { SlideLength / 8, SlideWidth / 8, 3 }, new[] { thumbnail.GetLength(0), thumbnail.GetLength(1), thumbnail.GetLength(2) });
+                    // The brightest corner shows the band's colour, one channel lit, not black.
+                    byte b = thumbnail[4, 261, 0], g = thumbnail[4, 261, 1], r = thumbnail[4, 261, 2];
+                    Assert.True(g == 0 && Math.Min(b, r) == 0 && Math.Max(b, r) > 200, $"{b},{g},{r}");
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void SlideWhoseThumbnailEndsInAShortStripIsWritten()
+        {
+            // 2100 x 160: the thumbnail is 262 x 20, a 16-row strip and a 4-row one.
+            var path = WriteSlide(2100, 160);
+            try
+            {
+                using (var reader = new PelbeTorReader(path))
+                {
+                    var thumbnail = reader.GetThumbnail();
+                    Assert.Equal(new[] { 20, 262 }, new[] { thumbnail.GetLength(0), thumbnail.GetLength(1) });
                 }
             }
             finally
@@ -158,6 +197,70 @@ namespace Tests
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ColumnBuiltSlideWiderThan2048WritesItsTiledLevel()
+        {
+            // 2600 x 20 in 512-wide columns: level 0 is tiled, level 1 striped.
+            var columns = new List<FieldColumn>();
+            for (int x = 0; x < 2600; x += 512)
+            {
+                var image = new byte[512 * 20 * 2];
+                for (int i = 0; i < 512 * 20; i++)
+                    BitConverter.GetBytes(Pixel(x + i % 512, i / 512)).CopyTo(image, 2 * i);
+                columns.Add(new FieldColumn(new List<Field> { new Field(image, new Rectangle(x, 0, 512, 20), new Rectangle(x, 0, Math.Min(512, 2600 - x), 20), 1, 2, TypeCode.UInt16) }));
+            }
+            var info = new PelbeTorInfo { Width = 2600, Length = 20, BitsPerSample = 16, SamplesPerPixel = 1, SampleFormat = SampleFormatType.UINT,
+                Photometric = PhotometricType.MINISBLACK, PlanarConfig = PlanarConfigType.CONTIG, Compression = CompressionType.Uncompressed,
+                IsTiled = true, Software = "GalleVan test", ResolutionUnit = 3, Resolution = 20000, DateTime = new DateTime(2020, 1, 2), Name = "DAPI", Color = Color.Blue, ScanProfile = "<Name>test</Name>", IsUnmixedComponent = true };
+            var path = TempTif();
+            try
+            {
+                using (var assembler = new PelbeTorDirectToFileAssembler())
+                {
+                    assembler.Initialize(new List<IPelbeTorBuilder> { new PelbeTorColBuilder(info, columns) }, (byte[])null, null, null, null, path);
+                    assembler.Start();
+                    assembler.Finish()?.Wait();
+                }
+                using (var reader = new PelbeTorReader(path))
+                {
+                    Assert.Equal(Pixel(1027, 19), BitConverter.ToUInt16(reader.GetTile(0, 2, 0), (19 * 512 + 3) * 2));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Theory]
+        [InlineData(0, 0, 2100, 40)]     // the whole slide
+        [InlineData(600, 5, 1300, 30)]   // a region away from the origin
+        public void ExtractedRegionIsAValidSlideHoldingThatRegionsPixels(int x, int y, int width, int length)
+        {
+            var path = WriteSlide();
+            var extracted = TempTif();
+            try
+            {
+                using (var reader = new PelbeTorReader(path))
+                {
+                    reader.ExtractImage(0, new Rectangle(x, y, width, length), extracted);
+                }
+                PelbeTorHash.ValidateHash(extracted);
+                using (var reader = new PelbeTorReader(extracted))
+                {
+                    var image = reader.GetRawImage(0, 0);
+                    Assert.Equal(width * length * 2, image.Length);
+                    Assert.Equal(Pixel(x, y), BitConverter.ToUInt16(image, 0));
+                    Assert.Equal(Pixel(x + width - 1, y + length - 1), BitConverter.ToUInt16(image, image.Length - 2));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(extracted);
             }
         }
 

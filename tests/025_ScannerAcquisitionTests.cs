@@ -175,5 +175,34 @@ namespace Tests
             Assert.Equal(new[] { 550f }, scanner.GetRgbBFBand().Wavelengths.ToArray());
             Assert.Equal(new[] { 650f }, scanner.GetMultispectralBFBand().Wavelengths.ToArray());
         }
+            // A TMA sample with no pen marks is scanned over its bounding box padded by half a
+        // millimetre: 20 mask pixels of 25 um on each side.
+        [Fact]
+        public void ScanAcquirer_TmaHalfSlideMaskPadsTheSampleByHalfAMillimetre()
+        {
+            var sample = new byte[300, 800];
+            for (int r = 100; r < 200; r++)
+                for (int c = 300; c < 400; c++)
+                    sample[r, c] = 255;
+            var model = new MonoImageWithExtent<byte> { Image = sample, Extent = new RectangleD(0, 0, 800 * 25, 300 * 25) };
+
+            var padded = (MonoImageWithExtent<byte>)typeof(ScanAcquirerBase<IVectorizedSlideScanner>)
+                .GetMethod("MakeHalfSlideMask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(new ScanProbe(), new object[] { model, 0.5 });
+
+            Assert.Equal(new System.Drawing.Rectangle(280, 80, 140, 140), Cyvirel.ImageMath.Inspect.BoundingRect(padded.Image));
+            Assert.Equal(model.Extent, padded.Extent);
+        }
+
+        private class ScanProbe : ScanAcquirerBase<IVectorizedSlideScanner>
+        {
+            public ScanProbe() : base(null, null, FLPowerSelection.Normal, FLOverviewBinningStyle.Averaging, null, "probe", "probe") { }
+            protected override FocusInfoMakerBase CreateFocusInfoMakerBF(MonoImageWithExtent<byte> m, Protocol p, FocusInfo i, string f) => null;
+            protected override FocusInfoMakerBase CreateFocusInfoMakerFL(MonoImageWithExtent<byte> m, Protocol p, FocusInfo i, string f) => null;
+            protected override void AssignFocusInfo(WholeSlideScan scan, MonoImageWithExtent<byte> markup) { }
+            protected override IRasterAcquirer MakeRasterAcquirerFL(FocusInfo f, Protocol p, MonoImageWithExtent<byte> m, RgbImageWithExtent o, RgbImageWithExtent l) => null;
+            protected override IRasterAcquirer MakeRasterAcquirerBF(FocusInfo f, Protocol p, MonoImageWithExtent<byte> m, RgbImageWithExtent o, RgbImageWithExtent l) => null;
+            protected override void ProcessImpl() { }
+        }
     }
 }

@@ -373,5 +373,82 @@ namespace Tests
             // Nothing to read gives an empty text.
             Assert.Equal("", CarrierBarcodeDecoder.Decode(new byte[80, 400]));
         }
+
+        [Fact]
+        public void LabelTextDecoder_ReadsACode39LabelWhenAllFormatsAreSought()
+        {
+            // The 2D pass fails on a 1D label and goes on to rotate candidates; the 1D pass must still read it.
+            var writer = new ZXing.BarcodeWriter
+            {
+                Format = ZXing.BarcodeFormat.CODE_39,
+                Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 80, Margin = 4 },
+            };
+            using (var bitmap = writer.Write("SLIDE42"))
+            {
+                var rgb = new byte[bitmap.Height, bitmap.Width, 3];
+                for (int y = 0; y < bitmap.Height; y++)
+                    for (int x = 0; x < bitmap.Width; x++)
+                        rgb[y, x, 0] = rgb[y, x, 1] = rgb[y, x, 2] = bitmap.GetPixel(x, y).G;
+                var image = new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, bitmap.Width * 38, bitmap.Height * 38) };
+
+                Assert.Equal("SLIDE42", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.AllFormats));
+            }
+        }
+
+        [Fact]
+        public void ImageRegistration_CoregistersVerticalEdgesInStripsOfRows()
+        {
+            // The same dark-to-bright edge at column 90 and at column 80 of the reference.
+            byte[,] Edge(int at)
+            {
+                var image = new byte[100, 200];
+                for (int y = 0; y < 100; y++)
+                    for (int x = 0; x < 200; x++)
+                        image[y, x] = (byte)(x < at ? 20 : 200);
+                return image;
+            }
+
+            // Rows are averaged 20 at a time into 5 strips; the shift stays in full-size pixels.
+            double correlation;
+            int strips;
+            Assert.Equal(-10, ImageRegistration.CoregisterVerticalEdges(Edge(90), Edge(80), 50, 0.5, false, 20, true, out correlation, out strips));
+            Assert.Equal(5, strips);
+        }
+
+        [Fact]
+        public void SurfaceFromPoints_FillsASampleMapLargerThanTheWorkingMap()
+        {
+            // A 12 x 9 mm sample in 1200 x 900 pixels: the surface is built at a quarter of that
+            // size and scaled back up to the sample map.
+            Func<double, double, double> plane = (x, y) => 10 + 0.002 * x + 0.001 * y;
+            var readings = new[]
+            {
+                new PointD_3D(1200, 900, plane(1200, 900)),
+                new PointD_3D(10800, 1350, plane(10800, 1350)),
+                new PointD_3D(4800, 8100, plane(4800, 8100)),
+            };
+            var sampleMap = new MonoImageWithExtent<byte> { Image = new byte[900, 1200], Extent = new RectangleD(0, 0, 12000, 9000) };
+
+            var map = readings.MakeSurface(sampleMap, 1000.0, p => new PointD_3D(p, 0), 10000, 10d);
+
+            Assert.Equal(new System.Drawing.Size(1200, 900), map.ImageSizePixels);
+            Assert.InRange(map.Image[360, 540] / 10.0, plane(5405, 3605) - 0.5, plane(5405, 3605) + 0.5);
+        }
+
+        [Fact]
+        public void CoverslipMaskUtils_PerimeterPointsLieOnTheMaskEdge()
+        {
+            // A coverslip of columns 10-29 and rows 5-14: its perimeter holds 2 * 20 + 2 * 8 pixels.
+            var mask = new byte[30, 40];
+            for (int y = 5; y < 15; y++)
+                for (int x = 10; x < 30; x++)
+                    mask[y, x] = 255;
+
+            var perimeter = mask.PerimeterPoints();
+
+            Assert.Equal(56, perimeter.Length);
+            Assert.All(perimeter, p => Assert.Equal(255, mask[p.Y, p.X]));
+            Assert.Equal(new System.Drawing.Point(10, 5), mask.NearestToCorners()[0]);
+        }
     }
 }

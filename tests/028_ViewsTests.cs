@@ -523,5 +523,189 @@ namespace Tests
                 Assert.Equal(world, view.Space.ViewRectangle);
             }
         }
+    
+
+        // A 16x16 ramp (one value per pixel, rising along each row) drawn with histogram equalisation.
+        private static Bitmap DrawEqualised<T>(ImageViewTypeSettings settings, Func<int, T> value)
+        {
+            var data = new T[16, 16, 1];
+            for (int i = 0; i < 16; i++)
+                for (int j = 0; j < 16; j++)
+                    data[i, j, 0] = value(16 * i + j);
+            var info = new CubeInfo(new Size(16, 16), 1, ResampleSettings.Unity, "", "mono", false, false,
+                EImageFormat.cft_Monochrome, EImagingMode.im_Fluorescence, typeof(T), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            settings.ScalingType = ScalingType.est_HistoEq;
+            var image = new Bitmap(16, 16);
+            new Cube(data, info).RenderToImage(image, settings);
+            return image;
+        }
+
+        // Equalising across layers (the mono view's default) sums the layer histograms; 8-bit data
+        // whose maximum is below 255 and any 16-bit data must draw, darkest black and brightest white.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void EqualisedMonoViewAcrossLayersSpreadsTheRamp(bool sixteenBit)
+        {
+            var settings = new MonoImageViewSettings { ScaleAcrossLayers = true };
+            using (Bitmap image = sixteenBit ? DrawEqualised(settings, k => (ushort)(1000 + 4 * k)) : DrawEqualised(settings, k => (byte)(10 + k / 2)))
+            {
+                Assert.InRange(image.GetPixel(0, 0).R, 0, 10);
+                Assert.InRange(image.GetPixel(0, 8).R, 100, 155);
+                Assert.InRange(image.GetPixel(14, 15).R, 245, 255);
+            }
+        }
+
+        // Per layer, the brightest 16-bit pixels fall in the last bin and must show white, not black.
+        [Fact]
+        public void EqualisedSixteenBitViewShowsTheBrightestPixelsWhite()
+        {
+            var settings = new MonoImageViewSettings { ScaleAcrossLayers = false };
+            using (Bitmap image = DrawEqualised(settings, k => (ushort)(1000 + 4 * k)))
+            {
+                Assert.InRange(image.GetPixel(14, 15).R, 245, 255);
+                Assert.InRange(image.GetPixel(15, 15).R, 245, 255);
+            }
+        }
+
+        // 16-bit data far above zero (here 5000..6020) is binned from its lowest value; the offset
+        // values must keep their order rather than saturating a few hundred levels above the base.
+        [Fact]
+        public void EqualisedSixteenBitDataAboveZeroKeepsItsOrder()
+        {
+            var settings = new PseudocolorImageViewSettings { PseudocolorScheme = PseudocolorScheme.ps_Gray };
+            using (Bitmap image = DrawEqualised(settings, k => (ushort)(5000 + 4 * k)))
+            {
+                Assert.InRange(image.GetPixel(0, 0).R, 0, 10);
+                Assert.InRange(image.GetPixel(0, 8).R, 100, 155);
+                Assert.InRange(image.GetPixel(14, 15).R, 245, 255);
+            }
+        }
+    
+
+        // 16-bit data spanning the whole 0..65535 range: the bins must still reach the top value.
+        [Fact]
+        public void EqualisedSixteenBitDataOverTheFullRangeKeepsItsOrder()
+        {
+            var settings = new PseudocolorImageViewSettings { PseudocolorScheme = PseudocolorScheme.ps_Gray };
+            using (Bitmap image = DrawEqualised(settings, k => (ushort)(257 * k)))
+            {
+                Assert.InRange(image.GetPixel(0, 0).R, 0, 10);
+                Assert.InRange(image.GetPixel(0, 8).R, 100, 155);
+                Assert.InRange(image.GetPixel(15, 15).R, 245, 255);
+            }
+        }
+
+        // One float component, 0 on the left, 50 in the middle and 100 on the right, over a blank cube.
+        private static FieldVan CompositeVan()
+        {
+            var component = new float[10, 15];
+            for (int i = 0; i < 10; i++)
+                for (int j = 0; j < 15; j++)
+                    component[i, j] = 50 * (j / 5);
+            var stain = new Stain("A", DateTime.Now, EImagingMode.im_Fluorescence, new SpectralSegment[0], new UnitConversionTable(), EPixelUnitType.pu_Raw, "", Color.Red);
+            var components = new System.Collections.Generic.List<IComponentImage> { new ComponentImage(component, new SpectralLibraryElement(true, stain, false), EPixelUnitType.pu_Raw, new UnitConversionTable()) };
+            var info = new CubeInfo(new Size(15, 10), 1, ResampleSettings.Unity, "", "mono", false, false,
+                EImageFormat.cft_Monochrome, EImagingMode.im_Fluorescence, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var van = new FieldVan();
+            van.AddCart(new DataCart(new Cube(new byte[10, 15, 1], info), components));
+            return van;
+        }
+
+        private static Bitmap DrawComposite(CompositeImageViewSettings settings, FieldVan van)
+        {
+            var image = new Bitmap(15, 10);
+            using (Graphics g = Graphics.FromImage(image))
+                settings.DrawTo(g, new Rectangle(0, 0, 15, 10), new Rectangle(0, 0, 15, 10), van);
+            return image;
+        }
+
+        private static CompositeImageViewSettings CompositeOf(Color color, DisplayMode mode)
+        {
+            var settings = new CompositeImageViewSettings();
+            settings.SetComponentInfo(new[] { new ComponentLayerInfo(color, 0, "A", true) });
+            ((IDisplayModeSelectable)settings.PictureRenderer).DisplayMode = mode;
+            return settings;
+        }
+
+        // A layer shows in its own colour at full signal (as the legend names it), over black when
+        // radiant and over white when absorptive.
+        [Theory]
+        [InlineData(DisplayMode.edm_Radiant, "Red", "Black")]
+        [InlineData(DisplayMode.edm_Radiant, "RoyalBlue", "Black")]
+        [InlineData(DisplayMode.edm_Absorptive, "RoyalBlue", "White")]
+        [InlineData(DisplayMode.edm_Absorptive, "Red", "White")]
+        public void CompositeShowsTheLayerInItsColour(DisplayMode mode, string layer, string background)
+        {
+            using (Bitmap image = DrawComposite(CompositeOf(Color.FromName(layer), mode), CompositeVan()))
+            {
+                foreach (var (x, name) in new[] { (2, background), (12, layer) })
+                {
+                    Color expected = Color.FromName(name), actual = image.GetPixel(x, 5);
+                    Assert.True(Math.Abs(expected.R - actual.R) + Math.Abs(expected.G - actual.G) + Math.Abs(expected.B - actual.B) <= 6, name + " " + actual);
+                }
+            }
+        }
+
+        // After a first draw, new brightness or new scale limits show in the next draw, as they do
+        // in settings that had them from the start.
+        [Fact]
+        public void CompositeRedrawsWithNewBrightnessAndScaling()
+        {
+            FieldVan van = CompositeVan();
+            var settings = CompositeOf(Color.White, DisplayMode.edm_Radiant);
+            var fresh = CompositeOf(Color.White, DisplayMode.edm_Radiant);
+            DrawComposite(settings, van).Dispose();
+            foreach (var s in new[] { settings, fresh })
+                ((IBcgAdjustable)s.PictureRenderer).SetBcg(new[] { 0.5f }, new[] { 0f }, new[] { 1f });
+            using (Bitmap image = DrawComposite(settings, van), expected = DrawComposite(fresh, van))
+                Assert.Equal(expected.GetPixel(7, 5), image.GetPixel(7, 5));
+
+            foreach (var s in new[] { settings, fresh })
+                s.CustomScaleLimits = new[] { new SerializableRange<decimal>(0, 400) };
+            using (Bitmap image = DrawComposite(settings, van), expected = DrawComposite(fresh, CompositeVan()))
+                Assert.Equal(expected.GetPixel(12, 5), image.GetPixel(12, 5));
+        }
+    
+
+        // The thumbnail of a saved cube is drawn with fresh cube view settings whose brightness,
+        // contrast and gamma are set before anything is drawn; every channel takes them.
+        [Fact]
+        public void FreshCubeViewTakesBrightnessContrastAndGammaForAllChannels()
+        {
+            var settings = new CubeImageViewSettings { ColorWeighting = new HumanEyeRgbRules() };
+            settings.SetBrightnessContrastAllLayers(0f, 0f);
+            settings.SetGammaAllLayers(1.8f);
+            Assert.Equal(new[] { 0f, 0f, 0f }, settings.Brightness);
+            Assert.Equal(new[] { 0f, 0f, 0f }, settings.Contrast);
+            Assert.Equal(new[] { 1.8f, 1.8f, 1.8f }, settings.Gamma);
+        }
+    
+
+        // Like the mono view, the pseudocolour view draws the chosen part of the image stretched over
+        // the destination: the right half of a 20x20 image (dark left, bright right) fills a 40x40 picture.
+        [Fact]
+        public void PseudocolorViewDrawsTheSourceRectangleOverTheDestination()
+        {
+            var data = new byte[20, 20, 1];
+            for (int i = 0; i < 20; i++)
+                for (int j = 0; j < 20; j++)
+                    data[i, j, 0] = (byte)(j < 10 ? 10 : 200);
+            var info = new CubeInfo(new Size(20, 20), 1, ResampleSettings.Unity, "", "mono", false, false,
+                EImageFormat.cft_Monochrome, EImagingMode.im_Fluorescence, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var van = new FieldVan();
+            van.AddCart(new DataCart(new Cube(data, info)));
+            var settings = new PseudocolorImageViewSettings { PseudocolorScheme = PseudocolorScheme.ps_Gray, ScalingType = ScalingType.est_MinMax };
+            using (var image = new Bitmap(40, 40))
+            {
+                using (Graphics g = Graphics.FromImage(image))
+                    settings.DrawTo(g, new Rectangle(0, 0, 40, 40), new Rectangle(10, 0, 10, 20), van);
+                Assert.InRange(image.GetPixel(5, 5).R, 250, 255);
+                Assert.InRange(image.GetPixel(35, 35).R, 250, 255);
+            }
+        }
     }
 }

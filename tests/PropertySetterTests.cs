@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Reflection;
 using FenteRia;
@@ -26,6 +27,26 @@ namespace Tests
             Assert.Equal("1", ConfigUtils.Get("Existing", ""));
             Assert.Equal("none", ConfigUtils.Get("Dangling", "none"));
             Assert.True(File.Exists(path + ".bak"));
+        }
+
+        [Fact]
+        public void MainWritesASettingsFileNamedWithoutAFolder()
+        {
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var previous = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                var main = Assembly.Load("PropertySetter").GetType("PropertySetter.PropertySetter").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+                main.Invoke(null, new object[] { new[] { "settings.xml", "Name", "robot" } });
+            }
+            finally
+            {
+                Environment.CurrentDirectory = previous;
+            }
+
+            ConfigUtils.ConfigFilePath = Path.Combine(dir, "settings.xml");
+            Assert.Equal("robot", ConfigUtils.Get("Name", ""));
         }
     }
 }

@@ -347,9 +347,8 @@ namespace AlignmentApp.Core
         /// <returns>true when the result differs from the expected one</returns>
         private bool TestFailed(string result_string)
         {
-            // With the comparison as written, any result other than "Failure", including "Passed",
-            // counts as failed. The comparison ignores case.
-            return !result_string.Equals("Failure", StringComparison.InvariantCultureIgnoreCase);
+            // Any result other than "Passed" counts as failed. The comparison ignores case.
+            return !result_string.Equals("Passed", StringComparison.InvariantCultureIgnoreCase);
         }
 
         /// <summary>

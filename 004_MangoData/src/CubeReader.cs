@@ -42,25 +42,22 @@ namespace Mango.Data
 		public static ICube Read(string filename)
 		{
 			Log.TraceInformation($"CubeReader.Read(\"{filename:06.06}\")");
-			// Path.GetExtension keeps the original case despite the variable name. Only lowercase
-			// ".im3" and ".bmp" match these checks, so a file ending in ".BMP" falls through to
-			// the later checks.
-			string extToLower = Path.GetExtension(filename);
+			string extToLower = Path.GetExtension(filename).ToLowerInvariant();
 			if (extToLower == ".im3")
 			{
 				return Cube.FromIm3(filename);
 			}
 
-			if (extToLower == ".bmp")
+			if (extToLower == FileTypes.QPSlideExtension)
 			{
 				// An empty extent asks ReadDralaren for the whole slide at pyramid layer 0. A
 				// width granularity of 1 keeps every column.
 				return ReadDralaren(filename, 0, RectangleD.Empty, Path.GetFileNameWithoutExtension(filename), 1);
 			}
 
-			if (FileTypes.TiffFileExtensions.Contains(Path.GetExtension(filename)))
+			if (FileTypes.TiffFileExtensions.Contains(extToLower))
 			{
-				using (Mango.Tiff.Tiff tiff = Mango.Tiff.Tiff.Open(filename, "l"))
+				using (Mango.Tiff.Tiff tiff = Mango.Tiff.Tiff.Open(filename, "r"))
 				{
 					if (tiff.BitsPerSample > 16)
 					{
@@ -153,9 +150,9 @@ namespace Mango.Data
 			{
 				byte[,,] temp = BitmapToByteArray(bitmap);
 				// The sample count in the TIFF header decides greyscale versus color here. The
-				// pixel contents are not inspected, so a 3-sample TIFF is reduced to plane 0 by
+				// pixel contents are not inspected, so a 1-sample TIFF is reduced to plane 0 by
 				// SubtractArtifactsInImages.
-				if (tiff.SamplesPerPixel == 1)
+				if (tiff.SamplesPerPixel != 1)
 				{
 					imageData = temp;
 				}
@@ -255,7 +252,7 @@ namespace Mango.Data
 				return inputArray;
 			}
 			// One-layer input is returned as is. Any multi-layer input is reduced to plane 0
-			// alone, which for BitmapToByteArray output is the blue or first palette channel.
+			// alone, which for BitmapToByteArray output is the blue channel.
 			if (ArrayUtil.Layers(inputArray) == 1)
 			{
 				return inputArray;
@@ -328,13 +325,12 @@ namespace Mango.Data
 					}
 					else if (isIndexed)
 					{
-						// Indexed pixels are looked up in the palette and stored as R, G, B in
-						// layers 0, 1, 2. Direct color pixels above are stored in the bitmap's own
-						// byte order instead.
+						// Indexed pixels are looked up in the palette and stored as B, G, R in
+						// layers 0, 1, 2, like the direct color pixels above.
 						Color color = palette[(bmpPtr + strideIndex)[pixelWidth * j]];
-						returnValue[i, j, 0] = color.R;
+						returnValue[i, j, 0] = color.B;
 						returnValue[i, j, 1] = color.G;
-						returnValue[i, j, 2] = color.B;
+						returnValue[i, j, 2] = color.R;
 					}
 					else
 					{

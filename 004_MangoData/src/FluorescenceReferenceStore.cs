@@ -371,7 +371,7 @@ namespace Mango.Data
         {
             // This only suppresses writing. Load still reads from the path.
             if (DisableSaveForTesting) return;
-            Serializer.SerializeToFile(GetPath(), this);
+            Serializer.SerializeToFile(GetPath(), this, "FluorescenceReferenceStore");
         }
 
        

@@ -362,7 +362,7 @@ namespace Mango.Data
             if (Immutable)
                 throw new System.InvalidOperationException("Cannot " +
                     "change immutable Region.");
-            if (BitMask == null || r == null)
+            if (BitMask == null || r == null || !BoundingRect.IntersectsWith(r.BoundingRect))
                 return false;
 
             int beginningArea = this.Area;
@@ -951,6 +951,9 @@ namespace Mango.Data
             // to, but not including, the second.
             GetIntersectionRelativeCoords(clipRect, BoundingRect, out rel0,
                 out rel1, out maskOffset);
+            // A rectangle that misses the Region would put these outside the mask.
+            rel0 = new Point(Math.Min(rel0.X, BoundingRect.Width), Math.Min(rel0.Y, BoundingRect.Height));
+            rel1 = new Point(Math.Max(rel1.X, 0), Math.Max(rel1.Y, 0));
 
             // Zero everything above the rectangle.
             for (i = 0; i < rel0.Y; i++)

@@ -1,13 +1,13 @@
 namespace Lego.Hardware {
 
     // The reply strings of the Olympus command exchange: the acknowledgement looked for after a
-    // command, the value pattern (group 1 holds the comma separated values) and the error texts.
+    // command, the marker between key and values, and the error texts.
     public partial class OlympusCommandHelper {
         /// <summary>{0}: the unit number (1), {1}: the command key; an acknowledged command echoes key and "+".</summary>
         protected const string FormatComplete = "{0}{1}" + AcknowledgmentKey;
 
-        /// <summary>Follows the key in a command with values and in a query reply; group 1 holds the values.</summary>
-        protected const string ValueMarker = "=(.*)";
+        /// <summary>Follows the key in a command with values and in a query reply.</summary>
+        protected const string ValueMarker = "=";
 
         /// <summary>{0}: the error key, {1}: the reply.</summary>
         protected const string ErrorMessge = "{0} The reply holds no value for the query: {1}";

@@ -251,10 +251,10 @@ namespace Lego.Hardware {
             if (Regex.IsMatch(msg, Regex.Escape(acknowledgeKey))) { return new[] { string.Empty }; }
 
             // Then parse out the value string
-            string valSeek = key + ValueMarker;
+            string valSeek = key + ValueMarker + "([^\r\n]*)";
             Match valString = Regex.Match(msg, valSeek);
-            // Group 1 of the ValueMarker pattern is split on commas. The split always returns at
-            // least one element.
+            // Group 1 (the text after the ValueMarker, up to the reply's terminator) is split on
+            // commas. The split always returns at least one element.
             if (valString.Success) { return valString.Groups[1].Value.Split(','); }
 
             // Throw an exception if the information can't be found

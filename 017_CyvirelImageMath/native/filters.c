@@ -192,7 +192,7 @@ static inline void hessian_at(const double *a, int w, int h, int x, int y, doubl
  * 1 Sobel, 2 Prewitt, 4 Scharr: gradient magnitude; 7 Hessian vesselness: the larger-magnitude
  * Hessian eigenvalue where it is negative (bright ridges), 0 elsewhere. These are scaled so the
  * image's largest value is 255 and, when thrCheck is nonzero, made binary: 255 where the scaled
- * value is >= thrSlider. 3 Canny: Sobel magnitude scaled to 255, thinned by non-maximum
+ * value is nonzero and >= thrSlider. 3 Canny: Sobel magnitude scaled to 255, thinned by non-maximum
  * suppression, then hysteresis (strong >= thrSlider, weak >= thrSlider / 2, weak pixels kept when
  * 8-connected to strong ones), 255 on edges. 5 / 6 Laplacian zero crossings: 255 where the
  * 4-neighbour Laplacian is positive (5) or negative (6) and a 4-neighbour's has the other sign.
@@ -248,7 +248,7 @@ static void edge_detect(uint8_t *out, double *a, int w, int h, int f, double sig
     }
   for (size_t i = 0; i < n; i++) m[i] = mx > 0 ? m[i] * 255.0 / mx : 0;
   if (f != 3) {
-    for (size_t i = 0; i < n; i++) out[i] = thrCheck ? (m[i] >= thr ? 255 : 0) : sat_B(m[i]);
+    for (size_t i = 0; i < n; i++) out[i] = thrCheck ? (m[i] > 0 && m[i] >= thr ? 255 : 0) : sat_B(m[i]);
     free(m);
     return;
   }

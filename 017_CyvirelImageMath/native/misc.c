@@ -23,7 +23,7 @@ EXPORT void TakeColorComplementB(uint8_t *p, SizePI s, uint32_t widthBytes, uint
 }
 
 /* Quadratic (barrel/pincushion) distortion correction with rotation and stretch. Output pixel
- * (u, v) from the output centre reads the input at centre + R(theta) (u, v) / ((1 + k1 r^2) s),
+ * (u, v) from the output centre reads the input at centre + R(theta) (u, v) s / (1 + k1 r^2),
  * r^2 = (u^2 + v^2) / (outWidth / 2)^2, bilinear; outside the input gives 0. */
 #define WARP(T) \
   EXPORT void WarpQuadraticDistortion##T(T_##T *out, SizePI os, const T_##T *in, SizePI is, double k1, double stretch, double theta, int interp) { \
@@ -32,7 +32,7 @@ EXPORT void TakeColorComplementB(uint8_t *p, SizePI s, uint32_t widthBytes, uint
     (void)interp; \
     for (int y = 0; y < os.Height; y++) \
       for (int x = 0; x < os.Width; x++) { \
-        double u = x - ocx, v = y - ocy, f = (1 + k1 * (u * u + v * v) / R2) * (stretch != 0 ? stretch : 1); \
+        double u = x - ocx, v = y - ocy, f = (1 + k1 * (u * u + v * v) / R2) / (stretch != 0 ? stretch : 1); \
         double sx = icx + (c * u - sn * v) / f, sy = icy + (sn * u + c * v) / f; \
         int x0 = (int)floor(sx), y0 = (int)floor(sy); \
         double fx = sx - x0, fy = sy - y0, val = 0; \

@@ -47,7 +47,7 @@ CLIP(B) CLIP(W) CLIP(I) CLIP(U) CLIP(F)
       if (layers > 1 && sub >= 0 && (uint32_t)sub < layers && l != (uint32_t)sub) continue; \
       for (size_t i = 0; i < n; i++) { \
         double x = (double)im[i * layers + l], v; \
-        if ((double)iMax == (double)iMin) v = x >= (double)iMax ? oMax : oMin; \
+        if ((double)iMax == (double)iMin) v = x > (double)iMax ? oMax : oMin; \
         else if (d8) v = (double)oMin + (x - (double)iMin) * gain; \
         else v = (float)((float)oMin + ((float)x - (float)iMin) * (float)gain); \
         if (clip) v = clampd(v, lo, hi); \

@@ -794,8 +794,9 @@ namespace Cyvirel.ImageMath {
             // count.
             if ( binSize <= 0 )
                 throw new ArgumentOutOfRangeException( $"Argument '{nameof( binSize )}' must be > 0." );
-            // Adding binSize - 1 before the integer division makes it round up instead of down.
-            return Math.Max(2, ( maxVal - minVal + ( binSize - 1 ) ) / binSize);
+            // Bins start at minVal and every binSize after it up to maxVal, so the last bin starts
+            // at maxVal when the range is a whole number of bins (0 to 30 by 10 gives 4 bins).
+            return Math.Max(2, ( maxVal - minVal + binSize ) / binSize);
         }
 
         /// <summary>

@@ -1507,7 +1507,7 @@ namespace LibTIFF {
         /// </summary>
         public static void Error(string module, string msg) {
             var mBytes = EncodeString(module);
-            var msgBytes = EncodeString(msg);
+            var msgBytes = EncodeString(msg.Replace("%", "%%")); // libtiff reads msg as a format
             var moduleMem = IntPtr.Zero;
             var msgMem = IntPtr.Zero;
             try {
@@ -1529,7 +1529,7 @@ namespace LibTIFF {
         /// </summary>
         public static void Warning(string module, string msg) {
             var mBytes = EncodeString(module);
-            var msgBytes = EncodeString(msg);
+            var msgBytes = EncodeString(msg.Replace("%", "%%")); // libtiff reads msg as a format
             var moduleMem = IntPtr.Zero;
             var msgMem = IntPtr.Zero;
             try {

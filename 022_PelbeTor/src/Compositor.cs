@@ -118,6 +118,8 @@ namespace PelbeTor
 					throw new ArgumentException("Pixel byte array must be either short, ushort, byte or float");
 				}
 				}
+				// The layer may run past numPixels (a short last strip); only numPixels are blended.
+				Array.Resize(ref array2, numPixels);
 				// Layers are blended in list order with palette i, so layer order must match
 				// componentColors order.
 				BitmapHelpers.MultiplyScreen(array, array2, size, this.m_componentPalettes[i]);

@@ -278,6 +278,7 @@ namespace PelbeTor
                     EmissionFilter = null, 
                     ExcitationFilter = null
                 };
+                Utilities.SetPlaceholderValidation(synth);
                 synth.PushTo(composite);
                 srcLength = src.StripSize;
                 var buffers = sources.Select(s => new byte[srcLength]).ToList();
@@ -401,11 +402,13 @@ namespace PelbeTor
 
         /// <summary>
         /// Copies the compressed data raw, with no decode. Tags come from the source info, changed
-        /// only by the subfile and profile flags.
+        /// only by the subfile and profile flags and the placeholder validation code.
         /// </summary>
         public static void Copy(Tiff source, Tiff dest, bool isSubfile, bool includeProfile)
         {
             var info = new PelbeTorInfo(source);
+            // Reading drops the placeholder note that AddHash replaces, so it is set again.
+            Utilities.SetPlaceholderValidation(info);
             if (isSubfile)
             {
                 info.SubfileType = LibTIFF.SubfileType.REDUCEDIMAGE;

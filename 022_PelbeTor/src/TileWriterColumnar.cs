@@ -41,12 +41,19 @@ namespace PelbeTor
     }
 
     /// <summary>
-    /// Columns pass through unchanged.
+    /// Writes each field of a column as the tile at its corner, then passes the column on.
     /// </summary>
     public override IEnumerator<FieldColumn> GetEnumerator()
     {
       foreach (var col in m_source)
       {
+        lock (m_output)
+        {
+          m_output.SetDirectory(m_dirNum);
+          foreach (var field in col)
+            m_output.WriteTile(field.Image, field.FullExtent.X, field.FullExtent.Y, 0, 0);
+          m_output.CheckpointDirectory();
+        }
         yield return col;
       }
     }

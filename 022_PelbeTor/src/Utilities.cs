@@ -259,6 +259,8 @@ namespace PelbeTor
          var dimensions = rows.Select(a => a.ValidExtent).BoundsRect();
          info.Width = dimensions.Width;
          info.Length = dimensions.Height;
+         // The rows are placed in layer pixels; the extracted image starts at its own origin.
+         rows = rows.Select(r => new FieldRow(r.Select(f => { f.MoveTo(f.FullExtent.Location - (Size)dimensions.Location); return f; }).ToList())).ToList();
 
          var builder = new PelbeTorBuilder(info, rows);
          builder.Build();

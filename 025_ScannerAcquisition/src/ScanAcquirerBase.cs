@@ -258,7 +258,7 @@ namespace Scanner.Acquisition
             // pixel that is 20 pixels on each side. The box is then clipped to the image.
             double padMicrons = usFrac * 1000.0;
             var izh = model.ImageSizePixels;
-            int pd = (int)(padMicrons / izh.Width);
+            int pd = (int)(padMicrons / model.PixelSizeMicrons.Width);
             bbox.Inflate(pd, pd);
             bbox.Intersect(model.Image.Rectangle());
             byte[,] im = new byte[izh.Height, izh.Width];

@@ -20,9 +20,7 @@ namespace Scanner.Data
             // border still count as edge pixels after erosion.
             byte[,] bigger = new byte[size.Height + 2, size.Width + 2];
             Insert.Region(ref bigger, mask, new Point(1, 1));
-            // The original unpadded mask is passed as the second argument, while the padded copy
-            // is updated in place.
-            Edges.ByErosion(ref bigger, mask);
+            Edges.ByErosion(ref bigger, bigger);
             // Cropping back at offset (1, 1) returns perimeter points in the original mask's
             // coordinates.
             Extent.ExtractRegion(ref bigger, bigger, new Rectangle(new Point(1, 1), size));

@@ -319,7 +319,7 @@ namespace Scanner.Data
         {
             // downsample image
             byte[,] resampled = null;
-            Extent.ReSample(ref resampled, image, groupRowSize, RESAMPLETYPES.BOXAVG);
+            Extent.ReSample(ref resampled, image, groupRowSize, RESAMPLETYPES.DownBinVertical);
 
             // invert 
             if (invert)

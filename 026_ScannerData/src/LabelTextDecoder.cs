@@ -592,7 +592,6 @@ namespace Scanner.Data {
             // The output keeps the input size, so the rotated corners are clipped and the exposed
             // areas take the background colour. White blends in with the label stock.
             var bitmap = new Bitmap((int)W, (int)H, inputImage.PixelFormat);
-            bitmap.SetResolution(inputImage.HorizontalResolution, inputImage.VerticalResolution);
             using (var graph = Graphics.FromImage(bitmap)) {
                 graph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 graph.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
@@ -611,7 +610,7 @@ namespace Scanner.Data {
                 graph.RotateTransform(angleDegrees);
                 graph.TranslateTransform(-inputImage.Width / 2f, -inputImage.Height / 2f);
 
-                graph.DrawImage(inputImage, 0, 0);
+                graph.DrawImage(inputImage, 0, 0, inputImage.Width, inputImage.Height);
             }
             return bitmap;
         }

@@ -208,7 +208,7 @@ namespace Scanner.Data
         {
             // BUG? if this is not an even multiple in both X and Y, then there would be large voids around the edge
             int zoom = sampleMap.ImageSizePixels.Width / fm.Width();
-            Cyvirel.ImageMath.Extent.ReSample(ref fm, fm, zoom);
+            Cyvirel.ImageMath.Extent.ReSample(ref fm, fm, zoom, RESAMPLETYPES.UpSample);
             // BUG? if this is not an even multiple in both X and Y, then there would be large voids around the edge
             Size sampleSize = sampleMap.ImageSizePixels;
             ushort[,] rescaled = new ushort[sampleSize.Height, sampleSize.Width];

@@ -6,6 +6,9 @@ using Mango.Views;
 
 partial class CompositeRenderer
 {
+    /// <summary>The scaled image the cached rendered bytes were made from.</summary>
+    private ImageScalingResult renderedScaling;
+
     /// <summary>
     /// Composites the visible component layers: each scaled layer value picks a colour from the
     /// layer's palette and the colours are multiplied, starting from white. In the radiant
@@ -22,7 +25,8 @@ partial class CompositeRenderer
         int rows = scaled.GetLength(0), cols = scaled.GetLength(1), layers = Math.Min(scaled.GetLength(2), ComponentInfo.Count);
 
         byte[] rendered = GetRenderedBytes(van);
-        if (rendered == null || rendered.Length != rows * cols * 3)
+        // The cached bytes are stale once the palettes (brightness, contrast, gamma) or the scaling change.
+        if (rendered == null || rendered.Length != rows * cols * 3 || cachedPalettes.Count == 0 || !ReferenceEquals(scaling, renderedScaling))
         {
             _RefreshPalettes();
             var composite = new double[rows * cols * 3];
@@ -54,6 +58,7 @@ partial class CompositeRenderer
                 rendered[i] = (byte)(complement ? 255 - value : value);
             }
             CacheRenderedBytes(van, rendered);
+            renderedScaling = scaling;
         }
 
         var bgr = new byte[rows, cols, 3];

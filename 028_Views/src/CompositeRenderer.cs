@@ -318,9 +318,11 @@ partial class CompositeRenderer : PictureRendererBase, IDisplayModeSelectable, I
             // Get the color of the layer, dependent on the draw alternative state.
             Color layerColor = _GetComponentColor(i);
 
-            // Complement the layer color if it would not show and alternate colors are not used.
+            // The palettes show the complement of the color they are given, so the layer color is
+            // passed complemented; a color that would not show (and alternate colors are not used)
+            // is passed as it is, so its complement shows.
             colors[i] = _IsBlackLessIllogicalWithDisplayMode(
-                layerColor, DisplayMode) && !GetInvertColors() ? DrawingUtil.Complement(layerColor) : layerColor;
+                layerColor, DisplayMode) && !GetInvertColors() ? layerColor : DrawingUtil.Complement(layerColor);
         }
 
         return colors;

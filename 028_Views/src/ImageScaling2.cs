@@ -186,8 +186,8 @@ internal sealed partial class ImageScaling2
 			// gives 2001 bins; Min 0, Max 65535, step 16 gives (65535+15)/16+1 = 4097 bins.
 			this.Count = ((ushort)range.Max+(this.Step-1)-this.Min)/this.Step+1;
 			// Max is the lower edge of the last bin, so it is not always range.Max. Example: Min
-			// 0, step 16, Count 4097 gives 65536, which wraps to 0 in the ushort cast.
-			this.Max = (ushort)(this.Min+(this.Count-1)*this.Step);
+			// 0, step 16, Count 4097 gives 65536, which is held at 65535 rather than wrapping to 0.
+			this.Max = (ushort)Math.Min(ushort.MaxValue,this.Min+(this.Count-1)*this.Step);
 		}
 	}
 	internal sealed partial class ByteBinSpec:BinSpec<byte>
@@ -723,8 +723,8 @@ internal sealed partial class ImageScaling2
 				// Subtract base level from each image.
 				if(bin.GetMin( )!=0)
 				{
-					// The bin base is subtracted, saturating within 0..255.
-					Cyvirel.ImageMath.Transform.Subtract(ref transformed,plane,bin.GetMin( ),(ushort)0,(ushort)255);
+					// The bin base is subtracted, saturating at 0.
+					Cyvirel.ImageMath.Transform.Subtract(ref transformed,plane,bin.GetMin( ),(ushort)0,ushort.MaxValue);
 					plane = transformed;
 				}
 				// Scale.
@@ -736,8 +736,8 @@ internal sealed partial class ImageScaling2
 					plane = transformed;
 				}
 			}
-			// Anything past the last bin is folded into it before the labels are looked up.
-			Cyvirel.ImageMath.Transform.Clip(ref transformed,plane,(ushort)0,(ushort)(bin.GetCount( )-1));
+			// Anything past the last bin of the histogram (map) is folded into it before the labels are looked up.
+			Cyvirel.ImageMath.Transform.Clip(ref transformed,plane,(ushort)0,(ushort)(map.Length-1));
 			ushort label = 0;
 			// The map index is used as the ushort label. It matches the bin index built from the
 			// subtract and scale steps above.
@@ -857,7 +857,7 @@ internal sealed partial class ImageScaling2
 		protected int[][] SumHistograms(System.Collections.Generic.IEnumerable<T[ , , ]> cubes,BinSpec<T> bin)
 		{
 			int layer;
-			int[] histogram = new int[bin.GetCount( )];
+			int[] histogram = null;
 			foreach(T[,,] cube in cubes)
 			{
 				BinSpec<T>[] cubeBins = new BinSpec<T>[FenteRia.ArrayUtil.Layers(cube)];
@@ -866,7 +866,8 @@ internal sealed partial class ImageScaling2
 				for(layer = 0;layer<FenteRia.ArrayUtil.Layers(cube);layer++)
 				{
 					// In global mode the counts from every layer of every cube are summed into one
-					// histogram under the shared bin spec.
+					// histogram under the shared bin spec, sized like the builder's own histograms.
+					histogram = histogram ?? new int[layerHistograms[layer].Length];
 					FenteRia.ArrayUtil.SumWith(histogram,layerHistograms[layer]);
 				}
 			}
@@ -907,10 +908,11 @@ internal sealed partial class ImageScaling2
 		}
 		protected int[][] SumHistograms(System.Collections.Generic.IEnumerable<T[ , ]> planes,BinSpec<T> bin)
 		{
-			int[] histogram = new int[bin.GetCount( )];
+			int[] histogram = null;
 			foreach(T[,] plane in planes)
 			{
 				int[] planeHistogram = this.ComputePlaneHistogram(plane,bin);
+				histogram = histogram ?? new int[planeHistogram.Length];
 				FenteRia.ArrayUtil.SumWith(histogram,planeHistogram);
 			}
 			// One summed histogram is shared by reference across all the layers.

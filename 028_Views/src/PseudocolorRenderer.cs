@@ -63,10 +63,8 @@ sealed class PseudocolorRenderer : PictureRendererBase, IDisplayPseudocolor
         // Plane 0 of the scaled image supplies the palette indices.
         General.ExtractPlane(ref indexed, scaleResult.ScaledImage, 0);
 
-        // The whole indexed plane is used for both rectangles, so the img and canvas arguments do
-        // not affect the drawing.
-        RenderHelper.RenderIndexedBitmap(g, indexed, lut,
-            ArrayUtil.Rectangle(indexed), ArrayUtil.Rectangle(indexed));
+        // The canvas part of the indexed plane is drawn over the img rectangle.
+        RenderHelper.RenderIndexedBitmap(g, indexed, lut, img, canvas);
 
         return scaleResult.ScaleRanges;
     }

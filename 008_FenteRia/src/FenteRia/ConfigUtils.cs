@@ -108,7 +108,11 @@ namespace FenteRia
           throw new ArgumentException("Invalid type for Config.Get(): " + typeof(T).ToString());
         }
 
-        return (T)pi.Invoke(null, new object[] { value });
+        // Set stored the value as invariant text, so it is parsed under the invariant locale too.
+        using (new Serializer.InvariantLocale())
+        {
+          return (T)pi.Invoke(null, new object[] { value });
+        }
       }
 
       // otherwise return default

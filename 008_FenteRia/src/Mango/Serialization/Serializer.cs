@@ -64,9 +64,8 @@ namespace Mango.Serialization
         /// <param name="objName">The root object name.</param>
         public static void SerializeToFile(string path, object obj, string objName)
         {
-            // Path.GetDirectoryName returns an empty string or null for a bare file name, and
-            // Directory.CreateDirectory throws on either, so path must include a directory part.
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            // The full path gives a bare file name its folder, so CreateDirectory never gets "".
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             using (Stream stream = File.Create(path))
             {
                 SerializeToStream(stream, obj, objName);
@@ -300,7 +299,7 @@ namespace Mango.Serialization
         private static void WriteDouble(Serializer ser, object value)
         {
             ser.Writer.WriteString(((Double)value).ToString(
-                "G", NumberFormatInfo.InvariantInfo));
+                "R", NumberFormatInfo.InvariantInfo));
         }
 
         private static void WriteInvariantString(Serializer ser, object value)
@@ -400,7 +399,14 @@ namespace Mango.Serialization
 
         private static object ReadString(Serializer ser)
         {
-            return ser.Reader.ReadElementContentAsString();
+            // A whitespace-only value is content, not layout: read it with all whitespace kept,
+            // then skip the layout that follows the end tag.
+            var reader = (XmlTextReader)ser.Reader;
+            reader.WhitespaceHandling = WhitespaceHandling.All;
+            var value = reader.ReadElementContentAsString();
+            reader.WhitespaceHandling = WhitespaceHandling.Significant;
+            reader.MoveToContent();
+            return value;
         }
 
         private static object ReadDateTime(Serializer ser)

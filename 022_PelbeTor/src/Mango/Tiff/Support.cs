@@ -274,7 +274,7 @@ namespace Mango.Tiff {
          var size = image.Size();
 
          // before writing, swap red and blue bytes
-         if (swapRedAndBlue) swapRedAndBlue_Equals(image, typeCode);
+         if (swapRedAndBlue) image = swapRedAndBlue_Equals(image, typeCode);
 
          setTagsGeneral(t, image.Size(), layers, typeCode, bitsPerPixel, description, sr);
 
@@ -567,17 +567,17 @@ namespace Mango.Tiff {
       }
 
       /// <summary> Translate data so that markup in Mango matches intent of matching RGB planes.</summary>
-      private static void swapRedAndBlue_Equals<T>(T[,,] image, TypeCode typeCode) {
+      private static T[,,] swapRedAndBlue_Equals<T>(T[,,] image, TypeCode typeCode) {
          // Only byte and ushort RGB images can be swapped; float or other types throw.
          switch (typeCode) {
          case TypeCode.Byte:
             var imageByte = image as byte[,,];
             General.SwapRedAndBlue(ref imageByte, imageByte);
-            break;
+            return imageByte as T[,,];
          case TypeCode.UInt16:
             var imageUShort = image as ushort[,,];
             General.SwapRedAndBlue(ref imageUShort, imageUShort);
-            break;
+            return imageUShort as T[,,];
          case TypeCode.Single:
          default:
             throw EnumUtils.UnrecognizedException(typeCode, "typeCode");

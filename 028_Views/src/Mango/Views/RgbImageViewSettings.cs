@@ -12,6 +12,8 @@ namespace Mango.Views {
         }
 
         protected RgbImageViewSettings(ImageViewType type) : base(type) {
+            // One brightness, contrast and gamma per channel, so they can be set before the first draw.
+            (PictureRenderer as IBcgAdjustable).SetBcg(new float[3], new float[3], new float[] { 1f, 1f, 1f });
         }
     }
 }
