@@ -340,5 +340,35 @@ namespace Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // ---- Stage regions of other kinds than slides ----
+
+        [Fact]
+        public void Stage_MovesInsideARegionOfAnyType()
+        {
+            var stage = new SimulatedStage(SlideOrientation.Landscape);
+            stage.SetRegionWithOrigins(new List<StageRegionWithOrigin>
+            {
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(1000, 2000), StageRegion = new StageRegion { Type = StageRegionType.UserSlideFL, UserLimits = new Rectangle(0, 0, 25000, 75000) } },
+            });
+            stage.MoveToXY(new PointD(500, 700));
+            Assert.Equal(new PointD(500, 700), stage.CurrentPosition.XY);
+        }
+
+        [Fact]
+        public void Stage_SlideIndexCountsAnUndefinedRegionBeforeTheSlides()
+        {
+            var stage = new SimulatedStage(SlideOrientation.Landscape);
+            var limits = new Rectangle(0, 0, 25000, 75000);
+            stage.SetRegionWithOrigins(new List<StageRegionWithOrigin>
+            {
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(-100000, 2000), StageRegion = new StageRegion { Type = StageRegionType.Undefined, UserLimits = limits } },
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(1000, 2000), StageRegion = new StageRegion { Type = StageRegionType.Slide, UserLimits = limits } },
+                new StageRegionWithOrigin { RegionStageOrigin = new Point(40000, 2000), StageRegion = new StageRegion { Type = StageRegionType.Slide, UserLimits = limits } },
+            });
+            stage.MoveToRegionCenter(2);
+            Assert.Equal(2, stage.SelectedSlideIndex);
+            Assert.Equal(new PointD(12500, 37500), stage.CurrentPosition.XY);
+        }
     }
 }

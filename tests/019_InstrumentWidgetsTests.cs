@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Dralaren.Acquisition;
 using InstrumentWidgets;
 using Mango.Data;
@@ -84,6 +85,57 @@ namespace Tests
                 Assert.False(export.Enabled);
                 Assert.Equal(Color.FromArgb(0, 0, 0), control.Picture.GetPixel(7, 7));
                 Assert.Throws<InvalidOperationException>(() => control.Export(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())));
+            }
+        }
+
+        class DatedFLReferences : ViewFLReferencesControl
+        {
+            public string LastMeasured => m_lastMeasuredValue.Text;
+        }
+
+        [Fact]
+        public void TheMeasuredTimeShowsTwoDigitMinutes()
+        {
+            var objective = new Objective("20x", 20f);
+            var filter = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
+            var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 4, 4));
+            var info = new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(4, 4), 1, FenteRia.ResampleSettings.Unity, null, "ref",
+                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
+                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var saved = new FluorescenceReferenceStore(file, null);
+            saved.AddSimpleReference(new byte[4, 4], info, 51f);
+            saved.Save();
+            // The reference was measured at 9:05.
+            File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file),
+                "<Acquired_x0020_Time>[^<]*<", "<Acquired_x0020_Time>2024-03-05T09:05:00<"));
+            var store = new FluorescenceReferenceStore(file, null);
+            store.Load();
+
+            using (var control = new DatedFLReferences())
+            {
+                control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { filter });
+                Assert.EndsWith(" 9:05", control.LastMeasured);
+            }
+        }
+
+        class ListedFLReferences : ViewFLReferencesControl
+        {
+            public string[] FilterTexts => m_filterComboBox.Items.Cast<object>().Select(m_filterComboBox.GetItemText).ToArray();
+        }
+
+        [Fact]
+        public void EachFilterIsListedByItsName()
+        {
+            var objective = new Objective("20x", 20f);
+            var filters = new[] { new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0), new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0360, 0) };
+            var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
+            var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null);
+
+            using (var control = new ListedFLReferences())
+            {
+                control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, filters);
+                Assert.Equal(filters.Select(f => f.IDString), control.FilterTexts);
             }
         }
     }

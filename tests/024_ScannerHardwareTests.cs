@@ -298,6 +298,26 @@ namespace Tests
             Assert.Equal(older, new FirmwareVersion((ushort)ma, (ushort)mi, (ushort)fpga).AnyVersionOlderThan(new FirmwareVersion((ushort)oma, (ushort)omi, (ushort)ofpga)));
         }
 
+        [Fact]
+        public void TheAcquisitionBlockIsReadWholeSoAStalledSequenceCanBeDiagnosed()
+        {
+            var link = new BoardLink();
+            using (var cp = new CommandProcessor(0, 2))
+            {
+                cp.ConnectForTest(link);
+                var tm = new Scanner.Hardware.Impl.TriggerManager(new Dictionary<StageAxis, int> { { StageAxis.X, 1 }, { StageAxis.Y, 1 }, { StageAxis.Z, 2 } }, 8000);
+                tm.AttachConnection(new DspController(cp));
+                // Count, index, state, four flags, motion, Z position (32 bits), Z step, Z start (32 bits).
+                link.ReplyWords = new ushort[] { 5, 3, (ushort)Scanner.Acquisition.VectorizedAcquisitionState.Busy, 0, 1, 0, 1,
+                    (ushort)AcquisitionStageMotion.XZTableIteration, 0xFFFF, 0xFFF6, 0xFFFE, 0x0001, 0x0002 };
+
+                var state = new TriggeredAcquisitionState(tm.GetAcquisitionBlock());
+                Assert.Equal(new[] { 5, 3 }, new[] { state.ImageCount, state.ImageIndex });
+                Assert.Equal(Scanner.Acquisition.VectorizedAcquisitionState.Busy, state.State);
+                Assert.Equal(new[] { -10, -2, 0x00010002 }, new[] { state.ZCurrentPositionCounts, state.ZStepCounts, state.ZStartPositionCounts });
+            }
+        }
+
         // A camera whose every pixel reads a dark level of 100 plus a fixed rate per millisecond.
         private class LinearSensor : Dralaren.Acquisition.ITriggeredImagingSensor
         {

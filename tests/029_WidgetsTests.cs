@@ -288,6 +288,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ResampleSelectorShowsEachBinSizeByItsDescription()
+        {
+            var selector = new ResampleSelector();
+            using (var form = ShowForm(selector))
+            {
+                var twice = new FenteRia.ResampleSettings(2, FenteRia.SampleType.Down);
+                selector.SetBinSizeEntries(new[] { FenteRia.ResampleSettings.Unity, twice });
+                selector.ResampleValue = twice;
+                Assert.Equal(twice.Description, selector.Text);
+            }
+        }
+
+        [Fact]
         public void ProcessModalDialogShowsTheTitleAndMessageItWasGiven()
         {
             using (var dialog = new ProcessModalDialog("Check", "first\nsecond", new[] { "Yes", null, "No" }, null))

@@ -61,6 +61,20 @@ namespace Tests
             Assert.False(vm.IsBusy);
         }
 
+        [Fact]
+        public async Task ASecondJobStartedWhileBusyIsRefusedAndTheFirstStaysBusy()
+        {
+            var vm = new BusyOverlayViewModel();
+            var release = new ManualResetEventSlim();
+            var run = vm.ShowBusyCommand.ExecuteAsync(new BusyOverlayWorkload(() => release.Wait(10000), cancellationToken: new CancellationTokenSource()));
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => vm.ShowBusyCommand.ExecuteAsync(new BusyOverlayWorkload(() => { })));
+            Assert.True(vm.IsBusy);
+            release.Set();
+            await run;
+            Assert.False(vm.IsBusy);
+        }
+
         private class InlineContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback d, object state) => d(state);

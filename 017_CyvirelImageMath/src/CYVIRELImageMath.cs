@@ -62,10 +62,10 @@ namespace Cyvirel.ImageMath
    DownSample, UpSample, UpSampleSparse, DownPyramid, UpPyramid,
    DownBin, DownBinVertical, DownBinHorizontal, DownBinUnnormalized,
    // The spellings other parts use (averaging, median, maximum and interpolating reductions all
-   // bin to the block mean):
+   // bin to the block mean; the fluorescence reference's bilinear resample restores a binned size):
    RESAMPLE_SAMPLE = DownSample, rs_Sample = DownSample,
-   RESAMPLE_EXPAND = UpSample, BicubicSharp = UpPyramid,
-   AVERAGING = DownBin, BILINEAR_AVERAGE = DownBin, BOXAVG = DownBin, MEAN = DownBin, MEAN8 = DownBin,
+   RESAMPLE_EXPAND = UpSample, BicubicSharp = UpPyramid, BILINEAR_AVERAGE = UpPyramid,
+   AVERAGING = DownBin, BOXAVG = DownBin, MEAN = DownBin, MEAN8 = DownBin,
    RESAMPLE_MEAN = DownBin, RES_BILINEAR = DownBin, RES_LAYER_LINEAR = DownBin, MEDIUM_LINEAR = DownBin,
    rs_Lowpass = DownBin, MEDGREY = DownBin, Median = DownBin, MAXIMUM = DownBin,
    SUM = DownBinUnnormalized

@@ -153,13 +153,12 @@ namespace Dralaren.Acquisition
                 // Otherwise the current position is read from the motors on every access.
                 if (SlideCapacity == 1) return 0;
                 var selectedStagePosition = MapStageCountsToStagePosition(GetCurrentPositionInStageCounts());
-                // Undefined regions are filtered out before MinIndex, so the index returned counts
-                // only the remaining regions. It is then used against the unfiltered list in
-                // SelectedRegion and RegionMotionLimits.
+                // Undefined regions are never nearest, so the index returned counts every region
+                // and matches the list used in SelectedRegion and RegionMotionLimits.
                 var distances = m_regionsWithOrigins
-                    .Where(e => e.StageRegion.Type != StageRegionType.Undefined)
                     .Select(e =>
                     {
+                        if (e.StageRegion.Type == StageRegionType.Undefined) return double.PositiveInfinity;
                         // A region's rectangle in stage coordinates is its origin shifted by its
                         // user-limit location. For example, origin (1000,2000) and limits at
                         // (10,20) size 500×300 give a rectangle at (1010,2020) size 500×300.
@@ -185,9 +184,9 @@ namespace Dralaren.Acquisition
         public StageRegion SelectedRegion => Regions.ToList()[m_selectedRegionIndex];
 
         /// <summary>
-        /// Throws KeyNotFoundException for any region type not added in InitializeRegionString.
+        /// A region type not named in InitializeRegionString is shown by its enum name.
         /// </summary>
-        public string SelectedRegionName => m_regionToRegionName[SelectedRegion.Type];
+        public string SelectedRegionName => m_regionToRegionName.TryGetValue(SelectedRegion.Type, out var name) ? name : SelectedRegion.Type.ToString();
 
         /// <summary>
         /// User limits of the selected region.
@@ -344,8 +343,7 @@ namespace Dralaren.Acquisition
 
         #region Constructor
         /// <summary>
-        /// Every StageRegionType used by a stage must have an entry here, or SelectedRegionName
-        /// throws for it.
+        /// User-visible names of the region types; other types are shown by their enum name.
         /// </summary>
         private void InitializeRegionString()
         {

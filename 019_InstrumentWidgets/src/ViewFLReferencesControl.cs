@@ -117,7 +117,7 @@ namespace InstrumentWidgets
 
         public void InitializeFilterComboBox(IEnumerable<ExcitedFilterPair> filters)
         {
-            m_filterComboBox.DisplayMember = StringUtil.UNKNOWN;
+            m_filterComboBox.DisplayMember = nameof(ExcitedFilterPair.IDString);
             System.Windows.Forms.ComboBox.ObjectCollection items = this.m_filterComboBox.Items;
             ExcitedFilterPair[] obj2 = filters.ToArray<ExcitedFilterPair>();
             // Items are appended, not replaced, so calling this twice lists each filter again.
@@ -169,8 +169,7 @@ namespace InstrumentWidgets
 				this.m_refAvailValue.Text = StringUtil.YES_TEXT;
 				this.m_exposureTimeValue.Text = this.m_currentFLRef.ExposureMs.ToString("F1") + " ms";
                 this.m_peakCountsValue.Text = this.m_currentFLRef.CentralSignalLevel.ToString("F1");
-                // Hours and minutes are unpadded, so 9:05 shows as "9:5".
-                this.m_lastMeasuredValue.Text = this.m_currentFLRef.AcquiredTime.ToString("dd-MMM-yy H:m");
+                this.m_lastMeasuredValue.Text = this.m_currentFLRef.AcquiredTime.ToString("dd-MMM-yy H:mm");
 				// Responsivity is shown to three significant figures, unlike the fixed one-decimal
 				// exposure and peak values.
 				this.m_responsivityValue.Text = m_currentFLRef.NormalizedResponse.FormatSignificant(3);

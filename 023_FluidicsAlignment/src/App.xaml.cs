@@ -201,6 +201,8 @@ namespace Fluidics.Alignment
 
         private void OnExit(object sender, ExitEventArgs e)
         {
+            // The current screen is hidden first, so it leaves the instrument as it found it.
+            m_mainWindow?.Shutdown();
             // Resolves the single registered instrument from whichever container is current, which
             // after a reset is the newest one.
             IConfigurableInstrument instrument = AutoFacAppBuilder.Container.Resolve<IConfigurableInstrument>();

@@ -100,13 +100,13 @@ namespace Mango.WPFWidgets
         async Task WorkLoadAdapter(object work)
         {
             var wl = (BusyOverlayWorkload)work;
+            if (IsBusy)
+            {
+                // If a time-consuming process runs by mistake, throw exception. It is a programming error.
+                throw new System.InvalidOperationException(A.Strings.STR_EN_01025);
+            }
             try
             {
-                if (IsBusy)
-                {
-                    // If a time-consuming process runs by mistake, throw exception. It is a programming error.
-                    throw new System.InvalidOperationException(A.Strings.STR_EN_01025);
-                }
                 // The token is stored before IsBusy is set, so a cancel message sent once the
                 // overlay is shown finds the current source.
                 this._cancelToken = wl.CancellationTokenSrc;

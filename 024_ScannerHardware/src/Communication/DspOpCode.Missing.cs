@@ -76,7 +76,6 @@ namespace Scanner.Hardware.Communication
                 case DspOpCodes.GetAllegroDriveCurrent:
                 case DspOpCodes.GetAllegroHoldCurrent:
                 case DspOpCodes.GetAcquisitionState:
-                case DspOpCodes.GetAcquisitionBlockContents:
                 case DspOpCodes.GetIlluminationDuration:
                 case DspOpCodes.GetPostIlluminationTriggerDelay:
                     return new DataBlockSize(0, 2);
@@ -86,6 +85,10 @@ namespace Scanner.Hardware.Communication
                 // The status register's three fields.
                 case DspOpCodes.GetStatusRegister:
                     return new DataBlockSize(0, 3);
+
+                // The acquisition block TriggeredAcquisitionState reads.
+                case DspOpCodes.GetAcquisitionBlockContents:
+                    return new DataBlockSize(0, 13);
 
                 // Two firmware words, two FPGA words; or two 32-bit settle times.
                 case DspOpCodes.GetVersion:

@@ -45,7 +45,7 @@ namespace Mango.Widgets {
 		/// </summary>
 		/// <param name="entries"></param>
 		public void SetBinSizeEntries(IEnumerable<ResampleSettings> entries) {
-			this.DisplayMember = "Msg";
+			this.DisplayMember = "Description";
 			this.ValueMember = "BinSize";
 			// A null argument keeps the previous list but still resets the selection to the first
 			// item.
