@@ -107,6 +107,34 @@ namespace Tests
         }
 
         [Fact]
+        public void Cube_DeepCopy_GivesAnEqualCubeThroughTheSerializer()
+        {
+            var cube = MakeCube();
+
+            var copy = cube.DeepCopy();
+
+            Assert.NotSame(cube.Data, copy.Data);
+            Assert.Equal((ushort[,,])cube.Data, (ushort[,,])copy.Data);
+            Assert.Equal(cube.Info.ImageID, copy.Info.ImageID);
+        }
+
+        [Fact]
+        public void SnapshotVanList_OfAnIm3Field_SurvivesSaveAndLoad()
+        {
+            var cube = MakeCube();
+            string field = Path.Combine(_dir, "field.im3"), batch = Path.Combine(_dir, "batch.xml");
+            cube.SaveAsIm3(field);
+            var list = new SnapshotVanList();
+            list.Add(new CubeSourceFromFile(field, new ImageLoadSettings()));
+
+            Serializer.SerializeToFile(batch, list, "batch");
+            var back = Serializer.DeserializeFromFile<SnapshotVanList>(batch, "batch");
+
+            Assert.Equal(1, back.Count);
+            Assert.Equal((ushort[,,])cube.Data, (ushort[,,])((SnapshotVan)back[0].Data).GetCube().Data);
+        }
+
+        [Fact]
         public void SpectralLibrary_WithTwoStains_SurvivesSaveAndLoad()
         {
             var segments = Segments();
@@ -208,6 +236,21 @@ namespace Tests
                 Assert.Equal("ROI", (string)feature["properties"]["type"]);
             }
             Assert.Equal(500.0, (double)features[1]["geometry"]["coordinates"][0][0][0]);
+        }
+
+        [Fact]
+        public void GeoJSONWriter_UnderACommaDecimalCulture_StillWritesValidNumbers()
+        {
+            var annotations = new List<AnnotationBase> { Roi(0.5, 0), new RectangleAnnotation(new RectangleD(10.5, 20.25, 30, 40), 0.5, "tester") };
+            string path = Path.Combine(_dir, "slide.json");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { GeoJSONWriter.WriteAnnotations(annotations, path); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+
+            var features = (JArray)JObject.Parse(File.ReadAllText(path))["features"];
+            Assert.Equal(0.5, (double)features[0]["geometry"]["coordinates"][0][0][0]);
+            Assert.Equal(new[] { 10.5, 20.25 }, features[1]["geometry"]["coordinates"][0][0].Select(v => (double)v));
         }
 
         // A one-band 16-bit whole-slide file of 2100 x 40 pixels, every pixel set to fill.

@@ -154,6 +154,37 @@ namespace Tests
             Assert.True(FirstGroup(g => g.Sample1Tasks.Any(Fluidics)) < FirstGroup(g => g.Sample2Tasks.Any(Fluidics)));
         }
 
+        /// <summary>A scanner whose scope names every objective asked for; all the run planning asks of it.</summary>
+        private class NamedObjectives : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NamedObjectives(Type type) : base(type) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                object answer = call.MethodName == "get_ScopeInfo" ? new NamedObjectives(typeof(Dralaren.Acquisition.IMicroscopeInfo)).GetTransparentProxy()
+                    : new Objective((string)call.Args[0], 40);
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>The run's final combine step keeps the first cycle's DAPI (the focus channel) and each later cycle's markers.</summary>
+        [Fact]
+        public void CodexRunPlan_CombinesTheFirstCyclesDapiWithTheMarkersOfTheOthers()
+        {
+            var settings = new SampleSettings(SampleCell.Sample1, Xpd("plan", 3, 0.5)) { SampleName = "S" };
+            settings.MakeTaskItem();
+            var scanner = (Lego.Acquisition.ILegoSlideScanner)new NamedObjectives(typeof(Lego.Acquisition.ILegoSlideScanner)).GetTransparentProxy();
+
+            new CodexImagingMaker(scanner, null, null, null, null, null).CreateFinalPostProcessing(
+                new global::Scanner.Data.TaskItem(settings.PartialTaskItem), settings.ExpDescription, global::Scanner.Data.SaturationProtectionType.Off);
+
+            string temp = Path.Combine(_dir, "Study", "S", "Scan1", "Temp");
+            Assert.Equal(new[] { "DAPI", "CD1", "CD2" }, File.ReadAllLines(Path.Combine(temp, "combineMarkers.txt")));
+            string Keep(string channel) => $"-keep \"{scanner.GetExcitedFilterPair(channel).ExcitedBand}\"";
+            Assert.Equal(new[] { Keep("DAPI"), Keep("CY5"), Keep("CY5") },
+                File.ReadAllLines(Path.Combine(temp, "combineData.ctf")).Select(l => l.Substring(l.IndexOf("-keep"))));
+        }
+
         private class Preflight : GetReadyModel
         {
             public Preflight(IInstrument i, RunExperimentDto dto) : base(i, null, dto) { }

@@ -280,5 +280,42 @@ namespace Tests
             Transform.Stretch(ref st, new ushort[,] { { 0, 0, 3 } }, 0, 255, 0, 0, true);
             Assert.Equal(new byte[,] { { 0, 0, 255 } }, st);
         }
+
+        [Fact]
+        public void NearestNeighborFillWithAFullMaskSpreadsLabelsOutToTheRadius()
+        {
+            // As the focus region helper does it: every pixel masked, so each background pixel
+            // within 2 of a label takes that label; the one 3 away stays 0.
+            var labels = new ushort[,] { { 0, 3, 0, 0, 0 } };
+            var fullMask = new byte[,] { { 255, 255, 255, 255, 255 } };
+            ushort[,] trusted = null;
+            NearestNeighbor.WithinRadiusChooseBackground(ref trusted, labels, fullMask, 2, ReplaceBackgroundWith: 0);
+            Assert.Equal(new ushort[,] { { 3, 3, 3, 3, 0 } }, trusted);
+        }
+
+        [Fact]
+        public void ConvolutionWithAnIntegerKernelSumsTheNeighbours()
+        {
+            // The grid processor's hole fill: a cross kernel counts set 4-neighbours, 255 each, so
+            // a pixel with all four set gets 4 * 255 (not their mean).
+            var mask = new ushort[,] { { 0, 255, 0 }, { 255, 0, 255 }, { 0, 255, 0 } };
+            ushort[,] sum = null;
+            Transform.ConvolveImageWithKernel(ref sum, mask, new[,] { { 0, 1, 0 }, { 1, 0, 1 }, { 0, 1, 0 } });
+            Assert.Equal(4 * 255, sum[1, 1]);
+        }
+
+        [Fact]
+        public void ErosionEdgesWithClearFrameEdgesOutlineAMaskThatFillsItsFrame()
+        {
+            // As a Region traces a part cut to its bounding box: with clearFrameEdges the space
+            // past the frame counts as clear, so the box's own border is the outline. Without it
+            // that space takes no part (callers pad the mask themselves).
+            var box = new byte[,] { { 255, 255, 255 }, { 255, 255, 255 }, { 255, 255, 255 } };
+            byte[,] edges = null;
+            Edges.ByErosion(ref edges, box, true);
+            Assert.Equal(new byte[,] { { 255, 255, 255 }, { 255, 0, 255 }, { 255, 255, 255 } }, edges);
+            Edges.ByErosion(ref edges, box);
+            Assert.Equal(new byte[3, 3], edges);
+        }
     }
 }

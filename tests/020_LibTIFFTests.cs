@@ -204,32 +204,11 @@ namespace Tests
             try
             {
                 LibTiff.SetDefaultErrorHandlers();
-                LibTiff.Error("mod", "broken");
-                LibTiff.Warning("mod", "odd");
-                Assert.Contains("Error|mod, broken", memory.Logs);
-                Assert.Contains("Warn|mod, odd", memory.Logs);
-            }
-            finally
-            {
-                NLog.LogManager.Configuration = previous;
-            }
-        }
-
-        [Fact]
-        public void LibtiffMessagesWithPercentSignsReachTheLogUnchanged()
-        {
-            var memory = new NLog.Targets.MemoryTarget("libtiff-percent") { Layout = "${level}|${message}" };
-            var config = new NLog.Config.LoggingConfiguration();
-            config.AddRuleForAllLevels(memory);
-            var previous = NLog.LogManager.Configuration;
-            NLog.LogManager.Configuration = config;
-            try
-            {
-                LibTiff.SetDefaultErrorHandlers();
-                LibTiff.Error("mod", "disk 100% done");
-                LibTiff.Warning("mod", "at 5% duty");
-                Assert.Contains("Error|mod, disk 100% done", memory.Logs);
-                Assert.Contains("Warn|mod, at 5% duty", memory.Logs);
+                // A per cent sign is text, not a format for libtiff.
+                LibTiff.Error("mod", "disk 100% broken");
+                LibTiff.Warning("mod", "at 5% odd");
+                Assert.Contains("Error|mod, disk 100% broken", memory.Logs);
+                Assert.Contains("Warn|mod, at 5% odd", memory.Logs);
             }
             finally
             {

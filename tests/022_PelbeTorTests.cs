@@ -292,6 +292,23 @@ namespace Tests
         }
 
         [Fact]
+        public void HashStampedHereValidatesUnderACultureWithOtherTimeSeparators()
+        {
+            var path = WriteSlide();
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+                PelbeTorHash.ValidateHash(path);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void OpeningAFileThatIsNotATiffThrowsTiffException()
         {
             var path = Path.GetTempFileName();
@@ -474,6 +491,57 @@ namespace Tests
             {
                 Assert.Equal(expected, Utilities.GetTypeCode(info));
             }
+        }
+    
+
+        // Descriptions write these numbers in the invariant culture; a comma-decimal culture must read them back.
+        static PelbeTorInfo DescriptionReadBackUnderGermanCulture(PelbeTorInfo info)
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                return new PelbeTorInfo { Description = info.Description };
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+        }
+
+        [Fact]
+        public void CalibrationResponseReadsBackUnderACommaDecimalCulture()
+        {
+            var info = new PelbeTorInfo { Name = "DAPI", CalibrationResponse = new List<PelbeTorInfo.ResponseData>
+                { new PelbeTorInfo.ResponseData { Name = "r", FilterID = "f", Response = 0.5, Date = new DateTime(2020, 1, 2) } } };
+            Assert.Equal(0.5, DescriptionReadBackUnderGermanCulture(info).CalibrationResponse[0].Response);
+        }
+
+        [Fact]
+        public void FilterBandRangeReadsBackUnderACommaDecimalCulture()
+        {
+            var filter = new PelbeTorInfo.FilterInfo<PelbeTorInfo.EmissionBandInfo> { Name = "f", Manufacturer = "m", PartNumber = "p" };
+            filter.AddBand(new PelbeTorInfo.EmissionBandInfo { TransmissionRange = new FenteRia.Range<float>(500.5f, 550.25f) });
+            var range = DescriptionReadBackUnderGermanCulture(new PelbeTorInfo { Name = "DAPI", EmissionFilter = filter }).EmissionFilter.Bands[0].TransmissionRange;
+            Assert.Equal(new[] { 500.5f, 550.25f }, new[] { range.Min, range.Max });
+        }
+
+        [Fact]
+        public void ScaleFactorsWrittenUnderACommaDecimalCultureReadBackElsewhere()
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentCulture;
+            string description;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                description = new PelbeTorInfo { Name = "DAPI", ScaleFactor = 0.25f, NormalizedUnitsFactor = 1.5 }.Description;
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = saved;
+            }
+            var info = new PelbeTorInfo { Description = description };
+            Assert.Equal(new[] { 0.25, 1.5 }, new[] { (double)info.ScaleFactor, info.NormalizedUnitsFactor });
         }
     }
 }

@@ -450,5 +450,27 @@ namespace Tests
             Assert.All(perimeter, p => Assert.Equal(255, mask[p.Y, p.X]));
             Assert.Equal(new System.Drawing.Point(10, 5), mask.NearestToCorners()[0]);
         }
+
+        [Fact]
+        public void GeometryHelpers_FromTriangleGivesTheHeightOfASteepPlane()
+        {
+            // Three points on z = 0.5 x + 0.25 y.
+            var triangle = new[] { new PointD_3D(0, 0, 0), new PointD_3D(1000, 0, 500), new PointD_3D(0, 1000, 250) };
+
+            Assert.Equal(0.5 * 400 + 0.25 * 200, GeometryHelpers.FromTriangle(new PointD(400, 200), triangle), 6);
+        }
+
+        [Fact]
+        public void SurfaceFromPoints_SpreadsOneReadingTakenOnTheSampleEdge()
+        {
+            // One reading on the right edge of a 12 x 9 mm sample (where a focus site clamped into
+            // the sample lands): the whole map takes its height.
+            var sampleMap = new MonoImageWithExtent<byte> { Image = new byte[900, 1200], Extent = new RectangleD(0, 0, 12000, 9000) };
+
+            var map = new[] { new PointD_3D(12000, 4500, 12.5) }.MakeSurface(sampleMap, 1000.0, p => new PointD_3D(p, 0), 10000, 10d);
+
+            Assert.Equal(125, map.Image[450, 600]);
+            Assert.Equal(125, map.Image[0, 0]);
+        }
     }
 }

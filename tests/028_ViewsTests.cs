@@ -707,5 +707,101 @@ namespace Tests
                 Assert.InRange(image.GetPixel(35, 35).R, 250, 255);
             }
         }
+
+        // The live view writes each frame into the same cube and calls UpdateImage: the new frame
+        // must show, not the first one kept in the renderer's cache.
+        [Fact]
+        public void StreamViewShowsEachNewFrameWrittenIntoTheSameCube()
+        {
+            var data = new ushort[30, 40, 1];
+            Action<bool> frame = brightLeft =>
+            {
+                for (int i = 0; i < 30; i++)
+                    for (int j = 0; j < 40; j++)
+                        data[i, j, 0] = (ushort)((j < 20) == brightLeft ? 900 : 100);
+            };
+            frame(false);
+            var info = new CubeInfo(new Size(40, 30), 1, ResampleSettings.Unity, "", "live", false, false,
+                EImageFormat.cft_Monochrome, EImagingMode.im_Fluorescence, typeof(ushort), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var van = new FieldVan();
+            van.AddCart(new DataCart(new Cube(data, info)));
+            var settings = new ViewSettings { CurrentType = ViewSettings.ViewType.EView_Image };
+            settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_Mono;
+            var view = new StreamView();
+            view.AttachSettings(settings);
+            var mono = (MonoImageViewSettings)settings.ImageViewSettings.CurrentSettings;
+            mono.ScalingType = ScalingType.est_Raw;
+            mono.RawScaleLimits = new[] { new SerializableRange<decimal>(0, 1024) };
+            using (Show(view))
+            {
+                view.DataEntry = new Norvevik.Data.FieldVanListEntry(van);
+                view.UpdateImage(van);
+                Assert.True(((Bitmap)view.PictureBox.Image).GetPixel(5, 5).R < 50);
+
+                frame(true);
+                view.UpdateImage(van);
+                Application.DoEvents();
+                Assert.True(((Bitmap)view.PictureBox.Image).GetPixel(5, 5).R > 200);
+                Assert.True(((Bitmap)view.PictureBox.Image).GetPixel(35, 5).R < 50);
+            }
+        }
+
+        // The colour key draws the strip of the scheme it is made for, the gray scheme (the first
+        // one) included: black at the minimum end, white at the maximum end.
+        [Theory]
+        [InlineData(PseudocolorScheme.ps_Gray, "Black", "White")]
+        [InlineData(PseudocolorScheme.ps_Jet, "Blue", "Red")]
+        public void PseudocolorKeyDrawsTheStripOfItsScheme(PseudocolorScheme scheme, string low, string high)
+        {
+            using (var key = new PseudocolorDisplayKey(scheme, new Pair<string, string>("0", "100"), true))
+            {
+                var strip = (Bitmap)Descendants(key).OfType<PictureBox>().Single().Image;
+                Assert.Equal(Color.FromName(low).ToArgb(), strip.GetPixel(0, 20).ToArgb());
+                Assert.Equal(Color.FromName(high).ToArgb(), strip.GetPixel(255, 20).ToArgb());
+            }
+        }
+
+        private class SignalProbe : ComponentSignalDisplayController
+        {
+            public string At(ImageView view, Point world) { return GetComponentValues(view, world); }
+        }
+
+        // The colour probe reports the colour of the image pixel under the pointer, also when the
+        // view is zoomed (here onto the 20x20 square at 20,20 of an image red left of x=30, blue right).
+        [Fact]
+        public void ColourProbeReadsThePixelUnderThePointerWhenZoomed()
+        {
+            var data = new byte[40, 40, 3];
+            for (int i = 0; i < 40; i++)
+                for (int j = 0; j < 40; j++)
+                    data[i, j, j < 30 ? 2 : 0] = 200;
+            var info = new CubeInfo(new Size(40, 40), 3, ResampleSettings.Unity, "", "rgb", false, false,
+                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var van = new SnapshotVan(new DataCart(new Cube(data, info)));
+            var view = new ImageView();
+            view.Settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_RGB;
+            view.Settings.ImageViewSettings.CurrentSettings.ScalingType = ScalingType.est_MinMax;
+            using (Show(view))
+            {
+                view.DataEntry = new SnapshotVanListEntry(van);
+                view.Space.ViewRectangle = new Rectangle(20, 20, 20, 20);
+                view.Draw();
+                Application.DoEvents();
+                Assert.StartsWith("C: [255,0,0]", new SignalProbe().At(view, new Point(25, 22)));
+                Assert.StartsWith("C: [0,0,255]", new SignalProbe().At(view, new Point(35, 38)));
+            }
+        }
+
+        // Compactness is 4π·area over the squared count of edge pixels; a region's mask reaches its
+        // own border, and those outer pixels are its edge: 12 for a 4x4 square, 20 for a 6x6 one.
+        [Theory]
+        [InlineData(4, 12)]
+        [InlineData(6, 20)]
+        public void CompactnessCountsTheOuterPixelsOfTheMaskAsEdge(int size, int edge)
+        {
+            Assert.Equal(4 * Math.PI * size * size / (edge * edge), ShapeInfo.Compactness(Mask(size)), 6);
+        }
     }
 }

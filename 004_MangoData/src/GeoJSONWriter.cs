@@ -74,7 +74,7 @@ namespace Mango.Data
             
             foreach (var p in PerimeterInClockwiseOrder(anno.Perimeter))
             {
-                builder.Append($"[{p.X}, {p.Y}],");
+                builder.Append(FormattableString.Invariant($"[{p.X}, {p.Y}],"));
             }
             // Drops the comma after the last point, so CloseCoordinates' "]]}," closes the ring
             // and the coordinates, as for rectangles.
@@ -88,11 +88,11 @@ namespace Mango.Data
             AddType(builder);
             // Five points, the first repeated last, so the ring is closed as a GeoJSON polygon
             // requires; order runs left-top, left-bottom, right-bottom, right-top.
-            builder.Append($"[{b.Left}, {b.Top}],");
-            builder.Append($"[{b.Left}, {b.Bottom}],");
-            builder.Append($"[{b.Right}, {b.Bottom}],");
-            builder.Append($"[{b.Right}, {b.Top}],");
-            builder.Append($"[{b.Left}, {b.Top}]");
+            builder.Append(FormattableString.Invariant($"[{b.Left}, {b.Top}],"));
+            builder.Append(FormattableString.Invariant($"[{b.Left}, {b.Bottom}],"));
+            builder.Append(FormattableString.Invariant($"[{b.Right}, {b.Bottom}],"));
+            builder.Append(FormattableString.Invariant($"[{b.Right}, {b.Top}],"));
+            builder.Append(FormattableString.Invariant($"[{b.Left}, {b.Top}]"));
             CloseCoordinates(builder);
         }
 

@@ -130,6 +130,7 @@ namespace Mango.Data
         case ".pgm":
           return FileTypes.FileType.RGB;
         case ".multicube":
+        case FileTypes.LegacyFileExtension:
           return FileTypes.FileType.Multispectral;
         case ".qpslide":
           return FileTypes.FileType.QPSlide;

@@ -10,7 +10,7 @@ using Mango.Serialization;
 namespace Mango.Data
 {
     /// <summary>An image cube: Data is laid out [x, y, layer].</summary>
-    public interface ICube
+    public interface ICube : IMangoSerializable
     {
         Array Data { get; }
         ICubeInfo Info { get; }
@@ -45,7 +45,7 @@ namespace Mango.Data
     }
 
     /// <summary>Metadata of an image cube.</summary>
-    public interface ICubeInfo : IImageInfo
+    public interface ICubeInfo : IImageInfo, IMangoSerializable
     {
         IEnumerable<SpectralSegmentBasis> SpectralSegments { get; }
         EImageFormat ImageFormat { get; }
@@ -70,7 +70,7 @@ namespace Mango.Data
     }
 
     /// <summary>A source that loads a cube (lazily) under given load settings.</summary>
-    public interface ICubeSource
+    public interface ICubeSource : IMangoSerializable
     {
         ICube Cube { get; }
         ICube RawCube { get; }

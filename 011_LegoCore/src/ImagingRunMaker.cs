@@ -40,12 +40,12 @@ namespace Lego.Core
             m_overview = slideOverview;
             m_sampleChamber = chamber;
 
-            m_overviewChannel = "GS";
-            m_focusChannel = "GS";
+            m_overviewChannel = "DAPI";
+            m_focusChannel = "DAPI";
         }
 
         /// <summary>
-        /// Builds one combine task from all cycles. Cycle 0 provides only the GS focus channel.
+        /// Builds one combine task from all cycles. Cycle 0 provides only the DAPI focus channel.
         /// Each later normal cycle provides its normal-marker channels, and these are listed as
         /// biomarker names in the output.
         /// </summary>
@@ -61,8 +61,8 @@ namespace Lego.Core
             float cyclesMinusOne = exp.TotalCycleCount - 1;
 
             Dictionary<string, string> channelMap = orderedLogicalChannels.ToDictionary(str => str, str => m_scanner.GetExcitedFilterPair(str).ExcitedBand);
-            // Throws KeyNotFoundException if the exposure table has no GS channel.
-            string focusChannelExcitedBand = channelMap["GS"];
+            // Throws KeyNotFoundException if the exposure table has no DAPI channel.
+            string focusChannelExcitedBand = channelMap["DAPI"];
             var combineInputs = new List<CombinePostProcessingTask.InputDescription>();
             List<string> outputChannels = new List<string>();
 
@@ -88,11 +88,11 @@ namespace Lego.Core
                     input.SubtractAmount = 0;
                     combineInputs.Add(input);
 
-                    outputChannels.Add("GS"); // GS focus point is always 0th channel
+                    outputChannels.Add("DAPI"); // DAPI focus point is always 0th channel
                 }
                 else if (exp.Cycles[i].Type == CycleType.Normal)
                 {
-                    List<string> channels = orderedLogicalChannels.Except(new string[] { "GS" })
+                    List<string> channels = orderedLogicalChannels.Except(new string[] { "DAPI" })
                                                                   .Where(s => exp.MarkerTable[i][s].MarkerType == MarkerType.Normal)
                                                                   .ToList();
                     // A cycle with no normal markers adds no input, so input count can be less

@@ -77,9 +77,9 @@ RANKLAYER(B) RANKLAYER(W)
   EXPORT void ErodeBoxInPlace##T(T_##T *im, SizePI s) { box##T(im, s, 0); }
 BOX(B) BOX(W) BOX(F)
 
-/* Edges by erosion: out = in - (3x3 minimum of in), pixels outside the image counting as 0, so a
- * binary mask gives its inner boundary. With clearFrameEdges the outermost rows and columns of
- * the result are set to 0. */
+/* Edges by erosion: out = in - (3x3 minimum of in), so a binary mask gives its inner boundary.
+ * With clearFrameEdges pixels outside the image count as 0 (clear), so mask pixels on the frame
+ * are edges; without it they take no part. */
 EXPORT void EdgesByErosionB(uint8_t *out, const uint8_t *in, SizePI s, int clearFrame) {
   int w = s.Width, h = s.Height;
   if (npix(s) == 0) return;
@@ -91,15 +91,11 @@ EXPORT void EdgesByErosionB(uint8_t *out, const uint8_t *in, SizePI s, int clear
       for (int dy = -1; dy <= 1; dy++)
         for (int dx = -1; dx <= 1; dx++) {
           int xx = x + dx, yy = y + dy;
-          uint8_t v = (xx < 0 || xx >= w || yy < 0 || yy >= h) ? 0 : src[(size_t)yy * w + xx];
+          uint8_t v = (xx < 0 || xx >= w || yy < 0 || yy >= h) ? (clearFrame ? 0 : mn) : src[(size_t)yy * w + xx];
           if (v < mn) mn = v;
         }
       out[(size_t)y * w + x] = (uint8_t)(src[(size_t)y * w + x] - mn);
     }
-  if (clearFrame)
-    for (int y = 0; y < h; y++)
-      for (int x = 0; x < w; x++)
-        if (x == 0 || y == 0 || x == w - 1 || y == h - 1) out[(size_t)y * w + x] = 0;
   free(src);
 }
 

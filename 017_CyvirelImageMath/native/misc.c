@@ -45,8 +45,8 @@ EXPORT void TakeColorComplementB(uint8_t *p, SizePI s, uint32_t widthBytes, uint
 WARP(B) WARP(W)
 
 /* Nearest-neighbour fill: pixels whose radiusSq (mask) entry is nonzero take the value of the
- * nearest unmasked neighborIm pixel that is not backgroundValue, found by breadth-first search
- * with 8-connected steps (chessboard distance) of at most radiusThreshold. The plain form may
+ * nearest neighborIm pixel (masked or not) that is not backgroundValue, found by breadth-first
+ * search with 8-connected steps (chessboard distance) of at most radiusThreshold. The plain form may
  * step over any pixel; the CC form only through masked pixels (the fill stays connected).
  * Masked pixels with no such neighbour keep their output value. changeThreshold is not used. */
 #define NNFILL(T) \
@@ -56,7 +56,7 @@ WARP(B) WARP(W)
     int32_t *dist = malloc(sizeof(int32_t) * n); size_t *src = malloc(sizeof(size_t) * n), *q = malloc(sizeof(size_t) * n); \
     for (size_t i = 0; i < n; i++) { \
       dist[i] = -1; \
-      if (!mask[i] && nb[i] != bk) { dist[i] = 0; src[i] = i; q[tail++] = i; } } \
+      if (nb[i] != bk) { dist[i] = 0; src[i] = i; q[tail++] = i; } } \
     while (head < tail) { \
       size_t i = q[head++]; int x = (int)(i % w), y = (int)(i / w); \
       if (dist[i] >= radius) continue; \
@@ -67,7 +67,7 @@ WARP(B) WARP(W)
           size_t j = (size_t)yy * w + xx; \
           if (dist[j] >= 0 || (cc && !mask[j])) continue; \
           dist[j] = dist[i] + 1; src[j] = src[i]; q[tail++] = j; } } \
-    for (size_t i = 0; i < n; i++) if (mask[i] && dist[i] > 0) out[i] = nb[src[i]]; \
+    for (size_t i = 0; i < n; i++) if (mask[i] && dist[i] >= 0) out[i] = nb[src[i]]; \
     free(dist); free(src); free(q); } \
   EXPORT void NearestNeighborWithinRadiusChooseBackground##T(T_##T *out, const T_##T *nb, const uint8_t *mask, SizePI s, int chg, T_##T bk, int radius) { \
     (void)chg; nnfill##T(out, nb, mask, s, bk, radius, 0); } \

@@ -226,15 +226,12 @@ EXPORT void DenseRelabelU(uint32_t *out, const uint32_t *im, SizePI s) {
   free(v);
 }
 
-/* ---- convolution (kernel centred, edges replicated). Integer kernels are divided by their sum
- *      (when it is not 0); float kernels are used as given. ---- */
+/* ---- convolution (kernel centred, edges replicated). 2-D kernels are used as given; separable
+ *      integer kernels are divided by their sum (when it is not 0), float ones used as given. ---- */
 static inline int clampi(int v, int lo, int hi) { return v < lo ? lo : v > hi ? hi : v; }
 #define CONV(N, T, K) \
   EXPORT void ConvolveImage##N(T_##T *res, const T_##T *im, SizePI s, const T_##K *ker, SizePI ks) { \
     int w = s.Width, h = s.Height, rx = ks.Width / 2, ry = ks.Height / 2; \
-    double norm = 0; size_t kn = npix(ks); \
-    for (size_t i = 0; i < kn; i++) norm += ker[i]; \
-    if (!ISINT_##K || norm == 0) norm = 1; \
     double *out = malloc(sizeof(double) * (npix(s) ? npix(s) : 1)); \
     for (int y = 0; y < h; y++) \
       for (int x = 0; x < w; x++) { \
@@ -242,7 +239,7 @@ static inline int clampi(int v, int lo, int hi) { return v < lo ? lo : v > hi ? 
         for (int j = 0; j < ks.Height; j++) \
           for (int i = 0; i < ks.Width; i++) \
             acc += ker[(size_t)j * ks.Width + i] * (double)im[(size_t)clampi(y + j - ry, 0, h - 1) * w + clampi(x + i - rx, 0, w - 1)]; \
-        out[(size_t)y * w + x] = acc / norm; } \
+        out[(size_t)y * w + x] = acc; } \
     for (size_t i = 0; i < npix(s); i++) res[i] = sat_##T(out[i]); \
     free(out); } \
   /* kernel along x, then kernelYZ (or kernel, when null) along y, per layer; buffer is scratch \

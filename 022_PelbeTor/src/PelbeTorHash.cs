@@ -125,7 +125,8 @@ namespace PelbeTor
                 Str.Append(HashFloat(SMax, asfloat)).Append(' ');
 
             // This exact format is part of the hash. Any change to it invalidates stored values.
-            Str.Append(Info.DateTime.ToString("yyyy:MM:dd')T('HH:mm:ss")).Append(' ');
+            // The invariant culture keeps the separators and calendar the same on every machine.
+            Str.Append(Info.DateTime.ToString("yyyy:MM:dd')T('HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)).Append(' ');
 
             return Str.ToString();
         }
@@ -149,7 +150,7 @@ namespace PelbeTor
         {
             // In text mode, 1.5 hashes as "1.5000000". In raw-byte mode, 1.5f hashes as its bytes,
             // "0000c03f".
-            if (valid) return f.ToString("0.0000000");
+            if (valid) return f.ToString("0.0000000", System.Globalization.CultureInfo.InvariantCulture);
             IEnumerable<byte> bytes = BitConverter.GetBytes(f);
             // Bytes are reversed into little-endian order, so the hash is the same on either byte
             // order.
@@ -158,7 +159,7 @@ namespace PelbeTor
         }
         internal static string HashFloat(double d, bool valid)
         {
-            if (valid) return d.ToString("0.0000000");
+            if (valid) return d.ToString("0.0000000", System.Globalization.CultureInfo.InvariantCulture);
             IEnumerable<byte> bytes = BitConverter.GetBytes(d);
             if (!BitConverter.IsLittleEndian) bytes = bytes.Reverse();
             return BytesToString(bytes);

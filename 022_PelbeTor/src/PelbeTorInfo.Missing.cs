@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -66,8 +67,8 @@ namespace PelbeTor
             ImagingCycle = root["ImagingCycle"] != null ? int.Parse(root["ImagingCycle"].InnerText) : 0;
             Biomarker = Text(root, "Biomarker") ?? string.Empty;
             AutofluorescenceSubtracted = root["SubtractAutofluorescence"] != null && bool.Parse(root["SubtractAutofluorescence"].InnerText);
-            ScaleFactor = root["ScaleFactor"] != null ? float.Parse(root["ScaleFactor"].InnerText) : 1F;
-            NormalizedUnitsFactor = root["NormalizedUnitsFactor"] != null ? double.Parse(root["NormalizedUnitsFactor"].InnerText) : 0;
+            ScaleFactor = root["ScaleFactor"] != null ? float.Parse(root["ScaleFactor"].InnerText, CultureInfo.InvariantCulture) : 1F;
+            NormalizedUnitsFactor = root["NormalizedUnitsFactor"] != null ? double.Parse(root["NormalizedUnitsFactor"].InnerText, CultureInfo.InvariantCulture) : 0;
             ProtocolName = Text(root, "ProtocolName") ?? string.Empty;
             SampleDescription = Text(root, "SampleDescription") ?? string.Empty;
             StudyName = Text(root, "StudyName") ?? string.Empty;

@@ -997,13 +997,13 @@ namespace PelbeTor
                 if (this.ScaleFactor != 1F)
                 {
                     // The "R" round-trip format keeps enough digits for the float to parse back to
-                    // the same value.
-                    writer.WriteElementString("ScaleFactor", this.ScaleFactor.ToString("R"));
+                    // the same value; the invariant culture keeps the decimal point on any machine.
+                    writer.WriteElementString("ScaleFactor", this.ScaleFactor.ToString("R", CultureInfo.InvariantCulture));
                 }
                 // Zero means "not provided", so a genuine factor of zero cannot be stored.
                 if (this.NormalizedUnitsFactor != 0.0)  // don't set if no value has been provided
                 {
-                    writer.WriteElementString("NormalizedUnitsFactor", this.NormalizedUnitsFactor.ToString("R"));
+                    writer.WriteElementString("NormalizedUnitsFactor", this.NormalizedUnitsFactor.ToString("R", CultureInfo.InvariantCulture));
                 }
                 if (!string.IsNullOrEmpty(this.ProtocolName))
                 {
@@ -1175,11 +1175,11 @@ namespace PelbeTor
             /// <param name="node">The node to pull the values from</param>
             public virtual void ValuesFromXml(XmlNode node)
             {
-                // Max or Min missing throws NullReferenceException. Convert.ToSingle uses the
-                // current culture here.
+                // Max or Min missing throws NullReferenceException. Read in the invariant culture
+                // they are written in.
                 TransmissionRange = new Range<float>(
-                    Convert.ToSingle(node.SelectSingleNode("Max").InnerText),
-                    Convert.ToSingle(node.SelectSingleNode("Min").InnerText));
+                    Convert.ToSingle(node.SelectSingleNode("Max").InnerText, CultureInfo.InvariantCulture),
+                    Convert.ToSingle(node.SelectSingleNode("Min").InnerText, CultureInfo.InvariantCulture));
             }
 
             /// <summary>
@@ -1551,9 +1551,9 @@ namespace PelbeTor
                 : this()
             {
                 // All four children are required; a missing one throws NullReferenceException. The
-                // parse calls use the current culture.
+                // response is read in the invariant culture it is written in.
                 Name = node.SelectSingleNode("Name").InnerText;
-                Response = Double.Parse(node.SelectSingleNode("Response").InnerText);
+                Response = Double.Parse(node.SelectSingleNode("Response").InnerText, CultureInfo.InvariantCulture);
                 Date = DateTime.Parse(node.SelectSingleNode("Date").InnerText);
                 FilterID = node.SelectSingleNode("FilterID").InnerText;
             }

@@ -84,7 +84,7 @@ namespace Scanner.Data
 			// everywhere.
 			if (radialVecLength < 1e-6)
 				return new PointD_3D(p.X, p.Y, onPlane.Z);
-			var radialVecUnit = new PointD_3D(normArray.XY / radialVecLength, -radialVecLength * Math.Sign(normArray.Z));
+			var radialVecUnit = new PointD_3D(normArray.XY / radialVecLength, -radialVecLength / normArray.Z);
 			// A second point is offset from onPlane so that ProjectAlongLine can read the height
 			// at p along the line through both points.
 			var intermediateEnd = new PointD_3D(onPlane) + new SizeD_3D(radialVecUnit);

@@ -148,8 +148,10 @@ namespace Scanner.Data
             ushort[,] result = CreateSurfaceMap(sampleMap, out zoom);
             T first = readings.First();
 
-            Point p = sampleMap.MapToPixel(new PointD(first));
-            result[p.Y / zoom, p.X / zoom] = (ushort)(pedestalCounts + scale * first.Z);
+            // A reading on the far edge, or in the pixels a size not divisible by zoom leaves over,
+            // falls in the last map pixel.
+            Point p = sampleMap.MapToPixel(new PointD(first)).DivideBy(zoom).FitWithin(result.Rectangle());
+            result[p.Y, p.X] = (ushort)(pedestalCounts + scale * first.Z);
 
             if (readings.Count() > 1)
             {

@@ -100,11 +100,12 @@ namespace Mango.Views
 
         private string GetCubeColorValue( ImageView view, Point location ) 
         {
-            // Copies the displayed image to read a pixel; GetPixel throws if the location lies
-            // outside the bitmap.
+            // Copies the displayed image to read a pixel. The image shows the view rectangle
+            // stretched over the whole world, so the world location is mapped into it first.
             using ( var bmp = new Bitmap( view.PictureBox.Image ) ) 
             {
-                var color = bmp.GetPixel( location.X, location.Y );
+                Rectangle viewRect = view.Space.ViewRectangle, worldRect = view.Space.WorldRectangle;
+                var color = bmp.GetPixel( ( location.X - viewRect.X ) * worldRect.Width / viewRect.Width, ( location.Y - viewRect.Y ) * worldRect.Height / viewRect.Height );
                 var text = string.Format( "{0} ({1})", TooltipControllerUtils.FormatColor( color ), TooltipControllerUtils.FormatPosition( location ) );
                 return text;
             }

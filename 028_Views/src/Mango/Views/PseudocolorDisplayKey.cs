@@ -10,9 +10,10 @@ namespace Mango.Views
     {
         /// <summary>
         /// Last scheme drawn into the strip; compared by reference so an unchanged scheme is not
-        /// redrawn.
+        /// redrawn. It starts as no scheme, so the first scheme set (ps_Gray, value 0, included)
+        /// draws the strip.
         /// </summary>
-        private PseudocolorScheme m_colorScheme;
+        private PseudocolorScheme m_colorScheme = (PseudocolorScheme)(-1);
 
         #region Constructors
 

@@ -19,7 +19,10 @@ namespace Mango.Views
                 if (b != 0)
                     area++;
             }
-            return ShapeDescriptors.RegionCompactness(mask, area, 1.0);
+            // A region mask fills its own edges; a zero border lets its outer pixels count as edge.
+            byte[,] padded = null;
+            Extent.AddBorder(ref padded, mask, new System.Drawing.Size(1, 1), BORDER.Zero);
+            return ShapeDescriptors.RegionCompactness(padded, area, 1.0);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace Mango.Views
 {
     public class StreamView : ImageView
     {
-        private FieldVanChangeType m_streamChange = new FieldVanChangeType("Stream");
+        private FieldVanChangeType m_streamChange = new FieldVanChangeType(FieldVanChangeType.dvct_CubeChanged);
 
         public StreamView()
             : base()
@@ -30,8 +30,8 @@ namespace Mango.Views
                 this.SetBitmapAndSpaceToMatch(van);
             else
             {
-                // Same-size frames reuse the bitmap and only signal the renderer with the fixed
-                // "Stream" change before redrawing.
+                // Same-size frames reuse the bitmap; the frame was written into the same cube, so
+                // the renderer is told the cube changed (dropping its cached scaling) before redrawing.
                 this.ActiveImageSettings.PictureRenderer.OnEntryChanged(van, this.m_streamChange);
                 Draw();
             }
