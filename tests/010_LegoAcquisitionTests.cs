@@ -97,6 +97,21 @@ namespace Tests
             Assert.True(stopped.Join(5000));
         }
 
+        // Turning the live view off after the stream ended by itself (unrecovered dropped frame):
+        // the stop request and the wait for the stop return.
+        [Fact]
+        public void LegoMonoStream_StopAfterTheStreamEndedByItself_Returns()
+        {
+            var source = new FrameSource { DropFrames = true, Recover = false };
+            var stream = new LegoMonoStream(null, new ManualResetEvent(true), source);
+            stream.Start();
+            stream.WaitForStopComplete();
+            stream.RequestStop();
+            var stopped = new Thread(stream.WaitForStopComplete) { IsBackground = true };
+            stopped.Start();
+            Assert.True(stopped.Join(5000));
+        }
+
         // Job: a Codex scan task with no acquisition passes through untouched.
         [Fact]
         public void CodexScanAcquirer_PassesNoAcquisitionTasks()

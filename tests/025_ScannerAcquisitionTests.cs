@@ -194,6 +194,33 @@ namespace Tests
             Assert.Equal(model.Extent, padded.Extent);
         }
 
+        // A flat-field (FFC) shading measurement records the camera's dark offset, taken from the
+        // first reference image, so the shading calculation can remove it.
+        [Fact]
+        public void AfShadingTaker_FfcShadingRecordsTheDarkOffsetOfTheReferenceImages()
+        {
+            var filter = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
+            var buffers = new List<IntPtr>();
+            Pair<IntPtr, FilteredImageInfo<ExcitedFilterPair>> Image()
+            {
+                buffers.Add(System.Runtime.InteropServices.Marshal.AllocHGlobal(8));
+                var table = new UnitConversionTable(EPixelUnitType.pu_DarkMeanSubtract, new SerializableLinearScaleInfo<double>(-100, new[] { 1.0 }));
+                return new Pair<IntPtr, FilteredImageInfo<ExcitedFilterPair>>(buffers[buffers.Count - 1], new FilteredImageInfo<ExcitedFilterPair>(filter, 10f,
+                    new System.Drawing.Size(2, 2), 1, default(ResampleSettings), "", "", false, EImagingMode.im_Fluorescence, typeof(ushort), null, EPixelUnitType.pu_Raw, table, null, DateTime.Now, Guid.Empty, null));
+            }
+            var scanner = Device<IVectorizedSlideScanner>.Make(("Get_MPP", a => new SizeD(1, 1)),
+                ("TakeFluorescentReferences", a => ((System.Collections.IList)a[1]).Cast<object>().Select(xz => Image()).ToList()));
+            var taker = new AfShadingTaker(scanner, new PointD_3D(0, 0, 0), 0, filter, new Objective("20x", 20f), AcquisitionType.Ffc);
+            List<System.Drawing.Size[]> Offsets(params System.Drawing.Size[] sizes) => new List<System.Drawing.Size[]> { sizes };
+            var info = (FLShadingCalculator.ShadingInfo)typeof(AfShadingTaker).GetMethod("ProcessFFC", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(taker, new object[] { Offsets(new System.Drawing.Size(0, 0), new System.Drawing.Size(1, 0)), new List<System.Drawing.Size[]>(),
+                    Offsets(new System.Drawing.Size(0, 0), new System.Drawing.Size(0, 1)), new List<System.Drawing.Size[]>(), Offsets(new System.Drawing.Size(0, 0)),
+                    new Objective("20x", 20f), AcquisitionType.Ffc, new PointD_3D(0, 0, 0), new SpectralSegmentRules(filter, filter.DefaultMsiIndex(false), false).ApplyExposureTime(10f) });
+            buffers.ForEach(System.Runtime.InteropServices.Marshal.FreeHGlobal);
+
+            Assert.Equal((ushort)100, info.DarkSignal);
+        }
+
         private class ScanProbe : ScanAcquirerBase<IVectorizedSlideScanner>
         {
             public ScanProbe() : base(null, null, FLPowerSelection.Normal, FLOverviewBinningStyle.Averaging, null, "probe", "probe") { }

@@ -130,25 +130,28 @@ namespace Tests
         [Fact]
         public void LabelTextDecoder_DecodesADrawnBarcode()
         {
-            var writer = new ZXing.BarcodeWriter
+            Func<ZXing.BarcodeFormat, int, int, string, RgbImageWithExtent> draw = (format, width, height, text) =>
             {
-                Format = ZXing.BarcodeFormat.QR_CODE,
-                Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 4 },
+                var writer = new ZXing.BarcodeWriter { Format = format, Options = new ZXing.Common.EncodingOptions { Width = width, Height = height, Margin = 4 } };
+                using (var bitmap = writer.Write(text))
+                {
+                    var rgb = new byte[bitmap.Height, bitmap.Width, 3];
+                    for (int y = 0; y < bitmap.Height; y++)
+                        for (int x = 0; x < bitmap.Width; x++)
+                        {
+                            var c = bitmap.GetPixel(x, y);
+                            rgb[y, x, 0] = c.R; rgb[y, x, 1] = c.G; rgb[y, x, 2] = c.B;
+                        }
+                    return new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, bitmap.Width * 38, bitmap.Height * 38) };
+                }
             };
-            using (var bitmap = writer.Write("SLIDE-0042"))
-            {
-                var rgb = new byte[bitmap.Height, bitmap.Width, 3];
-                for (int y = 0; y < bitmap.Height; y++)
-                    for (int x = 0; x < bitmap.Width; x++)
-                    {
-                        var c = bitmap.GetPixel(x, y);
-                        rgb[y, x, 0] = c.R; rgb[y, x, 1] = c.G; rgb[y, x, 2] = c.B;
-                    }
-                var image = new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, bitmap.Width * 38, bitmap.Height * 38) };
+            var image = draw(ZXing.BarcodeFormat.QR_CODE, 200, 200, "SLIDE-0042");
 
-                Assert.Equal("SLIDE-0042", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.QRCode));
-                Assert.Null(LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.NoFormat));
-            }
+            Assert.Equal("SLIDE-0042", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.QRCode));
+            Assert.Null(LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.NoFormat));
+            // A 1D label sought with all formats: the 2D pass fails and rotates candidates, and the
+            // 1D pass must still read it.
+            Assert.Equal("SLIDE42", LabelTextDecoder.Decode(draw(ZXing.BarcodeFormat.CODE_39, 400, 80, "SLIDE42"), LabelTextDecoder.BarcodeFormats.AllFormats));
         }
             [Theory]
         [InlineData("", TaskType.None, 0)]
@@ -372,27 +375,6 @@ namespace Tests
             }
             // Nothing to read gives an empty text.
             Assert.Equal("", CarrierBarcodeDecoder.Decode(new byte[80, 400]));
-        }
-
-        [Fact]
-        public void LabelTextDecoder_ReadsACode39LabelWhenAllFormatsAreSought()
-        {
-            // The 2D pass fails on a 1D label and goes on to rotate candidates; the 1D pass must still read it.
-            var writer = new ZXing.BarcodeWriter
-            {
-                Format = ZXing.BarcodeFormat.CODE_39,
-                Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 80, Margin = 4 },
-            };
-            using (var bitmap = writer.Write("SLIDE42"))
-            {
-                var rgb = new byte[bitmap.Height, bitmap.Width, 3];
-                for (int y = 0; y < bitmap.Height; y++)
-                    for (int x = 0; x < bitmap.Width; x++)
-                        rgb[y, x, 0] = rgb[y, x, 1] = rgb[y, x, 2] = bitmap.GetPixel(x, y).G;
-                var image = new RgbImageWithExtent { Image = rgb, Extent = new RectangleD(0, 0, bitmap.Width * 38, bitmap.Height * 38) };
-
-                Assert.Equal("SLIDE42", LabelTextDecoder.Decode(image, LabelTextDecoder.BarcodeFormats.AllFormats));
-            }
         }
 
         [Fact]

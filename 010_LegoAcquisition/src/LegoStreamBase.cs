@@ -119,12 +119,13 @@ namespace Lego.Acquisition
         }
 
         /// <summary>
-        /// Only sets a flag; the loop sees it after the current frame, and WaitForStopComplete
-        /// blocks until it has exited.
+        /// Only sets a flag on a running stream; the loop sees it after the current frame, and
+        /// WaitForStopComplete blocks until it has exited. A stopped stream stays stopped.
         /// </summary>
         public void RequestStop()
         {
-            m_status = StreamStatus.CancelRequested;
+            if (Status == StreamStatus.Running)
+                m_status = StreamStatus.CancelRequested;
         }
 
         public void WaitForStopComplete()

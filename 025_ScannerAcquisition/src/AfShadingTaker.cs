@@ -111,9 +111,8 @@ namespace Scanner.Acquisition
 		}
 		private FLShadingCalculator.ShadingInfo ProcessFFC(List<Size[]> offsetX, List<Size[]> offsetXShort, List<Size[]> offsetY, List<Size[]> offsetYShort, List<Size[]> offsetBaseAndCheck, Objective objective, AcquisitionType type, PointD_3D center, SpectralSegmentBasis range)
 		{
-			// Reset to zero so the value is never null when read at the end. The FFC path only
-			// measures when it has no value, so after this reset it keeps zero.
-			this.offset = (ushort)0;
+			// Cleared so the FFC path measures the dark offset from the first image of this run.
+			this.offset = null;
 			this.FireStatusDetailsEvent("Processing X...");
 			List<Pair<ushort[,], Size>[]> promiseX = TakeShadingImages(offsetX, objective, range, center, type);
 			IEnumerable<FLShadingCalculator.ImageOffsetPair<ushort>> xs = ConvertManagedPromiseListToProcessedResults(promiseX, size => size.Width);
