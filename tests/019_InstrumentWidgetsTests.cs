@@ -11,11 +11,12 @@ namespace Tests
 {
     public class InstrumentWidgetsTests
     {
-        class ShownFLReferences : ViewFLReferencesControl
+        // A fluorescence reference image's info: 100 ms, size x size pixels of bytes.
+        static FilteredImageInfo<ExcitedFilterPair> ReferenceInfo(ExcitedFilterPair filter, Objective objective, CameraSettings camera, int size)
         {
-            public string Available => m_refAvailValue.Text;
-            public string Responsivity => m_responsivityValue.Text;
-            public Bitmap Picture => (Bitmap)m_pictureBox.Image;
+            return new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(size, size), 1, FenteRia.ResampleSettings.Unity, null, "ref",
+                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
+                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
         }
 
         [Fact]
@@ -25,9 +26,7 @@ namespace Tests
             var filter = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
             // Gain 2, binning 1, an 8 x 8 camera region.
             var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
-            var info = new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(8, 8), 1, FenteRia.ResampleSettings.Unity, null, "ref",
-                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
-                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var info = ReferenceInfo(filter, objective, camera, 8);
             var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null)
                 { DisableSaveForTesting = true };
             var image = new byte[8, 8];
@@ -36,7 +35,7 @@ namespace Tests
             // 51 counts in 100 ms at gain 2: a normalized response of 1.
             store.AddSimpleReference(image, info, 51f);
 
-            using (var control = new ShownFLReferences())
+            using (var control = new FLReferencesProbe())
             {
                 control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { filter });
 
@@ -47,13 +46,15 @@ namespace Tests
             }
         }
 
-        class SwitchingFLReferences : ViewFLReferencesControl
+        class FLReferencesProbe : ViewFLReferencesControl
         {
             public string Available => m_refAvailValue.Text;
             public string Responsivity => m_responsivityValue.Text;
             public Bitmap Picture => (Bitmap)m_pictureBox.Image;
             public void SelectFilter(int filterIndex) => m_filterComboBox.SelectedIndex = filterIndex;
             public void Export(string file) => SaveReferenceImage(file);
+            public string LastMeasured => m_lastMeasuredValue.Text;
+            public string[] FilterTexts => m_filterComboBox.Items.Cast<object>().Select(m_filterComboBox.GetItemText).ToArray();
         }
 
         [Fact]
@@ -63,9 +64,7 @@ namespace Tests
             var withRef = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
             var withoutRef = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0360, 0);
             var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
-            var info = new FilteredImageInfo<ExcitedFilterPair>(withRef, 100f, new Size(8, 8), 1, FenteRia.ResampleSettings.Unity, null, "ref",
-                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
-                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var info = ReferenceInfo(withRef, objective, camera, 8);
             var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null)
                 { DisableSaveForTesting = true };
             var image = new byte[8, 8];
@@ -73,7 +72,7 @@ namespace Tests
                 image[i / 8, i % 8] = 200;
             store.AddSimpleReference(image, info, 51f);
 
-            using (var control = new SwitchingFLReferences())
+            using (var control = new FLReferencesProbe())
             {
                 control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { withRef, withoutRef });
                 var export = control.Controls.Find("m_exportRefButton", true)[0];
@@ -88,20 +87,13 @@ namespace Tests
             }
         }
 
-        class DatedFLReferences : ViewFLReferencesControl
-        {
-            public string LastMeasured => m_lastMeasuredValue.Text;
-        }
-
         [Fact]
         public void TheMeasuredTimeShowsTwoDigitMinutes()
         {
             var objective = new Objective("20x", 20f);
             var filter = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0359, 0);
             var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 4, 4));
-            var info = new FilteredImageInfo<ExcitedFilterPair>(filter, 100f, new Size(4, 4), 1, FenteRia.ResampleSettings.Unity, null, "ref",
-                false, EImagingMode.im_Fluorescence, typeof(byte), camera, EPixelUnitType.pu_Raw, null,
-                new InstrumentConfiguration(objective, null), DateTime.Now, Guid.NewGuid(), null);
+            var info = ReferenceInfo(filter, objective, camera, 4);
             var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             var saved = new FluorescenceReferenceStore(file, null);
             saved.AddSimpleReference(new byte[4, 4], info, 51f);
@@ -112,16 +104,11 @@ namespace Tests
             var store = new FluorescenceReferenceStore(file, null);
             store.Load();
 
-            using (var control = new DatedFLReferences())
+            using (var control = new FLReferencesProbe())
             {
                 control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, new[] { filter });
                 Assert.EndsWith(" 9:05", control.LastMeasured);
             }
-        }
-
-        class ListedFLReferences : ViewFLReferencesControl
-        {
-            public string[] FilterTexts => m_filterComboBox.Items.Cast<object>().Select(m_filterComboBox.GetItemText).ToArray();
         }
 
         [Fact]
@@ -132,7 +119,7 @@ namespace Tests
             var camera = new CameraSettings(2, 0, 8, ReadoutSpeed.Unknown, 1, new Rectangle(0, 0, 8, 8));
             var store = new FluorescenceReferenceStore(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), null);
 
-            using (var control = new ListedFLReferences())
+            using (var control = new FLReferencesProbe())
             {
                 control.InitializeViewControl(store, camera, new[] { new FLObjectiveTunableFilterPair(objective, false) }, filters);
                 Assert.Equal(filters.Select(f => f.IDString), control.FilterTexts);
