@@ -130,6 +130,7 @@ namespace Acapella
             {
                 AcapellaWrapper.delete (m_acaItemPtr);
             }
+            m_acaItemPtr = null;
             GC.KeepAlive (this);
         }
 
