@@ -546,10 +546,11 @@ namespace Tests
             var checker = new StageLimitChecker(scanner);
 
             Assert.True(checker.CanVisitRegionLimits(regions, margin, out _));
-            int left = regions.Min(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Left - 50);
-            int right = regions.Max(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Right + 50);
-            int top = regions.Min(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Top - 50);
-            int bottom = regions.Max(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Bottom + 50);
+            // The margin is added to width and height, so each side grows by half of it.
+            int left = regions.Min(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Left - 25);
+            int right = regions.Max(r => r.RegionStageOrigin.X + r.StageRegion.UserLimits.Right + 25);
+            int top = regions.Min(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Top - 25);
+            int bottom = regions.Max(r => r.RegionStageOrigin.Y + r.StageRegion.UserLimits.Bottom + 25);
             Assert.Equal(new[] { "X" + left, "X" + right, "Y" + top, "Y" + bottom }, moves);
             Assert.Equal(300, timeout);
 

@@ -150,9 +150,9 @@ namespace AlignmentApp.Core
             // Rectangle is a struct, so Inflate below changes only this local copy, not the
             // region's stored UserLimits.
             var region2 = region.StageRegion.UserLimits;
-            // Inflate grows each side by the full Size. A margin of (50, 50) on a 100x100
-            // rectangle at (0, 0) gives (-50, -50, 200, 200).
-            region2.Inflate(marginMicrons);
+            // Inflate grows each side by the size given, so half the margin is passed. A margin of
+            // (100, 100) on a 100x100 rectangle at (0, 0) gives (-50, -50, 200, 200).
+            region2.Inflate(marginMicrons.Width / 2, marginMicrons.Height / 2);
             Point extremum = GetUserRegionExtremum(region2, limit);
             // The extremum is relative to the region, so it is added to the stage origin. For
             // example, origin (1000, 2000) plus extremum (-50, 50) gives stage point (950, 2050).
