@@ -14,9 +14,13 @@ namespace Mango.Data
 			TypeId = type;
 
 			// A Class header always gets at least rank 1 so Shape[0] can hold its subgroup count;
-			// with null dims it starts at one zero-sized dimension.
+			// with null or empty dims it starts at one zero-sized dimension.
 			if (type == ArchiveTypes.Class)
+			{
 			    Shape = dims == null ? new int[1] : dims.ToArray();
+			    if (Shape.Length == 0)
+			        Shape = new int[1];
+			}
 			else
 			    Shape = dims == null ? new int[0] : dims.ToArray();
 		}
