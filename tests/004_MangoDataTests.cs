@@ -36,10 +36,10 @@ namespace Tests
                 new SpectralSegmentRules(new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, band), band, true),
                 new[] { 0.25f * (band + 1) })).ToArray();
 
-        private static Cube MakeCube(Type elementType = null)
+        private static Cube MakeCube(Type elementType = null, SpectralSegmentBasis[] segments = null)
         {
             elementType = elementType ?? typeof(ushort);
-            var segments = Segments();
+            segments = segments ?? Segments();
             var camera = new CameraSettings(2, 0, 12, ReadoutSpeed.Normal, 1, new Rectangle(0, 0, 4, 3), 1);
             var instrument = new InstrumentConfiguration(new Objective("20x"), 500f, FluorescenceLampType.SolaLed,
                 TunableFilterType.NotPresent, InstrumentType.Vectra, SensorType.IMX265);
@@ -716,6 +716,19 @@ namespace Tests
 
             Assert.Equal(0, data[1, 2, 0]);
             Assert.InRange(data[1, 2, 2], 240, 255);   // the palette may round the red
+        }
+
+        [Fact]
+        public void Cube_SavedWithSingleBandLegacyFilters_ReadsBackTheBandsItWasTakenIn()
+        {
+            var legacy = new[] { FilterFileMakerHelper.SemrockCALI0361AsOpal570, FilterFileMakerHelper.SemrockCALI0362AsOpal620 }
+                .Select(pair => new SpectralSegmentBasis(new SpectralSegmentRules(new ExcitedFilterPair(pair, 0), 0, true), new[] { 0.5f })).ToArray();
+            string path = Path.Combine(_dir, "legacy.im3");
+            MakeCube(null, legacy).SaveAsIm3(path);
+
+            var back = Cube.FromIm3(path);
+
+            Assert.Equal(new[] { "Opal 570", "Opal 620" }, back.Info.SpectralSegments.Select(s => s.TuningInfo.Band.Name));
         }
     }
 }

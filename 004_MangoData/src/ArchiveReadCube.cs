@@ -467,11 +467,12 @@ namespace Mango.Data
             // convert single segment filter pairs to the new representation
             if (excitedFilterPair.FilterPair.ExcitationBandCount() == 1)
             {
-                excitedFilterPair = ExcitedFilterPair.FromLegacyFilterPair(excitedFilterPair.FilterPair);
+                var legacyFilterPair = excitedFilterPair.FilterPair;
+                excitedFilterPair = ExcitedFilterPair.FromLegacyFilterPair(legacyFilterPair);
                 // After conversion to the new representation, the stored emission index is
                 // translated through the band it referred to, so it points to the same band in the
                 // converted emission filter.
-                emissionBandIdx = excitedFilterPair.FilterPair.EmissionFilter.GetBandIndex(excitedFilterPair.FilterPair.EmissionFilter.Bands[emissionBandIdx]);
+                emissionBandIdx = excitedFilterPair.FilterPair.EmissionFilter.GetBandIndex(legacyFilterPair.EmissionFilter.Bands[emissionBandIdx]);
             }
 
             // make segment rules
