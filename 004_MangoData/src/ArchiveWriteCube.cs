@@ -19,9 +19,9 @@ namespace Mango.Data
         {
             try
             {
-                // OpenOrCreate does not truncate, so writing a shorter archive over a longer
-                // existing file leaves the old trailing bytes in place.
-                fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                // Create truncates an existing file, so no bytes from an older, longer archive
+                // remain after the new one.
+                fileStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             }
             catch (Exception ex) { throw new Cube.WriteDataException(ex.Message); }
 
