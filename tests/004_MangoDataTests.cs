@@ -369,6 +369,7 @@ namespace Tests
             Assert.Equal("500e", filter.Bands[4].Name);
             Assert.Equal(4, filter.GetBandIndex(MakeBand("500e")));
             Assert.Equal(5, filter.Bands.Count);
+            Assert.Equal(5, filter.GetBandIndex(new Band(510, MakeBand("Extra").WavelengthGroup, AutoExposeType.Enabled, "Extra", false)));
         }
 
         private static void AssertInverse<TM, TT>(Func<TM, TT> toTiff, Func<TT, TM> toMango) where TM : struct, Enum where TT : struct, Enum

@@ -90,8 +90,8 @@ namespace Mango.Data {
         public bool ValueEquals(Band rhs) {
             // Band names are compared with StringUtil.EqualsSafe rather than a direct call on
             // Name, since Name can be null, for example after reading version 1 data.
-            // HomeWavelength is not part of this comparison.
-            if ((rhs == null) || (AutoExposeType != rhs.AutoExposeType) || !WavelengthGroup.ValueEqualsSafe(rhs.WavelengthGroup) || !StringUtil.EqualsSafe(Name, rhs.Name) || FactoryDefined != rhs.FactoryDefined) {
+            // HomeWavelength is part of this comparison as well.
+            if ((rhs == null) || (HomeWavelength != rhs.HomeWavelength) || (AutoExposeType != rhs.AutoExposeType) || !WavelengthGroup.ValueEqualsSafe(rhs.WavelengthGroup) || !StringUtil.EqualsSafe(Name, rhs.Name) || FactoryDefined != rhs.FactoryDefined) {
                 return false;
             }
             return true;
