@@ -288,9 +288,8 @@ namespace Mango.Data
                 {
                 float[] sp = ser.Deserialize<float[]>("SpectralSensitivities");
                 height = ser.Deserialize<uint>("ImageHeight");
-                // The Size is built as (height, width), so in version 1 files the width becomes
-                // the height and the height becomes the width.
-                ImageSize = new Size(( int ) height, ( int ) width);
+                // The Size is built as (width, height) from the two stored fields.
+                ImageSize = new Size(( int ) width, ( int ) height);
                 CameraSettings = null;
                 InstrumentConfiguration = null;
                 _missingMetaData = false;
