@@ -41,7 +41,12 @@ namespace FenteRia
                 Select.PixelIndexRange(ref sizeMask, labelIm, regionSizes, minSizePixels, int.MaxValue);
                 // Relabeling after the size filter makes the labels contiguous again, so the IDs
                 // based on startObjectId have no gaps.
-                Segmentation.LabelImageWithBackground(ref labelIm, sizeMask);
+                byte[,] filteredMap = (byte[,])classifyResult.m_classMap.Clone();
+                for (int y = 0; y < filteredMap.GetLength(0); y++)
+                    for (int x = 0; x < filteredMap.GetLength(1); x++)
+                        if (sizeMask[y, x] == 0)
+                            filteredMap[y, x] = 255;
+                Segmentation.LabelImageWithBackground(ref labelIm, filteredMap, (byte)255, true);
             }
 
             Dictionary<ushort, Rectangle> regionLocs = null;
