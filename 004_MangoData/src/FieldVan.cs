@@ -249,6 +249,10 @@ namespace Mango.Data
         public List<IComponentImage> GetComponentsInAlphaOrder()
         {
             List<IComponentImage> result = GetComponents();
+            if (result == null)
+            {
+                return new List<IComponentImage>();
+            }
 
             // sort in alphabetical order for consistency
             return result
