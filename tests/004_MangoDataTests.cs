@@ -731,5 +731,18 @@ namespace Tests
 
             Assert.Equal(new[] { "Opal 570", "Opal 620" }, back.Info.SpectralSegments.Select(s => s.TuningInfo.Band.Name));
         }
+
+        [Fact]
+        public void ImageFileStats_ReadsAnOrdinaryBmpGivenWithCropData_AndAJpegOpeningWithXmp()
+        {
+            string bmp = Path.Combine(_dir, "image.bmp"), jpg = Path.Combine(_dir, "xmp.jpg");
+            using (var bitmap = new Bitmap(5, 3)) bitmap.Save(bmp, System.Drawing.Imaging.ImageFormat.Bmp);
+            // Start of image, an APP1 segment that holds XMP rather than Exif, end of image.
+            var xmp = System.Text.Encoding.ASCII.GetBytes("http://ns.adobe.com/xap/1.0/\0_");
+            File.WriteAllBytes(jpg, new byte[] { 0xFF, 0xD8, 0xFF, 0xE1, 0, (byte)(xmp.Length + 2) }.Concat(xmp).Concat(new byte[] { 0xFF, 0xD9 }).ToArray());
+
+            Assert.Equal(15, ImageFileStats.GetImageSize(bmp + "|0,0,2,2"));
+            Assert.True(System.Threading.Tasks.Task.Run(() => new ImageFileInfo(jpg)).Wait(10000));
+        }
     }
 }

@@ -161,7 +161,7 @@ namespace Mango.Data
             while (buf[0] == 0xFF)
             {
                 // Check for EXIF header (these are the ascii references to EXIF
-                if (buf[1] == 0xE1)
+                if (buf[1] == 0xE1 && buf[4] == 0x45 && buf[5] == 0x78 && buf[6] == 0x69 && buf[7] == 0x66)
                 {
                     // The four bytes spell "Exif" in ASCII, following the 2-byte segment length.
                     if (buf[4] == 0x45 && buf[5] == 0x78 && buf[6] == 0x69 && buf[7] == 0x66)
@@ -323,7 +323,7 @@ namespace Mango.Data
                     }
 
                     // If it's a BMP at least lets check if the filetyp suggested it is
-                    if (this.ImageType == "BMPw" || this.ImageType == "BMP2")
+                    if (this.ImageType.StartsWith(TypeBMPW) || this.ImageType == "BMP2")
                     {
                         // 18 is where the with begins
                         this.fileStream.Seek(18, SeekOrigin.Begin);
@@ -657,6 +657,12 @@ namespace Mango.Data
 
                 this.ExifValue = GetCoordinates(type, new[] { bytes[7], bytes[6], bytes[5], bytes[4] });
                 this.ExifOffset = GetCoordinates(type, new[] { bytes[11], bytes[10], bytes[9], bytes[8] });
+
+                // A SHORT value occupies only the first 2 bytes of the value field.
+                if (this.ExifType == ExifTagTypes.TShort)
+                {
+                    this.ExifOffset = type == EndianType.big ? bytes[8] + (bytes[9] * 256) : (bytes[8] * 256) + bytes[9];
+                }
             }
 
             public enum ExifTagTypes : byte
