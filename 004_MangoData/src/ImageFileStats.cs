@@ -67,7 +67,7 @@ namespace Mango.Data
       }
       else if (FileTypes.TiffFileExtensions.Contains(fileType) || FileTypes.OtherFileExtensions.Contains(fileType))
       {
-        var imageInfo = new ImageFileInfo(source);
+        var imageInfo = new ImageFileInfo(path);
 
         // ImageFileInfo accepts a PNG with a .bmp extension, so that case is rejected explicitly
         // here.
