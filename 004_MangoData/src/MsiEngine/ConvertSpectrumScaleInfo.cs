@@ -151,7 +151,15 @@ namespace MsiEngine
                 return false;
 
             // iterate each info and compare; false as soon as a difference is found
-            return m_ScaleInfo.Keys.All((a) => { if (!transformInfo.m_ScaleInfo.ContainsKey(a)) return false; else return object.ReferenceEquals(transformInfo.m_ScaleInfo[a], m_ScaleInfo[a]); });
+            return m_ScaleInfo.Keys.All((a) => { if (!transformInfo.m_ScaleInfo.ContainsKey(a)) return false; else return ScaleInfoEquals(transformInfo.m_ScaleInfo[a], m_ScaleInfo[a]); });
+        }
+
+        /// <summary>
+        /// SpectrumScalingInfo has no value equality of its own, so offset and scales are compared here.
+        /// </summary>
+        private static bool ScaleInfoEquals(SpectrumScalingInfo x, SpectrumScalingInfo y)
+        {
+            return object.ReferenceEquals(x, y) || (x != null && y != null && x.Offset == y.Offset && x.Scales.SequenceEqualSafe(y.Scales));
         }
 
         #endregion
