@@ -60,6 +60,7 @@ namespace Mango.Data
 				case EPixelUnitType.pu_Total:
 				case EPixelUnitType.pu_Peak:
 				case EPixelUnitType.pu_NormalizedCountsPeak:
+				case EPixelUnitType.pu_NormalizedCountsTotal:
 				case EPixelUnitType.pu_DarkMeanSubtractPeak:
 					return "count";
 				case EPixelUnitType.pu_OpticalDensity:
