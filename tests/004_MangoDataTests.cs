@@ -119,6 +119,21 @@ namespace Tests
         }
 
         [Fact]
+        public void MultiBandCubeInfo_DeepCopy_KeepsTheUnmixedScanProperties()
+        {
+            var i = MakeCube().Info;
+            var info = new MultiBandCubeInfo(i.ImageSize, 2, ResampleSettings.Unity, "field.im3", "field", false, false,
+                EImageFormat.cft_Cube, EImagingMode.im_Fluorescence, typeof(ushort), EPixelUnitType.pu_Raw, i.ScalingInfoTable,
+                i.SpectralSegments, i.CameraSettings, i.InstrumentConfiguration, i.AcquiredTime, i.ImageID, i.SampleLocation,
+                new Dictionary<string, Color> { { "a", Color.Red }, { "b", Color.Lime } }, new[] { "a", "b" }, null, null, null, null,
+                new UnmixedScanProperties(new[] { 2.0, 3.0 }));
+
+            var copy = (MultiBandCubeInfo)info.DeepCopy();
+
+            Assert.Equal(new[] { 2.0, 3.0 }, copy.UnmixedScanProperties.NormalizedUnitFactors);
+        }
+
+        [Fact]
         public void SnapshotVanList_OfAnIm3Field_SurvivesSaveAndLoad()
         {
             var cube = MakeCube();

@@ -120,9 +120,10 @@ namespace Mango.Data
 
 		public override void Serialize(Serializer ser)
 		{
-			// Written version is 2, while reading also accepts 1 and 3.
-			ser.Serialize(2, "version");
+			// Written version is 3, while reading also accepts 1 and 2.
+			ser.Serialize(3, "version");
 			base.Serialize(ser);
+			ser.Serialize(this.UnmixedScanProperties, "unmixedScanProps");
 			ser.Serialize(this.BandInfo, "bandData");
 		}
 
