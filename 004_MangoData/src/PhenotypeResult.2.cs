@@ -97,7 +97,9 @@ namespace Mango.Data
                 // The old entries are copied under the new key before removal, so the collection
                 // and its saved name move to the new id unchanged.
                 m_table[schemaId] = m_table[oldId];
-                m_schemaNames[schemaId] = m_schemaNames[oldId];
+                string oldName;
+                if (m_schemaNames.TryGetValue(oldId, out oldName))
+                    m_schemaNames[schemaId] = oldName;
                 m_table.Remove(oldId);
                 m_schemaNames.Remove(oldId);
             }
