@@ -101,10 +101,9 @@ namespace Mango.Data
         /// <param name="selectedPhenotype">The <see cref="PhenotypeResult"/> to either add or replace.</param>
         public void Update(PhenotypeResult selectedPhenotype)
         {
-            // An existing entry is found by CellId alone, but Add and Replace also match on
-            // SampleName. If the same cell id exists only under another sample, neither adds nor
-            // replaces, and nothing changes.
-            bool alreadyExists = this.Any(a => a.CellId == selectedPhenotype.CellId);
+            // An existing entry is found by CellId and SampleName, the same match that Add and
+            // Replace use.
+            bool alreadyExists = this.Any(a => a.CellId == selectedPhenotype.CellId && a.SampleName.Equals(selectedPhenotype.SampleName));
             if (alreadyExists)
                 this.Replace(selectedPhenotype);
             else
