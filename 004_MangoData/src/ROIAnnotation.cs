@@ -105,7 +105,7 @@ namespace Mango.Data
 
 		public override string ToString()
 		{
-			return string.Format("ROI: {0} (perimeter: {1} points, fields: {2})", Bounds, m_perimeter.Count, m_fields.Count);
+			return string.Format("ROI: {0} (perimeter: {1} points, fields: {2})", Bounds, m_perimeter.Count, (m_fields == null) ? 0 : m_fields.Count);
 		}
 
 		public bool ValueEquals(ROIAnnotation b)
