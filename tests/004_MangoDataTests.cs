@@ -637,12 +637,31 @@ namespace Tests
         {
             var drawnOffImage = Square(20, 100, 100);
             var other = Square(20, 0, 0);
+            var measured = Square(20, 0, 0);
+            Assert.Equal(400, measured.Area);
 
             drawnOffImage.IntersectWithRectangle(new Rectangle(0, 0, 50, 50));
             other.IntersectWithRegion(Square(8, 60, 60));
+            measured.IntersectWithRegion(new Mango.Data.Region(new byte[0, 0], Point.Empty));
 
             Assert.Equal(0, drawnOffImage.Area);
             Assert.Equal(0, other.Area);
+            Assert.Equal(0, measured.Area);
+        }
+
+        [Fact]
+        public void Region_MovedOrClonedAsADrawnPolygon_KeepsItsOutlineWhereItIs()
+        {
+            var moved = Square(4, 0, 0);
+            moved.Moveable = true;
+            Assert.Contains(new Point(0, 0), moved.Perimeter[0]);
+            var drawn = new Mango.Data.Region(new List<Point> { new Point(0, 0), new Point(5, 0), new Point(5, 5) });
+
+            moved.MoveTo(new Point(10, 20));
+            var copy = (Mango.Data.Region)drawn.Clone();
+
+            Assert.All(moved.Perimeter.SelectMany(p => p), p => Assert.True(p.X >= 10 && p.Y >= 20));
+            Assert.Equal(drawn.Perimeter[0], copy.Perimeter[0]);
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace Mango.Data
         public Region(Bitmap bmp, Rectangle subRegionRect)
         {
             Init(subRegionRect.Location, subRegionRect.Size);
-            Set(bmp, Point.Empty, subRegionRect);
+            Set(bmp, Point.Empty, new Rectangle(Point.Empty, bmp.Size));
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace Mango.Data
         public int InnerBorderWidth
         {
             get { return innerBorderWidth; }
-            set { innerBorderWidth = value; }
+            set { innerBorderWidth = value; innerBorderMask = null; }
         }
 
         /// <summary>
@@ -443,6 +443,7 @@ namespace Mango.Data
             if (r.BoundingRect.Height == 0 || r.BoundingRect.Width == 0)
             {
                 Init(Point.Empty, Size.Empty);
+                OnBitMaskChanged();
                 return;
             }
 
@@ -483,8 +484,11 @@ namespace Mango.Data
             if (Immutable)
                 throw new System.InvalidOperationException("Cannot " +
                     "change immutable Region.");
-            // Only the location changes. The mask and its cached results stay valid because they
-            // are stored relative to the origin.
+            // Only the location changes. The mask stays valid because it is stored relative to
+            // the origin, but cached results in absolute coordinates are dropped.
+            if (bitMask != null)
+                perimeter = null;
+            interiorMostValid = false;
             boundingRect.Location = newOrigin;
         }
 
@@ -851,7 +855,7 @@ namespace Mango.Data
             Inspect.RegionBoundingRects(ref minRects, labeledMask);
 
             if (!minRects.Any())
-                return null;
+                return ret;
 
             List<Point> toAppend = null;
             byte[,] labelMask = null;
@@ -1026,6 +1030,7 @@ namespace Mango.Data
             this.innerBorderMask = null;
             this.perimeter = null;
             this.areaValid = false;
+            this.interiorMostValid = false;
         }
 
         /// <summary>
@@ -1078,8 +1083,10 @@ namespace Mango.Data
         /// <returns>A Region that is a deep copy of this instance.</returns>
         public object Clone()
         {
-            // Only the mask and the location carry over. Flags such as Immutable, Moveable,
-            // Selected and InnerBorderWidth start at their defaults.
+            // Only the mask, or a drawn polygon's outline, and the location carry over. Flags such
+            // as Immutable, Moveable, Selected and InnerBorderWidth start at their defaults.
+            if (BitMask == null)
+                return new Region(new List<Point>(perimeter[0]));
             return new Region(BitMask, BoundingRect.Location);
         }
     }
