@@ -200,17 +200,16 @@ namespace Mango.Data
                     throw new InvalidOperationException ("No tunable filter settings given for this spectral segment");
                 }
                 FilterPair filter = this.FilterPair;
-                // If there is no filter pair, only the wavelength group is known.
-                if (filter == null)
+                // If there is no filter pair or no matching band, only the wavelength group is known.
+                if (filter == null || m_emissionBand < 0)
                 {
-                    // With no filter pair only the stored group is known; both the band and its
-                    // index are empty or zero.
+                    // With no filter pair or no matching band only the stored group is known; both
+                    // the band and its index are empty or zero.
                     return new TunableFilterUsage (m_group, null, 0);
                 }
                 else
                 {
-                    // A band index of -1, which SortOut can store when no band matches the group,
-                    // throws here.
+                    // The band index is known to be non-negative here.
                     Band hilightedBand = filter.EmissionFilter.Bands[m_emissionBand];
 
                     // Create a new convenience object that should contain all the information we need.
@@ -272,9 +271,12 @@ namespace Mango.Data
                 return;
             }
 
-            // The band is picked by group. If no band matches, FindIndex stores -1.
+            // The band is picked by group. If no band matches, FindIndex stores -1 and only the
+            // group is kept.
             m_emissionBand = m_excitedFilter.FilterPair.EmissionFilter.Bands.FindIndex(
                 band => group.ValueEquals (band.WavelengthGroup));
+            if (m_emissionBand < 0)
+                m_group = group;
         }
 
         #endregion
@@ -430,7 +432,7 @@ namespace Mango.Data
             ser.Serialize(m_emissionBand, "EmissionBand");
             ser.Serialize(ExcitedFilterPair, "ExcitedBand");
             // The group is written even when a filter pair is present. It is only used when the
-            // pair is null.
+            // pair is null or no band matched it.
             ser.Serialize(m_group, "WavelengthGroup");
         }
         /// <summary>
