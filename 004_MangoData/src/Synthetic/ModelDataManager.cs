@@ -478,6 +478,10 @@ namespace Mango.Data.Synthetic
         public float[] GetSyntheticLCTFSupportedWls(InstrumentConfiguration config)
         {
             LCTF lctf = LctfForIc(config);
+            if (lctf == null)
+            {
+                return new float[0];
+            }
             // The wavelengths come out in the enumeration order of Bands.Keys, one entry per band.
             float[] wls = new float[lctf.Bands.Keys.Count()];
             for (int i = 0; i < lctf.Bands.Keys.Count(); i++)
