@@ -202,7 +202,7 @@ namespace Mango.Data {
 			if (minExposureTime > 0 && !info.OD) {
 				return exposureTimes.Select(et => Math.Pow(et / minExposureTime, 2)).ToArray();
 			}
-			return exposureTimes.CreateSameSizeInitializedArray(1.0);
+			return Enumerable.Repeat(1.0, nWavelengths).ToArray();
 		}
 
 		#region internal class
