@@ -444,8 +444,11 @@ namespace Mango.Data
             van.MakeClassMask(ref mask, className);
             if (mask != null)
                 return Cyvirel.ImageMath.Inspect.PixelsAboveThresh(mask, 0);
-            // A null class mask covers both missing data and the whole-image class, yet it counts
-            // as 0 pixels here. Unknown names throw from MakeClassMask.
+            // A null class mask covers both missing data and the whole-image class. The whole-image
+            // class counts the full image area; missing data counts as 0 pixels. Unknown names
+            // throw from MakeClassMask.
+            if (van != null && van.HasImageData && !String.IsNullOrEmpty(className) && GetIndexOfClass(van.GetClassifyResult(), className) == EClassIndex.ci_wholeImage)
+                return FenteRia.DrawingUtil.Area(van.Size);
             return 0;
         }
         #endregion
