@@ -523,6 +523,13 @@ namespace Tests
                 Assert.Throws<ArgumentException>(() => new LegacyCountsSignalInterrogator(reader));
         }
 
+        [Fact]
+        public void WholeSlideUnmixRules_DefaultUnmixingParameters_GiveNoneForASlideItCannotUnmix()
+        {
+            using (var reader = new PelbeTorReader(WriteSlide()))
+                Assert.Null(WholeSlideUnmixRules.DefaultUnmixingParameters(reader));
+        }
+
         [Theory]
         [InlineData(0, 450f)]   // 430-470: half the span
         [InlineData(1, 585f)]   // 570-600: half the span

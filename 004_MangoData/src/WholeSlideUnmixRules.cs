@@ -128,12 +128,13 @@ namespace Mango.Data
         /// </summary>
         public static UnmixingDescription FromSpectra(double[,] spectra, string[] fluors, string[] bands, DRALARENSlideInfo slideInfo)
         {
-            // Spectra rows are fluors, so Width() is taken as the row count here; the first three
-            // checks run before any inversion so shape errors surface as ArgumentException.
-            if (spectra.Width() != fluors.Length)
-                throw new ArgumentException("input spectra must have one row per fluor");
-            if (spectra.Height() != bands.Length)
-                throw new ArgumentException("input spectra must have one column per filter band");
+            // Spectra columns are fluors and rows are bands, with any extra rows such as TOTAL after
+            // them; the first three checks run before any inversion so shape errors surface as
+            // ArgumentException.
+            if (spectra.GetLength(1) != fluors.Length)
+                throw new ArgumentException("input spectra must have one column per fluor");
+            if (spectra.GetLength(0) < bands.Length)
+                throw new ArgumentException("input spectra must have one row per filter band");
             // A Moore-Penrose pseudo-inverse only separates every fluor when there are at least as
             // many bands as fluors.
             if (bands.Length < fluors.Length)
@@ -238,8 +239,8 @@ namespace Mango.Data
             var band_indices = Enumerable.Range(0, si.NumberOfBands)
                 .Select(x => Array.FindIndex(bands, y => NameHelpers.NamesMatch(y, si.FrameInfo[x].Name))).ToArray();
 
-            var result = new double[bands.Length];
-            for (int i = 0; i < bands.Length; i++)
+            var result = new double[fluor_indices.Length];
+            for (int i = 0; i < fluor_indices.Length; i++)
             {
                 // A position with no matching fluor gets weight 0 instead of a spectral sum.
                 if (fluor_indices[i] == -1)
@@ -250,6 +251,8 @@ namespace Mango.Data
                 double sum = 0;
                 for (int j = 0; j < band_indices.Length; j++)
                 {
+                    if (band_indices[j] == -1)
+                        continue;
                     // Adds the spectral response of this fluor over every band present on the
                     // slide.
                     sum += spectra[band_indices[j], fluor_indices[i]];
