@@ -174,6 +174,13 @@ namespace Mango.Data
 			if (!m_Data2TCTable.ContainsKey(TypeId))
 				throw new ArgumentException(d.ju(-1230521375));
 
+			// A null array is recorded as empty; its shape already has length 0.
+			if (Rank != 0 && data == null)
+			{
+				m_Data = null;
+				return;
+			}
+
 			// For arrays the element type is checked, so an int[] header rejects a float[] value;
 			// for scalars the value's own type is checked.
 			TypeCode tc = Rank != 0 ? Type.GetTypeCode(data.GetType().GetElementType()) : Type.GetTypeCode(data.GetType());
@@ -348,8 +355,7 @@ namespace Mango.Data
 		}
 
 		/// <summary>
-		/// Returns false only for the one reserved name, whose strings are written in the
-		/// negative-length char form.
+		/// Returns false only for the one reserved name.
 		/// </summary>
 		private static bool isMemoryMapped(string name)
 		{
