@@ -428,7 +428,9 @@ namespace Dralaren.Acquisition.Impl
       }
       else
       {
+        TriggerOutType savedType = m_triggerOutType;
         ConfigureTriggerOut(TriggerOutType.AlwaysOff, 0f);
+        m_triggerOutType = savedType;
       }
     }
 
