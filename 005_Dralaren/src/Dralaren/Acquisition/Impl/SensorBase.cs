@@ -42,7 +42,7 @@ public partial class SensorBase: IDisposable
    /// Disconnect does nothing when not connected, so this cleanup also runs on an instance that
    /// never connected.
    /// </summary>
-   void Finalize()
+   void ReleaseSensor()
    {
       Log.TraceInformation( "Finalizer called on {0} object.", m_className );
       Disconnect();
@@ -54,7 +54,15 @@ public partial class SensorBase: IDisposable
    /// </summary>
    void Destroy()
    {
-      Finalize();
+      ReleaseSensor();
+   }
+
+   /// <summary>
+   /// Runtime finalizer; runs the same cleanup when Dispose was not called.
+   /// </summary>
+   ~SensorBase()
+   {
+      Dispose(false);
    }
    #endregion
 
@@ -676,14 +684,14 @@ public partial class SensorBase: IDisposable
    [HandleProcessCorruptedStateExceptions]
    protected virtual void Dispose( [MarshalAs( UnmanagedType.U1 )] bool disposing )
    {
-      // Both branches run the same cleanup through Destroy or Finalize.
+      // Both branches run the same cleanup through Destroy or ReleaseSensor.
       if (disposing)
       {
          Destroy();
       }
       else
       {
-         Finalize();
+         ReleaseSensor();
       }
    }
 
