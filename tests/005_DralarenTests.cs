@@ -47,6 +47,9 @@ namespace Tests
                 var e = Assert.Throws<ImagingSensorException>(() => sensor.Connect(0));
                 Assert.Contains("0 device(s) are present", e.Message);
                 Assert.False(sensor.IsConnected);
+                // No frame arrives, so waiting for the exposure fails once the wait time is up.
+                var wait = System.Threading.Tasks.Task.Run(() => Assert.Throws<ImagingSensorException>(() => sensor.WaitForLastExposureComplete(50)));
+                Assert.True(wait.Wait(5000));
             }
         }
 

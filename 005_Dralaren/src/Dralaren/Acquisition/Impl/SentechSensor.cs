@@ -63,12 +63,17 @@ namespace Dralaren.Acquisition.Impl
 		{
 			if (Module1.pe == 0)
 			{
+				System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 				for (;;)
 				{
 					System.Threading.Thread.Sleep(10);
 					if (Module1.pe != 0)
 					{
 						break;
+					}
+					if (waitMs >= 0 && stopwatch.ElapsedMilliseconds >= waitMs)
+					{
+						throw new ImagingSensorException("The exposure did not complete within " + waitMs + " ms.");
 					}
 				}
 			}
