@@ -120,6 +120,37 @@ namespace Tests
             }
         }
 
+        // A version 1 CAB2 step keeps no first volume; with one dispense it is the whole volume.
+        [Fact]
+        public void Version1Cab2StepWithOneDispenseDispensesItsWholeVolume()
+        {
+            string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FluidicsConfig", "LV2");
+            string path = TempFile();
+            using (var tester = new FluidicsTester(config, false))
+            try
+            {
+                tester.Connect();
+                tester.Initialize();
+                var exp = new CodexExperiment(tester);
+                exp.AddTask(new TransferCAB2ToSample(tester, "t", "", 100, 100, 0, 1, 0, tester.SampleChamber));
+                exp.SaveToFile(path);
+                var xml = System.Xml.Linq.XDocument.Load(path);
+                var step = xml.Descendants("InitDispense").Single().Parent;
+                step.Element("Version").Value = "1";
+                step.Element("IncubationSec").Remove();
+                step.Element("InitDispense").Remove();
+                xml.Save(path);
+
+                foreach (IFluidicsTask task in CodexExperiment.LoadFromFile(path, tester).GetTasks())
+                    task.Process(CancellationToken.None);
+                Assert.Equal(100, tester.DispensedUlByPort[PumpChannel.SampleChamber1]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         [Fact]
         public void MaintenanceWashRunsOnTheSimulatedInstrumentAndDrawsWhatItsStepsSay()
         {

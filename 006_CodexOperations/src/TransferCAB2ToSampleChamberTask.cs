@@ -196,11 +196,11 @@ namespace CodexOperations
                 // Version 1 files store no incubation or first volume, so they are filled in only
                 // after NumDispenses and the chamber have been read, since both are needed.
                 m_incubationSec = 0; /// no incubation
-                if (m_numDispenses > 1)
+                if (m_numDispenses >= 1)
                 {
                     // An even split is assumed: for example, 300 over 3 dispenses gives a first
                     // volume of 100, and the later volume then also works out to (300 - 100) / 2 =
-                    // 100. With a single dispense the first volume is never set here.
+                    // 100. With a single dispense the first volume is the whole volume.
                     m_initDispense = FluidDispenseDictionary[m_sampleChamber.ID] / m_numDispenses;
                 }
             }
