@@ -2353,7 +2353,7 @@ namespace FenteRia
             int i = 0;
             foreach (double e1 in a)
             {
-                var e = (float)e1;
+                var e = e1;
                 if (e < m1)
                 {
                     m1 = e;
