@@ -23,7 +23,11 @@ namespace FenteRia
 
         public static void ValidateParentFolder(string path)
         {
-            ValidateFolder(Path.GetDirectoryName(path));
+            string parent = Path.GetDirectoryName(path);
+            if (!string.IsNullOrEmpty(parent))
+            {
+                ValidateFolder(parent);
+            }
         }
     } //end static class DirectoryUtils
 }
