@@ -76,7 +76,7 @@ namespace FenteRia
 
                 // The buffer starts with a pointer field before the string data, so reading skips
                 // IntPtr.Size bytes.
-                result = Marshal.PtrToStringAuto(new IntPtr(buffer.ToInt64() + (long)IntPtr.Size), currentBufferSize); //skip past DWORD size to get to the value
+                result = Marshal.PtrToStringAuto(new IntPtr(buffer.ToInt64() + (long)IntPtr.Size), (currentBufferSize - IntPtr.Size) / sizeof(char)); //skip past DWORD size to get to the value
                 result = result.Substring(0, result.IndexOf('\0')); //only read through null terminator
             }
             finally
