@@ -36,9 +36,14 @@ namespace FenteRia
             get
             {
                 bool retVal = false;
-                // GetLatestVersion returns null when nothing is installed, so this getter throws
-                // NullReferenceException rather than returning false in that case.
-                System.Version thisVersion = this.GetInformInfo().Version;
+                // GetLatestVersion returns null when nothing is installed, so this getter returns
+                // false in that case.
+                FenteRia.InstalledVersionInfo info = this.GetInformInfo();
+                if (info == null)
+                {
+                    return retVal;
+                }
+                System.Version thisVersion = info.Version;
 
                 // Version comparison is per component, so 8.2.1 is below 8.10.0 even though it
                 // sorts higher as text.
@@ -138,7 +143,16 @@ namespace FenteRia
                 // needs a callback instance even though this side sends one call only.
                 EndpointAddress endpoint = new EndpointAddress("net.pipe://localhost/ImageIPCContract");
                 IImageIPCContract client = DuplexChannelFactory<IImageIPCContract>.CreateChannel(new InstanceContext(new CallBacks()), new NetNamedPipeBinding(), endpoint);
-                client.SendImageToPanel(fullFilePath);
+                try
+                {
+                    client.SendImageToPanel(fullFilePath);
+                    ((ICommunicationObject)client).Close();
+                }
+                catch
+                {
+                    ((ICommunicationObject)client).Abort();
+                    throw;
+                }
             }
             catch(Exception ex)
             {

@@ -91,8 +91,18 @@ namespace FenteRia
 				InstanceContext context = new InstanceContext(callbacks);
 				Binding binding = new NetNamedPipeBinding();
 				var pipeFactory = new DuplexChannelFactory<IImageIPCContract>(context, binding, addr);
-				var pipeProxy = pipeFactory.CreateChannel();
-				pipeProxy.SendImageToPanel(filePath);
+				try
+				{
+					var pipeProxy = pipeFactory.CreateChannel();
+					pipeProxy.SendImageToPanel(filePath);
+					// Closing the factory also closes the channel it made.
+					pipeFactory.Close();
+				}
+				catch
+				{
+					pipeFactory.Abort();
+					throw;
+				}
 			}
 			catch (Exception e)
 			{
