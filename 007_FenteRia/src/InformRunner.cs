@@ -140,24 +140,24 @@ namespace FenteRia
 
             #endregion
 
-            // The algorithm path is written straight after the dash, then the output path; neither
-            // is quoted, so paths with spaces split into separate arguments.
-            string command = String.Format("-{0} {1}", algorithmPath, outputPath);
+            // The algorithm path is written straight after the dash, then the output path; a path
+            // containing a space is quoted so it stays a single argument.
+            string command = String.Format("-{0} {1}", QuoteIfNeeded(algorithmPath), QuoteIfNeeded(outputPath));
 
             if (!string.IsNullOrEmpty(spectralLibraryPath))
             {
-                command = string.Format("{0} -SLM {1}", command, spectralLibraryPath);
+                command = string.Format("{0} -SLM {1}", command, QuoteIfNeeded(spectralLibraryPath));
             }
             if (!string.IsNullOrEmpty(imageListFilePath))
             {
-                command = string.Format("{0} -List {1}", command, imageListFilePath);
+                command = string.Format("{0} -List {1}", command, QuoteIfNeeded(imageListFilePath));
             }
             if (imagePaths != null && imagePaths.Count > 0)
             {
                 // Images are joined with commas and no spaces, e.g. a.im3 and b.im3 become
                 // "-Images a.im3,b.im3".
                 string imagePathString = string.Join(",", imagePaths.ToArray());
-                command = string.Format("{0} -Images {1}", command, imagePathString);
+                command = string.Format("{0} -Images {1}", command, QuoteIfNeeded(imagePathString));
             }
 
             return command;
@@ -165,6 +165,19 @@ namespace FenteRia
         #endregion
 
         #region CLI Validation Helper Methods -- should all be static!
+
+        private static string QuoteIfNeeded(string arg)
+        {
+            if (arg.IndexOf(' ') < 0)
+            {
+                return arg;
+            }
+            if (arg.EndsWith("\\"))
+            {
+                arg += "\\";
+            }
+            return "\"" + arg + "\"";
+        }
 
         private static bool ValidAlgorithmPath(string algorithmPath, string workingDirectory)
         {
