@@ -81,12 +81,12 @@ namespace FenteRia
         {
             foreach (var rule in LogManager.Configuration.LoggingRules)
             {
-                // Clear every level on the rule first; EnableLoggingForLevel adds only the one
-                // named level, so the rule then logs that level alone, not that level and above.
+                // Clear every level on the rule first, then enable the named level and every
+                // level above it up to Fatal.
                 rule.SetLoggingLevels(LogLevel.Off, LogLevel.Off);
                 // LogLevel.FromString throws for a name NLog does not know, which can leave rules
                 // before this point switched off.
-                rule.EnableLoggingForLevel(LogLevel.FromString(level));
+                rule.SetLoggingLevels(LogLevel.FromString(level), LogLevel.Fatal);
             }
         }
 

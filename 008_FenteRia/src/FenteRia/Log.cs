@@ -59,8 +59,8 @@ namespace FenteRia
         }
 
         /// <summary>
-        /// Leaves each rule enabled for exactly one level, not that level and above; "Warn" turns
-        /// off Error and Fatal too. An unknown level name makes LogLevel.FromString throw.
+        /// Leaves each rule enabled for that level and above; "Warn" keeps Error and Fatal too. An
+        /// unknown level name makes LogLevel.FromString throw.
         /// </summary>
         public static void SetLogLevel(string level)
         {
@@ -69,7 +69,7 @@ namespace FenteRia
                 //Turn everything off
                 rule.SetLoggingLevels(LogLevel.Off, LogLevel.Off);
 
-                rule.EnableLoggingForLevel(LogLevel.FromString(level));
+                rule.SetLoggingLevels(LogLevel.FromString(level), LogLevel.Fatal);
             }
         }
 
