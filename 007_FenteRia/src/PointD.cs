@@ -116,9 +116,9 @@ namespace FenteRia {
             // pieces after the second are ignored.
             var coords = s.Trim().Split(new char[] { ',' });
 
-            // double.Parse uses the current culture here, while ToString() formats with the
+            // double.Parse uses the invariant culture here, as ToString() formats with the
             // invariant culture.
-            return new PointD(double.Parse(coords[0]), double.Parse(coords[1]));
+            return new PointD(double.Parse(coords[0], CultureInfo.InvariantCulture), double.Parse(coords[1], CultureInfo.InvariantCulture));
         }
 
         /// <summary>

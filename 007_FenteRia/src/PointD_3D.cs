@@ -134,9 +134,9 @@ namespace FenteRia {
             s = s.Replace("{", String.Empty).Replace("}", string.Empty);
             s = s.Replace("{X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
             // Empty entries are kept. Fewer than three pieces throws IndexOutOfRangeException, and
-            // extra pieces are ignored. double.Parse uses the current culture.
+            // extra pieces are ignored. double.Parse uses the invariant culture, as ToString does.
             var comps = s.Trim().Split(new char[] {','});
-            return (new PointD_3D(Double.Parse(comps[0]), Double.Parse(comps[1]), Double.Parse(comps[2])));
+            return (new PointD_3D(Double.Parse(comps[0], CultureInfo.InvariantCulture), Double.Parse(comps[1], CultureInfo.InvariantCulture), Double.Parse(comps[2], CultureInfo.InvariantCulture)));
 		}
 
 		/// <summary>
