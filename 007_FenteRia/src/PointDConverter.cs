@@ -20,9 +20,8 @@ namespace FenteRia {
                 }
             }
             if (value is PointD p3) {
-                // The reverse direction produces "X,Y" text formatted with the current culture.
-                return string.Format("{0},{1}",
-                    p3.X, p3.Y);
+                // A point value is already the target type and is returned as it is.
+                return p3;
             }
             return null;
         }
@@ -36,7 +35,7 @@ namespace FenteRia {
                 return null;
 
             stringValue = stringValue.Replace("{", string.Empty).Replace("}", string.Empty);
-            stringValue = stringValue.Replace("{X:", string.Empty).Replace("Y:", string.Empty);
+            stringValue = stringValue.Replace("X:", string.Empty).Replace("Y:", string.Empty);
             // Empty entries are dropped, so "1,,2" still yields two parts and parses as (1,2).
             var coords = stringValue.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 

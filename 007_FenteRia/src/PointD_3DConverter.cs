@@ -19,9 +19,8 @@ namespace FenteRia {
                 }
             }
             if (value is PointD_3D p3) {
-                // Formats "X,Y,Z" with the current culture and no brackets, unlike ToString.
-                return string.Format("{0},{1},{2}",
-                    p3.X, p3.Y, p3.Z);
+                // A point value is already the target type and is returned as it is.
+                return p3;
             }
             return null;
         } // ConvertFrom

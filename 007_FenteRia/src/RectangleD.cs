@@ -501,9 +501,8 @@ namespace FenteRia {
 				return ParseFromString(stringValue, culture);
 			}
 			if (value is RectangleD) {
-				RectangleD rect = (RectangleD)value;
-				return string.Format("{{X={0:{5}},Y={1:{5}},W={2:{5}},H={3:{5}}}}", rect.Location.X, rect.Location.Y,
-					rect.Width, rect.Height);
+				// A rectangle value is already the target type and is returned as it is.
+				return (RectangleD)value;
 			}
 			return null;
 		}
