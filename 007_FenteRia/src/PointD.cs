@@ -111,7 +111,7 @@ namespace FenteRia {
         public static PointD Parse(string s) {
             // Accepts text such as "1.5,2" or "{1.5,2}", which becomes (1.5, 2).
             s = s.Replace("{", string.Empty).Replace("}", string.Empty);
-            s = s.Replace("{X:", string.Empty).Replace("Y:", string.Empty);
+            s = s.Replace("X:", string.Empty).Replace("Y:", string.Empty);
             // Empty entries are kept. Fewer than two pieces throws IndexOutOfRangeException, and
             // pieces after the second are ignored.
             var coords = s.Trim().Split(new char[] { ',' });

@@ -132,7 +132,7 @@ namespace FenteRia {
 		public static PointD_3D Parse(string s) {
             // Accepts text such as "1,2,3" or "{1,2,3}", which becomes (1,2,3).
             s = s.Replace("{", String.Empty).Replace("}", string.Empty);
-            s = s.Replace("{X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
+            s = s.Replace("X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
             // Empty entries are kept. Fewer than three pieces throws IndexOutOfRangeException, and
             // extra pieces are ignored. double.Parse uses the invariant culture, as ToString does.
             var comps = s.Trim().Split(new char[] {','});
