@@ -34,7 +34,7 @@ namespace FenteRia {
                 return null;
 
             stringValue = stringValue.Replace("{", string.Empty).Replace("}", string.Empty);
-            stringValue = stringValue.Replace("{X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
+            stringValue = stringValue.Replace("X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
             // Dropping empty entries means "1,,2,3" still counts as three parts.
             var coords = stringValue.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
