@@ -197,6 +197,7 @@ namespace FenteRia
         {
             bool retVal;
             bool convertRead = false;
+            bool held = true;
 
             // Aquire STATE Mutex / Version Counter
             this.SafeAcquire();
@@ -234,7 +235,7 @@ namespace FenteRia
                 this.SetCounter(0);
                 while (this.GetCounter() < retries)
                 {
-                    if (this.mutex.State.GetReaderDictionary().Count == 0 && this.mutex.State.GetLocker() == null)
+                    if (held && this.mutex.State.GetReaderDictionary().Count == 0 && this.mutex.State.GetLocker() == null)
                     {
                         // No readers present.
                         if (this.mutex.State.GetUpdateCount() > 0)
@@ -268,16 +269,25 @@ namespace FenteRia
                     }
 
                     // Release Version Counter / System Mutex so that other tasks can work.
-                    this.SafeRelease();
+                    if (held)
+                    {
+                        this.SafeRelease();
+                        held = false;
+                    }
 
                     Thread.Sleep(timeout);
 
                     // Re-Aquire Version Counter / System Mutex
-                    this.SafeAcquire();
+                    held = this.mutex.Acquire(this.lockRetryTimeout, this.lockCheckRetries);
                     this.SetCounter(this.GetCounter() + 1);
                 }
 
                 // Write attempt failed.
+                if (!held)
+                {
+                    this.SafeAcquire();
+                    held = true;
+                }
 
                 // Add read lock back if from a conversion.
                 if (convertRead)
@@ -295,7 +305,10 @@ namespace FenteRia
             finally
             {
                 // Release STATE Mutex
-                this.SafeRelease();
+                if (held)
+                {
+                    this.SafeRelease();
+                }
             }
 
             return retVal;
