@@ -270,7 +270,7 @@ namespace FenteRia {
 		}
 
 		private string GetStringFormat() {
-			return "{{X={0:{0}},Y={1:{0}},W={2:{0}},H={3:{0}}}}";
+			return "{{X={0},Y={1},W={2},H={3}}}";
 		}
 
 		/// <summary>
@@ -297,7 +297,7 @@ namespace FenteRia {
 			// in the order X, Y, W, H.
 			s = s.Replace("{{X=", string.Empty).Replace("{X=", string.Empty);
 			s = s.Replace("Y=", string.Empty).Replace("W=", string.Empty);
-			s = s.Replace("H=", string.Empty).Replace("}}", string.Empty);
+			s = s.Replace("H=", string.Empty).Replace("}", string.Empty);
 			// Exactly the first four entries are read; fewer than four throws, and the numbers are
 			// parsed with the current culture.
 			String[] vals = s.Trim().Split(',');
@@ -514,7 +514,7 @@ namespace FenteRia {
 			}
 			stringValue = stringValue.Replace("{{X=", string.Empty).Replace("{X=", string.Empty);
 			stringValue = stringValue.Replace("Y=", string.Empty).Replace("W=", string.Empty);
-			stringValue = stringValue.Replace("H=", string.Empty).Replace("}}", string.Empty);
+			stringValue = stringValue.Replace("H=", string.Empty).Replace("}", string.Empty);
 			// Empty entries are dropped, and anything other than exactly four numbers gives null
 			// instead of an exception.
 			string[] values = stringValue.Trim().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
