@@ -140,11 +140,26 @@ namespace FenteRia
       }
       else
       {
-        using (new Mango.Serialization.Serializer.InvariantLocale())
+        try
         {
-          // Kept in a field so Release can dispose it. It stays null when the file was empty.
-          this.serializer = new Mango.Serialization.Serializer(this.stream);
-          this.state = this.serializer.Deserialize<T>(StringResources.GetString(-2074092600));
+          using (new Mango.Serialization.Serializer.InvariantLocale())
+          {
+            // Kept in a field so Release can dispose it. It stays null when the file was empty.
+            this.serializer = new Mango.Serialization.Serializer(this.stream);
+            this.state = this.serializer.Deserialize<T>(StringResources.GetString(-2074092600));
+          }
+        }
+        catch
+        {
+          if (this.serializer != null)
+          {
+            this.serializer.Dispose();
+          }
+
+          this.stream.Dispose();
+          this.serializer = null;
+          this.stream = null;
+          throw;
         }
       }
     }
