@@ -358,8 +358,8 @@ namespace FenteRia
       // Parts after the second are ignored. With fewer than two parts, parts[1] throws
       // IndexOutOfRangeException.
       string[] parts = s.Split(new char[] { ',' });
-      // double.Parse here reads with the current thread culture.
-      return new SizeD(double.Parse(parts[0]), double.Parse(parts[1]));
+      // double.Parse here reads with the invariant culture, matching ToString.
+      return new SizeD(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture));
     }
 
     /// <summary>
