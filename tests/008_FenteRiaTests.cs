@@ -257,6 +257,12 @@ namespace Tests
                 Assert.NotEqual(original, hashWithChangeAt(location - 1));
         }
 
+        [Fact]
+        public void ValidateParentFolderAcceptsABareFileName()
+        {
+            Assert.Null(Record.Exception(() => DirectoryUtils.ValidateParentFolder("combineData.ctf")));
+        }
+
         [Theory]
         [InlineData(7, 4, 8, 4)]
         [InlineData(-7, 4, -4, -8)]

@@ -21,7 +21,9 @@ namespace FenteRia
     public static void ValidateParentFolder(string path)
     {
       // Makes sure the folder that holds the file at path exists.
-      ValidateFolder(Path.GetDirectoryName(path));
+      string folder = Path.GetDirectoryName(path);
+      if (!string.IsNullOrEmpty(folder))
+        ValidateFolder(folder);
     }
   }
 }
