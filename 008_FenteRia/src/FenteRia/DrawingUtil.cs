@@ -298,10 +298,9 @@ namespace FenteRia
         public static Point DivideUp(this Point s, int divisor)
         {
             divisor.ValidateNonNegative("divisor");
-            // The divisor - 1 shift rounds up only for non-negative coordinates. For X = -5 and a
-            // divisor of 3 the result is (-5 + 2) / 3 = -1, which is the truncated value and is
-            // not away from zero.
-            return new Point((s.X + divisor - 1) / divisor, (s.Y + divisor - 1) / divisor);
+            // The divisor - 1 shift is applied in the direction of each coordinate's sign. For X = -5
+            // and a divisor of 3 the result is (-5 - 2) / 3 = -2, which is away from zero.
+            return new Point((s.X + Math.Sign(s.X) * (divisor - 1)) / divisor, (s.Y + Math.Sign(s.Y) * (divisor - 1)) / divisor);
         }
 
         /// <summary>
@@ -311,7 +310,7 @@ namespace FenteRia
         public static Point DivideUp(this Point s, Size divisor)
         {
             divisor.ValidateNonNegative("divisor");
-            return new Point((s.X + divisor.Width - 1) / divisor.Width, (s.Y + divisor.Height - 1) / divisor.Height);
+            return new Point((s.X + Math.Sign(s.X) * (divisor.Width - 1)) / divisor.Width, (s.Y + Math.Sign(s.Y) * (divisor.Height - 1)) / divisor.Height);
         }
 
         /// <summary>
