@@ -86,10 +86,10 @@ namespace FenteRia
                     throw new Win32Exception(result);
                 }
                 // UNIVERSAL_NAME_INFO begins with a pointer to the string, and the text follows it
-                // in the same buffer. Skipping IntPtr.Size bytes reaches the characters. The size
-                // passed is in bytes, so the read runs past the terminator, and the Substring call
-                // cuts it off at the first null.
-                uniPath = Marshal.PtrToStringAuto(new IntPtr(buffer.ToInt64() + IntPtr.Size), size);
+                // in the same buffer. Skipping IntPtr.Size bytes reaches the characters. The length
+                // passed is the rest of the buffer in characters, which includes the terminator, and
+                // the Substring call cuts it off at the first null.
+                uniPath = Marshal.PtrToStringUni(new IntPtr(buffer.ToInt64() + IntPtr.Size), (size - IntPtr.Size) / sizeof(char));
                 uniPath = uniPath.Substring(0, uniPath.IndexOf('\0'));
             }
             finally
