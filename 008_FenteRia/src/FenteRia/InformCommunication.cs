@@ -21,10 +21,9 @@ namespace FenteRia
 		InstalledVersionInfo InstalledInform { get { return InstalledApplications.GetLatestVersion(m_inform); } }
 
 		/// <summary>
-		/// InstalledInform returns null when none is found, so this throws NullReferenceException
-		/// rather than returning false.
+		/// InstalledInform returns null when none is found, so this returns false in that case.
 		/// </summary>
-		public bool HasValidInformVersion { get { return InstalledInform.Version >= m_minimumInformVersion; } }
+		public bool HasValidInformVersion { get { var installed = InstalledInform; return installed != null && installed.Version >= m_minimumInformVersion; } }
 
 		Process InformProcess { get { return Process.GetProcessesByName(m_inform).First(); } }
 
