@@ -77,8 +77,7 @@ namespace FenteRia
         {
             string value;
 
-            // Any failure, such as an empty path or unreadable file, returns empty instead of the
-            // default value.
+            // Any failure, such as an empty path or unreadable file, returns the default value.
             try //Some paths make be empty
             {
                 Dictionary<string, string> configEntries = Serializer.DeserializeFromFile<Dictionary<string, string>>(configPath, "ConfigEntries");
@@ -89,14 +88,14 @@ namespace FenteRia
                 }
                 else
                 {
-                    // The default is returned only when the file reads successfully but lacks the
+                    // The default is also returned when the file reads successfully but lacks the
                     // key.
                     value = defaultKey;
                 }
             }
             catch
             {
-                return string.Empty;
+                return defaultKey;
             }
 
             return value;

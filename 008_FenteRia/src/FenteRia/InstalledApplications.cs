@@ -92,8 +92,8 @@ namespace FenteRia
 			}
 			catch
 			{
-				// Any read or parse failure returns an empty string, not defaultKey.
-				return string.Empty;
+				// Any read or parse failure returns defaultKey.
+				return defaultKey;
 			}
 		}
 
