@@ -26,12 +26,12 @@ namespace FenteRia
         }
 
         /// <summary>
-        /// Uses the object's own hash, so items equal by distance can hash differently and miss in
-        /// hash-based collections.
+        /// Items equal by distance must share a hash, and distance alone gives no finer key, so
+        /// every item hashes alike.
         /// </summary>
         public int GetHashCode(T obj)
         {
-            return obj.GetHashCode();
+            return 0;
         }
     }
 }

@@ -22,9 +22,9 @@ namespace FenteRia
     
     public int GetHashCode(T obj)
     {
-      // Equal-by-distance items can have different hashes, so hashed lookups may miss near
-      // matches.
-      return obj.GetHashCode();
+      // Equal-by-distance items must share a hash, and distance alone gives no finer key, so
+      // every item hashes alike.
+      return 0;
     }
     
     private float m_epsilon;
