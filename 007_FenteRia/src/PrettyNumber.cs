@@ -57,10 +57,10 @@ namespace FenteRia
         {
             // Move through the multipliers until we reach the current mulfact.
 
-            foreach (double a in this.Multipliers())
+            foreach (double a in Enumerable.Reverse(this.Multipliers()))
             {
-                // Takes the first multiplier at or below mulfact in enumeration order, so this
-                // needs Multipliers() to yield descending values to give the nearest smaller one.
+                // Walks the ascending multipliers from the top, so the first one at or below
+                // mulfact is the nearest smaller one.
                 if (a <= this.mulfact)
                 {
                     return this.Mulfact(a); // multiply by 10^(expval) to recover the actual value

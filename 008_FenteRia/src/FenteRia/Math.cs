@@ -42,13 +42,14 @@ namespace FenteRia
         }
 
         /// <summary>
-        /// Returns the first point at or below the mantissa, which is always 1 for mantissas &gt;=
-        /// 1, so 3.7 gives 1, not 3.
+        /// Largest snap point at or below the mantissa; 3.7e-2 gives 3e-2 = 0.03. Returns 0 only
+        /// when the mantissa is NaN.
         /// </summary>
         public double NextSmaller()
         {
-            foreach (var p in SnapPoints)
+            for (var i = SnapPoints.Length - 1; i >= 0; i--)
             {
+                var p = SnapPoints[i];
                 if (p <= m_mantissa)
                     return ValueForPoint(p);
             }
