@@ -207,7 +207,10 @@ namespace FenteRia
                     }
                     ReleaseMutex();
                     System.Threading.Thread.Sleep(timeout);
-                    AcquireMutex();
+                    // Keeps trying, since giving up here would leave this ID's waiting state in the
+                    // shared file.
+                    while (!m_mutex.Acquire(m_mutexTimeout, m_mutexRetries))
+                        System.Threading.Thread.Sleep(timeout);
                     ++RetryCount;
                 }
                 // On timeout, the waiting state is undone so other readers and writers are not
