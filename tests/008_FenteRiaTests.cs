@@ -343,6 +343,8 @@ namespace Tests
                 ConfigUtils.Set("Offset", new PointD_3D(1.5, -2.25, 0.5));
                 ConfigUtils.Reset();
                 Assert.Equal(new PointD_3D(1.5, -2.25, 0.5), ConfigUtils.Get("Offset", PointD_3D.Empty));
+                var rect = new RectangleD(1.5, -2.25, 3, 0.5);
+                Assert.Equal(rect, RectangleD.Parse(rect.ToString()));
             }
             finally
             {

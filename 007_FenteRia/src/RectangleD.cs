@@ -299,9 +299,9 @@ namespace FenteRia {
 			s = s.Replace("Y=", string.Empty).Replace("W=", string.Empty);
 			s = s.Replace("H=", string.Empty).Replace("}", string.Empty);
 			// Exactly the first four entries are read; fewer than four throws, and the numbers are
-			// parsed with the current culture.
+			// parsed with the invariant culture, as ToString formats them.
 			String[] vals = s.Trim().Split(',');
-			return new RectangleD(new PointD(double.Parse(vals[0]), double.Parse(vals[1])), new SizeD(double.Parse(vals[2]), double.Parse(vals[3])));
+			return new RectangleD(new PointD(double.Parse(vals[0], CultureInfo.InvariantCulture), double.Parse(vals[1], CultureInfo.InvariantCulture)), new SizeD(double.Parse(vals[2], CultureInfo.InvariantCulture), double.Parse(vals[3], CultureInfo.InvariantCulture)));
 		}
 
 		/// <summary>

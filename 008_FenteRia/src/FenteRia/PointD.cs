@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
 using Mango.Serialization;
@@ -78,12 +79,9 @@ namespace FenteRia
         {
             s = s.Replace("{", "").Replace("}", "");
             s = s.Replace("X=", "").Replace("Y=", "");
-            // Splits on comma, so numbers formatted with a culture that uses a comma as decimal
-            // separator will not parse back correctly.
+            // Splits on comma and parses with the invariant culture that ToString uses by default.
             string[] bits = s.Trim().Split(new[] {','});
-            // Double.Parse uses the current culture, so round-tripping relies on ToString having
-            // used a compatible format provider.
-            return new PointD(Double.Parse(bits[0]), Double.Parse(bits[1]));
+            return new PointD(Double.Parse(bits[0], CultureInfo.InvariantCulture), Double.Parse(bits[1], CultureInfo.InvariantCulture));
         }
         
         public override string ToString()
@@ -98,6 +96,7 @@ namespace FenteRia
         
         public string ToString(string fmtStr, IFormatProvider formatProvider)
         {
+            formatProvider = formatProvider ?? CultureInfo.InvariantCulture;
             return String.Format(FormatBase, X.ToString(fmtStr, formatProvider), Y.ToString(fmtStr, formatProvider));
         }
         

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using FenteRia;
 using Mango.Serialization;
 
@@ -82,6 +83,7 @@ namespace FenteRia
         
         public string ToString(string fmtStr, IFormatProvider formatProvider)
         {
+            formatProvider = formatProvider ?? CultureInfo.InvariantCulture;
             return String.Format(FormatBase, X.ToString(fmtStr, formatProvider), Y.ToString(fmtStr, formatProvider), Z.ToString(fmtStr, formatProvider));
         }
 
@@ -90,7 +92,7 @@ namespace FenteRia
         }
         
         /// <summary>
-        /// Same parsing rules as ToString output; three numbers are required and the current
+        /// Same parsing rules as ToString output; three numbers are required and the invariant
         /// culture applies.
         /// </summary>
         public static PointD_3D Parse(string s)
@@ -98,7 +100,7 @@ namespace FenteRia
             s = s.Replace("{", "").Replace("}", "");
             s = s.Replace("X=", "").Replace("Y=", "").Replace("Z=", "");
             string[] bits = s.Trim().Split(new[] {','});
-            return new PointD_3D(Double.Parse(bits[0]), Double.Parse(bits[1]), Double.Parse(bits[2]));
+            return new PointD_3D(Double.Parse(bits[0], CultureInfo.InvariantCulture), Double.Parse(bits[1], CultureInfo.InvariantCulture), Double.Parse(bits[2], CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using Mango.Serialization;
 
@@ -158,6 +159,7 @@ namespace FenteRia
         
         public string ToString(string fmtStr, IFormatProvider formatProvider)
         {
+            formatProvider = formatProvider ?? CultureInfo.InvariantCulture;
             return String.Format(FormatBase, m_origin.X.ToString(fmtStr, formatProvider), m_origin.Y.ToString(fmtStr, formatProvider), m_size.Width.ToString(fmtStr, formatProvider), m_size.Height.ToString(fmtStr, formatProvider));
         }
 
@@ -168,7 +170,7 @@ namespace FenteRia
             s = s.Replace("Width=", "").Replace("Height=", "");
             string[] pts = s.Trim().Split(new[] {','});
             
-            return new RectangleD(new PointD(Double.Parse(pts[0]), Double.Parse(pts[1])), new SizeD(Double.Parse(pts[2]), Double.Parse(pts[3])));
+            return new RectangleD(new PointD(Double.Parse(pts[0], CultureInfo.InvariantCulture), Double.Parse(pts[1], CultureInfo.InvariantCulture)), new SizeD(Double.Parse(pts[2], CultureInfo.InvariantCulture), Double.Parse(pts[3], CultureInfo.InvariantCulture)));
         }
         
         public Boolean Contains(Int32 x, Int32 y)

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using Newtonsoft.Json;
 using Mango.Serialization;
 
@@ -195,6 +196,7 @@ namespace FenteRia
         {
             // Doubled braces in the format string print literal braces, giving for example
             // {Width=1.5, Height=2}.
+            formatProvider = formatProvider ?? CultureInfo.InvariantCulture;
             return string.Format(FormatBase, Width.ToString(fmtStr, formatProvider), Height.ToString(fmtStr, formatProvider));
         }
 
@@ -206,15 +208,14 @@ namespace FenteRia
 
         public static SizeD Parse(string s)
         {
-            // Parse strips the labels and braces from the ToString output and uses the current
-            // culture. Output formatted with a comma decimal separator therefore splits into the
-            // wrong parts.
+            // Parse strips the labels and braces from the ToString output and uses the invariant
+            // culture that ToString uses by default.
             s = s.Replace("Width=", "");
             s = s.Replace("Height=", "");
             s = s.Replace("{", "");
             s = s.Replace("}", "");
             string[] words = s.Split(new char[] { ',' });
-            return new SizeD(double.Parse(words[0]), double.Parse(words[1]));
+            return new SizeD(double.Parse(words[0], CultureInfo.InvariantCulture), double.Parse(words[1], CultureInfo.InvariantCulture));
         }
 
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using FenteRia;
 using Mango.Serialization;
 
@@ -60,6 +61,7 @@ namespace FenteRia
         
         public string ToString(string fmtStr, IFormatProvider formatProvider)
         {
+            formatProvider = formatProvider ?? CultureInfo.InvariantCulture;
             return String.Format(FormatBase, Width.ToString(fmtStr, formatProvider), Height.ToString(fmtStr, formatProvider), ZExtent.ToString(fmtStr, formatProvider));
         }
 
@@ -73,14 +75,14 @@ namespace FenteRia
         
         /// <summary>
         /// Expects exactly the ToString shape; fewer than three comma-separated numbers throw
-        /// IndexOutOfRangeException, and parsing uses the current culture.
+        /// IndexOutOfRangeException, and parsing uses the invariant culture.
         /// </summary>
         public static SizeD_3D Parse(string s)
         {
             s = s.Replace("{", "").Replace("}", "");
             s = s.Replace("Width=", "").Replace("Height=", "").Replace("Depth=", "");
             string[] bits = s.Trim().Split(new[] {','});
-            return new SizeD_3D(Double.Parse(bits[0]), Double.Parse(bits[1]), Double.Parse(bits[2]));
+            return new SizeD_3D(Double.Parse(bits[0], CultureInfo.InvariantCulture), Double.Parse(bits[1], CultureInfo.InvariantCulture), Double.Parse(bits[2], CultureInfo.InvariantCulture));
         }
 
         public static SizeD_3D operator+(SizeD_3D a, SizeD_3D b)
