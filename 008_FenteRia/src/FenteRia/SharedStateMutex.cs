@@ -71,8 +71,19 @@ namespace FenteRia
             // regional settings.
             using (new Serializer.InvariantLocale())
             {
-                m_deserializer = new Serializer(m_stream);
-                m_state = m_deserializer.Deserialize<T>("root");
+                try
+                {
+                    m_deserializer = new Serializer(m_stream);
+                    m_state = m_deserializer.Deserialize<T>("root");
+                }
+                catch
+                {
+                    if (m_deserializer != null) m_deserializer.Dispose();
+                    m_deserializer = null;
+                    m_stream.Dispose();
+                    m_stream = null;
+                    throw;
+                }
             }
         }
 
