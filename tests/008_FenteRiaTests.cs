@@ -134,6 +134,14 @@ namespace Tests
         }
 
         [Fact]
+        public void TriangleWithZFollowsASteepPlane()
+        {
+            // On the steep plane z = 2x - y, the point (3, 4) lies at height 2.
+            var triangle = new TriangleWithZ<PointD_3D>(new[] { new PointD_3D(0, 0, 0), new PointD_3D(10, 0, 20), new PointD_3D(0, 10, -10) });
+            Assert.Equal(2.0, triangle.PlaceOnPlane(new PointD(3, 4)), 9);
+        }
+
+        [Fact]
         public void RectanglesAndRangesIntersectWithClosedBounds()
         {
             Assert.True(new Range<int>(1, 2).IntersectsWith(new Range<int>(2, 3)));

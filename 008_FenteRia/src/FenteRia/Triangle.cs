@@ -157,9 +157,9 @@ namespace FenteRia
             var vCwXY = vCwNormalized.XY;
             double vCwXYMag = PointD.Empty.DistanceTo(vCwXY);
 
-            // The steepest-ascent direction climbs opposite to the normal's horizontal lean, hence
-            // the sign taken from the normal's Z.
-            double zGrad = -1.0 * Math.Sign(vCwNormalized.Z) * vCwXYMag;
+            // One unit along the normal's horizontal lean changes the height by -|XY| / Z, the
+            // plane's slope, which falls when the normal's Z is positive.
+            double zGrad = -1.0 * vCwXYMag / vCwNormalized.Z;
             
             // A near-horizontal plane has no defined tilt, so any horizontal direction with no
             // rise is used.
