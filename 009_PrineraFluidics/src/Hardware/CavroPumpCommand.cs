@@ -79,7 +79,7 @@ namespace Prinera.Fluidics.Hardware
         /// <summary>
         /// Initializes the syringe using the secondary input/output sensor. 
         /// </summary>
-        internal const string HomeOutput = @"/Y{0},{1},{1}R";
+        internal const string HomeOutput = @"/{0}Y{1},{2},{2}R";
 
         #endregion
 
