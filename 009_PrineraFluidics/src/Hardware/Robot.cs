@@ -351,14 +351,14 @@ namespace Prinera.Fluidics.Hardware
             string.Format(LOC.GET("RobotEncoderXYZ"), encoderZTol.Value) : string.Empty;
 
          // XY moves longer than 25 microns lift Z to zero first, so the probe is raised before any
-         // lateral travel; a shorter XY change skips both the lift and the XY move itself, leaving
-         // the robot at its current XY.
-         if (desiredXYMicrons.DistanceTo(currentXYMicrons) > maxTravelForFullEncoderCheck)
+         // lateral travel; a shorter XY change skips the lift but still moves XY.
+         bool liftZFirst = desiredXYMicrons.DistanceTo(currentXYMicrons) > maxTravelForFullEncoderCheck;
          {
             // for XY robot must move separately in 2 steps because there's only possible home for XY
             // also recordZHomeSwitch(); is unnecessary because robot is only required to lower when needed
 
-            MoveZ(0, encoderZTol);
+            if (liftZFirst)
+               MoveZ(0, encoderZTol);
             Point desiredMotionAxesXYSteps = ConvertXYMicronsToSteps(xyMicrons);
 
             // Commands arranged for optimal performance - overlapping
@@ -529,9 +529,9 @@ namespace Prinera.Fluidics.Hardware
          long axisMoveDistance = GetMotorPosition(axis) + stepDistance;
 
          int maxAxisMoveDistance = GetAxisMaxMoveDistance(axis);
-         // Only the upper bound is checked; a negative step taken near zero yields a negative
-         // value before the cast to uint below.
-         if (axisMoveDistance > maxAxisMoveDistance)
+         // Both bounds are checked, so a negative step taken near zero cannot reach the cast to
+         // uint below with a negative value.
+         if (axisMoveDistance < 0 || axisMoveDistance > maxAxisMoveDistance)
             throw new InvalidOperationException(GetAxisMaxMoveDistanceException(axis));
 
          m_accelCtrl.MoveAbsolute(axis, (uint)axisMoveDistance);
