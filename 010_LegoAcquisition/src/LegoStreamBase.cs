@@ -114,6 +114,8 @@ namespace Lego.Acquisition
         {
             // A second Start while running is ignored, so only one acquire loop exists at a time.
             if (Status == StreamStatus.Running) return;
+            if (Status == StreamStatus.CancelRequested)
+                WaitForStopComplete();
             m_status = StreamStatus.Running;
             m_task = Task.Run(() => AcquireLoop());
         }
