@@ -111,10 +111,10 @@ namespace Lego.Core
         private void AddAExposureAndSetUpReporterWells(List<CycleDescription> cycles)
         {
             Dictionary<string, float> dictionary = new Dictionary<string, float>();
-            // When exposures differ between sub-cycles the cycle is still added but gets no
-            // exposure entry or reporter slot, so table indexes stop matching cycle order.
+            // When exposures differ between sub-cycles the description is rejected, since the cycle
+            // would have no exposure entry or reporter slot and table indexes would stop matching.
             if (!CheckExposureAndSetDictionary(cycles, out dictionary))
-                return;  // the exposures are not the same for all the subCycles
+                throw new ArgumentException("Exposures differ between sub-cycles of a cycle");  // the exposures are not the same for all the subCycles
 
             ExposureTable.Add(dictionary);
 
