@@ -79,6 +79,7 @@ namespace Lego.Core
                     string inputPath = task.GetScanPath();
                     postprocnames.Add(new RegisterPostProcessingTask(previousOutPath
                         , inputPath, outputPath, previousOutputPath, 0.5f, registrationChannels));
+                    previousOutPath = outputPath;
                 }
                 else
                 {
