@@ -45,11 +45,11 @@ namespace Lego.Core
         {
             get
             {
-                // Once sample 1 has an experiment loaded this reports false, whatever sample 2
-                // holds.
+                // Once sample 1 has an experiment loaded this reports sample 1's RNA setting,
+                // whatever sample 2 holds.
                 if (RunExperimentDto.Sample1Settings.IsExperimentLoaded)
                 {
-                    return false;
+                    return RunExperimentDto.Sample1Settings.IsRNA;
                 }
                 return RunExperimentDto.Sample2Settings.IsRNA;
             }
@@ -190,10 +190,14 @@ namespace Lego.Core
         public void PrepareToShowLeakStatus()
         {
             // With detection disabled the sensor is reported dry so the dialog never waits on it;
-            // with it enabled the state is left for polling to fill in.
+            // with it enabled the sensor is read now.
             if (!IsLeakSensorEnabled)
             {
                 IsLeakSensorDry = true;
+            }
+            else
+            {
+                GetLeakSensorStatus();
             }
         }
 
