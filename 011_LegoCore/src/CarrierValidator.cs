@@ -55,7 +55,7 @@ namespace Lego.Core
         {
             var message = string.Empty;
             if (!_scanValidators.All(e => e.IsValid))
-                return message;
+                return "One or more carriers have invalid fields.";
 
             if (_scanValidators.All(e => e.Task == Scanner.Data.TaskType.CarrierImaging))
                 return "Study fields must be specified for all carriers.";
