@@ -204,8 +204,9 @@ namespace Lego.Core
       try
       {
         ReferenceHelperBase newRunner = GetReferenceHelper(referenceType);
-        // Runner has to be set before the catch block, which reads Runner.TaskDescription; if
-        // GetReferenceHelper throws on the first call, Runner is still null there.
+        // Runner is set before the catch block, which reads Runner.TaskDescription; if
+        // GetReferenceHelper throws on the first call, Runner is still null there and the
+        // message names the reference type instead.
         SetRunner(newRunner);
 
         // assign the task-specific status message
@@ -244,7 +245,7 @@ namespace Lego.Core
       }
       catch (Exception e)
       {
-        string message = "Problem encountered when taking " + Runner.TaskDescription.ToLower();
+        string message = "Problem encountered when taking " + (Runner?.TaskDescription ?? referenceType.ToString()).ToLower();
         Log.TraceError(message, e);
 
         var eError = new ShowMessageArgs(
@@ -262,7 +263,10 @@ namespace Lego.Core
         ResetScanner();
 
         // Runs after the finished or error dialog, so any failures appear as a second message.
-        ReportFailures();
+        if (Runner != null)
+        {
+          ReportFailures();
+        }
       }
     }
 
