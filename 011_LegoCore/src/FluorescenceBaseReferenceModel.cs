@@ -157,7 +157,10 @@ namespace Lego.Core
             {
                 if (m_referenceStore.ContainsReferenceFor(objectiveFilterPair.Objective, objectiveFilterPair.FilterPair, false))
                 {
+                    m_objective = objectiveFilterPair.Objective;
                     m_extract = m_referenceStore.GetExtract(objectiveFilterPair.Objective, objectiveFilterPair.FilterPair, AcquisitionCameraSettings, Scanner.VirtualSensorPatch, 1, false);
+                    if (m_extract == null)
+                        continue;
                     // File name is the filter display name, then "ReferenceAt", then the objective
                     // name, with no extension added.
                     string path = string.Format("{0}ReferenceAt{1}", objectiveFilterPair.FilterDisplayName, objectiveFilterPair.ObjectiveName);
