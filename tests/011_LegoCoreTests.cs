@@ -194,7 +194,9 @@ namespace Tests
         [Fact]
         public void Preflight_ReportsDoorBottlesAndWasteOfTheInstrument()
         {
-            var model = new Preflight(_instrument, Load(Xpd("one", 2, 0.5), Xpd("two", 2, 0.5)));
+            var dto = Load(Xpd("one", 2, 0.5), Xpd("two", 2, 0.5));
+            var model = new Preflight(_instrument, dto);
+            var other = new Preflight(_instrument, dto);
 
             _instrument.OpenDoor();
             Assert.Equal(GetReadyModelBase.InstrumentInitStatus.DoorOpen, model.InitializeInstrument(out _));
@@ -206,6 +208,9 @@ namespace Tests
             Assert.Equal(GetReadyModelBase.InstrumentInitStatus.Success, model.InitializeInstrument(out _));
             model.Poll();
             Assert.True(model.DoorClosed && model.IsInstrumentInitialized);
+            // A page made before the instrument was initialized learns it when it asks.
+            Assert.Equal(GetReadyModelBase.InstrumentInitStatus.Success, other.InitializeInstrument(out _));
+            Assert.True(other.IsInstrumentInitialized);
             Assert.True(model.EnoughBuffer && model.EnoughLowDMSO && model.EnoughHighDMSO && model.EnoughWasteCapacity);
 
             _instrument.RemoveBottle(_instrument.Cab1Bottle);

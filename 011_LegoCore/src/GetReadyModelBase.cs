@@ -227,10 +227,11 @@ namespace Lego.Core
             errorMsg = null;
             try
             {
-                // This early return still runs the finally block and unlatches the door. It skips
-                // refreshing IsInstrumentInitialized and the completion log.
+                // This early return still runs the finally block and unlatches the door. It
+                // refreshes IsInstrumentInitialized but skips the completion log.
                 if (FluidicsInstrument.IsInitialized)
                 {
+                    IsInstrumentInitialized = true;
                     return InstrumentInitStatus.Success;
                 }
 
