@@ -65,11 +65,13 @@ namespace Lego.Core
         /// <param name="fluidicsOnlyExperiments"></param>
         protected override void GetLiquidRequirements(List<FluidicsOnlyExperiment> fluidicsOnlyExperiments)
         {
-            // Only zero or one fluidics-only experiment is accepted. With an empty list, indexing
-            // element 0 below throws ArgumentOutOfRangeException.
+            // Only zero or one fluidics-only experiment is accepted. With an empty list, no DMSO
+            // is required.
             if (fluidicsOnlyExperiments.Count > 1)
                 throw new InvalidOperationException($"Currently only support one fluidics-only experiment in Get Ready.");
             base.GetLiquidRequirements(fluidicsOnlyExperiments);
+            if (fluidicsOnlyExperiments.Count == 0)
+                return;
 
             FluidicsOnlyExperiment fluidicsExp = fluidicsOnlyExperiments[0];
             // Adds to the previous value instead of replacing it, so every call to this method
