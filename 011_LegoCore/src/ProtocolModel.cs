@@ -143,12 +143,12 @@ namespace Lego.Core
                 throw new ArgumentException();
             }
             // SetProtocol can reject the protocol without throwing, leaving the previous protocol
-            // current; the check below only sees whether any protocol is set.
+            // current; the check below sees whether the loaded protocol became current.
             SetProtocol(protocol);
 
-            // Because a previously loaded protocol stays set after a rejection, this can still
-            // report success for a file that failed validation.
-            bool valid = Protocol != null;
+            // A previously loaded protocol stays set after a rejection, so success requires the
+            // loaded protocol itself to be current.
+            bool valid = ReferenceEquals(Protocol, protocol);
             if (valid)
             {
                 ProtocolUtil.UpdateLastStudyFolder(filename, Protocol);
