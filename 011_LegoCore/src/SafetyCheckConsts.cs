@@ -101,7 +101,7 @@ namespace Lego.Core
         public static string GetLoadBlankTrayMsg(bool hasExp1, bool hasExp2)
         {
             if (hasExp1 && !hasExp2)
-                return $"Seal {LegoUtil.POSITION_1_NAME_LOWER} and {LegoUtil.POSITION_2_NAME_LOWER} with a blank tray.";
+                return $"Seal {LegoUtil.POSITION_2_NAME_LOWER} with a blank tray, leaving {LegoUtil.POSITION_1_NAME_LOWER} for your sample.";
             if (!hasExp1 && hasExp2)
                 return $"Seal {LegoUtil.POSITION_1_NAME_LOWER} with a blank tray, leaving {LegoUtil.POSITION_2_NAME_LOWER} for your sample.";
             return $"Please seal {LegoUtil.POSITION_1_NAME_LOWER} and {LegoUtil.POSITION_2_NAME_LOWER} using one or two blank trays.";
@@ -114,7 +114,7 @@ namespace Lego.Core
         public static string GetLoadSampleMsg(bool usingSample1, bool usingSample2)
         {
             if (usingSample1 && !usingSample2)
-                return $"Connect sample carriers into {LegoUtil.POSITION_1_NAME_LOWER} and {LegoUtil.POSITION_2_NAME_LOWER}.";
+                return $"Connect a sample carrier into {LegoUtil.POSITION_1_NAME_LOWER} and leave {LegoUtil.POSITION_2_NAME_LOWER} empty.";
             if (!usingSample1 && usingSample2)
                 return $"Leave {LegoUtil.POSITION_1_NAME_LOWER} empty and connect a sample carrier into {LegoUtil.POSITION_2_NAME_LOWER}.";
             return "Connect the sample carriers.";
