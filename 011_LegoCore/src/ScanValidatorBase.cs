@@ -50,19 +50,21 @@ namespace Lego.Core
             {
                 if (!string.Equals(_study, value))
                 {
-                    _study = value;
-
                     // A null or empty study gives an empty cache. Otherwise the study folder is
-                    // listed, and if that folder is missing the call throws after _study is set
-                    // but before the event fires.
-                    if (string.IsNullOrEmpty(_study))
+                    // listed, and if that folder is missing the call throws before _study and the
+                    // cache are changed.
+                    List<string> slides;
+                    if (string.IsNullOrEmpty(value))
                     {
-                        CachedSlides = new List<string>();
+                        slides = new List<string>();
                     }
                     else
                     {
-                        CachedSlides = Directory.EnumerateDirectories(Path.Combine(DataDirectory, _study)).Select(e => Path.GetFileName(e)).ToList();
+                        slides = Directory.EnumerateDirectories(Path.Combine(DataDirectory, value)).Select(e => Path.GetFileName(e)).ToList();
                     }
+
+                    CachedSlides = slides;
+                    _study = value;
                     
                     StudyChangedEvent?.Invoke(_study);
                 }            
