@@ -34,10 +34,10 @@ namespace Lego.Core
                     return 1.ToString();
                 }
 
-                // The base name goes into the pattern unescaped, so regex characters in it change
-                // the match; the sign group lets negative numbers match, which never raise the
+                // The base name is escaped before it goes into the pattern; the sign group lets
+                // negative numbers match, which never raise the
                 // result above 1.
-                System.Text.RegularExpressions.Regex regexp = new System.Text.RegularExpressions.Regex(string.Format(@"{0}_?(-?\d+).*{1}", BaseFileName, DataUtilities.PelbeTorExt), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                System.Text.RegularExpressions.Regex regexp = new System.Text.RegularExpressions.Regex(string.Format(@"{0}_?(-?\d+).*{1}", System.Text.RegularExpressions.Regex.Escape(BaseFileName), DataUtilities.PelbeTorExt), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 foreach (var file in files)
                 {
                     var matchingPattern = regexp.Match(file);
