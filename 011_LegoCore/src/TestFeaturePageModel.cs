@@ -536,8 +536,8 @@ namespace Lego.Core
       if(sample1Desc != null)
       {
         maskFindingScan.AcquireFlowCellOverview(0, cancelSource.Token);
-        // This passes LabelImage first and BfOverview second, the reverse of the order used in
-        // RunCodexScan.
+        // The SlideOverview constructor takes the label image first and the brightfield
+        // overview second.
         cycleRunner1 = CreateCodexTaskFullExperiment(0, sample1Desc, expTimes, channels, maskFindingScan.SampleMaskForScan, new SlideOverview(maskFindingScan.LabelImage, maskFindingScan.BfOverview, string.Empty));
       }
 
@@ -809,7 +809,7 @@ namespace Lego.Core
         var overviewScanner = new MaskFindingModel(Scanner,Engine);
         overviewScanner.AcquireFlowCellOverview(0, cancelToken);
         SampleMaskForScan = overviewScanner.SampleMaskForScan;
-        SlideOverview = new SlideOverview(overviewScanner.BfOverview, overviewScanner.LabelImage, string.Empty);
+        SlideOverview = new SlideOverview(overviewScanner.LabelImage, overviewScanner.BfOverview, string.Empty);
       }
 
       var scanner = new CodexScanAcquirer(Scanner, Engine, _arrayPool, SampleMaskForScan, SlideOverview);
