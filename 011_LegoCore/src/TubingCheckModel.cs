@@ -63,10 +63,10 @@ namespace Lego.Core
                 // consulted.
                 if (CarrierOnStage && MovedToCheckPoint && TubingIsFree && RetainingGateClosed)
                 {
-                    // Readiness needs only that the tray check ran, not that TraysDecodedCorrectly
-                    // is true; a failed decode still shows up through the error message from
+                    // Readiness needs both that the tray check ran and that TraysDecodedCorrectly
+                    // is true; a failed decode also shows up through the error message from
                     // ConfirmTrays.
-                    return TrayCheckRun;
+                    return TrayCheckRun && TraysDecodedCorrectly;
                 }
                 return false;
             }
