@@ -56,9 +56,9 @@ namespace Lego.Hardware.Impl
                 },
                 true);
 
-            // Unlike the base class, illumination ExposureMs is not set here, so it keeps whatever
-            // value was set before.
+            // Illumination ExposureMs is set to this taker's exposure so the pulse matches the camera.
             m_trigger.ConfigureSingleFrame();
+            m_illumination.ExposureMs = m_exposure;
             m_illumination.Source = LightSourceColor;
             m_illumination.PostPulseDelayMs = ConfigHelperBase.BrightfieldLampPostPulseDelayMs;
         }
