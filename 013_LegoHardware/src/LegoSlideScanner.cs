@@ -366,7 +366,7 @@ namespace Lego.Hardware
         public override CameraSettings GetBrightfieldScanSettings()
         {
             // lowest resolution, binning 1
-            var maker = new TakeRenderedBFImages(this, m_illuminationManager, m_triggerManager, m_imagingSensor,
+            var maker = new TakeRenderedBFImages(this, m_illuminationManager, m_triggerManager, TriggeredImagingSensor,
                 new AcqResolution("10X", 10f, 1), tunableFilter,
                 BFCompensation.ColorFilterSet.ThirdBandDownAndQuarterBand,
                 Rectangle.Empty);
