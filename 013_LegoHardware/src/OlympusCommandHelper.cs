@@ -136,7 +136,7 @@ namespace Lego.Hardware {
             lock(this) {
                 string msg = MakeCommandString(parKey, arguments);
                 int retries = 0; // Number of times a command has been resent
-                while(retries < RetriesLimit) {
+                while(retries <= RetriesLimit) {
                     string reply = DoCommand(msg);
 
                     // A success reply must contain the text built from FormatComplete with 1 and
@@ -150,8 +150,8 @@ namespace Lego.Hardware {
                         // A reply containing any "x" counts as a parse error. It is resent after a
                         // 10 ms pause.
                         if (ShouldResend(reply) || SendWhenBusy(reply)) {
-                            // This check always passes inside the loop, so a resendable reply
-                            // never skips to the long wait while retries remain.
+                            // Once the resends are used up, a resendable reply goes on to the
+                            // long wait below.
                             if (retries < RetriesLimit) {
                                 FenteRia.Log.TraceDebug("Will Wait for hw to update...");
                                 Thread.Sleep(lcl_WaitMsForHwUpdate);
@@ -180,8 +180,7 @@ namespace Lego.Hardware {
                             + "\n               Response: " + reply.Replace("\r", string.Empty) + "\n\n");
                         throw new OlympusCommandException(msg, reply, strMsgLog);
                     }
-                    // An acknowledged reply leaves the loop. If the loop runs out of retries, the
-                    // method returns without throwing.
+                    // An acknowledged reply leaves the loop.
                     break;  // Success! Break the loop
                 }
             }
