@@ -190,7 +190,7 @@ public partial class LegoLiveMonoView : LegoLiveViewBase
             false,
             EImageFormat.cft_Monochrome,
             m_mode,
-            typeof(byte),
+            typeof(ushort),
             EPixelUnitType.pu_NormalizedCounts,
             convTable,
             basis,
