@@ -38,6 +38,11 @@ namespace Lego.Widgets
 		{
 			if (e.NewValue != null)
 			{
+				if (e.OldValue is LiveViewVM)
+				{
+					OnDataContextChanged(sender, new DependencyPropertyChangedEventArgs(e.Property, e.OldValue, null));
+				}
+
 				// The view is built from the new view model's scanner and taker, so a later data
 				// context gets a fresh view.
 				m_monoLiveView = new LegoLiveMonoView(Vm.GetScanner(), Vm.LiveViewTaker, EImagingMode.im_Unknown, Vm.UseRawScaling, 1.8f);
@@ -82,6 +87,16 @@ namespace Lego.Widgets
 				oldVm.SaveLiveViewEvent -= OnSaveLiveViewEvent;
 				oldVm.GetIsStreamingEvent -= OnGetIsStreamingEvent;
 				oldVm.StartStopSharpnessMeasurementEvent -= OnSubscribeToSharpnessUpdate;
+
+				if (m_monoLiveView != null)
+				{
+					m_monoLiveView.SharpnessUpdateEvent -= OnMonoLiveViewSharpnessUpdate;
+					m_monoLiveView.StreamLive = false;
+					System.Windows.Forms.Control oldPanel = m_host.Child;
+					m_host.Child = null;
+					oldPanel?.Dispose();
+					m_monoLiveView = null;
+				}
 			}
 		}
 
