@@ -31,6 +31,13 @@ namespace Tests
         }
 
         [Fact]
+        public void PureSpectrumErrorOfAnExactFitWithADarkChannelIsZero()
+        {
+            // The first channel measures 0; the fit explains every channel, so nothing is left.
+            Assert.Equal(0.0, ComputePureSpectrum.CPSError(new[] { 0.0, 1.0 }, new List<double[]> { new[] { 0.0, 1.0 } }, new[] { 1.0 }, 1.0));
+        }
+
+        [Fact]
         public void Centers_CentroidIsMeanColumnAndRowPerLabel()
         {
             var labels = new int[3, 5];

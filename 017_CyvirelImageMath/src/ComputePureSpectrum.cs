@@ -129,10 +129,10 @@ namespace Cyvirel.ImageMath {
 			errorVector = new double[numSpectralChannels];
 
 			for (int i = 0; i < numSpectralChannels; i++) {
-				// The residual is divided by the square root of the measured value, so brighter
-				// channels tolerate larger absolute deviations. errorScaler multiplies every term,
+				// The residual is divided by the square root of the measured value when it is positive,
+				// so brighter channels tolerate larger absolute deviations. errorScaler multiplies every term,
 				// which changes the weight of the residual relative to the 0.01 dead zone.
-				errorVector[i] = errorScaler * fit[i] / Math.Sqrt(mixedSpectra[i]);
+				errorVector[i] = errorScaler * fit[i] / (mixedSpectra[i] > 0 ? Math.Sqrt(mixedSpectra[i]) : 1d);
 				// Scaled errors within 0.01 count as zero, so tiny residuals add no cost.
 				if (Math.Abs(errorVector[i]) <= .01f) errorVector[i] = 0;
 			}
