@@ -50,6 +50,10 @@ namespace Tests
             Assert.Equal(new ushort[,] { { 1, 9 }, { 9, 4 } }, im);
             General.SetAllMask(ref im, mask, 0, invertMask: true);
             Assert.Equal(new ushort[,] { { 0, 9 }, { 9, 0 } }, im);
+            // No pixels (as PixelsFromMask gives for an all-zero mask) make an empty mask.
+            byte[,] fromPixels = null;
+            General.MaskFromPixels(ref fromPixels, new Point[0], new Size(2, 1));
+            Assert.Equal(new byte[1, 2], fromPixels);
         }
 
         [Fact]

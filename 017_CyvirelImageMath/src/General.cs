@@ -1416,6 +1416,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateRegion(im.Size<byte>(), region.ToRectPI());
 
             // val is pinned at index 0, so it must be non-null and non-empty.
+            if (val.Length < im.Layers<byte>()) throw new ArgumentException("val must have one value per layer");
             fixed (byte* imPtr = &im[0, 0, 0], valPtr = &val[0]) {
                 SetAllRegionCubeB(imPtr, im.Size<byte>(), im.Layers<byte>(), region.ToRectPI(), valPtr);
             }
@@ -1424,6 +1425,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(im, "image", "SetAllRegion");
             InteropUtils.ValidateRegion(im.Size<ushort>(), region.ToRectPI());
 
+            if (val.Length < im.Layers<ushort>()) throw new ArgumentException("val must have one value per layer");
             fixed (ushort* imPtr = &im[0, 0, 0], valPtr = &val[0]) {
                 SetAllRegionCubeW(imPtr, im.Size<ushort>(), im.Layers<ushort>(), region.ToRectPI(), valPtr);
             }
@@ -1432,6 +1434,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(im, "image", "SetAllRegion");
             InteropUtils.ValidateRegion(im.Size<float>(), region.ToRectPI());
 
+            if (val.Length < im.Layers<float>()) throw new ArgumentException("val must have one value per layer");
             fixed (float* imPtr = &im[0, 0, 0], valPtr = &val[0]) {
                 SetAllRegionCubeF(imPtr, im.Size<float>(), im.Layers<float>(), region.ToRectPI(), valPtr);
             }
@@ -1817,7 +1820,7 @@ namespace Cyvirel.ImageMath {
             Util.ValidateOutArray(ref mask, imSize);
 
             fixed (byte* maskPtr = &mask[0, 0]) {
-                fixed (Point* pixelsPtr = &pixels[0]) {
+                fixed (Point* pixelsPtr = pixels) {
                     // The native side receives the point count, so it can size its work from
                     // pixels.Length.
                     MaskFromPixels(maskPtr, imSize.ToSizePI(), pixelsPtr, (uint)pixels.Length, maskSetVal);
