@@ -35,6 +35,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(inIm, "inIm", Messages.br(141380355));
             InteropUtils.ValidateNotNull(outIm, "outIm", Messages.br(141380355));
             unsafe {
+                if (inIm.Layers() != outIm.Layers()) throw new ArgumentException(Messages.br(141380567));
                 fixed (byte* im = &inIm[0, 0, 0], oim = &outIm[0, 0, 0]) {
                     InsertRegionB_Native(oim, im, outIm.Size(), outIm.Layers(), inIm.Size(), toOrigin.ToPointPI(), null, InteropUtils.ToBoolPI(false), 0);
                 }
@@ -65,6 +66,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(inIm, "inIm", Messages.br(141380355));
             InteropUtils.ValidateNotNull(outIm, "outIm", Messages.br(141380355));
             unsafe {
+                if (inIm.Layers() != outIm.Layers()) throw new ArgumentException(Messages.br(141380567));
                 fixed (ushort* im = &inIm[0, 0, 0], oim = &outIm[0, 0, 0]) {
                     InsertRegionW_Native(oim, im, outIm.Size(), outIm.Layers(), inIm.Size(), toOrigin.ToPointPI(), null, InteropUtils.ToBoolPI(false), 0);
                 }
@@ -75,6 +77,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(inIm, "inIm", Messages.br(141380355));
             InteropUtils.ValidateNotNull(outIm, "outIm", Messages.br(141380355));
             unsafe {
+                if (inIm.Layers() != outIm.Layers()) throw new ArgumentException(Messages.br(141380567));
                 fixed (short* im = &inIm[0, 0, 0], oim = &outIm[0, 0, 0]) {
                     InsertRegionS_Native(oim, im, outIm.Size(), outIm.Layers(), inIm.Size(), toOrigin.ToPointPI(), null, InteropUtils.ToBoolPI(false), 0);
                 }
@@ -95,6 +98,7 @@ namespace Cyvirel.ImageMath {
             InteropUtils.ValidateNotNull(inIm, "inIm", Messages.br(141380355));
             InteropUtils.ValidateNotNull(outIm, "outIm", Messages.br(141380355));
             unsafe {
+                if (inIm.Layers() != outIm.Layers()) throw new ArgumentException(Messages.br(141380567));
                 fixed (float* im = &inIm[0, 0, 0], oim = &outIm[0, 0, 0]) {
                     InsertRegionF_Native(oim, im, outIm.Size(), outIm.Layers(), inIm.Size(), toOrigin.ToPointPI(), null, InteropUtils.ToBoolPI(false), 0f);
                 }
@@ -127,14 +131,16 @@ namespace Cyvirel.ImageMath {
             // The layer count is cast to uint for the native call. Rejecting values below 1 keeps
             // a negative count from wrapping to a huge unsigned value.
             if (layers < 1) throw new ArgumentException(Messages.br(141380579));
+            if (outIm.Length < outImSize.Width * outImSize.Height * (long)layers || inIm.Length < insertRect.Width * insertRect.Height * (long)layers)
+                throw new ArgumentException(Messages.br(141380567));
             unsafe {
                 // Taking &inIm[0] throws on an empty buffer, so zero-length input is rejected here
                 // rather than passed to native code.
                 fixed (byte* im = &inIm[0], oim = &outIm[0]) {
                     // For raw buffers the caller supplies the output size and layer count, because
                     // a flat array carries no shape. Only the rectangle's size and origin reach
-                    // the native routine. The lengths of outIm and inIm are not compared with
-                    // these sizes here.
+                    // the native routine. The lengths of outIm and inIm are checked against
+                    // these sizes above.
                     InsertRegionB_Native(oim, im, outImSize.ToSizePI(), (uint)layers, insertRect.Size.ToSizePI(), new PointPI(insertRect.X, insertRect.Y), null, InteropUtils.ToBoolPI(false), 0);
                 }
             }
