@@ -308,10 +308,10 @@ namespace Cyvirel.ImageMath {
 					bool equal1 = AssignToClustersByNearestCluster(inputs, matches, DistanceType.dt_euclidean);
 					bool equal2 = UpdateClustersUsingEuclidean(inputs, matches);
 					reorganize = equal1 | equal2;
-					// An ArithmeticException is caught below, so hitting the limit with
-					// throwIfNotCompleted set ends clustering quietly with the current means
-					// rather than surfacing an error.
-					if (iter++ == maxIterations && throwIfNotCompleted)
+					// An ArithmeticException is caught below and passed on to the caller when
+					// throwIfNotCompleted is set, so hitting the limit without converging
+					// surfaces an error.
+					if (++iter == maxIterations && reorganize && throwIfNotCompleted)
 						throw new ArithmeticException("K-means multi-criterion optimization did not converge in " + maxIterations.ToString() + " iterations.");
 				} while (reorganize && iter < MaxIterations);
 
@@ -320,11 +320,13 @@ namespace Cyvirel.ImageMath {
 					bool equal1 = AssignToClustersByNearestCluster(inputs, matches, DistanceType.dt_mahalanobis);
 					bool equal2 = UpdateClustersUsingMahalanobis(inputs, matches);
 					reorganize = equal1 | equal2;
-					if (iter++ == maxIterations && throwIfNotCompleted)
+					if (++iter == maxIterations && reorganize && throwIfNotCompleted)
 						throw new ArithmeticException("K-means multi-criterion optimization did not converge in " + maxIterations.ToString() + " iterations.");
 				} while ((reorganize) & iter < maxIterations);
 			}
 			catch (ArithmeticException) {
+				if (throwIfNotCompleted)
+					throw;
 			}
 
 			return queryclusters.Select(k => k.MeanVector).ToArray();
