@@ -60,6 +60,7 @@ namespace Cyvirel.ImageMath {
 				}
 			// The new point is not in the list, so the search starts at the located entry and
 			// walks outward on both sides.
+			_analyzeNextPoint(m_testPointsWithDistancesToReferences[index], testPoint);
 			_calculateKNearestNeighbors(testPoint, index, false);
 			return testPoint.KDistanceSum;
 		}
