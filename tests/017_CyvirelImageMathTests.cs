@@ -164,6 +164,8 @@ namespace Tests
             // Four values 1..4: the upper middle (3), no averaging; 7, 8, 9: 8; 50, 60, 100: 60.
             ShapeDescriptors.ObjectMedian(ref medians, data, labels, false);
             Assert.Equal(new Dictionary<int, int> { { 0, 60 }, { 2, 3 }, { 5, 8 } }, medians);
+            ShapeDescriptors.ObjectMedian(ref medians, data, labels, true);
+            Assert.Equal(new Dictionary<int, int> { { 2, 3 }, { 5, 8 } }, medians);
 
             var fdata = new float[,] { { 100, 4, 1, 3, 2 }, { 9, 7, 8, 50, 60 } };
             var mask = new byte[,] { { 1, 1, 1, 0, 0 }, { 1, 1, 1, 1, 1 } };
@@ -172,6 +174,9 @@ namespace Tests
             Assert.False(means.ContainsKey(0));
             Assert.Equal(2.5f, means[2]);
             Assert.Equal(8f, means[5]);
+            Dictionary<int, float> fmedians = null;
+            ShapeDescriptors.ObjectMedian(ref fmedians, fdata, labels, true);
+            Assert.Equal(new[] { 3f, 8f }, new[] { fmedians[2], fmedians[5] });
         }
 
         [Fact]

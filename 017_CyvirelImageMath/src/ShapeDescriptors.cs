@@ -245,12 +245,11 @@ namespace Cyvirel.ImageMath
          */
         public static void ObjectMedian(ref Dictionary<int, float> blobMedians, float[,] data, int[,] iLabelIm, bool ignoreBkg)
         {
-            // This version indexes a list by label, so it assumes labels run densely from 0.
-            // numLabels is the count of sizes, so with ignoreBkg set the highest label is left out
-            // and pixel labels can run past the list.
+            // This version indexes a list by label, so it holds one slot per label from 0.
+            // numLabels is one past the highest label, so every pixel label fits in the list.
             Dictionary<int, int> blobSizes = null;
             Inspect.RegionSizes(ref blobSizes, iLabelIm, ignoreBkg, 0);
-            int numLabels = blobSizes.Count;
+            int numLabels = blobSizes.Count > 0 ? blobSizes.Keys.Max() + 1 : 1;
             
             // Initialize values
             List<List<float>> labelValues = new List<List<float>>();
@@ -301,8 +300,8 @@ namespace Cyvirel.ImageMath
         }
 
         /// <summary>
-        /// This is the dictionary-keyed form, so labels may be sparse. Every label seen in the
-        /// image must still be a key in blobSizes, or the lookup below throws.
+        /// This is the dictionary-keyed form, so labels may be sparse. Every nonzero label seen in
+        /// the image must still be a key in blobSizes, or the lookup below throws.
         /// </summary>
         public static void ObjectMedian(ref Dictionary<int, int> outMedianList, int[,] data, int[,] iLabelIm, bool ignoreBkg)
         {
@@ -313,6 +312,10 @@ namespace Cyvirel.ImageMath
             foreach (KeyValuePair<int, int> blobInfo in blobSizes)
             {
                 labelValues[blobInfo.Key] = new List<int>();
+            }
+            if (!labelValues.ContainsKey(0))
+            {
+                labelValues[0] = new List<int>();
             }
 
             // Insert each voxel into an array associated with its label
