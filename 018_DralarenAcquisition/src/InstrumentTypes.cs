@@ -149,7 +149,7 @@ namespace Dralaren.Acquisition
         private void polling_func(Action action, int periodMS)
         {
             // The flag is a plain field read without synchronization between threads.
-            while (Polling)
+            while (Polling && thread == Thread.CurrentThread)
             {
                 try
                 {
