@@ -78,6 +78,7 @@ namespace Tests
         {
             var scope = new PanelScope { ObjectiveStore = new Turret(new Objective("10x", 10f)) };
             Assert.Throws<ConfigurationException>(() => scope.GetObjectiveByName("40x"));
+            Assert.Throws<ConfigurationException>(() => scope.SelectObjective(new Objective("40x", 40f)));
             Assert.Throws<ArgumentException>(() => scope.SetFLShutterState(ShutterState.Unknown));
             Assert.Equal(ShutterState.Unknown, scope.FLShutterState);
         }

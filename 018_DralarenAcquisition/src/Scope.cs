@@ -274,7 +274,12 @@ namespace Dralaren.Acquisition
                 // FireUserChangedScopeEvent do not take this lock.
                 lock (this)
                 {
-                    SelectObjectiveByPosition(ObjectivePosition(obj));
+                    int position = ObjectivePosition(obj);
+                    if (position < 0)
+                    {
+                        throw new ConfigurationException(string.Format("Objective {0} is not installed on the scope", obj == null ? "undefined" : obj.Name));
+                    }
+                    SelectObjectiveByPosition(position);
                 }
                 Log.TraceInformation("Objective changed to {0}.", CurrentObjective==null ? "undefined" : CurrentObjective.Name);
             }
@@ -293,7 +298,12 @@ namespace Dralaren.Acquisition
             {
                 lock (this)
                 {
-                    SelectEpiFilterByPosition(EpiFilterPosition(filter));
+                    int position = EpiFilterPosition(filter);
+                    if (position < 0)
+                    {
+                        throw new ConfigurationException(string.Format("Filter {0} is not installed on the scope", filter == null ? "undefined" : filter.IDString));
+                    }
+                    SelectEpiFilterByPosition(position);
                 }
                 // This reads filter.IDString, so it is reached only with a non-null filter that
                 // has not already thrown during selection.
