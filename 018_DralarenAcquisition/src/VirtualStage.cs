@@ -75,14 +75,11 @@ namespace Dralaren.Acquisition
 
 		protected override void DoMoveToLoadPosition() {}
 		/// <summary>
-		/// XY is applied as an offset from the cached position, unlike DoMoveXYZ, which replaces
-		/// it. For example, (100, 200) plus (10, -5) gives (110, 195), and Z is kept.
+		/// XY replaces the cached X and Y, like DoMoveXYZ, and Z is kept.
 		/// </summary>
 		protected override void DoMoveXY(PointD XY)
 		{
-			CachedUserPosition = new PointD_3D(CachedUserPosition.X + XY.X,
-				CachedUserPosition.Y + XY.Y,
-				CachedUserPosition.Z);
+			CachedUserPosition = new PointD_3D(XY, CachedUserPosition.Z);
 		}
 		protected override void DoMoveXYZ(PointD_3D XYZ)
 		{
