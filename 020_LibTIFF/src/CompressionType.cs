@@ -43,7 +43,7 @@ namespace LibTIFF
         OceanaDCS = 32947,
         IsoJBIG = 34661,
         SgiLog = 34676,
-        SgiLog24 = 34667,
+        SgiLog24 = 34677,
         LeadToolsJPeg2000 = 34712,
         LZMA = 34925,
 
