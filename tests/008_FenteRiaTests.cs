@@ -68,6 +68,10 @@ namespace Tests
             }
             Assert.NotSame(graph.Grid, copy.Grid);
             Assert.NotSame(graph.Names, copy.Names);
+            // A generic argument whose name holds commas (List<int>) is read back whole.
+            var nested = new Dictionary<string, List<int>> { { "k", new List<int> { 1, 2 } } };
+            Serializer.SerializeToFile(path, nested, "nested");
+            Assert.Equal(nested, Serializer.DeserializeFromFile<Dictionary<string, List<int>>>(path, "nested"));
         }
 
         [Fact]

@@ -79,7 +79,10 @@ namespace Mango.Serialization {
       SerializeToFile (path, obj, "root");
     }
     public static void SerializeToFile (string path, object obj, string objName) {
-      Directory.CreateDirectory (Path.GetDirectoryName(path));
+      var directory = Path.GetDirectoryName(path);
+      if (!string.IsNullOrEmpty(directory)) {
+        Directory.CreateDirectory (directory);
+      }
       using (var stream = File.Create(path)) {
         SerializeToStream (stream, obj, objName);
       }
@@ -364,7 +367,7 @@ namespace Mango.Serialization {
       return string.Join(",", argNames);
     }
     private Type[] DeserializeGenericTypes (string source) {
-      var args = source.Split(',');
+      var args = SplitGenericTypeNames(source);
       var argTypes = new Type[args.Length];
       for (int i = 0; i < args.Length; ++i) {
         argTypes[i] = TypeRegistry.Get(args[i]);
@@ -373,6 +376,24 @@ namespace Mango.Serialization {
         }
       }
       return argTypes;
+    }
+
+    private static string[] SplitGenericTypeNames (string source) {
+      var parts = new List<string>();
+      int depth = 0, start = 0;
+      for (int i = 0; i < source.Length; ++i) {
+        char c = source[i];
+        if (c == '[') {
+          ++depth;
+        } else if (c == ']') {
+          --depth;
+        } else if (c == ',' && depth == 0) {
+          parts.Add(source.Substring(start, i - start));
+          start = i + 1;
+        }
+      }
+      parts.Add(source.Substring(start));
+      return parts.ToArray();
     }
 
     private object DeserializeElement(Type type, string name) {

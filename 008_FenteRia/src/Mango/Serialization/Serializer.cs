@@ -774,9 +774,20 @@ namespace Mango.Serialization
         /// </summary>
         private Type[] GenericParameterTypes(string paramString)
         {
-            // A FullName that contains commas, such as a nested generic argument, is split wrongly
-            // here.
-            string[] tags = paramString.Split(',');
+            // Only commas outside brackets separate the parameters, so a FullName with nested
+            // generic arguments stays whole.
+            List<string> parts = new List<string>();
+            int depth = 0, start = 0;
+            for (int i = 0; i < paramString.Length; ++i) {
+                if (paramString[i] == '[') ++depth;
+                else if (paramString[i] == ']') --depth;
+                else if (paramString[i] == ',' && depth == 0) {
+                    parts.Add(paramString.Substring(start, i - start));
+                    start = i + 1;
+                }
+            }
+            parts.Add(paramString.Substring(start));
+            string[] tags = parts.ToArray();
             Type[] result = new Type[tags.Length];
             for (int i = 0; i < tags.Length; ++i) {
                 result[i] = TypeRegistry.Get(tags[i]);
