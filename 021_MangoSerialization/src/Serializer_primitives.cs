@@ -22,7 +22,7 @@ namespace Mango.Serialization {
 
     private static void TestDouble (Serializer s, object o) {
       double d = (double)o;
-      s.Writer.WriteString(d.ToString("D", NumberFormatInfo.InvariantInfo));
+      s.Writer.WriteString(d.ToString("R", NumberFormatInfo.InvariantInfo));
     }
     private static void TestEnumeration (Serializer s, object o) {
       s.Writer.WriteString(TypeDescriptor.GetConverter(o).ConvertToInvariantString(o));
