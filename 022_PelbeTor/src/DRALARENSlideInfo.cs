@@ -170,9 +170,9 @@ namespace PelbeTor
                 TileExtent = new Size(tilesAcross, tilesDown);
                 int maxTiles = Math.Max(tilesAcross, tilesDown);
                 // With 40 by 30 tiles, the larger count 40 rounds up to 2^6, so MaxTileZ is 6;
-                // with 3 reductions MinTileZ is 4.
+                // with 3 reductions MinTileZ is 3.
                 MaxTileZ = maxTiles.CeilingLog2();
-                MinTileZ = MaxTileZ - NumberOfReductions + 1;
+                MinTileZ = MaxTileZ - NumberOfReductions;
             }
             else
             {
