@@ -45,6 +45,7 @@ namespace PelbeTor
             // First, we need to calculate some things on the dimensions,
             // and dagnose any problems.
             PrepThings();
+            start = Point.Empty;
 
 
 
