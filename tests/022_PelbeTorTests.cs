@@ -28,6 +28,12 @@ namespace Tests
                 var description = Support.Read(path, out ushort[,] read);
                 Assert.Equal(image, read);
                 Assert.Equal("two rows", description);
+                // The same pixels as rows of bytes, two bytes a sample: three pixels a row.
+                var bytes = new byte[2, 6];
+                Buffer.BlockCopy(image, 0, bytes, 0, 12);
+                TiffUtil.WriteTiff(bytes, 1, 2, SampleFormatType.UINT, path);
+                Support.Read(path, out ushort[,] fromBytes);
+                Assert.Equal(image, fromBytes);
             }
             finally
             {

@@ -22,10 +22,10 @@ namespace Mango.Tiff
 			using (Tiff tiff = Tiff.Open(path, "w"))
 			{
 				// Row length in bytes; the second array dimension is bytes per row, so pixel width
-				// is this divided by spp.
+				// is this divided by spp*bps.
 				int num = ArrayUtil.Width(image);
 				Tiff tiff2 = tiff;
-				int num2 = ArrayUtil.Width(image) / spp;
+				int num2 = ArrayUtil.Width(image) / (spp * bps);
 				int num3 = ArrayUtil.Height(image);
 				int num4 = spp;
 				int num5 = bps;
