@@ -154,9 +154,9 @@ namespace PelbeTor
             {
                 var tempFile = new TempFile();
                 TiledPaths.Add(tempFile);
-                // Bytes per sample times pixels. Samples per pixel are left out. Above 4 GiB,
+                // Bytes per sample times samples per pixel times pixels. Above 4 GiB,
                 // BigTIFF is used.
-                var mode = (((long)info.Width * (long)info.Length * (info.BitsPerSample / 8)) >
+                var mode = (((long)info.Width * (long)info.Length * (info.BitsPerSample / 8) * (long)info.SamplesPerPixel) >
                     4294967296L) ? "w8h" : "w";
                 tiff = InitTempFile(info, tempFile, mode);
             }
