@@ -25,15 +25,14 @@ namespace PelbeTor
         int m_tileNdxCur = -1;
 
         /// <summary>
-        /// Unmixed planes are keyed by band only, so results from one pyramid layer are returned
-        /// for any layer requested later.
+        /// Unmixed planes are keyed by band only and hold results for the current striped layer.
         /// </summary>
         Dictionary<int, byte[]> m_unmixedStripResultCache;
         /// <summary>
-        /// Raw planes are keyed by band only as well; the first layer read for a band is kept for
-        /// the lifetime of this unmixer.
+        /// Raw planes are keyed by band only as well; they are dropped when the striped layer changes.
         /// </summary>
         byte[][] m_rawStripCache;
+        int m_stripLayerNdxCur = -1;
 
         byte[][] m_rawTileCache;
         TileUnmixer m_unmixer;
@@ -95,6 +94,12 @@ namespace PelbeTor
 
         public byte[] FillStripedImage(int pyramidLayerNdx, int bandNdx)
         {
+            if (pyramidLayerNdx != m_stripLayerNdxCur)
+            {
+                m_unmixedStripResultCache.Clear();
+                m_rawStripCache = new byte[m_bandNames.Length][];
+                m_stripLayerNdxCur = pyramidLayerNdx;
+            }
             if (m_unmixedStripResultCache.ContainsKey(bandNdx)) return m_unmixedStripResultCache[bandNdx];
 
             List<byte[]> bandData = new List<byte[]>();
