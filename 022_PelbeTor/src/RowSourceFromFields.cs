@@ -45,6 +45,8 @@ namespace PelbeTor
                             currOrigin = rowOrigin;
                         }
                     }
+                    if (rowFields.Count > 0)
+                        yield return new FieldRow(rowFields);
                 }
             }
 
