@@ -306,6 +306,8 @@ namespace Tests
             {
                 System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
                 PelbeTorHash.ValidateHash(path);
+                // The TIFF date keeps its colons whatever the culture's time separator.
+                Assert.Equal("2020:01:02 03:04:05.00000", TiffInfo.FormatDateTime(new DateTime(2020, 1, 2, 3, 4, 5)));
             }
             finally
             {

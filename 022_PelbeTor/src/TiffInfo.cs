@@ -90,6 +90,12 @@ namespace PelbeTor
 			try
 			{
 				ResolutionUnit = tiff.GetFieldAsUInt16(LibTIFF_TiffTag.RESOLUTIONUNIT);
+			}
+			catch
+			{
+			}
+			try
+			{
 				Resolution = tiff.GetFieldAsSingle(LibTIFF_TiffTag.XRESOLUTION);
 				yResolution = tiff.GetFieldAsSingle(LibTIFF_TiffTag.YRESOLUTION);
 			}
@@ -644,7 +650,7 @@ namespace PelbeTor
 
 		public static string FormatDateTime(DateTime dateTime)
 		{
-			return dateTime.ToString(DateTimeFormat);
+			return dateTime.ToString(DateTimeFormat, CultureInfo.InvariantCulture);
 		}
 
 		public static DateTime ParseDateTime(string dateTime)
