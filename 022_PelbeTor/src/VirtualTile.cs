@@ -214,10 +214,8 @@ namespace PelbeTor
       {
          var info = _tileGridInfo[pyramidLayerNdx];
 
-         // the reduction factor between the extents and the destination
-         var levelCount = Math.Max(
-             // if larger, then we need to sample down
-             extents.Width / dest.Width, extents.Height / dest.Height);
+         // the reduction factor of the chosen pyramid layer
+         var levelCount = 1 << pyramidLayerNdx;
 
          // we're reducing a slice of this pyramid level to the size of one tile.
          var bounds = extents.Location.DivideBy(
