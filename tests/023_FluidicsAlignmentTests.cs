@@ -394,6 +394,12 @@ namespace Tests
                 Assert.Equal(current2, home.IsPhenoCycler2_0);
                 Assert.Equal(sameConfiguration ? 0 : 1, resets.Count);
                 Assert.Equal(layout, Robot.LayoutVersion);
+
+                // A declined choice is not taken as current, so choosing it again asks again.
+                if (!sameConfiguration)
+                    m_user.YesNo.Enqueue(false);
+                await home.ConfigureCommand.ExecuteAsync(chosen2 ? PCHomeEditorViewModel.PHENOCYCLER2_0 : PCHomeEditorViewModel.PHENOCYCLER1_0);
+                Assert.Empty(m_user.YesNo);
             }
             finally
             {

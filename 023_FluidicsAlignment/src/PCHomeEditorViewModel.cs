@@ -284,6 +284,7 @@ namespace Fluidics.Alignment
             }
             // The lambda assigns this, and it is read only after the await finishes.
             MessageForUserDto message = null;
+            bool declined = false;
             await BusyOverlayUtils.RunWithPleaseWait(() =>
             {
                 // Answering No reverts the toggle and leaves the lambda without switching, so
@@ -292,6 +293,7 @@ namespace Fluidics.Alignment
                     , "Configuration update needed"))
                 {
                     SwitchInstrumentTypeBack();
+                    declined = true;
                     return;
                 }
                 switch (instrumentConfigurationString)
@@ -315,7 +317,7 @@ namespace Fluidics.Alignment
                 DialogService.ShowWarningMessageBoxWithOK(message.Message, message.Title);
                 SwitchInstrumentTypeBack();
             }
-            if (message == null)
+            if (message == null && !declined)
             {
                 this.instrumentType = instrumentConfigurationString;
             }
