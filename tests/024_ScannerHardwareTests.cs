@@ -29,6 +29,7 @@ namespace Tests
             }
 
             public void Send(byte b) => Send(new[] { b });
+            public void Push(params byte[] bytes) { foreach (var x in bytes) ByteReceivedEvent?.Invoke(x); }
             public void Disconnect() { }
             public void Reset() { }
             public void Dispose() { }
@@ -50,6 +51,10 @@ namespace Tests
                 link.ReplyWords = new ushort[] { 0x0001, 0x86A0 };
                 Assert.Equal(100000, dsp.GetIlluminationDuration());
                 Assert.Equal(new byte[] { 0x00, 0x21, 0x00, 0x29 }, link.Sent[1]);
+
+                // A reply with a wrong end byte is dropped; the next command is still answered.
+                link.Push(0x00, 0x21, 0x00, 0x01, 0x86, 0xA0, 0x00);
+                Assert.Equal(100000, dsp.GetIlluminationDuration());
             }
         }
 

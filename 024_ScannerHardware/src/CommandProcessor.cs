@@ -273,8 +273,11 @@ namespace Scanner.Hardware
                         {
                             var messageByte = GetRelevantReplyBytes();
                             Log.TraceError("Reply: 0x" + string.Join(".", messageByte.Select(x => x.ToString("x"))) + " Message did not end in end of message byte!");
-                            // On a bad terminator the buffers are kept and the waiting caller is
+                            // On a bad terminator the buffers are cleared but the waiting caller is
                             // not released, so it later times out.
+                            _notRelevantReply = null;
+                            _reply = null;
+                            _lastCommand = null;
                             return;
                         }
 
@@ -289,6 +292,9 @@ namespace Scanner.Hardware
                     {
                         var messageByte = GetRelevantReplyBytes();
                         Log.TraceError("Reply: 0x" + string.Join(".", messageByte.Select(x => x.ToString("x"))) + " Message did not get an end of message byte. Message is too long.");
+                        _notRelevantReply = null;
+                        _reply = null;
+                        _lastCommand = null;
                         return;
                     }
                 }
@@ -298,7 +304,7 @@ namespace Scanner.Hardware
         /// <summary>
         /// Takes the header plus the expected payload bytes, leaving out the end-of-message byte.
         /// </summary>
-        private IEnumerable<byte> GetRelevantReplyBytes() => _reply.Concat(_notRelevantReply.Take(_lastCommand.ResponseLengthBytes));
+        private IEnumerable<byte> GetRelevantReplyBytes() => _reply.Concat(_notRelevantReply.Take(_lastCommand.ResponseLengthBytes - _reply.Count));
 
         #endregion Send/Receive
 
@@ -375,9 +381,9 @@ namespace Scanner.Hardware
         /// </summary>
         public void Disconnect()
         {
-            // Returns early when not connected, so the task and token are only cleaned up while
-            // the link is open.
-            if (!IsConnected) return;
+            // Returns early only when nothing was set up, so the task and token are cleaned up
+            // even if the link has already dropped.
+            if (_connection == null && _processorTask == null && _cancelProcessor == null) return;
 
             //only cancel if not already aborting, since null it out after cancelation
             if (_cancelProcessor != null)

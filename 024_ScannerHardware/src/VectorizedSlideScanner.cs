@@ -527,7 +527,7 @@ namespace Scanner.Hardware
 
             // The DSP link is closed whether or not the rest of the instrument reported connected,
             // since it can stay open independently.
-            if ((m_dspController != null) && m_dspController.CommandProcessor.IsConnected)
+            if (m_dspController != null)
                 m_dspController.CommandProcessor.Disconnect();
         }
 
