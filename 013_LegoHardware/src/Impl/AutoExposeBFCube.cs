@@ -37,7 +37,7 @@ namespace Lego.Hardware.Impl
                 {
                     throw new ArgumentOutOfRangeException(string.Format("Maximum duration for an exposure ({0} ms) is less than min possible exposure ({1} ms).", maxExpMs.Value, ((IImagingSensor)this.m_sensor).ExposureTimeRange.Min));
                 }
-                this.m_maxExposureMs = maxExpMs.Value;
+                this.m_maxExposureMs = Math.Min(maxExpMs.Value, ((IImagingSensor)this.m_sensor).ExposureTimeRange.Max);
             }
             else
             {

@@ -30,14 +30,15 @@ namespace Scanner.Hardware.Impl
 			FLCameraGain gainRange) 
             : base(scanner, illum, trigger, sensor, resolution, new ExposureExcitedFilterPair(0, filterPair), sensorRoi,  false)
         {
-            // A caller maximum may lie above the camera maximum; only values below the camera
-            // minimum are rejected.
+            // A caller maximum above the camera maximum is capped at the camera maximum; only
+            // values below the camera minimum are rejected.
             if (maxExposureMs != null)
             {
                 var e = maxExposureMs.Value;
                 var r = m_sensor.ExposureTimeRange;
                 if (e < r.Min) throw new ArgumentOutOfRangeException(String.Format("Maximum exposure time {0} is less than the camera minimum exposure {1}", maxExposureMs.Value, r.Min));
-                m_maxExposureMs = maxExposureMs.Value;
+                if (e > r.Max) e = r.Max;
+                m_maxExposureMs = e;
             }
             else
             {
