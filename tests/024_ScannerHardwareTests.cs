@@ -398,6 +398,9 @@ namespace Tests
                 Assert.Null(ex);
                 Assert.Equal(expected, found, 0.25);
                 Assert.Equal(lastShotMs, sensor.Exposures.Last(), 0.1);
+                // The light pulse is set to the length of every shot, the last one too.
+                var pulse = link.Sent.Last(m => Op(m) == 0x16);
+                Assert.Equal(lastShotMs * 1000, (Word(pulse, 0) << 16) | Word(pulse, 1), 100.0);
             }
         }
     }

@@ -141,6 +141,7 @@ namespace Scanner.Hardware.Impl
                     {
                         float frac = desiredExp/testExposure;
                         testExposure *= (float)Math.Sqrt(frac);
+                        m_illumination.ExposureMs = testExposure;
                         AcquireImage(ref image, testExposure);
                         desiredExp = GetDesiredExposure(testExposure, image, darkLevel, exposureRangeMs);
                     }
