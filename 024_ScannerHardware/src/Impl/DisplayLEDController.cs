@@ -49,13 +49,13 @@ namespace Scanner.Hardware.Impl
                     return;
                 }
 
-                // The cast to byte comes before the range check, so a raw gain above 255 wraps
-                // around and may pass the 0x3F test.
-                byte gain90mA = (byte)OutputCurrentToLedGainRaw(DisplayLEDDriveSettings.HighCurrentGainRange, value);
+                // The raw gain is range checked before the cast to byte, so it cannot wrap
+                // around and pass the 0x3F test.
+                uint gain90mA = OutputCurrentToLedGainRaw(DisplayLEDDriveSettings.HighCurrentGainRange, value);
                 if (gain90mA > 0x3F)
                     throw new ArgumentException("Display LED current is above maximum value");
 
-                m_currentGain = gain90mA;
+                m_currentGain = (byte)gain90mA;
                 m_configuration |= DisplayLEDDriveSettings.HighCurrentGainRange;
             }
         }
@@ -66,10 +66,10 @@ namespace Scanner.Hardware.Impl
 
             float baseCurrentMilliAmp = ((end_setting & DisplayLEDDriveSettings.HighCurrentGainRange) == DisplayLEDDriveSettings.HighCurrentGainRange ? 98.4f : 34.44f) / 10000;
             float gainResolution = baseCurrentMilliAmp / 21.0f;
-            // Currents below the base give a negative quotient, and the conversion of that
-            // negative float to uint is not defined to give zero, so the result may not be
-            // reliable.
-            uint rawGain = (uint)(((output_current_mA / 1000.0f) - baseCurrentMilliAmp) / gainResolution);
+            // Currents below the base give a negative quotient, which is clamped to zero
+            // before the conversion to uint, since that conversion of a negative float is
+            // not defined.
+            uint rawGain = (uint)Math.Max(0.0f, ((output_current_mA / 1000.0f) - baseCurrentMilliAmp) / gainResolution);
             return rawGain;
         }
         
