@@ -229,9 +229,13 @@ namespace Scanner.Hardware.Impl
                     cameraTriggerRemovalTask = Task.Run(() => RemoveTriggerWhenStagesMove(stageMotionAxes));
                     // The trigger is sent only after the axis chips are active, so the stage moves
                     // that follow it are handled by the task.
-                    while (!cameraTriggerDispatchComplete)
+                    while (!cameraTriggerDispatchComplete && !cameraTriggerRemovalTask.IsCompleted)
                     {
                         Thread.Sleep(10);
+                    }
+                    if (!cameraTriggerDispatchComplete)
+                    {
+                        return;
                     }
                 }
                 else
