@@ -379,6 +379,7 @@ namespace Scanner.Hardware
             catch (Exception e)
             {
                 Log.TraceError("Error during MoveRelative()", e);
+                throw;
             }
         }
 
