@@ -113,6 +113,7 @@ namespace Scanner.Hardware
             // The position table is built from the homed reference, so homing must come first.
             this.m_filterTruckMechanism.Home();
             this.m_filterTruckMechanism.MakePositionTable();
+            UndefineCurrentPositionForSetup();
         }
 
         protected override void ShutdownBeforeDisconnectImpl()
