@@ -502,7 +502,9 @@ namespace Scanner.Hardware
         void OnZMechanismStatusChanged(ZMechanismStatus s)
         {
             // Each Z mechanism status change is timestamped in UTC for the drift strategy.
-            this.DriftCompensationStrategy.UpdateStatus(DateTime.UtcNow, s);
+            ICompensateDrift strategy = this.DriftCompensationStrategy;
+            if (strategy != null)
+                strategy.UpdateStatus(DateTime.UtcNow, s);
         }
 
         protected void ConfigureSensorTrigger()
