@@ -510,8 +510,11 @@ namespace Scanner.Acquisition
             {
                 // Polls every 100 ms until the task completes. A null task means there is nothing
                 // pending.
-                while (m_shadingTask != null && !m_shadingTask.IsCompleted)
-                    m_shadingTask.Wait(100);
+                var task = m_shadingTask;
+                m_shadingTask = null;
+                while (task != null && !task.IsCompleted)
+                    task.Wait(100);
+                task?.Wait();
             }
             catch (AggregateException ae)
             {
