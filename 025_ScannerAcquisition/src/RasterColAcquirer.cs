@@ -303,8 +303,9 @@ namespace Scanner.Acquisition
                         }
                         catch (HashValidationError)
                         {
-                            // Call attention to data files which do not have hashes yet.
-                            Log.TraceDebug("Data file has no integrity hash: {0}", Path);
+                            // Report a data file that fails integrity validation and stop before it is moved.
+                            Log.TraceInformation("Output image file failed integrity validation: {0}", tempOutputFile);
+                            throw;
                         }
                     }
 
