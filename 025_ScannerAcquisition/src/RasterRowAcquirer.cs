@@ -160,7 +160,7 @@ namespace Scanner.Acquisition
 						// confirm the accuracy of hash
 						try
 						{
-							// A failed check is only logged here, and the file is still moved into
+							// A failed check is logged and rethrown, so the file is not moved into
 							// place.
 							PelbeTorHash.ValidateHash(tempPath);
 							Log.TraceDebug("Integrity check success for calibrated image: '{0}'.", Path);
@@ -168,7 +168,8 @@ namespace Scanner.Acquisition
 						catch (HashValidationError)
 						{
 							//if validation failed
-							Log.TraceDebug("Integrity check fail for generated image: '{0}'..", Path);
+							Log.TraceError("Integrity check fail for generated image: '{0}'..", Path);
+							throw;
 						}
 					}
 
