@@ -94,10 +94,14 @@ namespace Scanner.Data
 
                 // Failed addresses are dropped for good, so later messages from this instance skip
                 // them; removal waits until the loop ends because the list cannot change while it
-                // is enumerated.
-                foreach (var remove in failed)
+                // is enumerated. When every recipient fails the cause is the send itself rather than
+                // the addresses, so all of them are kept for later messages.
+                if (failed.Count < recipients.Count)
                 {
-                    recipients.Remove(remove);
+                    foreach (var remove in failed)
+                    {
+                        recipients.Remove(remove);
+                    }
                 }
 
                 if (failed.Any())
