@@ -446,10 +446,10 @@ namespace Scanner.Data
                 ser.Serialize(YShortStrips, "yShortStrip");
                 ser.Serialize(BaseImage.First, "baseImage");
                 ser.Serialize(BaseImage.Second, "baseSize");
-                // Check images must be non-null to serialize, although the constructor leaves them
-                // null when fewer than two images are given.
-                ser.Serialize(CheckImages.Select(a => a.First).ToList(), "checkImages");
-                ser.Serialize(CheckImages.Select(a => a.Second).ToArray(), "checkSizes");
+                // Check images that the constructor left null, when fewer than two images are
+                // given, are written as empty lists.
+                ser.Serialize((CheckImages ?? new Pair<ushort[,], Size>[0]).Select(a => a.First).ToList(), "checkImages");
+                ser.Serialize((CheckImages ?? new Pair<ushort[,], Size>[0]).Select(a => a.Second).ToArray(), "checkSizes");
             }
 
             public void Deserialize(Serializer ser)
@@ -467,8 +467,9 @@ namespace Scanner.Data
                     BaseImage = new Pair<ushort[,], Size>(image, size);
                     var images = ser.Deserialize<List<ushort[,]>>("checkImages");
                     var sizes = ser.Deserialize<Size[]>("checkSizes");
-                    // Zip stops at the shorter list, so extra images or sizes are dropped.
-                    CheckImages = images.Zip(sizes, (First, Second) => new Pair<ushort[,], Size>(First, Second)).ToArray();
+                    // Zip stops at the shorter list, so extra images or sizes are dropped. Empty
+                    // lists, written for check images left null, are read back as null.
+                    CheckImages = images.Count == 0 ? null : images.Zip(sizes, (First, Second) => new Pair<ushort[,], Size>(First, Second)).ToArray();
                 }
                 else throw SerializerUtilities.MakeBadVersionException(this, ver, "sferror124");
             }
