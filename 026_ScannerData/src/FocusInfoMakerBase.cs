@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -212,15 +213,15 @@ namespace Scanner.Data
                 writer.WriteLine("x,y,z,sharpness");
 
                 // Rows are in the order the readings were taken, not grid order. Values use the
-                // current culture's decimal separator, so a comma separator would clash with the
+                // invariant culture's decimal point, so they never clash with the
                 // comma-delimited columns.
                 foreach (var t in from ent in focusPoints orderby ent.Value.TimeStamp select ent)
                 {
                     writer.WriteLine(string.Format("{0},{1},{2},{3}",
-                       t.Key.X.ToString("0.000"),
-                       t.Key.Y.ToString("0.000"),
-                       t.Value.Z.ToString("0.000"),
-                       t.Value.Sharpness.NormalizedVariance.ToString("0.000")));
+                       t.Key.X.ToString("0.000", CultureInfo.InvariantCulture),
+                       t.Key.Y.ToString("0.000", CultureInfo.InvariantCulture),
+                       t.Value.Z.ToString("0.000", CultureInfo.InvariantCulture),
+                       t.Value.Sharpness.NormalizedVariance.ToString("0.000", CultureInfo.InvariantCulture)));
 
                 }
 
