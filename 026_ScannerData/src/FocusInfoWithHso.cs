@@ -230,7 +230,8 @@ namespace Scanner.Data
             var v2 = p2 - p1;
 
             // Distance of the point from the line through the two readings
-            var zDistFromP1 = Math.Sin(Math.Acos(Math.Abs(GeometryExtensions.Dot(v1.ToPointD, v2.ToPointD)) / (v1.Distance * v2.Distance))) * v1.Distance;
+            var lengthProduct = v1.Distance * v2.Distance;
+            var zDistFromP1 = lengthProduct == 0 ? 0 : Math.Sin(Math.Acos(Math.Min(1.0, Math.Abs(GeometryExtensions.Dot(v1.ToPointD, v2.ToPointD)) / lengthProduct))) * v1.Distance;
 
             // Assume the point's plane was tilted one way or another to where it's within that range above or below the best patch points
             error = ConfigHelperBase.FocusWorstCaseTilt * zDistFromP1 + max;
