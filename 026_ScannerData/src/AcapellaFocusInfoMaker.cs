@@ -290,11 +290,11 @@ namespace Scanner.Data
 				// Coordinates are read from the root's first child, not from the root itself.
 				XmlNode node = root.FirstChild;
 
-				// double.Parse uses the current culture, so the script's decimal format has to
-				// match it.
-				x = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateX).InnerText);
-				y = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateY).InnerText);
-				z = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateZ).InnerText);
+				// double.Parse uses the invariant culture, so the result does not depend on the
+				// machine's decimal separator.
+				x = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateX).InnerText, System.Globalization.CultureInfo.InvariantCulture);
+				y = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateY).InnerText, System.Globalization.CultureInfo.InvariantCulture);
+				z = double.Parse(node.SelectSingleNode(FocusInfoMakerResources.AcapellaCoordinateZ).InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				return new PointD_3D(x, y, z);
 			}
 		}

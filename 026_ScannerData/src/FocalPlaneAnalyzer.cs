@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -495,14 +496,14 @@ namespace Scanner.Data
             public static Bead FromXml(XmlElement elem)
             {
                 // X, Y and Z are child elements of the bead element. A missing element makes this
-                // throw, and the numbers are parsed with the current culture.
+                // throw, and the numbers are parsed with the invariant culture.
                 var location = new PointD_3D(
-                    double.Parse(((XmlElement)elem.SelectSingleNode("X")).InnerText),
-                    double.Parse(((XmlElement)elem.SelectSingleNode("Y")).InnerText),
-                    double.Parse(((XmlElement)elem.SelectSingleNode("Z")).InnerText));
+                    double.Parse(((XmlElement)elem.SelectSingleNode("X")).InnerText, CultureInfo.InvariantCulture),
+                    double.Parse(((XmlElement)elem.SelectSingleNode("Y")).InnerText, CultureInfo.InvariantCulture),
+                    double.Parse(((XmlElement)elem.SelectSingleNode("Z")).InnerText, CultureInfo.InvariantCulture));
 
                 var size = 
-                    double.Parse(elem.SelectSingleNode("Size").InnerText);
+                    double.Parse(elem.SelectSingleNode("Size").InnerText, CultureInfo.InvariantCulture);
 
                 return new Bead()
                 {
@@ -524,14 +525,14 @@ namespace Scanner.Data
                 // child elements.
                 var direction = new PointD(
                     double.Parse(((XmlElement)elem.SelectSingleNode(
-                        "Direction")).GetAttribute("X")),
+                        "Direction")).GetAttribute("X"), CultureInfo.InvariantCulture),
                     double.Parse(((XmlElement)elem.SelectSingleNode(
-                        "Direction")).GetAttribute("Y")));
+                        "Direction")).GetAttribute("Y"), CultureInfo.InvariantCulture));
 
                 return new Eigenvalue()
                 {
-                    Value = double.Parse(elem.SelectSingleNode("Value").InnerText),
-                    Sigma = double.Parse(elem.SelectSingleNode("Sigma").InnerText),
+                    Value = double.Parse(elem.SelectSingleNode("Value").InnerText, CultureInfo.InvariantCulture),
+                    Sigma = double.Parse(elem.SelectSingleNode("Sigma").InnerText, CultureInfo.InvariantCulture),
                     Direction = direction
                 };
             }
@@ -579,8 +580,8 @@ namespace Scanner.Data
             {
                 return new Tilt()
                 {
-                    Tan = double.Parse(elem.SelectSingleNode("Tan").InnerText),
-                    Sigma = double.Parse(elem.SelectSingleNode("Sigma").InnerText)
+                    Tan = double.Parse(elem.SelectSingleNode("Tan").InnerText, CultureInfo.InvariantCulture),
+                    Sigma = double.Parse(elem.SelectSingleNode("Sigma").InnerText, CultureInfo.InvariantCulture)
                 };
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -28,9 +29,8 @@ namespace Scanner.Data
 			double num = (from point in array2
 			where point.X >= 0.0
 			select point.X).Sum() / (double)array2.Length;
-			// Divides by the count of all readings minus one, including rejected ones, not only
-			// the kept ones.
-			double num2 = Math.Sqrt(array2.Sum((PointD point) => Math.Pow(point.X - num, 2.0)) / (double)(array.Length - 1));
+			// Divides by the count of kept readings minus one, but never by less than one.
+			double num2 = Math.Sqrt(array2.Sum((PointD point) => Math.Pow(point.X - num, 2.0)) / (double)Math.Max(array2.Length - 1, 1));
 			Range<double> range = new Range<double>(num - 2.0 * num2, num + 2.0 * num2);
 			PointD[] array3 = array2.Where((PointD point) => range.Contains(point.X)).ToArray<PointD>();
 			// Y is averaged over every reading, including rejected ones, while X uses only the
@@ -84,7 +84,7 @@ namespace Scanner.Data
 		{
 			/// <summary>
 			/// Expects an &lt;array&gt; root whose children each contain edge_x and center_y
-			/// elements; parsing uses the current culture.
+			/// elements; parsing uses the invariant culture.
 			/// </summary>
 			public EdgeResults(string estimatesArrayXmlString)
 			{
@@ -99,8 +99,8 @@ namespace Scanner.Data
 				for (int i = 0; i < documentElement.ChildNodes.Count; i++)
 				{
 					XmlNode xmlNode = documentElement.ChildNodes[i];
-					double x = double.Parse(xmlNode.SelectSingleNode("edge_x").InnerText);
-					double y = double.Parse(xmlNode.SelectSingleNode("center_y").InnerText);
+					double x = double.Parse(xmlNode.SelectSingleNode("edge_x").InnerText, CultureInfo.InvariantCulture);
+					double y = double.Parse(xmlNode.SelectSingleNode("center_y").InnerText, CultureInfo.InvariantCulture);
 					this.m_estimates.Add(new PointD(x, y));
 				}
 			}
