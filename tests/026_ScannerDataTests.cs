@@ -315,6 +315,18 @@ namespace Tests
             Assert.Equal(scan.Y, back.Y, 6);
         }
 
+        [Fact]
+        public void StripPositionHelper_SettlesOnTheStageSpeedAndBacksOffTheTriggerDelay()
+        {
+            // Readings 10 counts apart at 2 counts per micron move 5 microns each; the trigger lags 2 readings.
+            var helper = new StripPositionHelper(100, 2, 2);
+            double x = 0;
+            for (int i = 1; i <= 20; i++)
+                x = helper.CalculateXStripOffset(100 + 10 * i);
+
+            Assert.Equal(100 - 2 * 5, x, 3);
+        }
+
         [Theory]
         [InlineData(0, 34)]
         [InlineData(95, 119)]

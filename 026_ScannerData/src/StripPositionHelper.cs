@@ -34,7 +34,7 @@ namespace Scanner.Data
             double Xdif = XStoreN - Xmo1;
 
             // the estimate of the change in velocity
-            double accel = 2 * (Xdif - modt1);
+            double accel = (Xdif - modt1) / 2;
 
             // integrate acceleration to get velocity
             modt1 = modt1 + accel;
