@@ -63,6 +63,7 @@ namespace Scanner.Data
             if (!m_annoLock.AcquireRead(10, 400))
             {
                 // can't lock the file, bailey my friend!
+                m_annoLock = null;
                 throw new System.TimeoutException($"Could not lock annotation file for {expectedRoot}");
             }
         }
