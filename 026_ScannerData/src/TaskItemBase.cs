@@ -250,7 +250,7 @@ namespace Scanner.Data
                 // It returns null if the file is missing, so callers must handle null.
                 if (m_protocol == null && !String.IsNullOrEmpty(m_protocolName))
                 {
-                    var path = System.IO.Path.Combine(ConfigHelperBase.ArchiveRoot, StudyName, m_protocolName);
+                    var path = System.IO.Path.Combine(ConfigHelperBase.ArchiveRoot, StudyName ?? String.Empty, m_protocolName);
                     if (!System.IO.File.Exists(path))
                         return null;
 
