@@ -125,6 +125,8 @@ namespace Tests
             Assert.Equal(scanPath, TaskUtilities.ScanPathFromAnnotationPath(annoPath));
             // The next scan of the slide takes the number after the highest existing one.
             Assert.Equal(4, TaskUtilities.FindNextScanSequenceNumber(task));
+            // So does a task left without a number (0), as an acquire-only task without annotations is.
+            Assert.Equal(4, TaskUtilities.FindNextScanSequenceNumber(new TaskItem { StudyName = "Study", SlideId = "S1", SequenceNumber = 0 }));
         }
 
         [Fact]

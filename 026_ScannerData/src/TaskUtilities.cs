@@ -135,8 +135,10 @@ public static class TaskUtilities
         }
 
         // The parent of the sequence folder is the slide folder whose subfolders are the earlier
-        // scans; building it needs SequenceNumber non-zero.
-        var parentFolder = Path.GetDirectoryName(task.GetScanResultsFolder());
+        // scans; it is built without the sequence tag, so SequenceNumber may still be zero.
+        var parentFolder = task is TaskItem
+                               ? Path.Combine(task.GetStudyFolder(), task.SlideId)
+                               : Path.GetDirectoryName(task.GetScanResultsFolder());
         if (Directory.Exists(parentFolder))
         {
             results.AddRange(Directory.GetDirectories(parentFolder));
