@@ -443,6 +443,7 @@ namespace Dralaren.Acquisition
         private void MakeMicroscopeSafe()
         {
             SelectLowestMagnification();
+            MakeSafeFor(HardwareAction.haLoadUnload);
         }
 
         protected virtual void SelectLowestMagnification()
