@@ -64,7 +64,10 @@ internal sealed class CategoryTable : TableBase<CategoryTableContents>
                 bindingList.Add((CategoryTableContents)new SingleCategoryTableContents(region, GetSharedRows()));
         }
         else
+        {
+            this.summaryRowCount = 0;
             bindingList.Add((CategoryTableContents)new SingleCategoryTableContents((ClassObjectRegion)null, GetSharedRows()));
+        }
         return bindingList;
     }
 
