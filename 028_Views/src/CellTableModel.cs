@@ -23,7 +23,7 @@ internal sealed class CellTableModel : ClassifiedTableBase<CellTableContents>
 
     /// <summary>
     /// Must match the rows CreateBindingList adds, which is one per class per phenotype in every
-    /// group. This assumes each group holds a single phenotype.
+    /// group, counting every phenotype in a group.
     /// </summary>
     private int GetExpectedSummaryCount()
     {
@@ -31,7 +31,7 @@ internal sealed class CellTableModel : ClassifiedTableBase<CellTableContents>
         {
             return 0;
         }
-        return GetPhenotypeGroups().Count * GetReportedClasses().Count;
+        return GetPhenotypeGroups().Sum(group => group.Length) * GetReportedClasses().Count;
     }
 
     private List<string> GetReportedClasses()
