@@ -684,6 +684,43 @@ namespace Tests
         }
     
 
+        // The cube view mixes the channels into colours, each channel taking its own calibration
+        // factor: a two-band cube (band 0 bright on the left, band 1 on the right) draws without
+        // error, and taking every colour from band 0 leaves the right half black.
+        [Fact]
+        public void CubeViewDrawsATwoBandCubeWithTheWeightsItIsGiven()
+        {
+            var data = new ushort[10, 20, 2];
+            for (int i = 0; i < 10; i++)
+                for (int j = 0; j < 20; j++)
+                    data[i, j, j < 10 ? 0 : 1] = 1000;
+            var segments = new[] { 0, 1 }.Select(band => new SpectralSegmentBasis(
+                new SpectralSegmentRules(new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, band), band, true),
+                new[] { 0.25f })).ToArray();
+            var info = new CubeInfo(new Size(20, 10), 2, ResampleSettings.Unity, "", "cube", false, false,
+                EImageFormat.cft_Cube, EImagingMode.im_Fluorescence, typeof(ushort), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), segments, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var van = new FieldVan();
+            van.AddCart(new DataCart(new Cube(data, info)));
+            var settings = new CubeImageViewSettings { ScalingType = ScalingType.est_MinMax };
+            Func<Bitmap> draw = () =>
+            {
+                var image = new Bitmap(20, 10);
+                using (Graphics g = Graphics.FromImage(image))
+                    settings.DrawTo(g, new Rectangle(0, 0, 20, 10), new Rectangle(0, 0, 20, 10), van);
+                return image;
+            };
+            using (Bitmap image = draw())
+                Assert.True(image.GetPixel(15, 5).ToArgb() != Color.Black.ToArgb());
+
+            ((ICubeMappingSelectable)settings.PictureRenderer).RawColorWeights = new double[,] { { 1, 0 }, { 1, 0 }, { 1, 0 } };
+            using (Bitmap image = draw())
+            {
+                Assert.True(image.GetPixel(5, 5).G > 200, image.GetPixel(5, 5).ToString());
+                Assert.Equal(Color.Black.ToArgb(), image.GetPixel(15, 5).ToArgb());
+            }
+        }
+
         // Like the mono view, the pseudocolour view draws the chosen part of the image stretched over
         // the destination: the right half of a 20x20 image (dark left, bright right) fills a 40x40 picture.
         [Fact]

@@ -22,6 +22,11 @@ sealed partial class CubeRenderer : RgbRenderer, ICubeMappingSelectable
     /// </summary>
     protected double[,] WeightMatrix;
     /// <summary>
+    /// True while WeightMatrix holds weights set through RawColorWeights, which then replace the
+    /// rules' weights.
+    /// </summary>
+    private bool WeightsSet;
+    /// <summary>
     /// Both caches are keyed by source field and emptied whenever rendering inputs change.
     /// </summary>
     protected Dictionary<FieldVan, byte[,,]> ByteCubeCache = new Dictionary<FieldVan, byte[,,]>();
@@ -54,6 +59,7 @@ sealed partial class CubeRenderer : RgbRenderer, ICubeMappingSelectable
         {
             // Setting equal weights is a no-op, so redundant assignments do not flush caches or
             // raise change notifications.
+            WeightsSet = value != null;
             if (ElementsEqual(RawColorWeights, value) == false)
             {
                 WeightMatrix = FenteRia.ArrayUtil.SafeClone(value);
@@ -91,6 +97,7 @@ sealed partial class CubeRenderer : RgbRenderer, ICubeMappingSelectable
                 WeightingRules = value;
                 // Clears the weights so the new rules supply them on the next render.
                 WeightMatrix = null;
+                WeightsSet = false;
                 InvalidateRendering();
             }
         }
@@ -296,9 +303,9 @@ sealed partial class CubeRenderer : RgbRenderer, ICubeMappingSelectable
 
     private float[,,] render(FieldVan data)
     {
-        // Weights are refreshed from the rules on every render, replacing any set or deserialized
-        // matrix.
-        WeightMatrix = WeightingRules.GetWeights(data);
+        // Weights come from the rules for each cube unless they were set through RawColorWeights.
+        if (!WeightsSet)
+            WeightMatrix = WeightingRules.GetWeights(data);
         // Multi-band and interferogram cubes take the composite path and ignore the color weights.
         if (GetCubeIsOvenMultiBand(data) || GetCubeIsInterferogram(data))
         {
