@@ -75,9 +75,8 @@ namespace Mango.Views
             }
             if (VisiblePhenotypes!=null)
             {
-                // Every drawn phenotype id must be a key in VisiblePhenotypes, or the dictionary
-                // indexer throws during the draw.
-                phenotypes = phenotypes.Where(p => VisiblePhenotypes[p.Phenotype.Id]);
+                // A drawn phenotype id that is not a key in VisiblePhenotypes is shown.
+                phenotypes = phenotypes.Where(p => !VisiblePhenotypes.ContainsKey(p.Phenotype.Id) || VisiblePhenotypes[p.Phenotype.Id]);
             }
             DrawPhenotypes(g, destRect, srcRect, phenotypes);
         }
