@@ -91,7 +91,7 @@ namespace Mango.Views
                 if (_settings != null)
                 {
                     _settings.ViewSettingsChangedEvent += OnSettingsChanged;
-                    foreach (ITable table in ExistingTables)
+                    foreach (ITable table in ExistingTables ?? Enumerable.Empty<ITable>())
                     {
                         table.Settings = value;
                     }
