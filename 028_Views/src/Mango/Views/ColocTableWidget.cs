@@ -166,11 +166,11 @@ namespace Mango.Views
 		private bool ShouldDisplayColumnsForChannel(string columnName)
 		{
 			// Name-substring matching. A column that matches neither tag is always shown.
-			if (columnName.Contains("(Out Channel)"))
+			if (columnName.Contains("Pixel Count"))
 			{
 				return this.Typed.ShowInChannelPixels;
 			}
-			else if (columnName.Contains("(% Channel)"))
+			else if (columnName.Contains("% Positivity"))
 			{
 				return this.Typed.ShowInChannelPercent;
 			}
