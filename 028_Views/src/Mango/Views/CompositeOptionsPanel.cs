@@ -71,6 +71,7 @@ namespace Mango.Views {
 			SyncComponentColors();
 			this.RebuildComponentWidgets();
 			this.UpdateToSettings();
+			FireSettingsChanged();
 		}
 
 		private void SyncComponentColors() {
