@@ -331,6 +331,23 @@ namespace Tests
             Assert.Equal(-1, none.GetHScore());
         }
 
+        // The ten- and fifty-bin score tables bind a column to each bin: the first bin shows the
+        // share of the cells below the first cut (one of five cells, 0.5 below 1: 20 %).
+        [Theory]
+        [InlineData(ScoreViewSettings.Histograms.TenBin)]
+        [InlineData(ScoreViewSettings.Histograms.FiftyBin)]
+        public void BinScoreTableShowsEachBinInItsColumn(ScoreViewSettings.Histograms type)
+        {
+            var table = new ScoreTableWidget(ScoreSettings(type, 1));
+            using (Show(table))
+            {
+                table.Van = ScoredCells().SnapshotVan;
+                Application.DoEvents();
+                DataGridView grid = Descendants(table).OfType<DataGridView>().Single();
+                Assert.StartsWith("20", (string)grid.Rows[0].Cells[Column(grid, "Bin0")].FormattedValue);
+            }
+        }
+
         // Double positivity sorts each cell by both cut-offs (n, pn, np, p) and regroups them as pn, p, n, np.
         [Fact]
         public void DoublePositivitySortsCellsByBothCutoffs()

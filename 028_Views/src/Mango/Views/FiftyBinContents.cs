@@ -318,7 +318,7 @@ namespace Mango.Views {
 				string columnHeader = GetColumnHeaderForBin(i);
 				TableContentIdentification id = new TableContentIdentification(columnHeader, columnHeader);
 				// The index label is zero-based while the header is one-based, so bin 0 gets the
-				// header "Score Bin 1" and the label "Score0".
+				// header "Score Bin 1" and the label "Bin0".
 				id.SetIndexLabel(GetPropertyNameForBin(i));
 				retVal.Add(id);
 			}
@@ -357,9 +357,9 @@ namespace Mango.Views {
 		/// <param name="index">Index of the bin.</param>
 		/// <returns>Property name for the bin.</returns>
 		private static string GetPropertyNameForBin(int index) {
-			// Uses Title, which is a public mutable static, so changing Title changes every
-			// generated label as well as every header.
-			return string.Format("{0}{1}", Title, index);
+			// Labels match the BinN property names, so changing Title, which is a public mutable
+			// static, changes every header but no generated label.
+			return string.Format("Bin{0}", index);
 		}
 	}
 }

@@ -87,8 +87,8 @@ namespace Mango.Views
 
 		private static string GetPropertyNameForBin( int index )
 		{
-			// Index labels count from zero, e.g. index 3 gives "Histogram_3".
-			return string.Format( "{0}_{1}", Title, index );
+			// Index labels count from zero and name the BinN properties, e.g. index 3 gives "Bin3".
+			return string.Format( "Bin{0}", index );
 		}
 	}
 }
