@@ -174,7 +174,7 @@ namespace Mango.Views {
 			string filterSet = s_fileDescriptors[FileType.RGB];
 
 			try {
-				choice = s_fileDescriptors[filetype];
+				choice = ParseFilters(s_fileDescriptors[filetype])[0];
 				// GetFilterIndexForFilterChoice returns 0 when the choice is not in the set,
 				// because IndexOf gives -1 and one is added.
 				index = GetFilterIndexForFilterChoice(choice, filterSet);
