@@ -264,7 +264,7 @@ namespace Mango.Views
 		evci_ImageOverlaysChanged   = 1 << 6,
 		evci_ImageSettingsChangedOmnibus   = 1 << 7,
 		evci_ImageVisibilityChanged = 1 << 8,
-		evci_ImageNameChanged       = (1 << 17) + 2,
+		evci_ImageNameChanged       = 1 << 17,
 
 		evci_TableSettingsChangedOmnibus = 1 << 9,
 		evci_ScoreThresholdChanged  = 1 << 10,
