@@ -142,7 +142,7 @@ namespace Mango.Views
             {
                 // Only snapshots that already have compartments hold rendered compartment overlays
                 // worth clearing.
-                if (snapshot != null && snapshot.GetCellCompartments() != null)
+                if (Settings != null && snapshot != null && snapshot.GetCellCompartments() != null)
                 {
                     InvalidateCompartmentRenderers();
                 }
