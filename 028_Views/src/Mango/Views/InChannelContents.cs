@@ -201,6 +201,9 @@ namespace Mango.Views {
                 // each row is expressed relative to its own component; 30 overlapping of 120
                 // pixels gives "25.00 %".
                 int overlapCount = PixelOverlapCount(compInChannel0, InComponent);
+                if (!ColocContents.ComponentMaskTable.ContainsKey(InComponent)) {
+                    return string.Empty;
+                }
                 int pixelCount = ComponentPixelCount(InComponent);
                 return GetPercent(overlapCount, pixelCount);
             }
