@@ -816,6 +816,32 @@ namespace Tests
             }
         }
 
+        // Live spectra clears its readout, without an error, while the pointer is left of or above
+        // the image, as it does right of or below it.
+        [Fact]
+        public void LiveSpectraReportsNothingLeftOfOrAboveTheImage()
+        {
+            var van = MonoVan(40, (i, j) => 100);
+            var view = new ImageView();
+            view.Settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_Mono;
+            using (Show(view))
+            {
+                view.DataEntry = new SnapshotVanListEntry(van);
+                view.Draw();
+                Application.DoEvents();
+                var tool = new LiveSpectraController();
+                view.Controller = tool;
+                int raised = 0;
+                tool.LiveSpectraChangedEvent += element => { Assert.Null(element); raised++; };
+                foreach (var world in new[] { new Point(-3, 5), new Point(5, -3) })
+                {
+                    Point p = view.Space.WorldToDisplay(world);
+                    tool.OnMouseMove(view.PictureBox, new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
+                }
+                Assert.Equal(2, raised);
+            }
+        }
+
         private class SignalProbe : ComponentSignalDisplayController
         {
             public string At(ImageView view, Point world) { return GetComponentValues(view, world); }

@@ -61,9 +61,9 @@ namespace Mango.Views
 					{
 						// Outside the image the element stays null but is still raised, so the
 						// readout clears.
-						if( p.X < m_view.Data.Size.Width )
+						if( p.X >= 0 && p.X < m_view.Data.Size.Width )
 						{
-							if( p.Y < m_view.Data.Size.Height )
+							if( p.Y >= 0 && p.Y < m_view.Data.Size.Height )
 							{
 								element = SpectralHelpers.ExtractSpectralElement(
 									((FieldVan)m_view.SnapshotData).GetCube(), p );
