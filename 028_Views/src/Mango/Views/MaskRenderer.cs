@@ -70,6 +70,7 @@ namespace Mango.Views
             {
                 m_visible = ser.Deserialize<bool>("Visible");
                 m_alpha = ser.Deserialize<byte>("Alpha");
+                finalMaskColor = Color.FromArgb(m_alpha, finalMaskColor);
             }
             else
                 throw new ArgumentOutOfRangeException("B_MaskRenderer_UnexpectedSerializationVersion");
