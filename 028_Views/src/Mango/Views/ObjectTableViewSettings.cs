@@ -437,8 +437,8 @@ namespace Mango.Views
         /// <returns>true if rhs is same as this</returns>
         public override bool SameAs( TableViewTypeSettings rhs )
         {
-            if (base.SameAs(rhs))
-                return true;
+            if (!base.SameAs(rhs))
+                return false;
 
             // The cast throws InvalidCastException for any other settings type, and SequenceEqual
             // throws if either side holds a null array.
