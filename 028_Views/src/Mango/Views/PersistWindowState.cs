@@ -106,9 +106,12 @@ namespace Mango.Views
         m_yLoc = m_parent.Top;
       }
 
-      // The state is recorded on every move, whatever it is, while the position only changes in
-      // Normal state.
-      m_state = m_parent.WindowState;
+      // The state is recorded on every move, except Minimized unless AllowSaveMinimized is set,
+      // while the position only changes in Normal state.
+      if (m_allowSaveMinimized || FormWindowState.Minimized != m_parent.WindowState)
+      {
+        m_state = m_parent.WindowState;
+      }
     }
 
     //-------------------------------------------------------------------
