@@ -16,9 +16,9 @@ namespace Mango.Views
 
     public override object Clone()
     {
-      // The copy is always a plain ROI controller, so subclasses need their own Clone to keep
-      // their region type.
-      return new ProcessRegionDrawController();
+      // The copy is a fresh controller of the same runtime type, so subclasses keep their
+      // region type.
+      return System.Activator.CreateInstance(GetType());
     }
     protected override ProcessRegion GetTypedRegion(Mango.Data.Region r)
     {
