@@ -87,6 +87,14 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void QuantTableWidgetTakesAVanBeforeItsTablesAreRead()
+        {
+            var widget = new QuantTableWidget();
+            widget.Van = MonoVan(10, (i, j) => 50);
+            Assert.Single(widget.Tables);
+        }
+
         private static byte[,] Mask(int size)
         {
             var mask = new byte[size, size];

@@ -45,13 +45,16 @@ namespace Mango.Views
         }
 
         /// <summary>
-        /// Tables must be read before Van is set; until then the model is null and this setter
-        /// throws.
+        /// If Tables has not been read before Van is set, the model is created here on first use.
         /// </summary>
         public override SnapshotVan Van
         {
             set
             {
+                if (m_tabPageContents == null)
+                {
+                    m_tabPageContents = new QuantTableModel2(null);
+                }
                 m_tabPageContents.Van = value;
             }
         }
