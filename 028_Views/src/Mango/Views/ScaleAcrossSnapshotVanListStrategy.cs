@@ -101,18 +101,26 @@ namespace Mango.Views
             if (settings != null && activate)
             {
                 settings.SharedSettings.ViewSettingsChangedEvent += ViewSettingsChangedEvent;
-                // This handler is an anonymous lambda, so it cannot be unsubscribed later.
-                settings.ViewSettingsChangedEvent += (s, info) =>
-                {
-                    // Updates started here run under suppression, so the settings changes they
-                    // cause do not re-enter this handler.
-                    if (SuppressEvents)
-                        return;
-                    if ((info & ViewChangeInfo.evci_ImageComponentChanged) != 0)
-                        UpdateNoEvents();
-                };
+                // This handler is a named method, so it can be unsubscribed later.
+                settings.ViewSettingsChangedEvent += ImageComponentChangedEvent;
                 settings.ViewTypeChangedEvent += ViewTypeChanged;
             }
+            else if (settings != null)
+            {
+                settings.SharedSettings.ViewSettingsChangedEvent -= ViewSettingsChangedEvent;
+                settings.ViewSettingsChangedEvent -= ImageComponentChangedEvent;
+                settings.ViewTypeChangedEvent -= ViewTypeChanged;
+            }
+        }
+
+        private void ImageComponentChangedEvent(object sender, ViewChangeInfo info)
+        {
+            // Updates started here run under suppression, so the settings changes they
+            // cause do not re-enter this handler.
+            if (SuppressEvents)
+                return;
+            if ((info & ViewChangeInfo.evci_ImageComponentChanged) != 0)
+                UpdateNoEvents();
         }
 
         /// <summary>
