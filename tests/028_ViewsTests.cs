@@ -339,6 +339,28 @@ namespace Tests
             Assert.Equal(-1, none.GetHScore());
         }
 
+        // Turning on scoring within the class rebuilds the cell mask: only the two "Tumor" cells
+        // (0.5 and 3.5) are then scored.
+        [Fact]
+        public void HistogramScoresFollowTheScoreWithinClassChoice()
+        {
+            var settings = ScoreSettings(ScoreViewSettings.Histograms.FourBin, 1, 2, 3);
+            settings.ClassName = "Tumor";
+            var data = ScoredCells();
+            var classes = new Cyvirel.ClassifierData.ClassInfoList();
+            classes.Add(new Cyvirel.ClassifierData.ClassInfo("Other", Color.Blue));
+            classes.Add(new Cyvirel.ClassifierData.ClassInfo("Tumor", Color.Red));
+            var result = new Cyvirel.ClassifierData.ClassifyResult(new byte[30, 30], classes);
+            data.SnapshotVan.AddCart(new DataCart(result, null));
+            data.SnapshotVan.GetCellClasses()[0] = data.SnapshotVan.GetCellClasses()[3] = (byte)result.GetClassIndex("Tumor");
+            var strategy = new SingleHistogramCalculationStrategy(settings, data);
+            Assert.Equal(new[] { 0.2f, 0.2f, 0.4f, 0.2f }, strategy.Scores);
+
+            settings.ScoreWithinSelectedClass = true;
+            strategy.RecalculateData();
+            Assert.Equal(new[] { 0.5f, 0f, 0f, 0.5f }, strategy.Scores);
+        }
+
         // The ten- and fifty-bin score tables bind a column to each bin: the first bin shows the
         // share of the cells below the first cut (one of five cells, 0.5 below 1: 20 %).
         [Theory]

@@ -9,7 +9,8 @@ namespace Mango.Views
 {
   /// <summary>
   /// Base for histogram scoring strategies. Cell data is cached and only rebuilt when the class
-  /// name, the compartment collection instance or the component/compartment selection changes.
+  /// name, the score-within-class choice, the compartment collection instance or the
+  /// component/compartment selection changes.
   /// </summary>
   public abstract class ScoreCalculationStrategy
   {
@@ -28,6 +29,7 @@ namespace Mango.Views
     protected SnapshotVan SnapshotVan { get { return SharedData == null ? null : SharedData.SnapshotVan; } }
 
     private string _cachedClassName;
+    private bool _cachedScoreWithinClass;
     private string _cachedCellComponent;
     private CellCompartment.CompartmentType _cachedCellCompartment;
     private CellCompartmentCollection _cachedCellCompartmentCollection;
@@ -198,6 +200,7 @@ namespace Mango.Views
       // triggers a rebuild even with identical contents.
       return (m_numCells == 0) ||
               _cachedClassName != Settings.ClassName ||
+              _cachedScoreWithinClass != Settings.ScoreWithinSelectedClass ||
               SnapshotVan.GetCellCompartments() != CachedCellCompartmentCollection;
     }
 
@@ -213,6 +216,7 @@ namespace Mango.Views
                               Settings.ScoreWithinSelectedClass,
                               Settings.ClassName);
         _cachedClassName = Settings.ClassName;
+        _cachedScoreWithinClass = Settings.ScoreWithinSelectedClass;
         CachedCellCompartmentCollection = cellCompartments;
       }
     }
