@@ -246,7 +246,12 @@ namespace Mango.Views
              m_componentName2.Equals(rhs.m_componentName2) &&
              m_fullScale2 == rhs.m_fullScale2 &&
              m_scoreType == rhs.m_scoreType &&
-             m_scoreThresholdSets.Equals(rhs.m_scoreThresholdSets);
+             SameThresholdSets(m_scoreThresholdSets, rhs.m_scoreThresholdSets);
+    }
+    private static bool SameThresholdSets(Dictionary<Histograms, float[]> a, Dictionary<Histograms, float[]> b)
+    {
+      return a.Count == b.Count &&
+             a.All(kv => b.ContainsKey(kv.Key) && kv.Value.SequenceEqual(b[kv.Key]));
     }
     /// <summary>
     /// A type with no entry gives a fresh empty array, which is not stored.
