@@ -196,8 +196,8 @@ namespace Mango.Views
                     changedVisibility |= this.ShowCompartment(CellCompartment.CompartmentType.Membrane, typeof(MembraneRenderer));
                 }
 
-                // When ShowCompartment changed a visibility, no overlay event is sent here,
-                // because SetVisibility itself raises nothing.
+                // When ShowCompartment changed a visibility, the renderer has already raised the
+                // overlay event, so it is sent here only when nothing changed.
                 if (!changedVisibility)
                 {
                     this.SendViewSettingsChanged(this, ViewChangeInfo.evci_ImageOverlaysChanged);
