@@ -95,6 +95,15 @@ namespace Tests
             Assert.Single(widget.Tables);
         }
 
+        // A table view built without settings has no table type selected; drawing it shows nothing.
+        [Fact]
+        public void TableViewWithoutSettingsDrawsNothing()
+        {
+            var view = new TableView();
+            view.Draw();
+            Assert.Empty(Descendants(view).OfType<DataGridView>());
+        }
+
         private static byte[,] Mask(int size)
         {
             var mask = new byte[size, size];

@@ -111,7 +111,10 @@ namespace Mango.Views
             {
                 // Widgets are created once per type and cached, so their click handler is attached
                 // only once.
-                m_tableWidgets[type] = this.InitTableWidget(type);
+                BaseTableWidget newWidget = this.InitTableWidget(type);
+                if (newWidget == null)
+                    return;
+                m_tableWidgets[type] = newWidget;
                 m_tableWidgets[type].ClickNotifyEvent += this.ForwardClickNotifyEvent;
             }
             m_tableWidgets[type].Settings = this.TableViewSettings.GetForType(type);
@@ -158,7 +161,7 @@ namespace Mango.Views
                 case StatisticsTableType.stt_coloc:
                     tableWidget = new ColocTableWidget((ColocTableViewSettings)this.TableViewSettings.GetForType(tableType));
                     break;
-                // Unknown types give null, which SelectTableType then dereferences.
+                // Unknown types give null, which SelectTableType does not cache.
                 default:
                     break;
             }
