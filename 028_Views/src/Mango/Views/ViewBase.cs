@@ -480,9 +480,11 @@ namespace Mango.Views
         protected virtual void MouseWheel(MouseEventArgs e)
         {
             bool zoomIn = e.Delta > 0;
-            // This assumes an ImageView; for any other view type ImageView is null and this line
-            // throws before Zoom can check for null.
-            Point zoomPoint = this.ImageView.Space.DisplayToWorld(e.Location);
+            // Zooming applies only to an ImageView; for any other view type nothing happens.
+            ImageView iview = this.ImageView;
+            if (iview == null)
+                return;
+            Point zoomPoint = iview.Space.DisplayToWorld(e.Location);
             Zoom(zoomIn, zoomPoint);
         }
 
