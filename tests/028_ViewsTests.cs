@@ -468,6 +468,30 @@ namespace Tests
             Assert.Throws<InvalidOperationException>(() => new Cube(data, info).RenderToBgrArray(new MonoImageViewSettings()));
         }
 
+        // Raw scaling chosen before any raw limits are set draws nothing instead of failing; once the
+        // limits are set the picture is drawn with them.
+        [Fact]
+        public void RgbViewInRawScalingDrawsOnceItHasRawLimits()
+        {
+            var data = new byte[10, 10, 3];
+            for (int i = 0; i < 10; i++)
+                for (int j = 0; j < 10; j++)
+                    for (int k = 0; k < 3; k++)
+                        data[i, j, k] = 200;
+            var info = new CubeInfo(new Size(10, 10), 3, ResampleSettings.Unity, "", "rgb", false, false,
+                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var settings = new RgbImageViewSettings { ScalingType = ScalingType.est_Raw };
+            using (var image = new Bitmap(10, 10))
+            {
+                new Cube(data, info).RenderToImage(image, settings);
+                Assert.Equal(0, image.GetPixel(5, 5).A);
+                settings.RawScaleLimits = Enumerable.Repeat(new SerializableRange<decimal>(0, 200), 3).ToArray();
+                new Cube(data, info).RenderToImage(image, settings);
+                Assert.Equal(Color.White.ToArgb(), image.GetPixel(5, 5).ToArgb());
+            }
+        }
+
         // When the composite's layers change, each new layer keeps the brightness, contrast and gamma of
         // the old layer with its name; a new name starts at the defaults. Out-of-range values are ignored.
         [Fact]

@@ -74,6 +74,8 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
         if (!base.Visible)
             return (SerializableRange<Decimal>[])null;
         ImageScalingResult imageScalingResult = this.GetImageScalingResult(f);
+        if (imageScalingResult == null)
+            return (SerializableRange<Decimal>[])null;
         byte[,] p = (byte[,])null;
         General.ExtractPlane(ref p, imageScalingResult.ScaledImage, 0);
         // The palette is dropped on every draw because whether entry 255 takes the saturation

@@ -433,6 +433,10 @@ internal abstract class PictureRendererBase : IPictureRenderer<FieldVan>, ISigna
 			// are null they pass through unchanged.
 			scaleLimits = useZeroScaleForStretches(scaleLimits);
 		}
+		// With no limits (raw limits not set yet, or no layers to calculate them from) nothing is
+		// scaled, so the renderers draw nothing.
+		if (scaleLimits == null)
+			return null;
 		if (ScalingType == ScalingType.est_Raw
 			|| ScalingType == ScalingType.est_ClipStretch
 			|| ScalingType == ScalingType.est_ClipStretchNonNeg) {

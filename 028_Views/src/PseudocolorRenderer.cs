@@ -59,6 +59,8 @@ sealed class PseudocolorRenderer : PictureRendererBase, IDisplayPseudocolor
             return null;
 
         var scaleResult = GetImageScalingResult(v);
+        if (scaleResult == null)
+            return null;
         byte[,] indexed = null;
         // Plane 0 of the scaled image supplies the palette indices.
         General.ExtractPlane(ref indexed, scaleResult.ScaledImage, 0);

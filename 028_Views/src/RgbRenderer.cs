@@ -70,6 +70,10 @@ internal class RgbRenderer : PictureRendererBase
             return null;
         }
         ImageScalingResult scaling = GetImageScalingResult(van);
+        if (scaling == null)
+        {
+            return null;
+        }
         byte[,,] rgb = MakeRgb(scaling);
         RenderHelper.RenderRgbBitmap(g, rgb, destRect, srcRect);
         SerializableRange<decimal>[] ranges = scaling.ScaleRanges;
