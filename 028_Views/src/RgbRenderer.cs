@@ -58,8 +58,11 @@ internal class RgbRenderer : PictureRendererBase
             throw new ArgumentException(StringResources.GetString(311631223));
         }
         channelOrder = ArrayUtil.SafeClone(order);
+        RedLut = null;
+        GreenLut = null;
+        BlueLut = null;
         // The order changes which channel each colour reads from. Scaling listeners are notified,
-        // while the lookup tables are kept.
+        // and the lookup tables are cleared so the next draw rebuilds them.
         OnScalingChanged();
     }
 
