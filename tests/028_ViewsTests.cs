@@ -104,6 +104,35 @@ namespace Tests
             Assert.Empty(Descendants(view).OfType<DataGridView>());
         }
 
+        // New settings attached to a table view that shows a van keep the van's rows in the table.
+        [Fact]
+        public void TableViewKeepsItsRowsWhenNewSettingsAreAttached()
+        {
+            var van = MonoVan(30, (i, j) => 50);
+            var cells = new CellCompartmentCollection();
+            cells.AddRegion(new CellCompartment(new Mango.Data.Region(Mask(4), new Point(2, 2)), 0, CellCompartment.CompartmentType.Nucleus, true));
+            van.AddCart(new DataCart(cells));
+            Func<ViewSettings> tableSettings = () =>
+            {
+                var settings = new ViewSettings();
+                settings.TableViewSettings.CurrentType = StatisticsTableType.stt_segmentation;
+                settings.TableViewSettings.InitializeCoordinateSpaces(new[] { CoordinateSpace.Pixels }, 0);
+                settings.CurrentType = ViewSettings.ViewType.EView_Table;
+                return settings;
+            };
+            var view = new TableView(tableSettings());
+            using (Show(view))
+            {
+                view.DataEntry = new SnapshotVanListEntry(van);
+                view.AttachSettings(tableSettings());
+                Application.DoEvents();
+
+                DataGridView grid = Descendants(view).OfType<DataGridView>().Single();
+                int idColumn = Column(grid, "Id");
+                Assert.Contains(grid.Rows.Cast<DataGridViewRow>(), r => r.Cells[idColumn].FormattedValue as string == "1");
+            }
+        }
+
         private static byte[,] Mask(int size)
         {
             var mask = new byte[size, size];

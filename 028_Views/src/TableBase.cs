@@ -46,12 +46,15 @@ internal abstract class TableBase<ContentsT> : ITable, IDisposable
     public TableViewTypeSettings Settings { set
     {
         // Setting the same settings again does nothing. A new value detaches the data source and
-        // the van before rebuilding, so the old binding is never shown against new columns.
+        // the van, then restores the van before rebuilding, so the old binding is never shown
+        // against new columns.
         if (m_settings != value)
         {
+            var van = GetSnapshotVan();
             gridView.DataSource = null;
             GetSharedRows().SetVan(null);
             m_settings = value;
+            GetSharedRows().SetVan(van);
             Layout();
         }
     } }
@@ -69,6 +72,14 @@ internal abstract class TableBase<ContentsT> : ITable, IDisposable
     {
         set
         {
+            // When the van carries a preview result and the table already shows a van, only the
+            // preview handler runs. The shared rows keep their old van, which stays hooked, and no
+            // layout happens.
+            if (value != null && value.PreviewResult != null && GetSnapshotVan() != null)
+            {
+                HandlePreviewRegionChange();
+                return;
+            }
             // Unhook the previous van first so that a table never listens to two vans at once.
             if (GetSnapshotVan() != null)
             {
@@ -77,13 +88,6 @@ internal abstract class TableBase<ContentsT> : ITable, IDisposable
             if (value != null)
             {
                 value.FieldVanChangedEvent += OnVanChanged;
-            }
-            // When the van carries a preview result, only the preview handler runs. The shared
-            // rows keep their old van and no layout happens.
-            if (value != null && value.PreviewResult != null)
-            {
-                HandlePreviewRegionChange();
-                return;
             }
             GetSharedRows().SetVan(value);
             Layout();
