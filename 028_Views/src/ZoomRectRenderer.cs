@@ -54,7 +54,7 @@ sealed class ZoomRectRenderer : RegionRendererBase, IZoomRectRenderer<FieldVan>
         // image over a 400-wide canvas gives 0.5, so a 100x60 rectangle at canvas offset (40,20)
         // is drawn as 50x30 at (20,10).
         float mag = (float)img.Width / (float)canvas.Width;
-        var finalRect = new Rectangle(new Point((int)(finalLoc.X * mag), (int)(finalLoc.Y * mag)),
+        var finalRect = new Rectangle(new Point(img.X + (int)(finalLoc.X * mag), img.Y + (int)(finalLoc.Y * mag)),
                                 new Size((int)(zoomRect.Width * mag), (int)(zoomRect.Height * mag)));
 
         using (var penRed = new Pen(Color.Red, ImageView.GetPenWidth(img.Width)))
