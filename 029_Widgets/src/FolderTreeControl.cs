@@ -115,6 +115,8 @@ internal sealed class FolderTreeControl : UserControl
         {
             var item = new TreeNode();
             item.Text = subItem.GetDisplayName();
+            string itemPath = subItem.GetPath();
+            item.Name = String.IsNullOrEmpty(itemPath) ? subItem.GetDisplayName() : itemPath;
             item.ImageIndex = subItem.GetImageIndex();
             item.SelectedImageIndex = subItem.GetImageIndex();
             item.Tag = subItem;
