@@ -21,9 +21,9 @@ namespace Mango.Widgets {
 		/// </summary>
 		public ResampleSettings ResampleValue {
 			get {
-				if (this.SelectedValue != null) {
-					if (this.SelectedValue is ResampleSettings) {
-						ResampleSettings r = (ResampleSettings)this.SelectedValue;
+				if (this.SelectedItem != null) {
+					if (this.SelectedItem is ResampleSettings) {
+						ResampleSettings r = (ResampleSettings)this.SelectedItem;
 						return r;
 					}
 				}
@@ -53,8 +53,9 @@ namespace Mango.Widgets {
 				this.entries = new ArrayList(entries.ToList());
 				this.DataSource = this.entries;
 			}
-			// Selecting index 0 throws when the list is empty.
-			this.SelectedIndex = 0;
+			// Selecting index 0 is skipped when the list is empty.
+			if (this.Items.Count > 0)
+				this.SelectedIndex = 0;
 		}
 	}
 }
