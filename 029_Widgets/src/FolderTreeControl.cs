@@ -278,8 +278,8 @@ internal sealed class FolderTreeControl : UserControl
     }
 
     /// <summary>
-    /// Disposes the images before their list, and then the desktop item, which also releases the
-    /// shared desktop folder.
+    /// Disposes the images before their list, and then the desktop item, which releases the shared
+    /// desktop folder only when it is the last shell item.
     /// </summary>
     protected override void Dispose(bool disposing)
     {

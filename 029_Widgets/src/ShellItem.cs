@@ -13,6 +13,7 @@ using FenteRia;
 internal sealed class ShellItem : IComparable<ShellItem>, IDisposable
 {
     private static Shell32Util.IShellFolder s_ParentShellFolder;
+    private static int s_InstanceCount;
     private Shell32Util.IShellFolder m_ShellFolder;
 
     private string m_DisplayName;
@@ -48,6 +49,7 @@ internal sealed class ShellItem : IComparable<ShellItem>, IDisposable
         SetPath(ReadFullPath());
 
         m_ShellFolder = GetDesktopFolder();
+        s_InstanceCount++;
     }
 
     private ShellItem(Shell32Util.IShellFolder a_ParentShellFolder, IntPtr a_PIDL, ShellItem a_Parent)
@@ -93,6 +95,8 @@ internal sealed class ShellItem : IComparable<ShellItem>, IDisposable
                 Marshal.ThrowExceptionForHR((int)returnCode);
             }
         }
+
+        s_InstanceCount++;
     }
 
     public string GetDisplayName()
@@ -187,17 +191,20 @@ internal sealed class ShellItem : IComparable<ShellItem>, IDisposable
     }
 
     /// <summary>
-    /// Also releases the static desktop folder, which every other instance still refers to.
+    /// Releases the static desktop folder only when the last instance is disposed.
     /// </summary>
     public void Dispose()
     {
         if (m_ShellFolder != null)
         {
-            Marshal.ReleaseComObject(m_ShellFolder);
+            if (!ReferenceEquals(m_ShellFolder, s_ParentShellFolder))
+            {
+                Marshal.ReleaseComObject(m_ShellFolder);
+            }
             m_ShellFolder = null;
         }
 
-        if (s_ParentShellFolder != null)
+        if (--s_InstanceCount == 0 && s_ParentShellFolder != null)
         {
             Marshal.ReleaseComObject(s_ParentShellFolder);
             s_ParentShellFolder = null;
