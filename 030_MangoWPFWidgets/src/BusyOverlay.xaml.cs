@@ -29,7 +29,6 @@ namespace Mango.WPFWidgets
             else
             {
                 // A null data context detaches this control's handlers from the old view model.
-                this.DataContextChanged -= BusyOverlayControl_DataContextChanged;
                 (e.OldValue as BusyOverlayViewModel).PropertyChanged -= Mod_PropertyChanged;
             }
         }
