@@ -46,6 +46,14 @@ namespace Tests
         }
 
         [Fact]
+        public void CancelReachingAnOverlayThatRanNoWorkloadIsIgnored()
+        {
+            var idle = new BusyOverlayViewModel();
+            idle.BusyContentDlgVm.CancelTaskCommand.Execute(null);
+            Assert.False(idle.IsBusy);
+        }
+
+        [Fact]
         public async Task FailingWorkIsRethrownAndBusyRefusesASecondJob()
         {
             var vm = new BusyOverlayViewModel();

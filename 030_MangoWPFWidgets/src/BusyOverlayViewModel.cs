@@ -35,7 +35,7 @@ namespace Mango.WPFWidgets
                 {
                     // Cancels the source of the running workload, which WorkLoadAdapter stores
                     // before setting IsBusy.
-                    this._cancelToken.Cancel();
+                    this._cancelToken?.Cancel();
                 }
             );
 
