@@ -26,6 +26,22 @@ namespace Tests
             return new SnapshotVan(new DataCart(new Cube(data, info)));
         }
 
+        private static CubeInfo RgbCubeInfo(int size)
+        {
+            return new CubeInfo(new Size(size, size), 3, ResampleSettings.Unity, "", "rgb", false, false,
+                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
+                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+        }
+
+        private static ViewSettings SegmentationTableSettings()
+        {
+            var settings = new ViewSettings();
+            settings.TableViewSettings.CurrentType = StatisticsTableType.stt_segmentation;
+            settings.TableViewSettings.InitializeCoordinateSpaces(new[] { CoordinateSpace.Pixels }, 0);
+            settings.CurrentType = ViewSettings.ViewType.EView_Table;
+            return settings;
+        }
+
         private static Form Show(Control control)
         {
             var form = new Form { ClientSize = new Size(200, 200) };
@@ -67,11 +83,7 @@ namespace Tests
             cells.AddRegion(new CellCompartment(new Mango.Data.Region(Mask(6), new Point(15, 15)), 1, CellCompartment.CompartmentType.Nucleus, true));
             van.AddCart(new DataCart(cells));
 
-            var settings = new ViewSettings();
-            settings.TableViewSettings.CurrentType = StatisticsTableType.stt_segmentation;
-            settings.TableViewSettings.InitializeCoordinateSpaces(new[] { CoordinateSpace.Pixels }, 0);
-            settings.CurrentType = ViewSettings.ViewType.EView_Table;
-            var view = new TableView(settings);
+            var view = new TableView(SegmentationTableSettings());
             using (Show(view))
             {
                 view.DataEntry = new SnapshotVanListEntry(van);
@@ -112,19 +124,11 @@ namespace Tests
             var cells = new CellCompartmentCollection();
             cells.AddRegion(new CellCompartment(new Mango.Data.Region(Mask(4), new Point(2, 2)), 0, CellCompartment.CompartmentType.Nucleus, true));
             van.AddCart(new DataCart(cells));
-            Func<ViewSettings> tableSettings = () =>
-            {
-                var settings = new ViewSettings();
-                settings.TableViewSettings.CurrentType = StatisticsTableType.stt_segmentation;
-                settings.TableViewSettings.InitializeCoordinateSpaces(new[] { CoordinateSpace.Pixels }, 0);
-                settings.CurrentType = ViewSettings.ViewType.EView_Table;
-                return settings;
-            };
-            var view = new TableView(tableSettings());
+            var view = new TableView(SegmentationTableSettings());
             using (Show(view))
             {
                 view.DataEntry = new SnapshotVanListEntry(van);
-                view.AttachSettings(tableSettings());
+                view.AttachSettings(SegmentationTableSettings());
                 Application.DoEvents();
 
                 DataGridView grid = Descendants(view).OfType<DataGridView>().Single();
@@ -482,9 +486,7 @@ namespace Tests
                         data[i, j, 1] = 200;
                         data[i, j, 2] = 50;
                     }
-            var info = new CubeInfo(new Size(10, 10), 3, ResampleSettings.Unity, "", "rgb", false, false,
-                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
-                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var info = RgbCubeInfo(10);
             var settings = new RgbImageViewSettings { ScalingType = ScalingType.est_MinMax, ScaleAcrossLayers = acrossLayers };
 
             byte[,,] bgr = new Cube(data, info).RenderToBgrArray(settings);
@@ -507,9 +509,7 @@ namespace Tests
                 for (int j = 0; j < 10; j++)
                     for (int k = 0; k < 3; k++)
                         data[i, j, k] = 200;
-            var info = new CubeInfo(new Size(10, 10), 3, ResampleSettings.Unity, "", "rgb", false, false,
-                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
-                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var info = RgbCubeInfo(10);
             var settings = new RgbImageViewSettings { ScalingType = ScalingType.est_Raw };
             using (var image = new Bitmap(10, 10))
             {
@@ -948,9 +948,7 @@ namespace Tests
             for (int i = 0; i < 40; i++)
                 for (int j = 0; j < 40; j++)
                     data[i, j, j < 30 ? 2 : 0] = 200;
-            var info = new CubeInfo(new Size(40, 40), 3, ResampleSettings.Unity, "", "rgb", false, false,
-                EImageFormat.cft_RGB, EImagingMode.im_Brightfield, typeof(byte), EPixelUnitType.pu_Raw,
-                new UnitConversionTable(), null, null, null, DateTime.Now, Guid.NewGuid(), null);
+            var info = RgbCubeInfo(40);
             var van = new SnapshotVan(new DataCart(new Cube(data, info)));
             var view = new ImageView();
             view.Settings.ImageViewSettings.CurrentType = ImageViewType.EImageView_RGB;
