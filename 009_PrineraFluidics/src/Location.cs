@@ -64,13 +64,13 @@ namespace Prinera.Fluidics
         {
             // The version tag is written first and must stay first, because Deserialize reads it
             // before anything else to choose the format.
-            ser.Serialize((object)1, "verNumber");
-            ser.Serialize((object)Name, nameof(Name));
+            ser.Serialize(1, "verNumber");
+            ser.Serialize(Name, nameof(Name));
             // CapacityMl is written as a nullable, so a null capacity round-trips as null rather
             // than zero.
-            ser.Serialize((object)CapacityMl, nameof(CapacityMl));
-            ser.Serialize((object)ID, nameof(ID));
-            ser.Serialize((object)DisplayName, nameof(DisplayName));
+            ser.Serialize(CapacityMl, nameof(CapacityMl));
+            ser.Serialize(ID, nameof(ID));
+            ser.Serialize(DisplayName, nameof(DisplayName));
         }
 
         /// <summary>
