@@ -27,8 +27,7 @@ namespace Prinera.Fluidics
             Plate96 plate96 = new Plate96();
             // Builds a new plate on each call, so the Well returned is a separate instance from
             // the instrument's plate.
-            Well plateWell = plate96.GetWell(row, col);
-            return plateWell;
+            return plate96.GetWell(row, col);
         }
     }
 }

@@ -348,8 +348,7 @@ namespace Prinera.Fluidics.Hardware
         internal int GetPumpAbsolutePositionForTest()
         {
             // Doesn't need the pump to be initialized
-            var result = int.Parse(Query(CreateCommand(PUMP_COMMAND_GET_ABSOLUTE_POSITION, 1)).Trim('\u0003'));
-            return result;
+            return int.Parse(Query(CreateCommand(PUMP_COMMAND_GET_ABSOLUTE_POSITION, 1)).Trim('\u0003'));
         }
 
         //gets the pump's operating point

@@ -162,8 +162,7 @@ namespace Prinera.Fluidics.Hardware
                 // Write and ReadLine happen under the same lock, so concurrent callers cannot take
                 // each other's replies.
                 _socket.Write(query);
-                var response = _socket.ReadLine();
-                return response;
+                return _socket.ReadLine();
             }
         }
 
