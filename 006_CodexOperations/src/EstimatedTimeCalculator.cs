@@ -60,8 +60,7 @@ namespace CodexOperations
                 }
             }
             // If number is zero, only the draw and the fixed extra remain.
-            double sumTimes = drawTime + dispenseTime + DRAW_DISPENSE_EXTRA_ESTIMATE;
-            return sumTimes;
+            return drawTime + dispenseTime + DRAW_DISPENSE_EXTRA_ESTIMATE;
         }
         
         /// <summary>
@@ -83,8 +82,7 @@ namespace CodexOperations
             }
                 
             // sum into single time
-            double sumTimes = drawTime + dispenseTime + DRAW_DISPENSE_EXTRA_ESTIMATE;
-            return sumTimes;
+            return drawTime + dispenseTime + DRAW_DISPENSE_EXTRA_ESTIMATE;
         }
 
         /// <summary>
