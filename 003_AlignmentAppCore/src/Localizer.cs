@@ -3,7 +3,7 @@ using Scanner.Data;
 namespace AlignmentApp.Core
 {
     /// <summary>
-    /// Texts of the microscope-alignment models (the resource file is not in the repo). The
+    /// Texts of the microscope-alignment models. The
     /// objective names are the scanner's own names, since the models look objectives up by them.
     /// </summary>
     internal static class Localizer

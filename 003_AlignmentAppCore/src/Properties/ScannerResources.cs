@@ -1,7 +1,7 @@
 namespace Scanner.Properties
 {
     /// <summary>
-    /// Texts of the camera-rotation model (the resource file is not in the repo). CameraRotation
+    /// Texts of the camera-rotation model. CameraRotation
     /// takes the rotation and its annotation; the annotation is HTML-like, Bold/BoldEnd wrapping
     /// the direction.
     /// </summary>
