@@ -153,8 +153,7 @@ namespace AlignmentApp.Core
          // A negative value reads as clockwise, and zero as counterclockwise.
          string rotationDirection = (rotation < 0 ? Resources.ClockwiseRotation : Resources.CounterclockwiseRotation);
 
-         string annotation = sb.Append(Resources.Bold + rotationDirection + Resources.BoldEnd).ToString();
-         return annotation;
+         return sb.Append(Resources.Bold + rotationDirection + Resources.BoldEnd).ToString();
       }
    }
 }

@@ -382,8 +382,7 @@ namespace AlignmentApp.Core
             // The XY position is converted to a float point. At micron scale this keeps
             // whole-micron precision up to about 16 m, far beyond any deck.
             PointF xy = (PointF)FluidicsInstrument.GetMotorXYPositionInMicrons();
-            PointD_3D position = new PointD_3D(xy, FluidicsInstrument.GetMotorZPositionInMicrons());
-            return position;
+            return new PointD_3D(xy, FluidicsInstrument.GetMotorZPositionInMicrons());
         }
 
         public bool IsZBeyondMaxTravel(double zLocation)

@@ -126,8 +126,7 @@ namespace AlignmentApp.Core
             string instructions = string.Format(
                 layoutVersion == 2 ? FluidicsCalibrationInstructions.START_CALIBRATION_VER2 : FluidicsCalibrationInstructions.START_CALIBRATION,
                 GetStringForProgressState(ProgressState.Beginning));
-            Step startStep = new Step(FLUIDICS_CALIBRATION, instructions, ProgressState.Beginning);
-            return startStep;
+            return new Step(FLUIDICS_CALIBRATION, instructions, ProgressState.Beginning);
         }
 
         private static string GetStringForProgressState(ProgressState state)

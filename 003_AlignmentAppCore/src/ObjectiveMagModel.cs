@@ -102,8 +102,7 @@ namespace AlignmentApp.Core
                 msgDto = new MessageForUserDto(summary, Localizer.Error);
             }
 
-            bool ret = has10X && !missing20XLWD;
-            return ret;
+            return has10X && !missing20XLWD;
         }
 
         /// <summary>

@@ -72,8 +72,7 @@ namespace AlignmentApp.Core
             var matchedStageOrigin = matchedRegionWithOrigin.RegionStageOrigin;      // In absolute coordinates
 
             // Make nominal position relative, as this point is also reported as a User coordinates
-            var result = new PointD(nominalPoint - matchedStageOrigin.ToSize());
-            return result;
+            return new PointD(nominalPoint - matchedStageOrigin.ToSize());
 
         }
 
@@ -211,8 +210,7 @@ namespace AlignmentApp.Core
         public bool CheckStageLimit(List<StageRegionWithOrigin> configuredRegions, out string whyNot)
         {
             StageLimitChecker checker = new StageLimitChecker(Scanner);
-            bool result = checker.CanVisitRegionLimits(configuredRegions, MarginSize, out whyNot);
-            return result;
+            return checker.CanVisitRegionLimits(configuredRegions, MarginSize, out whyNot);
         }
     }
 }
