@@ -1111,7 +1111,7 @@ namespace Prinera.Fluidics
             m_pump.Dispense(amountUl, speedCode);
             // The vacuum stays on for half a second after the pump command so the dispensed liquid
             // clears before the valves close.
-            System.Threading.Thread.Sleep(500); // make sure dispense finished
+            System.Threading.Thread.Sleep(InstrumentUtils.SAMPLE_DISPENSE_WAIT); // make sure dispense finished
             DisableVacuum();
         }
 
@@ -1145,7 +1145,7 @@ namespace Prinera.Fluidics
             m_pump.SelectPort(PumpChannel.Cannula);
             m_pump.Dispense(amountUl, speedCode);
             // After a waste dispense, the vacuum stays on for 3 s before it is switched off.
-            System.Threading.Thread.Sleep(3000); // make sure disposal finished
+            System.Threading.Thread.Sleep(InstrumentUtils.WASTE_DISPENSE_WAIT); // make sure disposal finished
 
             this.DisableVacuum();
         }

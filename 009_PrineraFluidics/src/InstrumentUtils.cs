@@ -36,15 +36,15 @@ namespace Prinera.Fluidics
             double ulPerNSteps, timeMovePerNSteps, nMoveSteps;
             // ul is converted to ml and divided by the per-step volume, so 1000 ul gives about
             // 4800 steps; the result is a step count despite the variable name.
-            ulPerNSteps = (ul / 1000.0) / 0.0002083375;
+            ulPerNSteps = (ul / 1000.0) / CavroPump.MillilitersPerDispenseUnit;
             // SpeedFullStrokeTime is indexed directly by speedCode, so a code outside its bounds
             // throws rather than being clamped.
             timeMovePerNSteps = CavroPumpConstants.SpeedFullStrokeTime[speedCode] * 1000;
             // Dividing by 24000 expresses the move as a fraction of one full stroke, e.g. 4800
             // steps is 0.2 of a stroke.
-            nMoveSteps = ulPerNSteps / 24000.0;
+            nMoveSteps = ulPerNSteps / CavroPumpConstants.MAX_MICROSTEP;
             // The sample dispense wait plus 62 ms is always added, so even ul = 0 yields 562 ms.
-            return (nMoveSteps * timeMovePerNSteps) + SAMPLE_DISPENSE_WAIT + 62;
+            return (nMoveSteps * timeMovePerNSteps) + SAMPLE_DISPENSE_WAIT + CavroPumpConstants.PUMP_COMMAND_SET_SPEED_TIME;
         }
     }
 }

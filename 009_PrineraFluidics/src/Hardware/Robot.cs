@@ -821,9 +821,9 @@ namespace Prinera.Fluidics.Hardware
             case RobotEnums.Axis.X:
                // X and Y convert directly from steps to micrometres, the same arithmetic as
                // ConvertXYStepsToMicrons; for example 100 missed steps give 1747 microns.
-               return (int)Math.Round((missedSteps * m_xMmPerStep) * 1000);
+               return (int)Math.Round((missedSteps * m_xMmPerStep) * GlobalVariables.MillimeterToMicron);
             case RobotEnums.Axis.Y:
-               return (int)Math.Round((missedSteps * m_yMmPerStep) * 1000);
+               return (int)Math.Round((missedSteps * m_yMmPerStep) * GlobalVariables.MillimeterToMicron);
             case RobotEnums.Axis.Z:
                return ConvertZStepsToMicrons(missedSteps);
          }
@@ -883,8 +883,8 @@ namespace Prinera.Fluidics.Hardware
       {
          // For example 2000 microns divided by 17.47274 microns per step is 114.46, which rounds
          // to 114 steps.
-         int xSteps = (int)Math.Round(xyMicrons.X / (1000 * m_xMmPerStep));
-         int ySteps = (int)Math.Round(xyMicrons.Y / (1000 * m_yMmPerStep));
+         int xSteps = (int)Math.Round(xyMicrons.X / (GlobalVariables.MillimeterToMicron * m_xMmPerStep));
+         int ySteps = (int)Math.Round(xyMicrons.Y / (GlobalVariables.MillimeterToMicron * m_yMmPerStep));
 
          return new Point(xSteps, ySteps);
       }
@@ -893,13 +893,13 @@ namespace Prinera.Fluidics.Hardware
       {
          // Negative microns yield a negative double whose conversion to uint is not meaningful;
          // callers pass values within 0 to MAX_Z_MOVE_DIST.
-         return (uint)Math.Round(micronsZ / (1000 * m_zMmPerStep));
+         return (uint)Math.Round(micronsZ / (GlobalVariables.MillimeterToMicron * m_zMmPerStep));
       }
 
       internal Point ConvertXYStepsToMicrons(Point steps)
       {
-         int x = (int)Math.Round(steps.X * m_xMmPerStep * 1000);
-         int y = (int)Math.Round(steps.Y * m_yMmPerStep * 1000);
+         int x = (int)Math.Round(steps.X * m_xMmPerStep * GlobalVariables.MillimeterToMicron);
+         int y = (int)Math.Round(steps.Y * m_yMmPerStep * GlobalVariables.MillimeterToMicron);
 
          return new Point(x, y);
       }
@@ -907,7 +907,7 @@ namespace Prinera.Fluidics.Hardware
       internal int ConvertZStepsToMicrons(int steps)
       {
          // For example 37795 steps times 1.9843748 microns per step gives 75000 microns.
-         return (int)Math.Round(steps * m_zMmPerStep * 1000);
+         return (int)Math.Round(steps * m_zMmPerStep * GlobalVariables.MillimeterToMicron);
       }
 
       /// <summary>
