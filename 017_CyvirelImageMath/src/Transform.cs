@@ -591,25 +591,25 @@ public static partial class Transform
 		// exceeds maxLength when that is odd, and by four times sigma rounded up. For sigma 1.5
 		// and maxLength 21 the radius is min(10, 4*2) = 8, giving 17 taps. For maxLength 9 it is
 		// min(4, 8) = 4, giving 9 taps.
-		int num = Math.Min((maxLength - 1) / 2, (int)(4.0 * Math.Ceiling((double)sigma)));
-		float[] array = new float[2 * num + 1];
-		array[num] = 1f;
-		for (int i = 1; i <= num; i++)
+		int radius = Math.Min((maxLength - 1) / 2, (int)(4.0 * Math.Ceiling(sigma)));
+		float[] kernel = new float[2 * radius + 1];
+		kernel[radius] = 1f;
+		for (int i = 1; i <= radius; i++)
 		{
 			// Both mirror positions are written in one step, which keeps the kernel exactly
 			// symmetric. The weight at offset i is exp(-0.5*(i/sigma)^2), so offset 1 at sigma 1
 			// is about 0.6065 before normalizing.
-			array[num + i] = (array[num - i] = (float)Math.Exp(-0.5 * Math.Pow((double)((float)i / sigma), 2.0)));
+			kernel[radius + i] = (kernel[radius - i] = (float)Math.Exp(-0.5 * Math.Pow(i / sigma, 2.0)));
 		}
 		// Dividing by the sum makes the weights add up to 1, so a convolution keeps the overall
 		// brightness. For sigma 1 and radius 4 the raw sum is about 2.5066, so the centre becomes
 		// about 0.399.
-		float num2 = array.Sum();
-		for (int j = 0; j < array.Length; j++)
+		float sum = kernel.Sum();
+		for (int j = 0; j < kernel.Length; j++)
 		{
-			array[j] /= num2;
+			kernel[j] /= sum;
 		}
-		return array;
+		return kernel;
 	}
 
 	/// <summary>
@@ -1184,8 +1184,8 @@ public static partial class Transform
 	public unsafe static void StretchDouble(ref byte[] outIm, IntPtr inImPtr, Size inImSize, byte outMin, byte outMax, ushort inMin, ushort inMax, bool clip)
 	{
 		// The output gets one byte per source pixel, so a 100x50 source needs 5000 bytes.
-		int num = inImSize.Width * inImSize.Height;
-		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, num);
+		int pixelCount = inImSize.Width * inImSize.Height;
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, pixelCount);
 		fixed (byte* res = &outIm[0])
 		{
 			StretchWB(res, (ushort*)inImPtr.ToPointer(), inImSize.ToSizePI(), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
@@ -1264,15 +1264,15 @@ public static partial class Transform
 	public unsafe static void StretchAsByteDouble(ref byte[] outIm, byte[] inIm, byte outMin, byte outMax, byte inMin, byte inMax, bool clip)
 	{
 		InteropUtils.ValidateNotNull(inIm, "inIm", "Transform.StretchDouble");
-		int num = inIm.Length;
-		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, num);
+		int pixelCount = inIm.Length;
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, pixelCount);
 		fixed (byte* res = &outIm[0])
 		{
 			fixed (byte* im = &inIm[0])
 			{
-				// A flat vector is passed as a single row of num pixels and one layer, so no 2-D
+				// A flat vector is passed as a single row of pixelCount pixels and one layer, so no 2-D
 				// shape is needed.
-				StretchBB(res, im, new SizePI(num, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
+				StretchBB(res, im, new SizePI(pixelCount, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
 			}
 		}
 	}
@@ -1282,13 +1282,13 @@ public static partial class Transform
 		InteropUtils.ValidateNotNull(inIm, "inIm", "Transform.StretchDouble");
 		// inIm is raw bytes read as 16-bit words, so the pixel count is half the byte length. An
 		// odd trailing byte is ignored, so 11 bytes give 5 pixels and 5 output bytes.
-		int num = inIm.Length / 2;
-		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, num);
+		int pixelCount = inIm.Length / 2;
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, pixelCount);
 		fixed (byte* res = &outIm[0])
 		{
 			fixed (byte* im2 = &inIm[0])
 			{
-				StretchWB(res, (ushort*)im2, new SizePI(num, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
+				StretchWB(res, (ushort*)im2, new SizePI(pixelCount, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
 			}
 		}
 	}
@@ -1298,13 +1298,13 @@ public static partial class Transform
 		InteropUtils.ValidateNotNull(inIm, "inIm", "Transform.StretchDouble");
 		// Same layout as the word overload, but the words are read as signed. 8 bytes give 4
 		// pixels.
-		int num = inIm.Length / 2;
-		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, num);
+		int pixelCount = inIm.Length / 2;
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, pixelCount);
 		fixed (byte* res = &outIm[0])
 		{
 			fixed (byte* im2 = &inIm[0])
 			{
-				StretchSB(res, (short*)im2, new SizePI(num, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
+				StretchSB(res, (short*)im2, new SizePI(pixelCount, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
 			}
 		}
 	}
@@ -1313,13 +1313,13 @@ public static partial class Transform
 	{
 		InteropUtils.ValidateNotNull(inIm, "inIm", "Transform.StretchDouble");
 		// Each float takes 4 bytes, so 10 bytes give 2 pixels and the last 2 bytes are ignored.
-		int num = inIm.Length / 4;
-		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, num);
+		int pixelCount = inIm.Length / 4;
+		Cyvirel.ImageMath.Impl.Util.ValidateOutArray(ref outIm, pixelCount);
 		fixed (byte* res = &outIm[0])
 		{
 			fixed (byte* im2 = &inIm[0])
 			{
-				StretchFB(res, (float*)im2, new SizePI(num, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
+				StretchFB(res, (float*)im2, new SizePI(pixelCount, 1), 1u, 0, outMin, outMax, inMin, inMax, clip.ToBoolPI(), double8: true.ToBoolPI());
 			}
 		}
 	}
