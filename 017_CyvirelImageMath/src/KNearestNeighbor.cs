@@ -17,7 +17,7 @@ namespace Cyvirel.ImageMath {
 		private int											m_numPoints;
 		private Range<int>									m_loopRange;
 		private double[][]									m_testPoints;
-		private double[]									m_testInDistances;
+		private double[]									m_centroid;
 		private List<PointAndDistance>						m_testPointsWithDistancesToReferences;
 		private SortMode									m_sortBy;
 
@@ -65,11 +65,11 @@ namespace Cyvirel.ImageMath {
 			return testPoint.KDistanceSum;
 		}
 
-		private void _calculateAllDistances(bool recomputeDistancesFromCentroids) {
+		private void _calculateAllDistances(bool clearPriorNeighbors) {
 			if (m_testPointsWithDistancesToReferences == null) {
 				m_testPointsWithDistancesToReferences = _createInitialList();
 				}
-			_calculateKNearestNeighbors(recomputeDistancesFromCentroids);
+			_calculateKNearestNeighbors(clearPriorNeighbors);
 			// Restores input order so the sums line up with the points passed to the constructor.
 			_sortList(SortMode.Index);
 
@@ -87,7 +87,7 @@ namespace Cyvirel.ImageMath {
 
 		private List<PointAndDistance> _createInitialList() {
 			// Must run before the references are built, which read these per-dimension averages.
-			m_testInDistances = _averageDistances();
+			m_centroid = _centroid();
 			m_reference = _principalComponentsTimes();
 
 			double[][] distancesToReferences		= new double[m_numReferences][];
@@ -126,11 +126,11 @@ namespace Cyvirel.ImageMath {
 				}
 			}
 
-		private double[] _averageDistances() {
-			var distancesFromCentroids					= new double[m_dimension];
+		private double[] _centroid() {
+			var sum					= new double[m_dimension];
 
-			Algebra.VectorSum(ref distancesFromCentroids, m_testPoints);
-			return distancesFromCentroids.Select(_average).ToArray();
+			Algebra.VectorSum(ref sum, m_testPoints);
+			return sum.Select(_average).ToArray();
 			}
 
 		/// <summary>
@@ -152,19 +152,19 @@ namespace Cyvirel.ImageMath {
 				for (int j = 0; j < m_dimension; ++j) {
 					// With mean 3, sqrtEigenValues[i] 4 and vector component 0.5, this gives 3 +
 					// 0.5 * 4 * 0.5 = 4.
-					point[j]							= m_testInDistances[j] + (numStdDev * eigenValue) * eigenVectors[j, i];
+					point[j]							= m_centroid[j] + (numStdDev * eigenValue) * eigenVectors[j, i];
 					}
 				principalComponents[i]				= point;
 				}
 			return principalComponents;
 			}
 
-		private void _calculateKNearestNeighbors(bool recomputeDistancesFromCentroids) {
+		private void _calculateKNearestNeighbors(bool clearPriorNeighbors) {
 			_sortList(SortMode.DistanceToFirstRef);
 
 			for (int iPass = 0; iPass < m_testPointsWithDistancesToReferences.Count; ++iPass) {
 				var point							= m_testPointsWithDistancesToReferences[iPass];
-				_calculateKNearestNeighbors(point, iPass, recomputeDistancesFromCentroids);
+				_calculateKNearestNeighbors(point, iPass, clearPriorNeighbors);
 				}
 			}
 
