@@ -100,12 +100,12 @@ namespace PelbeTor
 				}
 				case TypeCode.Int16:
 				{
-					array2 = this.StretchWord(layers[i], i);
+					array2 = this.StretchShort(layers[i], i);
 					break;
 				}
 				case TypeCode.UInt16:
 				{
-					array2 = this.StretchShort(layers[i], i);
+					array2 = this.StretchWord(layers[i], i);
 					break;
 				}
 				case TypeCode.Single:
@@ -182,13 +182,13 @@ namespace PelbeTor
 			}
 			return result;
 		}
-		private byte[] StretchShort(byte[] layers, int i)
+		private byte[] StretchWord(byte[] layers, int i)
 		{
 			byte[] result = null;
 			Transform.StretchAsWordDouble(ref result, layers, 0, byte.MaxValue, (ushort)this.m_layerMins[i][0], (ushort)this.m_layerMaxs[i][0], true);
 			return result;
 		}
-		private byte[] StretchWord(byte[] layers, int i)
+		private byte[] StretchShort(byte[] layers, int i)
 		{
 			byte[] result = null;
 			Transform.StretchAsShortDouble(ref result, layers, 0, byte.MaxValue, (short)this.m_layerMins[i][0], (short)this.m_layerMaxs[i][0], true);
