@@ -83,34 +83,34 @@ namespace PelbeTor
 			}
 			// Output is packed 3 bytes per pixel, starting white so each layer blends onto a blank
 			// background.
-			byte[] array = new byte[numPixels * 3];
-			General.SetAll(ref array, byte.MaxValue);
+			byte[] composite = new byte[numPixels * 3];
+			General.SetAll(ref composite, byte.MaxValue);
 			// Pixels are treated as a single row, so region operations see the buffer as numPixels
 			// by 1.
 			Size size = new Size(numPixels, 1);
 			for (int i = 0; i < layers.Count; i++)
 			{
-				byte[] array2 = null;
+				byte[] stretched = null;
 				switch (Type.GetTypeCode(this.m_pixelElementType))
 				{
 				case TypeCode.Byte:
 				{
-					array2 = this.StretchByte(layers[i], i);
+					stretched = this.StretchByte(layers[i], i);
 					break;
 				}
 				case TypeCode.Int16:
 				{
-					array2 = this.StretchShort(layers[i], i);
+					stretched = this.StretchShort(layers[i], i);
 					break;
 				}
 				case TypeCode.UInt16:
 				{
-					array2 = this.StretchWord(layers[i], i);
+					stretched = this.StretchWord(layers[i], i);
 					break;
 				}
 				case TypeCode.Single:
 				{
-					array2 = this.StretchFloat(layers[i], i);
+					stretched = this.StretchFloat(layers[i], i);
 					break;
 				}
 				default:
@@ -119,23 +119,23 @@ namespace PelbeTor
 				}
 				}
 				// The layer may run past numPixels (a short last strip); only numPixels are blended.
-				Array.Resize(ref array2, numPixels);
+				Array.Resize(ref stretched, numPixels);
 				// Layers are blended in list order with palette i, so layer order must match
 				// componentColors order.
-				BitmapHelpers.MultiplyScreen(array, array2, size, this.m_componentPalettes[i]);
+				BitmapHelpers.MultiplyScreen(composite, stretched, size, this.m_componentPalettes[i]);
 			}
 			// The transform runs before min/max tracking, so the tracked range describes the final
 			// colours.
-			this.PostCompositeTransform(array, size);
-			this.UpdateMinMaxResults(array);
-			return array;
+			this.PostCompositeTransform(composite, size);
+			this.UpdateMinMaxResults(composite);
+			return composite;
 		}
 		private Dictionary<byte, Color> GetPalette(Color target)
 		{
 			// One entry per possible byte value, so every stretched pixel has a palette colour.
-			int num = 256;
+			int paletteSize = 256;
 			Dictionary<byte, Color> dictionary = new Dictionary<byte, Color>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < paletteSize; i++)
 			{
 				dictionary[(byte)i] = this.CreatePaletteEntry(target, i);
 			}
@@ -143,61 +143,61 @@ namespace PelbeTor
 		}
 		private void UpdateMinMaxResults(byte[] result)
 		{
-			byte[] array = null;
+			byte[] minMax = null;
 			Size size = new Size(result.Length / 3, 1);
 			Rectangle rectangle = new Rectangle(Point.Empty, size);
 			// The result holds the three channel minimums followed by the three maximums, hence
 			// the offset of 3.
-			Inspect.MinMaxForRegion(ref array, result, size, 3, rectangle, null);
+			Inspect.MinMaxForRegion(ref minMax, result, size, 3, rectangle, null);
 			for (int i = 0; i < 3; i++)
 			{
-				this.m_resultMins[i] = Math.Min(this.m_resultMins[i], (double)array[i]);
-				this.m_resultMaxs[i] = Math.Max(this.m_resultMaxs[i], (double)array[i + 3]);
+				this.m_resultMins[i] = Math.Min(this.m_resultMins[i], minMax[i]);
+				this.m_resultMaxs[i] = Math.Max(this.m_resultMaxs[i], minMax[i + 3]);
 			}
 		}
-		private byte[] StretchByte(byte[] layers, int i)
+		private byte[] StretchByte(byte[] layer, int i)
 		{
-			// With a max above 255, the scale factor is 255/max: max 510 gives 0.5, so b is 128.
-			int num = (int)Math.Round(this.m_layerMaxs[i][0]);
+			// With a max above 255, the scale factor is 255/max: max 510 gives 0.5, so the numerator is 128.
+			int max = (int)Math.Round(this.m_layerMaxs[i][0]);
 			byte[] result = null;
-			if (num > 255)
+			if (max > 255)
 			{
-				double num2 = 255.0 / this.m_layerMaxs[i][0];
-				byte b = (byte)Math.Round(255.0 * num2);
-				Transform.ScaleAsByte(ref result, layers, b, byte.MaxValue, 0, byte.MaxValue, true);
+				double scale = 255.0 / this.m_layerMaxs[i][0];
+				byte numerator = (byte)Math.Round(255.0 * scale);
+				Transform.ScaleAsByte(ref result, layer, numerator, byte.MaxValue, 0, byte.MaxValue, true);
 			}
 			else
 			{
-				if (num < 255)
+				if (max < 255)
 				{
 					// A max below 255 is stretched up to full range; exactly 255 is copied
 					// unchanged.
-					Transform.ScaleAsByte(ref result, layers, byte.MaxValue, (byte)num, 0, byte.MaxValue, true);
+					Transform.ScaleAsByte(ref result, layer, byte.MaxValue, (byte)max, 0, byte.MaxValue, true);
 				}
 				else
 				{
-					result = new byte[layers.Length];
-					Buffer.BlockCopy(layers, 0, result, 0, layers.Length);
+					result = new byte[layer.Length];
+					Buffer.BlockCopy(layer, 0, result, 0, layer.Length);
 				}
 			}
 			return result;
 		}
-		private byte[] StretchWord(byte[] layers, int i)
+		private byte[] StretchWord(byte[] layer, int i)
 		{
 			byte[] result = null;
-			Transform.StretchAsWordDouble(ref result, layers, 0, byte.MaxValue, (ushort)this.m_layerMins[i][0], (ushort)this.m_layerMaxs[i][0], true);
+			Transform.StretchAsWordDouble(ref result, layer, 0, byte.MaxValue, (ushort)this.m_layerMins[i][0], (ushort)this.m_layerMaxs[i][0], true);
 			return result;
 		}
-		private byte[] StretchShort(byte[] layers, int i)
+		private byte[] StretchShort(byte[] layer, int i)
 		{
 			byte[] result = null;
-			Transform.StretchAsShortDouble(ref result, layers, 0, byte.MaxValue, (short)this.m_layerMins[i][0], (short)this.m_layerMaxs[i][0], true);
+			Transform.StretchAsShortDouble(ref result, layer, 0, byte.MaxValue, (short)this.m_layerMins[i][0], (short)this.m_layerMaxs[i][0], true);
 			return result;
 		}
-		private byte[] StretchFloat(byte[] layers, int i)
+		private byte[] StretchFloat(byte[] layer, int i)
 		{
 			byte[] result = null;
-			Transform.StretchAsFloatDouble(ref result, layers, 0, byte.MaxValue, (float)this.m_layerMins[i][0], (float)this.m_layerMaxs[i][0], true);
+			Transform.StretchAsFloatDouble(ref result, layer, 0, byte.MaxValue, (float)this.m_layerMins[i][0], (float)this.m_layerMaxs[i][0], true);
 			return result;
 		}
 	}

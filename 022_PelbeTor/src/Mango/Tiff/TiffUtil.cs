@@ -23,21 +23,17 @@ namespace Mango.Tiff
 			{
 				// Row length in bytes; the second array dimension is bytes per row, so pixel width
 				// is this divided by spp*bps.
-				int num = ArrayUtil.Width(image);
-				Tiff tiff2 = tiff;
-				int num2 = ArrayUtil.Width(image) / (spp * bps);
-				int num3 = ArrayUtil.Height(image);
-				int num4 = spp;
-				int num5 = bps;
-				LibTIFF.SampleFormatType format2 = format;
-				TiffUtil.WriteTiff(tiff2, num2, num3, num4, num5, format2);
-				byte[] array = new byte[num];
+				int rowBytes = ArrayUtil.Width(image);
+				int width = ArrayUtil.Width(image) / (spp * bps);
+				int height = ArrayUtil.Height(image);
+				TiffUtil.WriteTiff(tiff, width, height, spp, bps, format);
+				byte[] row = new byte[rowBytes];
 				for (int i = 0; i < ArrayUtil.Height(image); i++)
 				{
-					// BlockCopy offsets are in bytes, so row i starts at i*num in the flattened
+					// BlockCopy offsets are in bytes, so row i starts at i*rowBytes in the flattened
 					// array.
-					Buffer.BlockCopy(image, i * num, array, 0, num);
-					tiff.WriteScanline(array, i);
+					Buffer.BlockCopy(image, i * rowBytes, row, 0, rowBytes);
+					tiff.WriteScanline(row, i);
 				}
 			}
 		}
