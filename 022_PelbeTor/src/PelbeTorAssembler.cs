@@ -447,10 +447,10 @@ namespace PelbeTor
 
         internal static void CopyByStrip(Tiff input, Tiff output)
         {
-            int num = input.NumberOfStrips;
+            int stripCount = input.NumberOfStrips;
             // Twice the decoded strip size, for the same reason as the tiled copy.
             var buffer = new byte[input.StripSize * 2];
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < stripCount; i++)
             {
                 int amount = input.ReadRawStrip(i, buffer, buffer.Length);
                 output.WriteRawStrip(i, buffer, amount);

@@ -40,12 +40,12 @@ namespace PelbeTor
       public static void SetPlaceholderMinMax(
           this TiffInfo info)
       {
-         var array = new double[info.SamplesPerPixel];
-         array.AssignAll(10.0);
-         var array2 = new double[info.SamplesPerPixel];
-         array2.AssignAll(200.0);
-         info.SMinSampleValue = array;
-         info.SMaxSampleValue = array2;
+         var minValues = new double[info.SamplesPerPixel];
+         minValues.AssignAll(10.0);
+         var maxValues = new double[info.SamplesPerPixel];
+         maxValues.AssignAll(200.0);
+         info.SMinSampleValue = minValues;
+         info.SMaxSampleValue = maxValues;
       }
 
       public static PelbeTorInfo FrameInfoForFirstBand(
