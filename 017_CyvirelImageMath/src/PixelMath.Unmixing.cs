@@ -15,7 +15,7 @@ namespace Cyvirel.ImageMath
         /// <summary>
         /// True when a has a first row to read (a is not null, not empty, and a[0] is not null).
         /// </summary>
-        public static bool dd<T>(T[][] a)
+        public static bool HasFirstRow<T>(T[][] a)
         {
             return a != null && a.Length > 0 && a[0] != null;
         }

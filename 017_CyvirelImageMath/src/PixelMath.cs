@@ -500,9 +500,9 @@ namespace Cyvirel.ImageMath
         {
             InteropUtils.ValidateNotNull<double>(spectra, "spectra", "SpectralDistance");
 
-            // P comes from the first spectrum only when ArrayGuard.dd allows it and is 0
+            // P comes from the first spectrum only when ArrayGuard.HasFirstRow allows it and is 0
             // otherwise. Every row is then checked against that P.
-            int M = spectra.Length, i, j, P = (ArrayGuard.dd(spectra) ? spectra[0].Length : 0);
+            int M = spectra.Length, i, j, P = (ArrayGuard.HasFirstRow(spectra) ? spectra[0].Length : 0);
             double[,] spec = new double[M, P];
             for(i = 0; i < M; ++i)
             {
@@ -533,7 +533,7 @@ namespace Cyvirel.ImageMath
         {
             InteropUtils.ValidateNotNull<float>(spectra, "spectra", "SpectralDistance");
 
-            int M = spectra.Length, i, j, P = (ArrayGuard.dd(spectra) ? spectra[0].Length : 0);
+            int M = spectra.Length, i, j, P = (ArrayGuard.HasFirstRow(spectra) ? spectra[0].Length : 0);
             float[,] spec = new float[M, P];
             for (i = 0; i < M; ++i)
             {
