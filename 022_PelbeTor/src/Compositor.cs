@@ -134,12 +134,12 @@ namespace PelbeTor
 		{
 			// One entry per possible byte value, so every stretched pixel has a palette colour.
 			int paletteSize = 256;
-			Dictionary<byte, Color> dictionary = new Dictionary<byte, Color>();
+			Dictionary<byte, Color> palette = new Dictionary<byte, Color>();
 			for (int i = 0; i < paletteSize; i++)
 			{
-				dictionary[(byte)i] = this.CreatePaletteEntry(target, i);
+				palette[(byte)i] = this.CreatePaletteEntry(target, i);
 			}
-			return dictionary;
+			return palette;
 		}
 		private void UpdateMinMaxResults(byte[] result)
 		{
