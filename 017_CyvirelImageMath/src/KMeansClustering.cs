@@ -365,8 +365,7 @@ namespace Cyvirel.ImageMath {
 		}
 
 		public int TestUnknown(double[] toTest) {
-			int minIndex = FindMinDistInClusters(toTest, DistanceType.dt_mahalanobis);
-			return minIndex;
+			return FindMinDistInClusters(toTest, DistanceType.dt_mahalanobis);
 		}
 
 		private int FindMinDistInClusters(double[] input, DistanceType disttype) {
