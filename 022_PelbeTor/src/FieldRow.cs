@@ -79,8 +79,7 @@ namespace PelbeTor
       // After Dispose clears the list, callers still get a pool, but one not shared with any tile.
       if (m_fields == null || m_fields.Count <= 0)
       {
-        IArrayPool<byte> dummy = new DummyArrayPool<byte>();
-        return dummy;
+        return new DummyArrayPool<byte>();
       }
       return m_fields[0].ArrayPool;
     }

@@ -895,8 +895,7 @@ namespace PelbeTor
                 // root without a DescriptionVersion child. Callers cannot tell these cases apart.
                 doc.LoadXml(description);
                 // Read the DescriptionVersion element below the root node
-                string version = GetDescriptionVersion(doc.DocumentElement);
-                return version;
+                return GetDescriptionVersion(doc.DocumentElement);
             }
             catch
             {

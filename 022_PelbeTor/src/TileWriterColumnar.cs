@@ -18,8 +18,7 @@ namespace PelbeTor
     {
       var srcCol = ndx / m_dims.Height;
       var srcRow = ndx % m_dims.Height;
-      var dstNdx = srcRow * m_dims.Width + srcCol;
-      return dstNdx;
+      return srcRow * m_dims.Width + srcCol;
     }
 
     public TileWriterColumnar(TiffInfo info, IEnumerable<FieldColumn> source, Mango.Tiff.Tiff output, int dirNum = 0)
