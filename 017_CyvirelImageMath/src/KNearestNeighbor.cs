@@ -127,7 +127,7 @@ namespace Cyvirel.ImageMath {
 			}
 
 		private double[] _centroid() {
-			var sum					= new double[m_dimension];
+			var sum										= new double[m_dimension];
 
 			Algebra.VectorSum(ref sum, m_testPoints);
 			return sum.Select(_average).ToArray();
@@ -169,12 +169,12 @@ namespace Cyvirel.ImageMath {
 			}
 
 		private void _calculateKNearestNeighbors(PointAndDistance point, int atIndex, bool clearPriorNeighbors) {
-			bool stillLooking1, stillLooking2;
-			int nextIndex1, nextIndex2;
+			bool stillLookingDown, stillLookingUp;
+			int nextIndexDown, nextIndexUp;
 
 			int iMaxIndex							= m_numPoints - 1;
-			nextIndex1								= atIndex;
-			nextIndex2								= atIndex;
+			nextIndexDown							= atIndex;
+			nextIndexUp								= atIndex;
 
 			if (clearPriorNeighbors) {
 				// Distance 0 enters the neighbour list, so a point counts itself as one of its k
@@ -184,18 +184,18 @@ namespace Cyvirel.ImageMath {
 
 			// Two cursors walk down and up the sorted list until each leaves the range or fails
 			// the distance test.
-			stillLooking1							= atIndex > 0;
-			stillLooking2							= atIndex < iMaxIndex;
+			stillLookingDown						= atIndex > 0;
+			stillLookingUp							= atIndex < iMaxIndex;
 
-			while (stillLooking1 || stillLooking2) {
+			while (stillLookingDown || stillLookingUp) {
 				// By the triangle inequality, a first-reference gap no smaller than the current
 				// k-th distance rules out that point and every point further along, so that side
 				// stops.
-				if ((stillLooking1 = stillLooking1 && _validIndex(--nextIndex1, point))) {
-					_analyzeNextPoint(m_testPointsWithDistancesToReferences[nextIndex1], point);
+				if ((stillLookingDown = stillLookingDown && _validIndex(--nextIndexDown, point))) {
+					_analyzeNextPoint(m_testPointsWithDistancesToReferences[nextIndexDown], point);
 					}
-				if ((stillLooking2 = stillLooking2 && _validIndex(++nextIndex2, point))) {
-					_analyzeNextPoint(m_testPointsWithDistancesToReferences[nextIndex2], point);
+				if ((stillLookingUp = stillLookingUp && _validIndex(++nextIndexUp, point))) {
+					_analyzeNextPoint(m_testPointsWithDistancesToReferences[nextIndexUp], point);
 					}
 				}
 			}
