@@ -97,18 +97,18 @@ namespace Lego.Acquisition
 			m_scanner.MakeSafeFor(HardwareAction.ActionAutoFocus);
 			// Region indices are the first region of the given type plus the slot offset, so slot
 			// 0 is the first region of that type.
-			int num = StageRegionUtilities.IndexOfFirstRegion(m_scanner, m_labelRegionType) + m_slot;
-			m_scanner.MoveToRegionCenter(num);
+			int labelRegionIndex = StageRegionUtilities.IndexOfFirstRegion(m_scanner, m_labelRegionType) + m_slot;
+			m_scanner.MoveToRegionCenter(labelRegionIndex);
 			// The label photo is centred on the selected region's user limits, which
 			// MoveToRegionCenter has just set.
 			m_label = m_scanner.TakeLabelImage(new PointD(DrawingUtil.Center(m_scanner.StageInfo.SelectedRegion.UserLimits)));
-			int num2 = StageRegionUtilities.IndexOfFirstRegion(m_scanner, m_sampleRegionType) + m_slot;
-			m_scanner.MoveToRegionCenter(num2);
+			int sampleRegionIndex = StageRegionUtilities.IndexOfFirstRegion(m_scanner, m_sampleRegionType) + m_slot;
+			m_scanner.MoveToRegionCenter(sampleRegionIndex);
 			MonoImageWithExtent<byte> mask = MakeScanMask();
 			// The expected surface height is negated to give the coverslip top below the stage;
 			// the same starting estimate feeds both the height sweep and the focus model.
-			double num3 = EstimateCoverslipTopBelowStage();
-			MeasureCoverslipTop measureCoverslipTop = new MeasureCoverslipTop(m_scanner, mask, null, null, num3, includeDiamondPoints: true);
+			double coverslipTopEstimate = EstimateCoverslipTopBelowStage();
+			MeasureCoverslipTop measureCoverslipTop = new MeasureCoverslipTop(m_scanner, mask, null, null, coverslipTopEstimate, includeDiamondPoints: true);
 			measureCoverslipTop.Process(m_cancelToken, 0);
 			List<HsoReading> readings = measureCoverslipTop.Readings;
 			// At least three valid height readings are required; fewer ends the task with a focus
@@ -118,7 +118,7 @@ namespace Lego.Acquisition
 				FenteRia.Log.TraceDebug("Insufficient good measures from sweep across slide, check height sensor");
 				throw new FocusMeasurementException("insufficient height sensor readings");
 			}
-			FocusInfoWithHso focusInfoWithHso = new FocusInfoWithHso(m_coverslipThicknessMicrons, num3);
+			FocusInfoWithHso focusInfoWithHso = new FocusInfoWithHso(m_coverslipThicknessMicrons, coverslipTopEstimate);
 			focusInfoWithHso.SetCoverSlipMeasurements(readings, 0);
 			// Checks slide seating from the coverslip readings before scanning so a badly seated
 			// slide stops here.
@@ -152,8 +152,8 @@ namespace Lego.Acquisition
 		private double EstimateCoverslipTopBelowStage()
 		{
 			FenteRia.Log.TraceDebug($"Flow cell carrier: {m_scanner.FlowCellCarrier}");
-			double num = Lego.Data.DataUtilities.GetExpectedSurfaceHeight(m_scanner.FlowCellCarrier);
-			return -1.0 * num;
+			double surfaceHeight = Lego.Data.DataUtilities.GetExpectedSurfaceHeight(m_scanner.FlowCellCarrier);
+			return -1.0 * surfaceHeight;
 		}
 
 		/// <summary>
@@ -165,13 +165,13 @@ namespace Lego.Acquisition
 		{
 			Rectangle rectangle = Rectangle.Inflate(m_scanner.StageInfo.SelectedRegion.UserLimits, -1000, -1000);
 			Size size = DrawingUtil.DivideBy(rectangle.Size, 25);
-			byte[,] array = new byte[size.Height, size.Width];
-			General.SetAll(ref array, (byte)255);
-			General.ClearPerimeter(ref array);
+			byte[,] mask = new byte[size.Height, size.Width];
+			General.SetAll(ref mask, (byte)255);
+			General.ClearPerimeter(ref mask);
 			return new MonoImageWithExtent<byte>
 			{
 				Extent = new RectangleD(rectangle),
-				Image = array
+				Image = mask
 			};
 		}
 	}

@@ -96,7 +96,7 @@ namespace Lego.Acquisition
 		{
 			SpectralSegmentBasis spectralSegmentBasis = m_protocol.ScanBands.ElementAt(band);
 			FluorescenceReferenceExtract reference = m_scanner.GetFluorescentScanRowReference(m_protocol.ScanResolution, spectralSegmentBasis.ExcitedFilterPair);
-			List<PelbeTorInfo.ResponseData> list = new List<PelbeTorInfo.ResponseData>
+			List<PelbeTorInfo.ResponseData> responses = new List<PelbeTorInfo.ResponseData>
 			{
 				new PelbeTorInfo.ResponseData
 				{
@@ -106,7 +106,7 @@ namespace Lego.Acquisition
 					FilterID = DataExtensionHelper.ExcitedBandIDString(spectralSegmentBasis)
 				}
 			};
-			iFD.CalibrationResponse = list;
+			iFD.CalibrationResponse = responses;
 		}
 	}
 }

@@ -117,20 +117,20 @@ namespace Lego.Acquisition
 			FireStatusDetailsEvent("Acquire mosaic of shading artifacts");
 			m_mosaic = AcquireSimpleMosaic();
 			FireStatusDetailsEvent("Locate clean sites");
-			List<PointD> list = m_siteFinder.FindAllSites(m_mosaic);
+			List<PointD> sites = m_siteFinder.FindAllSites(m_mosaic);
 			// An empty or missing site list ends the task.
-			if (!CollectionUtilities.HasItems(list))
+			if (!CollectionUtilities.HasItems(sites))
 			{
 				throw new SlideTaskFailedException("can't find suitable clean shading region");
 			}
 			FireStatusDetailsEvent("Focus at single clean site");
-			PointD site = m_siteFinder.SelectRandomSite(list);
+			PointD site = m_siteFinder.SelectRandomSite(sites);
 			FenteRia.Log.TraceDebug("Searching for reference field at {0}", site);
 			FireStatusDetailsEvent("Find focus at single site");
 			// Focus uses ten times the configured shading exposure. For example, 50 ms becomes 500
 			// ms.
-			float num = ShadingDAPIBand().Exposure[0];
-			SpectralSegmentBasis sourceBand = SpectralHelpers.ApplyExposureTime(ShadingDAPIBand(), 10f * num);
+			float shadingExposure = ShadingDAPIBand().Exposure[0];
+			SpectralSegmentBasis sourceBand = SpectralHelpers.ApplyExposureTime(ShadingDAPIBand(), 10f * shadingExposure);
 			FocusReading focusReading = FindFocus(new PointD_3D(site, m_estimatedFocus), sourceBand);
 			FireStatusDetailsEvent("Found focus for shading scan");
 			return new PointD_3D(site, focusReading.Z);
@@ -153,10 +153,10 @@ namespace Lego.Acquisition
 			// For the flow cell, the measured height is shifted by coverslip thickness minus
 			// flow-cell thickness before adding the refractive-index (1.51) focus offset for that
 			// thickness.
-			double num = m_useFlowCellArtifact ? (m_cleanSiteHeightReading.Z + ConfigHelperBase.CoverSlipThickness - ConfigHelper.FlowCellThicknessMicrons) : m_cleanSiteHeightReading.Z;
+			double coverslipZ = m_useFlowCellArtifact ? (m_cleanSiteHeightReading.Z + ConfigHelperBase.CoverSlipThickness - ConfigHelper.FlowCellThicknessMicrons) : m_cleanSiteHeightReading.Z;
 			// m_estimatedFocus set here is also the starting Z for the later spot autofocus, so
 			// this must run before FindFocus.
-			m_estimatedFocus = num + FocusInfo.CoverSlipFocusOffset(microns, 1.51);
+			m_estimatedFocus = coverslipZ + FocusInfo.CoverSlipFocusOffset(microns, 1.51);
 			ShadingReferenceColProcessorFL shadingReferenceColProcessorFL = new ShadingReferenceColProcessorFL(m_scanner, ExtentForSiteSearch(), ShadingDAPIObjective(), ShadingDAPIBand(), m_estimatedFocus);
 			shadingReferenceColProcessorFL.Process(m_cancelToken, 10);
 			return shadingReferenceColProcessorFL.Image;

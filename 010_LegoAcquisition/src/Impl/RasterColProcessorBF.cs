@@ -20,12 +20,12 @@ namespace Lego.Acquisition.Impl {
   /// scanned.
   /// </summary>
   internal class RasterColProcessorBF : RasterColProcessorBase<ILegoSlideScanner> {
-    private IArrayPool<byte> m_pb;
+    private IArrayPool<byte> m_arrayPool;
     private Task m_flushTask;
 
     public RasterColProcessorBF(ILegoSlideScanner scanner, AcqResolution resolution, MonoImageWithExtent<byte> slideRegionImage, SizeD tileSize, Size mosaicGrid, SpectralSegmentBasis band, FocusInfo focusInfo, IArrayPool<byte> pool) :
       base( scanner, resolution, slideRegionImage, tileSize, mosaicGrid, StageRegionUtilities.StageMotionExtent(scanner, StageRegionType.Brightfield), EImagingMode.im_Brightfield, new[] {band}, focusInfo, "scan_Brightfield", "BF") {
-      m_pb = pool;
+      m_arrayPool = pool;
       // Brightfield always handles two columns per group, unlike fluorescence, which derives the
       // group size from timing.
       GroupSize = 2;
@@ -136,7 +136,7 @@ namespace Lego.Acquisition.Impl {
       ImageSite[] processedSites = DataUtilitiesBase.ApplyFocusAndOffsetCorrections(scanner, sitesCopy, focusInfo, objectiveName, imagingMode, color.ToString(), SizeD.Empty);
       var pts = processedSites.Select((site) => site.Location).ToList();
 
-      return m_scanner.TakeRenderedBFFields(pts, ObjectiveName, Lego.Data.BFCompensation.SCAN_FILTER_SET, Rectangle.Empty, m_resolution.Binning, m_pb);
+      return m_scanner.TakeRenderedBFFields(pts, ObjectiveName, Lego.Data.BFCompensation.SCAN_FILTER_SET, Rectangle.Empty, m_resolution.Binning, m_arrayPool);
     }
 
     #endregion
