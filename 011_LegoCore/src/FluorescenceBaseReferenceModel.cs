@@ -43,17 +43,15 @@ namespace Lego.Core
         {
             get
             {
-                // Holds the current outer item only; the list gets one pair per objective and
-                // filter, so 3 objectives and 4 filters give 12 pairs.
-                Objective objective = (Objective)null;
-                List<ObjectiveFilterPair> list = new List<ObjectiveFilterPair>();
-                foreach (Objective objective1 in this.Objectives)
+                // The list gets one pair per objective and filter, so 3 objectives and 4 filters
+                // give 12 pairs.
+                List<ObjectiveFilterPair> pairs = new List<ObjectiveFilterPair>();
+                foreach (Objective objective in this.Objectives)
                 {
-                    objective = objective1;
                     foreach (ExcitedFilterPair excitedFilterPair in this.Filters)
-                        list.Add(new ObjectiveFilterPair(objective, excitedFilterPair));
+                        pairs.Add(new ObjectiveFilterPair(objective, excitedFilterPair));
                 }
-                return list;
+                return pairs;
             }
         }
         public override bool Available => this.m_extract != null;

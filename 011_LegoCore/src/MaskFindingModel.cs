@@ -230,29 +230,29 @@ namespace Lego.Core
         /// </summary>
         public void AddTrustedTissueSpot(Point site, int dotSizePixels=29)
         {
-            IEnumerable<Rectangle> v = from r in m_roiCollection
+            IEnumerable<Rectangle> containingRois = from r in m_roiCollection
                 where r.Contains(site) && r.Width >= dotSizePixels && r.Height >= dotSizePixels
                 select r;
 
-            if (v.Any())
+            if (containingRois.Any())
             {
-                byte[,] array = new byte[dotSizePixels, dotSizePixels];
-                int num = dotSizePixels / 2;
+                byte[,] spot = new byte[dotSizePixels, dotSizePixels];
+                int radius = dotSizePixels / 2;
                 // A single centre pixel inflated by the radius becomes a filled disc.
-                array[num, num] = 255;
+                spot[radius, radius] = 255;
 
-                Morphology.MaskInflate(ref array, array, num);
+                Morphology.MaskInflate(ref spot, spot, radius);
 
-                Rectangle maskRect = new Rectangle(site - new Size(num, num), array.Size());
+                Rectangle maskRect = new Rectangle(site - new Size(radius, radius), spot.Size());
                 // Prefers an ROI that holds the whole spot; otherwise the first ROI containing the
                 // point is used and the spot is clipped to it.
-                Rectangle value = (from r in v
+                Rectangle wholeSpotRoi = (from r in containingRois
                     where r.Contains(maskRect)
                     select r).FirstOrDefault();
-                Rectangle value2 = ((value == Rectangle.Empty) ? v.First() : value);
-                maskRect = maskRect.FitWithin(value2);
+                Rectangle spotRoi = ((wholeSpotRoi == Rectangle.Empty) ? containingRois.First() : wholeSpotRoi);
+                maskRect = maskRect.FitWithin(spotRoi);
 
-                Insert.RegionToBackground(ref m_selectedBlobs, array, maskRect.Location, 0);
+                Insert.RegionToBackground(ref m_selectedBlobs, spot, maskRect.Location, 0);
                 UpdateScanSampleMask();
             }
         }
@@ -260,26 +260,26 @@ namespace Lego.Core
         {
             // Arrays are indexed [row, column], so Y comes first. A label of 0 means background
             // and is ignored.
-            ushort num = m_trustedTissueBlobLabelIm[site.Y, site.X];
-            if (num != 0)
+            ushort label = m_trustedTissueBlobLabelIm[site.Y, site.X];
+            if (label != 0)
             {
                 // A blob counts as selected when its pixel is set in the selected mask, so the
                 // click moves it to the other mask.
-                bool flag = m_selectedBlobs[site.Y, site.X] > 0;
-                Rectangle rectangle = Inspect.LabelBoundingRect(m_trustedTissueBlobLabelIm, num);
+                bool wasSelected = m_selectedBlobs[site.Y, site.X] > 0;
+                Rectangle rectangle = Inspect.LabelBoundingRect(m_trustedTissueBlobLabelIm, label);
                 ushort[,] image = null;
                 Extent.ExtractRegion(ref image, m_trustedTissueBlobLabelIm, rectangle);
                 byte[,] target = null;
-                Select.PixelValue(ref target, image, num);
-                if (flag)
+                Select.PixelValue(ref target, image, label);
+                if (wasSelected)
                 {
                     MoveMaskRegion(m_selectedBlobs, m_deselectedBlobs, target, rectangle);
-                    m_deselectedLabels.Add(num);
+                    m_deselectedLabels.Add(label);
                 }
                 else
                 {
                     MoveMaskRegion(m_deselectedBlobs, m_selectedBlobs, target, rectangle);
-                    m_deselectedLabels.Remove(num);
+                    m_deselectedLabels.Remove(label);
                 }
 
                 UpdateScanSampleMask();
@@ -342,15 +342,15 @@ namespace Lego.Core
             {
                 Size imageSizePixels = FlowCellOverview.ImageSizePixels;
                 // Arrays are [height, width].
-                byte[,] array = new byte[imageSizePixels.Height, imageSizePixels.Width];
+                byte[,] roiMask = new byte[imageSizePixels.Height, imageSizePixels.Width];
                 foreach (Rectangle item in RoiCollection)
                 {
-                    General.SetAllRegion(ref array, item, (byte)1);
+                    General.SetAllRegion(ref roiMask, item, (byte)1);
                 }
 
                 m_roiMask = new MonoImageWithExtent<byte>()
                 {
-                    Image = array,
+                    Image = roiMask,
                     Extent = FlowCellOverview.Extent
                 };
             }
@@ -403,20 +403,20 @@ namespace Lego.Core
                 Dictionary<ushort, List<ushort>> dictionary = MapTrustedToPossibleBlobs();
                 foreach (ushort key in dictionary.Keys)
                 {
-                    List<ushort> list = dictionary[key];
-                    List<ushort> list2 = (from v in list
+                    List<ushort> trustedLabels = dictionary[key];
+                    List<ushort> deselectedTrustedLabels = (from v in trustedLabels
                         where IsDeselected(v)
                         select v).ToList();
                     // When every trusted blob inside a possible blob is deselected, the whole
                     // possible blob is removed. Otherwise only the deselected trusted blobs go, so
                     // the faint surrounding tissue stays.
-                    if (list.Count == list2.Count)
+                    if (trustedLabels.Count == deselectedTrustedLabels.Count)
                     {
                         RemoveBlobFromScanMask(m_possibleTissueBlobLabelIm, key, false);
                         continue;
                     }
 
-                    foreach (ushort item in list2)
+                    foreach (ushort item in deselectedTrustedLabels)
                     {
                         RemoveBlobFromScanMask(m_trustedTissueBlobLabelIm, item, true);
                     }

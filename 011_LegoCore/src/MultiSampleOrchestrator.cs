@@ -58,32 +58,31 @@ namespace Lego.Core
             return multiSampleTaskRunner.ProcessingStatus;
         }
 
-        private void CopyExperimentDescriptionToScanFolder(CodexTaskFullExperiment v)
+        private void CopyExperimentDescriptionToScanFolder(CodexTaskFullExperiment experiment)
         {
-            string text = v.ExperimentDescription.Path;
+            string descriptionPath = experiment.ExperimentDescription.Path;
             // A missing description fails the run before anything is copied.
-            if (!File.Exists(text))
+            if (!File.Exists(descriptionPath))
             {
-                throw new FileNotFoundException(Resources.MultiSampleExptMissingExpDescPath, text);
+                throw new FileNotFoundException(Resources.MultiSampleExptMissingExpDescPath, descriptionPath);
             }
 
             try
             {
-                string text2 = Path.Combine(v.ScanFolder, Path.GetFileName(text));
-                string scanFolder = v.ScanFolder;
-                DirectoryUtils.ValidateFolder(scanFolder);
+                string destinationPath = Path.Combine(experiment.ScanFolder, Path.GetFileName(descriptionPath));
+                DirectoryUtils.ValidateFolder(experiment.ScanFolder);
                 // File.Copy without overwrite throws when the scan folder already holds a file of
                 // that name.
-                File.Copy(text, text2);
+                File.Copy(descriptionPath, destinationPath);
             }
             catch (Exception ex)
             {
                 Log.TraceError(
                     "Failed to copy Experience Description File: {0} to ScanFolder: {1}. Exception: {2}",
-                    text, v.ScanFolder, ex);
+                    descriptionPath, experiment.ScanFolder, ex);
                 // Any copy failure is logged with its details and rethrown as an IOException.
                 throw new IOException(string.Format(Resources.MultiSampleExptCouldNotCopyExperimentDescriptionToScanFolder,
-                    text, v.ScanFolder));
+                    descriptionPath, experiment.ScanFolder));
             }
         }
     }

@@ -211,22 +211,22 @@ namespace Lego.Core
 
 		private string ValidateTwoExperimentDifferenceFile()
 		{
-			var val1 = GetValidator(SampleCell.Sample1);
-			var val2 = GetValidator(SampleCell.Sample2);
+			var sample1Validator = GetValidator(SampleCell.Sample1);
+			var sample2Validator = GetValidator(SampleCell.Sample2);
 			// Any missing study or sample name skips this check rather than treating blanks as
 			// equal.
-			if (string.IsNullOrEmpty(val1?.Study) || string.IsNullOrEmpty(val2?.Study) || string.IsNullOrEmpty(val1?.SampleName) || string.IsNullOrEmpty(val2?.SampleName))
+			if (string.IsNullOrEmpty(sample1Validator?.Study) || string.IsNullOrEmpty(sample2Validator?.Study) || string.IsNullOrEmpty(sample1Validator?.SampleName) || string.IsNullOrEmpty(sample2Validator?.SampleName))
 				return null;
-			return (val1?.Study == val2?.Study && val1?.SampleName == val2?.SampleName) ? DUPLICATE_EXPERIMENT_ERROR : null;
+			return (sample1Validator?.Study == sample2Validator?.Study && sample1Validator?.SampleName == sample2Validator?.SampleName) ? DUPLICATE_EXPERIMENT_ERROR : null;
 		}
 
 		private string ValidateTwoExperimentDifferenceType()
 		{
-			var val1 = GetValidator(SampleCell.Sample1);
-			var val2 = GetValidator(SampleCell.Sample2);
-			if (string.IsNullOrEmpty(val1?.Study) || string.IsNullOrEmpty(val2?.Study))
+			var sample1Validator = GetValidator(SampleCell.Sample1);
+			var sample2Validator = GetValidator(SampleCell.Sample2);
+			if (string.IsNullOrEmpty(sample1Validator?.Study) || string.IsNullOrEmpty(sample2Validator?.Study))
 				return null;
-			return (val1?.Study == val2?.Study && val1?.Settings.ExperimentName == val2?.Settings.ExperimentName) ? DUPLICATE_EXPERIMENT_ERROR : null;
+			return (sample1Validator?.Study == sample2Validator?.Study && sample1Validator?.Settings.ExperimentName == sample2Validator?.Settings.ExperimentName) ? DUPLICATE_EXPERIMENT_ERROR : null;
 		}
 
 	}

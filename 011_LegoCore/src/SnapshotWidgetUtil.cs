@@ -44,10 +44,10 @@ namespace Lego.Core
                     if (matchingPattern.Success)
                     {
                         // int.Parse throws for a digit run too large for an int.
-                        int num = int.Parse(matchingPattern.Groups[1].Value);
-                        if(num >= nextNumber)
+                        int fileNumber = int.Parse(matchingPattern.Groups[1].Value);
+                        if(fileNumber >= nextNumber)
                         {
-                            nextNumber = num + 1;
+                            nextNumber = fileNumber + 1;
                         }
                     }
                 }

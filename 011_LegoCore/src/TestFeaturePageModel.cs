@@ -150,7 +150,7 @@ namespace Lego.Core
     /// <returns>True if every element of Exposure Time Strings was a valid exposure time.</returns>
     public bool ValidateExposure(string[] expTimeStrings, out float[] expArray)
     {
-      var list = new List<float>();
+      var validExposures = new List<float>();
 
       foreach (var expTime in expTimeStrings)
       {
@@ -159,10 +159,10 @@ namespace Lego.Core
         if (int.TryParse(expTime, out expAsInt))
         {
           if (expAsInt >= 1 && expAsInt <= 2000)
-            list.Add(expAsInt);
+            validExposures.Add(expAsInt);
         }
       }
-      expArray = list.ToArray();
+      expArray = validExposures.ToArray();
 
       // Strings that fail to parse or fall outside 1 to 2000 ms are dropped, not replaced. The
       // lengths then differ, which is how a bad entry shows up. Example: {"50","abc","3000"} gives
