@@ -11,11 +11,11 @@ namespace Lego.Hardware.Impl
     /// </summary>
     internal class TakeBFHpMsiZSeries : TakeBFHpZSeriesBase
     {
-        private float m_nm;
-        public TakeBFHpMsiZSeries(LegoSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor, AcqResolution resolution, float nm, float? exposureMs=null)
+        private float m_wavelengthNm;
+        public TakeBFHpMsiZSeries(LegoSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor, AcqResolution resolution, float wavelengthNm, float? exposureMs=null)
             : base(scanner, illum, trigger, sensor, resolution.ObjectiveName, resolution.Binning, exposureMs)
         {
-            m_nm= nm;
+            m_wavelengthNm= wavelengthNm;
         }
 
         /// <summary>
@@ -25,7 +25,7 @@ namespace Lego.Hardware.Impl
 
         private void SelectWavelength()
         {
-            m_scanner.SelectWavelengthUsingLCTF(m_nm);
+            m_scanner.SelectWavelengthUsingLCTF(m_wavelengthNm);
         }
     }
 }
