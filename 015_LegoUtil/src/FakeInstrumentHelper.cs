@@ -39,18 +39,18 @@ namespace Lego.Util
         {
             Type type = Assembly.LoadFrom(Path.Combine(FenteRia.AssemblyUtil.ApplicationLocation(), "FakeFluidicsInstruments.dll")).GetType("Fluidics.Test.FluidicsTester");
             string[] args = Environment.GetCommandLineArgs();
-            string text = args.FirstOrDefault((string x) => x.StartsWith(FLUIDICS_CONFIG_PREFIX));
+            string configPath = args.FirstOrDefault((string x) => x.StartsWith(FLUIDICS_CONFIG_PREFIX));
 
             // Falls back to Instrument.ConfigFilePath when no "-FluidicsConfig=path" argument is
             // given.
-            text = string.IsNullOrEmpty(text) ? Instrument.ConfigFilePath : text.Split('=')[1];
+            configPath = string.IsNullOrEmpty(configPath) ? Instrument.ConfigFilePath : configPath.Split('=')[1];
 
             // The constructor is matched by reflection on (string, bool). A mismatch fails at run
             // time, not at compile time.
-            object obj = Activator.CreateInstance(type, text, true);
-            ((Fluidics.Test.FluidicsTester)obj).Pause = 100;
+            object instrument = Activator.CreateInstance(type, configPath, true);
+            ((Fluidics.Test.FluidicsTester)instrument).Pause = 100;
 
-            return (IInstrument)obj;
+            return (IInstrument)instrument;
         }
 
         public static string GetConfigPath( this IInstrument fakeInstrument )
