@@ -168,15 +168,15 @@ namespace Lego.Widgets
             return matches;
         }
 
-        protected void UpdatePleaseWaitDescriptionWithSleep(string obj, TimeSpan sleepTime)
+        protected void UpdatePleaseWaitDescriptionWithSleep(string description, TimeSpan sleepTime)
         {
-            UpdatePleaseWaitDescription(obj);
+            UpdatePleaseWaitDescription(description);
             Thread.Sleep(sleepTime);
         }
 
-        protected void UpdatePleaseWaitDescription(string obj)
+        protected void UpdatePleaseWaitDescription(string description)
         {
-            ProgressReporting?.Report(obj);
+            ProgressReporting?.Report(description);
         }
 
         protected void CancelCheck()
