@@ -5,8 +5,8 @@ namespace Lego.Acquisition
 	internal partial class SharpnessTabulatorBF
 	{
 		/// <summary>Focuses with the protocol's scan resolution through the colour named by its focus band.</summary>
-		public SharpnessTabulatorBF(ILegoSlideScanner o, Protocol protocol)
-			: this(o, protocol.ScanResolution, protocol.ScanFocusBand)
+		public SharpnessTabulatorBF(ILegoSlideScanner scanner, Protocol protocol)
+			: this(scanner, protocol.ScanResolution, protocol.ScanFocusBand)
 		{
 		}
 	}

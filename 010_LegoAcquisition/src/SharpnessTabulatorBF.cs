@@ -18,8 +18,8 @@ namespace Lego.Acquisition
 	{
 		private readonly string m_excitedBand;
 
-		public SharpnessTabulatorBF(ILegoSlideScanner o, AcqResolution ar, string excitedBand)
-			: base(o, ar)
+		public SharpnessTabulatorBF(ILegoSlideScanner scanner, AcqResolution resolution, string excitedBand)
+			: base(scanner, resolution)
 		{
 			m_excitedBand = excitedBand;
 		}

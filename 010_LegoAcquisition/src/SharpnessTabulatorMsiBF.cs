@@ -16,10 +16,10 @@ namespace Lego.Acquisition
 	{
 		private readonly SpectralSegmentRules m_filter;
 
-		public SharpnessTabulatorMsiBF(ILegoSlideScanner o, AcqResolution ar, SpectralSegmentRules ssr)
-			: base(o, ar)
+		public SharpnessTabulatorMsiBF(ILegoSlideScanner scanner, AcqResolution resolution, SpectralSegmentRules filter)
+			: base(scanner, resolution)
 		{
-			m_filter = ssr;
+			m_filter = filter;
 		}
 
 		public override IEnumerable<SharpnessReading> GetSharpnessReadings(PointD centerOfRegion, double focusStart, double focusStep, int focusNumSteps)

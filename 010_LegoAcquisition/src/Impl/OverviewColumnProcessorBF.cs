@@ -58,20 +58,18 @@ namespace Lego.Acquisition.Impl
             }
         }
 
-        private static AcqResolution MakeResolution(ILegoSlideScanner o)
+        private static AcqResolution MakeResolution(ILegoSlideScanner scanner)
         {
             // Fixed 4x objective with binning 10.
-            var result = new AcqResolution(o.Get4xObjective(), 10);
-            return result;
+            return new AcqResolution(scanner.Get4xObjective(), 10);
         }
 
-        private static SizeD ComputeTileSize(ILegoSlideScanner o)
+        private static SizeD ComputeTileSize(ILegoSlideScanner scanner)
         {
-            var mpp = o.Get_MPP(StringTable.aw(-24843822));
-            Rectangle sensor = o.VirtualSensorPatch;
+            var mpp = scanner.Get_MPP(StringTable.aw(-24843822));
+            Rectangle sensor = scanner.VirtualSensorPatch;
             // Tile size in micrometres is microns per pixel times the sensor patch size.
-            var tileSizeUm = mpp * sensor.Size;
-            return tileSizeUm;
+            return mpp * sensor.Size;
         }
 
         private Point m_origin;

@@ -100,12 +100,11 @@ namespace Lego.Acquisition.Impl
             return (flow, image);
         }
 
-        private static SizeD ComputeTileSize(ILegoSlideScanner o)
+        private static SizeD ComputeTileSize(ILegoSlideScanner scanner)
         {
-            var mpp = o.Get_MPP(StringTable.aw(-24843822));
-            Rectangle sensor = o.VirtualSensorPatch;
-            var tileSizeUm = mpp * sensor.Size;
-            return tileSizeUm;
+            var mpp = scanner.Get_MPP(StringTable.aw(-24843822));
+            Rectangle sensor = scanner.VirtualSensorPatch;
+            return mpp * sensor.Size;
         }
 
         private readonly AcqResolution m_resolution;

@@ -122,10 +122,10 @@ namespace Lego.Acquisition.Impl
         /// Stage size of one tile is microns per pixel for the objective times the sensor patch
         /// size in pixels.
         /// </summary>
-        private static SizeD ComputeTileSize(ILegoSlideScanner o, Objective obj)
+        private static SizeD ComputeTileSize(ILegoSlideScanner scanner, Objective obj)
         {
-            var sensor = o.VirtualSensorPatch;
-            return o.Get_MPP(obj.Name) * sensor.Size;
+            var sensor = scanner.VirtualSensorPatch;
+            return scanner.Get_MPP(obj.Name) * sensor.Size;
         }
     }
 }
