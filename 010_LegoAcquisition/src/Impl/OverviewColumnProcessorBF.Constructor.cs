@@ -19,7 +19,7 @@ namespace Lego.Acquisition.Impl
             m_scanner = scanner;
             m_focusInfo = focusInfo;
             m_resolution = MakeResolution(scanner);
-            m_bfWidth = scanner.VirtualSensorPatch.Size.DivideBy((int)m_resolution.Binning);
+            m_bfWidth = scanner.VirtualSensorPatch.Size.DivideBy(m_resolution.Binning);
             Size mosaicSize = MosaicGrid.MultiplyBy(m_bfWidth);
             m_overview = new byte[mosaicSize.Height, mosaicSize.Width, 3];
         }

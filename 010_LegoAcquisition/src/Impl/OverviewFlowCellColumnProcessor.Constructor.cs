@@ -27,10 +27,10 @@ namespace Lego.Acquisition.Impl
             m_flowResizeTarget = rgbBinning;
             m_bfSpectralModel = scanner.RgbBand();
             Size patch = scanner.VirtualSensorPatch.Size;
-            m_ffWidth = patch.DivideBy((int)flowCellOverviewBinning);
+            m_ffWidth = patch.DivideBy(flowCellOverviewBinning);
             Size flowSize = MosaicGrid.MultiplyBy(m_ffWidth);
             m_flowOverview = new ushort[flowSize.Height, flowSize.Width];
-            Size rgbSize = MosaicGrid.MultiplyBy(patch.DivideBy((int)rgbBinning));
+            Size rgbSize = MosaicGrid.MultiplyBy(patch.DivideBy(rgbBinning));
             m_rgbOverview = new byte[rgbSize.Height, rgbSize.Width, 3];
         }
     }

@@ -38,7 +38,7 @@ namespace Lego.Acquisition.Impl
             var sensor = scanner.VirtualSensorPatch;
             // Tile pixel size is the sensor patch divided by binning, so binning 2 on a 2048x2048
             // patch gives 1024x1024 tiles.
-            tileSize = sensor.Size.DivideBy((int) m_fluorResolution.Binning);
+            tileSize = sensor.Size.DivideBy(m_fluorResolution.Binning);
             coverslipFocus = focusEstimate;
             m_channel = basis;
 
