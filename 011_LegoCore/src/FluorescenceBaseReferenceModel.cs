@@ -61,7 +61,7 @@ namespace Lego.Core
         public override DateTime? AcquisitionDate => this.Available ? new DateTime?(this.m_extract.AcquiredTime) : new DateTime?();
         public override float? ExposureTime => this.Available ? new float?(this.m_extract.ExposureMs) : new float?();
         public override float? PeakCounts => this.Available ? new float?(this.m_extract.CentralSignalLevel) : new float?();
-        public override double? Responsivity => this.Available ? new double?((double)this.m_extract.NormalizedResponse) : new double?();
+        public override double? Responsivity => this.Available ? new double?(this.m_extract.NormalizedResponse) : new double?();
         /// <summary>
         /// Reported as one minus the stored value, clamped at zero: 0.03 gives 0.97, and 1.2 gives
         /// 0.
@@ -163,7 +163,7 @@ namespace Lego.Core
                     // name, with no extension added.
                     string path = string.Format("{0}ReferenceAt{1}", objectiveFilterPair.FilterDisplayName, objectiveFilterPair.ObjectiveName);
                     string outputPath = Path.Combine(exportFolder, path);
-                    Mango.Tiff.Support.Write<byte>(m_extract.Array, outputPath, (string)null, (Mango.Tiff.Support.SpatialReference)null);
+                    Mango.Tiff.Support.Write<byte>(m_extract.Array, outputPath, null, null);
                 }
             }
         }

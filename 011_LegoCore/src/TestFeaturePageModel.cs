@@ -882,7 +882,7 @@ namespace Lego.Core
       overview.Process(token, 0);
       var path = Path.Combine(ConfigHelperBase.ArchiveRoot, LegoScanAcquirerBase.DefaultStudyName, sendslide + ".tif");
       DirectoryUtils.ValidateParentFolder(path);
-      Mango.Tiff.Support.Write(overview.FlowCellOverview.Image, path, (string)null);
+      Mango.Tiff.Support.Write(overview.FlowCellOverview.Image, path, null);
       Scanner.ParkSafelyAtLoadPoint();
     }
 
