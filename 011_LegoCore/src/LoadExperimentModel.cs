@@ -239,12 +239,12 @@ namespace Lego.Core
         /// Rebuilds both chambers' fluidics, not just the one asked for, so the two Fluidics
         /// properties always reflect current settings afterwards.
         /// </summary>
-        internal double GetWasteForExperiment(SampleCell e)
+        internal double GetWasteForExperiment(SampleCell sampleCell)
         {
             BuildFluidicsOnlyExperiments();
             // Throws NullReferenceException if the requested chamber has no experiment loaded,
             // because the builder returns null for it.
-            return e == SampleCell.Sample1 ? Sample1FluidicsOnlyExperiment.GetWasteMlProduced() : Sample2FluidicsOnlyExperiment.GetWasteMlProduced();
+            return sampleCell == SampleCell.Sample1 ? Sample1FluidicsOnlyExperiment.GetWasteMlProduced() : Sample2FluidicsOnlyExperiment.GetWasteMlProduced();
         }
 
         public void BuildFluidicsOnlyExperiments()
