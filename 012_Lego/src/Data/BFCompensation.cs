@@ -141,7 +141,7 @@ namespace Lego.Data
             var Location = info.SampleLocation.Value;
             // The extent is centered on the sample location. Size = microns per pixel * image size
             // in pixels.
-            size = new SizeD((double)info.InstrumentConfiguration.MicronsPerPixel.Value, (double)info.InstrumentConfiguration.MicronsPerPixel.Value) * info.ImageSize;
+            size = new SizeD(info.InstrumentConfiguration.MicronsPerPixel.Value, info.InstrumentConfiguration.MicronsPerPixel.Value) * info.ImageSize;
             return new RgbImageWithExtent() { Extent = new RectangleD(Location.XY - (size / 2.0), size), Image = plane };
         }
 

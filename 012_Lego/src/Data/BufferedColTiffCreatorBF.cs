@@ -50,7 +50,7 @@ namespace Lego.Data
       FieldColumn lastTile = default(FieldColumn);
       // Each tile is a quarter-width by one tile height of the output file, and binning from the
       // protocol's scan resolution is passed through.
-      var cols = new TileColumnSource(new[] { col }, new System.Drawing.Size(m_fieldHeight, m_tileSize.Height), (int)Protocol.ScanResolution.Binning);
+      var cols = new TileColumnSource(new[] { col }, new System.Drawing.Size(m_fieldHeight, m_tileSize.Height), Protocol.ScanResolution.Binning);
       foreach (var tile in cols)
       {
         lastTile = tile;

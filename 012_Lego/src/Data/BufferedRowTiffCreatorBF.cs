@@ -49,7 +49,7 @@ namespace Lego.Data
       ThrottleQueue(TextLookup.GetKeyString(-824910085));
 
       FieldRow lastTile = default(FieldRow);
-      var rows = new TileRowSource(new[] { row }, new System.Drawing.Size(m_fieldWidth, m_fieldHeight), (int)Protocol.ScanResolution.Binning);
+      var rows = new TileRowSource(new[] { row }, new System.Drawing.Size(m_fieldWidth, m_fieldHeight), Protocol.ScanResolution.Binning);
       foreach (var tile in rows)
       {
         lastTile = tile;
