@@ -210,9 +210,9 @@ namespace Lego.Hardware
         //explicit interface implemenation, to hide methods from users. It is expected
         //that these methods only be called within scanner, and never used by the
         //various commands with the system.
-        void IConfigurableFilterTruckControl.ConfigureAxes(FilterTruckMechanism e)
+        void IConfigurableFilterTruckControl.ConfigureAxes(FilterTruckMechanism truckMechanism)
         {
-            base.ConfigureAxes(e);
+            base.ConfigureAxes(truckMechanism);
         }
 
 

@@ -186,12 +186,12 @@ namespace Lego.Hardware {
             }
         }
 
-        private bool ShouldResend(string e) {
-            return e.Contains("x");
+        private bool ShouldResend(string reply) {
+            return reply.Contains("x");
         }
 
-        private bool SendWhenBusy(string e) {
-            return e.Contains("!,E010185923");
+        private bool SendWhenBusy(string reply) {
+            return reply.Contains("!,E010185923");
         }
 
         /// <summary>

@@ -70,11 +70,11 @@ namespace Lego.Hardware.Communication
         /// <summary>
         /// Helper method that finds the correct data block size based on the DSP op code provided
         /// </summary>
-        /// <param name="e">the opcode to launch</param>
+        /// <param name="opCode">the opcode to launch</param>
         /// <returns>the datablocksize for the command specified</returns>
-        internal static DataBlockSize? FindDataBlockSize(LegoDspOpCodes e)
+        internal static DataBlockSize? FindDataBlockSize(LegoDspOpCodes opCode)
         {
-            switch (e)
+            switch (opCode)
             {
                 // SetBFIntensity falls through to the one-parameter case.
                 case LegoDspOpCodes.SetBFIntensity:
