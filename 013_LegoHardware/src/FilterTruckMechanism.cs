@@ -23,8 +23,8 @@ namespace Lego.Hardware
         public FilterTruckMechanism() : base() { } // required by serialization
         public FilterTruckMechanism(EndPoint ep) : this()
         {
-            this.BoardNumber = (int)ep.ChipID;
-            this.AxisNumber = (int)ep.AxisID;
+            this.BoardNumber = ep.ChipID;
+            this.AxisNumber = ep.AxisID;
         }
         /// <summary>
         /// The 65 mm total travel bounds the named positions below: WFOV at 0, clear at 30 and LCTF

@@ -122,7 +122,7 @@ namespace Lego.Hardware
             // The lamp's ushort brightness range is widened to int so an out-of-range drive level
             // is rejected here instead of wrapping in the cast below.
             Range<ushort> r = BFIllumination.BrightnessRange;
-            var lampDriveLevelRange = new Range<int>((int)r.Min, (int)r.Max);
+            var lampDriveLevelRange = new Range<int>(r.Min, r.Max);
 
             if (!lampDriveLevelRange.Contains(driveLevel))
                 throw new ArgumentException($"Transmitted light brightness out of range, valid range is {lampDriveLevelRange}.");

@@ -21,8 +21,8 @@ namespace Lego.Hardware
         {
             // The board and axis numbers must match the trigger and endpoint map in
             // SlideScannerUtils.
-            BoardNumber = (int) SlideScannerUtils.XStageEndPoint.ChipID;
-            AxisNumber = (int) SlideScannerUtils.XStageEndPoint.AxisID;
+            BoardNumber = SlideScannerUtils.XStageEndPoint.ChipID;
+            AxisNumber = SlideScannerUtils.XStageEndPoint.AxisID;
             Name = "X Stage";
 
             // These parameters are also hardcoded in the dsp >> PMDWrapper.cpp

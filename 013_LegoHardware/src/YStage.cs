@@ -19,8 +19,8 @@ namespace Lego.Hardware
         public YStage()
             : base()
         {
-            BoardNumber = (int)SlideScannerUtils.YStageEndPoint.ChipID;
-            AxisNumber = (int)SlideScannerUtils.YStageEndPoint.AxisID;
+            BoardNumber = SlideScannerUtils.YStageEndPoint.ChipID;
+            AxisNumber = SlideScannerUtils.YStageEndPoint.AxisID;
             Name = "Y Stage";
 
             MicronsPerCount = .005;

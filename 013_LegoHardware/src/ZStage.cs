@@ -25,8 +25,8 @@ namespace Lego.Hardware
     {
       // Set before anything else because the builder reads the board and axis numbers ahead of the
       // subclass constructor body.
-      BoardNumber = (int)SlideScannerUtils.ZStageEndPoint.ChipID; // because it is referenced in the builder before subclass constructor
-      AxisNumber = (int)SlideScannerUtils.ZStageEndPoint.AxisID; // used by builder before subclass constructor
+      BoardNumber = SlideScannerUtils.ZStageEndPoint.ChipID; // because it is referenced in the builder before subclass constructor
+      AxisNumber = SlideScannerUtils.ZStageEndPoint.AxisID; // used by builder before subclass constructor
 
       Name = "ZStage";
 
@@ -79,7 +79,7 @@ namespace Lego.Hardware
       get
       {
         // Assumes Limits has been set by DefineLimits, which happens only during homing.
-        return (int)Limits.Max;
+        return Limits.Max;
       }
     }
 
@@ -597,7 +597,7 @@ namespace Lego.Hardware
       var version = ser.Deserialize<int>("ZStageVersion");
       // Data older than version 2 goes through the version-aware base reader.
       if (version < 2)
-        base.DeserializeImpl(ser, (int)version);
+        base.DeserializeImpl(ser, version);
       else
         base.Deserialize(ser);
 

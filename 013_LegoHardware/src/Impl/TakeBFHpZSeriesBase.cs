@@ -51,7 +51,7 @@ namespace Lego.Hardware.Impl
 
                         // A successful run returns here, and the finally block still resets the
                         // trigger to single frame.
-                        return AcquirePlanes<T>((int)imageCount, m_exposureMs, project);
+                        return AcquirePlanes<T>(imageCount, m_exposureMs, project);
                     }
                     catch (Scanner.Data.ImagingSensorDroppedFrameException sde)
                     {
