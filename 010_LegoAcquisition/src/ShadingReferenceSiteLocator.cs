@@ -139,7 +139,7 @@ namespace Lego.Acquisition
 		private HsoReading MeasureCoverslipTopOnCleanSite()
 		{
 			PointD center = Lego.Data.ReferenceSlideInfo.CoverSlippedNominalExtent.Center;
-			HsoReading hsoReading = new HsoHelper(m_scanner, null).TakeHsoReading(center, default(HsoHelper.SweepDirection), m_cancelToken);
+			HsoReading hsoReading = new HsoHelper(m_scanner, null).TakeHsoReading(center, HsoHelper.SweepDirection.TowardHigherZ, m_cancelToken);
 			if (!hsoReading.Valid)
 			{
 				throw new HeightSensingException("unable to measure coverslip top with HSO");
