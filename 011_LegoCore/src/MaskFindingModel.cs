@@ -269,16 +269,16 @@ namespace Lego.Core
                 Rectangle rectangle = Inspect.LabelBoundingRect(m_trustedTissueBlobLabelIm, label);
                 ushort[,] image = null;
                 Extent.ExtractRegion(ref image, m_trustedTissueBlobLabelIm, rectangle);
-                byte[,] target = null;
-                Select.PixelValue(ref target, image, label);
+                byte[,] blobMask = null;
+                Select.PixelValue(ref blobMask, image, label);
                 if (wasSelected)
                 {
-                    MoveMaskRegion(m_selectedBlobs, m_deselectedBlobs, target, rectangle);
+                    MoveMaskRegion(m_selectedBlobs, m_deselectedBlobs, blobMask, rectangle);
                     m_deselectedLabels.Add(label);
                 }
                 else
                 {
-                    MoveMaskRegion(m_deselectedBlobs, m_selectedBlobs, target, rectangle);
+                    MoveMaskRegion(m_deselectedBlobs, m_selectedBlobs, blobMask, rectangle);
                     m_deselectedLabels.Remove(label);
                 }
 
@@ -364,14 +364,14 @@ namespace Lego.Core
         /// </summary>
         private void UpdateBlobLabels()
         {
-            byte[,] target = null;
+            byte[,] possibleTissue = null;
             // Threshold 0 keeps every nonzero pixel; threshold 2 below keeps only the stronger
             // values, giving the trusted blobs.
-            Segmentation.Threshold(ref target, SampleMask.Image, (byte)0);
-            Segmentation.LabelImageWithBackground(ref m_possibleTissueBlobLabelIm, target, (byte)0, true);
-            byte[,] target2 = null;
-            Segmentation.Threshold(ref target2, SampleMask.Image, (byte)2);
-            Segmentation.LabelImageWithBackground(ref m_trustedTissueBlobLabelIm, target2, (byte)0, true);
+            Segmentation.Threshold(ref possibleTissue, SampleMask.Image, (byte)0);
+            Segmentation.LabelImageWithBackground(ref m_possibleTissueBlobLabelIm, possibleTissue, (byte)0, true);
+            byte[,] trustedTissue = null;
+            Segmentation.Threshold(ref trustedTissue, SampleMask.Image, (byte)2);
+            Segmentation.LabelImageWithBackground(ref m_trustedTissueBlobLabelIm, trustedTissue, (byte)0, true);
             Segmentation.Threshold(ref m_selectedBlobs, m_trustedTissueBlobLabelIm, (ushort)0);
             if (m_deselectedBlobs == null)
             {
@@ -400,10 +400,10 @@ namespace Lego.Core
             Transform.Clip(ref m_scanSampleMask, m_scanSampleMask, (byte)0, (byte)3);
             if (Inspect.AnyPixelsAboveThresh(m_deselectedBlobs, (byte)0))
             {
-                Dictionary<ushort, List<ushort>> dictionary = MapTrustedToPossibleBlobs();
-                foreach (ushort key in dictionary.Keys)
+                Dictionary<ushort, List<ushort>> trustedByPossible = MapTrustedToPossibleBlobs();
+                foreach (ushort key in trustedByPossible.Keys)
                 {
-                    List<ushort> trustedLabels = dictionary[key];
+                    List<ushort> trustedLabels = trustedByPossible[key];
                     List<ushort> deselectedTrustedLabels = (from v in trustedLabels
                         where IsDeselected(v)
                         select v).ToList();
@@ -457,13 +457,13 @@ namespace Lego.Core
             }
             ushort[,] image = null;
             Extent.ExtractRegion(ref image, label, rectangle);
-            byte[,] target = null;
-            Select.PixelValue(ref target, image, labelNum);
+            byte[,] blobMask = null;
+            Select.PixelValue(ref blobMask, image, labelNum);
             if (isTrustedTissue)
             {
-                Morphology.MaskInflate(ref target, target, 5);
+                Morphology.MaskInflate(ref blobMask, blobMask, 5);
             }
-            Combine.MaskComplementImageRegion(ref m_scanSampleMask, m_scanSampleMask, target, rectangle);
+            Combine.MaskComplementImageRegion(ref m_scanSampleMask, m_scanSampleMask, blobMask, rectangle);
         }
 
         /// <summary>
@@ -472,29 +472,29 @@ namespace Lego.Core
         /// </summary>
         private Dictionary<ushort, List<ushort>> MapTrustedToPossibleBlobs()
         {
-            Dictionary<ushort, Rectangle> target = null;
-            Inspect.RegionBoundingRects(ref target, m_trustedTissueBlobLabelIm);
-            Dictionary<ushort, List<ushort>> dictionary = new Dictionary<ushort, List<ushort>>();
-            foreach (KeyValuePair<ushort, Rectangle> item in target)
+            Dictionary<ushort, Rectangle> trustedBlobRects = null;
+            Inspect.RegionBoundingRects(ref trustedBlobRects, m_trustedTissueBlobLabelIm);
+            Dictionary<ushort, List<ushort>> trustedByPossible = new Dictionary<ushort, List<ushort>>();
+            foreach (KeyValuePair<ushort, Rectangle> item in trustedBlobRects)
             {
                 ushort[,] image = null;
                 Extent.ExtractRegion(ref image, m_trustedTissueBlobLabelIm, item.Value);
-                byte[,] target2 = null;
-                Select.PixelValue(ref target2, image, item.Key);
-                Point point = ShapeInfo.FirstPoint(target2);
+                byte[,] blobPixels = null;
+                Select.PixelValue(ref blobPixels, image, item.Key);
+                Point point = ShapeInfo.FirstPoint(blobPixels);
                 // FirstPoint is relative to the extracted box, so it is moved back into full-image
                 // coordinates.
                 point.Offset(item.Value.Location);
-                ushort key = m_possibleTissueBlobLabelIm[point.Y, point.X];
-                if (!dictionary.ContainsKey(key))
+                ushort possibleLabel = m_possibleTissueBlobLabelIm[point.Y, point.X];
+                if (!trustedByPossible.ContainsKey(possibleLabel))
                 {
-                    dictionary[key] = new List<ushort>();
+                    trustedByPossible[possibleLabel] = new List<ushort>();
                 }
 
-                dictionary[key].Add(item.Key);
+                trustedByPossible[possibleLabel].Add(item.Key);
             }
 
-            return dictionary;
+            return trustedByPossible;
         }
         
         private bool IsDeselected(ushort label)
