@@ -145,12 +145,9 @@ namespace Lego.Util
 
         private static string removePrefix(string mutexName)
         {
-            string temp = mutexName;
             // Keeps the text before the first underscore, e.g. "LEGO_ALIGNMENT_APP_MUTEX" becomes
             // "LEGO". After the split no underscore remains, so the Replace has nothing to match.
-            string retVal = temp.Split('_')[0].Replace("_APP_MUTEX",string.Empty);
-
-            return retVal;
+            return mutexName.Split('_')[0].Replace("_APP_MUTEX",string.Empty);
         }
     }
 }
