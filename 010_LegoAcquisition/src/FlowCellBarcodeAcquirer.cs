@@ -71,9 +71,7 @@ public class FlowCellBarcodeAcquirer
 		m_slideBarcodeString = DecodeBarcode(image, slot);
 
 		// This uses m_slot, not the slot argument. The argument only names the saved files.
-		FlowCellBarcodes flowCellBarcodes = new FlowCellBarcodes(m_slot, m_trayBarcodeString, m_slideBarcodeString);
-
-		return flowCellBarcodes;
+		return new FlowCellBarcodes(m_slot, m_trayBarcodeString, m_slideBarcodeString);
 	}
 
 	private string DecodeBarcode(RgbImageWithExtent image, int slot)
