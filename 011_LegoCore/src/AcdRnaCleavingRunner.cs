@@ -41,8 +41,7 @@ namespace Lego.Core
             AcdRnaFluidicsMaker fluidicsMaker = new AcdRnaFluidicsMaker(instrument, instrument.SampleChamber2, _SampleSettings.ExpDescription);
             // Well names are resolved against the 96-well plate layout.
             Well sampleWell = Plate96Utils.GetWellFromName(wellName);
-            CodexOperations.CodexExperiment exp = fluidicsMaker.BuildCleavingExperiment(sampleWell);
-            return exp;
+            return fluidicsMaker.BuildCleavingExperiment(sampleWell);
         }
 
         /// <summary>

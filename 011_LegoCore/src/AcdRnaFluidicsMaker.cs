@@ -174,8 +174,7 @@ namespace Lego.Core
             //We can set the final fluidics run to do anything we want
             //for a normal codex experiment the last run is empty and at the
             //end of it the instrument parks
-            var final = new CodexExperiment(m_fluidicsInstrument);
-            return final;
+            return new CodexExperiment(m_fluidicsInstrument);
         }
     }
 }

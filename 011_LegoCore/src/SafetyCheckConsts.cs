@@ -134,8 +134,7 @@ namespace Lego.Core
 
         public static string GetInitializeInstrumentMsg(bool initialized)
         {
-            string message = "Pushing initialization on Run button was: " + (initialized ? "Successful" : "Not Successful");
-            return message;
+            return "Pushing initialization on Run button was: " + (initialized ? "Successful" : "Not Successful");
         }
 
         /// <summary>
