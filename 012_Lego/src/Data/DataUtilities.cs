@@ -139,8 +139,7 @@ namespace Lego.Data
                 }
             }
 
-            SpectralSegmentRules rules = new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
-            return rules;
+            return new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
         }
 
         /// <summary>
@@ -172,8 +171,7 @@ namespace Lego.Data
                 iBand = GetBandIndexFromName(filter, bandName);
             }
 
-            SpectralSegmentRules rules = new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
-            return rules;
+            return new SpectralSegmentRules(new ExcitedFilterPair(filter, 0), iBand);
         }
 
         /// <summary>
