@@ -281,8 +281,7 @@ namespace Lego.Hardware {
             }
 
             // Return the terminated string
-            string normalString = AddTerminatorAscii(command);
-            return normalString;
+            return AddTerminatorAscii(command);
         }
 
         /// <summary>

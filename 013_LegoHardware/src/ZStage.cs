@@ -143,8 +143,7 @@ namespace Lego.Hardware
       get
       {
         // Zero when the nominal focus equals the 9.2 mm default that the constructor sets.
-        double distance = NominalFocusMmFromIndex - 9.2;
-        return distance;
+        return NominalFocusMmFromIndex - 9.2;
       }
     }
 

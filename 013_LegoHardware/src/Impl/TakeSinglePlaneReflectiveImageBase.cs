@@ -39,8 +39,7 @@ namespace Lego.Hardware.Impl
         public List<T> AcquireAndProject<T>(List<PointD_3D> sites, ImagePipelineDelegate<T> projection)
         {
             AcquisitionSetup();
-            var sample = AcquireImpl(sites, projection);
-            return sample;
+            return AcquireImpl(sites, projection);
         }
         #region -- PROTECTED --
 
