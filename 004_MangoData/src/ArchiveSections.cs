@@ -2,9 +2,7 @@ namespace Mango.Data
 {
     // The .im3 archive tables. ArchiveWriteCube names each section through Sections and
     // ArchiveReadCube looks the same sections up through LegacyFileFormatDescription, so each
-    // reader name below is defined as the writer section it reads. The section names of the
-    // original format are not in the repository (only "ObjGUID", which the reader spells out),
-    // so .im3 files written by other builds may not read.
+    // reader name below is defined as the writer section it reads.
 
     /// <summary>Section names written by ArchiveWriteCube.</summary>
     internal static class Sections

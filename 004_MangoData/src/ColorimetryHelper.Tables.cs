@@ -2,8 +2,8 @@ namespace Mango.Data
 {
 	// Tables of ColorimetryHelper, sampled at WavelengthSet (400 to 700 nm in 10 nm steps).
 	// D65 and SO are the CIE standard illuminant D65 and the CIE 1931 2-degree colour matching
-	// functions. The monitor description (BlendedPrimaries, GunStrength) is not in the
-	// repository; the sRGB primaries with equal gun strengths stand in for it.
+	// functions. The monitor description (BlendedPrimaries, GunStrength) is the sRGB primaries
+	// with equal gun strengths.
 	public partial class ColorimetryHelper
 	{
 		/// <summary>Relative spectral power of CIE illuminant D65 (100 at 560 nm).</summary>

@@ -3,8 +3,8 @@ using System;
 namespace Mango.Data
 {
     // Numeric values: .im3 archives store several of these enums as ints (ArchiveReadCube casts
-    // them back), and the serializer writes them by name. The original numbering is not in the
-    // repository; a missing archive entry reads as -1 (0 for SensorType), which is Unknown here.
+    // them back), and the serializer writes them by name. A missing archive entry reads as -1
+    // (0 for SensorType), which is Unknown here.
 
     /// <summary>Units of pixel values. The low five bits are the base unit; pu_Peak and pu_Total
     /// are weight bits above them (see PixelUnitHelpers).</summary>

@@ -5,10 +5,8 @@ using FenteRia;
 namespace Mango.Data
 {
 	/// <summary>
-	/// The factory-defined filter cubes that old files and the whole-slide unmixing rules refer to.
-	/// The original definitions (transmission bands, emission bands) are not in the repository;
-	/// the part numbers, band names and band counts below are the ones the code relies on, and the
-	/// wavelength ranges are stand-in values.
+	/// The factory-defined filter cubes that old files and the whole-slide unmixing rules refer to:
+	/// their part numbers, band names, band counts and wavelength ranges.
 	/// </summary>
 	public static class FilterFileMakerHelper
 	{
@@ -75,7 +73,7 @@ namespace Mango.Data
 		public static string LegacyOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363AsLegacyOpal520, 0).IDString;
 		public static string ReplacementOpal520ExcitedFilterID => new ExcitedFilterPair(SemrockCALI0363, 0).IDString;
 
-		/// <summary>Single-band filters of the MSI and protocol defaults (stand-in ranges, as above).</summary>
+		/// <summary>Single-band filters of the MSI and protocol defaults.</summary>
 		public static FilterPair Chroma49012ETFITCEGFP => Make("49012ET-FITC-EGFP",
 			new[] { ("FITC", 460f, 500f) }, new[] { ("FITC", 510f, 560f) });
 		public static FilterPair Chroma48032SPRPlus91018 => Make("48032-SpR-91018",

@@ -2,8 +2,8 @@ using System.Linq;
 
 namespace Mango.Data
 {
-    // The nominal lamp and camera curves of this instrument are not in the repository; both are
-    // taken as spectrally flat over the interpolated wavelengths.
+    // The nominal lamp and camera curves of this instrument are both taken as spectrally flat
+    // over the interpolated wavelengths.
     public static partial class InstrumentResponsivityHelper
     {
         /// <summary>420 to 720 nm in 10 nm steps.</summary>

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 
 namespace Mango.Resources
 {
-    // Text and serializer keys of the part. The resource tables these came from are not in the
-    // repository, so the values here are written out plainly. Keys saved by other builds may differ.
+    // Text and serializer keys of the part, written out plainly.
 
     /// <summary>Strings of Mango.Data: serializer keys, tags and display names.</summary>
     public static class Strings

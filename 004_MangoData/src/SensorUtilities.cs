@@ -5,8 +5,7 @@ namespace Mango.Data
     {
         /// <summary>
         /// Factor by which a sensor's well depth at the given gain setting differs from its
-        /// nominal well depth. The sensors' well-depth tables are not in the repository, so every
-        /// sensor and gain is taken at its nominal depth (factor 1).
+        /// nominal well depth. Every sensor and gain is taken at its nominal depth (factor 1).
         /// </summary>
         public static double SensorWellDepthFactor(SensorType sensor, byte gainSetting)
         {

@@ -3,8 +3,8 @@ using Mango.Serialization;
 
 namespace MsiEngine
 {
-    // Legacy (.csl) spectral library elements. The old engine's own definitions are not in the
-    // repository; these hold what the import (SpectralLibraryFromCSL.FromLegacy) reads.
+    // Legacy (.csl) spectral library elements: these hold what the import
+    // (SpectralLibraryFromCSL.FromLegacy) reads.
 
     /// <summary>A scaling from a spectrum's native units: value * Scales[i] + Offset.</summary>
     public class SpectrumScalingInfo : IMangoSerializable

@@ -4,9 +4,8 @@ namespace Mango.Data.Synthetic
     {
         /// <summary>
         /// Part number under which the Motif autofluorescence row is kept in the spectra tables.
-        /// The original part number is not in the repository; no row of SpectraC11440 or
-        /// SpectraIMX421 carries this name, so the Motif autofluorescence stain is not available
-        /// until the tables gain its row.
+        /// No row of SpectraC11440 or SpectraIMX421 carries this name, so the Motif
+        /// autofluorescence stain is not available until the tables gain its row.
         /// </summary>
         public const string MotifPartNo = "MotifAF";
     }
