@@ -78,12 +78,12 @@ namespace Mango.Data
 		{
 			// Emission ID first, then excitation, e.g. "A_1 / B_2"; IDString depends on this
 			// format.
-			return string.Format("{0} / {1}", (object)this.EmissionFilter.FixedFilter.ID, (object)this.ExcitationFilter.FixedFilter.ID);
+			return string.Format("{0} / {1}", this.EmissionFilter.FixedFilter.ID, this.ExcitationFilter.FixedFilter.ID);
 		}
 
 		public FilterPair DeepCopy()
 		{
-			return (FilterPair)Serializer.DeepCopyOf((object)this);
+			return (FilterPair)Serializer.DeepCopyOf(this);
 		}
 
 		public bool ValueEquals(FilterPair obj)
@@ -99,10 +99,10 @@ namespace Mango.Data
 		{
 			// Version 3 is written; readers accept 1 to 3, so bump this and extend Deserialize
 			// together.
-			ser.Serialize((object)3, "SerializationVersion");
-			ser.Serialize((object)this.FactoryDefined, "FactoryDefined");
-			ser.Serialize((object)this.EmissionFilter, "EmissionFilter");
-			ser.Serialize((object)this.ExcitationFilter, "ExcitationFilter");
+			ser.Serialize(3, "SerializationVersion");
+			ser.Serialize(this.FactoryDefined, "FactoryDefined");
+			ser.Serialize(this.EmissionFilter, "EmissionFilter");
+			ser.Serialize(this.ExcitationFilter, "ExcitationFilter");
 		}
 
 		public void Deserialize(Serializer ser)
@@ -117,7 +117,7 @@ namespace Mango.Data
 					this.Set_FactoryDefined(ser.Deserialize<bool>("FactoryDefined"));
 					break;
 				default:
-					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized ExcitedFilterPair serialization version: {0}", (object)num));
+					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized ExcitedFilterPair serialization version: {0}", num));
 			}
 			this.Set_EmissionFilter(ser.Deserialize<EmissionFilter>("EmissionFilter"));
 			this.Set_ExcitationFilter(ser.Deserialize<ExcitationFilter>("ExcitationFilter"));
@@ -138,7 +138,7 @@ namespace Mango.Data
 			if (!(this.EmissionFilter.FixedFilter.ID == FilterFileMakerHelper.CALI0364Emission.FixedFilter.ID))
 				return;
 			// Keeps the stored emission bands and swaps in only the current fixed filter.
-			this.Set_EmissionFilter(new EmissionFilter(FilterFileMakerHelper.CALI0364Emission.FixedFilter, (IEnumerable<Band>) this.EmissionFilter.Bands));
+			this.Set_EmissionFilter(new EmissionFilter(FilterFileMakerHelper.CALI0364Emission.FixedFilter, this.EmissionFilter.Bands));
 		}
 	}
 }

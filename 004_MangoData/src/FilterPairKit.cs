@@ -24,9 +24,9 @@ namespace Mango.Data
 
 		public void Serialize(Serializer ser)
 		{
-			ser.Serialize((object)1, "SerializationVersion");
-			ser.Serialize((object)this.Name, "Name");
-			ser.Serialize((object)this.Filters, "Filters");
+			ser.Serialize(1, "SerializationVersion");
+			ser.Serialize(this.Name, "Name");
+			ser.Serialize(this.Filters, "Filters");
 		}
 
 		public void Deserialize(Serializer ser)
@@ -34,7 +34,7 @@ namespace Mango.Data
 			int num = ser.Deserialize<int>("SerializationVersion");
 			// Only version 1 exists; any other value is rejected before reading fields.
 			if (num != 1)
-				throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPairKit serialization version: {0}", (object)num));
+				throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPairKit serialization version: {0}", num));
 			this.Name = ser.Deserialize<string>("Name");
 			this.Filters = ser.Deserialize<List<FilterPair>>("Filters");
 		}

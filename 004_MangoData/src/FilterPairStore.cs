@@ -30,7 +30,7 @@ namespace Mango.Data
 		{
 			// The version is written before the base fields, and Deserialize reads it in the same
 			// order.
-			ser.Serialize((object)1, "SerializationVersion");
+			ser.Serialize(1, "SerializationVersion");
 			base.Serialize(ser);
 		}
 
@@ -38,7 +38,7 @@ namespace Mango.Data
 		{
 			int num = ser.Deserialize<int>("SerializationVersion");
 			if (num != 1)
-				throw new ArgumentOutOfRangeException(string.Format("Unrecognized FilterPairStore serialization version: {0}", (object)num));
+				throw new ArgumentOutOfRangeException(string.Format("Unrecognized FilterPairStore serialization version: {0}", num));
 			base.Deserialize(ser);
 		}
 	}

@@ -44,7 +44,7 @@ namespace Mango.Data
 				case 4:
 					return "Quad-Notch";
 				default:
-					throw new InvalidOperationException(string.Format("Emission filter has unexpected number of bands: {0}", (object)epiFilter.EmissionFilter.Bands.Count));
+					throw new InvalidOperationException(string.Format("Emission filter has unexpected number of bands: {0}", epiFilter.EmissionFilter.Bands.Count));
 			}
 		}
 	}

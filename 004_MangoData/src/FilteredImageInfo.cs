@@ -58,16 +58,16 @@ namespace Mango.Data
 
 		public IFilteredImageInfo<T> DeepCopy()
 		{
-			return (IFilteredImageInfo<T>)Serializer.DeepCopyOf((object)this);
+			return (IFilteredImageInfo<T>)Serializer.DeepCopyOf(this);
 		}
 
 		public override void Serialize(Serializer ser)
 		{
 			// Field order must match Deserialize: version, base fields, filter, then exposure.
-			ser.Serialize((object)1, "SerializationVersion");
+			ser.Serialize(1, "SerializationVersion");
 			base.Serialize(ser);
-			ser.Serialize((object)this.ImagingFilter, "ImagingFilter");
-			ser.Serialize((object)this.ExposureMs, "ExposureMs");
+			ser.Serialize(this.ImagingFilter, "ImagingFilter");
+			ser.Serialize(this.ExposureMs, "ExposureMs");
 		}
 
 		public override void Deserialize(Serializer ser)
@@ -77,7 +77,7 @@ namespace Mango.Data
 			int num = ser.Deserialize<int>("SerializationVersion");
 			base.Deserialize(ser);
 			if (num != 1)
-				throw SerializerUtilities.MakeBadVersionException((IMangoSerializable)this, num, "2019-01-29 DEV Added ability to deserialize previous version");
+				throw SerializerUtilities.MakeBadVersionException(this, num, "2019-01-29 DEV Added ability to deserialize previous version");
 			// T is restored through the serializer, so it must be readable in that form.
 			this.Set_ImagingFilter(ser.Deserialize<T>("ImagingFilter"));
 			this.Set_ExposureMs(ser.Deserialize<float>("ExposureMs"));

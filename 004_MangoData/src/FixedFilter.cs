@@ -18,7 +18,7 @@ namespace Mango.Data
 		/// </summary>
 		public string ID {
 			get {
-				return string.Format("{0}_{1}", (object)this.Manufacturer.Trim(), (object)this.PartNumber.Trim());
+				return string.Format("{0}_{1}", this.Manufacturer.Trim(), this.PartNumber.Trim());
 			}
 		}
 
@@ -83,12 +83,12 @@ namespace Mango.Data
 			this.Set_Manufacturer(mfr);
 			this.Set_PartNumber(partNum);
 			this.Name = name;
-			this.Set_TransmissionBands(((IEnumerable<Range<float>>) bands).Select<Range<float>, SerializableRange<float>>((Func<Range<float>, SerializableRange<float>>) (b => new SerializableRange<float>(b))).ToArray<SerializableRange<float>>());
+			this.Set_TransmissionBands(bands.Select(b => new SerializableRange<float>(b)).ToArray());
 		}
 
 		public FixedFilter DeepCopy()
 		{
-			return (FixedFilter)Serializer.DeepCopyOf((object)this);
+			return (FixedFilter)Serializer.DeepCopyOf(this);
 		}
 
 		public bool ValueEquals(FixedFilter rhs)
@@ -104,11 +104,11 @@ namespace Mango.Data
 		public void Serialize(Serializer ser)
 		{
 			// Writes version 2; version 1 data has no manufacturer or part number.
-			ser.Serialize((object)2, "SerializationVersion");
-			ser.Serialize((object)this.Manufacturer, "Manufacturer");
-			ser.Serialize((object)this.PartNumber, "PartNumber");
-			ser.Serialize((object)this.Name, "Name");
-			ser.Serialize((object)this.TransmissionBands, "TransmissionBands");
+			ser.Serialize(2, "SerializationVersion");
+			ser.Serialize(this.Manufacturer, "Manufacturer");
+			ser.Serialize(this.PartNumber, "PartNumber");
+			ser.Serialize(this.Name, "Name");
+			ser.Serialize(this.TransmissionBands, "TransmissionBands");
 		}
 
 		public void Deserialize(Serializer ser)
@@ -122,7 +122,7 @@ namespace Mango.Data
 					this.Set_PartNumber(ser.Deserialize<string>("PartNumber"));
 					break;
 				default:
-					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPair serialization version: {0}", (object)num));
+					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPair serialization version: {0}", num));
 			}
 			// Name and bands are read after the manufacturer fields, in the order Serialize writes
 			// them.
