@@ -332,9 +332,9 @@ namespace Mango.Data
             var guid = Guid.Parse(Mango.Data.ReadArchiveUtils.GetData<string>(objectiveHeader.SubGroup("ObjGUID"), this.aReader)[0]);
 
             //odd behavior, sometimes the Objective mag includes the actual value, sometimes not
-            float obj =
+            float nominalMag =
                 float.Parse(mag.TrimEnd('x', 'X'));
-            return new Objective(name, obj)
+            return new Objective(name, nominalMag)
             {
                 ActualMag = value,
                 GUID = guid

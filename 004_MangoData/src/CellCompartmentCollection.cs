@@ -40,16 +40,16 @@ namespace Mango.Data
         /// </summary>
         public List<CellCompartment.CompartmentType> CellObjectTypesInCollection()
         {
-            List<CellCompartment.CompartmentType> list = new List<CellCompartment.CompartmentType>();
+            List<CellCompartment.CompartmentType> types = new List<CellCompartment.CompartmentType>();
             foreach (Enum value in Enum.GetValues(typeof(CellCompartment.CompartmentType)))
             {
                 CellCompartment.CompartmentType type = (CellCompartment.CompartmentType)value;
                 if (this.Any<CellCompartment>(a => (a.Type == type)))
                 {
-                    list.Add(type);
+                    types.Add(type);
                 }
             }
-            return list;
+            return types;
         }
 
         public void SetValidity(bool isValid)
@@ -61,8 +61,7 @@ namespace Mango.Data
                 {
                     // Validity has no setter, so a new compartment with the same region, id and
                     // type replaces the old one.
-                    CellCompartment item = new CellCompartment(v.Region, v.IdNumber, v.Type, isValid);
-                    this.ReplaceRegion(v, item);
+                    this.ReplaceRegion(v, new CellCompartment(v.Region, v.IdNumber, v.Type, isValid));
                 }
             }
         }
@@ -71,8 +70,7 @@ namespace Mango.Data
         {
             if (cellObj.IsValid != isValid)
             {
-                CellCompartment item = new CellCompartment(cellObj.Region, cellObj.IdNumber, cellObj.Type, isValid);
-                this.ReplaceRegion(cellObj, item);
+                this.ReplaceRegion(cellObj, new CellCompartment(cellObj.Region, cellObj.IdNumber, cellObj.Type, isValid));
             }
         }
 
@@ -88,8 +86,7 @@ namespace Mango.Data
                 {
                     if (v.IsValid != isValid)
                     {
-                        CellCompartment item = new CellCompartment(v.Region, v.IdNumber, v.Type, isValid);
-                        this.ReplaceRegion(v, item);
+                        this.ReplaceRegion(v, new CellCompartment(v.Region, v.IdNumber, v.Type, isValid));
                     }
                 }
             }
@@ -103,22 +100,22 @@ namespace Mango.Data
         public Dictionary<int, int> Renumber(int firstFromId, int firstToId)
         {
             int i;
-            Dictionary<int, int> dictionary = new Dictionary<int, int>();
+            Dictionary<int, int> newIdByOldId = new Dictionary<int, int>();
             if (base.Count < 1)
             {
-                return dictionary;
+                return newIdByOldId;
             }
-            List<CellCompartment> list = this.ToList<CellCompartment>();
+            List<CellCompartment> compartments = this.ToList<CellCompartment>();
             // Subtraction comparer; sorting by id is what lets equal old ids be detected as
             // neighbours.
-            list.Sort((a, b) => (a.IdNumber - b.IdNumber));
+            compartments.Sort((a, b) => (a.IdNumber - b.IdNumber));
             int newId = 0;
             int lastOldId = 0;
             bool started = false;
             bool changed = false;
-            for (i = 0; i < list.Count; i++)
+            for (i = 0; i < compartments.Count; i++)
             {
-                CellCompartment cellObject = list[i];
+                CellCompartment cellObject = compartments[i];
                 if (cellObject.IdNumber < firstFromId)
                 {
                     newId = cellObject.IdNumber;
@@ -134,11 +131,10 @@ namespace Mango.Data
                     lastOldId = cellObject.IdNumber;
                     newId++;
                 }
-                dictionary[cellObject.IdNumber] = newId;
+                newIdByOldId[cellObject.IdNumber] = newId;
                 if (cellObject.IdNumber != newId)
                 {
-                    CellCompartment item = new CellCompartment(cellObject.Region, newId, cellObject.Type, cellObject.IsValid);
-                    list[i] = item;
+                    compartments[i] = new CellCompartment(cellObject.Region, newId, cellObject.Type, cellObject.IsValid);
                     changed = true;
                 }
             }
@@ -146,9 +142,9 @@ namespace Mango.Data
             if (changed)
             {
                 base.RemoveAllRegions();
-                base.AddRegions(list);
+                base.AddRegions(compartments);
             }
-            return dictionary;
+            return newIdByOldId;
         }
 
         public override void Serialize(Serializer ser)

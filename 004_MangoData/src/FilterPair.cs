@@ -107,8 +107,8 @@ namespace Mango.Data
 
 		public void Deserialize(Serializer ser)
 		{
-			int num = ser.Deserialize<int>("SerializationVersion");
-			switch (num) {
+			int version = ser.Deserialize<int>("SerializationVersion");
+			switch (version) {
 				// Version 1 streams have no FactoryDefined field, so it stays false.
 				case 1:
 					break;
@@ -117,12 +117,12 @@ namespace Mango.Data
 					this.Set_FactoryDefined(ser.Deserialize<bool>("FactoryDefined"));
 					break;
 				default:
-					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized ExcitedFilterPair serialization version: {0}", num));
+					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized ExcitedFilterPair serialization version: {0}", version));
 			}
 			this.Set_EmissionFilter(ser.Deserialize<EmissionFilter>("EmissionFilter"));
 			this.Set_ExcitationFilter(ser.Deserialize<ExcitationFilter>("ExcitationFilter"));
 			// Version 3 data already has corrected names; only older data is patched.
-			if (num >= 3)
+			if (version >= 3)
 				return;
 			this.CorrectDefaultFilterNames();
 		}

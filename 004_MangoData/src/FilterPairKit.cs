@@ -31,10 +31,10 @@ namespace Mango.Data
 
 		public void Deserialize(Serializer ser)
 		{
-			int num = ser.Deserialize<int>("SerializationVersion");
+			int version = ser.Deserialize<int>("SerializationVersion");
 			// Only version 1 exists; any other value is rejected before reading fields.
-			if (num != 1)
-				throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPairKit serialization version: {0}", num));
+			if (version != 1)
+				throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPairKit serialization version: {0}", version));
 			this.Name = ser.Deserialize<string>("Name");
 			this.Filters = ser.Deserialize<List<FilterPair>>("Filters");
 		}

@@ -36,9 +36,9 @@ namespace Mango.Data
 
 		public override void Deserialize(Serializer ser)
 		{
-			int num = ser.Deserialize<int>("SerializationVersion");
-			if (num != 1)
-				throw new ArgumentOutOfRangeException(string.Format("Unrecognized FilterPairStore serialization version: {0}", num));
+			int version = ser.Deserialize<int>("SerializationVersion");
+			if (version != 1)
+				throw new ArgumentOutOfRangeException(string.Format("Unrecognized FilterPairStore serialization version: {0}", version));
 			base.Deserialize(ser);
 		}
 	}

@@ -74,10 +74,10 @@ namespace Mango.Data
 		{
 			// The base fields are read before the version check, so a bad version throws only
 			// after the base data has been consumed.
-			int num = ser.Deserialize<int>("SerializationVersion");
+			int version = ser.Deserialize<int>("SerializationVersion");
 			base.Deserialize(ser);
-			if (num != 1)
-				throw SerializerUtilities.MakeBadVersionException(this, num, "2019-01-29 DEV Added ability to deserialize previous version");
+			if (version != 1)
+				throw SerializerUtilities.MakeBadVersionException(this, version, "2019-01-29 DEV Added ability to deserialize previous version");
 			// T is restored through the serializer, so it must be readable in that form.
 			this.Set_ImagingFilter(ser.Deserialize<T>("ImagingFilter"));
 			this.Set_ExposureMs(ser.Deserialize<float>("ExposureMs"));

@@ -113,8 +113,8 @@ namespace Mango.Data
 
 		public void Deserialize(Serializer ser)
 		{
-			int num = ser.Deserialize<int>("SerializationVersion");
-			switch (num) {
+			int version = ser.Deserialize<int>("SerializationVersion");
+			switch (version) {
 				case 1:
 					break;
 				case 2:
@@ -122,14 +122,14 @@ namespace Mango.Data
 					this.Set_PartNumber(ser.Deserialize<string>("PartNumber"));
 					break;
 				default:
-					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPair serialization version: {0}", num));
+					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPair serialization version: {0}", version));
 			}
 			// Name and bands are read after the manufacturer fields, in the order Serialize writes
 			// them.
 			this.Name = ser.Deserialize<string>("Name");
 			this.Set_TransmissionBands(ser.Deserialize<SerializableRange<float>[]>("TransmissionBands"));
 			// Only version 1 data continues past this point to fill in defaults.
-			if (num != 1)
+			if (version != 1)
 				return;
 			// Version 1 data gets the same placeholder for both manufacturer and part number,
 			// giving ID "Camelot_Camelot".

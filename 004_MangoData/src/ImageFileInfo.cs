@@ -98,7 +98,7 @@ namespace Mango.Data
         /// <returns>int</returns>
         private static long GetCoordinates(EndianType type, byte[] buffer)
         {
-            long num = 0;
+            long value = 0;
 
             if (type == EndianType.little)
             {
@@ -107,38 +107,38 @@ namespace Mango.Data
                     // The byte is promoted to int, and 255 * 16777216 would overflow int; the sum
                     // stays positive only because buffer[3] is below 128 for real sizes. Larger
                     // values wrap before being added to the long.
-                    num += buffer[3] * 16777216;
+                    value += buffer[3] * 16777216;
                 }
 
                 if (buffer[2] > 0)
                 {
-                    num += buffer[2] * 65536;
+                    value += buffer[2] * 65536;
                 }
 
                 if (buffer[1] > 0)
                 {
-                    num += buffer[1] * 256;
+                    value += buffer[1] * 256;
                 }
 
-                return num + buffer[0];
+                return value + buffer[0];
             }
 
             if (buffer[0] > 0)
             {
-                num += buffer[0] * 16777216;
+                value += buffer[0] * 16777216;
             }
 
             if (buffer[1] > 0)
             {
-                num += buffer[1] * 65536;
+                value += buffer[1] * 65536;
             }
 
             if (buffer[2] > 0)
             {
-                num += buffer[2] * 256;
+                value += buffer[2] * 256;
             }
 
-            return num + buffer[3];
+            return value + buffer[3];
         }
 
         /// <summary>
