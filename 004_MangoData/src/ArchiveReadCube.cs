@@ -400,8 +400,7 @@ namespace Mango.Data
 
             // Each response is keyed by its stored index string. Two responses with the same index
             // make ToDictionary throw.
-            ReferenceCalibrationTable table = new ReferenceCalibrationTable(header.SubGroups.ToDictionary(this.ReadReferenceCalibrationIndex, this.ReadReferenceCalibrationResponse), bases);
-            return table;
+            return new ReferenceCalibrationTable(header.SubGroups.ToDictionary(this.ReadReferenceCalibrationIndex, this.ReadReferenceCalibrationResponse), bases);
         }
 
         private double ReadBinWidth(ReadArchiveHeader header, EImagingMode imagingMode)

@@ -334,8 +334,7 @@ namespace Mango.Data
             var pt = info.SampleLocation.Value;
             // Stored as three doubles in X, Y, Z order.
             double[] val_ary = new double[] { pt.X, pt.Y, pt.Z};
-            var group = new WriteArchiveHeader(Sections.SAMPLE_LOCATION, val_ary);
-            return group;
+            return new WriteArchiveHeader(Sections.SAMPLE_LOCATION, val_ary);
         }
 
         private WriteArchiveHeader MicroscropeObjectiveInfo(ICubeInfo info)
@@ -412,8 +411,7 @@ namespace Mango.Data
             if (ppix == null) { return null; }
             // The stored value is the configured microns per pixel divided by 1000; 500 becomes
             // 0.5.
-            var pix = new WriteArchiveHeader(Sections.CUBE_INFO_PPIX, ppix.Value / 1000.0f);
-            return pix;
+            return new WriteArchiveHeader(Sections.CUBE_INFO_PPIX, ppix.Value / 1000.0f);
         }
 
         private WriteArchiveHeader ArtifactThresholds(ICubeInfo info)

@@ -919,8 +919,7 @@ namespace Mango.Data
 			{
 				var rrsp = new SpectralSegmentRules(x.ExcitedFilterPair);
 				// Only the first exposure value of each segment is kept.
-				var ss = new SpectralSegmentBasis(rrsp, x.Exposure.Take(1).ToArray());
-				return ss;
+				return new SpectralSegmentBasis(rrsp, x.Exposure.Take(1).ToArray());
 			});
 		}
 

@@ -64,14 +64,12 @@ namespace Mango.Data
 
         private double[,] CalculateQfaWeights(int[] wavelengths)
         {
-            double[,] weights = CalculateQfaTable(wavelengths, ColorimetryHelper.QFA);
-            return weights;
+            return CalculateQfaTable(wavelengths, ColorimetryHelper.QFA);
         }
 
         private double[,] CalculateQFAWill(int[] wavelengths)
         {
-            double[,] weights = CalculateQfaTable(wavelengths, ColorimetryHelper.QFAWILL);
-            return weights;
+            return CalculateQfaTable(wavelengths, ColorimetryHelper.QFAWILL);
         }
 
         public override void Serialize(Serializer ser)

@@ -99,8 +99,7 @@ namespace Mango.Data
         /// <returns>String representation.</returns>
         public override string ToString()
         {
-            string str = String.Format("{0}", Name);
-            return str;
+            return String.Format("{0}", Name);
         }
 
         #endregion

@@ -114,10 +114,9 @@ namespace Mango.Data
         public override string ToString()
         {
             // Phenotype must not be null here, or building the string throws.
-            string str = String.Format("ID:{0}, {1} ({2})", this.CellId,
+            return String.Format("ID:{0}, {1} ({2})", this.CellId,
                                                            this.Phenotype.Name,
                                                            this.Confidence);
-            return str;
         }
 
         /// <summary>

@@ -217,8 +217,7 @@ namespace Mango.Data
 		{
 			// Only the settings are copied from cubeSource; cached annotation data and slide ID
 			// are recomputed for the new source.
-			QPSlideAnnotationCubeSource copy = new QPSlideAnnotationCubeSource(source, cubeSource.Settings);
-			return copy;
+			return new QPSlideAnnotationCubeSource(source, cubeSource.Settings);
 		}
 
 		/// <summary>

@@ -45,8 +45,7 @@ namespace Mango.Data
         {
             // The copy goes through a full serialize round trip, so it shares no arrays with this
             // segment.
-            var an = (SpectralSegment) Serializer.DeepCopyOf (this);
-            return an;
+            return (SpectralSegment) Serializer.DeepCopyOf (this);
         }
 
         // Value equality

@@ -315,8 +315,7 @@ namespace Mango.Data.Synthetic
             // The total excited photon count is summed to a single scalar before scaling the
             // emission spectrum, so emission shape comes only from the fluor and filter cube, and
             // the excitation profile only sets its brightness.
-            var emitted = (from ph in excitedFluors.Response select ph).Sum() * fluor.Emission * filter.Emission * filter.Dichroic;
-            return emitted;
+            return (from ph in excitedFluors.Response select ph).Sum() * fluor.Emission * filter.Emission * filter.Dichroic;
         }
 
         /// <summary>Integrate a signal into a list of LCTF wavelengths</summary>
