@@ -73,19 +73,19 @@ namespace Mango.Data
     /// </summary>
     public ClassInfoList ClassInfo => _informSlideClassifier.ClassInfo;
 
-    private void _informSlideClassifier_NewsEvent(string obj)
+    private void _informSlideClassifier_NewsEvent(string news)
     {
-      this.FireNewsEvent(obj);
+      this.FireNewsEvent(news);
     }
 
-    private void _informSlideClassifier_StatusDetailsEvent(string obj)
+    private void _informSlideClassifier_StatusDetailsEvent(string details)
     {
-      this.FireStatusDetailsEvent(obj);
+      this.FireStatusDetailsEvent(details);
     }
 
-    private void _informSlideClassifier_progressEvent(object arg1, ProgressEventArgs arg2)
+    private void _informSlideClassifier_progressEvent(object sender, ProgressEventArgs prog)
     {
-      this.FireProgressEvent(arg1, arg2);
+      this.FireProgressEvent(sender, prog);
     }
 
     /// <summary>

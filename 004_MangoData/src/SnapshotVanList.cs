@@ -587,7 +587,7 @@ namespace Mango.Data {
     /// <summary>
     /// A single entry's selection change triggers a new snapshot of the whole selection.
     /// </summary>
-    private void FieldVanEntrySelectionChanged(FieldVanListEntry obj) {
+    private void FieldVanEntrySelectionChanged(FieldVanListEntry entry) {
       if (SuppressEvents) { return; }
       OnSnapshotVanListSelectionChanged();
     }
