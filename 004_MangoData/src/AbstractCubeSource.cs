@@ -208,7 +208,7 @@ namespace Mango.Data
                 Log.TraceInformation(String.Format("Resampling with factor {0}", ResampleFactor));
                 var resampled = ImageOperations.Resample(cube, ResampleFactor);
 
-                var r_cubeInfo = (ICubeInfo)CreateCubeInfo(cube, ResampleFactor, resampled.Size());
+                var r_cubeInfo = CreateCubeInfo(cube, ResampleFactor, resampled.Size());
 				cube = new Cube( resampled, r_cubeInfo );
             }
 
@@ -227,7 +227,7 @@ namespace Mango.Data
             serializeSourceOnly = false;
 
             // The field order here must match Deserialize for every supported version.
-            ser.Serialize((int)7, "version");  // Must add conditional to 'Deserialize' when incrementing 
+            ser.Serialize(7, "version");  // Must add conditional to 'Deserialize' when incrementing 
             ser.Serialize(CubeSourceType, "type");
             ser.Serialize(RawCubeInfo, "rawCubeInfo");
             ser.Serialize(CubeInfo, "info");

@@ -192,7 +192,7 @@ namespace Mango.Data
             }
             ReadArchiveHeader rootArchive = ReadArchiveHeader.ReadBinary(aReader);
             ReadArchiveUtils.SetPosition(aReader, rootArchive.ContentsPosition);
-            aFileIdx = (int)aReader.ReadInt32();
+            aFileIdx = aReader.ReadInt32();
             // Only a file index of zero or less is accepted. Anything higher is refused before the
             // contents tree is read.
             if (aFileIdx > 0)

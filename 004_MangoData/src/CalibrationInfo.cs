@@ -44,9 +44,9 @@ namespace Mango.Data
         {
             // The version is written first because Deserialize reads it before any field and
             // rejects anything but 1.
-            ser.Serialize((int)1, SerializationTokens.Version);
+            ser.Serialize(1, SerializationTokens.Version);
 
-            switch ((int)1)
+            switch (1)
             {
                 case 1:
                     // Field tokens and their order must match Deserialize; a renamed token makes

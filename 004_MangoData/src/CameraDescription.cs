@@ -84,9 +84,9 @@ namespace Mango.Data
         public void Serialize(Mango.Serialization.Serializer ser)
         {
             // Version is written before the fields; Deserialize accepts only 1.
-            ser.Serialize((int)1, SerializationTokens.Version);
+            ser.Serialize(1, SerializationTokens.Version);
 
-            switch ((int)1)
+            switch (1)
             {
                 case 1:
                     ser.Serialize(CameraId, "CmIds");

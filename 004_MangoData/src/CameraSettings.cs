@@ -129,9 +129,9 @@ namespace Mango.Data
         public void Serialize(Serializer ser)
         {
             // Only version 3 is written, but Deserialize still reads versions 1 and 2.
-            ser.Serialize((int)3, SerializationTokens.Version);
+            ser.Serialize(3, SerializationTokens.Version);
 
-            switch ((int)3)
+            switch (3)
             {
                 case 3:
                     ser.Serialize(Gain, "Gn");

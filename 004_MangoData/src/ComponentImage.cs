@@ -108,7 +108,7 @@ namespace Mango.Data
         {
             // Field order here must match Deserialize exactly; the version is read back but not
             // checked.
-            ser.Serialize((int)1, "Version");
+            ser.Serialize(1, "Version");
 
             ser.Serialize(SpectralLibraryElement, "m_element");
             ser.Serialize(ScalingInfoTable, "m_scaleInfo");

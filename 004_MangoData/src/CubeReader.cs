@@ -770,7 +770,7 @@ namespace Mango.Data
 					cameraSettings,
 					instrumentConfiguration,
 					null,
-					((TiffInfo)slideInfo.FrameInfo[0]).BitsPerSample);
+					slideInfo.FrameInfo[0].BitsPerSample);
 
 				cubeInfo = new CubeInfo(size, expectedNumChannels, resampleSettings, path, name, requiredInitialBaselineCorrection, requiredInitialUntyping,
 					format, modality, dataType, pixelUnitType, rawUnitConversionTable, spectralSegmentBasis, cameraSettings, instrumentConfiguration,
@@ -813,7 +813,7 @@ namespace Mango.Data
 						cameraSettings,
 						instrumentConfiguration,
 						unmixingScaleFactor,
-						((TiffInfo)slideInfo.FrameInfo[0]).BitsPerSample);
+						slideInfo.FrameInfo[0].BitsPerSample);
 
 				var unmixedComponentScanProperties = isUnmixedComponent ? new UnmixedScanProperties(infos.Select(x => x.NormalizedUnitsFactor)) : null;
 

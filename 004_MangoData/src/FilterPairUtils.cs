@@ -26,7 +26,7 @@ namespace Mango.Data
 			// A pair with N excitation bands yields N IDs, one per band index 0 to N-1.
 			for (int index = 0; index < fp.ExcitationFilter.BandNames.Count; ++index)
 				stringList.Add(new ExcitedFilterPair(fp, index).IDString);
-			return (IReadOnlyList<string>)stringList;
+			return stringList;
 		}
 
 		public static string BandTypeText(this FilterPair epiFilter)

@@ -40,7 +40,7 @@ namespace Mango.Data
       if (fileType == ".multicube")
       {
         var cubeSource = new CubeSourceFromFile(path, new ImageLoadSettings());
-        var imageSize = ((IImageInfo)cubeSource.RawCubeInfo).ImageSize;
+        var imageSize = cubeSource.RawCubeInfo.ImageSize;
         var area = imageSize.Width * imageSize.Height;
         if (area == 0)
         {

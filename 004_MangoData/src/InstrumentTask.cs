@@ -167,8 +167,8 @@ namespace Mango.Data
 			// A null subtask is allowed and simply has no handlers attached.
 			if (m_subTask != null)
 			{
-				((IHaveNewsAndDetails)m_subTask).NewsEvent += OnSubTaskNews;
-				((IHaveNewsAndDetails)m_subTask).StatusDetailsEvent += OnSubTaskDetails;
+				m_subTask.NewsEvent += OnSubTaskNews;
+				m_subTask.StatusDetailsEvent += OnSubTaskDetails;
 			}
 		}
 
@@ -179,8 +179,8 @@ namespace Mango.Data
 		{
 			if (m_subTask != null)
 			{
-				((IHaveNewsAndDetails)m_subTask).NewsEvent -= OnSubTaskNews;
-				((IHaveNewsAndDetails)m_subTask).StatusDetailsEvent -= OnSubTaskDetails;
+				m_subTask.NewsEvent -= OnSubTaskNews;
+				m_subTask.StatusDetailsEvent -= OnSubTaskDetails;
 			}
 		}
 

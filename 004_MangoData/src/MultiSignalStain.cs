@@ -34,7 +34,7 @@ namespace Mango.Data {
 				for (var i = 0; i < avg.Length; i++) {
 					// Signals is rebuilt on every access, so this re-projects the whole list for
 					// each element.
-					avg[i] = (float)Signals.Average(a => a[i]);
+					avg[i] = Signals.Average(a => a[i]);
 				}
 				return avg;
 			}

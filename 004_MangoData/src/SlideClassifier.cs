@@ -369,7 +369,7 @@ namespace Mango.Data
       List<ClassifyFieldAnnotation> selectedFields = GetAllFieldsMeetingThreshold(annotations, category, requiredCoverage).OrderBy(f => f.GetTissueCategoryCoverage(category)).ToList();
 
       // handle the edge case where random elements may wind up being chosen
-      int removeCases = selectedFields.Count - (int)(numberOfFieldsToReturn);
+      int removeCases = selectedFields.Count - numberOfFieldsToReturn;
       if (selectedFields.Count > numberOfFieldsToReturn)
       {
         // The surplus is removed at random from the fields tied at the cutoff; e.g. N=3 with

@@ -39,7 +39,7 @@ namespace Mango.Data
         /// </summary>
         public virtual void Serialize(Serializer ser)
         {
-            ser.Serialize((int)1, "Current Version");
+            ser.Serialize(1, "Current Version");
             ser.Serialize(m_region, "Region");
         }
         /// <summary>

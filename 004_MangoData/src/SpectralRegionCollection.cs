@@ -10,7 +10,7 @@ namespace Mango.Data
         {
             // The version is written before the base collection so Deserialize can read it back in
             // the same order.
-            ser.Serialize((int)1, "Current Version");
+            ser.Serialize(1, "Current Version");
             base.Serialize (ser);
         }
         public override void Deserialize (Serializer ser)

@@ -77,7 +77,7 @@ namespace Mango.Data
         /// </summary>
         public override void Serialize (Serializer ser)
         {
-            ser.Serialize((int)1, "Current Version");
+            ser.Serialize(1, "Current Version");
             base.Serialize (ser);
             ser.Serialize (Signal, "Signal");
         }

@@ -426,7 +426,7 @@ namespace Mango.Data
         {
             // Version 3: stores whether the tunable filter is engaged.
             // Version 2: switching to excited pair allows multiple excitation bands.
-            ser.Serialize((int)3, "Current Version");
+            ser.Serialize(3, "Current Version");
             // The write order must match the read order in Deserialize.
             ser.Serialize(TunableFilterEngaged, "TunableFilterEngaged");
             ser.Serialize(m_emissionBand, "EmissionBand");

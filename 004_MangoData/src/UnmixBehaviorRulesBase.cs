@@ -133,7 +133,7 @@ namespace Mango.Data {
 		public virtual UnitConversionTable GetUnitConversionTable(SpectralLibraryElement libraryElement, ICubeInfo cubeInfo, EPixelUnitType unmixUnits, EPixelUnitType resultUnits, IEnumerable<EPixelUnitType> toUnits) {
 			PixelUnitHelpers.ValidateMeanWeight(unmixUnits);
 			Dictionary<EPixelUnitType, double> convTable;
-            var cubePixelsInUnmixUnits = (double[])libraryElement.Signal(unmixUnits);
+            var cubePixelsInUnmixUnits = libraryElement.Signal(unmixUnits);
             var pixelsInUnmixUnits = cubeInfo.ConversionToUnits(unmixUnits).Unwind(cubePixelsInUnmixUnits);
             // The return value of this Apply is not used.
             cubeInfo.ConversionToUnits(resultUnits.BaseUnitType()).Apply(pixelsInUnmixUnits);

@@ -208,10 +208,10 @@ namespace Mango.Data
         {
             // Get the spectral exposures
             var cinfo = CubeReader.CreateCubeInfo("GetSpectralBinWidths", si, 0, si.ImageExtent, "GetSpectralBinWidths", 1);
-            var bits = ((TiffInfo)si.FrameInfo[0]).BitsPerSample;
+            var bits = si.FrameInfo[0].BitsPerSample;
             // Scale is 1 / (binning squared * gain * full-scale count). For example, binning 2,
             // gain 1 and 8 bits give 1 / (4 * 1 * 255) = 1/1020.
-            var gain = 1.0 / (Math.Pow(((IImageInfo)cinfo).CameraSettings.Binning, 2) * ((IImageInfo)cinfo).CameraSettings.Gain * (Math.Pow(2, bits) - 1));
+            var gain = 1.0 / (Math.Pow(cinfo.CameraSettings.Binning, 2) * cinfo.CameraSettings.Gain * (Math.Pow(2, bits) - 1));
             // There is one width per spectral segment, and the factor 1000 is applied before
             // dividing by the first exposure of the segment. For example, with exposure 100 and
             // gain 1/1020 the result is about 0.0098.

@@ -24,15 +24,15 @@ namespace Mango.Data
 		#region Constructors
 		internal WriteArchiveHeader(string name, int v)
 			: this(name, ArchiveTypes.Int, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		internal WriteArchiveHeader(string name, uint v)
 			: this(name, ArchiveTypes.UInt, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		internal WriteArchiveHeader(string name, byte v)
 			: this(name, ArchiveTypes.Byte, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		/// <summary>
 		/// A null string is stored as empty so WriteString never has to handle null.
@@ -48,15 +48,15 @@ namespace Mango.Data
 
 		internal WriteArchiveHeader(string name, bool v)
 			: this(name, ArchiveTypes.Bool, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		internal WriteArchiveHeader(string name, float v)
 			: this(name, ArchiveTypes.Float, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		internal WriteArchiveHeader(string name, double v)
 			: this(name, ArchiveTypes.Double, null)
-		{ SetData((object)v); }
+		{ SetData(v); }
 
 		/// <summary>
 		/// The field is declared Int, but the stored value is the boxed ArchiveTypes enum; SetData
@@ -66,7 +66,7 @@ namespace Mango.Data
 			: this(name, ArchiveTypes.Int, null)
 		{
 			ArchiveTypes type = m_TC2TypeIDTable[v];
-			SetData((object)type);
+			SetData(type);
 		}
 
 		internal WriteArchiveHeader(string name, Guid v)

@@ -35,7 +35,7 @@ namespace MsiEngine
         public ConvertSpectrumScaleInfo(EPixelUnitType pixelUnit, int numComponents)
         {
             m_ScaleInfo = new Dictionary<EPixelUnitType, SpectrumScalingInfo>();
-            (this as ConvertSpectrumScaleInfo).SetDefaultScaleInfoForType(pixelUnit, numComponents);
+            SetDefaultScaleInfoForType(pixelUnit, numComponents);
         }
 
         /// <summary>
