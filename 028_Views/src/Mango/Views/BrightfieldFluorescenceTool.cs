@@ -110,9 +110,9 @@ namespace Mango.Views
         /// <summary>
         /// Sets display modes with respect to composite image view settings.
         /// </summary>
-        /// <param name="arg1">A sender.</param>
+        /// <param name="sender">A sender.</param>
         /// <param name="mode">A <see cref="Mango.Views.DisplayMode"/>.</param>
-        private void SetDisplayMode(object arg1, DisplayMode mode)
+        private void SetDisplayMode(object sender, DisplayMode mode)
         {
             // This is true only while Configure is syncing the buttons, so programmatic changes
             // are ignored here.
@@ -121,10 +121,10 @@ namespace Mango.Views
                 return;
             }
 
-            RadioButton sender = arg1 as RadioButton;
+            RadioButton button = sender as RadioButton;
             // CheckedChanged fires on both the button being unchecked and the one being checked.
             // Acting only for the checked one applies each switch once.
-            if (sender == null || !sender.Checked)
+            if (button == null || !button.Checked)
             {
                 return;
             }
@@ -141,23 +141,23 @@ namespace Mango.Views
         /// <summary>
         /// Sets the brightfield display mode.
         /// </summary>
-        /// <param name="arg1">A sender.</param>
-        /// <param name="arg2">A <see cref="System.EventArgs"/>.</param>
-        private void OnBrightfiledMode(object arg1, EventArgs arg2)
+        /// <param name="sender">A sender.</param>
+        /// <param name="e">A <see cref="System.EventArgs"/>.</param>
+        private void OnBrightfieldMode(object sender, EventArgs e)
         {
             // This handler is wired to radiobuttonfl and selects Absorptive.
-            SetDisplayMode(arg1, DisplayMode.edm_Absorptive);
+            SetDisplayMode(sender, DisplayMode.edm_Absorptive);
         }
 
         /// <summary>
         /// Sets the fluorescence display mode.
         /// </summary>
-        /// <param name="arg1">A sender.</param>
-        /// <param name="arg2">A <see cref="System.EventArgs"/>.</param>
-        private void OnFluorsenceMode(object arg1, EventArgs arg2)
+        /// <param name="sender">A sender.</param>
+        /// <param name="e">A <see cref="System.EventArgs"/>.</param>
+        private void OnFluorescenceMode(object sender, EventArgs e)
         {
             // This handler is wired to radiobuttonbr and selects Radiant.
-            SetDisplayMode(arg1, DisplayMode.edm_Radiant);
+            SetDisplayMode(sender, DisplayMode.edm_Radiant);
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Mango.Views
             this.radiobuttonbr.TabIndex = 1;
             this.radiobuttonbr.Text = StringResources.GetString(311636581);
             this.radiobuttonbr.UseVisualStyleBackColor = true;
-            this.radiobuttonbr.CheckedChanged += new System.EventHandler(this.OnFluorsenceMode);
+            this.radiobuttonbr.CheckedChanged += new System.EventHandler(this.OnFluorescenceMode);
 
             // radiobuttonfl
             this.radiobuttonfl.AutoSize = true;
@@ -229,7 +229,7 @@ namespace Mango.Views
             this.radiobuttonfl.TabStop = true;
             this.radiobuttonfl.Text = StringResources.GetString(311636534);
             this.radiobuttonfl.UseVisualStyleBackColor = true;
-            this.radiobuttonfl.CheckedChanged += new System.EventHandler(this.OnBrightfiledMode);
+            this.radiobuttonfl.CheckedChanged += new System.EventHandler(this.OnBrightfieldMode);
 
             // BrightfieldFluorescenceTool
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);

@@ -7,28 +7,25 @@ namespace Mango.Views {
         public static Rectangle BuildRectangle(Point initialPoint, Point finalPoint) {
             Point point = new Point();
             Size size = new Size();
-            int x = initialPoint.X <= finalPoint.X ? initialPoint.X : finalPoint.X;
-            point.X = x;
-            int y = initialPoint.Y <= finalPoint.Y ? initialPoint.Y : finalPoint.Y;
-            point.Y = y;
+            point.X = initialPoint.X <= finalPoint.X ? initialPoint.X : finalPoint.X;
+            point.Y = initialPoint.Y <= finalPoint.Y ? initialPoint.Y : finalPoint.Y;
             size.Width = Math.Abs(initialPoint.X - finalPoint.X);
             size.Height = Math.Abs(initialPoint.Y - finalPoint.Y);
-            Rectangle result = new Rectangle(point, size);
-            return result;
+            return new Rectangle(point, size);
         }
 
         public static Rectangle ScaleRectangle(Rectangle rect,
                                                double multiplier) {
-            double num = rect.Width * multiplier;
-            double num2 = rect.Height * multiplier;
+            double scaledWidth = rect.Width * multiplier;
+            double scaledHeight = rect.Height * multiplier;
             // The offset is half the size change, so the scaled rectangle keeps its centre; a
             // multiplier of 0.5 on a 100-wide rect at X=0 gives X=25, width 50.
-            int x = rect.X + (int)((rect.Width - num) / 2.0);
-            int y = rect.Y + (int)((rect.Height - num2) / 2.0);
+            int x = rect.X + (int)((rect.Width - scaledWidth) / 2.0);
+            int y = rect.Y + (int)((rect.Height - scaledHeight) / 2.0);
             // Casting truncates toward zero, so fractional sizes round down and the centre can
             // drift by up to one pixel.
-            int width = (int)num;
-            int height = (int)num2;
+            int width = (int)scaledWidth;
+            int height = (int)scaledHeight;
             return new Rectangle(x, y, width, height);
         }
 
@@ -59,8 +56,7 @@ namespace Mango.Views {
             if (lhs.Width > container.Width || lhs.Height > container.Height)
                 throw new InvalidOperationException("Cannot fit this rectangle within passed container rectangle !");
             Point location = lhs.Location;
-            int num = lhs.Location.X;
-            if (num < container.Location.X) {
+            if (lhs.Location.X < container.Location.X) {
                 location.X = container.Location.X;
             }
             if (lhs.Location.Y < container.Location.Y) {
@@ -84,16 +80,16 @@ namespace Mango.Views {
         /// </summary>
         public static void ShrinkToAspectRatio(ref Rectangle rect,
                                                Rectangle aspectRect) {
-            double num = aspectRect.Width / (double) aspectRect.Height;
-            double num2 = rect.Height * (double)num;
-            double num3 = rect.Width / num;
+            double aspectRatio = aspectRect.Width / (double) aspectRect.Height;
+            double widthForHeight = rect.Height * aspectRatio;
+            double heightForWidth = rect.Width / aspectRatio;
             // If the width matching the current height is narrower, trim the width, otherwise trim
             // the height; for a 200x100 rect and a 1:1 ratio the width becomes 100.
-            if ((int)num2 < rect.Width) {
-                rect.Width = (int)num2;
+            if ((int)widthForHeight < rect.Width) {
+                rect.Width = (int)widthForHeight;
             }
             else {
-                rect.Height = (int)num3;
+                rect.Height = (int)heightForWidth;
             }
         }
 
@@ -103,16 +99,16 @@ namespace Mango.Views {
         /// </summary>
         public static void GrowToAspectRatio(ref Rectangle rect,
                                          Rectangle aspectRect) {
-            double num = aspectRect.Width / (double) aspectRect.Height;
-            double num2 = rect.Height * (double)num;
-            double num3 = rect.Width / num;
+            double aspectRatio = aspectRect.Width / (double) aspectRect.Height;
+            double widthForHeight = rect.Height * aspectRatio;
+            double heightForWidth = rect.Width / aspectRatio;
             // For a 200x100 rect and a 1:1 ratio the matching height is 200, which is not below
             // 100, so the height grows to 200.
-            if ((int)num3 < rect.Height) {
-                rect.Width = (int)num2;
+            if ((int)heightForWidth < rect.Height) {
+                rect.Width = (int)widthForHeight;
             }
             else {
-                rect.Height = (int)num3;
+                rect.Height = (int)heightForWidth;
             }
         }
 
@@ -124,10 +120,10 @@ namespace Mango.Views {
                                          ImageViewTypeSettings vs) {
             FieldVan fieldVan = new FieldVan();
             fieldVan.AddCart(new DataCart(cube));
-            using (var image2 = Graphics.FromImage(image)) {
+            using (var graphics = Graphics.FromImage(image)) {
                 var sourceRect = new Rectangle(Point.Empty, fieldVan.Size);
                 var destRect = new Rectangle(Point.Empty, image.Size);
-                vs.DrawTo(image2, destRect, sourceRect, fieldVan);
+                vs.DrawTo(graphics, destRect, sourceRect, fieldVan);
             }
         }
 

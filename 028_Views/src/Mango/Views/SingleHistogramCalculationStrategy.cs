@@ -19,13 +19,13 @@ namespace Mango.Views
         /// </summary>
         public int GetHScore()
         {
-            int num = -1;
+            int hScore = -1;
             if (SettingsValid() && Scores.Length == 4)
             {
-                num = (int)Math.Round(300f * Scores[3] + 200f * Scores[2] + 100f * Scores[1]);
+                hScore = (int)Math.Round(300f * Scores[3] + 200f * Scores[2] + 100f * Scores[1]);
             }
 
-            return num;
+            return hScore;
         }
 
         protected override bool SettingsValid()
@@ -46,27 +46,26 @@ namespace Mango.Views
         /// </summary>
         protected override float[] GetGroupedScores(float[] scoreValues, int numGroups)
         {
-            int num = numGroups;
-            float[] array = scoreValues;
-            if (scoreValues.Length > num)
+            float[] grouped = scoreValues;
+            if (scoreValues.Length > numGroups)
             {
-                int num2 = scoreValues.Length / num;
-                array = new float[num];
-                for (int i = 0; i < num; i++)
+                int groupWidth = scoreValues.Length / numGroups;
+                grouped = new float[numGroups];
+                for (int i = 0; i < numGroups; i++)
                 {
-                    float num3 = 0f;
-                    int num4 = i * num2;
-                    int num5 = Math.Min(num4 + num2, scoreValues.Length);
-                    for (int j = num4; j < num5; j++)
+                    float sum = 0f;
+                    int start = i * groupWidth;
+                    int end = Math.Min(start + groupWidth, scoreValues.Length);
+                    for (int j = start; j < end; j++)
                     {
-                        num3 += scoreValues[j];
+                        sum += scoreValues[j];
                     }
 
-                    array[i] = num3;
+                    grouped[i] = sum;
                 }
             }
 
-            return array;
+            return grouped;
         }
 
         protected override float[] GetScoreValues()
@@ -88,22 +87,21 @@ namespace Mango.Views
                 return new float[0];
             }
 
-            List<float> list = new float[thresholdsFromSettings.Length + 1].ToList();
-            int[] array = new int[thresholdsFromSettings.Length + 1];
-            float[] regions = m_regions1;
-            foreach (float num in regions)
+            List<float> fractions = new float[thresholdsFromSettings.Length + 1].ToList();
+            int[] counts = new int[thresholdsFromSettings.Length + 1];
+            foreach (float value in m_regions1)
             {
                 // Negative values are skipped and do not count toward the total.
-                if (!(num < 0f))
+                if (!(value < 0f))
                 {
                     bool counted = false;
                     // A value goes into the bin of the first threshold it is below. With
                     // thresholds {1, 2, 3}, 0.5 goes to bin 0 and 2 goes to bin 2.
                     for (int i = 0; i < thresholdsFromSettings.Length; i++)
                     {
-                        if (num < thresholdsFromSettings[i])
+                        if (value < thresholdsFromSettings[i])
                         {
-                            array[i]++;
+                            counts[i]++;
                             counted = true;
                             break;
                         }
@@ -113,24 +111,24 @@ namespace Mango.Views
                     // {1, 2, 3}, 3.5 goes to bin 3.
                     if (!counted)
                     {
-                        array[thresholdsFromSettings.Length]++;
+                        counts[thresholdsFromSettings.Length]++;
                     }
                 }
             }
 
-            float num2 = array.Sum();
+            float total = counts.Sum();
             // A zero total becomes 1, so every fraction is 0 instead of NaN.
-            if (num2 == 0.0)
+            if (total == 0.0)
             {
-                num2 = 1f;
+                total = 1f;
             }
 
-            for (int j = 0; j < array.Length; j++)
+            for (int j = 0; j < counts.Length; j++)
             {
-                list[j] = (float)array[j] / num2;
+                fractions[j] = counts[j] / total;
             }
 
-            return list.ToArray();
+            return fractions.ToArray();
         }
     }
 }
