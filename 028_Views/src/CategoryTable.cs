@@ -21,9 +21,9 @@ internal sealed class CategoryTable : TableBase<CategoryTableContents>
         {
             var coordinates = GetSharedRows().CoordinateCalculator;
             var dictionary = new Dictionary<string, float>();
-            var num = (float)coordinates.Area(ClassObjectHelper.GetTotalArea(GetSnapshotVan()));
+            var totalArea = (float)coordinates.Area(ClassObjectHelper.GetTotalArea(GetSnapshotVan()));
             foreach (var availableClass in GetSharedRows().AvailableClasses)
-                dictionary[availableClass] = (double)num == 0.0 ? 0.0f : 1f / num;
+                dictionary[availableClass] = totalArea == 0.0 ? 0.0f : 1f / totalArea;
             return dictionary;
         };
     }

@@ -116,11 +116,11 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
             if (nativePixelUnits == EPixelUnitType.pu_Raw || scaleInfo != null)
             {
                 var cubeInfo = van.GetCubeInfo();
-                var num = GetMaxValue(cubeInfo);
+                var maxValue = GetMaxValue(cubeInfo);
                 // Example: offset 0, factor 4 and range max 1000 give 4000, which is below 4095,
                 // so the result is true.
                 var value = nativePixelUnits == EPixelUnitType.pu_Raw ? (int)scaling.ScaleRanges[0].Max : (int)Math.Round(scaleInfo.Offset + scaleInfo.ScaleFactors[0] * (double)scaling.ScaleRanges[0].Max);
-                result = value < num;
+                result = value < maxValue;
             }
             else
                 result = false;
@@ -183,10 +183,7 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
         this.palette = new Dictionary<byte, Color>();
         for (int index = 0; index < buf.Length; ++index)
         {
-            Dictionary<byte, Color> dictionary = this.palette;
-            int local = index;
-            Color color = Color.FromArgb((int)buf[index], (int)buf[index], (int)buf[index]);
-            dictionary[(byte)local] = color;
+            this.palette[(byte)index] = Color.FromArgb(buf[index], buf[index], buf[index]);
         }
         // Entry 255 is overridden only when a colour is set and the signal is not below the
         // maximum.
@@ -214,8 +211,8 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
     public override void Deserialize(Serializer s)
     {
         // Only version 1 is accepted. Any other value throws before the base state is read.
-        int num = s.Deserialize<int>("SerialVersion");
-        if (num != 1)
+        int version = s.Deserialize<int>("SerialVersion");
+        if (version != 1)
             throw new ArgumentOutOfRangeException("SerialVersion");
         base.Deserialize(s);
     }

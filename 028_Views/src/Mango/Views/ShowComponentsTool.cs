@@ -48,17 +48,17 @@ namespace Mango.Views
                 // This is computed before SetCompositeSettings replaces the stored object. It
                 // tells whether the incoming composite settings are a different object from the
                 // current ones.
-                bool flag = (object)(CompositeImageViewSettings)value.GetForType(ImageViewType.EImageView_Composite) != CompositeSettings;
+                bool compositeChanged = (object)(CompositeImageViewSettings)value.GetForType(ImageViewType.EImageView_Composite) != CompositeSettings;
                 scalingTool.ImageViewSettings = value;
                 colorTool.ImageViewSettings = value;
                 SetCompositeSettings((CompositeImageViewSettings)value.CompositeViewSettings);
                 SortedDictionary<ComponentLayerInfo, int> sortedDictionary = BuildComponentIndices(CompositeSettings);
                 // True on the first assignment, or when the set of editable component names
                 // differs from the one the widgets were built for.
-                bool flag2 = componentIndices == null || !((IEnumerable<ComponentLayerInfo>)sortedDictionary.Keys).SequenceEqualSafe((IEnumerable<ComponentLayerInfo>)componentIndices.Keys);
+                bool componentsChanged = componentIndices == null || !((IEnumerable<ComponentLayerInfo>)sortedDictionary.Keys).SequenceEqualSafe((IEnumerable<ComponentLayerInfo>)componentIndices.Keys);
                 // & binds tighter than |. The panel rebuilds when scale factors exist and the
                 // composite object changed, or when the editable components changed.
-                if (CompositeSettings.ScaleWindowFactor != null & flag | flag2)
+                if (CompositeSettings.ScaleWindowFactor != null & compositeChanged | componentsChanged)
                 {
                     RebuildComponentWidgets();
                 }
@@ -186,15 +186,15 @@ namespace Mango.Views
         private SortedDictionary<ComponentLayerInfo, int> BuildComponentIndices(CompositeImageViewSettings compositeImageViewSettings)
         {
             SortedDictionary<ComponentLayerInfo, int> sortedDictionary = new SortedDictionary<ComponentLayerInfo, int>(new NameComparer2());
-            int num = 0;
+            int position = 0;
             foreach (ComponentLayerInfo item in compositeImageViewSettings.GetComponentLayerInfo())
             {
                 if (item.EditingEnabled)
                 {
-                    sortedDictionary[item] = num;
+                    sortedDictionary[item] = position;
                 }
 
-                num++;
+                position++;
             }
 
             return sortedDictionary;
@@ -214,14 +214,14 @@ namespace Mango.Views
             colorTool.Size = new Size(267, 22);
             AddToTable(colorTool, rowPos);
             rowPos++;
-            int num = 0;
+            int toolNumber = 0;
             foreach (ComponentLayerInfo key in componentIndices.Keys)
             {
                 VisualUnmixAdjustmentTool visualUnmixAdjustmentTool = new VisualUnmixAdjustmentTool(key);
                 int componentIndex = componentIndices[key];
                 // The name suffix follows row order, while ComponentIndex holds the position in
                 // the full list.
-                visualUnmixAdjustmentTool.Name = StringLookup.GetString(311624449) + num;
+                visualUnmixAdjustmentTool.Name = StringLookup.GetString(311624449) + toolNumber;
                 visualUnmixAdjustmentTool.ComponentIndex = componentIndex;
                 visualUnmixAdjustmentTool.AutoSize = true;
                 AddToTable(visualUnmixAdjustmentTool, rowPos);
@@ -230,7 +230,7 @@ namespace Mango.Views
                 visualUnmixAdjustmentTool.CheckBoxChangedEvent += OnComponentCheckBoxChanged;
                 visualUnmixAdjustmentTool.TrackBarValueChangedEvent += OnTrackBarValueChanged;
                 rowPos++;
-                num++;
+                toolNumber++;
             }
         }
 
