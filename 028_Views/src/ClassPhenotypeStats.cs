@@ -166,7 +166,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// The phenotype.
     /// </summary>
     /// <returns></returns>
-    public override string GetAreaColumnTitle()
+    public override string GetContainingClassName()
     {
         return (get_Phenotype());
     }
@@ -175,7 +175,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// The number of filtered cells.
     /// </summary>
     /// <returns></returns>
-    public override string GetMeanColumnTitle()
+    public override string GetTotalCells()
     {
         return (FormatIntOrEmpty(FilteredCells.Count));
     }
@@ -184,7 +184,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// The area of the class objects, or the area normalization.
     /// </summary>
     /// <returns></returns>
-    public override string GetStdDevColumnTitle()
+    public override string GetTissueArea()
     {
         // Density uses the class objects' area only for a single named class; the mixed class or
         // no classes fall back to the area normalization.
@@ -198,7 +198,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// The cell density.
     /// </summary>
     /// <returns></returns>
-    public override string GetMinColumnTitle()
+    public override string GetDensity()
     {
         if (HasAvailableClasses() && get_Phenotype() != RegionMetrics.MixedClassName())
             return (FormatDensity(get_ClassObjects(), FilteredCells.Count()));
@@ -207,52 +207,52 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     }
 
     /// <summary>
-    /// Max.
+    /// Position X.
     /// </summary>
     /// <returns></returns>
-    public override string GetMaxColumnTitle()
+    public override string GetPositionX()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Sum.
+    /// Position Y.
     /// </summary>
     /// <returns></returns>
-    public override string GetSumColumnTitle()
+    public override string GetPositionY()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Count.
+    /// Process region ID.
     /// </summary>
     /// <returns></returns>
-    public override string GetCountColumnTitle()
+    public override string GetProcessRegionId()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Density.
+    /// Distance to the process region edge.
     /// </summary>
     /// <returns></returns>
-    public override string GetDensityColumnTitle()
+    public override string GetDistanceToProcessRegionEdge()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Percent.
+    /// Category region ID.
     /// </summary>
     /// <returns></returns>
-    public override string GetPercentColumnTitle()
+    public override string GetCategoryRegionId()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Extra column.
+    /// Distance to the category region edge.
     /// </summary>
     /// <returns></returns>
     public override string GetDistanceToCategoryRegionEdge()
@@ -264,7 +264,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// Density summed over the cells for a compartment.
     /// </summary>
     /// <returns></returns>
-    public override string GetCompartmentHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAreaString(CellCompartment.CompartmentType componentIndex)
     {
         return (FormatNonNegative(SumCompartmentDensity(componentIndex)));
     }
@@ -273,7 +273,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// Density summed over the cells for all compartments.
     /// </summary>
     /// <returns></returns>
-    public override string GetTotalHeader()
+    public override string GetCellArea()
     {
         double total = 0;
         // Sums every value of the compartment enum, so any new compartment type is counted in the
@@ -297,7 +297,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
-    public override string GetCompartmentMeanHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAreaInPercent(CellCompartment.CompartmentType componentIndex)
     {
         // With no filtered cells the percentage is zero and the area cache is left untouched.
         if (FilteredCells.Count == 0)
@@ -313,9 +313,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// Normalized area over all compartments.
     /// </summary>
     /// <returns></returns>
-    public override string GetCountHeader()
+    public override string GetCellAreaInPercent()
     {
-        // Only these three compartments are summed here, unlike the total header which loops over
+        // Only these three compartments are summed here, unlike GetCellArea, which loops over
         // the whole enum.
         double alltheValues = GetCompartmentArea(CellCompartment.CompartmentType.Nucleus) +
                               GetCompartmentArea(CellCompartment.CompartmentType.Membrane)
@@ -357,7 +357,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     }
 
     /// <summary>
-    /// Compartment sum.
+    /// Compartment compactness.
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
@@ -367,67 +367,67 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     }
 
     /// <summary>
-    /// Compartment min.
+    /// Compartment major axis.
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
-    public override string GetCompartmentMinHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentMajorAxis(CellCompartment.CompartmentType componentIndex)
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Compartment max.
+    /// Compartment minor axis.
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
-    public override string GetCompartmentMaxHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentMinorAxis(CellCompartment.CompartmentType componentIndex)
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Compartment count.
+    /// Compartment axis ratio.
     /// </summary>
     /// <param name="componentIndex"></param>
     /// <returns></returns>
-    public override string GetCompartmentCountHeader(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAxisRatio(CellCompartment.CompartmentType componentIndex)
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Percent.
+    /// Cell compactness.
     /// </summary>
     /// <returns></returns>
-    public override string GetPercentHeader()
+    public override string GetCellCompactness()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Average.
+    /// Cell major axis.
     /// </summary>
     /// <returns></returns>
-    public override string GetAverageHeader()
+    public override string GetCellMajorAxis()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Spread.
+    /// Cell minor axis.
     /// </summary>
     /// <returns></returns>
-    public override string GetSpreadHeader()
+    public override string GetCellMinorAxis()
     {
         return (string.Empty);
     }
 
     /// <summary>
-    /// Coverage.
+    /// Cell axis ratio.
     /// </summary>
     /// <returns></returns>
-    public override string GetCoverageHeader()
+    public override string GetCellAxisRatio()
     {
         return (string.Empty);
     }
@@ -439,7 +439,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <param name="method"></param>
     /// <param name="channelOffset"></param>
     /// <returns></returns>
-    public override string GetCompartmentStatHeader(CellCompartment.CompartmentType componentIndex, STAT method,
+    public override string GetCompartmentComponentStat(CellCompartment.CompartmentType componentIndex, STAT method,
         int channelOffset)
     {
         double[] pixelFunctions = null;
@@ -485,7 +485,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <param name="method"></param>
     /// <param name="channelOffset"></param>
     /// <returns></returns>
-    public override string GetStatHeader(STAT method, int channelOffset)
+    public override string GetCellComponentStat(STAT method, int channelOffset)
     {
         double[] pixelFunctions = null;
 
@@ -534,11 +534,11 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     }
 
     /// <summary>
-    /// Bin header.
+    /// Phenotype name.
     /// </summary>
     /// <param name="new_cellSelectIndex"></param>
     /// <returns></returns>
-    public override string GetBinHeader(int new_cellSelectIndex)
+    public override string GetPhenotypeName(int new_cellSelectIndex)
     {
         // Fix for when checkboxes change.
         if (new_cellSelectIndex != get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering())
@@ -550,11 +550,11 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     }
 
     /// <summary>
-    /// Bin value header.
+    /// Phenotype confidence.
     /// </summary>
     /// <param name="flippedIndex"></param>
     /// <returns></returns>
-    public override string GetBinValueHeader(int flippedIndex)
+    public override string GetPhenotypeConfidence(int flippedIndex)
     {
         return (string.Empty);
     }

@@ -114,37 +114,37 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatIdNumber(FirstLevelRegion);
 	}
 
-	public override string GetAreaColumnTitle()
+	public override string GetContainingClassName()
 	{
 		if (string.IsNullOrEmpty(m_cellIdentificationStr))
 			m_cellIdentificationStr = GetRegionName(FirstLevelRegion);
 
 		return m_cellIdentificationStr;
 	}
-	public override string GetStdDevColumnTitle()
+	public override string GetTissueArea()
 	{
 		return string.Empty;
 	}
-	public override string GetMinColumnTitle()
+	public override string GetDensity()
 	{
 		return string.Empty;
 	}
-	public override string GetMeanColumnTitle()
+	public override string GetTotalCells()
 	{
 		return string.Empty;
 	}
 
-	public override string GetMaxColumnTitle()
+	public override string GetPositionX()
 	{
 		return FormatDoubleOrEmpty(GetRegionValue(FirstLevelRegion));
 	}
 
-	public override string GetSumColumnTitle()
+	public override string GetPositionY()
 	{
 		return FormatDoubleOrEmpty(GetRegionAverage(FirstLevelRegion));
 	}
 
-	public override string GetCountColumnTitle()
+	public override string GetProcessRegionId()
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -156,7 +156,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatIntOrNa(m_xLocation);
 	}
 
-	public override string GetDensityColumnTitle()
+	public override string GetDistanceToProcessRegionEdge()
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -169,7 +169,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatDoubleOrNa(m_yLocation);
 	}
 
-	public override string GetPercentColumnTitle()
+	public override string GetCategoryRegionId()
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -196,7 +196,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 	#region base region one compartment content
 
 	#region areas
-	public override string GetCompartmentHeader(CellCompartment.CompartmentType type)
+	public override string GetCompartmentAreaString(CellCompartment.CompartmentType type)
 	{
 		string areaStr = string.Empty;
 		if (OrderedRegionGroup != null)
@@ -205,7 +205,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return areaStr;
 	}
 
-	public override string GetTotalHeader()
+	public override string GetCellArea()
 	{
 		string areaStr = string.Empty;
 		if (ConvertedRegionGlobal != null)
@@ -214,7 +214,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return areaStr;
 	}
 
-	public override string GetCompartmentMeanHeader(CellCompartment.CompartmentType type)
+	public override string GetCompartmentAreaInPercent(CellCompartment.CompartmentType type)
 	{
 		string areaStr = string.Empty;
 		if (OrderedRegionGroup != null)
@@ -229,7 +229,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return areaStr;
 	}
 
-	public override string GetCountHeader()
+	public override string GetCellAreaInPercent()
 	{
 		string areaStr = string.Empty;
 		if (ConvertedRegionGlobal != null)
@@ -262,7 +262,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return stringDifference;
 	}
 
-	public override string GetPercentHeader()
+	public override string GetCellCompactness()
 	{
 		string differenceString = string.Empty;
 		if (ConvertedRegionGlobal != null)
@@ -277,7 +277,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 	}
 
 
-	public override string GetCompartmentMinHeader(CellCompartment.CompartmentType type)
+	public override string GetCompartmentMajorAxis(CellCompartment.CompartmentType type)
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -286,11 +286,11 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		if (compartmentData == null)
 			return RegionMetrics.NotAvailableText();
 
-		// Index 1 of the axis-length array is used here; the max and spread columns use index 0.
+		// Index 1 of the axis-length array is used here; the minor axis columns use index 0.
 		return FormatRatio(compartmentData[1]);
 	}
 
-	public override string GetAverageHeader()
+	public override string GetCellMajorAxis()
 	{
 		if (ConvertedRegionGlobal == null)
 			return string.Empty;
@@ -302,7 +302,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatRatio(convertedRegionData[1]);
 	}
 
-	public override string GetCompartmentMaxHeader(CellCompartment.CompartmentType type)
+	public override string GetCompartmentMinorAxis(CellCompartment.CompartmentType type)
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -314,7 +314,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatRatio(compartmentData[0]);
 	}
 
-	public override string GetSpreadHeader()
+	public override string GetCellMinorAxis()
 	{
 		if (ConvertedRegionGlobal == null)
 			return String.Empty;
@@ -326,7 +326,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return FormatRatio(convertedRegionData[0]);
 	}
 
-	public override string GetCompartmentCountHeader(CellCompartment.CompartmentType type)
+	public override string GetCompartmentAxisRatio(CellCompartment.CompartmentType type)
 	{
 		if (OrderedRegionGroup == null)
 			return String.Empty;
@@ -341,7 +341,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 			/ compartmentData[0]);
 	}
 
-	public override string GetCoverageHeader()
+	public override string GetCellAxisRatio()
 	{
 		if (ConvertedRegionGlobal == null)
 			return String.Empty;
@@ -356,7 +356,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 
 	#region intensities
-	public override string GetCompartmentStatHeader(CellCompartment.CompartmentType compartmentType,
+	public override string GetCompartmentComponentStat(CellCompartment.CompartmentType compartmentType,
 		STAT statType, int idNumber)
 	{
 		double[] stats = GetCellComponentDataInPixels(compartmentType, idNumber);
@@ -390,7 +390,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 		return m_cellComponentDataInPixels[compartmentType][component];
 	}
-	public override string GetStatHeader(STAT statType, int idNumber)
+	public override string GetCellComponentStat(STAT statType, int idNumber)
 	{
 		double[] stats = GetConvertedRegionData(idNumber);
 		return FormatStatistic(stats, statType);
@@ -448,7 +448,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 	#endregion base region one compartment content
 
-	public override string GetBinHeader(int resultIndex)
+	public override string GetPhenotypeName(int resultIndex)
 	{
 		PhenotypeResult gunResult = RowRegionGatherResultSet(resultIndex);
 		if (gunResult == null)
@@ -457,7 +457,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		return gunResult.Phenotype.Name;
 	}
 
-	public override string GetBinValueHeader(int resultIndex)
+	public override string GetPhenotypeConfidence(int resultIndex)
 	{
 		PhenotypeResult gunResult = RowRegionGatherResultSet(resultIndex);
 		if (gunResult == null)

@@ -2,37 +2,37 @@ using Cyvirel.ImageMath;
 using CompartmentType = Mango.Data.CellCompartment.CompartmentType;
 
 
-///<summary>Column titles and formatting of statistics for the region rows.</summary>
+///<summary>Column values and formatting of statistics for the region rows.</summary>
 internal abstract class StatisticsFormatterBase: RegionFormatterBase {
     protected StatisticsFormatterBase(Mango.Views.SharedRowData rowData) : base(rowData) { }
 
   public abstract string GetRegionIdName();
-  public abstract string GetAreaColumnTitle();
-  public abstract string GetMeanColumnTitle();
-  public abstract string GetStdDevColumnTitle();
-  public abstract string GetMinColumnTitle();
-  public abstract string GetMaxColumnTitle();
-  public abstract string GetSumColumnTitle();
-  public abstract string GetCountColumnTitle();
-  public abstract string GetDensityColumnTitle();
-  public abstract string GetPercentColumnTitle();
+  public abstract string GetContainingClassName();
+  public abstract string GetTotalCells();
+  public abstract string GetTissueArea();
+  public abstract string GetDensity();
+  public abstract string GetPositionX();
+  public abstract string GetPositionY();
+  public abstract string GetProcessRegionId();
+  public abstract string GetDistanceToProcessRegionEdge();
+  public abstract string GetCategoryRegionId();
   public abstract string GetDistanceToCategoryRegionEdge();
-  public abstract string GetCompartmentHeader(CompartmentType compartment);
-  public abstract string GetCompartmentMeanHeader(CompartmentType compartment);
+  public abstract string GetCompartmentAreaString(CompartmentType compartment);
+  public abstract string GetCompartmentAreaInPercent(CompartmentType compartment);
   public abstract string GetCompartmentCompactness(CompartmentType compartment);
-  public abstract string GetCompartmentMinHeader(CompartmentType compartment);
-  public abstract string GetCompartmentMaxHeader(CompartmentType compartment);
-  public abstract string GetCompartmentCountHeader(CompartmentType compartment);
-  public abstract string GetBinHeader(int bin);
-  public abstract string GetBinValueHeader(int bin);
-  public abstract string GetCompartmentStatHeader(CompartmentType compartment, STAT stat, int index);
-  public abstract string GetTotalHeader();
-  public abstract string GetCountHeader();
-  public abstract string GetPercentHeader();
-  public abstract string GetAverageHeader();
-  public abstract string GetSpreadHeader();
-  public abstract string GetCoverageHeader();
-  public abstract string GetStatHeader(STAT stat, int index);
+  public abstract string GetCompartmentMajorAxis(CompartmentType compartment);
+  public abstract string GetCompartmentMinorAxis(CompartmentType compartment);
+  public abstract string GetCompartmentAxisRatio(CompartmentType compartment);
+  public abstract string GetPhenotypeName(int bin);
+  public abstract string GetPhenotypeConfidence(int bin);
+  public abstract string GetCompartmentComponentStat(CompartmentType compartment, STAT stat, int index);
+  public abstract string GetCellArea();
+  public abstract string GetCellAreaInPercent();
+  public abstract string GetCellCompactness();
+  public abstract string GetCellMajorAxis();
+  public abstract string GetCellMinorAxis();
+  public abstract string GetCellAxisRatio();
+  public abstract string GetCellComponentStat(STAT stat, int index);
 
   ///<summary>Formats one statistic of a set of measurements; the pixel count is shown as an area.</summary>
   protected string FormatStatistic(double[] measurements, STAT stat) {

@@ -8,29 +8,29 @@ namespace Mango.Views
         /// therefore reflects whatever Strategy holds at the moment the property is read. Reading
         /// the same property twice can give different text if Strategy changes in between.
         /// </summary>
-        public string CellArea { get => Strategy.GetTotalHeader(); }
+        public string CellArea { get => Strategy.GetCellArea(); }
 
         /// <summary>
         /// The percentage is formatted by Strategy, not here. This property adds no scaling,
         /// rounding or percent sign of its own.
         /// </summary>
-        public string CellAreaInPercent { get => Strategy.GetCountHeader(); }
+        public string CellAreaInPercent { get => Strategy.GetCellAreaInPercent(); }
 
         /// <summary>
         /// Compactness, the two axes and the axis ratio come back from Strategy already as strings.
         /// Any formatting or units for them are decided there rather than in this class.
         /// </summary>
-        public string CellCompactness { get => Strategy.GetPercentHeader(); }
+        public string CellCompactness { get => Strategy.GetCellCompactness(); }
 
-        public string CellMajorAxis { get => Strategy.GetAverageHeader(); }
+        public string CellMajorAxis { get => Strategy.GetCellMajorAxis(); }
 
-        public string CellMinorAxis { get => Strategy.GetSpreadHeader(); }
+        public string CellMinorAxis { get => Strategy.GetCellMinorAxis(); }
 
         /// <summary>
         /// The axis ratio is taken straight from Strategy. It is not computed from CellMajorAxis
         /// and CellMinorAxis, so the three values are only as consistent as Strategy makes them.
         /// </summary>
-        public string CellAxisRatio { get => Strategy.GetCoverageHeader(); }
+        public string CellAxisRatio { get => Strategy.GetCellAxisRatio(); }
 
         // Min
         public string CellMinComponent0 { get => GetCellComponentMinString(0); }

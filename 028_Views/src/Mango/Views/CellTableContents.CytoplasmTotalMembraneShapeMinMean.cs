@@ -221,18 +221,18 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.GetCompartmentHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentAreaString(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
       /// This class does no scaling or formatting. The percentage text, including any percent sign
-      /// or decimal places, is whatever Strategy.AreaInPercent returns for the membrane.
+      /// or decimal places, is whatever Strategy.GetCompartmentAreaInPercent returns for the membrane.
       /// </summary>
       public string MembraneAreaInPercent
       {
          get
          {
-            return Strategy.GetCompartmentMeanHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentAreaInPercent(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
@@ -253,26 +253,25 @@ namespace Mango.Views
       {
          get
          {
-            return Strategy.GetCompartmentMinHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentMajorAxis(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       public string MembraneMinorAxis
       {
          get
          {
-            return Strategy.GetCompartmentMaxHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentMinorAxis(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>
       /// The ratio is not computed here from the MajorAxis and MinorAxis strings. It comes straight
-      /// from Strategy.Ratio, so a change to how the axes are formatted does not alter it. The
-      /// property name says AxisRatio while the Strategy member is Ratio.
+      /// from Strategy.GetCompartmentAxisRatio, so a change to how the axes are formatted does not alter it.
       /// </summary>
       public string MembraneAxisRatio
       {
          get
          {
-            return Strategy.GetCompartmentCountHeader(Mango.Data.CellCompartment.CompartmentType.Membrane);
+            return Strategy.GetCompartmentAxisRatio(Mango.Data.CellCompartment.CompartmentType.Membrane);
          }
       }
       /// <summary>

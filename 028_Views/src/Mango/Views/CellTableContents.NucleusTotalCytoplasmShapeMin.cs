@@ -78,25 +78,25 @@ namespace Mango.Views
         public string NucleusTotalComponent49 { get { return GetComponentTotalString(Data.CellCompartment.CompartmentType.Nucleus, 49); } }
         
         // CYTOPLASM
-        public string CytoplasmArea { get { return Strategy.GetCompartmentHeader(Data.CellCompartment.CompartmentType.Cytoplasm); } }
+        public string CytoplasmArea { get { return Strategy.GetCompartmentAreaString(Data.CellCompartment.CompartmentType.Cytoplasm); } }
         /// <summary>
         /// This getter has no cache. Each read calls Strategy again, so a table that redraws often
         /// asks for the value on every repaint.
         /// </summary>
-        public string CytoplasmAreaInPercent { get { return Strategy.GetCompartmentMeanHeader(Data.CellCompartment.CompartmentType.Cytoplasm); } }
+        public string CytoplasmAreaInPercent { get { return Strategy.GetCompartmentAreaInPercent(Data.CellCompartment.CompartmentType.Cytoplasm); } }
         /// <summary>
         /// Compactness, like the other shape figures, is returned as a ready string. Any number
         /// format or unit belongs to Strategy, not to this class.
         /// </summary>
         public string CytoplasmCompactness { get { return Strategy.GetCompartmentCompactness(Data.CellCompartment.CompartmentType.Cytoplasm); } }
-        public string CytoplasmMajorAxis { get { return Strategy.GetCompartmentMinHeader(Data.CellCompartment.CompartmentType.Cytoplasm); } }
-        public string CytoplasmMinorAxis { get { return Strategy.GetCompartmentMaxHeader(Data.CellCompartment.CompartmentType.Cytoplasm); } }
+        public string CytoplasmMajorAxis { get { return Strategy.GetCompartmentMajorAxis(Data.CellCompartment.CompartmentType.Cytoplasm); } }
+        public string CytoplasmMinorAxis { get { return Strategy.GetCompartmentMinorAxis(Data.CellCompartment.CompartmentType.Cytoplasm); } }
         /// <summary>
         /// The axis ratio is read as its own value rather than worked out here from the major and
         /// minor axis properties above. It therefore always matches whatever Strategy reports for
         /// the cytoplasm.
         /// </summary>
-        public string CytoplasmAxisRatio { get { return Strategy.GetCompartmentCountHeader(Data.CellCompartment.CompartmentType.Cytoplasm); } }
+        public string CytoplasmAxisRatio { get { return Strategy.GetCompartmentAxisRatio(Data.CellCompartment.CompartmentType.Cytoplasm); } }
 
         /// <summary>
         /// In this file, minimum values for the cytoplasm cover components 0 to 33 only. A property

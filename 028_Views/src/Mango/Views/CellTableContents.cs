@@ -98,20 +98,20 @@ namespace Mango.Views
         }
 
         public string Id => Strategy.GetRegionIdName();
-        public string ContainingClassName => Strategy.GetAreaColumnTitle();
-        public string TotalCells => Strategy.GetMeanColumnTitle();
+        public string ContainingClassName => Strategy.GetContainingClassName();
+        public string TotalCells => Strategy.GetTotalCells();
 
-        public string PositionX => Strategy.GetMaxColumnTitle();
-        public string PositionY => Strategy.GetSumColumnTitle();
+        public string PositionX => Strategy.GetPositionX();
+        public string PositionY => Strategy.GetPositionY();
 
-        public string ProcessRegionID => Strategy.GetCountColumnTitle();
-        public string DistanceToProcessRegionEdge => Strategy.GetDensityColumnTitle();
+        public string ProcessRegionID => Strategy.GetProcessRegionId();
+        public string DistanceToProcessRegionEdge => Strategy.GetDistanceToProcessRegionEdge();
 
-        public string CategoryRegionID => Strategy.GetPercentColumnTitle();
+        public string CategoryRegionID => Strategy.GetCategoryRegionId();
         public string DistanceToCategoryRegionEdge => Strategy.GetDistanceToCategoryRegionEdge();
 
-        public string TissueArea => Strategy.GetStdDevColumnTitle();
-        public string Density => Strategy.GetMinColumnTitle();
+        public string TissueArea => Strategy.GetTissueArea();
+        public string Density => Strategy.GetDensity();
 
         /// <summary>
         /// Column order here is the order the table shows: tissue category, phenotypes, cell id,
@@ -302,27 +302,27 @@ namespace Mango.Views
         /// </summary>
         private string GetComponentMinString(CompartmentType compartment, int index)
         {
-            return Strategy.GetCompartmentStatHeader(compartment, Cyvirel.ImageMath.STAT.MIN, index);
+            return Strategy.GetCompartmentComponentStat(compartment, Cyvirel.ImageMath.STAT.MIN, index);
         }
 
         private string GetComponentMeanString(CompartmentType compartment, int index)
         {
-            return Strategy.GetCompartmentStatHeader(compartment, Cyvirel.ImageMath.STAT.MEAN, index);
+            return Strategy.GetCompartmentComponentStat(compartment, Cyvirel.ImageMath.STAT.MEAN, index);
         }
 
         private string GetComponentMaxString(CompartmentType compartment, int index)
         {
-            return Strategy.GetCompartmentStatHeader(compartment, Cyvirel.ImageMath.STAT.MAX, index);
+            return Strategy.GetCompartmentComponentStat(compartment, Cyvirel.ImageMath.STAT.MAX, index);
         }
 
         private string GetComponentStdDevString(CompartmentType compartment, int index)
         {
-            return Strategy.GetCompartmentStatHeader(compartment, Cyvirel.ImageMath.STAT.STD, index);
+            return Strategy.GetCompartmentComponentStat(compartment, Cyvirel.ImageMath.STAT.STD, index);
         }
 
         private string GetComponentTotalString(CompartmentType compartment, int index)
         {
-            return Strategy.GetCompartmentStatHeader(compartment, Cyvirel.ImageMath.STAT.TOTAL, index);
+            return Strategy.GetCompartmentComponentStat(compartment, Cyvirel.ImageMath.STAT.TOTAL, index);
         }
 
         /// <summary>
@@ -331,27 +331,27 @@ namespace Mango.Views
         /// </summary>
         private string GetCellComponentMinString(int index)
         {
-            return Strategy.GetStatHeader(Cyvirel.ImageMath.STAT.MIN, index);
+            return Strategy.GetCellComponentStat(Cyvirel.ImageMath.STAT.MIN, index);
         }
 
         private string GetCellComponentMeanString(int index)
         {
-            return Strategy.GetStatHeader(Cyvirel.ImageMath.STAT.MEAN, index);
+            return Strategy.GetCellComponentStat(Cyvirel.ImageMath.STAT.MEAN, index);
         }
 
         private string GetCellComponentMaxString(int index)
         {
-            return Strategy.GetStatHeader(Cyvirel.ImageMath.STAT.MAX, index);
+            return Strategy.GetCellComponentStat(Cyvirel.ImageMath.STAT.MAX, index);
         }
 
         private string GetCellComponentStdDevString(int index)
         {
-            return Strategy.GetStatHeader(Cyvirel.ImageMath.STAT.STD, index);
+            return Strategy.GetCellComponentStat(Cyvirel.ImageMath.STAT.STD, index);
         }
 
         private string GetCellComponentTotalString(int index)
         {
-            return Strategy.GetStatHeader(Cyvirel.ImageMath.STAT.TOTAL, index);
+            return Strategy.GetCellComponentStat(Cyvirel.ImageMath.STAT.TOTAL, index);
         }
 
         /// <summary>
@@ -359,7 +359,7 @@ namespace Mango.Views
         /// </summary>
         public string GetPhenotype(int index)
         {
-            return Strategy.GetBinHeader(index);
+            return Strategy.GetPhenotypeName(index);
         }
 
         /// <summary>
@@ -368,15 +368,15 @@ namespace Mango.Views
         /// </summary>
         public string GetConfidence(int index)
         {
-            return Strategy.GetBinValueHeader(index);
+            return Strategy.GetPhenotypeConfidence(index);
         }
 
-        public string NucleusArea => Strategy.GetCompartmentHeader(CompartmentType.Nucleus);
-        public string NucleusAreaInPercent => Strategy.GetCompartmentMeanHeader(CompartmentType.Nucleus);
+        public string NucleusArea => Strategy.GetCompartmentAreaString(CompartmentType.Nucleus);
+        public string NucleusAreaInPercent => Strategy.GetCompartmentAreaInPercent(CompartmentType.Nucleus);
         public string NucleusCompactness => Strategy.GetCompartmentCompactness(CompartmentType.Nucleus);
-        public string NucleusMajorAxis => Strategy.GetCompartmentMinHeader(CompartmentType.Nucleus);
-        public string NucleusMinorAxis => Strategy.GetCompartmentMaxHeader(CompartmentType.Nucleus);
-        public string NucleusAxisRatio => Strategy.GetCompartmentCountHeader(CompartmentType.Nucleus);
+        public string NucleusMajorAxis => Strategy.GetCompartmentMajorAxis(CompartmentType.Nucleus);
+        public string NucleusMinorAxis => Strategy.GetCompartmentMinorAxis(CompartmentType.Nucleus);
+        public string NucleusAxisRatio => Strategy.GetCompartmentAxisRatio(CompartmentType.Nucleus);
 
         /// <summary>
         /// Component indexes 0 to 3 each have their own property.
