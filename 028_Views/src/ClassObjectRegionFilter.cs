@@ -52,7 +52,7 @@ internal sealed class ClassObjectRegionFilter : RegionStatsLabelBase
     }
 
     #region External entrypoints
-    public override string MaxLabel()
+    public override string GetTissueArea()
     {
         if (HasAvailableClasses())
         {
@@ -64,7 +64,7 @@ internal sealed class ClassObjectRegionFilter : RegionStatsLabelBase
     }
     
 
-    public override string SumLabel()
+    public override string GetDensity()
     {
         if (HasAvailableClasses())
         {

@@ -30,12 +30,12 @@ internal sealed class ClassRegionLabel : RegionStatsLabelBase
         }
     }
 
-    public override string MaxLabel()
+    public override string GetTissueArea()
     {
         return string.Empty;
     }
 
-    public override string SumLabel()
+    public override string GetDensity()
     {
         return string.Empty;
     }

@@ -5,11 +5,11 @@ using Mango.Data;
 internal sealed class NamedRegionRow: RegionInfoRow {
     public NamedRegionRow(RegionWrapper region, Mango.Views.SharedRowData rowData) : base(region, rowData) { }
 
-  public override string MeanLabel() {
-    // Named regions show their name in place of the default mean label.
+  public override string GetRegionIdName() {
+    // Named regions show their name in place of the default ID.
     if (GetRegion() is INamedRegionId) {
       return ((INamedRegionId)GetRegion()).IdName;
     }
-    return base.MeanLabel();
+    return base.GetRegionIdName();
   }
 }

@@ -46,12 +46,12 @@ internal class RegionInfoRow : StatisticNameProvider
 		this.region = region;
 	}
 
-	public override string MeanLabel()
+	public override string GetRegionIdName()
 	{
 		return FormatIdNumber(GetRegion());
 	}
 
-	public override string MedianLabel()
+	public override string GetContainingClassName()
 	{
 		if (string.IsNullOrEmpty(regionName))
 		{
@@ -60,7 +60,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return regionName;
 	}
 
-	public override string StdDevLabel()
+	public override string GetRegionTypeName()
 	{
 		RegionWrapper regionWrapper = GetRegion();
 		if ((object)regionWrapper is INamedRegionType)
@@ -70,32 +70,32 @@ internal class RegionInfoRow : StatisticNameProvider
 		return string.Empty;
 	}
 
-	public override string MinLabel()
+	public override string GetCellCount()
 	{
 		return string.Empty;
 	}
 
-	public override string MaxLabel()
+	public override string GetTissueArea()
 	{
 		return string.Empty;
 	}
 
-	public override string SumLabel()
+	public override string GetDensity()
 	{
 		return string.Empty;
 	}
 
-	public override string CountLabel()
+	public override string GetPositionX()
 	{
 		return FormatDoubleOrEmpty(GetRegionValue(GetRegion()));
 	}
 
-	public override string AreaLabel()
+	public override string GetPositionY()
 	{
 		return FormatDoubleOrEmpty(GetRegionAverage(GetRegion()));
 	}
 
-	public override string VarianceLabel()
+	public override string GetProcessRegionId()
 	{
 		if (GetRegion() == null)
 		{
@@ -110,7 +110,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatIntOrNa(count);
 	}
 
-	public override string SkewnessLabel()
+	public override string GetDistanceToProcessRegionEdge()
 	{
 		if (GetRegion() == null)
 		{
@@ -125,7 +125,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatDoubleOrNa(ratio);
 	}
 
-	public override string KurtosisLabel()
+	public override string GetCategoryRegionId()
 	{
 		if (GetRegion() == null)
 		{
@@ -138,7 +138,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatIntOrNa(rank);
 	}
 
-	public override string EnergyLabel()
+	public override string GetDistanceToCategoryRegionEdge()
 	{
 		if (GetRegion() == null)
 		{
@@ -151,12 +151,12 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatDoubleOrNa(share);
 	}
 
-	public override string EntropyLabel()
+	public override string GetAreaString()
 	{
 		return FormatNonNegative(GetRegionDensity(GetRegion()));
 	}
 
-	public override string RangeLabel()
+	public override string GetAreaInPercent()
 	{
 		if (area < 0.0)
 		{
@@ -165,7 +165,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatPercent(area);
 	}
 
-	public override string PercentileLabel()
+	public override string GetCompactness()
 	{
 		// With no region, compactness stays at its initial value and that value is formatted
 		// instead of an empty string.
@@ -176,7 +176,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatRatio(compactness);
 	}
 
-	public override string CentroidLabel()
+	public override string GetMajorAxis()
 	{
 		if (GetCachedAxisLengths() == null)
 		{
@@ -185,7 +185,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatRatio(GetCachedAxisLengths()[1]);
 	}
 
-	public override string PerimeterLabel()
+	public override string GetMinorAxis()
 	{
 		if (GetCachedAxisLengths() == null)
 		{
@@ -194,7 +194,7 @@ internal class RegionInfoRow : StatisticNameProvider
 		return FormatRatio(GetCachedAxisLengths()[0]);
 	}
 
-	public override string RatioLabel()
+	public override string GetAxisRatio()
 	{
 		string empty = string.Empty;
 		// The ratio divides the second axis length by the first; a zero first length gives
@@ -207,7 +207,7 @@ internal class RegionInfoRow : StatisticNameProvider
 	}
 
 	/// <summary>
-	/// Axis lengths are fetched once per row and reused by the centroid, perimeter and ratio
+	/// Axis lengths are fetched once per row and reused by the major axis, minor axis and axis ratio
 	/// labels; a null result is fetched again next time.
 	/// </summary>
 	private double[] GetCachedAxisLengths()

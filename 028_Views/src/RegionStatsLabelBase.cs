@@ -15,7 +15,7 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
 
     private Dictionary<string, double[]> statsCache = new Dictionary<string, double[]>();
     /// <summary>
-    /// A negative value marks the normalized area as not yet computed, so RangeLabel computes it
+    /// A negative value marks the normalized area as not yet computed, so GetAreaInPercent computes it
     /// once and then caches it.
     /// </summary>
     private double normalizedArea = RegionMetrics.MissingDouble();
@@ -36,25 +36,25 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
     }
 
     /// <summary>
-    /// These label slots are reused to show summary values. Median shows the class name, Min shows
-    /// the region count, Entropy shows the total area and Range shows the normalized area.
+    /// A summary row: the class column shows the class name, the cell count the region count, the
+    /// area the total area and the area in percent the normalized area.
     /// </summary>
-    public override string MeanLabel()
+    public override string GetRegionIdName()
     {
         return StringResources.GetString(311631473);
     }
 
-    public override string StdDevLabel()
+    public override string GetRegionTypeName()
     {
         return string.Empty;
     }
 
-    public override string MedianLabel()
+    public override string GetContainingClassName()
     {
         return GetClassName();
     }
 
-    public override string MinLabel()
+    public override string GetCellCount()
     {
         if (Regions == null)
         {
@@ -63,37 +63,37 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
         return FormatIntOrEmpty(Regions.Count());
     }
 
-    public override string CountLabel()
+    public override string GetPositionX()
     {
         return string.Empty;
     }
 
-    public override string AreaLabel()
+    public override string GetPositionY()
     {
         return string.Empty;
     }
 
-    public override string VarianceLabel()
+    public override string GetProcessRegionId()
     {
         return string.Empty;
     }
 
-    public override string SkewnessLabel()
+    public override string GetDistanceToProcessRegionEdge()
     {
         return string.Empty;
     }
 
-    public override string KurtosisLabel()
+    public override string GetCategoryRegionId()
     {
         return string.Empty;
     }
 
-    public override string EnergyLabel()
+    public override string GetDistanceToCategoryRegionEdge()
     {
         return string.Empty;
     }
 
-    public override string EntropyLabel()
+    public override string GetAreaString()
     {
         if (Regions == null)
         {
@@ -105,7 +105,7 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
         return FormatNonNegative(calculator.Area(Regions.Sum(w => w.Region.Area)));
     }
 
-    public override string RangeLabel()
+    public override string GetAreaInPercent()
     {
         if (Regions == null || Regions.Count() == 0)
         {
@@ -118,22 +118,22 @@ internal abstract class RegionStatsLabelBase : StatisticNameProvider
         return FormatPercent(normalizedArea);
     }
 
-    public override string PercentileLabel()
+    public override string GetCompactness()
     {
         return string.Empty;
     }
 
-    public override string CentroidLabel()
+    public override string GetMajorAxis()
     {
         return string.Empty;
     }
 
-    public override string PerimeterLabel()
+    public override string GetMinorAxis()
     {
         return string.Empty;
     }
 
-    public override string RatioLabel()
+    public override string GetAxisRatio()
     {
         return string.Empty;
     }

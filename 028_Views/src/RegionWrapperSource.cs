@@ -26,12 +26,12 @@ internal sealed class RegionWrapperSource : RegionStatsLabelBase
 		}
 	}
 
-	public override string MaxLabel()
+	public override string GetTissueArea()
 	{
 		return string.Empty;
 	}
 
-	public override string SumLabel()
+	public override string GetDensity()
 	{
 		return string.Empty;
 	}

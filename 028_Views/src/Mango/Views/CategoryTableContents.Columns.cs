@@ -19,10 +19,10 @@ namespace Mango.Views
         protected StatisticNameProvider Statistics { get; private set; }
 
         /// <summary>Shown in the column whose index label is TableContentIDFactory.ContainingClassName.</summary>
-        public string Class => Statistics.MedianLabel();
+        public string Class => Statistics.GetContainingClassName();
 
         /// <summary>Shown in the column whose index label is TableContentIDFactory.IdName.</summary>
-        public string ID => Statistics.MeanLabel();
+        public string ID => Statistics.GetRegionIdName();
     }
 
     /// <summary>One classified region of the category table.</summary>

@@ -17,25 +17,25 @@ namespace Mango.Views
 
         protected StatisticNameProvider Statistics { get; private set; }
 
-        public string Class => Statistics.MedianLabel();
-        public string ID => Statistics.MeanLabel();
-        public string Col_CellCount => Statistics.MinLabel();
-        public string Col_GlobalArea => Statistics.MaxLabel();
-        public string Col_Density => Statistics.SumLabel();
+        public string Class => Statistics.GetContainingClassName();
+        public string ID => Statistics.GetRegionIdName();
+        public string Col_CellCount => Statistics.GetCellCount();
+        public string Col_GlobalArea => Statistics.GetTissueArea();
+        public string Col_Density => Statistics.GetDensity();
 
-        public string PositionX => Statistics.CountLabel();
-        public string PositionY => Statistics.AreaLabel();
-        public string ProcessRegionId => Statistics.VarianceLabel();
-        public string DistanceToProcessRegionEdge => Statistics.SkewnessLabel();
-        public string CategoryRegionId => Statistics.KurtosisLabel();
-        public string DistanceToCategoryRegionEdge => Statistics.EnergyLabel();
+        public string PositionX => Statistics.GetPositionX();
+        public string PositionY => Statistics.GetPositionY();
+        public string ProcessRegionId => Statistics.GetProcessRegionId();
+        public string DistanceToProcessRegionEdge => Statistics.GetDistanceToProcessRegionEdge();
+        public string CategoryRegionId => Statistics.GetCategoryRegionId();
+        public string DistanceToCategoryRegionEdge => Statistics.GetDistanceToCategoryRegionEdge();
 
-        public string AreaPixels => Statistics.EntropyLabel();
-        public string AreaInPercent => Statistics.RangeLabel();
-        public string Compactness => Statistics.PercentileLabel();
-        public string MajorAxis => Statistics.CentroidLabel();
-        public string MinorAxis => Statistics.PerimeterLabel();
-        public string AxisRatio => Statistics.RatioLabel();
+        public string AreaPixels => Statistics.GetAreaString();
+        public string AreaInPercent => Statistics.GetAreaInPercent();
+        public string Compactness => Statistics.GetCompactness();
+        public string MajorAxis => Statistics.GetMajorAxis();
+        public string MinorAxis => Statistics.GetMinorAxis();
+        public string AxisRatio => Statistics.GetAxisRatio();
 
         private string Component(STAT stat, int id)
         {

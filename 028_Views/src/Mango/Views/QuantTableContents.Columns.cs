@@ -17,9 +17,9 @@ namespace Mango.Views
         protected StatisticNameProvider Statistics { get; private set; }
 
         /// <summary>Shown in the column whose index label is TableContentIDFactory.IdName.</summary>
-        public string ID => Statistics.MeanLabel();
+        public string ID => Statistics.GetRegionIdName();
 
         /// <summary>Shown in the region name column.</summary>
-        public string RegionName => Statistics.StdDevLabel();
+        public string RegionName => Statistics.GetRegionTypeName();
     }
 }
