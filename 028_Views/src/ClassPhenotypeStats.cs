@@ -121,7 +121,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
             return true;
 
         // Otherwise we can filter on name.
-        return GetRegionName(Cell_Result[0]) == get_Phenotype();
+        return GetRegionClassName(Cell_Result[0]) == get_Phenotype();
     }
 
     private bool MatchesDisambiguationGroup(RegionWrapper[] Cell_Result)
@@ -289,7 +289,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     private double SumCompartmentDensity(CellCompartment.CompartmentType Index)
     {
         // Cells without a region for this compartment add zero instead of being skipped.
-        return FilteredCells.Sum(a => { return a[(int) Index] != null ? GetRegionDensity(a[(int) Index]) : 0; });
+        return FilteredCells.Sum(a => { return a[(int) Index] != null ? GetCalibratedArea(a[(int) Index]) : 0; });
     }
 
     /// <summary>

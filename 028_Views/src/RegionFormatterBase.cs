@@ -42,7 +42,7 @@ abstract class RegionFormatterBase
         return string.Empty;
     }
 
-    protected string GetRegionName(RegionWrapper region)
+    protected string GetRegionClassName(RegionWrapper region)
     {
         if (region != null)
         {
@@ -138,8 +138,8 @@ abstract class RegionFormatterBase
     }
 
     /// <summary>
-    /// Zero counts as missing here, matching the ZeroInt that GetRegionCount and GetRegionRank
-    /// return for a null region, so a real count of 0 also shows as not available.
+    /// Zero counts as missing here, matching the ZeroInt that GetProcessRegionIndex and GetClassObjectRegionIndex
+    /// return for a null region, so a real index of 0 also shows as not available.
     /// </summary>
     protected string FormatIntOrNa(int count)
     {
@@ -210,7 +210,7 @@ abstract class RegionFormatterBase
         return value.ToString(Consts.DecimalPlaces4ClassCounts);
     }
 
-    protected double GetRegionValue(RegionWrapper region)
+    protected double GetCentroidX(RegionWrapper region)
     {
         if (region != null)
         {
@@ -219,7 +219,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MinusOneInt();
     }
 
-    protected double GetRegionAverage(RegionWrapper region)
+    protected double GetCentroidY(RegionWrapper region)
     {
         if (region != null)
         {
@@ -228,7 +228,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MinusOneInt();
     }
 
-    protected int GetRegionCount(RegionWrapper region)
+    protected int GetProcessRegionIndex(RegionWrapper region)
     {
         if (region != null)
         {
@@ -237,7 +237,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.ZeroInt();
     }
 
-    protected double GetRegionRatio(RegionWrapper region)
+    protected double GetDistanceToProcessEdge(RegionWrapper region)
     {
         if (region != null)
         {
@@ -246,7 +246,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MissingDouble();
     }
 
-    protected int GetRegionRank(RegionWrapper region)
+    protected int GetClassObjectRegionIndex(RegionWrapper region)
     {
         if (region != null)
         {
@@ -255,7 +255,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.ZeroInt();
     }
 
-    protected double GetRegionShare(RegionWrapper region)
+    protected double GetDistanceToClassEdge(RegionWrapper region)
     {
         if (region != null)
         {
@@ -264,7 +264,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MissingDouble();
     }
 
-    protected double GetRegionDensity(RegionWrapper region)
+    protected double GetCalibratedArea(RegionWrapper region)
     {
         if (region != null)
         {
@@ -273,7 +273,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MissingDouble();
     }
 
-    protected double GetRegionArea(RegionWrapper region)
+    protected double GetNormalizedArea(RegionWrapper region)
     {
         if (region != null)
         {
@@ -282,7 +282,7 @@ abstract class RegionFormatterBase
         return RegionMetrics.MissingDouble();
     }
 
-    protected double GetRegionExtent(RegionWrapper region)
+    protected double GetRegionCompactness(RegionWrapper region)
     {
         if (region != null)
         {

@@ -10,15 +10,15 @@ using Mango.Views;
 
 internal class RegionInfoRow : StatisticNameProvider
 {
-	private string regionName;
+	private string className;
 
-	private int count;
+	private int processRegionIndex;
 
-	private int rank;
+	private int classRegionIndex;
 
-	private double ratio = RegionMetrics.MissingDouble();
+	private double distanceToProcessEdge = RegionMetrics.MissingDouble();
 
-	private double share = RegionMetrics.MissingDouble();
+	private double distanceToClassEdge = RegionMetrics.MissingDouble();
 
 	private double area = RegionMetrics.MissingDouble();
 
@@ -53,11 +53,11 @@ internal class RegionInfoRow : StatisticNameProvider
 
 	public override string GetContainingClassName()
 	{
-		if (string.IsNullOrEmpty(regionName))
+		if (string.IsNullOrEmpty(className))
 		{
-			regionName = GetRegionName(GetRegion());
+			className = GetRegionClassName(GetRegion());
 		}
-		return regionName;
+		return className;
 	}
 
 	public override string GetRegionTypeName()
@@ -87,12 +87,12 @@ internal class RegionInfoRow : StatisticNameProvider
 
 	public override string GetPositionX()
 	{
-		return FormatDoubleOrEmpty(GetRegionValue(GetRegion()));
+		return FormatDoubleOrEmpty(GetCentroidX(GetRegion()));
 	}
 
 	public override string GetPositionY()
 	{
-		return FormatDoubleOrEmpty(GetRegionAverage(GetRegion()));
+		return FormatDoubleOrEmpty(GetCentroidY(GetRegion()));
 	}
 
 	public override string GetProcessRegionId()
@@ -102,12 +102,12 @@ internal class RegionInfoRow : StatisticNameProvider
 			return string.Empty;
 		}
 		// A cached value equal to RegionMetrics.ZeroInt() is treated as not yet computed, so a
-		// region whose real count equals it is recomputed on every call.
-		if (count == RegionMetrics.ZeroInt())
+		// region whose real index equals it is recomputed on every call.
+		if (processRegionIndex == RegionMetrics.ZeroInt())
 		{
-			count = GetRegionCount(GetRegion());
+			processRegionIndex = GetProcessRegionIndex(GetRegion());
 		}
-		return FormatIntOrNa(count);
+		return FormatIntOrNa(processRegionIndex);
 	}
 
 	public override string GetDistanceToProcessRegionEdge()
@@ -116,13 +116,13 @@ internal class RegionInfoRow : StatisticNameProvider
 		{
 			return string.Empty;
 		}
-		// Negative means not yet computed, so ratio must stay non-negative once fetched or it is
+		// Negative means not yet computed, so the distance must stay non-negative once fetched or it is
 		// fetched again on each call.
-		if (ratio < 0.0)
+		if (distanceToProcessEdge < 0.0)
 		{
-			ratio = GetRegionRatio(GetRegion());
+			distanceToProcessEdge = GetDistanceToProcessEdge(GetRegion());
 		}
-		return FormatDoubleOrNa(ratio);
+		return FormatDoubleOrNa(distanceToProcessEdge);
 	}
 
 	public override string GetCategoryRegionId()
@@ -131,11 +131,11 @@ internal class RegionInfoRow : StatisticNameProvider
 		{
 			return string.Empty;
 		}
-		if (rank == RegionMetrics.ZeroInt())
+		if (classRegionIndex == RegionMetrics.ZeroInt())
 		{
-			rank = GetRegionRank(GetRegion());
+			classRegionIndex = GetClassObjectRegionIndex(GetRegion());
 		}
-		return FormatIntOrNa(rank);
+		return FormatIntOrNa(classRegionIndex);
 	}
 
 	public override string GetDistanceToCategoryRegionEdge()
@@ -144,23 +144,23 @@ internal class RegionInfoRow : StatisticNameProvider
 		{
 			return string.Empty;
 		}
-		if (share < 0.0)
+		if (distanceToClassEdge < 0.0)
 		{
-			share = GetRegionShare(GetRegion());
+			distanceToClassEdge = GetDistanceToClassEdge(GetRegion());
 		}
-		return FormatDoubleOrNa(share);
+		return FormatDoubleOrNa(distanceToClassEdge);
 	}
 
 	public override string GetAreaString()
 	{
-		return FormatNonNegative(GetRegionDensity(GetRegion()));
+		return FormatNonNegative(GetCalibratedArea(GetRegion()));
 	}
 
 	public override string GetAreaInPercent()
 	{
 		if (area < 0.0)
 		{
-			area = GetRegionArea(GetRegion());
+			area = GetNormalizedArea(GetRegion());
 		}
 		return FormatPercent(area);
 	}

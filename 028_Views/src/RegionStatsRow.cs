@@ -14,39 +14,39 @@ using Mango.Views;
 /// </summary>
 internal sealed class RegionStatsRow : StatisticsFormatterBase
 {
-	private string m_cellIdentificationStr;
+	private string m_className;
 	private Region m_convertedRegion;
 
-	private double[] m_convertedRegionArea;
+	private double[] m_convertedRegionAxisLengths;
 	private RegionWrapper[] m_orderedRegionGroup;
 
-	private int m_xLocation = RegionMetrics.ZeroInt();
-	private double m_yLocation = RegionMetrics.MissingDouble();
+	private int m_processRegionIndex = RegionMetrics.ZeroInt();
+	private double m_distanceToProcessEdge = RegionMetrics.MissingDouble();
 
-	private int m_xLocationInMicrons = RegionMetrics.ZeroInt();
-	private double m_yLocationInMicrons = RegionMetrics.MissingDouble();
+	private int m_classRegionIndex = RegionMetrics.ZeroInt();
+	private double m_distanceToClassEdge = RegionMetrics.MissingDouble();
 
 	/// <summary>
 	/// Three slots, one per compartment type. The enum values are used directly as indexes, so they
 	/// must stay within 0..2.
 	/// </summary>
-	private double[] m_cellComponentAreaInPixels =
+	private double[] m_compartmentCompactness =
 		Enumerable.Repeat(RegionMetrics.MissingDouble(), 3).ToArray();
-	private double[] m_cellComponentAreaInMicrons =
+	private double[] m_compartmentNormalizedArea =
 		Enumerable.Repeat(RegionMetrics.MissingDouble(), 3).ToArray();
 
 	/// <summary>
 	/// Per-compartment axis-length arrays. Null means not yet computed, or the compartment is
 	/// absent.
 	/// </summary>
-	private List<double[]> m_compartmentAreas = new List<double[]>(
+	private List<double[]> m_compartmentAxisLengths = new List<double[]>(
 		 Enumerable.Repeat<double[]>(null, 3));
 	private Dictionary<CellCompartment.CompartmentType, Dictionary<string, double[]>>
 		m_cellComponentDataInPixels
 			= new Dictionary<CellCompartment.CompartmentType, Dictionary<string, double[]>>();
 
-	private double m_convertedRegionAreaInPixels = RegionMetrics.MissingDouble();
-	private double m_convertedRegionAreaInMicrons = RegionMetrics.MissingDouble();
+	private double m_convertedRegionCompactness = RegionMetrics.MissingDouble();
+	private double m_convertedRegionNormalizedArea = RegionMetrics.MissingDouble();
 
 	private Dictionary<string, double[]> m_convertedRegionData
 		= new Dictionary<string, double[]>();
@@ -116,10 +116,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 	public override string GetContainingClassName()
 	{
-		if (string.IsNullOrEmpty(m_cellIdentificationStr))
-			m_cellIdentificationStr = GetRegionName(FirstLevelRegion);
+		if (string.IsNullOrEmpty(m_className))
+			m_className = GetRegionClassName(FirstLevelRegion);
 
-		return m_cellIdentificationStr;
+		return m_className;
 	}
 	public override string GetTissueArea()
 	{
@@ -136,12 +136,12 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 	public override string GetPositionX()
 	{
-		return FormatDoubleOrEmpty(GetRegionValue(FirstLevelRegion));
+		return FormatDoubleOrEmpty(GetCentroidX(FirstLevelRegion));
 	}
 
 	public override string GetPositionY()
 	{
-		return FormatDoubleOrEmpty(GetRegionAverage(FirstLevelRegion));
+		return FormatDoubleOrEmpty(GetCentroidY(FirstLevelRegion));
 	}
 
 	public override string GetProcessRegionId()
@@ -150,10 +150,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 			return String.Empty;
 
 		// A result equal to ZeroInt cannot be cached, so it is recomputed on every call.
-		if (m_xLocation == RegionMetrics.ZeroInt())
-			m_xLocation = GetRegionCount(FirstLevelRegion);
+		if (m_processRegionIndex == RegionMetrics.ZeroInt())
+			m_processRegionIndex = GetProcessRegionIndex(FirstLevelRegion);
 
-		return FormatIntOrNa(m_xLocation);
+		return FormatIntOrNa(m_processRegionIndex);
 	}
 
 	public override string GetDistanceToProcessRegionEdge()
@@ -163,10 +163,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 		// The cache sentinel is any negative value. A computed negative result is therefore
 		// recomputed each time.
-		if (m_yLocation < 0)
-			m_yLocation = GetRegionRatio(FirstLevelRegion);
+		if (m_distanceToProcessEdge < 0)
+			m_distanceToProcessEdge = GetDistanceToProcessEdge(FirstLevelRegion);
 
-		return FormatDoubleOrNa(m_yLocation);
+		return FormatDoubleOrNa(m_distanceToProcessEdge);
 	}
 
 	public override string GetCategoryRegionId()
@@ -174,10 +174,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		if (OrderedRegionGroup == null)
 			return String.Empty;
 
-		if (m_xLocationInMicrons == RegionMetrics.ZeroInt())
-			m_xLocationInMicrons = GetRegionRank(FirstLevelRegion);
+		if (m_classRegionIndex == RegionMetrics.ZeroInt())
+			m_classRegionIndex = GetClassObjectRegionIndex(FirstLevelRegion);
 
-		return FormatIntOrNa(m_xLocationInMicrons);
+		return FormatIntOrNa(m_classRegionIndex);
 	}
 
 	public override string GetDistanceToCategoryRegionEdge()
@@ -185,10 +185,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		if (OrderedRegionGroup == null)
 			return String.Empty;
 
-		if (m_yLocationInMicrons < 0)
-			m_yLocationInMicrons = GetRegionShare(FirstLevelRegion);
+		if (m_distanceToClassEdge < 0)
+			m_distanceToClassEdge = GetDistanceToClassEdge(FirstLevelRegion);
 
-		return FormatDoubleOrNa(m_yLocationInMicrons);
+		return FormatDoubleOrNa(m_distanceToClassEdge);
 	}
 	#endregion base region content
 
@@ -200,7 +200,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 	{
 		string areaStr = string.Empty;
 		if (OrderedRegionGroup != null)
-			areaStr = FormatNonNegative(GetRegionDensity(OrderedRegionGroup[(int)type]));
+			areaStr = FormatNonNegative(GetCalibratedArea(OrderedRegionGroup[(int)type]));
 
 		return areaStr;
 	}
@@ -221,10 +221,10 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		{
 			// Missing compartments give MissingDouble. When that is negative, the lookup is
 			// repeated on each call.
-			if (m_cellComponentAreaInMicrons[(int)type] < 0)
-				m_cellComponentAreaInMicrons[(int)type] = GetCompartmentAreaMicrons(OrderedRegionGroup[(int)type]);
+			if (m_compartmentNormalizedArea[(int)type] < 0)
+				m_compartmentNormalizedArea[(int)type] = GetCompartmentNormalizedArea(OrderedRegionGroup[(int)type]);
 
-			areaStr = FormatPercent(m_cellComponentAreaInMicrons[(int)type]);
+			areaStr = FormatPercent(m_compartmentNormalizedArea[(int)type]);
 		}
 		return areaStr;
 	}
@@ -234,15 +234,15 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		string areaStr = string.Empty;
 		if (ConvertedRegionGlobal != null)
 		{
-			if (m_convertedRegionAreaInMicrons < 0)
+			if (m_convertedRegionNormalizedArea < 0)
 			{
 				// The class name always comes from the first-level region, even though the area is
 				// measured on the merged region. This dereferences FirstLevelRegion, so index 0
 				// must be non-null whenever any compartment exists.
 				string firstLevelDesc = RegionMetrics.GetClassName(FirstLevelRegion.Region, GetRowData());
-				m_convertedRegionAreaInMicrons = RegionMetrics.GetNormalizedAreaForClass(ConvertedRegionGlobal, GetRowData(), firstLevelDesc);
+				m_convertedRegionNormalizedArea = RegionMetrics.GetNormalizedAreaForClass(ConvertedRegionGlobal, GetRowData(), firstLevelDesc);
 			}
-			areaStr = FormatPercent(m_convertedRegionAreaInMicrons);
+			areaStr = FormatPercent(m_convertedRegionNormalizedArea);
 		}
 		return areaStr;
 	}
@@ -251,29 +251,29 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 	public override string GetCompartmentCompactness(CellCompartment.CompartmentType type)
 	{
-		string stringDifference = string.Empty;
+		string compactnessStr = string.Empty;
 		if (OrderedRegionGroup != null)
 		{
-			if (m_cellComponentAreaInPixels[(int)type] < 0)
-				m_cellComponentAreaInPixels[(int)type] = GetRegionExtent(OrderedRegionGroup[(int)type]);
+			if (m_compartmentCompactness[(int)type] < 0)
+				m_compartmentCompactness[(int)type] = GetRegionCompactness(OrderedRegionGroup[(int)type]);
 
-			stringDifference = FormatRatio(m_cellComponentAreaInPixels[(int)type]);
+			compactnessStr = FormatRatio(m_compartmentCompactness[(int)type]);
 		}
-		return stringDifference;
+		return compactnessStr;
 	}
 
 	public override string GetCellCompactness()
 	{
-		string differenceString = string.Empty;
+		string cellCompactnessStr = string.Empty;
 		if (ConvertedRegionGlobal != null)
 		{
-			if (m_convertedRegionAreaInPixels < 0)
+			if (m_convertedRegionCompactness < 0)
 			{
-				m_convertedRegionAreaInPixels = RegionMetrics.GetCompactness(ConvertedRegionGlobal);
+				m_convertedRegionCompactness = RegionMetrics.GetCompactness(ConvertedRegionGlobal);
 			}
-			differenceString = FormatRatio(m_convertedRegionAreaInPixels);
+			cellCompactnessStr = FormatRatio(m_convertedRegionCompactness);
 		}
-		return differenceString;
+		return cellCompactnessStr;
 	}
 
 
@@ -420,24 +420,24 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 	{
 		// Both a null region wrapper and a null Region leave the slot null. The caller then shows
 		// NotAvailableText.
-		if (m_compartmentAreas[(int)type] == null && OrderedRegionGroup != null)
+		if (m_compartmentAxisLengths[(int)type] == null && OrderedRegionGroup != null)
 		{
 			if (OrderedRegionGroup[(int)type] != null && OrderedRegionGroup[(int)type].Region != null)
-				m_compartmentAreas[(int)type] = RegionMetrics.GetAxisLengths(OrderedRegionGroup[(int)type].Region, GetRowData());
+				m_compartmentAxisLengths[(int)type] = RegionMetrics.GetAxisLengths(OrderedRegionGroup[(int)type].Region, GetRowData());
 		}
 
-		return m_compartmentAreas[(int)type];
+		return m_compartmentAxisLengths[(int)type];
 	}
 
 	private double[] GetConvertedRegionData()
 	{
-		if (m_convertedRegionArea == null && ConvertedRegionGlobal != null)
-			m_convertedRegionArea = RegionMetrics.GetAxisLengths(ConvertedRegionGlobal, GetRowData());
+		if (m_convertedRegionAxisLengths == null && ConvertedRegionGlobal != null)
+			m_convertedRegionAxisLengths = RegionMetrics.GetAxisLengths(ConvertedRegionGlobal, GetRowData());
 
-		return m_convertedRegionArea;
+		return m_convertedRegionAxisLengths;
 	}
 
-	private double GetCompartmentAreaMicrons(RegionWrapper compartment)
+	private double GetCompartmentNormalizedArea(RegionWrapper compartment)
 	{
 		if (FirstLevelRegion == null || compartment == null)
 			return RegionMetrics.MissingDouble();
