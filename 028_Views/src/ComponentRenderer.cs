@@ -39,7 +39,7 @@ internal sealed class ComponentRenderer : CompositeRenderer
     public override void Serialize(Serializer s)
     {
         int SerialVersion = 1;
-        s.Serialize((object)SerialVersion, "SerialVersion");
+        s.Serialize(SerialVersion, "SerialVersion");
         base.Serialize(s);
     }
 

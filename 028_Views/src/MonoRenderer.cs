@@ -204,7 +204,7 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
     public override void Serialize(Serializer s)
     {
         int nSerialVersion = 1;
-        s.Serialize((object)nSerialVersion, "SerialVersion");
+        s.Serialize(nSerialVersion, "SerialVersion");
         base.Serialize(s);
     }
 

@@ -63,9 +63,9 @@ internal class RegionInfoRow : StatisticNameProvider
 	public override string GetRegionTypeName()
 	{
 		RegionWrapper regionWrapper = GetRegion();
-		if ((object)regionWrapper is INamedRegionType)
+		if (regionWrapper is INamedRegionType)
 		{
-			return ((INamedRegionType)(object)regionWrapper).TypeName;
+			return ((INamedRegionType)regionWrapper).TypeName;
 		}
 		return string.Empty;
 	}

@@ -20,9 +20,9 @@ internal sealed partial class SpectralRegionRenderer : RegionRenderer<SpectralRe
 	public void DrawTo(Graphics graphics, Rectangle targetRect, Rectangle sourceRect, FieldVan van, ImageViewTypeSettings settings)
 	{
 		// Only snapshot vans carry spectral regions; any other van draws nothing.
-		if ((object)van is SnapshotVan)
+		if (van is SnapshotVan)
 		{
-			SnapshotVan snapshotVan = (SnapshotVan)(object)van;
+			SnapshotVan snapshotVan = (SnapshotVan)van;
 			DrawTo(graphics, targetRect, sourceRect, snapshotVan.SpectralRegions);
 		}
 	}

@@ -36,7 +36,7 @@ namespace Mango.Views
         {
             set
             {
-                ((PseudocolorRenderer)(object)PictureRenderer).PseudocolorLUT = value;
+                ((PseudocolorRenderer)PictureRenderer).PseudocolorLUT = value;
             }
         }
 
@@ -44,7 +44,7 @@ namespace Mango.Views
         {
             set
             {
-                ((PseudocolorRenderer)(object)PictureRenderer).PseudocolorScheme = value;
+                ((PseudocolorRenderer)PictureRenderer).PseudocolorScheme = value;
             }
         }
 
