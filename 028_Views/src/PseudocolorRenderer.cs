@@ -49,8 +49,7 @@ sealed class PseudocolorRenderer : PictureRendererBase, IDisplayPseudocolor
             return null;
 
         // Only the cube data is used as the single layer, not the individual components.
-        var retVal = new List<Array> {v.GetCube().Data};
-        return retVal;
+        return new List<Array> {v.GetCube().Data};
     }
 
     public override SerializableRange<decimal>[] DrawTo(Graphics g, Rectangle img, Rectangle canvas, FieldVan v)

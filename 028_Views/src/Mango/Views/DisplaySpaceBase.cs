@@ -107,19 +107,13 @@ namespace Mango.Views {
         /// <param name="worldPoint">The world point.</param>
         /// <returns>A point.</returns>
         protected PointD WorldToDisplayImpl(PointD worldPoint) {
-            double x;
-            // This value is the first row of the matrix, the X result, despite being stored in y;
-            // the two values are swapped back into order when the point is built.
-            double y = worldPoint.X * m_worldToDisplayMatrix[0, 0]
+            double newX = worldPoint.X * m_worldToDisplayMatrix[0, 0]
                 + worldPoint.Y * m_worldToDisplayMatrix[0, 1]
                 + m_worldToDisplayMatrix[0, 2];
-            double newy = worldPoint.X * m_worldToDisplayMatrix[1, 0]
+            double newY = worldPoint.X * m_worldToDisplayMatrix[1, 0]
                 + worldPoint.Y * m_worldToDisplayMatrix[1, 1]
                 + m_worldToDisplayMatrix[1, 2];
-            x = newy;
-            // Arguments are given as (first row, second row), which is X then Y.
-            PointD dptSwap = new PointD(y, x);
-            return dptSwap;
+            return new PointD(newX, newY);
         }
 
         /// <summary>
@@ -128,17 +122,13 @@ namespace Mango.Views {
         /// <param name="displayPoint">The display point.</param>
         /// <returns>A point.</returns>
         protected PointD DisplayToWorldImpl(PointD displayPoint) {
-            double x;
-            // Same swap pattern as the world to display mapping: y holds the X result here.
-            double y = displayPoint.X * m_displayToWorldMatrix[0, 0]
+            double newX = displayPoint.X * m_displayToWorldMatrix[0, 0]
                 + displayPoint.Y * m_displayToWorldMatrix[0, 1]
                 + m_displayToWorldMatrix[0, 2];
-            double newy = displayPoint.X * m_displayToWorldMatrix[1, 0]
+            double newY = displayPoint.X * m_displayToWorldMatrix[1, 0]
                 + displayPoint.Y * m_displayToWorldMatrix[1, 1]
                 + m_displayToWorldMatrix[1, 2];
-            x = newy;
-            PointD dptSwap = new PointD(y, x);
-            return dptSwap;
+            return new PointD(newX, newY);
         }
 
         /// <summary>

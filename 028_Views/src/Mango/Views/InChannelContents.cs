@@ -180,8 +180,7 @@ namespace Mango.Views {
         }
 
         private static string GetSerializationName(string columnName) {
-            string result = string.Format("{0}_column", columnName);
-            return result;
+            return string.Format("{0}_column", columnName);
         }
 
         /// <summary>
