@@ -50,49 +50,49 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     public ClassPhenotypeStats(string phenotype, int DisambiguatorIndex,string phenotypeDisplayName, SharedRowData data)
         : base(data)
     {
-        set_Phenotype(phenotype);
-        set_WantedPhenotype(phenotypeDisplayName);
-        set_IndexOfWantedPhenotype_In_SchemaGuid_Ordering(DisambiguatorIndex);
+        SetPhenotype(phenotype);
+        SetWantedPhenotype(phenotypeDisplayName);
+        SetDisambiguatorIndex(DisambiguatorIndex);
     }
 
-    private string get_Phenotype()
+    private string GetPhenotype()
     {
         return phenotype;
     }
 
-    private void set_Phenotype(string value)
+    private void SetPhenotype(string value)
     {
         phenotype = value;
     }
 
-    private string get_WantedPhenotype()
+    private string GetWantedPhenotype()
     {
         return wantedPhenotype;
     }
 
-    private void set_WantedPhenotype(string value)
+    private void SetWantedPhenotype(string value)
     {
         wantedPhenotype = value;
     }
 
-    private int get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()
+    private int GetDisambiguatorIndex()
     {
         return disambiguatorIndex;
     }
 
-    private void set_IndexOfWantedPhenotype_In_SchemaGuid_Ordering(int value)
+    private void SetDisambiguatorIndex(int value)
     {
         disambiguatorIndex = value;
     }
 
-    private IEnumerable<ClassObjectRegion> get_ClassObjects()
+    private IEnumerable<ClassObjectRegion> GetClassObjects()
     {
         // Only compute if not cached or empty.
         if (classObjects == null || Enumerable.Count(classObjects) == 0)
         {
             // The Where is deferred, so later enumerations read the row data's class objects as
             // they are then.
-            classObjects = Enumerable.Where(GetRowData().ClassObjects, a => a.ClassName == get_Phenotype());
+            classObjects = Enumerable.Where(GetRowData().ClassObjects, a => a.ClassName == GetPhenotype());
         }
 
         return classObjects;
@@ -114,20 +114,20 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
         }
     }
 
-    private bool MatchesPhenotype(RegionWrapper[] Cell_Result)
+    private bool MatchesPhenotype(RegionWrapper[] cellRegions)
     {
         // Mixed class info matches every cell.
-        if (get_Phenotype() == RegionMetrics.MixedClassName())
+        if (GetPhenotype() == RegionMetrics.MixedClassName())
             return true;
 
         // Otherwise we can filter on name.
-        return GetRegionClassName(Cell_Result[0]) == get_Phenotype();
+        return GetRegionClassName(cellRegions[0]) == GetPhenotype();
     }
 
-    private bool MatchesDisambiguationGroup(RegionWrapper[] Cell_Result)
+    private bool MatchesDisambiguationGroup(RegionWrapper[] cellRegions)
     {
         // The unset index means no disambiguation group applies, so every cell passes this filter.
-        if (get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering() == RegionMetrics.UnsetIndex())
+        if (GetDisambiguatorIndex() == RegionMetrics.UnsetIndex())
         {
             // There are no disambiguation groups.
             return true;
@@ -137,20 +137,20 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
         if (GetRowData().PhenotypeResultsTable == null) return false;
 
         // Should have results.
-        if (Enumerable.Count(GetRowData().PhenotypeResultsTable.SchemaIds) <= get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering())
+        if (Enumerable.Count(GetRowData().PhenotypeResultsTable.SchemaIds) <= GetDisambiguatorIndex())
             return false;
 
         // Should contain the wanted schema.
-        if (!GetRowData().PhenotypeResultsTable.ContainsSchema(GetRowData().PhenotypeSchemaIds[get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()]))
+        if (!GetRowData().PhenotypeResultsTable.ContainsSchema(GetRowData().PhenotypeSchemaIds[GetDisambiguatorIndex()]))
             return false;
 
-        Guid wantedGuid = GetRowData().PhenotypeSchemaIds[get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering()];
+        Guid wantedGuid = GetRowData().PhenotypeSchemaIds[GetDisambiguatorIndex()];
         PhenotypeResultCollection results = GetRowData().PhenotypeResultsTable.GetResults(wantedGuid);
-        int IdNumber = Cell_Result[0].IdNumber;
+        int IdNumber = cellRegions[0].IdNumber;
         // A cell with no result for the wanted schema fails; otherwise it passes only when its
         // phenotype name equals the wanted name exactly.
         return results.GetMatchingResults(IdNumber) != null
-               && results.GetMatchingResults(IdNumber).Phenotype.Name == get_WantedPhenotype();
+               && results.GetMatchingResults(IdNumber).Phenotype.Name == GetWantedPhenotype();
     }
 
     /// <summary>
@@ -168,7 +168,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <returns></returns>
     public override string GetContainingClassName()
     {
-        return (get_Phenotype());
+        return (GetPhenotype());
     }
 
     /// <summary>
@@ -188,8 +188,8 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     {
         // Density uses the class objects' area only for a single named class; the mixed class or
         // no classes fall back to the area normalization.
-        if (HasAvailableClasses() && get_Phenotype() != RegionMetrics.MixedClassName())
-            return (FormatNonNegative(SumClassObjects(get_ClassObjects())));
+        if (HasAvailableClasses() && GetPhenotype() != RegionMetrics.MixedClassName())
+            return (FormatNonNegative(SumClassObjects(GetClassObjects())));
         else
             return (FormatNonNegative(GetAreaNormalization()));
     }
@@ -200,8 +200,8 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <returns></returns>
     public override string GetDensity()
     {
-        if (HasAvailableClasses() && get_Phenotype() != RegionMetrics.MixedClassName())
-            return (FormatDensity(get_ClassObjects(), FilteredCells.Count()));
+        if (HasAvailableClasses() && GetPhenotype() != RegionMetrics.MixedClassName())
+            return (FormatDensity(GetClassObjects(), FilteredCells.Count()));
         else
             return (FormatDensity(FilteredCells.Count()));
     }
@@ -541,12 +541,12 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     public override string GetPhenotypeName(int new_cellSelectIndex)
     {
         // Fix for when checkboxes change.
-        if (new_cellSelectIndex != get_IndexOfWantedPhenotype_In_SchemaGuid_Ordering())
+        if (new_cellSelectIndex != GetDisambiguatorIndex())
         {
             return RegionMetrics.NoneLabel();
         }
 
-        return get_WantedPhenotype();
+        return GetWantedPhenotype();
     }
 
     /// <summary>

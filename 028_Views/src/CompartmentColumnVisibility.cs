@@ -13,7 +13,7 @@ internal sealed class CompartmentColumnVisibility : RegionColumnVisibility
 
 	public CompartmentColumnVisibility(CellTableViewSettings settings) : base(settings)
 	{
-		Settings_set(settings);
+		SetSettings(settings);
 	}
 
 	private CellTableViewSettings Settings
@@ -21,7 +21,7 @@ internal sealed class CompartmentColumnVisibility : RegionColumnVisibility
 		get { return m_settings; }
 	}
 
-	private void Settings_set(CellTableViewSettings value)
+	private void SetSettings(CellTableViewSettings value)
 	{
 		m_settings = value;
 	}

@@ -53,7 +53,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 
 	public RegionStatsRow(RegionWrapper[] regionGroup, SharedRowData sharedRowData) : base(sharedRowData)
 	{
-		OrderedRegionGroup_set(regionGroup);
+		SetOrderedRegionGroup(regionGroup);
 	}
 
 	private RegionWrapper[] OrderedRegionGroup
@@ -61,7 +61,7 @@ internal sealed class RegionStatsRow : StatisticsFormatterBase
 		get { return m_orderedRegionGroup; }
 	}
 
-	private void OrderedRegionGroup_set(RegionWrapper[] value)
+	private void SetOrderedRegionGroup(RegionWrapper[] value)
 	{
 		m_orderedRegionGroup = value;
 	}
