@@ -264,9 +264,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// Density summed over the cells for a compartment.
     /// </summary>
     /// <returns></returns>
-    public override string GetCompartmentAreaString(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAreaString(CellCompartment.CompartmentType compartmentType)
     {
-        return (FormatNonNegative(SumCompartmentDensity(componentIndex)));
+        return (FormatNonNegative(SumCompartmentDensity(compartmentType)));
     }
 
     /// <summary>
@@ -286,18 +286,18 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
         return FormatNonNegative(total);
     }
 
-    private double SumCompartmentDensity(CellCompartment.CompartmentType Index)
+    private double SumCompartmentDensity(CellCompartment.CompartmentType compartmentType)
     {
         // Cells without a region for this compartment add zero instead of being skipped.
-        return FilteredCells.Sum(a => { return a[(int) Index] != null ? GetCalibratedArea(a[(int) Index]) : 0; });
+        return FilteredCells.Sum(a => { return a[(int) compartmentType] != null ? GetCalibratedArea(a[(int) compartmentType]) : 0; });
     }
 
     /// <summary>
     /// Normalized area for a compartment.
     /// </summary>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    public override string GetCompartmentAreaInPercent(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAreaInPercent(CellCompartment.CompartmentType compartmentType)
     {
         // With no filtered cells the percentage is zero and the area cache is left untouched.
         if (FilteredCells.Count == 0)
@@ -306,7 +306,7 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
         }
 
         // Else total up.
-        return FormatPercent(GetCompartmentArea(componentIndex));
+        return FormatPercent(GetCompartmentArea(compartmentType));
     }
 
     /// <summary>
@@ -326,14 +326,14 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Returns the normalized area for a compartment type (i.e. membrane). 
     /// </summary>
-    /// <param name="Index"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    private double GetCompartmentArea(CellCompartment.CompartmentType Index)
+    private double GetCompartmentArea(CellCompartment.CompartmentType compartmentType)
     {
         // 1) Calculate area cache.
-        if (compartmentAreas[(int)Index] < 0)
+        if (compartmentAreas[(int)compartmentType] < 0)
         {
-            IEnumerable<Region> compartments = GetCompartmentRegions(Index);
+            IEnumerable<Region> compartments = GetCompartmentRegions(compartmentType);
 
             // An empty compartment returns zero without caching, so it is re-queried next time.
             if (compartments.Count() == 0)
@@ -349,19 +349,19 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
                 ? RegionMetrics.MixedClassName()
                 : classNames.First();
 
-            compartmentAreas[(int) Index] = RegionMetrics
+            compartmentAreas[(int) compartmentType] = RegionMetrics
                 .GetNormalizedAreaForRegions(compartments.ToArray(), GetRowData(), className);
         }
 
-        return compartmentAreas[(int) Index];
+        return compartmentAreas[(int) compartmentType];
     }
 
     /// <summary>
     /// Compartment compactness.
     /// </summary>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    public override string GetCompartmentCompactness(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentCompactness(CellCompartment.CompartmentType compartmentType)
     {
         return (string.Empty);
     }
@@ -369,9 +369,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Compartment major axis.
     /// </summary>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    public override string GetCompartmentMajorAxis(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentMajorAxis(CellCompartment.CompartmentType compartmentType)
     {
         return (string.Empty);
     }
@@ -379,9 +379,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Compartment minor axis.
     /// </summary>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    public override string GetCompartmentMinorAxis(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentMinorAxis(CellCompartment.CompartmentType compartmentType)
     {
         return (string.Empty);
     }
@@ -389,9 +389,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Compartment axis ratio.
     /// </summary>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    public override string GetCompartmentAxisRatio(CellCompartment.CompartmentType componentIndex)
+    public override string GetCompartmentAxisRatio(CellCompartment.CompartmentType compartmentType)
     {
         return (string.Empty);
     }
@@ -435,65 +435,65 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Intensity statistic for a compartment and channel.
     /// </summary>
-    /// <param name="componentIndex"></param>
-    /// <param name="method"></param>
-    /// <param name="channelOffset"></param>
+    /// <param name="compartmentType"></param>
+    /// <param name="stat"></param>
+    /// <param name="componentId"></param>
     /// <returns></returns>
-    public override string GetCompartmentComponentStat(CellCompartment.CompartmentType componentIndex, STAT method,
-        int channelOffset)
+    public override string GetCompartmentComponentStat(CellCompartment.CompartmentType compartmentType, STAT stat,
+        int componentId)
     {
         double[] pixelFunctions = null;
 
-        string component = GetRowData().IdToComponent[channelOffset];
+        string component = GetRowData().IdToComponent[componentId];
 
-        pixelFunctions = GetCachedCompartmentStatistics(component, componentIndex);
+        pixelFunctions = GetCachedCompartmentStatistics(component, compartmentType);
 
-        return (FormatStatistic(pixelFunctions, method));
+        return (FormatStatistic(pixelFunctions, stat));
     }
 
     /// <summary>
     /// Intensity helper, returns the overall values for this channel.
     /// </summary>
     /// <param name="component"></param>
-    /// <param name="componentIndex"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    private double[] GetCachedCompartmentStatistics(string component, CellCompartment.CompartmentType componentIndex)
+    private double[] GetCachedCompartmentStatistics(string component, CellCompartment.CompartmentType compartmentType)
     {
         // The per-compartment dictionary is created lazily so each compartment and channel pair is
         // computed once.
-        if (!Enumerable.Contains(compartmentStatistics.Keys, componentIndex))
+        if (!Enumerable.Contains(compartmentStatistics.Keys, compartmentType))
         {
-            compartmentStatistics[componentIndex] = new Dictionary<string, double[]>();
+            compartmentStatistics[compartmentType] = new Dictionary<string, double[]>();
         }
 
         // A null cached entry is treated as missing and recomputed.
-        if (!Enumerable.Contains(compartmentStatistics[componentIndex].Keys, component) ||
-            compartmentStatistics[componentIndex][component] == null)
+        if (!Enumerable.Contains(compartmentStatistics[compartmentType].Keys, component) ||
+            compartmentStatistics[compartmentType][component] == null)
         {
-            IEnumerable<Region> regions = GetCompartmentRegions(componentIndex);
-            compartmentStatistics[componentIndex][component] =
+            IEnumerable<Region> regions = GetCompartmentRegions(compartmentType);
+            compartmentStatistics[compartmentType][component] =
                 RegionMetrics
                     .GetAggregateStatistics(regions, component, GetRowData());
         }
 
-        return compartmentStatistics[componentIndex][component];
+        return compartmentStatistics[compartmentType][component];
     }
 
     /// <summary>
     /// Intensity statistic for a channel.
     /// </summary>
-    /// <param name="method"></param>
-    /// <param name="channelOffset"></param>
+    /// <param name="stat"></param>
+    /// <param name="componentId"></param>
     /// <returns></returns>
-    public override string GetCellComponentStat(STAT method, int channelOffset)
+    public override string GetCellComponentStat(STAT stat, int componentId)
     {
         double[] pixelFunctions = null;
 
-        string component = GetRowData().IdToComponent[channelOffset];
+        string component = GetRowData().IdToComponent[componentId];
 
         pixelFunctions = GetCachedCellStatistics(component);
 
-        return (FormatStatistic(pixelFunctions, method));
+        return (FormatStatistic(pixelFunctions, stat));
     }
 
     /// <summary>
@@ -518,16 +518,16 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Cell results with desired compartment values.
     /// </summary>
-    /// <param name="Index"></param>
+    /// <param name="compartmentType"></param>
     /// <returns></returns>
-    private IEnumerable<Region> GetCompartmentRegions(CellCompartment.CompartmentType Index)
+    private IEnumerable<Region> GetCompartmentRegions(CellCompartment.CompartmentType compartmentType)
     {
         // Cells lacking the requested compartment are dropped, so counts here may be fewer than
         // the filtered cell count.
         IEnumerable<RegionWrapper[]> cells = FilteredCells; // This filters cells on cell type, AND disambiguation group (if such groups exist).
 
         // Now filter on ones that have good values.
-        IEnumerable<Region> preReduced = cells.Select(a => { return a[(int) Index] != null ? a[(int)Index].Region : null;});
+        IEnumerable<Region> preReduced = cells.Select(a => { return a[(int) compartmentType] != null ? a[(int)compartmentType].Region : null;});
 
         return preReduced.Where(m => m != null);
 
@@ -536,12 +536,12 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Phenotype name.
     /// </summary>
-    /// <param name="new_cellSelectIndex"></param>
+    /// <param name="resultIndex"></param>
     /// <returns></returns>
-    public override string GetPhenotypeName(int new_cellSelectIndex)
+    public override string GetPhenotypeName(int resultIndex)
     {
         // Fix for when checkboxes change.
-        if (new_cellSelectIndex != GetDisambiguatorIndex())
+        if (resultIndex != GetDisambiguatorIndex())
         {
             return RegionMetrics.NoneLabel();
         }
@@ -552,9 +552,9 @@ internal sealed class ClassPhenotypeStats : StatisticsFormatterBase
     /// <summary>
     /// Phenotype confidence.
     /// </summary>
-    /// <param name="flippedIndex"></param>
+    /// <param name="resultIndex"></param>
     /// <returns></returns>
-    public override string GetPhenotypeConfidence(int flippedIndex)
+    public override string GetPhenotypeConfidence(int resultIndex)
     {
         return (string.Empty);
     }
