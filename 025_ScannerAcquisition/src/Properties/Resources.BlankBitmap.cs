@@ -5,9 +5,9 @@ namespace Scanner.Acquisition.Properties
     internal partial class Resources
     {
         /// <summary>
-        /// The snapshot label and overview pictures are not part of the sources: each is a blank
-        /// (white) 32-bit ARGB picture made here, sized to the slide area it stands for at 100 µm
-        /// a pixel (label 25 x 26 mm, overview 25 x 75 mm).
+        /// The snapshot label and overview pictures: each is a blank (white) 32-bit ARGB picture,
+        /// sized to the slide area it stands for at 100 µm a pixel (label 25 x 26 mm, overview
+        /// 25 x 75 mm).
         /// </summary>
         private static Bitmap BlankBitmap(int width, int height)
         {
