@@ -170,18 +170,18 @@ namespace Scanner.Data
                 offsetStep = DrawingUtil.MultiplyBy(Step(kind), first.OffsetPixels);
                 float[,] sum = null;
                 omNegative = offsetStart - offsetStep;
-                Rectangle rect = new Rectangle(new Point(offsetStep), omNegative);
-                Rectangle rect2 = new Rectangle(Point.Empty, omNegative);
+                Rectangle shiftedRect = new Rectangle(new Point(offsetStep), omNegative);
+                Rectangle unshiftedRect = new Rectangle(Point.Empty, omNegative);
                 // Predicts the measured ratio from the current estimate as gain at the shifted
                 // position over gain at the origin, in the same later-over-earlier orientation as
                 // the measured ratios.
-                Combine.DivideRegion(ref sum, result, result, rect, rect2.Location, 0, float.MaxValue);
+                Combine.DivideRegion(ref sum, result, result, shiftedRect, unshiftedRect.Location, 0, float.MaxValue);
                 last = null;
                 Combine.Subtract(ref last, sum, first.Image, float.NegativeInfinity, float.PositiveInfinity);
                 // The prediction error is pushed down on the unshifted side and up on the shifted
                 // side, so that repeated steps move the predicted ratio toward the measured one.
-                Combine.SubtractRegion(ref fixedPointScratch, fixedPointScratch, last, rect2, Point.Empty, float.NegativeInfinity, float.PositiveInfinity);
-                Combine.AddRegion(ref fixedPointScratch, fixedPointScratch, last, rect, Point.Empty, float.NegativeInfinity, float.PositiveInfinity);
+                Combine.SubtractRegion(ref fixedPointScratch, fixedPointScratch, last, unshiftedRect, Point.Empty, float.NegativeInfinity, float.PositiveInfinity);
+                Combine.AddRegion(ref fixedPointScratch, fixedPointScratch, last, shiftedRect, Point.Empty, float.NegativeInfinity, float.PositiveInfinity);
             }
 
             // Damps the accumulated error by 0.025 and clamps it to [-10, 10] so one iteration

@@ -56,10 +56,10 @@ namespace Scanner.Data
         {
             _extraSearchDepthMicrons = extraSearchDepthMicrons;
             var flatnessTolerance = CoverSlipFlatnessTolerance;
-            var pointD = slideTopMeasurements.Select(X).ToList();
+            var focusPlanePoints = slideTopMeasurements.Select(ToFocusPlane).ToList();
             // Seating is judged on the readings shifted down to the tissue focus plane, so they
             // are compared against the same range as SampleValidHeightRange.
-            _trayInfo = ValidateSlideSeating(pointD, flatnessTolerance, SampleValidHeightRange, SampleMaxTiltRadians);
+            _trayInfo = ValidateSlideSeating(focusPlanePoints, flatnessTolerance, SampleValidHeightRange, SampleMaxTiltRadians);
 
             // Coplanar filtering drops outliers and tray hits; the filtered set is used only when
             // more than four points survive, otherwise all raw readings are kept so there is still
@@ -289,6 +289,6 @@ namespace Scanner.Data
         /// </summary>
         /// <param name="reading"></param>
         /// <returns></returns>
-        PointD_3D X(HsoReading reading) => new(reading.X, reading.Y, reading.Z + CoverSlipFocusOffset(_coverslipThickness, GLASS_REFRACTIVE_INDEX));
+        PointD_3D ToFocusPlane(HsoReading reading) => new(reading.X, reading.Y, reading.Z + CoverSlipFocusOffset(_coverslipThickness, GLASS_REFRACTIVE_INDEX));
     }
 }

@@ -128,7 +128,7 @@ namespace Scanner.Data
             // scale.
             int desiredWidth = (int)(2500.0 / left[0].PixelSizeMicrons.Width);
             int desiredHeight = (int)(300.0 / left[0].PixelSizeMicrons.Height);
-            double[] array = left.Zip(right, (MonoImageWithExtent<byte> a, MonoImageWithExtent<byte> b) =>
+            double[] edgeOffsets = left.Zip(right, (MonoImageWithExtent<byte> a, MonoImageWithExtent<byte> b) =>
             {
                 double peakToPeak;
                 int peakIndex;
@@ -147,10 +147,10 @@ namespace Scanner.Data
             // Rotation comes from how the edge offset changes between the two strips, divided by
             // their vertical separation. For example, offsets of 100 and 110 with tops 1000 and
             // 21000 give atan(10/20000) ≈ 0.0005 rad.
-            DeltaTheta = Math.Atan((array[1] - array[0]) / (left[1].Extent.Top - left[0].Extent.Top));
+            DeltaTheta = Math.Atan((edgeOffsets[1] - edgeOffsets[0]) / (left[1].Extent.Top - left[0].Extent.Top));
             // This extrapolates the first strip's offset back to Y = 0 along the fitted angle.
             // DeltaX is therefore the offset at the top of the extent.
-            DeltaX = array.First() - left[0].Extent.Top * Math.Tan(DeltaTheta);
+            DeltaX = edgeOffsets.First() - left[0].Extent.Top * Math.Tan(DeltaTheta);
         }
 
         internal MonoImageWithExtent<byte>[] GetSamegWidthLeftAndRightEdgeImagesFor(RgbImageWithExtent overview)
@@ -166,14 +166,14 @@ namespace Scanner.Data
             };
 
             int blurRadius = 25;
-            MonoImageWithExtent<byte>[] array = original
+            MonoImageWithExtent<byte>[] edgeImages = original
                 .Select(a => overview.Crop(new RectangleD(a, desiredSize)))
                 .Select(a => a.MedianPlane())
                 .Select(a => a.ApplyGaussianFilter(blurRadius, 11))
                 .Select(TrimToSlideEdge)
                 .ToArray();
 
-            return array;
+            return edgeImages;
         }
 
         internal MonoImageWithExtent<byte> TrimToSlideEdge(MonoImageWithExtent<byte> edgePlane)
@@ -185,16 +185,16 @@ namespace Scanner.Data
             Inspect.ColumnSum(ref data, image);
             // The first column whose inverted-threshold sum is zero marks where the dark area
             // ends. Columns up to that point are dropped so the image starts at the slide edge.
-            int num = ArrayUtil.FindIndex(data, a => a == 0.0);
+            int edgeColumn = ArrayUtil.FindIndex(data, a => a == 0.0);
             // Index 0 means the first column already has no dark pixels, so the plane is returned
             // unchanged.
-            if (num == 0)
+            if (edgeColumn == 0)
             {
                 return edgePlane;
             }
 
-            PointD pointD = edgePlane.MapToSample(new Point(num, 0));
-            return edgePlane.Crop(new RectangleD(pointD, edgePlane.Extent.Corner - pointD));
+            PointD edgeCorner = edgePlane.MapToSample(new Point(edgeColumn, 0));
+            return edgePlane.Crop(new RectangleD(edgeCorner, edgePlane.Extent.Corner - edgeCorner));
         }
 
         internal PointD FindSampleCorner(MonoImageWithExtent<byte> small)
@@ -206,8 +206,8 @@ namespace Scanner.Data
             Rectangle bounds = new Rectangle(rectangle.Location, new Size(width, rectangle.Height));
             rectangle = Inspect.BoundingRect(small.Image, bounds);
             Size mySize = (new SizeD(4000.0, 3000.0) / small.PixelSizeMicrons).ToSize;
-            Rectangle bounds2 = new Rectangle(rectangle.Location, mySize);
-            return small.MapToSample(Inspect.BoundingRect(small.Image, bounds2).Location);
+            Rectangle cornerBounds = new Rectangle(rectangle.Location, mySize);
+            return small.MapToSample(Inspect.BoundingRect(small.Image, cornerBounds).Location);
         }
 
         internal double TestRegistration()
@@ -217,34 +217,34 @@ namespace Scanner.Data
             // The test region is kept at least 5000 µm from the left and is clamped so Y never
             // goes negative. It sits 2000 µm above the sample corner.
             PointD location = new PointD(Math.Max(5000.0, corner.X), Math.Max(0.0, corner.Y - 2000.0));
-            MonoImageWithExtent<byte> monoImageWithExtent = _slideOverview.Crop(new RectangleD(location, testSize)).MedianPlane();
+            MonoImageWithExtent<byte> slideTest = _slideOverview.Crop(new RectangleD(location, testSize)).MedianPlane();
             // A small-angle rotation plus DeltaX predicts where the test region lies in the
             // rescan. Y gains no offset here, because TestRegistration measures it.
             PointD rescanLocation = location + new SizeD(DeltaX + DeltaTheta * location.Y, -DeltaTheta * location.X);
-            MonoImageWithExtent<byte> monoImageWithExtent2 = _rescanOverview.Crop(new RectangleD(rescanLocation, testSize)).MedianPlane();
+            MonoImageWithExtent<byte> rescanTest = _rescanOverview.Crop(new RectangleD(rescanLocation, testSize)).MedianPlane();
             if (Log.IsDebug)
             {
-                WriteDebugImage(monoImageWithExtent.Image, location, "SlideTestBeforeRegistration", true);
-                WriteDebugImage(monoImageWithExtent2.Image, rescanLocation, "RescanTestBeforeRegistration", false);
+                WriteDebugImage(slideTest.Image, location, "SlideTestBeforeRegistration", true);
+                WriteDebugImage(rescanTest.Image, rescanLocation, "RescanTestBeforeRegistration", false);
             }
-            byte[,] dest = null;
-            byte[,] dest2 = null;
+            byte[,] slideRotated = null;
+            byte[,] rescanRotated = null;
             // Both crops are rotated 90° so the vertical-edge coregistration measures the original
             // Y shift. The result is scaled by pixel height for that reason.
-            Transform.Reorient(ref dest, monoImageWithExtent.Image, REORIENTATIONTYPES.ROTATE90CW);
-            Transform.Reorient(ref dest2, monoImageWithExtent2.Image, REORIENTATIONTYPES.ROTATE90CW);
-            int desiredWidth = (int)(1250.0 / monoImageWithExtent.PixelSizeMicrons.Height);
+            Transform.Reorient(ref slideRotated, slideTest.Image, REORIENTATIONTYPES.ROTATE90CW);
+            Transform.Reorient(ref rescanRotated, rescanTest.Image, REORIENTATIONTYPES.ROTATE90CW);
+            int desiredWidth = (int)(1250.0 / slideTest.PixelSizeMicrons.Height);
             double peakToPeakR;
             int peakIndex;
-            double num = ImageRegistration.CoregisterVerticalEdges(dest, dest2, desiredWidth, 0.5, false, 20, true, out peakToPeakR, out peakIndex) * monoImageWithExtent.PixelSizeMicrons.Height;
-            Log.TraceInformation("Registration test location: {0}, peak to peak {1}, offset {2}", location.ToPoint, peakToPeakR, (int)num);
+            double offset = ImageRegistration.CoregisterVerticalEdges(slideRotated, rescanRotated, desiredWidth, 0.5, false, 20, true, out peakToPeakR, out peakIndex) * slideTest.PixelSizeMicrons.Height;
+            Log.TraceInformation("Registration test location: {0}, peak to peak {1}, offset {2}", location.ToPoint, peakToPeakR, (int)offset);
             if (peakToPeakR < 0.5)
             {
                 // A weak correlation peak means the rotation/offset estimate did not reproduce on
                 // the test region, so registration fails.
                 throw new SlideRegistrationException("Slide registration test failed, please re-validate gantry level");
             }
-            return num;
+            return offset;
         }
 
         private void WriteDebugImage(byte[,] page, PointD corner, string name, bool skipIfExists)
@@ -256,8 +256,8 @@ namespace Scanner.Data
                 return;
             }
             // Colons are replaced because they are not allowed in Windows file names.
-            string text = DateTime.Now.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:sszzz").Replace(':', '.');
-            string path = Path.Combine(GetLogFolder(), string.Format("{0}(x{1}y{2}){3}.tif", name, corner.ToPoint.X, corner.ToPoint.Y, text));
+            string timestamp = DateTime.Now.ToLocalTime().ToString("yyyy-MM-ddTHH:mm:sszzz").Replace(':', '.');
+            string path = Path.Combine(GetLogFolder(), string.Format("{0}(x{1}y{2}){3}.tif", name, corner.ToPoint.X, corner.ToPoint.Y, timestamp));
             Support.Write(page, path, null, null);
         }
     }

@@ -23,16 +23,16 @@ namespace Scanner.Data
         {
             get
             {
-                int num = 0;
-                Range<int>[] tiles = Red.Select<ImageTile<T[]>, Range<int>>(GetRedRange).ToArray();
-                Range<int>[] tiles2 = Green.Select<ImageTile<T[]>, Range<int>>(GetGreenRange).ToArray();
-                Range<int>[] tiles3 = Blue.Select<ImageTile<T[]>, Range<int>>(GetBlueRange).ToArray();
-                Range<int>[] array = new Range<int>[tiles.Length];
-                for (num = 0; num < tiles.Length; num++)
+                int i = 0;
+                Range<int>[] redRanges = Red.Select<ImageTile<T[]>, Range<int>>(GetRedRange).ToArray();
+                Range<int>[] greenRanges = Green.Select<ImageTile<T[]>, Range<int>>(GetGreenRange).ToArray();
+                Range<int>[] blueRanges = Blue.Select<ImageTile<T[]>, Range<int>>(GetBlueRange).ToArray();
+                Range<int>[] shared = new Range<int>[redRanges.Length];
+                for (i = 0; i < redRanges.Length; i++)
                 {
-                    array[num] = new Range<int>(new Range<int>(tiles[num].Bound(tiles2[num])).Bound(tiles3[num]));
+                    shared[i] = new Range<int>(new Range<int>(redRanges[i].Bound(greenRanges[i])).Bound(blueRanges[i]));
                 }
-                return array;
+                return shared;
             }
         }
 
@@ -53,17 +53,17 @@ namespace Scanner.Data
         {
             // The sweep starts from the smallest right edge. It then walks the ranges by their
             // left edge and fails on any gap between covered spans.
-            int num = SharedBoundaries.Min(b => b.Max);
+            int coveredTo = SharedBoundaries.Min(b => b.Max);
             Range<int>[] shared = SharedBoundaries;
             foreach (Range<int> item in shared.OrderBy(a => a.Min))
             {
                 // A range that starts beyond everything covered so far means the strips do not
                 // overlap, so the row cannot be stitched continuously.
-                if (item.Min > num)
+                if (item.Min > coveredTo)
                 {
                     throw new ImageStripRegistrationException("One or more RGB image strips did not fully overlap others when registered together. Please try again.");
                 }
-                num = Math.Max(num, item.Max);
+                coveredTo = Math.Max(coveredTo, item.Max);
             }
         }
 

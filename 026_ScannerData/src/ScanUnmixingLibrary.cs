@@ -104,12 +104,12 @@ namespace Scanner.Data
 
 		public void Deserialize(Serializer ser)
 		{
-			int num = ser.Deserialize<int>("version");
+			int version = ser.Deserialize<int>("version");
 			// Defaults for older versions: version 1 has no flag and no load date, version 2 has
 			// no load date.
 			this.Set_EnableNegativeComponents(false);
 			this.Set_LoadDate(DateTime.MinValue);
-			switch (num)
+			switch (version)
 			{
 			case 1:
 				break;
@@ -121,12 +121,12 @@ namespace Scanner.Data
 				this.Set_EnableNegativeComponents(ser.Deserialize<bool>("enableNegativeComponents"));
 				break;
 			default:
-				throw SerializerUtilities.MakeBadVersionException(this, num, "ScanUnmixingLibrary");
+				throw SerializerUtilities.MakeBadVersionException(this, version, "ScanUnmixingLibrary");
 			}
 			this.Set_Path(ser.Deserialize<string>("path"));
 			// Versions before 3 stored an extra "originalPath" that is read and discarded so the
 			// stream stays aligned.
-			if (num < 3)
+			if (version < 3)
 			{
 				ser.Deserialize<string>("originalPath");
 			}

@@ -42,16 +42,16 @@ namespace Scanner.Data
 		/// </summary>
 		public int Calculate(ushort[,] image)
 		{
-			double num = Inspect.Variance(image);
-			double num2 = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
-			return this.ScaleValue(num, num2);
+			double variance = Inspect.Variance(image);
+			double meanSignal = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
+			return this.ScaleValue(variance, meanSignal);
 		}
 
 		public int Calculate(byte[,] image)
 		{
-			double num = Inspect.Variance(image);
-			double num2 = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
-			return this.ScaleValue(num, num2);
+			double variance = Inspect.Variance(image);
+			double meanSignal = Inspect.PixelSum(image) / DrawingUtil.Area(ArrayUtil.Size(image));
+			return this.ScaleValue(variance, meanSignal);
 		}
 
 		public int Calculate(byte[,,] rgbImage)
@@ -65,9 +65,9 @@ namespace Scanner.Data
 		{
 			// Floor of 10 keeps dim or near-background images from inflating the score. Example:
 			// variance 90, mean 10, background 0 gives 50 * ln(1 + 90/10), about 115.
-			double num = Math.Max(10.0, Math.Abs(meanSignal - this.BackgroundSignalLevel));
-			double num2 = Math.Log(1.0 + rawSharpness / num);
-			return (int)(this.DisplayScaleFactor * num2);
+			double signal = Math.Max(10.0, Math.Abs(meanSignal - this.BackgroundSignalLevel));
+			double logSharpness = Math.Log(1.0 + rawSharpness / signal);
+			return (int)(this.DisplayScaleFactor * logSharpness);
 		}
 
 		private double m_DisplayScaleFactor;

@@ -19,28 +19,28 @@ namespace Scanner.Data
 		/// </summary>
 		public static PointD FindEdge(this AcapellaEngine engine, MonoImageWithExtent<byte> image, int ribbonCount = 8)
 		{
-			PointD[] array = SlideEdgeFinder.FindEdges(engine, image, ribbonCount);
-			PointD[] array2 = array.Where((PointD point) => point.X >= 0.0).ToArray<PointD>();
-			if (array2.Length == 0)
+			PointD[] readings = SlideEdgeFinder.FindEdges(engine, image, ribbonCount);
+			PointD[] keptReadings = readings.Where((PointD point) => point.X >= 0.0).ToArray<PointD>();
+			if (keptReadings.Length == 0)
 			{
 				Log.TraceWarning("SlideEdgeFinder: all edge readings were rejected");
 				throw new SlideEdgeFinder.SlideEdgeNotFoundException();
 			}
-			double num = (from point in array2
+			double meanX = (from point in keptReadings
 			where point.X >= 0.0
-			select point.X).Sum() / (double)array2.Length;
+			select point.X).Sum() / (double)keptReadings.Length;
 			// Divides by the count of kept readings minus one, but never by less than one.
-			double num2 = Math.Sqrt(array2.Sum((PointD point) => Math.Pow(point.X - num, 2.0)) / (double)Math.Max(array2.Length - 1, 1));
-			Range<double> range = new Range<double>(num - 2.0 * num2, num + 2.0 * num2);
-			PointD[] array3 = array2.Where((PointD point) => range.Contains(point.X)).ToArray<PointD>();
+			double sigmaX = Math.Sqrt(keptReadings.Sum((PointD point) => Math.Pow(point.X - meanX, 2.0)) / (double)Math.Max(keptReadings.Length - 1, 1));
+			Range<double> range = new Range<double>(meanX - 2.0 * sigmaX, meanX + 2.0 * sigmaX);
+			PointD[] inRangeReadings = keptReadings.Where((PointD point) => range.Contains(point.X)).ToArray<PointD>();
 			// Y is averaged over every reading, including rejected ones, while X uses only the
 			// filtered readings.
-			PointD pointD = new PointD(array3.Sum((PointD point) => point.X) / (double)array3.Length, array.Sum((PointD point) => point.Y) / (double)array.Length);
+			PointD averageEdge = new PointD(inRangeReadings.Sum((PointD point) => point.X) / (double)inRangeReadings.Length, readings.Sum((PointD point) => point.Y) / (double)readings.Length);
 			Log.TraceDebug("Average tangent X value: {0}", new object[]
 			{
-				pointD.ToPoint
+				averageEdge.ToPoint
 			});
-			return pointD;
+			return averageEdge;
 		}
 
 		/// <summary>

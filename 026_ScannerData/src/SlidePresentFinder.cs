@@ -19,40 +19,40 @@ namespace Scanner.Data
 		{
 			// Central reference region spanning 30000 to 60000 microns along the length and 5000
 			// to 20000 microns across.
-			RectangleD range = new RectangleD(SlidePresentFinder.kSlideMacroLengthRangeMicrons.Min, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.kSlideMacroLengthRangeMicrons.Max - SlidePresentFinder.kSlideMacroLengthRangeMicrons.Min, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
+			RectangleD centerRegion = new RectangleD(SlidePresentFinder.kSlideMacroLengthRangeMicrons.Min, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.kSlideMacroLengthRangeMicrons.Max - SlidePresentFinder.kSlideMacroLengthRangeMicrons.Min, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
 			RectangleD extent = bfOverview.Extent;
-			RectangleD region = new RectangleD(extent.Left, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
+			RectangleD leftEdgeRegion = new RectangleD(extent.Left, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
 			extent = bfOverview.Extent;
-			RectangleD region2 = new RectangleD(extent.Right - SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
+			RectangleD rightEdgeRegion = new RectangleD(extent.Right - SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Min, SlidePresentFinder.EdgeRegionWidthMicrons, SlidePresentFinder.kSlideWidthRangeMicrons.Max - SlidePresentFinder.kSlideWidthRangeMicrons.Min);
 			// Regions are clipped to the image so strips at the extent boundaries stay in bounds.
 			Rectangle imageBounds = new Rectangle(Point.Empty, bfOverview.ImageSizePixels);
-			RectangleD[] source = new RectangleD[]
+			RectangleD[] regions = new RectangleD[]
 			{
-				range,
-				region,
-				region2
+				centerRegion,
+				leftEdgeRegion,
+				rightEdgeRegion
 			};
 			// Only plane 1 of the RGB overview is sampled.
 			byte[,] bwimage = bfOverview.MonoPlane(1).Image;
-			IEnumerable<Rectangle> source2 = source.Select(delegate(RectangleD rr)
+			IEnumerable<Rectangle> pixelRegions = regions.Select(delegate(RectangleD rr)
 			{
 				Point location = ((ImageWithExtent<byte[,,]>)bfOverview).MapToPixel(rr.Location);
 				SizeD size = rr.Size / ((ImageWithExtent<byte[,,]>)bfOverview).PixelSizeMicrons;
 				return new Rectangle(location, size.Floor.ToSize);
 			}).Select((Rectangle r) => DrawingUtil.FitWithin(r, imageBounds));
 			byte[,] workingBuffer = null;
-			List<double> list = (from r in source2
+			List<double> means = (from r in pixelRegions
 			select Inspect.PixelSum(Extent.ExtractRegion<byte>(ref workingBuffer, bwimage, r, BORDER.ZERO)) / DrawingUtil.Area(ArrayUtil.Size(workingBuffer))).ToList<double>();
 			Log.TraceDebug("Center sample: {0}; top sample: {1}; bottom sample: {2}", new object[]
 			{
-				list[0],
-				list[1],
-				list[2]
+				means[0],
+				means[1],
+				means[2]
 			});
 			// Threshold is capped at 254 so a saturated center still leaves a reachable threshold.
 			// Example: center mean 200 gives threshold 205.
-			double num = Math.Min(254.0, SlidePresentFinder.kEdgeRelativeIntensityThreshold * list[0]);
-			return list[1] > num || list[2] > num;
+			double threshold = Math.Min(254.0, SlidePresentFinder.kEdgeRelativeIntensityThreshold * means[0]);
+			return means[1] > threshold || means[2] > threshold;
 		}
 
 		private static Range<double> kSlideMacroLengthRangeMicrons = new Range<double>(30000.0, 60000.0);

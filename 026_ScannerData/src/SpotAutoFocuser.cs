@@ -70,8 +70,8 @@ namespace Scanner.Data
 			// 120.
 			Range<double> range = new Range<double>(ptD_obj.Z - rangeRadiusUm, ptD_obj.Z + rangeRadiusUm);
 			// Number of sharpness readings needed to cover the range at this step size.
-			int num = this.GetPositiveOffsetCount(range, stepSizeUm);
-			List<AutoFocusBase.SharpnessReading> readings = this.m_sharpnessTaker.GetSharpnessReadings(ptD_obj.XY, range.Min, stepSizeUm, num).ToList<AutoFocusBase.SharpnessReading>();
+			int positiveOffsetCount = this.GetPositiveOffsetCount(range, stepSizeUm);
+			List<AutoFocusBase.SharpnessReading> readings = this.m_sharpnessTaker.GetSharpnessReadings(ptD_obj.XY, range.Min, stepSizeUm, positiveOffsetCount).ToList<AutoFocusBase.SharpnessReading>();
 			if (Log.IsDebug)
 			{
 				this.LogSharpnessReadings(readings, range.Min, stepSizeUm);
