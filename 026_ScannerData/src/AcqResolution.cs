@@ -50,8 +50,7 @@ namespace Scanner.Data
 		{
 			get
 			{
-				string ret = String.Format("{0}x", Magnification);
-				return ret;
+				return String.Format("{0}x", Magnification);
 			}
 		}
 
@@ -73,8 +72,7 @@ namespace Scanner.Data
 		{
 			get
 			{
-				string ret = String.Format("{0} µm @{1}", PixelSizeMicrons, MagnificationText);
-				return ret;
+				return String.Format("{0} µm @{1}", PixelSizeMicrons, MagnificationText);
 			}
 		}
 		/// <summary>
@@ -92,8 +90,7 @@ namespace Scanner.Data
 		private double GetPixelSize(float nominalMag, int binning)
 		{
 			double mag = 5 / nominalMag;
-			double binned = mag * binning;
-			return binned;
+			return mag * binning;
 		}
 
         /// <summary>

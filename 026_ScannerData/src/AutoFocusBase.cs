@@ -211,8 +211,7 @@ namespace Scanner.Data
         internal int GetPositiveOffsetCount(Range<double> searchRange, double step)
         {
             var offsetRange = searchRange.Max - searchRange.Min;
-            var stop = (int)Math.Ceiling(offsetRange / step) + 1;
-            return stop;
+            return (int)Math.Ceiling(offsetRange / step) + 1;
         }
 
         /// <summary>

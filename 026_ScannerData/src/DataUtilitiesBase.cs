@@ -610,8 +610,7 @@ namespace Scanner.Data
             var defObjNA = ExposureRules.GetNumericalAperture(Dralaren.Acquisition.Constants.OBJECTIVE_NAME_LP);
             // Light gathering goes with NA squared. For example, a reference NA of 0.8 with an
             // objective NA of 0.4 gives an adjustment of 4.
-            float apertureAdjust = (float)Math.Pow(defObjNA / ExposureRules.GetNumericalAperture(objective.Name), 2);
-            return apertureAdjust;
+            return (float)Math.Pow(defObjNA / ExposureRules.GetNumericalAperture(objective.Name), 2);
         }
         #endregion
 

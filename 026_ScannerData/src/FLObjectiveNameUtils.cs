@@ -15,8 +15,7 @@ namespace Scanner.Data
                            pair.TunableFilterEngaged ? " with filter" : " no filter";
             string objectiveRes = GetResolution(pair.Objective);
 
-            string info = string.Format("Nikon Eclipse Ti, {0}, {1}", objectiveRes, tunableFilterInfo);
-            return info;
+            return string.Format("Nikon Eclipse Ti, {0}, {1}", objectiveRes, tunableFilterInfo);
         }
 
         /// <summary>
@@ -47,8 +46,7 @@ namespace Scanner.Data
         private static int GetMagValue(Mango.Data.Objective Objective)
         {
             // Doubles NominalMag and truncates, so a nominal 4 yields 8 and 2.5 yields 5.
-            int magValue = (int)(Objective.NominalMag * 2);
-            return magValue;
+            return (int)(Objective.NominalMag * 2);
         }
     }
 }

@@ -355,8 +355,7 @@ namespace Scanner.Data
                     throw new ArgumentException("Need to have two strips, not 1, to create ratios.");
                 double[] ratio = signals[0].Zip(signals[1], (a, b) => a / b).ToArray();
                 var smoothed = MovingAverageSmooth(ratio, smoothPixels);
-                var ratioInnerOuter = new Range<double>(smoothed.Min(), smoothed.Max());
-                return ratioInnerOuter;
+                return new Range<double>(smoothed.Min(), smoothed.Max());
             }
 
             private double[] MovingAverageSmooth(double[] data, int smoothPixels)

@@ -254,8 +254,7 @@ namespace Scanner.Data
         {
             // Callers receive a copy, so adding readings later does not change lists already
             // returned.
-            IReadOnlyList<IHaveXYZ<double>> focusSites = new List<IHaveXYZ<double>>(m_focusPoints.Cast<IHaveXYZ<double>>());
-            return focusSites;
+            return new List<IHaveXYZ<double>>(m_focusPoints.Cast<IHaveXYZ<double>>());
         }
 
         /// <summary>

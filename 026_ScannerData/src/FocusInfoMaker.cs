@@ -383,8 +383,7 @@ namespace Scanner.Data
 
                 var seed = m_invalidReadings.Select(a =>
                 {
-                    var coords = m_regionHelper.TrustedLabelMap.MapToPixel(a.Point.XY);
-                    return coords;
+                    return m_regionHelper.TrustedLabelMap.MapToPixel(a.Point.XY);
                 }).Select(a => m_regionHelper.TrustedLabelMap.Image[a.Y, a.X]).ToList();
 
                 // Regions that already have a failed reading are skipped; if every region is
@@ -410,8 +409,7 @@ namespace Scanner.Data
                 Transform.Invert(ref invalidPoints1, m_validLabelMask, false);
                 var pixels = m_invalidReadings.Select(a =>
                 {
-                    var coords = m_mask.MapToPixel(a.Point.XY);
-                    return coords;
+                    return m_mask.MapToPixel(a.Point.XY);
                 }).ToArray();
                 if (pixels.Any())
                 {
@@ -477,8 +475,7 @@ namespace Scanner.Data
             // For an even count this picks the upper of the two middle values; with no valid
             // readings ElementAt throws.
             var selectId = m_validReadings.Count / 2;
-            var method3 = sorted.ElementAt(selectId) / denom;
-            return method3;
+            return sorted.ElementAt(selectId) / denom;
         }
 
         protected void UpdateSurfaceFit()

@@ -125,8 +125,7 @@ namespace Scanner.Data
 			// This takes the column of the 3×3 result whose paired value is smallest in magnitude,
 			// the direction of least spread, and returns it as the plane normal.
 			var i = eVecs.Select(Math.Abs).MinIndex();
-			var pointOnPlane = new SizeD_3D(eVals[0, i], eVals[1, i], eVals[2, i]);
-			return pointOnPlane;
+			return new SizeD_3D(eVals[0, i], eVals[1, i], eVals[2, i]);
 		}
 
 		/// <summary>
@@ -207,8 +206,7 @@ namespace Scanner.Data
 			var planeDirection = allPoints.Except(exclusion).FitPlane(out pointOnPlane);
 
 			var coplanarPoint = targetPoint.PlaceOnPlane(planeDirection, pointOnPlane);
-			var z = targetPoint.DistanceTo(coplanarPoint);
-			return z;
+			return targetPoint.DistanceTo(coplanarPoint);
 		}
 
 		/// <summary>

@@ -75,18 +75,14 @@ namespace Scanner.Data
                 MonoImageWithExtent<byte>[] samegWidthInPixelsOvr = GetSamegWidthLeftAndRightEdgeImagesFor(_rescanOverview);
                 if (Log.IsDebug)
                 {
-                    byte[,] image = samegWidthInPixels[0].Image;
                     PointD center = samegWidthInPixels[0].Extent.Center;
-                    WriteDebugImage(image, center, "SlideLeftForRegistration", true);
-                    byte[,] image2 = samegWidthInPixels[1].Image;
+                    WriteDebugImage(samegWidthInPixels[0].Image, center, "SlideLeftForRegistration", true);
                     center = samegWidthInPixels[1].Extent.Center;
-                    WriteDebugImage(image2, center, "SlideRightForRegistration", true);
-                    byte[,] image3 = samegWidthInPixelsOvr[0].Image;
+                    WriteDebugImage(samegWidthInPixels[1].Image, center, "SlideRightForRegistration", true);
                     center = samegWidthInPixelsOvr[0].Extent.Center;
-                    WriteDebugImage(image3, center, "RescanLeftForRegistration", false);
-                    byte[,] image4 = samegWidthInPixelsOvr[1].Image;
+                    WriteDebugImage(samegWidthInPixelsOvr[0].Image, center, "RescanLeftForRegistration", false);
                     center = samegWidthInPixelsOvr[1].Extent.Center;
-                    WriteDebugImage(image4, center, "RescanRightForRegistration", false);
+                    WriteDebugImage(samegWidthInPixelsOvr[1].Image, center, "RescanRightForRegistration", false);
                 }
 
                 #endregion
@@ -166,14 +162,12 @@ namespace Scanner.Data
             };
 
             int blurRadius = 25;
-            MonoImageWithExtent<byte>[] edgeImages = original
+            return original
                 .Select(a => overview.Crop(new RectangleD(a, desiredSize)))
                 .Select(a => a.MedianPlane())
                 .Select(a => a.ApplyGaussianFilter(blurRadius, 11))
                 .Select(TrimToSlideEdge)
                 .ToArray();
-
-            return edgeImages;
         }
 
         internal MonoImageWithExtent<byte> TrimToSlideEdge(MonoImageWithExtent<byte> edgePlane)

@@ -69,8 +69,7 @@ namespace Scanner.Data
 
         public ImageTile<T[]>[] GetTilesForColor(ColorWheelColor color)
         {
-            ColorWheelColor colorWheelColor = color;
-            switch (colorWheelColor)
+            switch (color)
             {
                 case ColorWheelColor.Red:
                     return Red;
@@ -99,12 +98,9 @@ namespace Scanner.Data
 
         private Range<int> GetColumnRange(ImageTile<T[]> a)
         {
-            Point origin = a.Origin;
-            int x = origin.X;
-            Rectangle extent = a.Extent;
             // The range runs from the tile's origin X to the right of its extent, in row pixel
             // columns.
-            return new Range<int>(x, extent.Right);
+            return new Range<int>(a.Origin.X, a.Extent.Right);
         }
 
         private Range<int> GetRedRange(ImageTile<T[]> a)

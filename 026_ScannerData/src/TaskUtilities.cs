@@ -499,8 +499,7 @@ public static class TaskUtilities
             throw new ArgumentOutOfRangeException(StringLocalizer.Get("TaskUtilities_SequenceTag_Exception"));
         }
 
-        var sequenceTag = string.Format(StringLocalizer.Get("TaskUtilities_SequenceTag_Format"), seqNo);
-        return sequenceTag;
+        return string.Format(StringLocalizer.Get("TaskUtilities_SequenceTag_Format"), seqNo);
     }
 
     private static string SeqTaskFilename(
