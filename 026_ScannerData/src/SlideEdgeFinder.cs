@@ -28,14 +28,14 @@ namespace Scanner.Data
 			}
 			double meanX = (from point in keptReadings
 			where point.X >= 0.0
-			select point.X).Sum() / (double)keptReadings.Length;
+			select point.X).Sum() / keptReadings.Length;
 			// Divides by the count of kept readings minus one, but never by less than one.
-			double sigmaX = Math.Sqrt(keptReadings.Sum((PointD point) => Math.Pow(point.X - meanX, 2.0)) / (double)Math.Max(keptReadings.Length - 1, 1));
+			double sigmaX = Math.Sqrt(keptReadings.Sum((PointD point) => Math.Pow(point.X - meanX, 2.0)) / Math.Max(keptReadings.Length - 1, 1));
 			Range<double> range = new Range<double>(meanX - 2.0 * sigmaX, meanX + 2.0 * sigmaX);
 			PointD[] inRangeReadings = keptReadings.Where((PointD point) => range.Contains(point.X)).ToArray<PointD>();
 			// Y is averaged over every reading, including rejected ones, while X uses only the
 			// filtered readings.
-			PointD averageEdge = new PointD(inRangeReadings.Sum((PointD point) => point.X) / (double)inRangeReadings.Length, readings.Sum((PointD point) => point.Y) / (double)readings.Length);
+			PointD averageEdge = new PointD(inRangeReadings.Sum((PointD point) => point.X) / inRangeReadings.Length, readings.Sum((PointD point) => point.Y) / readings.Length);
 			Log.TraceDebug("Average tangent X value: {0}", new object[]
 			{
 				averageEdge.ToPoint
