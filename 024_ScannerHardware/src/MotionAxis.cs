@@ -436,8 +436,7 @@ namespace Scanner.Hardware
             double decelTime = ((double)mp.Velocity - mp.StartVelocity)/mp.Deceleration;
             double avgSpeed = (mp.Velocity + mp.StartVelocity)/2.0;
 
-            int counts = (int) (decelTime*avgSpeed);
-            return counts;
+            return (int) (decelTime*avgSpeed);
         }
 
         /// <summary>

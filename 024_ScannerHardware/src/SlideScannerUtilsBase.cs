@@ -85,8 +85,7 @@ namespace Scanner.Hardware
 
         protected static CommandProcessor CreateConnection(int dspChipID, int targetChipCount)
         {
-            var controller = new CommandProcessor(dspChipID, targetChipCount);
-            return controller;
+            return new CommandProcessor(dspChipID, targetChipCount);
         }
     }
 }

@@ -675,14 +675,12 @@ namespace Scanner.Hardware
 
         public ILiveViewTaker<ushort[,]> FLImageInPlaceTaker(AcqResolution resolution, ExcitedFilterPair excitedfilter, float exposureMs, bool applyCompensation)
         {
-            var acq = new TakeSinglePlaneFLImage(this, m_illuminationManager, m_triggerManager, this.TriggeredImagingSensor, resolution, new ExposureExcitedFilterPair(exposureMs, excitedfilter), applyCompensation);
-            return acq;
+            return new TakeSinglePlaneFLImage(this, m_illuminationManager, m_triggerManager, this.TriggeredImagingSensor, resolution, new ExposureExcitedFilterPair(exposureMs, excitedfilter), applyCompensation);
         }
 
         public ILiveViewTaker<ushort[,]> FLMsiInPlaceTaker(SpectralSegmentRules rules, AcqResolution resolution, float exposureMs, bool applyCompensation)
         {
-            var acq = new TakeSinglePlaneFLMsi(this, m_illuminationManager, m_triggerManager, this.TriggeredImagingSensor, resolution, this.VectorizedTunableFilter, rules, exposureMs, applyCompensation);
-            return acq;
+            return new TakeSinglePlaneFLMsi(this, m_illuminationManager, m_triggerManager, this.TriggeredImagingSensor, resolution, this.VectorizedTunableFilter, rules, exposureMs, applyCompensation);
         }
 
         /// <summary>

@@ -287,8 +287,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort[] GetMultiBandParameterBlock()
         {
-            ushort[] results = ProcessCommand(new DspOpCode(DspOpCode.DspOpCodes.GetMultiBandParameters));
-            return results;
+            return ProcessCommand(new DspOpCode(DspOpCode.DspOpCodes.GetMultiBandParameters));
         }
 
         public List<MultiBandSettingsItem> GetMultiBandParameters()

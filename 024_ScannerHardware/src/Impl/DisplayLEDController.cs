@@ -25,8 +25,7 @@ namespace Scanner.Hardware.Impl
                 float baseCurrentMilliAmp = ((m_configuration & DisplayLEDDriveSettings.HighCurrentGainRange) == DisplayLEDDriveSettings.HighCurrentGainRange ? 98.4f : 34.44f) / 10000;
                 float gainResolution = baseCurrentMilliAmp / 21.0f;
                 float currentmA = gainResolution * m_currentGain;
-                float totalCurrentmA = 1000.0f * (baseCurrentMilliAmp + currentmA);
-                return totalCurrentmA;
+                return 1000.0f * (baseCurrentMilliAmp + currentmA);
             }
             // Note: relies on the DSP default being PWMUses12BitResolution
             set
@@ -69,8 +68,7 @@ namespace Scanner.Hardware.Impl
             // Currents below the base give a negative quotient, which is clamped to zero
             // before the conversion to uint, since that conversion of a negative float is
             // not defined.
-            uint rawGain = (uint)Math.Max(0.0f, ((output_current_mA / 1000.0f) - baseCurrentMilliAmp) / gainResolution);
-            return rawGain;
+            return (uint)Math.Max(0.0f, ((output_current_mA / 1000.0f) - baseCurrentMilliAmp) / gainResolution);
         }
         
         public void AttachConnection(DspController dsp)

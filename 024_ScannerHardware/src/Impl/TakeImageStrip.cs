@@ -139,8 +139,7 @@ namespace Scanner.Hardware.Impl
             // Speed is limited so that consecutive frames overlap by FrameOverlapFactor. For
             // example, 2000 px × 0.5 µm over 0.1 s × 0.95 gives 9500 µm/s.
             var overlapConstrainedSpeed = SensorExtentWithRoi.Width * m_scanner.Get_MPP(m_objective.Name).Width / (FramePeriodMs / 1000) * (1 - FrameOverlapFactor);
-            var speed = Math.Min(maxStageSpeed, overlapConstrainedSpeed);
-            return speed;
+            return Math.Min(maxStageSpeed, overlapConstrainedSpeed);
         }
 
 

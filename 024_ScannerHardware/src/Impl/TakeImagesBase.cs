@@ -138,7 +138,7 @@ namespace Scanner.Hardware.Impl
 			{
 				// Get offset and analog gain (3X)
 				var gain = m_scanner.ConfigurationHelper.GainFL;
-				var rs1 = new Mango.Data.CameraSettings(
+				return new Mango.Data.CameraSettings(
 					gain,                         // camera gain
 					0,                          // camera offset -- must be 0 in fluorescence mode
 					12,
@@ -146,7 +146,6 @@ namespace Scanner.Hardware.Impl
 					m_sensorResolution.Binning,     // sensor binning
 					m_scanner.PhysicalSensorPatch,    // sensor readout region
 					1);                          // averaging factor
-				return rs1;
 			}
 		}
 
@@ -156,7 +155,7 @@ namespace Scanner.Hardware.Impl
 			{
 				// Get offset and analog gain (2X)
 				var gain = m_scanner.ConfigurationHelper.GainReflective;
-				var rs1 = new Mango.Data.CameraSettings(
+				return new Mango.Data.CameraSettings(
 					gain,							// camera gain
 					0,								// camera offset
 					12,
@@ -165,7 +164,6 @@ namespace Scanner.Hardware.Impl
 					m_scanner.PhysicalSensorPatch,    // sensor readout region
 					1                            // averaging factor
 				);
-				return rs1;
 			}
 		}
 
@@ -174,8 +172,7 @@ namespace Scanner.Hardware.Impl
 			get
 			{
 				// get the scaling and origin for the unbinned image. Sensor ROI is in reference to the unbinned pixel coordinates.
-				var nmPerSensorPixel = m_scanner.Get_MPP(m_objective.Name);
-				return nmPerSensorPixel;
+				return m_scanner.Get_MPP(m_objective.Name);
 			}
 		}
 
@@ -184,8 +181,7 @@ namespace Scanner.Hardware.Impl
 			get
 			{
 				// Binning, gain and bits are narrowed to bytes for the dark-signal lookup.
-				var darkOffset = (ushort)(m_sensor.NominalDarkSignal((byte)(this.CameraSettings.Binning), (byte)this.CameraSettings.Gain, (byte)this.CameraSettings.Bits));
-				return darkOffset;
+				return (ushort)(m_sensor.NominalDarkSignal((byte)(this.CameraSettings.Binning), (byte)this.CameraSettings.Gain, (byte)this.CameraSettings.Bits));
 			}
 		}
 		public Mango.Data.InstrumentConfiguration InstrumentConfiguration { get {
@@ -462,16 +458,14 @@ namespace Scanner.Hardware.Impl
 				Log.TraceDebug("Band {0}: LED selection {1}, Z offset {2}, exposure {3}ms", eaf.ExcitedFilter.ExcitedBand, src, zOffsetCounts, eaf.ExposureMs);
 				// Exposure goes to whole microseconds and the fraction is truncated. For example,
 				// 12.3456 ms becomes 12345.
-				var mbsi = new MultiBandSettingsItem { ExposureMicroseconds = (int)(eaf.ExposureMs * 1000), LEDSelectionBits = src, ZOffsetCountsX2 = zOffsetCounts };
-				return mbsi;
+				return new MultiBandSettingsItem { ExposureMicroseconds = (int)(eaf.ExposureMs * 1000), LEDSelectionBits = src, ZOffsetCountsX2 = zOffsetCounts };
 			}).ToArray();
 		}
 
 		double GetChromaticOffset(Mango.Data.ExcitedFilterPair efp)
 		{
 			var focusWavelength = m_chromaticFocusHelper.FocusCorrectionWavelength(m_scanner, Mango.Data.EImagingMode.im_Fluorescence, efp.IDString);
-			var chromaticPlaneOffsetForNudgingちゅ = m_chromaticFocusHelper.ChromaticCorrection(m_objective, focusWavelength);
-			return chromaticPlaneOffsetForNudgingちゅ;
+			return m_chromaticFocusHelper.ChromaticCorrection(m_objective, focusWavelength);
 		}
 
 		protected void SelectLEDBands(Mango.Data.ExcitedFilterPair efp)
