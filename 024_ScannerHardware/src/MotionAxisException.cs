@@ -76,11 +76,11 @@ namespace Scanner.Hardware
           strList.Add("Commutation Error");
         // One line per flagged event, then instruction and drive fault details appended after all
         // event names.
-        string str = string.Join("\n", (IEnumerable<string>) strList);
+        string str = string.Join("\n", strList);
         if ((this.EventMask & PMDEventMask.InstructionError) == PMDEventMask.InstructionError)
-          str = string.Format("{0}\n{1}", (object) str, (object) this.InstructionError.ToPresentationString());
+          str = string.Format("{0}\n{1}", str, this.InstructionError.ToPresentationString());
         if ((this.EventMask & PMDEventMask.DriveException) == PMDEventMask.DriveException)
-          str = string.Format("{0}\n{1}", (object) str, (object) this.DriveFaultStatus.ToPresentationString());
+          str = string.Format("{0}\n{1}", str, this.DriveFaultStatus.ToPresentationString());
         return str;
       }
     }

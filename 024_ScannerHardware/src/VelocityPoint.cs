@@ -215,9 +215,9 @@ namespace Scanner.Hardware
         public override void Serialize(Serializer ser)
         {
             const int thisVersion = 1;
-            ser.Serialize((object)thisVersion, "Version");
+            ser.Serialize(thisVersion, "Version");
             base.Serialize(ser);
-            ser.Serialize((object)(int)m_homeCommutationPhase, "HomeCommutationPhase");
+            ser.Serialize((int)m_homeCommutationPhase, "HomeCommutationPhase");
         }
 
     }
