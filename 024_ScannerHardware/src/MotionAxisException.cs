@@ -65,23 +65,23 @@ namespace Scanner.Hardware
         // Without an axis, no event details are added.
         if (this.Axis == null)
           return base.Message;
-        List<string> strList = new List<string>() { base.Message };
+        List<string> messageLines = new List<string>() { base.Message };
         if ((this.EventMask & PMDEventMask.InstructionError) == PMDEventMask.InstructionError)
-          strList.Add("Instruction Error");
+          messageLines.Add("Instruction Error");
         if ((this.EventMask & PMDEventMask.CurrentFoldback) == PMDEventMask.CurrentFoldback)
-          strList.Add("Current Foldback");
+          messageLines.Add("Current Foldback");
         if ((this.EventMask & PMDEventMask.DriveException) == PMDEventMask.DriveException)
-          strList.Add("Drive Exception");
+          messageLines.Add("Drive Exception");
         if ((this.EventMask & PMDEventMask.CommutationError) == PMDEventMask.CommutationError)
-          strList.Add("Commutation Error");
+          messageLines.Add("Commutation Error");
         // One line per flagged event, then instruction and drive fault details appended after all
         // event names.
-        string str = string.Join("\n", strList);
+        string message = string.Join("\n", messageLines);
         if ((this.EventMask & PMDEventMask.InstructionError) == PMDEventMask.InstructionError)
-          str = string.Format("{0}\n{1}", str, this.InstructionError.ToPresentationString());
+          message = string.Format("{0}\n{1}", message, this.InstructionError.ToPresentationString());
         if ((this.EventMask & PMDEventMask.DriveException) == PMDEventMask.DriveException)
-          str = string.Format("{0}\n{1}", str, this.DriveFaultStatus.ToPresentationString());
-        return str;
+          message = string.Format("{0}\n{1}", message, this.DriveFaultStatus.ToPresentationString());
+        return message;
       }
     }
   }
