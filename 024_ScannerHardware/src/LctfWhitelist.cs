@@ -2,8 +2,7 @@ namespace Scanner.Hardware
 {
     /// <summary>
     /// Names of the objective-store entries the filter truck is parked at for calibration and
-    /// wide-field imaging, and of the default objective. The configured names are not in the repo:
-    /// each name stands for itself.
+    /// wide-field imaging, and of the default objective. Each name stands for itself.
     /// </summary>
     public static class LctfWhitelist
     {

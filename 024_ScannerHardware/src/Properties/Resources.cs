@@ -1,7 +1,7 @@
 namespace Scanner.Properties
 {
     /// <summary>
-    /// Messages of this part (the resource file is not in the repo).
+    /// Messages of this part.
     /// </summary>
     internal static class Resources
     {
