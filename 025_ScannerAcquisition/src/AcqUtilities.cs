@@ -40,8 +40,7 @@ namespace Scanner.Acquisition
         public static SpectralSegmentBasis MonoBFBand(this IVectorizedSlideScanner scanner, float homeWavelength = (float)540, float expWs = (float)10)
         {
             var bf = HWAccess.GetRgbBFBand(scanner).ApplyExposureTime(expWs);
-            var result = BandUtilities.HomeStateOnly(bf.ApplyHomeWavelength(homeWavelength));
-            return result;
+            return BandUtilities.HomeStateOnly(bf.ApplyHomeWavelength(homeWavelength));
         }
         
         /// <summary>
@@ -57,8 +56,7 @@ namespace Scanner.Acquisition
                     // which one wins. If two targets map to the same wavelength, SubRange receives
                     // it twice.
                     var distances = bfBand.Wavelengths.Select(e => Math.Abs(e - q));
-                    var result = bfBand.Wavelengths[distances.MinIndex()];
-                    return result;
+                    return bfBand.Wavelengths[distances.MinIndex()];
                 };
 
             // The RGB band is normalised to a 1.0 exposure time, so the expWs and homeWavelength
@@ -96,8 +94,7 @@ namespace Scanner.Acquisition
             // 0.325 um.
             var sensorUm = sensorNm/1000.0;
             var mag = scanner.OpticsCouplerInfo.Magnification;
-            var effective = sensorUm/mag;
-            return effective;
+            return sensorUm/mag;
         }
 
         /// <summary>

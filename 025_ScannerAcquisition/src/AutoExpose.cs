@@ -111,8 +111,7 @@ namespace Scanner.Acquisition
       // Requires a non-null Scanner, so subclasses may only call this from GetExposure, which
       // ProcessImpl reaches only when a scanner is present.
       var obj = Scanner.ScopeInfo.GetObjectiveByName(objectiveName);
-      var res = new AcqResolution(objectiveName, obj.NominalMag, binning);
-      return res;
+      return new AcqResolution(objectiveName, obj.NominalMag, binning);
     }
 
 

@@ -110,8 +110,7 @@ namespace Scanner.Acquisition
 
       //  Just recycle the metadata of the first input cube.
       ICube first = images.First();
-      Cube ret = new Cube(filteredImage, first.Info);
-      return ret;
+      return new Cube(filteredImage, first.Info);
     }  //  end method RankedFilter
 
 

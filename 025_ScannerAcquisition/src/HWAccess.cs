@@ -257,8 +257,7 @@ namespace Scanner.Acquisition
             // Band index first, then a fixed 0 and true; both getters in this region build their
             // rule through this one call, so changing these arguments changes the rgb and
             // multispectral bands together.
-            var spectralSegmentForRgb = new SpectralSegmentRules(filter, bandIndex, 0, true);
-            return spectralSegmentForRgb;
+            return new SpectralSegmentRules(filter, bandIndex, 0, true);
         }
 
         #endregion

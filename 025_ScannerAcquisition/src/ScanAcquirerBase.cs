@@ -340,8 +340,7 @@ namespace Scanner.Acquisition
             var deltaZ = -DataItems.FocusInfo.FocusHeightAboveSample(DataItems.ConfigHelperBase.CoverSlipThickness, 1.51) 
                 + Scanner.Data.CoverslipThicknessHelper.NominalMicrons(m_task.Protocol.CoverslipThickness);
 
-            var slideFocus = -1.0 * deltaZ;
-            return slideFocus;
+            return -1.0 * deltaZ;
         }
         private MonoImageWithExtent<short> MakeFocusMap(MonoImageWithExtent<byte> sampleMask,
             DataItems.FocusInfo info, DataItems.Protocol p, int allottedProgress, string scanFolder)

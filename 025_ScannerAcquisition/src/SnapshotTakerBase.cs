@@ -329,8 +329,7 @@ namespace Scanner.Acquisition
     #region Sleats
     private string MsiImageIdentifier(string path)
     {
-      string fileName = Path.GetFileNameWithoutExtension(path);
-      return fileName;
+      return Path.GetFileNameWithoutExtension(path);
     }
 
     private string MsiCaseId(string path)
