@@ -174,7 +174,7 @@ namespace Scanner.Acquisition
 			return sharp.Point.Z;
 		}
 
-		private SpectralSegmentBasis NormalShadingFlow(PointD_3D ptD, bool flag, AcquisitionType type)
+		private SpectralSegmentBasis NormalShadingFlow(PointD_3D ptD, bool homeStateOnly, AcquisitionType type)
 		{
 			AcqResolution resolution;
 			SpectralSegmentRules rangeS;
@@ -210,7 +210,7 @@ namespace Scanner.Acquisition
 			}
 			else
 			{
-				if (flag)
+				if (homeStateOnly)
 				{
 					rangeS = rangeS.HomeStateOnly();
 				}

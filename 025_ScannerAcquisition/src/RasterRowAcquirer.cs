@@ -191,7 +191,7 @@ namespace Scanner.Acquisition
 			}
 		}
 
-		internal abstract BufferedTiffCreatorBase<FieldRow> MakeTiffCreator(string p0, string p1, string p2, string p3, RasterRowProcessorBase<ScannerType> p4);
+		internal abstract BufferedTiffCreatorBase<FieldRow> MakeTiffCreator(string slideID, string studyName, string sampleDescription, string barCode, RasterRowProcessorBase<ScannerType> rowProcessor);
 
 		/// <summary>
 		/// Overview and label must be set before Prepare opens the file, so they become the first
