@@ -119,9 +119,9 @@ namespace InstrumentWidgets
         {
             m_filterComboBox.DisplayMember = nameof(ExcitedFilterPair.IDString);
             System.Windows.Forms.ComboBox.ObjectCollection items = this.m_filterComboBox.Items;
-            ExcitedFilterPair[] obj2 = filters.ToArray<ExcitedFilterPair>();
+            ExcitedFilterPair[] filterItems = filters.ToArray<ExcitedFilterPair>();
             // Items are appended, not replaced, so calling this twice lists each filter again.
-            items.AddRange(obj2);
+            items.AddRange(filterItems);
             // Selecting index 0 raises SelectedIndexChanged, which refreshes the display; with no
             // filters the selection stays empty and SelectedExcitedFilter returns null.
             if (this.m_filterComboBox.Items.Count > 0)
