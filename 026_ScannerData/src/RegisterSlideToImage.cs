@@ -93,9 +93,9 @@ namespace Scanner.Data
                 _testOffset = TestRegistration();
                 // X comes from edge alignment and Y from the test-region check. The two axes are
                 // measured independently.
-                PointD pointD = new PointD(DeltaX, _testOffset);
-                Log.TraceInformation("Slide registration delta theta {0}, delta xy {1}", DeltaTheta, pointD.ToPoint);
-                return new CoordinateTransform(DeltaTheta, pointD);
+                PointD deltaXY = new PointD(DeltaX, _testOffset);
+                Log.TraceInformation("Slide registration delta theta {0}, delta xy {1}", DeltaTheta, deltaXY.ToPoint);
+                return new CoordinateTransform(DeltaTheta, deltaXY);
 
                 #endregion
             }
@@ -104,9 +104,9 @@ namespace Scanner.Data
                 Log.TraceInformation("Slide registration failed: {0}", ex.Message);
                 throw;
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                Log.TraceError("Slide registration failed with unknown reason", ex2);
+                Log.TraceError("Slide registration failed with unknown reason", ex);
                 // Unexpected errors are wrapped so callers only need to handle
                 // SlideRegistrationException. Known registration failures are rethrown unchanged.
                 throw new SlideRegistrationException("Unable to register slide to the rescanned image");
