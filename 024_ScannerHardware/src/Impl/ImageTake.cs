@@ -118,15 +118,15 @@ namespace Scanner.Hardware.Impl
                         throw e;
                     }
                 }
-                catch (Scanner.Data.AcquisitionSequenceStalledException e2)
+                catch (Scanner.Data.AcquisitionSequenceStalledException e)
                 {
-                    if (RecoverFromStalledAcquisitionSequence(e2.PendingCameraFrameCount))
+                    if (RecoverFromStalledAcquisitionSequence(e.PendingCameraFrameCount))
                     {
                         ++retryCount;
                     }
                     else
                     {
-                        throw e2;
+                        throw e;
                     }
                 }
             }
