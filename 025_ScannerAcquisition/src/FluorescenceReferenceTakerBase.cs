@@ -459,10 +459,10 @@ namespace Scanner.Acquisition
             float[,] scaledShading = null;
             // Uses the same 3211 scaling and 6422 clamp as ComputeShadingAdjustedSimpleData, so
             // the assessment reflects the stored gradient.
-            Transform.Scale(ref scaledShading, shading, 3211, 1, 0, 6422, false);
+            Transform.Scale(ref scaledShading, shading, FLShadingCalculator.SuggestedShadingFullScale, 1, 0, 6422, false);
             ushort[,] gradient = null;
             General.ToUInt16(ref gradient, scaledShading);
-            var su = FLShadingValidator.NonUniformity(shadingInfo, gradient, 3211, 8, 8, true, 3);
+            var su = FLShadingValidator.NonUniformity(shadingInfo, gradient, FLShadingCalculator.SuggestedShadingFullScale, 8, 8, true, 3);
 
             var uniformityImagePath = ReferenceUtils.AssessmentImagePath(excFilter, o, acquisitionType);
             // Creates the folder first, because writing the image needs the directory to exist.
