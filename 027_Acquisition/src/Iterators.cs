@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
@@ -8,7 +10,7 @@ internal static class Iterators
     /// Hand-written iterator state machine. State -2 means not yet handed out, 0 to 6 produce
     /// values, and -1 marks running or finished.
     /// </summary>
-    internal sealed class SeedEnumerable : IGenericSequence<int>, IStepSequence, IGenericEnumerator<int>, IReleasable, IStepEnumerator
+    internal sealed class SeedEnumerable : IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
     {
         private int state;
 
@@ -28,11 +30,11 @@ internal static class Iterators
         }
 
         [DebuggerHidden]
-        void IReleasable.Release()
+        void IDisposable.Dispose()
         {
         }
 
-        bool IStepEnumerator.MoveNext()
+        bool IEnumerator.MoveNext()
         {
             // Yields seven values in a fixed order; the third and fifth are XORed with seed.
             switch (state)
@@ -80,27 +82,33 @@ internal static class Iterators
             }
         }
 
-        [DebuggerHidden]
-        int IGenericEnumerator<int>.GetCurrent()
+        int IEnumerator<int>.Current
         {
-            return current;
+            [DebuggerHidden]
+            get
+            {
+                return current;
+            }
         }
 
         [DebuggerHidden]
-        void IStepEnumerator.Reset()
+        void IEnumerator.Reset()
         {
             // Restarting is not supported; a new enumerator must be requested.
             throw new NotSupportedException();
         }
 
-        [DebuggerHidden]
-        object IStepEnumerator.GetCurrent()
+        object IEnumerator.Current
         {
-            return current;
+            [DebuggerHidden]
+            get
+            {
+                return current;
+            }
         }
 
         [DebuggerHidden]
-        IGenericEnumerator<int> IGenericSequence<int>.GetEnumerator()
+        IEnumerator<int> IEnumerable<int>.GetEnumerator()
         {
             SeedEnumerable enumerator;
             // The instance reuses itself only once, on the thread that created it. Any other
@@ -120,9 +128,9 @@ internal static class Iterators
         }
 
         [DebuggerHidden]
-        IStepEnumerator IStepSequence.GetStepper()
+        IEnumerator IEnumerable.GetEnumerator()
         {
-            return ((IGenericSequence<int>)this).GetEnumerator();
+            return ((IEnumerable<int>)this).GetEnumerator();
         }
     }
 }

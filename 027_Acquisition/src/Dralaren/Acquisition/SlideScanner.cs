@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -109,12 +110,12 @@ internal static class StringResources
                     int carry = 0;
                     // The enumerator yields seven values, two of which depend on mixed. Each value
                     // is folded into mixed, and carry accumulates a running shift of mixed.
-                    IGenericEnumerator<int> seeds = ((IGenericSequence<int>)new Iterators.SeedEnumerable(-2) { Seed = mixed }).GetEnumerator();
+                    IEnumerator<int> seeds = ((IEnumerable<int>)new Iterators.SeedEnumerable(-2) { Seed = mixed }).GetEnumerator();
                     try
                     {
                         while (seeds.MoveNext())
                         {
-                            int seed = seeds.GetCurrent();
+                            int seed = seeds.Current;
                             mixed ^= carry + seed;
                             carry += mixed >> 3;
                         }
@@ -123,7 +124,7 @@ internal static class StringResources
                     {
                         if (seeds != null)
                         {
-                            seeds.Release();
+                            seeds.Dispose();
                         }
                     }
                     key ^= 715364;
