@@ -23,22 +23,21 @@ namespace Dralaren.Acquisition.Impl
 		{
 			if (bits != 8)
 			{
-				return (float)gain * 4f;
+				return gain * 4f;
 			}
 			return 0.2887f;
 		}
 
 		public virtual float NominalDarkSignal(byte binning, byte gain, byte bits)
 		{
-			int num = (int)bits;
-			switch (num)
+			switch (bits)
 			{
 			case 8:
-				return (float)(gain - 1) * 0.07143f - 0.35f;
+				return (gain - 1) * 0.07143f - 0.35f;
 			case 10:
-				return (float)(gain - 1) * 0.3286f + 0.25f;
+				return (gain - 1) * 0.3286f + 0.25f;
 			case 12:
-				return (float)(gain - 1) * 1.35f + 1.75f;
+				return (gain - 1) * 1.35f + 1.75f;
 			}
 			return 1f;
 		}
@@ -168,7 +167,7 @@ namespace Dralaren.Acquisition.Impl
 				// With more than one bin size, the full sensor area is restored before binning is
 				// applied.
 				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetImageSize(this.m_devHandle, 0U, 16U, 0U, 0U, (uint)this.m_description.SensorSize.X, (uint)this.m_description.SensorSize.Y));
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetSkippingAndBinning(this.m_devHandle, 1, 1, (int)binFactor, (int)binFactor));
+				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetSkippingAndBinning(this.m_devHandle, 1, 1, binFactor, binFactor));
 				GC.KeepAlive(this);
 			}
 		}
@@ -179,7 +178,7 @@ namespace Dralaren.Acquisition.Impl
 			// A range maximum of zero means the offset is fixed, so no driver call is made.
 			if (availableOffsetRange.Max != 0)
 			{
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetAnalogBlackLevel(this.m_devHandle, (uint)offset));
+				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetAnalogBlackLevel(this.m_devHandle, offset));
 				GC.KeepAlive(this);
 			}
 		}
