@@ -166,7 +166,7 @@ namespace Dralaren.Acquisition.Impl
 			{
 				// With more than one bin size, the full sensor area is restored before binning is
 				// applied.
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetImageSize(this.m_devHandle, 0U, 16U, 0U, 0U, (uint)this.m_description.SensorSize.X, (uint)this.m_description.SensorSize.Y));
+				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetImageSize(this.m_devHandle, 0U, ScanModeRoi, 0U, 0U, (uint)this.m_description.SensorSize.X, (uint)this.m_description.SensorSize.Y));
 				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetSkippingAndBinning(this.m_devHandle, 1, 1, binFactor, binFactor));
 				GC.KeepAlive(this);
 			}
@@ -196,16 +196,16 @@ namespace Dralaren.Acquisition.Impl
 					{
 						throw new ImagingSensorException(string.Format("Unsupported data format of {0} bits requested.", bitDepth));
 					}
-					bitsPerPixel = 4U;
+					bitsPerPixel = Transfer12Bits;
 				}
 				else
 				{
-					bitsPerPixel = 2U;
+					bitsPerPixel = Transfer10Bits;
 				}
 			}
 			else
 			{
-				bitsPerPixel = 1U;
+				bitsPerPixel = Transfer8Bits;
 			}
 			this.ProcessFunctionAndHandleErrors(Module1.StCam_SetTransferBitsPerPixel(this.m_devHandle, bitsPerPixel));
 			GC.KeepAlive(this);
