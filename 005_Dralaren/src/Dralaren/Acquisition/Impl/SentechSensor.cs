@@ -83,14 +83,14 @@ namespace Dralaren.Acquisition.Impl
 			this.m_deviceDescriptionList = new List<CameraDescription>();
 			for (uint i = 0U; i < deviceCount; i += 1U)
 			{
-				string manufacturerEntry = "Unknown firmware version";
+				string firmwareVersion = "Unknown firmware version";
 				string driverVersion = "Unknown driver version";
 				string cameraSerialNumber = "Unknown serial number";
 				byte bitdepth = 8;
-				Point zero = Point.Empty;
+				Point sensorSize = Point.Empty;
 				string sensorName = "Unknown sensor";
-				string station = "Unknown Sentech camera";
-				CameraDescription item = new CameraDescription((int)i, manufacturerEntry, driverVersion, cameraSerialNumber, bitdepth, zero, sensorName, station);
+				string cameraName = "Unknown Sentech camera";
+				CameraDescription item = new CameraDescription((int)i, firmwareVersion, driverVersion, cameraSerialNumber, bitdepth, sensorSize, sensorName, cameraName);
 				this.m_deviceDescriptionList.Add(item);
 			}
 		}
@@ -133,14 +133,14 @@ namespace Dralaren.Acquisition.Impl
 			{
 				throw new ImagingSensorException("Processing error noted - but connection has been lost");
 			}
-			uint num = Module1.StCam_GetLastError(this.m_devHandle);
+			uint errorCode = Module1.StCam_GetLastError(this.m_devHandle);
 			// Codes with any of the top three bits set are Sentech codes; all others are read as
 			// Windows error codes.
-			if ((num & 3758096384U) != 0U)
+			if ((errorCode & 3758096384U) != 0U)
 			{
-				throw new ImagingSensorException((SentechSensorError)num);
+				throw new ImagingSensorException((SentechSensorError)errorCode);
 			}
-			throw new ImagingSensorException(this.GetWindowsErrorDescription(num));
+			throw new ImagingSensorException(this.GetWindowsErrorDescription(errorCode));
 		}
 
 		protected void ProcessBeforeConnectAndHandleErrors(int result)
