@@ -12,7 +12,7 @@ internal static unsafe partial class Module1
    /// Set to nonzero by the Sentech raw-frame callback when the frame being waited for has been
    /// delivered; cleared before each transfer starts.
    /// </summary>
-   internal static volatile int pe;
+   internal static volatile int frameComplete;
 
    internal static uint StCam_CameraCount() => Api.StCam_CameraCount();
 

@@ -281,7 +281,7 @@ namespace Dralaren.Acquisition.Impl
 			m_frameBytes = (long)pixels * bytesPerPixel;
 			m_frameBytesPerPixel = bytesPerPixel;
 			m_frameError = null;
-			Module1.pe = 0;
+			Module1.frameComplete = 0;
 
 			ProcessFunctionAndHandleErrors(Module1.StCam_StartTransfer(m_devHandle));
 			try
@@ -307,7 +307,7 @@ namespace Dralaren.Acquisition.Impl
 		/// </summary>
 		private unsafe void RawFrameCallback(IntPtr rawData, ref STCAM_IMAGE_INFO info, IntPtr context)
 		{
-			if (m_frameDest == IntPtr.Zero || Module1.pe != 0)
+			if (m_frameDest == IntPtr.Zero || Module1.frameComplete != 0)
 			{
 				return;
 			}
@@ -320,7 +320,7 @@ namespace Dralaren.Acquisition.Impl
 			{
 				Buffer.MemoryCopy((void*)rawData, (void*)m_frameDest, m_frameBytes, bytes);
 			}
-			Module1.pe = 1;
+			Module1.frameComplete = 1;
 		}
 	}
 }

@@ -60,13 +60,13 @@ namespace Dralaren.Acquisition.Impl
 
 		public virtual void WaitForLastExposureComplete(int waitMs)
 		{
-			if (Module1.pe == 0)
+			if (Module1.frameComplete == 0)
 			{
 				System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 				for (;;)
 				{
 					System.Threading.Thread.Sleep(10);
-					if (Module1.pe != 0)
+					if (Module1.frameComplete != 0)
 					{
 						break;
 					}
