@@ -70,12 +70,10 @@ namespace Dralaren.Acquisition.Impl {
 				var signal = (float)(s * s);
 				// Only exactly 8 bits uses the lower constant; every other depth uses the higher
 				// one.
-				float ret = (bits == 8) ? (float)(signal * desertNominalDarkE128) : (float)(signal * roadNominalDarkE128);
-				return ret;
+				return (bits == 8) ? (float)(signal * desertNominalDarkE128) : (float)(signal * roadNominalDarkE128);
 			} else {
 				//	Everything below designed for IMX265.
-				float ret = (bits == 8) ? (float)(binning * desertNominalDarkE128) : (float)(binning * roadNominalDarkE128);
-				return ret;
+				return (bits == 8) ? (float)(binning * desertNominalDarkE128) : (float)(binning * roadNominalDarkE128);
 			}
 
 		}
@@ -239,7 +237,7 @@ namespace Dralaren.Acquisition.Impl {
 			// the list in ascending order.
 			m_availableBitDepths.Add((byte)m_description.NativeBits);
 			if (m_description.NativeBits > 8) {
-				m_availableBitDepths.Insert(0, (byte)8);
+				m_availableBitDepths.Insert(0, 8);
 			}
 
 			m_exposureTimeRangeMs = new Range<float>(0.021f, 5000);
@@ -262,24 +260,24 @@ namespace Dralaren.Acquisition.Impl {
 			// unknown names.
 			if (m_description.SensorName == C13752_SENSOR_NAME) {
 				m_pixelInfo = new PixelInformation(3450, 3450, 10500, 10500, 0);
-				m_gainTable[1] = (byte)0;
-				m_gainTable[2] = (byte)62;
-				m_gainTable[3] = (byte)96;
-				m_gainTable[4] = (byte)121;
-				m_gainTable[6] = (byte)156;
-				m_gainTable[8] = (byte)181;
+				m_gainTable[1] = 0;
+				m_gainTable[2] = 62;
+				m_gainTable[3] = 96;
+				m_gainTable[4] = 121;
+				m_gainTable[6] = 156;
+				m_gainTable[8] = 181;
 			} else {
 				m_pixelInfo = new PixelInformation(3630, 3630, 18000, 18000, 0);
-				m_gainTable[1] = (byte)0;
-				m_gainTable[2] = (byte)85;
-				m_gainTable[3] = (byte)134;
-				m_gainTable[4] = (byte)170;
-				m_gainTable[6] = (byte)219;
-				m_gainTable[8] = (byte)255;
+				m_gainTable[1] = 0;
+				m_gainTable[2] = 85;
+				m_gainTable[3] = 134;
+				m_gainTable[4] = 170;
+				m_gainTable[6] = 219;
+				m_gainTable[8] = 255;
 			}
 
 			m_apiVersion = new CameraApiVersion(4, 0);
-			m_offsetRange = new Range<ushort>((ushort)0, (ushort)0);
+			m_offsetRange = new Range<ushort>(0, 0);
 			m_triggerInDelayRange = new Range<float>(0, 10000);
 			m_triggerOutDelayRange = new Range<float>(0, 10000);
 		}
