@@ -327,7 +327,7 @@ namespace Dralaren.Acquisition.Impl {
 				throw new ImagingSensorException("Requested binning is not one of the AvailableBinSizes values.");
 			}
 
-			tp(Methods.dcamprop_setvalue(m_devHandle, 0x00401110, binFactor));
+			tp(Methods.dcamprop_setvalue(m_devHandle, DcamIdPropBinning, binFactor));
 
 			GC.KeepAlive(this);
 		}
