@@ -59,13 +59,13 @@ namespace Dralaren.Acquisition.Impl
 				m_numCameras = 0;
 				return;
 			}
-			tp(err);
+			ThrowIfFailed(err);
 			m_numCameras = (uint)param.iDeviceCount;
 			Log.TraceInformation("DCAM API found {0} camera(s).", m_numCameras);
 		}
 
 		/// <summary>Throws for a failing DCAM return code (top bit set); success passes.</summary>
-		private static void tp(DCAMERR err)
+		private static void ThrowIfFailed(DCAMERR err)
 		{
 			if ((int)err < 0)
 			{
@@ -91,7 +91,7 @@ namespace Dralaren.Acquisition.Impl
 				{
 					string model = ReadString(open.hdcam, DcamIdStrModel);
 					// Sensor size is the image size unbinned.
-					tp(Methods.dcamprop_setvalue(open.hdcam, DcamIdPropBinning, 1d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(open.hdcam, DcamIdPropBinning, 1d));
 					Point sensorSize = new Point((int)ReadProperty(open.hdcam, DcamIdPropImageWidth),
 						(int)ReadProperty(open.hdcam, DcamIdPropImageHeight));
 					Log.TraceDebug("Detected camera {0} with serial number {1}.", model, ReadString(open.hdcam, DcamIdStrCameraId));
@@ -103,7 +103,7 @@ namespace Dralaren.Acquisition.Impl
 				}
 				finally
 				{
-					tp(Methods.dcamdev_close(open.hdcam));
+					ThrowIfFailed(Methods.dcamdev_close(open.hdcam));
 				}
 			}
 			GC.KeepAlive(this);
@@ -128,7 +128,7 @@ namespace Dralaren.Acquisition.Impl
 			DCAMDEV_OPEN open = default(DCAMDEV_OPEN);
 			open.size = sizeof(DCAMDEV_OPEN);
 			open.index = m_deviceDescriptionList[devNumber].CameraId;
-			tp(Methods.dcamdev_open(&open));
+			ThrowIfFailed(Methods.dcamdev_open(&open));
 			m_devHandle = open.hdcam;
 			m_buffersAttachedToApi = 0;
 			m_acquisitionUnderway = false;
@@ -160,7 +160,7 @@ namespace Dralaren.Acquisition.Impl
 			ValidateConnection();
 			// DCAM takes seconds and answers with the exposure it actually set.
 			double seconds = expMs / 1000.0;
-			tp(Methods.dcamprop_setgetvalue(m_devHandle, DcamIdPropExposureTime, &seconds, 0));
+			ThrowIfFailed(Methods.dcamprop_setgetvalue(m_devHandle, DcamIdPropExposureTime, &seconds, 0));
 			GC.KeepAlive(this);
 			return (float)(seconds * 1000.0);
 		}
@@ -266,7 +266,7 @@ namespace Dralaren.Acquisition.Impl
 			attach.iKind = 0;
 			attach.buffer = (void**)m_imageBufferList;
 			attach.buffercount = (int)nFrames;
-			tp(Methods.dcambuf_attach(m_devHandle, &attach));
+			ThrowIfFailed(Methods.dcambuf_attach(m_devHandle, &attach));
 			m_buffersAttachedToApi = (ushort)nFrames;
 			GC.KeepAlive(this);
 		}
@@ -296,7 +296,7 @@ namespace Dralaren.Acquisition.Impl
 				DCAMWAIT_OPEN open = default(DCAMWAIT_OPEN);
 				open.size = sizeof(DCAMWAIT_OPEN);
 				open.hdcam = m_devHandle;
-				tp(Methods.dcamwait_open(&open));
+				ThrowIfFailed(Methods.dcamwait_open(&open));
 				m_devWaitHandle = open.hwait;
 			}
 			GC.KeepAlive(this);
@@ -320,7 +320,7 @@ namespace Dralaren.Acquisition.Impl
 					wait.size = sizeof(DCAMWAIT_START);
 					wait.eventmask = DcamWaitCapEventFrameReady;
 					wait.timeout = timeoutMs;
-					tp(Methods.dcamwait_start(m_devWaitHandle, &wait));
+					ThrowIfFailed(Methods.dcamwait_start(m_devWaitHandle, &wait));
 				}
 			}
 			GC.KeepAlive(this);
@@ -331,7 +331,7 @@ namespace Dralaren.Acquisition.Impl
 			DCAMCAP_TRANSFERINFO info = default(DCAMCAP_TRANSFERINFO);
 			info.size = sizeof(DCAMCAP_TRANSFERINFO);
 			info.iKind = 0;
-			tp(Methods.dcamcap_transferinfo(m_devHandle, &info));
+			ThrowIfFailed(Methods.dcamcap_transferinfo(m_devHandle, &info));
 			GC.KeepAlive(this);
 			return info.nFrameCount;
 		}
@@ -357,7 +357,7 @@ namespace Dralaren.Acquisition.Impl
 		private static double ReadProperty(tag_dcam* handle, int propertyId)
 		{
 			double value = 0;
-			tp(Methods.dcamprop_getvalue(handle, propertyId, &value));
+			ThrowIfFailed(Methods.dcamprop_getvalue(handle, propertyId, &value));
 			return value;
 		}
 
@@ -370,7 +370,7 @@ namespace Dralaren.Acquisition.Impl
 			param.iString = stringId;
 			param.text = text;
 			param.textbytes = textBytes;
-			tp(Methods.dcamdev_getstring(handle, &param));
+			ThrowIfFailed(Methods.dcamdev_getstring(handle, &param));
 			return new string(text);
 		}
 	}

@@ -91,7 +91,7 @@ namespace Dralaren.Acquisition.Impl {
 
 		public virtual void CancelAcquire() {
 			Log.TraceDebug("Canceling acquisition on the {0} camera.", Description.CameraName);
-			tp(Methods.dcamcap_stop(m_devHandle));
+			ThrowIfFailed(Methods.dcamcap_stop(m_devHandle));
 			// Keeps this object reachable until the native call returns, so finalization cannot
 			// close the handle while it is in use.
 			GC.KeepAlive(this);
@@ -130,14 +130,14 @@ namespace Dralaren.Acquisition.Impl {
 			// The flag is set before the capture starts, so it is already true while the unreach
 			// recovery runs.
 			m_acquisitionUnderway = true;
-			// Any other failure from dcamcap_start is passed to tp; only the unreach code takes
+			// Any other failure from dcamcap_start is passed to ThrowIfFailed; only the unreach code takes
 			// the recovery path, which stops the capture and starts it once more.
 			var err = Methods.dcamcap_start(m_devHandle, 0);
 			if ((int)err == DcamErrUnreach) {
 				//	https://dcam-api.com/tips/dcamerr-unreach/
 				RecoverFromUnreachError(expMs, settings, nFrames);
 			} else {
-				tp(err);
+				ThrowIfFailed(err);
 			}
 
 			// Listeners are asked for a trigger only after the capture has started, so a trigger
@@ -152,20 +152,20 @@ namespace Dralaren.Acquisition.Impl {
 		public virtual void ConfigureTriggerIn(TriggerInType trigType, float delayMs) {
 			switch (trigType) {
 				case TriggerInType.FreeRun:
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 1d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 1d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 1d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 1d));
 					break;
 				case TriggerInType.Edge:
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 2d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 6d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100120, 1d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100220, 2d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 2d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 6d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100120, 1d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100220, 2d));
 					break;
 				case TriggerInType.OneStepStaged:
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 2d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 1d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100120, 3d));
-					tp(Methods.dcamprop_setvalue(m_devHandle, 0x00100220, 2d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100110, 2d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100210, 1d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100120, 3d));
+					ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00100220, 2d));
 					break;
 				default:
 					// The value is cast to int so that an undefined enum value still prints as a
@@ -190,8 +190,8 @@ namespace Dralaren.Acquisition.Impl {
 					throw new ImagingSensorException(string.Format("Unrecognized output trigger type: {0} requested.", (int)trigType));
 			}
 
-			tp(Methods.dcamprop_setvalue(m_devHandle, 0x001C0160, mode));
-			tp(Methods.dcamprop_setvalue(m_devHandle, 0x001C0120, 2d));
+			ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x001C0160, mode));
+			ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x001C0120, 2d));
 			m_dcamOutputTriggerKind = mode;
 			GC.KeepAlive(this);
 		}
@@ -204,7 +204,7 @@ namespace Dralaren.Acquisition.Impl {
 				ReleaseWaitHandle();
 				DetachBuffersFromApi();
 				Log.TraceDebug("Closing DCL API camera handle {0:X8}.", (int)m_devHandle);
-				tp(Methods.dcamdev_close(m_devHandle));
+				ThrowIfFailed(Methods.dcamdev_close(m_devHandle));
 				ReleaseBuffers();
 				// Resetting to the sentinel makes IsConnected false, so a second call does
 				// nothing.
@@ -316,7 +316,7 @@ namespace Dralaren.Acquisition.Impl {
 			// tables built by QueryCapabilities.
 			byte raw = m_gainTable[gainFactor];
 
-			tp(Methods.dcamprop_setvalue(m_devHandle, 0x00300120, raw));
+			ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00300120, raw));
 			GC.KeepAlive(this);
 		}
 
@@ -327,7 +327,7 @@ namespace Dralaren.Acquisition.Impl {
 				throw new ImagingSensorException("Requested binning is not one of the AvailableBinSizes values.");
 			}
 
-			tp(Methods.dcamprop_setvalue(m_devHandle, DcamIdPropBinning, binFactor));
+			ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, DcamIdPropBinning, binFactor));
 
 			GC.KeepAlive(this);
 		}
@@ -341,7 +341,7 @@ namespace Dralaren.Acquisition.Impl {
 
 		protected override void SetBitDepth(byte bitDepth) {
 			m_bitDepth = bitDepth;
-			tp(Methods.dcamprop_setvalue(m_devHandle, 0x00420130, 12d));
+			ThrowIfFailed(Methods.dcamprop_setvalue(m_devHandle, 0x00420130, 12d));
 			GC.KeepAlive(this);
 		}
 
@@ -358,9 +358,9 @@ namespace Dralaren.Acquisition.Impl {
 				Log.TraceDebug("Releasing DCL API wait handle.");
 				// Abort wakes any thread blocked on this handle; the close runs under the lock so
 				// it cannot overlap a waiter using the same handle.
-				tp(Methods.dcamwait_abort(m_devWaitHandle));
+				ThrowIfFailed(Methods.dcamwait_abort(m_devWaitHandle));
 				lock (m_waitHandleLock) {
-					tp(Methods.dcamwait_close(m_devWaitHandle));
+					ThrowIfFailed(Methods.dcamwait_close(m_devWaitHandle));
 					Log.TraceDebug("Wait handle released.");
 				}
 			}
@@ -375,9 +375,9 @@ namespace Dralaren.Acquisition.Impl {
 		private void RecoverFromUnreachError(float expMs, CameraSettings settings, int frameCount) {
 			Log.TraceInformation("Attempting to recover from an UNREACH error.");
 			CancelAcquire();
-			// This second start is passed to tp, so a repeated failure is not retried again but
-			// surfaces through tp.
-			tp(Methods.dcamcap_start(m_devHandle, 0));
+			// This second start is passed to ThrowIfFailed, so a repeated failure is not retried again but
+			// surfaces through ThrowIfFailed.
+			ThrowIfFailed(Methods.dcamcap_start(m_devHandle, 0));
 			Log.TraceInformation("Recovered from an UNREACH error.");
 			GC.KeepAlive(this);
 		}
@@ -390,7 +390,7 @@ namespace Dralaren.Acquisition.Impl {
 		}
 
 		private unsafe void DetachBuffersFromApi() {
-			tp(Methods.dcambuf_release(m_devHandle, 0));
+			ThrowIfFailed(Methods.dcambuf_release(m_devHandle, 0));
 			// A zero count means no buffers are attached; AcquireMultipleFrames and
 			// MustDetachBuffersFromApi both read it that way.
 			m_buffersAttachedToApi = 0;
