@@ -244,7 +244,7 @@ namespace Dralaren.Acquisition.Impl
 			if (m_imageBufferList == null)
 			{
 				Log.TraceDebug("Allocating {0} buffers with {1} bytes per image.", nFrames, frameBytes);
-				m_imageBufferList = (ExceptionBlock16*)Marshal.AllocHGlobal((int)nFrames * sizeof(ExceptionBlock16));
+				m_imageBufferList = (FrameBufferSlot*)Marshal.AllocHGlobal((int)nFrames * sizeof(FrameBufferSlot));
 				for (uint i = 0; i < nFrames; ++i)
 				{
 					m_imageBufferList[i].Frame = null;

@@ -406,7 +406,7 @@ namespace Dralaren.Acquisition.Impl {
 		private tag_dcam* m_devHandle;
 		private uint m_numCameras;
 		private Dictionary<byte, byte> m_gainTable;
-		private ExceptionBlock16* m_imageBufferList;
+		private FrameBufferSlot* m_imageBufferList;
 		private ulong m_nextImageIndex;
 		private ulong m_frameCount;
 		private byte m_bitDepth;

@@ -2,10 +2,9 @@ namespace Dralaren.Acquisition.Impl
 {
 	/// <summary>
 	/// One slot of the native frame-buffer table HamamatsuSensor hands to DCAM (the driver takes the
-	/// table as void**): the address of one frame buffer. The machine-generated name is the one the
-	/// sensor code uses.
+	/// table as void**): the address of one frame buffer.
 	/// </summary>
-	internal unsafe struct ExceptionBlock16
+	internal unsafe struct FrameBufferSlot
 	{
 		public void* Frame;
 	}
