@@ -394,7 +394,7 @@ namespace Dralaren.Acquisition.Impl
       ushort offset = bits == 14 ? m_offsetHdr : m_offsetNormal;
       // The dark signal scales with the number of binned pixels, so a 2x2 bin gives 4 times the
       // offset. At 8 bits it is divided by 16, the 12-to-8-bit reduction.
-      float gainScale = (uint) (binning * binning);
+      float gainScale = binning * binning;
       return bits == 8 ? gainScale * offset * 0.0625f : gainScale * offset;
     }
 
@@ -921,12 +921,12 @@ namespace Dralaren.Acquisition.Impl
       // 12, 14].
       if (m_description.NativeBits > 8)
       {
-        m_availableBitDepths.Insert(0, (byte) 8);
+        m_availableBitDepths.Insert(0, 8);
       }
 
       if (m_description.NativeBits > 8)
       {
-        m_availableBitDepths.Add((byte) 14);
+        m_availableBitDepths.Add(14);
       }
 
       // Query exposure limits.  Idiotically, the implementation doesn't follow the API
@@ -1045,8 +1045,7 @@ namespace Dralaren.Acquisition.Impl
       {
         RaiseExposureTimeChangedEvent(expMs);
         double quant = expMs * 1000.0;
-        float rp = (int)(quant) / 1000.0f;
-        return rp;
+        return (int)(quant) / 1000.0f;
       }
 
       // The SDK takes the shutter time in seconds, so 20 ms is sent as 0.02.
