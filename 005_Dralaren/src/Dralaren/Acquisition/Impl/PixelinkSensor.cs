@@ -260,15 +260,15 @@ namespace Dralaren.Acquisition.Impl
               // Changing the HDR mode requires a stopped stream, so the next AcquireMultipleFrames
               // restarts it and resets the frame numbering.
               StopStream();
-              int numParams2 = 1;
+              int numParams = 1;
               m_featureParams[0] = (int) value;
-              ThrowIfRetFail(Api.SetFeature(m_devHandle, Feature.GainHDR, FeatureFlags.Manual, numParams2,
+              ThrowIfRetFail(Api.SetFeature(m_devHandle, Feature.GainHDR, FeatureFlags.Manual, numParams,
                                             m_featureParams));
 
               // The value is read back so that the device's accepted value ends up in
               // m_featureParams. m_hdrMode is updated only after both calls succeed.
-              FeatureFlags flagsOut2 = 0;
-              ThrowIfRetFail(Api.GetFeature(m_devHandle, Feature.GainHDR, ref flagsOut2, ref numParams2,
+              FeatureFlags flagsOut = 0;
+              ThrowIfRetFail(Api.GetFeature(m_devHandle, Feature.GainHDR, ref flagsOut, ref numParams,
                                             m_featureParams));
 
               Log.TraceDebug("HdrMode set to {0}", value);
