@@ -52,7 +52,7 @@ namespace FenteRia
 				double mb = 1024.0 * 1024.0;
 				// Sums peak demand per bucket, e.g. 262144 elements x 4 peak = 1 MB. This counts
 				// elements, not bytes, unless T is one byte wide.
-				double bytes = stats.Sum( ( s ) => ( ( long )s.BufferLength * ( long )s.MaxAllocCount ) / mb );
+				double bytes = stats.Sum( ( s ) => ( ( long )s.BufferLength * s.MaxAllocCount ) / mb );
 
 				return string.Format( "\r\n{0}\r\nTotal bytes used: {1:N1} MB", str, bytes );
 			}
@@ -107,7 +107,7 @@ namespace FenteRia
 				CurrentAllocCount,
 				AvailableCount,
 				TotalAllocCount,
-				( ( long )BufferLength * ( long )MaxAllocCount ) );
+				( ( long )BufferLength * MaxAllocCount ) );
 		}
 
 		private static string FormatLength( int len )

@@ -340,7 +340,7 @@ namespace FenteRia
             // new double[rows][] leaves every row null. The InitializeJaggedSize call below
             // allocates them, and the copy would fail without it.
             double[][] ret = new double[rows][];
-            (ret as Array).InitializeJaggedSize(cols);
+            ret.InitializeJaggedSize(cols);
             // Row j of the jagged result holds a[j, *]. For a 2x3 grid this gives 2 arrays of 3
             // values each.
             for (int j = 0; j < rows; j++)
@@ -359,7 +359,7 @@ namespace FenteRia
             int cols = a.GetLength(1);
             // Rows start null and are allocated by InitializeJaggedSize before the copy.
             float[][] ret = new float[rows][];
-            (ret as Array).InitializeJaggedSize(cols);
+            ret.InitializeJaggedSize(cols);
             for (int j = 0; j < rows; j++)
             {
                 for (int k = 0; k < cols; k++)
@@ -376,7 +376,7 @@ namespace FenteRia
             int cols = a.GetLength(1);
             // Rows start null and are allocated by InitializeJaggedSize before the copy.
             int[][] ret = new int[rows][];
-            (ret as Array).InitializeJaggedSize(cols);
+            ret.InitializeJaggedSize(cols);
             for (int j = 0; j < rows; j++)
             {
                 for (int k = 0; k < cols; k++)
@@ -393,7 +393,7 @@ namespace FenteRia
             int cols = a.GetLength(1);
             // Rows start null and are allocated by InitializeJaggedSize before the copy.
             byte[][] ret = new byte[rows][];
-            (ret as Array).InitializeJaggedSize(cols);
+            ret.InitializeJaggedSize(cols);
             for (int j = 0; j < rows; j++)
             {
                 for (int k = 0; k < cols; k++)
@@ -2401,7 +2401,7 @@ namespace FenteRia
                     }
                 case TypeCode.Int32:
                     {
-                        AssignAll(a, (int)0);
+                        AssignAll(a, 0);
                         var x = a as int[,];
                         var vi = (int)v;
                         for (int i1 = 0; i1 < a.GetLength(0); i1++)

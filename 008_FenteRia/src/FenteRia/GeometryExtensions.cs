@@ -167,7 +167,7 @@ namespace FenteRia
 			// Multiplies by the reciprocal count rather than dividing; for example, three points
 			// give k = 1/3. The source is enumerated four times, so a lazy source is evaluated
 			// repeatedly.
-			var k = 1.0 / (double) points.Count();
+			var k = 1.0 / points.Count();
 			return new PointD_3D(points.Sum(p => p.X), points.Sum(p => p.Y), points.Sum(p => p.Z)) * k;
 		}
 		public static PointD MeanXY<T>(this IEnumerable<T> points) where T : IHaveXY<double>
@@ -176,7 +176,7 @@ namespace FenteRia
 			if (!points.Any())
 				return PointD.Empty;
 
-			var k = 1.0 / (double) points.Count();
+			var k = 1.0 / points.Count();
 			return new PointD(points.Sum(p => p.X), points.Sum(p => p.Y)) * k;
 		}
 		public static SizeD MeanSize<T>(this IEnumerable<T> sizes) where T : IHaveWidthHeight<double>

@@ -28,7 +28,7 @@ namespace Mango.Serialization
         {
             // The indexer is its own enumerator, so two loops over one instance share position;
             // Reset is needed before enumerating again.
-            return (IEnumerator)this;
+            return this;
         }
 
         public void Reset()
