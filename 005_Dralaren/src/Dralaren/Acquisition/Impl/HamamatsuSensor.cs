@@ -46,7 +46,7 @@ namespace Dralaren.Acquisition.Impl {
 			float noise = (float)((roadGainConst / g + desertGainConst) * binning);
 			// Worked example: gain 2, 12 bits gives 18000 / 2 / 4096, about 2.197, so the result
 			// is about 9.0 / 2.197 = 4.10.
-			float fullWell = (float)(roadElectronFullWell / g) / (float)(1 << bits);
+			float fullWell = (float)(roadElectronFullWell / g) / (1 << bits);
 			return noise / fullWell;
 		}
 

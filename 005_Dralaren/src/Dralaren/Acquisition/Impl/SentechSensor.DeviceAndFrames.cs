@@ -172,7 +172,7 @@ namespace Dralaren.Acquisition.Impl
 			{
 				maxLevel = 0;
 			}
-			m_offsetRange = new Range<ushort>(0, (ushort)Math.Min(maxLevel, (uint)ushort.MaxValue));
+			m_offsetRange = new Range<ushort>(0, (ushort)Math.Min(maxLevel, ushort.MaxValue));
 			GC.KeepAlive(this);
 		}
 
