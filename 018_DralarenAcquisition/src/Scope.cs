@@ -742,7 +742,7 @@ namespace Dralaren.Acquisition
             var version = 3;
             // This writes version 3. Deserialize must keep accepting every version it has ever
             // been given, which is currently 1 to 3.
-            ser.Serialize((object)version, "Version");
+            ser.Serialize(version, "Version");
             ser.Serialize(mComPorts, "ComPortInfos");
         }
         /// <summary>

@@ -656,7 +656,7 @@ namespace Dralaren.Acquisition
         {
             // The version written here must match the highest case Deserialize accepts. Keys are
             // read back by name, so renaming one breaks loading of existing stage files.
-            ser.Serialize((int)4, "Stage_Version");
+            ser.Serialize(4, "Stage_Version");
             ser.Serialize(ComPortInfos, "_comPortInfos");
             ser.Serialize(PollingEnabled, "_polling");
             ser.Serialize(m_regionsWithOrigins, "_regionsWithOrigins");
