@@ -618,8 +618,7 @@ namespace Dralaren.Acquisition.Impl
         // whatever that slot last held, and callers must not treat it as a real frame.
         if (m_cancelAcquireRequested)
         {
-          IntPtr dummy = m_imageBufferList[0];
-          return dummy;
+          return m_imageBufferList[0];
         }
 
         IntPtr buf = ReceiveAndProcessFrame();
