@@ -838,8 +838,7 @@ namespace Dralaren.Acquisition.Impl
             // functions get a location under common application data.
             DirectoryUtils.ValidateFolder(p);
            
-            var iniPath = System.IO.Path.Combine(p, "ConfigIDPersistentData.ini");
-            return iniPath;
+            return System.IO.Path.Combine(p, "ConfigIDPersistentData.ini");
 
 
         }
