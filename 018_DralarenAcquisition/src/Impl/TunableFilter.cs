@@ -1004,9 +1004,7 @@ namespace Dralaren.Acquisition.Impl
         {
             SetCommandPage(isRelaventCommandsInExtendedMode ? CommandPage.Extended : CommandPage.Normal);
         
-            var temp =  TunableFilterHelper.QueryInts(m_PortName, key);
-
-            return temp;
+            return TunableFilterHelper.QueryInts(m_PortName, key);
 
         }
 
@@ -1019,9 +1017,7 @@ namespace Dralaren.Acquisition.Impl
         {
             SetCommandPage(isRelaventCommandsInExtendedMode ? CommandPage.Extended : CommandPage.Normal);
 
-            var temp = TunableFilterHelper.QueryDoubles(m_PortName, key);
-
-            return temp;
+            return TunableFilterHelper.QueryDoubles(m_PortName, key);
         }
 
         /// <summary>
