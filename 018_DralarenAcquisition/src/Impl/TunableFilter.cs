@@ -532,14 +532,14 @@ namespace Dralaren.Acquisition.Impl
                 {
                     throw new TunableFilterException(ErrorCode.UnsupportedFunction);
                 }
-                var temp = inBeam ? 1 : 0;
+                var inBeamValue = inBeam ? 1 : 0;
 
-                SetIntProperty('H', temp, false);
+                SetIntProperty('H', inBeamValue, false);
 
                 if (sync)
                 {
                     //Wait until inBeam or timeout
-                    WaitForInBeam(temp);
+                    WaitForInBeam(inBeamValue);
                 }
             }
         }
