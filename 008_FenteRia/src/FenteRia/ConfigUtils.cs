@@ -102,8 +102,8 @@ namespace FenteRia
 
         // Types with no string converter fall back to a public static Parse(string) method, found
         // by reflection.
-        var pi = typeof(T).GetMethod("Parse", new Type[] { typeof(string) });
-        if (pi == null)
+        var parseMethod = typeof(T).GetMethod("Parse", new Type[] { typeof(string) });
+        if (parseMethod == null)
         {
           throw new ArgumentException("Invalid type for Config.Get(): " + typeof(T).ToString());
         }
@@ -111,7 +111,7 @@ namespace FenteRia
         // Set stored the value as invariant text, so it is parsed under the invariant locale too.
         using (new Serializer.InvariantLocale())
         {
-          return (T)pi.Invoke(null, new object[] { value });
+          return (T)parseMethod.Invoke(null, new object[] { value });
         }
       }
 
