@@ -1,5 +1,5 @@
 // Stands in for the Sentech StCam camera SDK (the native StCam_* entry points, which the camera
-// driver module calls through Module1), which is not available here. Only the members the suite
+// drivers call through CameraDriverModule), which is not available here. Only the members the suite
 // calls are present. It finds no camera attached, as the real SDK does on a machine without one:
 // the camera count is 0, no instance opens (INVALID_HANDLE_VALUE, last error "camera not found"),
 // and every call on a camera handle fails (returns FALSE) because no handle can be opened.

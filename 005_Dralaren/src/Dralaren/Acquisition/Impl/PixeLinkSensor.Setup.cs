@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using FenteRia;
 using PixeLINK;
-using static Module1;
+using static CameraDriverModule;
 
 namespace Dralaren.Acquisition.Impl
 {

@@ -8,7 +8,7 @@ using FenteRia;
 using PixeLINK;
 using Cyvirel.ImageMath;
 
-using static Module1;
+using static CameraDriverModule;
 
 namespace Dralaren.Acquisition.Impl
 {

@@ -43,7 +43,7 @@ namespace Dralaren.Acquisition.Impl
 
 		protected override unsafe void ConnectImpl(int devNumber)
 		{
-			void* handle = Module1.StCam_Open((uint)m_deviceDescriptionList[devNumber].CameraId);
+			void* handle = CameraDriverModule.StCam_Open((uint)m_deviceDescriptionList[devNumber].CameraId);
 			if (handle == null || handle == SentechSensor.BadDeviceHandle)
 			{
 				throw new ImagingSensorException(SentechSensorError.CameraNotFound);
@@ -53,11 +53,11 @@ namespace Dralaren.Acquisition.Impl
 			m_rawCallback = new Api.RawCallback(RawFrameCallback);
 			try
 			{
-				ProcessBeforeConnectAndHandleErrors(Module1.StCam_AddRawCallback(handle, m_rawCallback, null));
+				ProcessBeforeConnectAndHandleErrors(CameraDriverModule.StCam_AddRawCallback(handle, m_rawCallback, null));
 			}
 			catch
 			{
-				Module1.StCam_Close(handle);
+				CameraDriverModule.StCam_Close(handle);
 				throw;
 			}
 			m_devHandle = handle;
@@ -68,16 +68,16 @@ namespace Dralaren.Acquisition.Impl
 		{
 			StringBuilder product = new StringBuilder(256);
 			StringBuilder serial = new StringBuilder(256);
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetProductNameA(m_devHandle, product, (uint)product.Capacity));
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetSerialNumberA(m_devHandle, serial, (uint)serial.Capacity));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetProductNameA(m_devHandle, product, (uint)product.Capacity));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetSerialNumberA(m_devHandle, serial, (uint)serial.Capacity));
 
 			ushort vendorId, productId, fpgaVersion, firmVersion;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetCameraVersion(m_devHandle, out vendorId, out productId, out fpgaVersion, out firmVersion));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetCameraVersion(m_devHandle, out vendorId, out productId, out fpgaVersion, out firmVersion));
 			uint driverMS, driverLS;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetDriverVersion(m_devHandle, out driverMS, out driverLS));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetDriverVersion(m_devHandle, out driverMS, out driverLS));
 
 			uint width, height;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetMaximumImageSize(m_devHandle, out width, out height));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetMaximumImageSize(m_devHandle, out width, out height));
 
 			string firmware = string.Format("{0}.{1} (FPGA {2})", firmVersion >> 8, firmVersion & 0xFF, fpgaVersion);
 			string driver = string.Format("{0}.{1}.{2}.{3}", driverMS >> 16, driverMS & 0xFFFF, driverLS >> 16, driverLS & 0xFFFF);
@@ -90,10 +90,10 @@ namespace Dralaren.Acquisition.Impl
 		protected override unsafe float SetExposureTimeMs(float expMs)
 		{
 			uint clock;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetExposureClockFromTime(m_devHandle, expMs / 1000f, out clock));
-			ProcessFunctionAndHandleErrors(Module1.StCam_SetExposureClock(m_devHandle, clock));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetExposureClockFromTime(m_devHandle, expMs / 1000f, out clock));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetExposureClock(m_devHandle, clock));
 			float seconds;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetExposureTimeFromClock(m_devHandle, clock, out seconds));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetExposureTimeFromClock(m_devHandle, clock, out seconds));
 			GC.KeepAlive(this);
 			return seconds * 1000f;
 		}
@@ -133,11 +133,11 @@ namespace Dralaren.Acquisition.Impl
 			m_availableBinSizes = new List<byte> { 1 };
 			uint width = (uint)m_description.SensorSize.X;
 			uint height = (uint)m_description.SensorSize.Y;
-			if (Module1.StCam_SetImageSize(m_devHandle, 0U, ScanModeRoi, 0U, 0U, width, height) != 0
-				&& Module1.StCam_SetSkippingAndBinning(m_devHandle, 1, 1, 2, 2) != 0)
+			if (CameraDriverModule.StCam_SetImageSize(m_devHandle, 0U, ScanModeRoi, 0U, 0U, width, height) != 0
+				&& CameraDriverModule.StCam_SetSkippingAndBinning(m_devHandle, 1, 1, 2, 2) != 0)
 			{
 				m_availableBinSizes.Add(2);
-				ProcessFunctionAndHandleErrors(Module1.StCam_SetSkippingAndBinning(m_devHandle, 1, 1, 1, 1));
+				ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetSkippingAndBinning(m_devHandle, 1, 1, 1, 1));
 			}
 			GC.KeepAlive(this);
 		}
@@ -154,10 +154,10 @@ namespace Dralaren.Acquisition.Impl
 		private unsafe void SetExposureTimeRange()
 		{
 			uint maxClock;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetMaxLongExposureClock(m_devHandle, out maxClock));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetMaxLongExposureClock(m_devHandle, out maxClock));
 			float minSeconds, maxSeconds;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetExposureTimeFromClock(m_devHandle, 1U, out minSeconds));
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetExposureTimeFromClock(m_devHandle, maxClock, out maxSeconds));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetExposureTimeFromClock(m_devHandle, 1U, out minSeconds));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetExposureTimeFromClock(m_devHandle, maxClock, out maxSeconds));
 			m_exposureTimeRangeMs = new Range<float>(minSeconds * 1000f, maxSeconds * 1000f);
 			GC.KeepAlive(this);
 		}
@@ -168,7 +168,7 @@ namespace Dralaren.Acquisition.Impl
 		private unsafe void SetOffsetRange()
 		{
 			uint maxLevel;
-			if (Module1.StCam_GetMaxAnalogBlackLevel(m_devHandle, out maxLevel) == 0)
+			if (CameraDriverModule.StCam_GetMaxAnalogBlackLevel(m_devHandle, out maxLevel) == 0)
 			{
 				maxLevel = 0;
 			}
@@ -183,12 +183,12 @@ namespace Dralaren.Acquisition.Impl
 		private unsafe void CreateGainTable()
 		{
 			ushort maxGain;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetMaxGain(m_devHandle, out maxGain));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetMaxGain(m_devHandle, out maxGain));
 			void* handle = m_devHandle;
 			m_gainTable = BuildGainTable(maxGain, value =>
 			{
 				float db;
-				ProcessFunctionAndHandleErrors(Module1.StCam_GetGainDBFromSettingValue(handle, value, out db));
+				ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetGainDBFromSettingValue(handle, value, out db));
 				return db;
 			});
 			m_availableGains = new List<byte>(m_gainTable.Keys);
@@ -247,7 +247,7 @@ namespace Dralaren.Acquisition.Impl
 		private unsafe uint ReadTransferBitFlags()
 		{
 			uint flags;
-			ProcessFunctionAndHandleErrors(Module1.StCam_GetEnableTransferBitsPerPixel(m_devHandle, out flags));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_GetEnableTransferBitsPerPixel(m_devHandle, out flags));
 			GC.KeepAlive(this);
 			return flags;
 		}
@@ -281,9 +281,9 @@ namespace Dralaren.Acquisition.Impl
 			m_frameBytes = (long)pixels * bytesPerPixel;
 			m_frameBytesPerPixel = bytesPerPixel;
 			m_frameError = null;
-			Module1.frameComplete = 0;
+			CameraDriverModule.frameComplete = 0;
 
-			ProcessFunctionAndHandleErrors(Module1.StCam_StartTransfer(m_devHandle));
+			ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_StartTransfer(m_devHandle));
 			try
 			{
 				WaitForLastExposureComplete((int)expMs + FrameTimeoutMarginMs);
@@ -307,7 +307,7 @@ namespace Dralaren.Acquisition.Impl
 		/// </summary>
 		private unsafe void RawFrameCallback(IntPtr rawData, ref STCAM_IMAGE_INFO info, IntPtr context)
 		{
-			if (m_frameDest == IntPtr.Zero || Module1.frameComplete != 0)
+			if (m_frameDest == IntPtr.Zero || CameraDriverModule.frameComplete != 0)
 			{
 				return;
 			}
@@ -320,7 +320,7 @@ namespace Dralaren.Acquisition.Impl
 			{
 				Buffer.MemoryCopy((void*)rawData, (void*)m_frameDest, m_frameBytes, bytes);
 			}
-			Module1.frameComplete = 1;
+			CameraDriverModule.frameComplete = 1;
 		}
 	}
 }

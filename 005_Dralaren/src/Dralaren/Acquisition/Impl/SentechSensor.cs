@@ -53,20 +53,20 @@ namespace Dralaren.Acquisition.Impl
 
 		public virtual unsafe void CancelAcquire()
 		{
-			this.ProcessFunctionAndHandleErrors(Module1.StCam_StopTransfer(this.m_devHandle));
+			this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_StopTransfer(this.m_devHandle));
 			// Keeps this object alive until the native call on its handle has returned.
 			GC.KeepAlive(this);
 		}
 
 		public virtual void WaitForLastExposureComplete(int waitMs)
 		{
-			if (Module1.frameComplete == 0)
+			if (CameraDriverModule.frameComplete == 0)
 			{
 				System.Diagnostics.Stopwatch stopwatch = System.Diagnostics.Stopwatch.StartNew();
 				for (;;)
 				{
 					System.Threading.Thread.Sleep(10);
-					if (Module1.frameComplete != 0)
+					if (CameraDriverModule.frameComplete != 0)
 					{
 						break;
 					}
@@ -99,8 +99,8 @@ namespace Dralaren.Acquisition.Impl
 		{
 			// Callbacks are removed before the handle is closed, and the handle is then reset so
 			// IsConnected reports false.
-			Module1.StCam_RemoveAllRawCallback(this.m_devHandle);
-			Module1.StCam_Close(this.m_devHandle);
+			CameraDriverModule.StCam_RemoveAllRawCallback(this.m_devHandle);
+			CameraDriverModule.StCam_Close(this.m_devHandle);
 			this.m_devHandle = SentechSensor.BadDeviceHandle;
 			GC.KeepAlive(this);
 		}
@@ -133,7 +133,7 @@ namespace Dralaren.Acquisition.Impl
 			{
 				throw new ImagingSensorException("Processing error noted - but connection has been lost");
 			}
-			uint errorCode = Module1.StCam_GetLastError(this.m_devHandle);
+			uint errorCode = CameraDriverModule.StCam_GetLastError(this.m_devHandle);
 			// Codes with any of the top three bits set are Sentech codes; all others are read as
 			// Windows error codes.
 			if ((errorCode & 3758096384U) != 0U)
@@ -156,7 +156,7 @@ namespace Dralaren.Acquisition.Impl
 		{
 			// The Dictionary indexer throws KeyNotFoundException for a gain factor not in the
 			// table.
-			this.ProcessFunctionAndHandleErrors(Module1.StCam_SetGain(this.m_devHandle, this.m_gainTable[gainFactor]));
+			this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetGain(this.m_devHandle, this.m_gainTable[gainFactor]));
 			GC.KeepAlive(this);
 		}
 
@@ -166,8 +166,8 @@ namespace Dralaren.Acquisition.Impl
 			{
 				// With more than one bin size, the full sensor area is restored before binning is
 				// applied.
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetImageSize(this.m_devHandle, 0U, ScanModeRoi, 0U, 0U, (uint)this.m_description.SensorSize.X, (uint)this.m_description.SensorSize.Y));
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetSkippingAndBinning(this.m_devHandle, 1, 1, binFactor, binFactor));
+				this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetImageSize(this.m_devHandle, 0U, ScanModeRoi, 0U, 0U, (uint)this.m_description.SensorSize.X, (uint)this.m_description.SensorSize.Y));
+				this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetSkippingAndBinning(this.m_devHandle, 1, 1, binFactor, binFactor));
 				GC.KeepAlive(this);
 			}
 		}
@@ -178,7 +178,7 @@ namespace Dralaren.Acquisition.Impl
 			// A range maximum of zero means the offset is fixed, so no driver call is made.
 			if (availableOffsetRange.Max != 0)
 			{
-				this.ProcessFunctionAndHandleErrors(Module1.StCam_SetAnalogBlackLevel(this.m_devHandle, offset));
+				this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetAnalogBlackLevel(this.m_devHandle, offset));
 				GC.KeepAlive(this);
 			}
 		}
@@ -207,13 +207,13 @@ namespace Dralaren.Acquisition.Impl
 			{
 				bitsPerPixel = Transfer8Bits;
 			}
-			this.ProcessFunctionAndHandleErrors(Module1.StCam_SetTransferBitsPerPixel(this.m_devHandle, bitsPerPixel));
+			this.ProcessFunctionAndHandleErrors(CameraDriverModule.StCam_SetTransferBitsPerPixel(this.m_devHandle, bitsPerPixel));
 			GC.KeepAlive(this);
 		}
 
 		protected override uint GetNumberOfCameras()
 		{
-			uint result = Module1.StCam_CameraCount();
+			uint result = CameraDriverModule.StCam_CameraCount();
 			GC.KeepAlive(this);
 			return result;
 		}

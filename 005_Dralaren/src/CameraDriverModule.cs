@@ -4,7 +4,7 @@ using Dralaren.Acquisition.Impl;
 /// <summary>
 /// Module-level helpers of the camera drivers.
 /// </summary>
-internal static partial class Module1
+internal static partial class CameraDriverModule
 {
    /// <summary>
    /// Throws for a failing PixeLINK return code (top bit set); success and warnings pass.

@@ -6,7 +6,7 @@ using StCam;
 /// The Sentech StCam entry points as the camera driver calls them (handles as void*, BOOL results
 /// as int), and the module's frame-complete flag.
 /// </summary>
-internal static unsafe partial class Module1
+internal static unsafe partial class CameraDriverModule
 {
    /// <summary>
    /// Set to nonzero by the Sentech raw-frame callback when the frame being waited for has been
