@@ -749,9 +749,7 @@ namespace Dralaren.Acquisition
 
         protected PointD_3D GetCurrentPositionImpl()
         {
-            var pos = DoGetXYZ();
-
-            return pos;
+            return DoGetXYZ();
         }
 
         protected virtual void ValidateConfiguration()
