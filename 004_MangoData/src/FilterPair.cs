@@ -34,9 +34,9 @@ namespace Mango.Data
 
 		public FilterPair(ExcitationFilter excitationFilter, EmissionFilter emissionFilter, bool factoryDefined)
 		{
-			this.Set_EmissionFilter(emissionFilter);
-			this.Set_ExcitationFilter(excitationFilter);
-			this.Set_FactoryDefined(factoryDefined);
+			this.SetEmissionFilter(emissionFilter);
+			this.SetExcitationFilter(excitationFilter);
+			this.SetFactoryDefined(factoryDefined);
 		}
 
 		public EmissionFilter EmissionFilter {
@@ -45,7 +45,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_EmissionFilter(EmissionFilter value)
+		private void SetEmissionFilter(EmissionFilter value)
 		{
 			this._EmissionFilter = value;
 		}
@@ -57,7 +57,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_ExcitationFilter(ExcitationFilter value)
+		private void SetExcitationFilter(ExcitationFilter value)
 		{
 			this._ExcitationFilter = value;
 		}
@@ -69,7 +69,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_FactoryDefined(bool value)
+		private void SetFactoryDefined(bool value)
 		{
 			this._FactoryDefined = value;
 		}
@@ -114,13 +114,13 @@ namespace Mango.Data
 					break;
 				case 2:
 				case 3:
-					this.Set_FactoryDefined(ser.Deserialize<bool>("FactoryDefined"));
+					this.SetFactoryDefined(ser.Deserialize<bool>("FactoryDefined"));
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized ExcitedFilterPair serialization version: {0}", version));
 			}
-			this.Set_EmissionFilter(ser.Deserialize<EmissionFilter>("EmissionFilter"));
-			this.Set_ExcitationFilter(ser.Deserialize<ExcitationFilter>("ExcitationFilter"));
+			this.SetEmissionFilter(ser.Deserialize<EmissionFilter>("EmissionFilter"));
+			this.SetExcitationFilter(ser.Deserialize<ExcitationFilter>("ExcitationFilter"));
 			// Version 3 data already has corrected names; only older data is patched.
 			if (version >= 3)
 				return;
@@ -134,11 +134,11 @@ namespace Mango.Data
 		private void CorrectDefaultFilterNames()
 		{
 			if (this.ExcitationFilter.FixedFilter.ID == FilterFileMakerHelper.CALI0372Excitation.FixedFilter.ID)
-				this.Set_ExcitationFilter(FilterFileMakerHelper.CALI0372Excitation);
+				this.SetExcitationFilter(FilterFileMakerHelper.CALI0372Excitation);
 			if (!(this.EmissionFilter.FixedFilter.ID == FilterFileMakerHelper.CALI0364Emission.FixedFilter.ID))
 				return;
 			// Keeps the stored emission bands and swaps in only the current fixed filter.
-			this.Set_EmissionFilter(new EmissionFilter(FilterFileMakerHelper.CALI0364Emission.FixedFilter, this.EmissionFilter.Bands));
+			this.SetEmissionFilter(new EmissionFilter(FilterFileMakerHelper.CALI0364Emission.FixedFilter, this.EmissionFilter.Bands));
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_ImagingFilter(T value)
+		private void SetImagingFilter(T value)
 		{
 			this._ImagingFilter = value;
 		}
@@ -31,7 +31,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_ExposureMs(float value)
+		private void SetExposureMs(float value)
 		{
 			this._ExposureMs = value;
 		}
@@ -42,8 +42,8 @@ namespace Mango.Data
 		/// </summary>
 		public FilteredImageInfo(T filter, float expMs, Size imSize, uint numChannels, ResampleSettings postSampling, string path, string name, bool isOD, EImagingMode mode, Type elementType, CameraSettings cameraSettings, EPixelUnitType nativePixelUnits, UnitConversionTable scalingInfo, InstrumentConfiguration instrumentConfiguration, DateTime acquiredTime, Guid imageId, PointD_3D? sampleLocation) : base(imSize, numChannels, postSampling, path, name, isOD, mode, elementType, cameraSettings, nativePixelUnits, scalingInfo, instrumentConfiguration, acquiredTime, imageId, sampleLocation)
 		{
-			this.Set_ImagingFilter(filter);
-			this.Set_ExposureMs(expMs);
+			this.SetImagingFilter(filter);
+			this.SetExposureMs(expMs);
 		}
 
 		/// <summary>
@@ -52,8 +52,8 @@ namespace Mango.Data
 		/// </summary>
 		public FilteredImageInfo(T filter, float expMs, IImageInfo otherInfo) : base(otherInfo)
 		{
-			this.Set_ImagingFilter(filter);
-			this.Set_ExposureMs(expMs);
+			this.SetImagingFilter(filter);
+			this.SetExposureMs(expMs);
 		}
 
 		public IFilteredImageInfo<T> DeepCopy()
@@ -79,8 +79,8 @@ namespace Mango.Data
 			if (version != 1)
 				throw SerializerUtilities.MakeBadVersionException(this, version, "2019-01-29 DEV Added ability to deserialize previous version");
 			// T is restored through the serializer, so it must be readable in that form.
-			this.Set_ImagingFilter(ser.Deserialize<T>("ImagingFilter"));
-			this.Set_ExposureMs(ser.Deserialize<float>("ExposureMs"));
+			this.SetImagingFilter(ser.Deserialize<T>("ImagingFilter"));
+			this.SetExposureMs(ser.Deserialize<float>("ExposureMs"));
 		}
 	}
 }

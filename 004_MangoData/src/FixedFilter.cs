@@ -28,7 +28,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_Manufacturer(string value)
+		private void SetManufacturer(string value)
 		{
 			this._Manufacturer = value;
 		}
@@ -40,7 +40,7 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_PartNumber(string value)
+		private void SetPartNumber(string value)
 		{
 			this._PartNumber = value;
 		}
@@ -62,17 +62,17 @@ namespace Mango.Data
 			}
 		}
 
-		private void Set_TransmissionBands(SerializableRange<float>[] value)
+		private void SetTransmissionBands(SerializableRange<float>[] value)
 		{
 			this._TransmissionBands = value;
 		}
 
 		public FixedFilter(string name, string mfr, string partNum, SerializableRange<float>[] bands)
 		{
-			this.Set_Manufacturer(mfr);
-			this.Set_PartNumber(partNum);
+			this.SetManufacturer(mfr);
+			this.SetPartNumber(partNum);
 			this.Name = name;
-			this.Set_TransmissionBands(bands);
+			this.SetTransmissionBands(bands);
 		}
 
 		/// <summary>
@@ -80,10 +80,10 @@ namespace Mango.Data
 		/// </summary>
 		public FixedFilter(string name, string mfr, string partNum, Range<float>[] bands)
 		{
-			this.Set_Manufacturer(mfr);
-			this.Set_PartNumber(partNum);
+			this.SetManufacturer(mfr);
+			this.SetPartNumber(partNum);
 			this.Name = name;
-			this.Set_TransmissionBands(bands.Select(b => new SerializableRange<float>(b)).ToArray());
+			this.SetTransmissionBands(bands.Select(b => new SerializableRange<float>(b)).ToArray());
 		}
 
 		public FixedFilter DeepCopy()
@@ -118,8 +118,8 @@ namespace Mango.Data
 				case 1:
 					break;
 				case 2:
-					this.Set_Manufacturer(ser.Deserialize<string>("Manufacturer"));
-					this.Set_PartNumber(ser.Deserialize<string>("PartNumber"));
+					this.SetManufacturer(ser.Deserialize<string>("Manufacturer"));
+					this.SetPartNumber(ser.Deserialize<string>("PartNumber"));
 					break;
 				default:
 					throw new ArgumentOutOfRangeException("SerializationVersion", string.Format("Unrecognized FilterPair serialization version: {0}", version));
@@ -127,14 +127,14 @@ namespace Mango.Data
 			// Name and bands are read after the manufacturer fields, in the order Serialize writes
 			// them.
 			this.Name = ser.Deserialize<string>("Name");
-			this.Set_TransmissionBands(ser.Deserialize<SerializableRange<float>[]>("TransmissionBands"));
+			this.SetTransmissionBands(ser.Deserialize<SerializableRange<float>[]>("TransmissionBands"));
 			// Only version 1 data continues past this point to fill in defaults.
 			if (version != 1)
 				return;
 			// Version 1 data gets the same placeholder for both manufacturer and part number,
 			// giving ID "Camelot_Camelot".
-			this.Set_Manufacturer("Camelot");
-			this.Set_PartNumber("Camelot");
+			this.SetManufacturer("Camelot");
+			this.SetPartNumber("Camelot");
 			// The value is read and thrown away so the stream stays aligned with the version 1
 			// layout.
 			ser.Deserialize<string>("BlueDefaultExcitationWavelength");

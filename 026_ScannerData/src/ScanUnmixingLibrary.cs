@@ -19,7 +19,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_Library(MotifSpectra value)
+		private void SetLibrary(MotifSpectra value)
 		{
 			this.m_Library = value;
 		}
@@ -32,7 +32,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_LoadDate(DateTime value)
+		private void SetLoadDate(DateTime value)
 		{
 			this.m_LoadDate = value;
 		}
@@ -45,7 +45,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_Path(string value)
+		private void SetPath(string value)
 		{
 			this.m_Path = value;
 		}
@@ -58,7 +58,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_EnableNegativeComponents(bool value)
+		private void SetEnableNegativeComponents(bool value)
 		{
 			this.m_EnableNegativeComponents = value;
 		}
@@ -73,10 +73,10 @@ namespace Scanner.Data
 			{
 				throw new ArgumentNullException("library");
 			}
-			this.Set_Library(library);
-			this.Set_LoadDate(loadDate);
-			this.Set_Path(path);
-			this.Set_EnableNegativeComponents(enableNegative);
+			this.SetLibrary(library);
+			this.SetLoadDate(loadDate);
+			this.SetPath(path);
+			this.SetEnableNegativeComponents(enableNegative);
 		}
 
 		public ScanUnmixingLibrary DeepCopy()
@@ -107,23 +107,23 @@ namespace Scanner.Data
 			int version = ser.Deserialize<int>("version");
 			// Defaults for older versions: version 1 has no flag and no load date, version 2 has
 			// no load date.
-			this.Set_EnableNegativeComponents(false);
-			this.Set_LoadDate(DateTime.MinValue);
+			this.SetEnableNegativeComponents(false);
+			this.SetLoadDate(DateTime.MinValue);
 			switch (version)
 			{
 			case 1:
 				break;
 			case 2:
-				this.Set_EnableNegativeComponents(ser.Deserialize<bool>("enableNegativeComponents"));
+				this.SetEnableNegativeComponents(ser.Deserialize<bool>("enableNegativeComponents"));
 				break;
 			case 3:
-				this.Set_LoadDate(ser.Deserialize<DateTime>("loadDate"));
-				this.Set_EnableNegativeComponents(ser.Deserialize<bool>("enableNegativeComponents"));
+				this.SetLoadDate(ser.Deserialize<DateTime>("loadDate"));
+				this.SetEnableNegativeComponents(ser.Deserialize<bool>("enableNegativeComponents"));
 				break;
 			default:
 				throw SerializerUtilities.MakeBadVersionException(this, version, "ScanUnmixingLibrary");
 			}
-			this.Set_Path(ser.Deserialize<string>("path"));
+			this.SetPath(ser.Deserialize<string>("path"));
 			// Versions before 3 stored an extra "originalPath" that is read and discarded so the
 			// stream stays aligned.
 			if (version < 3)
@@ -131,7 +131,7 @@ namespace Scanner.Data
 				ser.Deserialize<string>("originalPath");
 			}
 			string json = ser.Deserialize<string>("library");
-			this.Set_Library(MotifSpectra.FromJSON(json));
+			this.SetLibrary(MotifSpectra.FromJSON(json));
 		}
 
 		private MotifSpectra m_Library;

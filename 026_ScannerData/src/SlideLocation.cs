@@ -8,8 +8,8 @@ namespace Scanner.Data
 	{
 		public SlideLocation(int cassetteLoc, int slot)
 		{
-			this.Set_CarrierLocation(cassetteLoc);
-			this.Set_Slot(slot);
+			this.SetCarrierLocation(cassetteLoc);
+			this.SetSlot(slot);
 		}
 
 		public string ContainerID
@@ -32,7 +32,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_CarrierLocation(int value)
+		private void SetCarrierLocation(int value)
 		{
 			this.m_carrierLocation = value;
 		}
@@ -56,7 +56,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_Slot(int value)
+		private void SetSlot(int value)
 		{
 			this.m_slot = value;
 		}

@@ -41,7 +41,7 @@ namespace Scanner.Data
 			}
 		}
 
-		private void Set_Reading(AutoFocusBase.FocusReading value)
+		private void SetReading(AutoFocusBase.FocusReading value)
 		{
 			this.m_reading = value;
 		}
@@ -61,7 +61,7 @@ namespace Scanner.Data
 
 		protected override void ProcessImpl()
 		{
-			this.Set_Reading(this.DoProcess(this.m_ptD_obj, this.m_rangeRadiusUm, this.m_mode, this.m_stepSize));
+			this.SetReading(this.DoProcess(this.m_ptD_obj, this.m_rangeRadiusUm, this.m_mode, this.m_stepSize));
 		}
 
 		private AutoFocusBase.FocusReading DoProcess(PointD_3D ptD_obj, double rangeRadiusUm, EImagingMode mode, double stepSizeUm)
