@@ -388,7 +388,7 @@ namespace Cyvirel.ImageMath
             fixed ( byte* p_im = &image[0] )
             fixed ( byte* p_out = &minMax[0] )
             fixed ( byte* p_mask = mask )
-                MinMaxForRegionB( p_out, (byte*)p_im, imSize.ToSizePI(), (uint)samplesPerPixel, rect, mask == null ? null : p_mask );
+                MinMaxForRegionB( p_out, p_im, imSize.ToSizePI(), (uint)samplesPerPixel, rect, mask == null ? null : p_mask );
         }
 
         /// <summary>

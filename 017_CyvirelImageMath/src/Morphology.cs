@@ -311,7 +311,7 @@ namespace Cyvirel.ImageMath {
     public static void MaskInflate(ref byte[,] res, byte[,] maskIm, int radius) {
       byte[,] maskStrip = null;
       float[,] floatBuff = null;
-      Transform.DistanceTransform(ref floatBuff, maskIm, (byte)0, NORMTYPES.Euclidean);
+      Transform.DistanceTransform(ref floatBuff, maskIm, 0, NORMTYPES.Euclidean);
       // The cutoff sits just above radius, so a distance that comes out as exactly the radius is
       // not split by float rounding. For radius 3 the cutoff is 3.0001, so 3.0 falls below it.
       Segmentation.Threshold(ref maskStrip, floatBuff, radius + 0.0001f);
@@ -332,7 +332,7 @@ namespace Cyvirel.ImageMath {
     /// </summary>
     public static void MaskInflateInPlace(ref byte[] mask, Size imSize, int radius,
       ref byte[] distanceFromMaskBuffer, ref byte[] stripBuffer, NORMTYPES normType = NORMTYPES.Manhattan) {
-      Transform.DistanceTransform(ref distanceFromMaskBuffer, mask, imSize, (byte)0, normType);
+      Transform.DistanceTransform(ref distanceFromMaskBuffer, mask, imSize, 0, normType);
       Segmentation.ThresholdFloat(ref stripBuffer, distanceFromMaskBuffer, imSize, radius + 0.0001f);
       Transform.Invert(ref stripBuffer, stripBuffer, imSize, false);
       Combine.GreaterOf(ref mask, mask, stripBuffer, imSize);

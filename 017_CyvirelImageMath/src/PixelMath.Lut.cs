@@ -55,7 +55,7 @@ namespace Cyvirel.ImageMath
             foreach (ushort v in im) if (v > max) max = v;
             var lut = new ushort[ushort.MaxValue + 1];
             for (int i = 0; i < lut.Length; ++i)
-                lut[i] = max == 0 ? (ushort)i : (ushort)Math.Min(ushort.MaxValue, Math.Round(max * Math.Pow(Math.Min(i, (int)max) / (double)max, gamma)));
+                lut[i] = max == 0 ? (ushort)i : (ushort)Math.Min(ushort.MaxValue, Math.Round(max * Math.Pow(Math.Min(i, max) / (double)max, gamma)));
             fixed (ushort* pIn = &im[0, 0], pOut = &outIm[0, 0], pLut = &lut[0])
                 ApplyLut(pIn, pOut, im.Size(), pLut);
         }

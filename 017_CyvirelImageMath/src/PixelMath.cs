@@ -655,7 +655,7 @@ namespace Cyvirel.ImageMath
         /// </summary>
         public static unsafe void SpectralDistance(ref float[,] distance, byte[,,] cube, double[] weights)
         {
-            InteropUtils.ValidateNotNull<double>((IEnumerable<double>)weights, "weights", "SpectralDistance");
+            InteropUtils.ValidateNotNull<double>(weights, "weights", "SpectralDistance");
             InteropUtils.ValidateNotNull(cube, "cube", "SpectralDistance");
             // The weights length must equal the number of cube layers, because each weight pairs
             // with one layer.
@@ -681,7 +681,7 @@ namespace Cyvirel.ImageMath
 
         public static unsafe void SpectralDistance(ref float[,] distance, float[,,] cube, double[] weights)
         {
-            InteropUtils.ValidateNotNull<double>((IEnumerable<double>)weights, "weights", "SpectralDistance");
+            InteropUtils.ValidateNotNull<double>(weights, "weights", "SpectralDistance");
             InteropUtils.ValidateNotNull(cube, "cube", "SpectralDistance");
             InteropUtils.ValidateLayers(cube, weights.Length, "cube", "SpectralDistance");
 
@@ -697,7 +697,7 @@ namespace Cyvirel.ImageMath
 
         public static unsafe void SpectralDistance(ref float[,] distance, ushort[,,] cube, double[] weights)
         {
-            InteropUtils.ValidateNotNull<double>((IEnumerable<double>)weights, "weights", "SpectralDistance");
+            InteropUtils.ValidateNotNull<double>(weights, "weights", "SpectralDistance");
             InteropUtils.ValidateNotNull(cube, "cube", "SpectralDistance");
             InteropUtils.ValidateLayers(cube, weights.Length, "cube", "SpectralDistance");
 

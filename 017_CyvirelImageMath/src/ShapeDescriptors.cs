@@ -33,7 +33,7 @@ namespace Cyvirel.ImageMath
                 // The dictionary was created on the line above, so this branch never runs.
                 if (blobCompactness.ContainsKey(0))
                 {
-                    blobCompactness[0] = (double)0;
+                    blobCompactness[0] = 0;
                 }
                 bool haveArea;
                 foreach (int blobIndex in blobSizes.Keys)
@@ -41,7 +41,7 @@ namespace Cyvirel.ImageMath
                     haveArea = blobBoundingBoxArea.ContainsKey(blobIndex);
                     // A region with no edge pixels gets 0, which avoids division by zero.
                     blobCompactness[blobIndex] = haveArea && blobBoundingBoxArea[blobIndex] > 0 ? 
-                                                 multFactor * (float)blobSizes[blobIndex] / (float)Math.Pow(blobBoundingBoxArea[blobIndex], 2) : (float)0;
+                                                 multFactor * blobSizes[blobIndex] / (float)Math.Pow(blobBoundingBoxArea[blobIndex], 2) : 0;
                 }
 
             }
@@ -62,7 +62,7 @@ namespace Cyvirel.ImageMath
         public static double RegionCompactness(byte[,] region, int area, double fac)
         {
             byte[,] im = null;
-            Edges.Detect(ref im, region, FILTERTYPES.Sobel, 0, 0, (byte)255);
+            Edges.Detect(ref im, region, FILTERTYPES.Sobel, 0, 0, 255);
             Combine.MaskImage(ref im, im, region);
             var multFactor = Math.PI * 4 / fac;
             int edgePixelsAboveZero = Inspect.PixelsAboveThresh(im, (byte)0);
@@ -74,7 +74,7 @@ namespace Cyvirel.ImageMath
             }
             else
             {
-                return (double)0;
+                return 0;
             }
         }
         
@@ -644,7 +644,7 @@ namespace Cyvirel.ImageMath
         /// </summary>
         public static void PerimeterPixels(ref byte[,] outEdges, int[,] iLabelIm)
         {
-            Edges.Detect(ref outEdges, iLabelIm, FILTERTYPES.Sobel, 0, 0, (byte)255);
+            Edges.Detect(ref outEdges, iLabelIm, FILTERTYPES.Sobel, 0, 0, 255);
             byte[,] tempRes = null;
             Segmentation.Threshold(ref tempRes, iLabelIm, 0);
             Combine.MaskImage(ref outEdges, tempRes, outEdges);
@@ -655,7 +655,7 @@ namespace Cyvirel.ImageMath
             // If the caller passes the mask as the output, a fresh buffer is used, so the mask is
             // not overwritten while it is still needed.
             byte[,] edges = (outEdges == bMask ? null : outEdges);
-            Edges.Detect(ref edges, iLabelIm, FILTERTYPES.Sobel, 0, 0, (byte)255);
+            Edges.Detect(ref edges, iLabelIm, FILTERTYPES.Sobel, 0, 0, 255);
             byte[,] tempRes = null;
             Segmentation.Threshold(ref tempRes, iLabelIm, 0);
             Combine.MaskImage(ref edges, tempRes, edges);
@@ -726,8 +726,8 @@ namespace Cyvirel.ImageMath
                 maxDist[blobIndex] = (float)Math.Sqrt(maxDist[blobIndex]);
             }
             // Background is forced to 0 even when centers has no entry for label 0.
-            minDist[0] = (float)0;
-            maxDist[0] = (float)0;
+            minDist[0] = 0;
+            maxDist[0] = 0;
         }
     }
 }

@@ -297,7 +297,7 @@ namespace Cyvirel.ImageMath
 		/// </summary>
 		public static void DistanceTransform(ref float[,] dt, byte[,] mask)
 		{
-			DistanceTransform(ref dt, mask, (byte)0, NORMTYPES.Euclidean);
+			DistanceTransform(ref dt, mask, 0, NORMTYPES.Euclidean);
 		}
 
 		/// <summary>
