@@ -24,7 +24,7 @@ namespace PelbeTor
 		/// </summary>
 		protected override Color CreatePaletteEntry(Color target, int index)
 		{
-			int bound = m_byteClipRange.Bound((int)index);
+			int bound = m_byteClipRange.Bound(index);
 			return DrawingUtil.Complement(DrawingUtil.ScaleBy(DrawingUtil.Complement(target), (byte)bound));
 		}
 	}

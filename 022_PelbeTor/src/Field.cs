@@ -196,8 +196,8 @@ namespace PelbeTor
 #pragma warning disable CS0618 // Type or member is obsolete
 			// With an IEEE floating-point sample format, 16 bits maps to Single and 32 to Double;
 			// every other case is read as unsigned integers.
-			if (tiff.HasFieldUInt16((LibTIFF.TiffTag)LibTIFF.TiffTag.SAMPLEFORMAT) &&
-				tiff.SampleFormat == (LibTIFF.SampleFormatType)LibTIFF.SampleFormatType.IEEEFP)
+			if (tiff.HasFieldUInt16(LibTIFF.TiffTag.SAMPLEFORMAT) &&
+				tiff.SampleFormat == LibTIFF.SampleFormatType.IEEEFP)
 			{
 				if (tiff.BitsPerSample == 16) return TypeCode.Single;
 
@@ -475,7 +475,7 @@ namespace PelbeTor
         private void ReadStrips(Tiff tiff)
         {
             int count = tiff.NumberOfStrips;
-            bool compressed = !(tiff.Compression == (LibTIFF.CompressionType)LibTIFF.CompressionType.Uncompressed);
+            bool compressed = !(tiff.Compression == LibTIFF.CompressionType.Uncompressed);
             int i;
             ulong position = 0;
             // A single buffer is reused for every strip; each strip is at most StripSize bytes.

@@ -489,7 +489,7 @@ namespace PelbeTor
             var rowsPerStrip = frameInfo.RowsPerStrip;
             // Rounds up so a final partial strip is counted, e.g. 1000 rows at 64 per strip gives
             // 16 strips.
-            int totalStrips = (int)((frameInfo.Length + rowsPerStrip - 1) / rowsPerStrip);
+            int totalStrips = (frameInfo.Length + rowsPerStrip - 1) / rowsPerStrip;
 
             int pixelDepth = frameInfo.BitsPerSample / 8;
             int lineDepth = checked(frameInfo.Width * frameInfo.SamplesPerPixel * pixelDepth);
@@ -501,7 +501,7 @@ namespace PelbeTor
             for (int strip_i = 0; strip_i != totalStrips; ++strip_i)
             {
                 // Only the last strip may be short; all others hold exactly rowsPerStrip lines.
-                int numBytesInStrip = checked((int)((((strip_i != totalStrips - 1) ? rowsPerStrip : frameInfo.Length - (strip_i * rowsPerStrip)) * lineDepth)));
+                int numBytesInStrip = checked(((strip_i != totalStrips - 1) ? rowsPerStrip : frameInfo.Length - (strip_i * rowsPerStrip)) * lineDepth);
                 if (numBytesInStrip < 0 || numBytesInStrip > strip.Length)
                     throw new InvalidDataException(string.Format("Strip {0} in directory {1} has an invalid size", strip_i, frameNumber));
                 m_reader.ReadEncodedStrip(strip_i, strip, numBytesInStrip);
