@@ -265,7 +265,7 @@ namespace Mango.Data
                 //We can do this here instead of dividing by exposure time because of the identity of element and mean value - 
                 //so if the value after adding the offset is (whatever*elementMeanValue), the other conversions don't matter
                 //because its divided out.
-                float postSubtractScale = ((float)cubeToNormScale.ScaleFactors[index]) / ((float)cube.Info.NumChannels);
+                float postSubtractScale = ((float)cubeToNormScale.ScaleFactors[index]) / cube.Info.NumChannels;
 
                 // The offset is added with the result clamped to 0 through the type's maximum,
                 // which is 255 or 65535.

@@ -104,7 +104,7 @@ namespace Cyvirel.ClassifierData
             // A null resolver keeps the document from loading external entities or DTDs.
             doc.XmlResolver = null;
             doc.LoadXml(xmlDescrip);
-            XmlElement element = doc[d.ju(-1230558225)] as XmlElement;
+            XmlElement element = doc[d.ju(-1230558225)];
 
             // The version is read only when present, else it is 0; it is not used further here.
             int version = element.HasAttribute(d.ju(-1230558303)) ? int.Parse(element[d.ju(-1230558303)].InnerText) : 0;
