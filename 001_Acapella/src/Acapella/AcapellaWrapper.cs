@@ -422,7 +422,7 @@ namespace Acapella
                     throw new AcapellaException ("The array is not two-dimensional.");
                 }
                 T [,] result = new T [dims [0], dims [1]];
-                long bytes = (long)Buffer.ByteLength (result);
+                long bytes = Buffer.ByteLength (result);
                 GCHandle pin = GCHandle.Alloc (result, GCHandleType.Pinned);
                 try
                 {
