@@ -549,7 +549,7 @@ namespace Tests
                 System.Threading.Thread.CurrentThread.CurrentCulture = saved;
             }
             var info = new PelbeTorInfo { Description = description };
-            Assert.Equal(new[] { 0.25, 1.5 }, new[] { (double)info.ScaleFactor, info.NormalizedUnitsFactor });
+            Assert.Equal(new[] { 0.25, 1.5 }, new[] { info.ScaleFactor, info.NormalizedUnitsFactor });
         }
     }
 }
