@@ -249,7 +249,7 @@ namespace Scanner.Hardware
         {
             // Version 1 is written before the base data; Deserialize reads it in the same order
             // and rejects any other value after reading the base.
-            ser.Serialize((int)1, "__version");
+            ser.Serialize(1, "__version");
             base.Serialize(ser);
         }
 

@@ -150,7 +150,7 @@ namespace Scanner.Hardware
             Log.TraceDebug("MoveAtVelocity to {0} (set {1}) microns/sec ", position, desiredVelocity, velocityMicronsPerSec);
             // The speed is truncated to whole counts per second, so a speed under one count per
             // second becomes zero.
-            this.MoveAbsolute((int)position, mp, waitForTrigger);
+            this.MoveAbsolute(position, mp, waitForTrigger);
         }
 
         public void WaitForSettling()

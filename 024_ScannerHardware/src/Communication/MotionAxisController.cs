@@ -68,7 +68,7 @@ namespace Scanner.Hardware.Communication
 
         public int ActualPosition
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetActualPosition)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetActualPosition)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetActualPosition), value);}
         }
 
@@ -86,22 +86,22 @@ namespace Scanner.Hardware.Communication
 
         public int CaptureValue
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCaptureValue)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCaptureValue)), 0); }
         }
 
         public int CommandedAcceleration
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedAcceleration)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedAcceleration)), 0); }
         }
 
         public int CommandedPosition
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedPosition)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedPosition)), 0); }
         }
 
         public int CommandedVelocity
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedVelocity)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetCommandedVelocity)), 0); }
         }
 
         public PMDCommutationMode CommutationMode
@@ -142,7 +142,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort EncoderModulus
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetEncoderModulus)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetEncoderModulus)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetEncoderModulus), value); }
         }
 
@@ -247,14 +247,14 @@ namespace Scanner.Hardware.Communication
 
         public short MotorCommand
         {
-            get { return (short)(ReplyHelper.AsShort(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetMotorCommand)), 0)); }
+            get { return ReplyHelper.AsShort(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetMotorCommand)), 0); }
             // Unlike MotorBias, the short is passed without a cast.
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetMotorCommand), value); }
         }
 
         public ushort MotorLimit
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetMotorLimit)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetMotorLimit)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetMotorLimit), value); }
         }
 
@@ -279,7 +279,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort PhaseAngle
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseAngle)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseAngle)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetPhaseAngle), value);}
         }
 
@@ -291,7 +291,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort PhaseCounts
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseCounts)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseCounts)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetPhaseCounts), value); }
         }
 
@@ -308,7 +308,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort PhaseInitializeTime
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseInitializeTime)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPhaseInitializeTime)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetPhaseInitializeTime), value); }
         }
 
@@ -320,7 +320,7 @@ namespace Scanner.Hardware.Communication
 
         public int Position
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPosition)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetPosition)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetPosition), value); }
         }
 
@@ -350,13 +350,13 @@ namespace Scanner.Hardware.Communication
 
         public ushort SettleTime
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSettleTime)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSettleTime)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetSettleTime), value); }
         }
 
         public ushort SettleWindow
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSettleWindow)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSettleWindow)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetSettleWindow), value); }
         }
 
@@ -379,7 +379,7 @@ namespace Scanner.Hardware.Communication
 
         public ushort StepRange
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetStepRange)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetStepRange)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetStepRange), value); }
         }
 
@@ -401,26 +401,25 @@ namespace Scanner.Hardware.Communication
 
         public ushort SynchronizationMode
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSynchronizationMode)), 0)); }
-            // The cast has no effect, since the value is already a ushort.
-            set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetSynchronizationMode), (ushort)value); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetSynchronizationMode)), 0); }
+            set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetSynchronizationMode), value); }
         }
 
         public ushort TrackingWindow
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetTrackingWindow)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetTrackingWindow)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetTrackingWindow), value); }
         }
 
         public ushort UpdateMask
         {
-            get { return (ushort)(ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetUpdateMask)), 0)); }
+            get { return ReplyHelper.AsWord(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetUpdateMask)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetUpdateMask), value); }
         }
 
         public int Velocity
         {
-            get { return (int)(ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetVelocity)), 0)); }
+            get { return ReplyHelper.AsInt(XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.GetVelocity)), 0); }
             set { XcommandWithGetReply(new PMDOpCode(PMDOpCode.PMDOpCodes.SetVelocity), value); }
         }
 

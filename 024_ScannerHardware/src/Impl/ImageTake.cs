@@ -136,7 +136,7 @@ namespace Scanner.Hardware.Impl
         /** <summary> Returns a cube correctly constructed for the planes, converting to optical density if requested</summary> */
         protected Mango.Data.ICube MakeCubeFromPlanes<TIn, TOut>(List<IntPtr> planes, PointD_3D nominalLocation)
         {
-            Rectangle resampledExtent = DrawingUtil.DivideBy(ImageReadoutExtent, (int)m_resampleBinning);
+            Rectangle resampledExtent = DrawingUtil.DivideBy(ImageReadoutExtent, m_resampleBinning);
             System.Array cubeData = null;
             var sourceType = System.Type.GetTypeCode(typeof(TIn));
             Type destType = typeof(TOut);
@@ -425,17 +425,17 @@ namespace Scanner.Hardware.Impl
         public void SetupForAcquisition()
         {   // Less setup than TakeSinglePlaneFLImage because nothing needs to be changed before the move 
             List<Action> tasks = new List<Action>();
-            tasks.Add(() => ((VectorizedSlideScanner)(m_scanner)).SetupForImagingMode(EImagingMode.im_Fluorescence));
+            tasks.Add(() => m_scanner.SetupForImagingMode(EImagingMode.im_Fluorescence));
             // The "4X" objective switches to wide-field imaging and skips the objective and filter
             // move. All other objectives go through the brightfield filter.
             if (m_sensorResolution.ObjectiveName.Equals("4X"))
             {
-                tasks.Add(() => ((VectorizedSlideScanner)(m_scanner)).SetWideFOVImaging());
+                tasks.Add(() => m_scanner.SetWideFOVImaging());
             }
             else
             {
                 // UV and VIS reflective imaging occurs through the brightfield filter.
-                tasks.Add(() => ((Dralaren.Acquisition.SlideScannerBase<VectorizedScope, XYZStage, Dralaren.Acquisition.ILoader<Data.SlideCarrier>, Data.SlideCarrier>)(m_scanner)).
+                tasks.Add(() => m_scanner.
                     SetObjectiveFilterAndLctfTruck(m_sensorResolution.ObjectiveName, m_scanner.ScopeInfo.BrightfieldFilter, TunableFilterPosition.AfterBulb));
             }
             // Mode and optics setup finish in parallel before the base illumination and

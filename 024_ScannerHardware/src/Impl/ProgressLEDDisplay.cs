@@ -155,7 +155,7 @@ namespace Scanner.Hardware.Impl
 
         public virtual void Serialize(Serializer ser)
         {
-            ser.Serialize((int)1, StringTable.Get(-524034389));
+            ser.Serialize(1, StringTable.Get(-524034389));
             ser.Serialize(m_idleBrightnessLevel, StringTable.Get(-524042043));
             ser.Serialize(m_activeBrightnessLevel, StringTable.Get(-524042032));
         }

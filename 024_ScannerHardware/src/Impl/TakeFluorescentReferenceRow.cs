@@ -26,7 +26,7 @@ namespace Scanner.Hardware.Impl
                                            ExcitedFilterPair excitedFilter,
                                            float expMs,
                                            FLCameraGain gainRange) :
-            base(scanner, illum, trigger, sensor, new AcqResolution(objectiveName, scanner.ScopeInfo.GetObjectiveByName(objectiveName).NominalMag * 2, (byte)1), excitedFilter, expMs, Rectangle.Empty, false)
+            base(scanner, illum, trigger, sensor, new AcqResolution(objectiveName, scanner.ScopeInfo.GetObjectiveByName(objectiveName).NominalMag * 2, 1), excitedFilter, expMs, Rectangle.Empty, false)
         {
             // High keeps the gain from the base camera settings, and NearUnity takes the lowest
             // gain the sensor offers. Any other value throws, so a new enum member needs a case

@@ -26,7 +26,7 @@ namespace Scanner.Hardware.Impl
         /// <summary>One exposure and excited filter per band, each band at its first exposure.</summary>
         protected TakeFluorescentScanRowColBase(VectorizedSlideScanner scanner, IlluminationManager illum, TriggerManager trigger, ITriggeredImagingSensor sensor,
                                                 AcqResolution resolution, SpectralSegmentBasis[] bands, System.Drawing.Rectangle sensorRoi, bool applyCompensation)
-            : base(scanner, illum, trigger, sensor, resolution, bands.Select(b => new ExposureExcitedFilterPair(b.Exposure[0], ((SpectralSegmentRules)b).ExcitedFilterPair)), sensorRoi, applyCompensation)
+            : base(scanner, illum, trigger, sensor, resolution, bands.Select(b => new ExposureExcitedFilterPair(b.Exposure[0], b.ExcitedFilterPair)), sensorRoi, applyCompensation)
         {
         }
 

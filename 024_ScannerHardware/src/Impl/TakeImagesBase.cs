@@ -400,7 +400,7 @@ namespace Scanner.Hardware.Impl
 			if (1 != m_resampleBinning || m_usingSubRegion)
 			{
 				if (this.NormalizeBinningResults)
-					Extent.BinWordInPlace(info.Image, info.ImageSize, this.ImageReadoutExtent, (int)m_resampleBinning);
+					Extent.BinWordInPlace(info.Image, info.ImageSize, this.ImageReadoutExtent, m_resampleBinning);
 				else
 				{
 					Extent.BinWordInPlaceUnnormalized(info.Image, info.ImageSize, this.ImageReadoutExtent, m_resampleBinning);
