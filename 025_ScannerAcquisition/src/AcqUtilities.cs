@@ -37,7 +37,7 @@ namespace Scanner.Acquisition
         /// <summary>
         /// Get the spectral band necessary for applying the home wavelength to the contrast image.
         /// </summary>
-        public static SpectralSegmentBasis MonoBFBand(this IVectorizedSlideScanner scanner, float homeWavelength = (float)540, float expWs = (float)10)
+        public static SpectralSegmentBasis MonoBFBand(this IVectorizedSlideScanner scanner, float homeWavelength = 540, float expWs = 10)
         {
             var bf = HWAccess.GetRgbBFBand(scanner).ApplyExposureTime(expWs);
             return BandUtilities.HomeStateOnly(bf.ApplyHomeWavelength(homeWavelength));
@@ -46,7 +46,7 @@ namespace Scanner.Acquisition
         /// <summary>
         /// Get all of the wavelengths used in taking an RGB image.
         /// </summary>
-        public static SpectralSegmentBasis RgbBand(this IVectorizedSlideScanner scanner, float homeWavelength = (float)540, float expWs = (float)10)
+        public static SpectralSegmentBasis RgbBand(this IVectorizedSlideScanner scanner, float homeWavelength = 540, float expWs = 10)
         {
             var bfBand = HWAccess.GetMultispectralBFBand(scanner);
             var rgbLambdas = new[] { 450f, 540f, 620f };

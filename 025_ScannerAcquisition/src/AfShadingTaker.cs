@@ -259,7 +259,7 @@ namespace Scanner.Acquisition
 					var focusZ = mppOffsets[0].Y;
 					var focusPtsInMM = mppOffsets.Select(offsetPt => new Pair<double, double>(offsetPt.X, offsetPt.Z)).ToList();
 
-					var scanResults = m_scanner.TakeFluorescentReferences(focusZ, focusPtsInMM, objective.Name, ((SpectralSegmentRules)mmrSpectralBands).ExcitedFilterPair, mmrSpectralBands.Exposure[0]);
+					var scanResults = m_scanner.TakeFluorescentReferences(focusZ, focusPtsInMM, objective.Name, mmrSpectralBands.ExcitedFilterPair, mmrSpectralBands.Exposure[0]);
 					// Zip stops at the shorter sequence, so if the scanner returns fewer images
 					// than offsets, the trailing offsets are dropped.
 					offsetResults = scanResults.Zip(offset, (tuple, size) =>
@@ -274,7 +274,7 @@ namespace Scanner.Acquisition
 				}
 				else
 				{
-					var fccFL = m_scanner.TakeFLCubeReferences(mppOffsets, objective.Name, (SpectralSegmentRules)mmrSpectralBands, mmrSpectralBands.Exposure[0]);
+					var fccFL = m_scanner.TakeFLCubeReferences(mppOffsets, objective.Name, mmrSpectralBands, mmrSpectralBands.Exposure[0]);
 					offsetResults = fccFL.Zip(offset, (tuple, size) =>
 						{
 							// The cube path overwrites the offset on every image, so the value

@@ -273,7 +273,7 @@ namespace Scanner.Acquisition
             ICube newCube = AcquireMsiReference(o, rules, acquisitionPoints);
             m_msiImageInfos.Add(new MultispectralEntry(newCube.Info));
             Scanner.FluorescenceReferenceStore.AddMultispectralReference(newCube);
-            LogReferenceLevels(o, ((SpectralSegmentRules)newCube.Info.SpectralSegments.First()).ExcitedFilterPair, emFilter, newCube.Info.CameraSettings);
+            LogReferenceLevels(o, newCube.Info.SpectralSegments.First().ExcitedFilterPair, emFilter, newCube.Info.CameraSettings);
             CancelIfRequested();
         }
 
@@ -474,7 +474,7 @@ namespace Scanner.Acquisition
         {
             // Budget for gradient, amplified at amplify x.
             const ushort amplify = 3211;
-            const ushort biggestPossibleGrandient = (ushort)(amplify * 2);
+            const ushort biggestPossibleGrandient = amplify * 2;
 
             float[,] gradientHiRes = null;
             Transform.Scale(ref gradientHiRes, shading, amplify, 1, 0, biggestPossibleGrandient, false);
@@ -681,7 +681,7 @@ namespace Scanner.Acquisition
 
         private sealed partial class MultispectralEntry : ReferenceEntryBase<ICubeInfo>
         {
-            public override ExcitedFilterPair ReferenceExcitedFilterPair => ((SpectralSegmentRules)Entry().SpectralSegments.First()).ExcitedFilterPair;
+            public override ExcitedFilterPair ReferenceExcitedFilterPair => Entry().SpectralSegments.First().ExcitedFilterPair;
         }
     }
 }

@@ -355,7 +355,7 @@ namespace Scanner.Acquisition
             var exposure = band.Exposure.First();
             // The field ROI is scaled up by the binning factor, so the capture area is given in
             // unbinned sensor pixels.
-            var regionArea = region.FieldROI.MultiplyBy((int)MsiResolution.Binning);
+            var regionArea = region.FieldROI.MultiplyBy(MsiResolution.Binning);
             var dictionary = new Dictionary<ImageSite, ICube>();
             foreach (var imageSite in sites)
             {

@@ -82,7 +82,7 @@ namespace Scanner.Acquisition
         {
             m_scanner = scanner;
             m_focusInfo = focusInfo;
-            m_segment = ((SpectralSegmentRules)segment).ExcitedFilterPair;
+            m_segment = segment.ExcitedFilterPair;
             m_exposureTime = segment.Exposure[0];
             m_binningStyle = binningStyle;
             string objectiveName = GetOverviewObjectiveName();

@@ -175,7 +175,7 @@ namespace Scanner.Acquisition
                 ScannerType scanner = m_scanner;
                 // The tile is the corrected sensor patch divided by the binning, cast to int; 2048
                 // at binning 4 gives 512.
-                return scanner.CorrectedSensorPatchSize.DivideBy((int)m_protocol.ScanResolution.Binning);
+                return scanner.CorrectedSensorPatchSize.DivideBy(m_protocol.ScanResolution.Binning);
             }
         }
 

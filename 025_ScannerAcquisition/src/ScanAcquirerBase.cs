@@ -461,7 +461,7 @@ namespace Scanner.Acquisition
 
         /// <summary>Focuses with the protocol's scan resolution, the band's filter pair and its first exposure.</summary>
         internal SharpnessTabulatorFL(IVectorizedSlideScanner scanner, Scanner.Data.Protocol protocol, SpectralSegmentBasis band)
-            : this(scanner, protocol.ScanResolution, ((SpectralSegmentRules)band).ExcitedFilterPair, band.Exposure[0])
+            : this(scanner, protocol.ScanResolution, band.ExcitedFilterPair, band.Exposure[0])
         {
         }
 

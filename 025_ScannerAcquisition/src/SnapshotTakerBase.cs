@@ -347,8 +347,8 @@ namespace Scanner.Acquisition
       SensorGeometry _return = new SensorGeometry();
       // Binning scales the microns per pixel up and divides the patch size down. With binning 2,
       // 0.5 µm/px and a 1000 px patch become 1.0 µm/px and 500 px.
-      _return.MicronsPerPixel = scanner.Get_MPP(acqResolution.ObjectiveName) * (double)acqResolution.Binning;
-      _return.PatchSizePixels = DrawingUtil.DivideBy(scanner.CorrectedSensorPatchSize, (int)acqResolution.Binning);
+      _return.MicronsPerPixel = scanner.Get_MPP(acqResolution.ObjectiveName) * acqResolution.Binning;
+      _return.PatchSizePixels = DrawingUtil.DivideBy(scanner.CorrectedSensorPatchSize, acqResolution.Binning);
       _return.FieldSize = SlideClassifier.JengaDefaultFieldSize * acqResolution.PixelSizeMicrons;
       // The origin is placed so that the field is centred on the current stage XY.
       _return.FieldOrigin = scanner.StageInfo.CurrentPosition.XY - _return.FieldSize / 2d;

@@ -105,7 +105,7 @@ namespace Scanner.Acquisition.Impl
             m_imagingMode = imagingMode;
             m_bands = bands.ToArray();
             m_focusInfo = focusInfo;
-            m_pixelSizeMicrons = scanner.Get_MPP(resolution.ObjectiveName) * (double)resolution.Binning;
+            m_pixelSizeMicrons = scanner.Get_MPP(resolution.ObjectiveName) * resolution.Binning;
             m_tileSizePixels = (tileSize / m_pixelSizeMicrons).ToSize;
         }
 
