@@ -134,7 +134,7 @@ namespace Scanner.Data
           // (0.75 to 1.33 by default), so near-square regions of 150 to 500 pixels pass.
           if (!options.SizeLimits.Contains(rect.Width) ||
               !options.SizeLimits.Contains(rect.Height) ||
-              !options.AspectRatioLimits.Contains(  (double) rect.Height /  (double) rect.Width))
+              !options.AspectRatioLimits.Contains(  (double) rect.Height /  rect.Width))
             continue;
           // Rectangles are yielded lazily across all passes, so the same region can come back once
           // per closing size.

@@ -21,7 +21,7 @@ namespace Scanner.Data
             {
                 // Both terms are truncated to whole GiB before dividing; a drive under 1 GiB makes
                 // the divisor zero.
-                int availornbg = (int)(((double)AvailableGB / (double)(sp.TotalSize / (1024u * 1024u * 1024u))) * 100);
+                int availornbg = (int)(((double)AvailableGB / (sp.TotalSize / (1024u * 1024u * 1024u))) * 100);
                 return 100 - availornbg;
             }
         }

@@ -207,7 +207,7 @@ namespace Scanner.Data
 
                 // Tilt is checked only when the coplanar points span a hull of at least 5e7 square
                 // units. Points bunched in a small area would give an unreliable plane.
-                if (DataExtensionHelper.ConvexHull(validPts.Select(x => new PointD((IHaveXY<double>)x))).Area >= 5e7) //electing not to check tilt if validPts fall in only one FOV.
+                if (DataExtensionHelper.ConvexHull(validPts.Select(x => new PointD(x))).Area >= 5e7) //electing not to check tilt if validPts fall in only one FOV.
                 {
                     if (Math.Abs(sinOfAngle) > planeNormalMaxTiltRadians)
                     {

@@ -20,8 +20,8 @@ namespace Scanner.Data
 		/// </summary>
 		internal static void ValidateSites(List<ImageSite[]> sites, SiteOrder order)
 		{
-			Func<ImageSite, double> along = order == SiteOrder.Rows ? (Func<ImageSite, double>)(s => s.Location.X) : s => s.Location.Y;
-			Func<ImageSite, double> across = order == SiteOrder.Rows ? (Func<ImageSite, double>)(s => s.Location.Y) : s => s.Location.X;
+			Func<ImageSite, double> along = order == SiteOrder.Rows ? s => s.Location.X : s => s.Location.Y;
+			Func<ImageSite, double> across = order == SiteOrder.Rows ? s => s.Location.Y : s => s.Location.X;
 
 			for (int i = 0; i < sites.Count; i++)
 			{

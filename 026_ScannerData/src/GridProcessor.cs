@@ -82,7 +82,7 @@ namespace Scanner.Data
 			// 2, so 6 × 2 tiles and a 12 × 4 mosaic centred on the sample.
 			var numTiles = rawNumTiles.Ceiling.ToSize;
 			// Center the mosaic on the middle of the sample to determine needed stage space
-			var mosaicRectNoSafeZone = new RectangleD(constrainedSample.Center - tileSize * (Size)numTiles / 2.0,
+			var mosaicRectNoSafeZone = new RectangleD(constrainedSample.Center - tileSize * numTiles / 2.0,
 				tileSize * numTiles);
 
 			// Determine whether proposed mosaic is within safe zone and, if not,

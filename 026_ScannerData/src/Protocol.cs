@@ -936,7 +936,7 @@ namespace Scanner.Data
 
                 // Each scan band is cast to SpectralSegmentRules. A band of another type throws
                 // here.
-                var matchedFilter = (SpectralSegmentRules)this.ScanBands.First(a => NameHelpers.NamesMatch(((SpectralSegmentRules)a).FilterPair.IDString, filterIDandColor.Key));
+                var matchedFilter = (SpectralSegmentRules)this.ScanBands.First(a => NameHelpers.NamesMatch(a.FilterPair.IDString, filterIDandColor.Key));
                 string matchedExcitedFilterID = matchedFilter.ExcitedFilterPair.IDString;
                 this.colorsForFilterExcitationIDs[matchedExcitedFilterID] = filterIDandColor.Value;
             }
@@ -947,16 +947,16 @@ namespace Scanner.Data
                 // Brightfield rewrites only the focus band and returns early. Its overview band
                 // stays as loaded.
                 var overviewMatchedSegment = this.ScanBands.FirstOrDefault(a => DataExtensionHelper.FilterIDStringsMatch(a, this.ScanFocusBand));
-                this.ScanFocusBand = (overviewMatchedSegment == null) ? DataUtilitiesBase.BFScanFocusBandName : ((SpectralSegmentRules)overviewMatchedSegment).ExcitedFilterPair.IDString;
+                this.ScanFocusBand = (overviewMatchedSegment == null) ? DataUtilitiesBase.BFScanFocusBandName : overviewMatchedSegment.ExcitedFilterPair.IDString;
                 return;
             }
 
             // First throws if no scan band matches the overview or focus band. Such a file fails
             // to load, and Load returns null.
-            this.OverviewBand = ((SpectralSegmentRules)this.ScanBands.First(a => DataExtensionHelper.FilterIDStringsMatch(a, this.OverviewBand))).ExcitedFilterPair.IDString;
+            this.OverviewBand = this.ScanBands.First(a => DataExtensionHelper.FilterIDStringsMatch(a, this.OverviewBand)).ExcitedFilterPair.IDString;
             // This must run after the colour loop. It still matches the emission-style
             // ScanFocusBand before replacing it with the excited ID.
-            this.ScanFocusBand = ((SpectralSegmentRules)this.ScanBands.First(isOverview)).ExcitedFilterPair.IDString;
+            this.ScanFocusBand = this.ScanBands.First(isOverview).ExcitedFilterPair.IDString;
         }
 
         /// <summary>

@@ -36,8 +36,8 @@ namespace Scanner.Data
 			byte[,] bwimage = bfOverview.MonoPlane(1).Image;
 			IEnumerable<Rectangle> pixelRegions = regions.Select(delegate(RectangleD rr)
 			{
-				Point location = ((ImageWithExtent<byte[,,]>)bfOverview).MapToPixel(rr.Location);
-				SizeD size = rr.Size / ((ImageWithExtent<byte[,,]>)bfOverview).PixelSizeMicrons;
+				Point location = bfOverview.MapToPixel(rr.Location);
+				SizeD size = rr.Size / bfOverview.PixelSizeMicrons;
 				return new Rectangle(location, size.Floor.ToSize);
 			}).Select((Rectangle r) => DrawingUtil.FitWithin(r, imageBounds));
 			byte[,] workingBuffer = null;
