@@ -59,14 +59,14 @@ internal sealed class CategoryTable : TableBase<CategoryTableContents>
             // actually built. The summary rows must come first.
             this.summaryRowCount = GetClassSettings().SelectedClasses.Count();
             foreach (var className in GetClassSettings().SelectedClasses)
-                bindingList.Add((CategoryTableContents)new SummaryCategoryTableContents(className, GetSharedRows()));
+                bindingList.Add(new SummaryCategoryTableContents(className, GetSharedRows()));
             foreach (var region in GetSharedRows().ClassObjects.Where<ClassObjectRegion>(IsSelectedClass))
-                bindingList.Add((CategoryTableContents)new SingleCategoryTableContents(region, GetSharedRows()));
+                bindingList.Add(new SingleCategoryTableContents(region, GetSharedRows()));
         }
         else
         {
             this.summaryRowCount = 0;
-            bindingList.Add((CategoryTableContents)new SingleCategoryTableContents((ClassObjectRegion)null, GetSharedRows()));
+            bindingList.Add(new SingleCategoryTableContents((ClassObjectRegion)null, GetSharedRows()));
         }
         return bindingList;
     }

@@ -21,8 +21,7 @@ internal sealed class ComponentRenderer : CompositeRenderer
             if (value != null && this.ComponentInfo != null && value.Length != this.ComponentInfo.Count<ComponentLayerInfo>())
             {
                 var c = this.ComponentInfo;
-                value = c.Select((Func<ComponentLayerInfo, SerializableRange<Decimal>>)
-                    (x => value[x.ComponentIndex])).ToArray<SerializableRange<Decimal>>();
+                value = c.Select(x => value[x.ComponentIndex]).ToArray<SerializableRange<Decimal>>();
             }
             base.CustomScaleLimits = value;
         }

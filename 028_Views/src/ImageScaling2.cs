@@ -143,7 +143,7 @@ internal sealed partial class ImageScaling2
 			foreach(byte[,,] cube in cubes)
 			{
 				// Stretch
-				this.StretchCube(ref stretchedCube,cube,(byte)0,(byte)255,ranges,outputLayer);
+				this.StretchCube(ref stretchedCube,cube,0,255,ranges,outputLayer);
 				for(layer = 0;layer<FenteRia.ArrayUtil.Layers(cube);layer++)
 				{
 					Cyvirel.ImageMath.General.ExtractPlane(ref plane,stretchedCube,layer);
@@ -571,7 +571,7 @@ internal sealed partial class ImageScaling2
 			foreach(ushort[,,] cube in cubes)
 			{
 				// Stretch
-				this.StretchCube(ref stretchedCube,cube,(byte)0,(byte)255,ranges,outputLayer);
+				this.StretchCube(ref stretchedCube,cube,0,255,ranges,outputLayer);
 				for(layer = 0;layer<FenteRia.ArrayUtil.Layers(cube);layer++)
 				{
 					Cyvirel.ImageMath.General.ExtractPlane(ref plane,stretchedCube,layer);
@@ -660,7 +660,7 @@ internal sealed partial class ImageScaling2
 			foreach(float[,,] cube in cubes)
 			{
 				// Stretch
-				this.StretchCube(ref stretchedCube,cube,(byte)0,(byte)255,ranges,outputLayer);
+				this.StretchCube(ref stretchedCube,cube,0,255,ranges,outputLayer);
 				for(layer = 0;layer<FenteRia.ArrayUtil.Layers(cube);layer++)
 				{
 					Cyvirel.ImageMath.General.ExtractPlane(ref plane,stretchedCube,layer);

@@ -145,28 +145,28 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
                 // settings it is 254.
                 Cyvirel.ImageMath.Segmentation.Threshold<byte>(ref imask, (byte[,,])van.GetCube().Data, new byte[1]
                 {
-          (byte) ((int) maxValue - 1)
+          (byte) (maxValue - 1)
                 });
                 Combine.GreaterOf(ref plane, imask, plane);
                 break;
             case TypeCode.Int16:
                 Cyvirel.ImageMath.Segmentation.Threshold<short>(ref imask, (short[,,])van.GetCube().Data, new short[1]
                 {
-          (short)((int) maxValue - 1)
+          (short)(maxValue - 1)
                 });
                 Combine.GreaterOf(ref plane, imask, plane);
                 break;
             case TypeCode.UInt16:
                 Cyvirel.ImageMath.Segmentation.Threshold<ushort>(ref imask, (ushort[,,])van.GetCube().Data, new ushort[1]
                 {
-          (ushort)((int) maxValue - 1)
+          (ushort)(maxValue - 1)
                 });
                 Combine.GreaterOf(ref plane, imask, plane);
                 break;
             default:
-                throw EnumUtils.UnrecognizedException((Enum)typeCode, "Unrecognized element type");
+                throw EnumUtils.UnrecognizedException(typeCode, "Unrecognized element type");
         }
-        Cyvirel.ImageMath.Transform.Add(ref imask, (byte[,])imask, (byte)254, (byte)0, byte.MaxValue);
+        Cyvirel.ImageMath.Transform.Add(ref imask, imask, (byte)254, (byte)0, byte.MaxValue);
         // Combining with the lesser value after the greater value pins the marked pixels at 255
         // while leaving the other pixels as they were.
         Combine.LesserOf(ref plane, imask, plane);
@@ -197,7 +197,7 @@ internal sealed class MonoRenderer : PictureRendererBase, IShowSaturationColor
         // Without camera settings, one-byte elements assume 255 and wider ones assume a 12-bit
         // maximum of 4095.
         if (info.CameraSettings == null)
-            return (int)info.SizeOfElement == 1 ? (int)byte.MaxValue : 4095;
+            return info.SizeOfElement == 1 ? byte.MaxValue : 4095;
         return info.CameraSettings.MaxSignalLevel;
     }
 

@@ -28,8 +28,7 @@ internal sealed class QuantTableModel2 : TableBase<QuantTableContents>
             // The first row covers the whole image, followed by the process regions and then the
             // component regions.
             list.Add(new QuantTableContents(CreateProcessRegion(GetSnapshotVan()), GetSharedRows()));
-            // The snapshot is cast to FieldVan, so any other snapshot type throws here.
-            foreach (ProcessRegion region in ((FieldVan)GetSnapshotVan()).ProcessRegionsAsROI)
+            foreach (ProcessRegion region in GetSnapshotVan().ProcessRegionsAsROI)
             {
                 list.Add(new QuantTableContents(region, GetSharedRows()));
             }

@@ -292,11 +292,10 @@ abstract class RegionFormatterBase
     }
 
     /// <summary>
-    /// The cast needs every ClassObjectRegion passed to SumClassObjects to be a RegionWrapper;
-    /// otherwise the sum throws.
+    /// Area of the region in the units of the coordinate calculator.
     /// </summary>
     double GetArea(ClassObjectRegion region)
     {
-        return RegionMetrics.GetCalibratedArea(((RegionWrapper)region).Region, GetRowData());
+        return RegionMetrics.GetCalibratedArea(region.Region, GetRowData());
     }
 }

@@ -53,7 +53,7 @@ sealed class ZoomRectRenderer : RegionRendererBase, IZoomRectRenderer<FieldVan>
         // A single factor taken from the widths is applied to both axes; for example, a 200-wide
         // image over a 400-wide canvas gives 0.5, so a 100x60 rectangle at canvas offset (40,20)
         // is drawn as 50x30 at (20,10).
-        float mag = (float)img.Width / (float)canvas.Width;
+        float mag = (float)img.Width / canvas.Width;
         var finalRect = new Rectangle(new Point(img.X + (int)(finalLoc.X * mag), img.Y + (int)(finalLoc.Y * mag)),
                                 new Size((int)(zoomRect.Width * mag), (int)(zoomRect.Height * mag)));
 

@@ -140,9 +140,8 @@ namespace Mango.Views
                 if (SharedData != null)
                 {
                     // Unlike the other getters, this one has no empty fallback once SharedData is
-                    // set. SnapshotVan must be a FieldVan: a null van makes the call throw, and
-                    // any other van type fails the cast.
-                    return ((FieldVan)SharedData.SnapshotVan).GetCubeInfo().Name;
+                    // set. A null van makes the call throw.
+                    return SharedData.SnapshotVan.GetCubeInfo().Name;
                 }
 
                 return string.Empty;

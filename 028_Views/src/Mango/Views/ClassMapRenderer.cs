@@ -60,7 +60,7 @@ namespace Mango.Views
                 // wrap or collide with the gray entry.
                 for (Int32 i = 0; i < classList.Count; ++i)
                 {
-                    colorTable[(Byte)i] = System.Drawing.Color.FromArgb((Int32)Alpha, classList[i].Color);
+                    colorTable[(Byte)i] = System.Drawing.Color.FromArgb(Alpha, classList[i].Color);
                 }
 
                 // Gray is 1.5 times as opaque as the class colors, capped at 255. For example,

@@ -57,7 +57,7 @@ namespace Mango.Views
             // renderer's own Visible flag.
             if (numeratorParameters.Visible)
             {
-                Color renderMaskColor = System.Drawing.Color.FromArgb((Int32)this.Alpha, numeratorParameters.MaskColor);
+                Color renderMaskColor = System.Drawing.Color.FromArgb(this.Alpha, numeratorParameters.MaskColor);
                 RenderHelper.RenderOneColorBitmap(g, colocContents.ColocMask, renderMaskColor, dest, src);
             }
         }

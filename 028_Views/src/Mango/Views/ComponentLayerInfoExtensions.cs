@@ -22,9 +22,8 @@ namespace Mango.Views {
 
       ComponentLayerInfo info;
       var index = 0;
-      // Indexes follow the order of GetComponents, starting at 0; the cast throws if the van is
-      // not a FieldVan.
-      foreach (IComponentImage component in ((FieldVan)van).GetComponents()) {
+      // Indexes follow the order of GetComponents, starting at 0.
+      foreach (IComponentImage component in van.GetComponents()) {
         var slElement = component.SpectralLibraryElement;
         var stain = slElement.Stain;
         // Color is the stain colour worked out for the component's native pixel units, while

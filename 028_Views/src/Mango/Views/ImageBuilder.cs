@@ -185,7 +185,7 @@ namespace Mango.Views
                 // The rendered image has to be rebuilt if any of these things change color, background, scaling, or which channels are displayed
                 if (Settings.PictureRenderer != null)
                 {
-                    ((IHaveCache)Settings.PictureRenderer).ClearCache(CacheType.cst_Rendered);
+                    Settings.PictureRenderer.ClearCache(CacheType.cst_Rendered);
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Mango.Views
         {
             foreach (IOverlayRenderer<Data.FieldVan> renderer in Settings.SharedSettings.OverlayRenderers)
             {
-                ((IHaveCache)renderer).ClearCache(cacheType);
+                renderer.ClearCache(cacheType);
             }
         }
 

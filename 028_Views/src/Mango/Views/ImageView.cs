@@ -316,7 +316,7 @@ namespace Mango.Views
                     if( builder.Settings != null && builder.Settings.PictureRenderer != null )
                     {
                         // Clear out any memory-cached rendered channel
-                        ((IHaveCache)builder.Settings.PictureRenderer).ClearCache(CacheType.cst_Rendered);
+                        builder.Settings.PictureRenderer.ClearCache(CacheType.cst_Rendered);
                     }
                 }
             }
@@ -540,7 +540,7 @@ namespace Mango.Views
 
         protected virtual String GetDisplayTitle()
         {
-            return Data != null && Data.GetCubeInfo() != null ? ((IImageInfo)Data.GetCubeInfo()).Name : string.Empty;
+            return Data != null && Data.GetCubeInfo() != null ? Data.GetCubeInfo().Name : string.Empty;
         }
 
         private void OnBuilderImageUpdated(object sender, ViewChangeInfo changes)

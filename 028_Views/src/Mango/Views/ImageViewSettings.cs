@@ -129,28 +129,26 @@ namespace Mango.Views {
     /// Gets rid of all cached values
     /// </summary>
     public void ClearCache(CacheType c) {
-      // Picture renderers and overlays are cast to IHaveCache directly; any renderer that does not
-      // implement it throws InvalidCastException here. Views without a picture renderer are
-      // skipped.
+      // Views without a picture renderer are skipped.
       foreach ( ImageViewTypeSettings s in AllSettings )
         if ( s.PictureRenderer != null )
-          ( ( IHaveCache ) s.PictureRenderer ).ClearCache( c );
+          s.PictureRenderer.ClearCache( c );
 
       foreach ( IOverlayRenderer<FieldVan> overlay in SharedSettings.OverlayRenderers )
-        ( ( IHaveCache ) overlay ).ClearCache( c );
+        overlay.ClearCache( c );
     }
 
     /// <summary>
-    /// Applies the same cast rule as ClearCache; a cache type change does not itself clear existing
+    /// A cache type change does not itself clear existing
     /// cached data.
     /// </summary>
     public void SetCacheTypeForAll( CacheType type ) {
       foreach ( ImageViewTypeSettings s in AllSettings )
         if ( s.PictureRenderer != null )
-          ( ( IHaveCache ) s.PictureRenderer ).CacheType = type;
+          s.PictureRenderer.CacheType = type;
 
       foreach ( IOverlayRenderer<FieldVan> overlay in SharedSettings.OverlayRenderers )
-        ( ( IHaveCache ) overlay ).CacheType = type;
+        overlay.CacheType = type;
     }
 
     public void SetImageScaling( SharedViewSettings.EImageScaling imageScaling ) {

@@ -368,7 +368,7 @@ namespace Mango.Views
 
                 if( m_zoomRectRenderer != null )
                 {
-                    ((IOverlayRenderer<FieldVan>)m_zoomRectRenderer).DrawTo( g, dest, src, van, this );
+                    m_zoomRectRenderer.DrawTo( g, dest, src, van, this );
                 }
             }
 
@@ -421,7 +421,7 @@ namespace Mango.Views
                 // set each overlay that is present
                 if (ov != null)
                 {
-                    ((IAlphaVisible)ov).Visible = visible;
+                    ov.Visible = visible;
                 }
             }
         }
@@ -436,7 +436,7 @@ namespace Mango.Views
                 // cannot reach this object.
                 ConnectRenderer(m_pictureRenderer, false);
 
-                ((IDisposable)m_pictureRenderer).Dispose(); 
+                m_pictureRenderer.Dispose(); 
                 m_pictureRenderer = null;
             }
 

@@ -66,7 +66,7 @@ namespace Mango.Views
 							if( p.Y >= 0 && p.Y < m_view.Data.Size.Height )
 							{
 								element = SpectralHelpers.ExtractSpectralElement(
-									((FieldVan)m_view.SnapshotData).GetCube(), p );
+									m_view.SnapshotData.GetCube(), p );
 							}
 						}
 					}

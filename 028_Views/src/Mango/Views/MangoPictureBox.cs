@@ -111,8 +111,8 @@ namespace Mango.Views
 		/// </summary>
 		private Size FitSize( Size outerBounds, Size innerSize )
 		{
-			double xFactor = (double)outerBounds.Width / (double)innerSize.Width;
-			double yFactor = (double)outerBounds.Height / (double)innerSize.Height;
+			double xFactor = (double)outerBounds.Width / innerSize.Width;
+			double yFactor = (double)outerBounds.Height / innerSize.Height;
 			double xyFactor = xFactor < yFactor ? xFactor : yFactor;
 			return new Size( (int)(innerSize.Width * xyFactor), (int)(innerSize.Height * xyFactor) );
 		}

@@ -30,7 +30,7 @@ namespace Mango.Views
         /// </summary>
         /// <param name="settings"></param>
         public ObjectTableWidget(ObjectCountingTableViewSettings settings)
-            : base((ObjectTableViewSettings)settings)
+            : base(settings)
         {
             // The settings are passed to the base as the general type. The Settings property below
             // casts them back.

@@ -151,11 +151,10 @@ namespace Mango.Views
         /// <param name="dragFinal">Amount the view was dragged.</param>
         private void MovePreviewRegion(Point dragFinal)
         {
-            // These casts throw if the preview region is not a RegionWrapper or the cube info is
-            // not IImageInfo. The new origin is clamped to the full image rectangle.
-            Mango.Data.Region region = ((RegionWrapper)this.ImageView.Data.PreviewResult.PreviewRegion).Region;
+            // The new origin is clamped to the full image rectangle.
+            Mango.Data.Region region = this.ImageView.Data.PreviewResult.PreviewRegion.Region;
             Point rclOrigin = region.Origin - dragFinal.ToSize();
-            Size imageSize = ((IImageInfo)this.ImageView.Data.GetCubeInfo()).ImageSize;
+            Size imageSize = this.ImageView.Data.GetCubeInfo().ImageSize;
             region.MoveToConstrained(rclOrigin, new Rectangle(Point.Empty, imageSize));
         }
 

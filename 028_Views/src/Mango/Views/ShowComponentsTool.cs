@@ -55,7 +55,7 @@ namespace Mango.Views
                 SortedDictionary<ComponentLayerInfo, int> sortedDictionary = BuildComponentIndices(CompositeSettings);
                 // True on the first assignment, or when the set of editable component names
                 // differs from the one the widgets were built for.
-                bool componentsChanged = componentIndices == null || !((IEnumerable<ComponentLayerInfo>)sortedDictionary.Keys).SequenceEqualSafe((IEnumerable<ComponentLayerInfo>)componentIndices.Keys);
+                bool componentsChanged = componentIndices == null || !sortedDictionary.Keys.SequenceEqualSafe(componentIndices.Keys);
                 // & binds tighter than |. The panel rebuilds when scale factors exist and the
                 // composite object changed, or when the editable components changed.
                 if (CompositeSettings.ScaleWindowFactor != null & compositeChanged | componentsChanged)
