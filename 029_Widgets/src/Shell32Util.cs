@@ -109,7 +109,7 @@ internal static class Shell32Util
         {
             hr = desktop.GetDisplayNameOf(pidl, uFlags, native);
             if (hr != 0) Marshal.ThrowExceptionForHR(hr);
-            var buffer = new StringBuilder((int)Math.Min(cchBuf, (uint)MAX_PATH));
+            var buffer = new StringBuilder((int)Math.Min(cchBuf, MAX_PATH));
             // Frees the string the shell allocated inside the STRRET.
             hr = NativeStrRetToBuf(native, pidl, buffer, (uint)buffer.Capacity);
             if (hr != 0) Marshal.ThrowExceptionForHR(hr);

@@ -42,46 +42,46 @@ namespace Mango.Widgets {
 		#region プロパティ
 		public bool AddExtension {
 			set {
-				(sd as FileDialog).AddExtension = value;
+				sd.AddExtension = value;
 			}
 		}
 		public bool CheckFileExists {
 			set {
-				(sd as FileDialog).CheckFileExists = value;
+				sd.CheckFileExists = value;
 			}
 		}
 		public bool CheckPathExists {
 			set {
-				(sd as FileDialog).CheckPathExists = value;
+				sd.CheckPathExists = value;
 			}
 		}
 		public string DefaultExt {
 			set {
-				(sd as FileDialog).DefaultExt = value;
+				sd.DefaultExt = value;
 			}
 		}
 		public string FileName {
 			get { return sd.FileName; }
 			set {
-				(sd as FileDialog).FileName = value;
+				sd.FileName = value;
 			}
 		}
 		public string[] FileNames { get { return sd.FileNames; } }
 		public string Filter {
 			get { return sd.Filter; }
 			set {
-				(sd as FileDialog).Filter = value;
+				sd.Filter = value;
 			}
 		}
 		public int FilterIndex {
 			get { return sd.FilterIndex; }
 			set {
-				(sd as FileDialog).FilterIndex = value;
+				sd.FilterIndex = value;
 			}
 		}
 		public string InitialDirectory {
 			set {
-				(sd as FileDialog).InitialDirectory = value;
+				sd.InitialDirectory = value;
 			}
 		}
 		/// <summary>
@@ -95,7 +95,7 @@ namespace Mango.Widgets {
 		}
 		public string Title {
 			set {
-				(sd as FileDialog).Title = value;
+				sd.Title = value;
 			}
 		}
 		/// <summary>
@@ -109,12 +109,12 @@ namespace Mango.Widgets {
 		}
 		public bool RestoreDirectory {
 			set {
-				(sd as FileDialog).RestoreDirectory = value;
+				sd.RestoreDirectory = value;
 			}
 		}
 		public bool ValidateNames {
 			set {
-				(sd as FileDialog).ValidateNames = value;
+				sd.ValidateNames = value;
 			}
 		}
 		#endregion

@@ -83,7 +83,7 @@ namespace Mango.Widgets
                         // NumericUpDown throws ArgumentOutOfRangeException for values outside
                         // Minimum..Maximum. The count boxes allow at most 10000, so a strategy
                         // with more fields fails here.
-                        WholeFieldNumericBox.Value = (decimal)strategy.NumberOfFields;
+                        WholeFieldNumericBox.Value = strategy.NumberOfFields;
                         break;
 
                     case SelectionStrategy.SelectionType.DetailLevel:
@@ -98,14 +98,14 @@ namespace Mango.Widgets
                     case SelectionStrategy.SelectionType.BestField:
                         SetImageBaseGroups(strategy);
                         BestFieldRadioButton.Checked = true;
-                        BestFieldNumericBox.Value = (decimal)strategy.NumberOfFields;
+                        BestFieldNumericBox.Value = strategy.NumberOfFields;
                         break;
 
 
                     case SelectionStrategy.SelectionType.BestBlock:
                         SetImageBaseGroups(strategy);
                         BestBlockRadioButton.Checked = true;
-                        BestBlockNumericBox.Value = (decimal)strategy.NumberOfFields;
+                        BestBlockNumericBox.Value = strategy.NumberOfFields;
                         break;
 
                     default:
@@ -129,7 +129,7 @@ namespace Mango.Widgets
                 // WholeFieldRadioButton, so checking it unchecks WholeField. This is how the
                 // image-base strategies turn the whole-field option off.
                 UseImageBaseGroupCheckBox.Checked = true;
-                ImageBaseThresholdNumericBox.Value = (decimal)strategy.Threshold;
+                ImageBaseThresholdNumericBox.Value = strategy.Threshold;
                 EnableGridSelectionCheckBox.Checked = strategy.Grid != SelectionStrategy.GridSize.NotUsed;
                 // SelectedValue is matched against the DisplayPair "Value" member. When the grid
                 // is unused, the combo keeps its previous choice.
