@@ -112,7 +112,7 @@ namespace Fluidics.Alignment
 
         public void MoveToHome()
         {
-            ((IInstrument)m_instrument).MoveToHome();
+            m_instrument.MoveToHome();
 
             XYMotorVM.UpdateXYLocationText();
             ZMotorVM.UpdateZLocationText();
