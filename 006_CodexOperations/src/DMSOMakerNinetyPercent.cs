@@ -175,7 +175,7 @@ namespace CodexOperations
 		public override void Serialize(Serializer ser)
 		{
 			// serialize current version
-			ser.Serialize((int)1, "version");
+			ser.Serialize(1, "version");
 			// The version is written before the base data, and Deserialize reads it in the same
 			// order.
 			base.Serialize(ser);

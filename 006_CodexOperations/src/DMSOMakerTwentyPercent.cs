@@ -157,7 +157,7 @@ namespace CodexOperations
 		public override void Serialize(Serializer ser)
 		{
 			// serialize current version
-			ser.Serialize((int)1, "version");
+			ser.Serialize(1, "version");
 			// The version is written before the base data, matching the read order in Deserialize.
 			base.Serialize(ser);
 

@@ -123,7 +123,7 @@ namespace CodexOperations
 
             Serializer.DeserializeFromFile(fileName, o, nameof(TransferDMSOToReservoir));
 
-            return o as IFluidicsTask;
+            return o;
         }
 
         /// <summary>

@@ -124,7 +124,7 @@ namespace CodexOperations
             // state for ProcessImpl to find the water bottle key.
             Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWaterToSample));
 
-            return o as IFluidicsTask;
+            return o;
         }
 
         /// <summary>

@@ -119,7 +119,7 @@ namespace CodexOperations
 
             Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWaterToWastePort));
 
-            return o as IFluidicsTask;
+            return o;
         }
 
         /// <summary>

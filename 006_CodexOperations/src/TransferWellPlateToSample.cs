@@ -114,7 +114,7 @@ namespace CodexOperations
 
             Mango.Serialization.Serializer.DeserializeFromFile(fileName, o, nameof(TransferWellPlateToSample));
 
-            return o as IFluidicsTask;
+            return o;
         }
 
         /// <summary>
