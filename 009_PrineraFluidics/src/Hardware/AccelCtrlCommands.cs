@@ -642,7 +642,7 @@ namespace Prinera.Fluidics.Hardware
             var CR = (int)'\r';
             // A reply is complete only when its last two bytes are CR then LF, in that order.
             // Bytes that arrive after the LF belong to the next reply read.
-            if (false == ((receivedDataList[lastRead] == (int)'\n') && (receivedDataList[lastRead - 1] == CR)))
+            if (false == ((receivedDataList[lastRead] == '\n') && (receivedDataList[lastRead - 1] == CR)))
             { return false; }
             return true;
         }

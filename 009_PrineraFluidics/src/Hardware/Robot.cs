@@ -250,7 +250,7 @@ namespace Prinera.Fluidics.Hardware
 
          MoveOffHomeSwitch(RobotEnums.Axis.Z, desiredZInitFeedStep);
 
-         Point cameraWasteXYMicrons = new Point((int)2000, (int)2000);
+         Point cameraWasteXYMicrons = new Point(2000, 2000);
          Point cameraWasteXYStep = ConvertXYMicronsToSteps(cameraWasteXYMicrons);
 
          // X and Y leave their switches only after Z has left its own, following the homing order
@@ -266,7 +266,7 @@ namespace Prinera.Fluidics.Hardware
          // These limits lie beyond MAX_X_MOVE_DIST and MAX_Y_MOVE_DIST, so homing can travel past
          // the normal move range to reach the switch; 256000 microns is 14652 steps and 145000
          // microns is 8299 steps.
-         Point laserTrapWasteXYMicrons = new Point((int)256000, (int)145000);
+         Point laserTrapWasteXYMicrons = new Point(256000, 145000);
 
          Point laserTrapWasteXYStep = ConvertXYMicronsToSteps(laserTrapWasteXYMicrons);
 
