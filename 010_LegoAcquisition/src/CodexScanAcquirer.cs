@@ -114,14 +114,14 @@ public class CodexScanAcquirer : LegoScanAcquirerBase
 	{
 		// The coverslip mask is all 255 over the sample mask's size and extent, with only the
 		// perimeter cleared. The whole area counts as coverslip.
-		Size size = ArrayUtil.Size(((ImageWithExtent<byte[,]>)codexSampleMask).Image);
+		Size size = ArrayUtil.Size(codexSampleMask.Image);
 		var coverslipMask = new byte[size.Height, size.Width];
 		General.SetAll(ref coverslipMask, 255);
 		General.ClearPerimeter(ref coverslipMask);
 
 		result.CoverslipMask = new MonoImageWithExtent<byte>
 		{
-			Extent = ((ImageWithExtent<byte[,]>)codexSampleMask).Extent, Image = coverslipMask
+			Extent = codexSampleMask.Extent, Image = coverslipMask
 		};
 
 		// No markup image is produced. CreateSampleMask ignores its markup argument.

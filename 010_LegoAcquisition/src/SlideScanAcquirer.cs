@@ -67,7 +67,7 @@ namespace Lego.Acquisition
             RgbImageWithExtent overview,
             RgbImageWithExtent label)
         {
-            var legoScanner = m_scanner as ILegoSlideScanner;
+            var legoScanner = m_scanner;
             var focus = focusInfo;
             var prot = protocol;
             var sample = sampleMask;

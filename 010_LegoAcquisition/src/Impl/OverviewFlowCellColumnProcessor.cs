@@ -77,7 +77,7 @@ namespace Lego.Acquisition.Impl
         private (ushort[,], byte[,,]) ProcessTile(PointD_3D site, ushort[,,] crop, ushort[,,] corrcorr, byte[,,] correctedCrop)
         {
             var cubes = m_scanner.TakeBFCubes(new List<PointD_3D> { site }, m_resolution.ObjectiveName,
-                        (SpectralSegmentRules)m_bfSpectralModel, Rectangle.Empty, 1, false).First();
+                        m_bfSpectralModel, Rectangle.Empty, 1, false).First();
             PointD_3D darkfieldSite = site + new SizeD_3D(0, 0, m_flowCellDarkfieldOffset);
             // The stage moves to the offset site before the second cube is taken there.
             m_scanner.MoveToXYZ(darkfieldSite);
@@ -90,7 +90,7 @@ namespace Lego.Acquisition.Impl
             Extent.ReSample(ref image, correctedCrop, m_flowResizeTarget, RESAMPLETYPES.BicubicSharp);
 
             var corrCube = m_scanner.TakeBFCubes(new List<PointD_3D> { darkfieldSite }, m_resolution.ObjectiveName,
-                (SpectralSegmentRules)m_bfSpectralModel, Rectangle.Empty, 1, false).First();
+                m_bfSpectralModel, Rectangle.Empty, 1, false).First();
             Extent.ReSample(ref corrcorr, corrCube.Data as ushort[,,], m_resolution.Binning, RESAMPLETYPES.MEAN8);
             // The absolute difference is clamped to the 0 to 65535 range of ushort.
             Combine.AbsDifference(ref corrcorr, corrcorr, crop, 0, 65535);

@@ -32,7 +32,7 @@ namespace Lego.Acquisition.Impl
         {
             // Acquisition resolution for the fluorescence tiles; the tile pixel size below is
             // derived from its binning.
-            m_fluorResolution = new AcqResolution(obj, (byte) 10);
+            m_fluorResolution = new AcqResolution(obj, 10);
             ss = scanner;
 
             var sensor = scanner.VirtualSensorPatch;
