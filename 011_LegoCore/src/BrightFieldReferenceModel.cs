@@ -40,7 +40,7 @@ namespace Lego.Core
         
         public override ReferenceType ReferenceTypeOf => ReferenceType.Brightfield;
 
-        public override CameraSettings AcquisitionCameraSettings => ((IVectorizedSlideScanner)Scanner).GetBrightfieldScanSettings();
+        public override CameraSettings AcquisitionCameraSettings => Scanner.GetBrightfieldScanSettings();
 
         public override List<ObjectiveFilterPair> LegalObjectiveFilterPairs => ObjectivesToCheck().Select(objective => new ObjectiveFilterPair(objective)).ToList();
 

@@ -35,7 +35,7 @@ namespace Lego.Core
                 // Settings depend on the last selected objective, so this must be read after
                 // m_objective is set; always uses the first imaging filter with a fixed 10 ms
                 // exposure.
-                return this.Scanner.GetFluorescentScanSettings(new global::Scanner.Data.AcqResolution(m_objective, 1), (SpectralSegmentBasis)SpectralHelpers.ApplyExposureTime<SpectralSegmentRules>(new SpectralSegmentRules(global::Scanner.Acquisition.HWAccess.GetFLImagingFilters(this.Scanner).First(), 0, 0, false), 10f), Rectangle.Empty);
+                return this.Scanner.GetFluorescentScanSettings(new global::Scanner.Data.AcqResolution(m_objective, 1), SpectralHelpers.ApplyExposureTime<SpectralSegmentRules>(new SpectralSegmentRules(global::Scanner.Acquisition.HWAccess.GetFLImagingFilters(this.Scanner).First(), 0, 0, false), 10f), Rectangle.Empty);
             }
         }
         public override List<ObjectiveFilterPair> LegalObjectiveFilterPairs

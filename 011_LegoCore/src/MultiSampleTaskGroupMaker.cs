@@ -302,9 +302,7 @@ namespace Lego.Core
                 TaskUtilities.TaskBreakLine,
                 $"{sampleName} : BEGINNING {cycleToShowForUser}"
             }));
-            // The cast throws InvalidCastException if ImagingTask does not implement
-            // IInstrumentTask.
-            tasks.Add((IInstrumentTask) cycle.ImagingTask);
+            tasks.Add(cycle.ImagingTask);
             return tasks;
         }
 

@@ -34,7 +34,7 @@ namespace Lego.Core
         /// <summary>The MSI filters, at their default exposures.</summary>
         private SpectralSegmentBasis[] GetAvailableMSIBands() => AtDefaultExposures(FiltersHelper.MsiFilters);
 
-        private static string ExcitedBandIDString(SpectralSegmentBasis band) => ((SpectralSegmentRules)band).ExcitedBandIDString();
+        private static string ExcitedBandIDString(SpectralSegmentBasis band) => band.ExcitedBandIDString();
 
         private SpectralSegmentBasis[] AtDefaultExposures(ExcitedFilterPair[] filters)
         {

@@ -157,14 +157,12 @@ namespace Lego.Core
         {
             get
             {
-                // Assumes the scanner also implements IVectorizedSlideScanner; otherwise the cast
-                // throws InvalidCastException.
-                var size = ( (global::Scanner.Acquisition.IVectorizedSlideScanner) Scanner ).VirtualSensorPatch.Size;
+                var size = Scanner.VirtualSensorPatch.Size;
 
                 // A new all-black bitmap is returned on every access, and the caller owns and
                 // disposes it.
                 var bitmap = new System.Drawing.Bitmap( size.Width, size.Height );
-                var g = System.Drawing.Graphics.FromImage( (System.Drawing.Image) bitmap );
+                var g = System.Drawing.Graphics.FromImage( bitmap );
 
                 g.FillRectangle( System.Drawing.Brushes.Black,
                     new System.Drawing.Rectangle( System.Drawing.Point.Empty, size ) );
@@ -271,7 +269,7 @@ namespace Lego.Core
             }
             else
             {
-                return (System.Drawing.Bitmap) UnavailableReferenceImage;
+                return UnavailableReferenceImage;
             }
         }
         #endregion Members used by implementations

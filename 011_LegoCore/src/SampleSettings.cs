@@ -129,7 +129,7 @@ namespace Lego.Core
             // The isAcdRna flag picks the subtype, and IsRNA is derived from that type alone. Any
             // failure to read the file surfaces from these constructors after the names are
             // already set.
-            ExpDescription = isEmpty ? null : (isAcdRna ? (ExperimentDescription)new AcdRnaExperimentDescription(expDescPath) : new ExperimentDescription(expDescPath));
+            ExpDescription = isEmpty ? null : (isAcdRna ? new AcdRnaExperimentDescription(expDescPath) : new ExperimentDescription(expDescPath));
         }
 
         /// <summary>

@@ -252,7 +252,7 @@ namespace Lego.Core
 
             // RNA samples get the Acd RNA maker, everything else the Codex maker; both share the
             // same scan mask and overview.
-            return sampleSettings.IsRNA ? (ImagingRunMaker)new AcdRnaImagingMaker(Scanner, _engine, _arrayPool, _maskFindModel.SampleMaskForScan, slideOverview, sampleChamber) : new CodexImagingMaker(Scanner, _engine,
+            return sampleSettings.IsRNA ? new AcdRnaImagingMaker(Scanner, _engine, _arrayPool, _maskFindModel.SampleMaskForScan, slideOverview, sampleChamber) : new CodexImagingMaker(Scanner, _engine,
 					_arrayPool, _maskFindModel.SampleMaskForScan, slideOverview, sampleChamber);
         }
 

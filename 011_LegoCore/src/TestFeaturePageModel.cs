@@ -80,9 +80,9 @@ namespace Lego.Core
     private byte BinValue()
     {
       if (!Bin2x2)
-        return (byte)1;
+        return 1;
 
-      return (byte)2;
+      return 2;
     }
     public ExcitedFilterPair[] FreshFrozenFilters => ChannelNameUtilities.ChannelsInAcquisitionOrder(
       Scanner,
@@ -258,10 +258,10 @@ namespace Lego.Core
       proto.MsiBands = msibands;
       // The first MSI band and the first scan band act as focus bands, so neither list may be
       // empty.
-      proto.MsiFocusBand = ((SpectralSegmentRules)msibands[0]).ExcitedBandIDString();
+      proto.MsiFocusBand = msibands[0].ExcitedBandIDString();
       proto.ScanBands = bands;
-      proto.ScanFocusBand = ((SpectralSegmentRules)bands[0]).ExcitedBandIDString();
-      proto.OverviewBand = ((SpectralSegmentRules)bands[0]).ExcitedBandIDString();
+      proto.ScanFocusBand = bands[0].ExcitedBandIDString();
+      proto.OverviewBand = bands[0].ExcitedBandIDString();
       DataUtilities.SetDefaultFilterColors(proto);
 
 
@@ -789,7 +789,7 @@ namespace Lego.Core
       var msibands = FiltersHelper.MsiFilters.Select(e => new SpectralSegmentRules(e, 0, true))
         .Zip(new float[] { 5, 100, 10, 15, 10, 20, 20 }, (e, s) => e.ApplyExposureTime(s)).ToArray();
       proto.MsiBands = msibands;      
-      proto.MsiFocusBand = ((SpectralSegmentRules)msibands[0]).ExcitedBandIDString();
+      proto.MsiFocusBand = msibands[0].ExcitedBandIDString();
       proto.ScanBands = scanBands;
 
       // Focus and overview use the caller's filter rather than the first scan band, so that filter
