@@ -232,8 +232,8 @@ namespace Lego.Data
         /// <param name="info"></param>
         public void CorrectCubeShading(ImagePipelineInfo info, string objectiveName, SpectralSegmentBasis rules, CameraSettings cameraSettings)
         {
-            if (!CacheMatchesRequest(objectiveName, (SpectralSegmentRules)rules, cameraSettings))
-                UpdateSelectedCube(objectiveName, (SpectralSegmentRules)rules, cameraSettings);
+            if (!CacheMatchesRequest(objectiveName, rules, cameraSettings))
+                UpdateSelectedCube(objectiveName, rules, cameraSettings);
 
             var refData = (ushort[,,])m_selectedCube.Data;
             var exposureTimes = rules.Exposure;
@@ -264,7 +264,7 @@ namespace Lego.Data
             // Label shading takes precedence: if its objective matches, the spectral references
             // are never consulted. It returns null when neither kind of reference exists for the
             // objective.
-            if (m_labelShading != null && m_labelShading.Info != null && ((ImageInfo)m_labelShading.Info).InstrumentConfiguration.Objective.Name.NamesMatch(objName)) // label shading does not have rules
+            if (m_labelShading != null && m_labelShading.Info != null && m_labelShading.Info.InstrumentConfiguration.Objective.Name.NamesMatch(objName)) // label shading does not have rules
                 return onImage(m_labelShading);
             var cubeInfos = m_spectralShadingStore.ReferencesForObjective(objName);
             if (cubeInfos.Any())
@@ -272,7 +272,7 @@ namespace Lego.Data
                 // Uses the bandwidth of the first stored reference only. Any other references for
                 // this objective are ignored.
                 var rule = cubeInfos.First().SpectralSegments.First(); // the first spectral segment of the first reference
-                var cube = m_spectralShadingStore.GetReference(objName, (SpectralSegmentRules)rule);
+                var cube = m_spectralShadingStore.GetReference(objName, rule);
                 return onCube(cube);
             }
             return null;
@@ -286,7 +286,7 @@ namespace Lego.Data
         /// <returns></returns>
         private System.Drawing.Bitmap RenderSelectedReference(ICube selectedRef, bool simple)
         {
-            var renderedArray = RenderCubeToByteArray(selectedRef as ICube, simple);
+            var renderedArray = RenderCubeToByteArray(selectedRef, simple);
             return RenderToBitmap(renderedArray);
         }
 
@@ -354,7 +354,7 @@ namespace Lego.Data
             }
             // scale each layour to have equal best and worst values ("balance" colors)
             for (int layer = 0; layer < 3; layer++)
-                Cyvirel.ImageMath.Transform.StretchLayer(ref spectralDotProduct, spectralDotProduct, layer, (float)0, 250, 0, minMaxs[layer, 1], true);
+                Cyvirel.ImageMath.Transform.StretchLayer(ref spectralDotProduct, spectralDotProduct, layer, 0, 250, 0, minMaxs[layer, 1], true);
 
             byte[,,] byteCube = null; // output
             Cyvirel.ImageMath.General.ToByte(ref byteCube, spectralDotProduct);
@@ -389,7 +389,7 @@ namespace Lego.Data
             double[,] res = new double[3, n];
             for (int color = 0; color < 3; color++)
             {
-                double x1 = (double)color * wid;
+                double x1 = color * wid;
                 double x2 = x1 + wid;
                 var lhi = (int)Math.Floor(x1);
                 var uhi = (int)Math.Ceiling(x2);
@@ -447,8 +447,8 @@ namespace Lego.Data
             var info = reference.Info;
             // The stored reference has to cover the requested rule, because bands outside it
             // cannot be supplied.
-            if (!((SpectralSegmentRules)info.SpectralSegments.First()).SpansRules(rules))
-                throw new InvalidOperationException($"{((SpectralSegmentRules)info.SpectralSegments.First()).PublicName} can not cover {rules.PublicName}");
+            if (!info.SpectralSegments.First().SpansRules(rules))
+                throw new InvalidOperationException($"{info.SpectralSegments.First().PublicName} can not cover {rules.PublicName}");
 
             var requestedRules = new[] { rules };
             var wavelengths = info.SpectralSegments.Wavelengths();
@@ -518,7 +518,7 @@ namespace Lego.Data
         /// </summary>
         public bool CacheMatchesRequest(string objName, SpectralSegmentRules rules, CameraSettings camSettings) => m_selectedCube is Mango.Data.Cube
             && m_selectedCube.Info.InstrumentConfiguration.Objective.Name == objName
-            && new[] { rules }.First().ValueEqualsSafe((SpectralSegmentRules)m_selectedCube.Info.SpectralSegments.First())
+            && new[] { rules }.First().ValueEqualsSafe(m_selectedCube.Info.SpectralSegments.First())
             && m_selectedCube.Info.CameraSettings.ValueEqualsSafe(camSettings);
 
         #endregion

@@ -27,7 +27,7 @@ namespace Lego.Data
       if (fieldWidth % 4 != 0)
         throw new ArgumentException(TextLookup.GetKeyString(-824910127));
 
-      m_tileSize = ((TiffInfo)info).TileSize;
+      m_tileSize = info.TileSize;
 
       // pad the queue size so there's just a bit of a buffer
       ThrottleQueueLimit = throttleRowLimit * 4;

@@ -27,7 +27,7 @@ namespace Lego.Data
       if (fieldHeight % 4 != 0)
         throw new ArgumentException(TextLookup.GetKeyString(-824910332));
 
-      var tileSize = ((TiffInfo)info).TileSize;
+      var tileSize = info.TileSize;
       m_fieldWidth = tileSize.Width;
 
       // throttle to a certain size; pad the queue size so there's just a bit of a buffer
