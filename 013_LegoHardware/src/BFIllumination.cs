@@ -25,7 +25,7 @@ namespace Lego.Hardware
             this.m_shutter = ShutterState.Unknown; 
             // Chip 0, axis 1 is the Allegro channel that every driver current and parameter call
             // in Initialize and Shutdown addresses.
-            m_lightEndpoint = new Scanner.Hardware.Communication.EndPoint() { ChipID = (byte)0, AxisID = (byte)1 };
+            m_lightEndpoint = new Scanner.Hardware.Communication.EndPoint() { ChipID = 0, AxisID = 1 };
             // Null means no brightness has been chosen yet, so enabling the lamp before one is set
             // sends an intensity of 0.
             m_brightness = null;
@@ -193,7 +193,7 @@ namespace Lego.Hardware
                 throw new InvalidOperationException("MotorStatus is Active already when trying to open BF shutter.");
 
             // 0x44 * 16 = 1088 steps in direction 1, which is 17 groups of 64.
-            m_controller.StartBFShutterMotion((UInt16)1, (UInt16)(0x44 * 16));
+            m_controller.StartBFShutterMotion(1, 0x44 * 16);
 
             // This blocks the caller until the motion stops; there is no timeout, so a status
             // stuck at Active hangs here.
@@ -211,7 +211,7 @@ namespace Lego.Hardware
 
             // 0x42 * 16 = 1056 steps in direction 0, which is 16 groups of 64 plus 32. That is 32
             // fewer than the opening move.
-            m_controller.StartBFShutterMotion((UInt16)0, (UInt16)(0x42 * 16));
+            m_controller.StartBFShutterMotion(0, 0x42 * 16);
 
             while (GetBFMotionStatus() == MotionStatus.Active)
                 Thread.Sleep(5);

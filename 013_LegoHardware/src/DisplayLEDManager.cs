@@ -14,7 +14,7 @@ namespace Lego.Hardware
         }
         #region Statics & Constants
 
-        private static UInt16 _LEDs_Off = (UInt16)0x0000;
+        private static UInt16 _LEDs_Off = 0x0000;
 
         #endregion Statics & Constants
 

@@ -73,7 +73,7 @@ namespace Lego.Hardware {
             var intervalOfIndexToFocus = sign * (m_zStage.NominalFocusMmFromIndex * 1000);
             // Example: a nominal focus 2 mm from index with 0.5 microns per count gives -2000 /
             // 0.5 = -4000 counts.
-            return intervalOfIndexToFocus / ((BrushlessLinearAxis)m_zStage).MicronsPerCount;
+            return intervalOfIndexToFocus / m_zStage.MicronsPerCount;
         }
 
         /// <summary>
@@ -141,10 +141,10 @@ namespace Lego.Hardware {
             var desiredMotionYVMicronsInCounts = (double)desiredY;
             // The microns are divided by microns per count and truncated toward zero by the int
             // cast. Example: 18500 at 0.25 microns per count is 74000 counts.
-            var MotionYVMicronsInCounts = desiredMotionYVMicronsInCounts / ((BrushlessLinearAxis)m_yStage).MicronsPerCount; // converts the unit
-            ((MotionAxis<IMagellanAtlasAxis>)MotionYV).MoveAbsolute(
+            var MotionYVMicronsInCounts = desiredMotionYVMicronsInCounts / m_yStage.MicronsPerCount; // converts the unit
+            MotionYV.MoveAbsolute(
                 (int)MotionYVMicronsInCounts,
-                ((MotionAxis<IMagellanAtlasAxis>)m_yStage).DefaultMotionProfile,
+                m_yStage.DefaultMotionProfile,
                 false);
         }
 
@@ -152,8 +152,8 @@ namespace Lego.Hardware {
             var MotionXV = this.m_xStage;
             var desiredMotionXVMicronsInCounts = (double)desiredX;
             // The value is converted and truncated the same way as for Y.
-            var MotionXVMicronsInCounts = desiredMotionXVMicronsInCounts / ((BrushlessLinearAxis)m_xStage).MicronsPerCount; // converts the unit
-            ((MotionAxis<IMagellanAtlasAxis>)MotionXV).MoveAbsolute((int)MotionXVMicronsInCounts, ((MotionAxis<IMagellanAtlasAxis>)m_xStage).DefaultMotionProfile, false);
+            var MotionXVMicronsInCounts = desiredMotionXVMicronsInCounts / m_xStage.MicronsPerCount; // converts the unit
+            MotionXV.MoveAbsolute((int)MotionXVMicronsInCounts, m_xStage.DefaultMotionProfile, false);
         }
 
         /// <summary>

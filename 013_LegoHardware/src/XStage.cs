@@ -29,7 +29,7 @@ namespace Lego.Hardware
             MicronsPerCount = .005;
             // This is the phase angle at the home index, within the 0 to 23817 commutation period.
             // It is added to the offset in CalculatePhaseAngle.
-            m_homeCommutationPhase = (ushort)13178;
+            m_homeCommutationPhase = 13178;
 
             // These are in mm units. ConfigureMotionProfiles converts them to counts, giving
             // 16,000,000 for speed and 80,000,000 for acceleration at 200,000 counts per mm.

@@ -128,7 +128,7 @@ namespace Lego.Hardware
             // truncates toward zero.
             int tmp = (int)(PhaseCountsPeriod * (pos / 30.5d)); // Counts since homing, modulo +/- the 30.5 mm period of the commutation
 
-            int perTheirCode = Lego.Data.DataUtilities.Modulo(tmp, (int)PhaseCountsPeriod);
+            int perTheirCode = Lego.Data.DataUtilities.Modulo(tmp, PhaseCountsPeriod);
             int remainder = perTheirCode;
 
             // For example, on X, (13178 + 780) % 23818 = 13958. The sum of two in-range values

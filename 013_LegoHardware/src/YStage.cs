@@ -26,7 +26,7 @@ namespace Lego.Hardware
             MicronsPerCount = .005;
             // This is Y's home phase, paired with HomeIndex 11,000,000. It is used the same way as
             // X's 13178.
-            m_homeCommutationPhase = (ushort)17305;
+            m_homeCommutationPhase = 17305;
 
             DefaultSpeedMmPerSecond = 80; 
             DefaultAccelMmPerSecond2 = 400;

@@ -176,7 +176,7 @@ namespace Lego.Hardware
       m_trackPars.TrackingWindow = 10000;
       // The largest non-negative Int32, so this limit cannot trip while the base class configures
       // the axis.
-      m_trackPars.PositionErrorLimit = (UInt32)Int32.MaxValue;
+      m_trackPars.PositionErrorLimit = Int32.MaxValue;
 
       m_focPars.ProportionalGain = 975;
       m_focPars.IntegralGain = 2000;
@@ -447,7 +447,7 @@ namespace Lego.Hardware
       }
 
       // Sets the maximum limit first, then tightens it to 0.2 mm once commutation is finished.
-      AxisController.PositionErrorLimit = (uint)int.MaxValue;
+      AxisController.PositionErrorLimit = int.MaxValue;
       AxisController.PositionErrorLimit = (uint)MMToCounts(0.200);
     }
 
@@ -533,10 +533,10 @@ namespace Lego.Hardware
     {
       // Maximum error limit so that overwriting the position below cannot raise a following-error
       // fault.
-      AxisController.PositionErrorLimit = (uint)int.MaxValue;
+      AxisController.PositionErrorLimit = int.MaxValue;
 
       ushort commutationPosition = (ushort)CalculateCommutationPosition(startPositionMm);
-      var startPositionCounts = (int)(MMToCounts(startPositionMm));
+      var startPositionCounts = MMToCounts(startPositionMm);
 
 
       Log.TraceDebug(

@@ -284,7 +284,7 @@ namespace Lego.Hardware.Communication
             {
                 // Example: siteEntries 200 gives 127 base entries and a remainder of 73, read as
                 // 146 words.
-                int siteCountRemainder = (int)siteEntries - baseTableSize;
+                int siteCountRemainder = siteEntries - baseTableSize;
                 int[] extraPositionPiEntries = ReplyHelper.AsIntArray(
                                         ProcessVariableLengthCommand(new DspOpCode(DspOpCode.LegoDspOpCodes.ReadExtraPositionTableEntries),
                                          new DataBlockSize(0, (Byte)(siteCountRemainder * 2))

@@ -33,17 +33,17 @@ namespace Lego.Hardware.Impl
             {
                 // A cap below the sensor minimum could never be met, so it is rejected here rather
                 // than failing later during the search.
-                if (maxExpMs.Value < ((IImagingSensor)this.m_sensor).ExposureTimeRange.Min)
+                if (maxExpMs.Value < this.m_sensor.ExposureTimeRange.Min)
                 {
-                    throw new ArgumentOutOfRangeException(string.Format("Maximum duration for an exposure ({0} ms) is less than min possible exposure ({1} ms).", maxExpMs.Value, ((IImagingSensor)this.m_sensor).ExposureTimeRange.Min));
+                    throw new ArgumentOutOfRangeException(string.Format("Maximum duration for an exposure ({0} ms) is less than min possible exposure ({1} ms).", maxExpMs.Value, this.m_sensor.ExposureTimeRange.Min));
                 }
-                this.m_maxExposureMs = Math.Min(maxExpMs.Value, ((IImagingSensor)this.m_sensor).ExposureTimeRange.Max);
+                this.m_maxExposureMs = Math.Min(maxExpMs.Value, this.m_sensor.ExposureTimeRange.Max);
             }
             else
             {
-                this.m_maxExposureMs = ((IImagingSensor)this.m_sensor).ExposureTimeRange.Max;
+                this.m_maxExposureMs = this.m_sensor.ExposureTimeRange.Max;
             }
-            this.m_exposeHelper = new AutoExposeHelper((IVectorizedSlideScanner)this.m_scanner, this.m_illumination, this.m_trigger, this.m_sensor, IlluminationManager.LightSource.BrightFieldLamp, populationMember, fracFullScale, this.CameraSettings, 1, true);
+            this.m_exposeHelper = new AutoExposeHelper(this.m_scanner, this.m_illumination, this.m_trigger, this.m_sensor, IlluminationManager.LightSource.BrightFieldLamp, populationMember, fracFullScale, this.CameraSettings, 1, true);
         }
 
         /// <summary>

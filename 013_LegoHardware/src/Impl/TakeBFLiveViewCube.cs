@@ -46,7 +46,7 @@ namespace Lego.Hardware.Impl
             // Scales the 16-bit cube to 0..255 bytes against the rendering and shading white
             // points for display.
             Cyvirel.ImageMath.Transform.ScaleCube(ref rgb, (ushort[,,])cube.Data,
-                (ushort)m_scanner.RenderingWhitePoint, m_scanner.ShadingWhitePoint, 0, 255, true);
+                m_scanner.RenderingWhitePoint, m_scanner.ShadingWhitePoint, 0, 255, true);
             return rgb;
         }
 
