@@ -841,7 +841,7 @@ namespace Tests
             var tester = Connected(1);
             tester.Pause = 0;
             int homings = 0;
-            Func<Exception> fault = () => failure == "invalid" ? new InvalidOperationException() : failure == "other" ? (Exception)new TimeoutException() : new Prinera.Fluidics.Hardware.RobotCriticalMotionException("slip");
+            Func<Exception> fault = () => failure == "invalid" ? new InvalidOperationException() : failure == "other" ? new TimeoutException() : new Prinera.Fluidics.Hardware.RobotCriticalMotionException("slip");
             var instrument = Intercept<IConfigurableInstrument>.Over(tester, new Dictionary<string, Func<object[], object>>
             {
                 ["HomeFromCurrentPosition"] = a => { if (++homings == failingHoming) throw fault(); tester.HomeFromCurrentPosition(); return null; },

@@ -601,7 +601,7 @@ namespace Tests
         public void MaskFinding_SensitivityStaysWithinItsRangeAndRoisNeedAnOverview(double sensitivity, bool accepted)
         {
             var scanner = (ILegoSlideScanner)new Answers(typeof(ILegoSlideScanner),
-                m => m == "Get_MPP" ? new SizeD(0.5, 0.5) : m == "get_VirtualSensorPatch" ? (object)new System.Drawing.Rectangle(0, 0, 1000, 1000) : null).GetTransparentProxy();
+                m => m == "Get_MPP" ? new SizeD(0.5, 0.5) : m == "get_VirtualSensorPatch" ? new System.Drawing.Rectangle(0, 0, 1000, 1000) : null).GetTransparentProxy();
             var model = new MaskFindingModel(scanner, null);
 
             if (accepted)
@@ -649,7 +649,7 @@ namespace Tests
             var scope = (IMicroscopeInfo)new Answers(typeof(IMicroscopeInfo), m =>
                 m == "get_Filters" ? filters : m == "get_Objectives" ? (object)new[] { new Objective(objective, 20) } : null).GetTransparentProxy();
             var scanner = (ILegoSlideScanner)new Answers(typeof(ILegoSlideScanner), m =>
-                m == "get_ScopeInfo" ? scope : m == "GetCarrierType" ? (object)carrier : null).GetTransparentProxy();
+                m == "get_ScopeInfo" ? scope : m == "GetCarrierType" ? carrier : null).GetTransparentProxy();
             var shown = new List<ShowMessageArgs>();
             bool answer = true;
             var model = new DashBoardModel(scanner);
