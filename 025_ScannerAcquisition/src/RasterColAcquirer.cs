@@ -173,8 +173,8 @@ namespace Scanner.Acquisition
             get
             {
                 ScannerType scanner = m_scanner;
-                // The tile is the corrected sensor patch divided by the binning, cast to int; 2048
-                // at binning 4 gives 512.
+                // The tile is the corrected sensor patch divided by the binning; 2048 at binning 4
+                // gives 512.
                 return scanner.CorrectedSensorPatchSize.DivideBy(m_protocol.ScanResolution.Binning);
             }
         }

@@ -934,8 +934,8 @@ namespace Scanner.Data
             {
                 if (!this.ScanBands.Any(a => DataExtensionHelper.FilterIDStringsMatch(a, filterIDandColor.Key))) continue;
 
-                // Each scan band is cast to SpectralSegmentRules. A band of another type throws
-                // here.
+                // First throws if no scan band's filter pair ID matches the key; the matched band is
+                // cast to SpectralSegmentRules.
                 var matchedFilter = (SpectralSegmentRules)this.ScanBands.First(a => NameHelpers.NamesMatch(a.FilterPair.IDString, filterIDandColor.Key));
                 string matchedExcitedFilterID = matchedFilter.ExcitedFilterPair.IDString;
                 this.colorsForFilterExcitationIDs[matchedExcitedFilterID] = filterIDandColor.Value;
