@@ -908,6 +908,53 @@ namespace Tests
             Assert.Equal((10 + 10.0 * 100 / 101) / 2, result.ActualMeanMagnification, 6);
         }
 
+        private static FilterPair Filter(string id) => new FilterPair(
+            new ExcitationFilter(new FixedFilter("ex" + id, "m", "ex" + id, new[] { new Range<float>(400, 420) }), new[] { "X" }),
+            new EmissionFilter(new FixedFilter("em" + id, "m", "em" + id, new[] { new Range<float>(500, 560) }), new Band[0]), true);
+
+        // The wedge run on a 10x objective that magnifies actualMag, for which Get_MPP gives 0.8 um
+        // per pixel, as the scanner works it out from the actual magnification; each filter's view
+        // lies 1 px from the brightfield one, and the failing filters cannot be imaged.
+        private WedgeCorrectionModel WedgeRun(float actualMag, FilterPair[] filters, params FilterPair[] failing)
+        {
+            var objective = new Objective("10x", 10f) { ActualMag = actualMag };
+            var scope = Intercept<IMicroscopeInfo>.Over(null, new Dictionary<string, Func<object[], object>>
+            {
+                ["get_Filters"] = a => filters,
+                ["get_CurrentObjective"] = a => objective,
+            });
+            Func<object, int, object> take = (projection, shift) =>
+            {
+                var handle = System.Runtime.InteropServices.GCHandle.Alloc(View(0, 0, shift, 0).Image, System.Runtime.InteropServices.GCHandleType.Pinned);
+                try { return new List<MonoImageWithExtent<ushort>> { (MonoImageWithExtent<ushort>)((Delegate)projection).DynamicInvoke(new Scanner.Data.ImagePipelineInfo(handle.AddrOfPinnedObject(), new System.Drawing.Size(200, 200), 0, 0)) }; }
+                finally { handle.Free(); }
+            };
+            var scanner = Intercept<ILegoServiceScanner>.Over(null, new Dictionary<string, Func<object[], object>>
+            {
+                ["get_ScopeInfo"] = a => scope,
+                ["get_FiltersExcludedFromEpiImaging"] = a => new string[0],
+                ["get_StageInfo"] = a => Intercept<IStageInfo>.Over(null, new Dictionary<string, Func<object[], object>> { ["get_CurrentPosition"] = b => new PointD_3D(0, 0, 0) }),
+                ["Get_MPP"] = a => new SizeD(0.8, 0.8),
+                ["TakeBFMonoImages"] = a => take(a[5], 0),
+                ["TakeBFMonoImagesWithEpiFilter"] = a => failing.Contains((FilterPair)a[2]) ? throw new TimeoutException() : take(a[6], 1),
+            });
+            var model = new WedgeCorrectionModel(scanner);
+            model.UpdateFilters();
+            model.CalculateWedgeCorrection(new Reports(), m_dir);
+            return model;
+        }
+
+        [Fact]
+        public void WedgeSaveKeepsTheOffsetsMeasuredAndLeavesOutAFilterThatFailedEveryPass()
+        {
+            FilterPair good = Filter("A"), bad = Filter("B");
+            var model = WedgeRun(10f, new[] { good, bad }, bad);
+            model.SaveToConfig();
+            Assert.NotNull(EpiFilterWedge.Get(good.IDString));
+            Assert.Null(EpiFilterWedge.Get(bad.IDString));
+            Assert.Single(model.GetCalculatedWedgeInfoList());
+        }
+
         [Fact]
         public void ObjectiveMagSetupNeedsAConnectedScannerWith10xAndOnAScantrexThe20xLwd()
         {

@@ -115,10 +115,10 @@ namespace AlignmentApp.Core
         /// </summary>
         public void SaveToConfig()
         {
-            // Every current epi filter must have an entry in _wedgeResults, otherwise the indexer
-            // throws KeyNotFoundException. That happens if UpdateFilters ran after
-            // CalculateWedgeCorrection or a filter failed in every pass.
-            foreach (FilterPair filter in _epiFilters)
+            // Only current epi filters with an entry in _wedgeResults are written; a filter that
+            // failed in every pass, or came in through UpdateFilters after CalculateWedgeCorrection,
+            // keeps its stored wedge.
+            foreach (FilterPair filter in _epiFilters.Where(_wedgeResults.ContainsKey))
             {
                 SizeD wedge = _wedgeResults[filter];
                 EpiFilterWedge.Set(filter.IDString, wedge.ToPointD);
