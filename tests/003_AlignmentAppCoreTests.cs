@@ -944,6 +944,19 @@ namespace Tests
             return model;
         }
 
+        // The same views give the same wedge whether or not the objective's actual magnification
+        // is its nominal one: Get_MPP already holds the actual magnification.
+        [Fact]
+        public void WedgeOffsetUsesTheScannersMicronsPerPixelAsItIs()
+        {
+            var filter = Filter("A");
+            WedgeRun(10f, new[] { filter }).SaveToConfig();
+            PointD atNominal = EpiFilterWedge.Get(filter.IDString).Value;
+            WedgeRun(12.5f, new[] { filter }).SaveToConfig();
+            Assert.NotEqual(0, atNominal.X);
+            Assert.Equal(atNominal, EpiFilterWedge.Get(filter.IDString).Value);
+        }
+
         [Fact]
         public void WedgeSaveKeepsTheOffsetsMeasuredAndLeavesOutAFilterThatFailedEveryPass()
         {

@@ -176,12 +176,12 @@ namespace AlignmentApp.Core
                 var monoImages = Scanner.TakeBFMonoImages(brightfieldPos, "DAPI", ColorWheelColor.Empty, Rectangle.Empty,
                     1, img =>
                     {
-                        // Correct the microns per pixel for the actual magnification of the current objective.
+                        // Microns per pixel at the actual magnification of the current objective.
                         var objective = Scanner.ScopeInfo.CurrentObjective;
-                        // Scales the nominal microns per pixel by ActualMag / NominalMag. For
-                        // example, 0.65 um/px at a nominal 10x with an actual 10.2x gives about
-                        // 0.637 um/px.
-                        micronsPerPixel = Scanner.Get_MPP(objective.Name) * objective.ActualMag / objective.NominalMag;
+                        // Get_MPP already divides by the objective's actual magnification. For
+                        // example, 0.65 um/px at a nominal 10x is about 0.637 um/px at an actual
+                        // 10.2x.
+                        micronsPerPixel = Scanner.Get_MPP(objective.Name);
 
                         ushort[,] brightfieldImg = null;
                         ImageMath.FromNative(ref brightfieldImg, img.Image, img.ImageSize);
