@@ -180,6 +180,14 @@ namespace Tests
             screen.PrepareToHide();
             Assert.Equal(3000 * (left.Length + right.Length), robot.DrawnUlByPort[Prinera.Fluidics.Hardware.PumpChannel.Cannula]);
         }
+
+        // The stress test states the cycle range it accepts, as the slip test beside it does.
+        [Fact]
+        public void StressTestStatesItsValidCycleRange()
+        {
+            var screen = (PhenoCyclerConfidenceTestVM)Build(EditorType.PhenoCyclerConfidenceTest);
+            Assert.Equal("Valid values: 1-480", screen.RobotStressTestVM.ValidCyclesMessage);
+        }
     }
     // The rules inside the screens' view-models, one group per screen, on the same fake instrument
     // as above; the user's answers are queued and the warnings they were shown are kept.

@@ -89,8 +89,8 @@ namespace Fluidics.Alignment
         {
             get
             {
-                string unformatted = "RobotStress_NumberOfCyclesValid";
-                // MaxCycles fills the {0} placeholder of the resource key.
+                string unformatted = Properties.Resources.RobotStress_NumberOfCyclesValid;
+                // MaxCycles fills the {0} placeholder of the resource text.
                 string returnString = string.Format(unformatted, this.MaxCycles);
 
                 return returnString;

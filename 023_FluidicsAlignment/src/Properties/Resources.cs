@@ -42,6 +42,7 @@ namespace Fluidics.Alignment.Properties
         internal static string PositioningError => "The robot could not reach the saved location. Do you want to find the location again?";
         internal static string PositioningErrorMessage => "Positioning error";
         internal static string ReservoirLocationSaved => "The location was saved.";
+        internal static string RobotStress_NumberOfCyclesValid => "Valid values: 1-{0}";
         internal static string RobotZMaxTravel => "The robot's maximum Z travel is {0} microns.";
         internal static string SaveEdits => "Save changes";
         internal static string SaveLocationConfirmation => "Save location";
