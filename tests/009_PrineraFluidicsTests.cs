@@ -175,6 +175,44 @@ namespace Tests
             Assert.False(Complete("#X\x20\r\n4"));
         }
 
+        /// <summary>A robot controller whose motors reach every commanded step and whose encoders
+        /// count two pulses per step.</summary>
+        private class TwoPulseEncoders : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            private readonly Dictionary<RobotEnums.Axis, uint> _steps = new Dictionary<RobotEnums.Axis, uint>();
+            public TwoPulseEncoders() : base(typeof(IAccelCtrlCommands)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                object answer = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                if (call.MethodName == "MoveAbsolute")
+                    _steps[(RobotEnums.Axis)call.Args[0]] = (uint)call.Args[1];
+                else if (call.MethodName == "GetMotorStatus")
+                    answer = RobotEnums.MotorStatus.Ready;
+                else if (call.MethodName == "GetMotorPosition" || call.MethodName == "GetEncoderPosition")
+                {
+                    _steps.TryGetValue((RobotEnums.Axis)call.Args[0], out uint steps);
+                    answer = call.MethodName == "GetMotorPosition" ? (object)steps : (int)steps * 2;
+                }
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void RobotEncoderPositionHalvesTheTwoPulseCountsSoACheckedMovePasses()
+        {
+            var robot = new Robot(new RobotConfigurationVer2()) { TestAccelApi = (IAccelCtrlCommands)new TwoPulseEncoders().GetTransparentProxy() };
+            robot.Connect("COM1");
+            robot.Initialize();
+
+            robot.MoveTo(new Point(100000, 50000), 20000, encoderXYTol: 50, encoderZTol: 50);
+
+            Point xy = robot.GetEncoderPositionXYMicrons();
+            Assert.InRange(xy.X, 99950, 100050);
+            Assert.InRange(xy.Y, 49950, 50050);
+        }
+
         private static string V1File(bool withHome) =>
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<FluidicsInstrument s_v=\"1\" ref=\"ref0\" subtype=\"FluidicsInstrument\">\n <Version>1</Version>\n" +
             " <DeckPositions ref=\"ref1\">\n" +

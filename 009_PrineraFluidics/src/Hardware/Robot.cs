@@ -617,10 +617,10 @@ namespace Prinera.Fluidics.Hardware
 
       public Point GetEncoderPositionXYMicrons()
       {
-         // The controller reports encoder counts at two per motor step, so counts are doubled
-         // before the step-to-micron conversion; a full-step-length mismatch here shows up as lost
-         // steps on every checked move.
-         PointD onePulseEncoderSteps = new PointD(GetEncoderPositionXY()) * 2; // we're using two pulses per tail
+         // The controller reports encoder counts at two per motor step, so counts are halved
+         // before the step-to-micron conversion, as for Z; a mismatch here shows up as lost steps
+         // on every checked move.
+         PointD onePulseEncoderSteps = new PointD(GetEncoderPositionXY()) / 2; // we're using two pulses per tail
          return ConvertXYStepsToMicrons(onePulseEncoderSteps.ToPoint);
       }
 
@@ -632,9 +632,8 @@ namespace Prinera.Fluidics.Hardware
 
       public int GetEncoderPositionZMicrons()
       {
-         // Z encoder counts are halved before conversion, the inverse of the doubling applied to X
-         // and Y; integer division drops an odd count, so a reading of 101 becomes 50 steps, about
-         // 99 microns.
+         // Z encoder counts are halved before conversion, as for X and Y; integer division drops
+         // an odd count, so a reading of 101 becomes 50 steps, about 99 microns.
          int encoderZSteps = GetEncoderPositionZ() / 2; // we're using two pulses per tail
          return ConvertZStepsToMicrons(encoderZSteps);
       }
