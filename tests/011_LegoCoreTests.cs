@@ -154,6 +154,49 @@ namespace Tests
             Assert.True(FirstGroup(g => g.Sample1Tasks.Any(Fluidics)) < FirstGroup(g => g.Sample2Tasks.Any(Fluidics)));
         }
 
+        /// <summary>A scanner that does what it is told and has nothing to say.</summary>
+        private class SilentScanner : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public SilentScanner() : base(typeof(Lego.Acquisition.ILegoSlideScanner)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(null, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        /// <summary>The user cancels as soon as the run shows as running, while the instrument is still
+        /// initializing: the run halts as a cancel, not as an error.</summary>
+        [Fact]
+        public void CodexRun_ACancelDuringInstrumentInitHaltsTheRun()
+        {
+            ConfigHelper.UseFakeHardware = true;
+            var dto = Load(Xpd("one", 2, 0.5), Xpd("two", 2, 0.5));
+            CodexTaskFullExperiment Full(FluidicsOnlyExperiment fluidics, SampleSettings s) => new CodexTaskFullExperiment(fluidics,
+                s.ExpDescription.Cycles.Select(c => new CodexScanOperation(null, null)).ToList(),
+                s.ExpDescription.Cycles.Select(c => (IPostProcessingTask)new RegisterNoOpPostProcessingTask()).ToList(),
+                new RegisterNoOpPostProcessingTask(), s.ExpDescription, _dir);
+            dto.Sample1FullExperiment = Full(dto.Sample1FluidicsOnlyExperiment, dto.Sample1Settings);
+            dto.Sample2FullExperiment = Full(dto.Sample2FluidicsOnlyExperiment, dto.Sample2Settings);
+            var model = new CodexScanModel((Lego.Acquisition.ILegoSlideScanner)new SilentScanner().GetTransparentProxy(), null, _instrument, null, dto);
+            model.PropertyChanged += (s, e) => { if (model.IsExperimentRunning) model.CancelRunner(); };
+            var titles = new List<string>();
+            var recipient = new object();
+            CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Register<object, Lego.Util.RequestResponseFromUserMessage, string>(
+                recipient, Lego.Util.LegoUtil.STATUS_PANEL_CHANNEL, (r, m) => titles.Add(m.Title));
+            try
+            {
+                model.RunCodexScanExperiment();
+            }
+            finally
+            {
+                CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            }
+
+            Assert.Equal(new[] { "Experiment Halted" }, titles);
+            Assert.False(model.IsExperimentRunning);
+        }
+
         /// <summary>A scanner whose scope names every objective asked for; all the run planning asks of it.</summary>
         private class NamedObjectives : System.Runtime.Remoting.Proxies.RealProxy
         {

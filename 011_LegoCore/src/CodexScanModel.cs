@@ -102,14 +102,15 @@ namespace Lego.Core
 
             try
             {
+                // The token source is renewed before the run is marked as running, so a cancel from
+                // a previous run cannot stop this one and a cancel during init stops this run.
+                // CancelRunner needs this token source to exist, so calling it before the first
+                // run would fail.
+                ResetCancelToken();
                 // set that an experment is running
                 IsExperimentRunning = true;
                 InitPrototypeMsgsForCoords();
                 _instrument.CheckDoorAndInitInstrument();
-                // The token source is renewed before the orchestrator takes it, so a cancel from a
-                // previous run cannot stop this one. CancelRunner needs this token source to
-                // exist, so calling it before the first run would fail.
-                ResetCancelToken();
                 string sampleAName = UsingSample1 ? Sample1Settings.SampleName : string.Empty;
                 string sampleBName = UsingSample2 ? Sample2Settings.SampleName : string.Empty;
                 MultiSampleOrchestrator multiSampleOrch = new(_instrument, sampleAName, sampleBName, emailSender, _cancellationToken);
