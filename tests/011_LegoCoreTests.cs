@@ -671,6 +671,19 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => none.GetExcitedFilterPair("dapi"));
         }
 
+        /// <summary>A fresh-frozen PhenoCycler slide is scanned in every Codex band but the tissue
+        /// autofluorescence one; an FFPE slide keeps that band and leaves out the background one.</summary>
+        [Fact]
+        public void PhenoCyclerChannels_FreshFrozenLeavesOutAutofluorescenceAndFfpeTheBackground()
+        {
+            string autofluorescence = FilterFileMakerHelper.TrnAutofluorescenceFluorophoreBandString;
+            string background = FilterFileMakerHelper.TrnBackgroundFluorophoreBandString;
+            string[] Bands(ExcitedFilterPair[] filters) => filters.Select(f => f.ExcitedBand).ToArray();
+
+            Assert.Equal(Bands(FiltersHelper.CodexFilters).Where(b => b != autofluorescence), Bands(FiltersHelper.PhenoCyclerFFFiltersInAcquisitionOrder));
+            Assert.Equal(Bands(FiltersHelper.CodexFilters).Where(b => b != background), Bands(FiltersHelper.PhenoCyclerFFPEFiltersInAcquisitionOrder));
+        }
+
         private class FinalBlank : RegisterFinalBlankCycleTask
         {
             public FinalBlank() : base("ref.tif", "im.tif", "to.tif", "DAPI") { }

@@ -53,13 +53,13 @@ namespace Lego.Core
         /// The Codex filters required for PhenoCycler FF slides (everything except tissue autofluorescence)
         /// </summary>
         public static ExcitedFilterPair[] PhenoCyclerFFFiltersInAcquisitionOrder =>
-            CodexFilters.Where(e => e.ExcitedBand != FilterFileMakerHelper.TrnBackgroundFluorophoreBandString).ToArray();
+            CodexFilters.Where(e => e.ExcitedBand != FilterFileMakerHelper.TrnAutofluorescenceFluorophoreBandString).ToArray();
 
         /// <summary>
         /// The Codex filters required for PhenoCycler FFPE slides (every filter used for PhenoCycler)
         /// </summary>
         public static ExcitedFilterPair[] PhenoCyclerFFPEFiltersInAcquisitionOrder =>
-            CodexFilters.Where(e => e.ExcitedBand != FilterFileMakerHelper.TrnAutofluorescenceFluorophoreBandString).ToArray();
+            CodexFilters.Where(e => e.ExcitedBand != FilterFileMakerHelper.TrnBackgroundFluorophoreBandString).ToArray();
 
         /// <summary>
         /// The filters needed to image the slide.
