@@ -257,7 +257,7 @@ namespace Tests
 
         // The expected flow-cell surface height depends on the carrier type; an unknown type is refused.
         [Theory]
-        [InlineData(LegoCarrierStatus.FlowCellCarrierType.Single, -400.0)]
+        [InlineData(LegoCarrierStatus.FlowCellCarrierType.Single, 400.0)]
         [InlineData(LegoCarrierStatus.FlowCellCarrierType.Dual, 12.58)]
         [InlineData(LegoCarrierStatus.FlowCellCarrierType.None, double.NaN)]
         public void ExpectedSurfaceHeight_FollowsFlowCellType(LegoCarrierStatus.FlowCellCarrierType type, double expected)

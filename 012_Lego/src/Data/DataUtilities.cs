@@ -277,7 +277,7 @@ namespace Lego.Data
             {
                 case LegoCarrierStatus.FlowCellCarrierType.Single:
                     Log.TraceDebug("Setting ExpectedSurfaceHeight to 400");
-                    return -400;
+                    return 400;
                 case LegoCarrierStatus.FlowCellCarrierType.Dual:
                     Log.TraceDebug("Setting ExpectedSurfaceHeight to 12.58");
                     return 12.58;
