@@ -135,6 +135,41 @@ namespace Tests
             Assert.Equal(expected, LegoServiceSlideScannerUtils.LCTFWavelengthNearestTarget(FilterFileMakerHelper.SemrockCALI0361, target, overlap, 10));
         }
 
+        /// <summary>An axis controller that takes every command and reports the axis idle.</summary>
+        private sealed class IdleAxis : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public IdleAxis() : base(typeof(Scanner.Hardware.IMagellanAtlasAxis)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                Type type = ((System.Reflection.MethodInfo)call.MethodBase).ReturnType;
+                object answer = type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(answer, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private sealed class IdleXStage : XStage
+        {
+            protected override Scanner.Hardware.IMagellanAtlasAxis MakeAxisController(Scanner.Hardware.Communication.EndPoint ep, Scanner.Hardware.CommandProcessor cp)
+                => (Scanner.Hardware.IMagellanAtlasAxis)new IdleAxis().GetTransparentProxy();
+        }
+
+        // With the test phasing, commutation waits only while the axis is still moving after the
+        // phase initialization; an axis already at rest commutates at once.
+        [Fact]
+        public void TestPhasingCommutationWaitsOnlyWhileTheAxisMoves()
+        {
+            var stage = new IdleXStage();
+            stage.AttachConnection(new Scanner.Hardware.Communication.DspController());
+            typeof(XYStage).GetProperty("AlgorithmicPhasingForTest", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(stage, true);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+
+            stage.CommutateMotor();
+
+            Assert.True(stage.HomeRecorded);
+            Assert.InRange(watch.ElapsedMilliseconds, 0, 2000);
+        }
+
         // Only the supported camera sensor is configured; any other sensor is refused.
         [Fact]
         public void SensorConfigurationRefusesUnknownSensor()

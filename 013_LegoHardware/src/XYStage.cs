@@ -83,7 +83,7 @@ namespace Lego.Hardware
                     if(numTries++ > 50)
                         throw new Exception("Axis constantly in motion while trying to commutate");
                 }
-                while ((AxisController.ActivityStatus & PMDActivityMask.InMotionMask) != PMDActivityMask.InMotionMask);
+                while ((AxisController.ActivityStatus & PMDActivityMask.InMotionMask) == PMDActivityMask.InMotionMask);
                 AxisController.ResetEventStatus(PMDEventMask.All);
                 AxisController.ResetEventStatus(PMDEventMask.MotionError);
 
