@@ -500,7 +500,27 @@ namespace Tests
                 Assert.Equal(expected, Utilities.GetTypeCode(info));
             }
         }
-    
+
+        [Fact]
+        public void FieldReadsAFloatTiffAsSinglesAndDownsamplesIt()
+        {
+            var path = TempTif();
+            try
+            {
+                Support.Write(new float[,] { { 1f, 3f }, { 5f, 7f } }, path);
+                using (var field = new Field(path, Point.Empty))
+                {
+                    Assert.Equal(TypeCode.Single, field.TypeCode);
+                    Assert.Equal(7f, BitConverter.ToSingle(field.Image, 12));
+                    field.Downsample(2);
+                    Assert.Equal(new Size(1, 1), field.FullExtent.Size);
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }    
 
         // Descriptions write these numbers in the invariant culture; a comma-decimal culture must read them back.
         static PelbeTorInfo DescriptionReadBackUnderGermanCulture(PelbeTorInfo info)

@@ -194,14 +194,14 @@ namespace PelbeTor
 		private TypeCode CalculateTypeCode(Tiff tiff)
 		{
 #pragma warning disable CS0618 // Type or member is obsolete
-			// With an IEEE floating-point sample format, 16 bits maps to Single and 32 to Double;
+			// With an IEEE floating-point sample format, 32 bits maps to Single and 64 to Double;
 			// every other case is read as unsigned integers.
 			if (tiff.HasFieldUInt16(LibTIFF.TiffTag.SAMPLEFORMAT) &&
 				tiff.SampleFormat == LibTIFF.SampleFormatType.IEEEFP)
 			{
-				if (tiff.BitsPerSample == 16) return TypeCode.Single;
+				if (tiff.BitsPerSample == 32) return TypeCode.Single;
 
-				if (tiff.BitsPerSample == 32) return TypeCode.Double;
+				if (tiff.BitsPerSample == 64) return TypeCode.Double;
 			}
 			else
 			{
@@ -214,7 +214,7 @@ namespace PelbeTor
 			}
 
 
-			// Any bit depth not matched above ends here, including 64 bits and 8-bit floats.
+			// Any bit depth not matched above ends here, including 64-bit integers and 8- or 16-bit floats.
 			throw new ArgumentException($"I don't know what to make of {tiff.BitsPerSample} bits/sample and {tiff.SampleFormat} as a sample format.");
 		}
 
