@@ -323,6 +323,31 @@ namespace Tests
             }
         }
 
+        // A Z stage whose stored nominal focus is chosen and whose focus counts can be read.
+        private class CalibratedZ : Lego.Hardware.ZStage
+        {
+            public CalibratedZ(double mm) { NominalFocusMmFromIndex = mm; }
+            public int NominalFocusCounts => m_nominalFocusCounts;
+        }
+
+        [Fact]
+        public void ReloadedZCalibrationPutsNominalFocusAtItsEncoderCounts()
+        {
+            var path = System.IO.Path.GetTempFileName();
+            try
+            {
+                Mango.Serialization.Serializer.SerializeToFile(path, new CalibratedZ(9.5), "Z");
+                var loaded = new CalibratedZ(0);
+                Mango.Serialization.Serializer.DeserializeFromFile(path, loaded, "Z");
+                // 9.5 mm at 20000 counts a millimetre, on the side opposite the millimetres.
+                Assert.Equal(new[] { 9.5, -190000 }, new[] { loaded.NominalFocusMmFromIndex, loaded.NominalFocusCounts });
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
         // A camera whose every pixel reads a dark level of 100 plus a fixed rate per millisecond.
         private class LinearSensor : Dralaren.Acquisition.ITriggeredImagingSensor
         {

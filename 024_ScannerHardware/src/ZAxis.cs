@@ -30,15 +30,15 @@ namespace Scanner.Hardware {
 		/// the location where Z provides 'default focus' at the instrument level.
 		/// </summary>
 		public double NominalFocusMmFromIndex {
-			// Only the millimetre value is saved; m_nominalFocusCounts is not restored by
-			// Deserialize.
+			// Only the millimetre value is saved; Deserialize restores m_nominalFocusCounts
+			// from it.
 			get; protected set;
 		}
 
 		public int EncoderCountsRelativeToNominalFocus {
 			get {
-				// The difference is 0 at nominal focus; before RecordNominalZ runs,
-				// m_nominalFocusCounts is 0 and raw encoder counts are returned.
+				// The difference is 0 at nominal focus; before RecordNominalZ or Deserialize
+				// runs, m_nominalFocusCounts is 0 and raw encoder counts are returned.
 				return EncoderCounts - m_nominalFocusCounts;
 			}
 		}
@@ -228,6 +228,7 @@ namespace Scanner.Hardware {
 			switch (ver) {
 			case 1: {
 					NominalFocusMmFromIndex = ser.Deserialize<double>("CalFromIndex");
+					m_nominalFocusCounts = -MMToCounts(NominalFocusMmFromIndex);
 					break;
 				}
 			default: {
