@@ -403,6 +403,26 @@ namespace Tests
             Assert.Equal(new[] { 0.5f, 0f, 0f, 0.5f }, strategy.Scores);
         }
 
+        // The object table heads its shape columns with the shape group name and its component
+        // columns with the component's name, not with the position group heading.
+        [Fact]
+        public void ObjectTableHeadsShapeAndComponentColumnsByTheirOwnGroup()
+        {
+            var van = ScoredCells().SnapshotVan;
+            var stain = new Stain("A", DateTime.Now, EImagingMode.im_Fluorescence, new SpectralSegment[0], new UnitConversionTable(), EPixelUnitType.pu_Raw, "", Color.Red);
+            van.AddCart(new DataCart(new System.Collections.Generic.List<IComponentImage> { new ComponentImage(new float[30, 30], new SpectralLibraryElement(true, stain, false), EPixelUnitType.pu_Raw, new UnitConversionTable()) }));
+            var table = new ObjectTableWidget(new ObjectCountingTableViewSettings());
+            using (Show(table))
+            {
+                table.Van = van;
+                Application.DoEvents();
+                DataGridView grid = Descendants(table).OfType<DataGridView>().Single();
+                Assert.Equal("Shape " + TableContentIDFactory.ShapeStatsType.sst_compactness.HeadingName(CoordinateSpace.Pixels),
+                    grid.Columns[Column(grid, "Compactness")].HeaderText);
+                Assert.StartsWith("A ", grid.Columns[Column(grid, "Mean0")].HeaderText);
+            }
+        }
+
         // The ten- and fifty-bin score tables bind a column to each bin: the first bin shows the
         // share of the cells below the first cut (one of five cells, 0.5 below 1: 20 %).
         [Theory]

@@ -79,10 +79,10 @@ namespace Mango.Views
 
             columns.AddRange(BuildSummaryColumns(sharedData));
 
-            // Shape and component groups reuse the position group heading as their prefix.
+            // Position and shape columns take their own group headings; component columns have none.
             columns.AddRange(BuildPositionColumns(ViewText.B_ObjectTableContents_PositionColumnName, PositionStats, sharedData.CoordinateSpace));
-            columns.AddRange(BuildShapeColumns(ViewText.B_ObjectTableContents_PositionColumnName, ShapeStats, sharedData.CoordinateSpace));
-            columns.AddRange(BuildComponentColumns(ViewText.B_ObjectTableContents_PositionColumnName, ComponentStats, sharedData));
+            columns.AddRange(BuildShapeColumns(TableIDs.ShapeStats.SubTableName, ShapeStats, sharedData.CoordinateSpace));
+            columns.AddRange(BuildComponentColumns(string.Empty, ComponentStats, sharedData));
             columns.AddRange(BuildSlideInfoColumns());
             columns.AddRange(BuildAnnotationIDColumn(sharedData));
             columns.AddRange(BuildTMAColumns());
