@@ -94,7 +94,7 @@ namespace Mango.Data
 		public static FilterPair Bandpass5054 => Make("Bandpass505-4", new (string, float, float)[0],
 			new[] { ("Bandpass", 503f, 507f) });
 
-		/// <summary>Excited band names of the Codex channels that the fresh-frozen and the FFPE
+		/// <summary>Excited band names of the Codex channels that the FFPE and the fresh-frozen
 		/// channel sets leave out.</summary>
 		public static string TrnBackgroundFluorophoreBandString => "AF750";
 		public static string TrnAutofluorescenceFluorophoreBandString => "FITC";
