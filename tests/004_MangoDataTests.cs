@@ -486,6 +486,21 @@ namespace Tests
             Assert.Equal(store.GetExtract(objective, band0, camera, Rectangle.Empty, 1, false).Array,
                          back.GetExtract(objective, band0, camera, Rectangle.Empty, 1, false).Array);
         }
+
+        [Fact]
+        public void CameraSettings_StoredAsVersion1_LoadWithoutFlipsAndWithOneFrame()
+        {
+            string v3 = Serializer.CreateMemento(new CameraSettings(2, 5, 12, ReadoutSpeed.Normal, 2, new Rectangle(1, 2, 30, 40), 4));
+            // Version 1 had no rotate, mirror or frame-average keys.
+            string v1 = v3.Replace("<Version>3</Version>", "<Version>1</Version>")
+                .Replace("<RI>false</RI>", "").Replace("<MI>false</MI>", "").Replace("<FAC>4</FAC>", "");
+
+            var loaded = new CameraSettings();
+            Serializer.RestoreMemento(loaded, v1);
+
+            Assert.True(loaded.ValueEquals(new CameraSettings(2, 5, 12, ReadoutSpeed.Normal, 2, new Rectangle(1, 2, 30, 40))));
+        }
+
             [Theory]
         [InlineData(PelbeTorInfo.SensorType.IMX265, false, 3.0)]
         [InlineData(PelbeTorInfo.SensorType.IMX421, false, 4.0)]

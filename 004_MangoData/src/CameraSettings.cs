@@ -180,10 +180,13 @@ namespace Mango.Data
             Speed = ser.Deserialize<ReadoutSpeed>("Spd");
             ROI = ser.Deserialize<Rectangle>("ROI");
 
-            // Read for every version, including 1, so such data must also contain these keys.
-            RotateImage = ser.Deserialize<bool>("RI");
-            MirrorImage = ser.Deserialize<bool>("MI");
-            FrameAverageCount = ser.Deserialize<int>("FAC");
+            // Only version 3 stored these keys; older data keeps the constructor's defaults.
+            if (serialVersion >= 3)
+            {
+                RotateImage = ser.Deserialize<bool>("RI");
+                MirrorImage = ser.Deserialize<bool>("MI");
+                FrameAverageCount = ser.Deserialize<int>("FAC");
+            }
         }
 
         #endregion
