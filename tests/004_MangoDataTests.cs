@@ -487,6 +487,29 @@ namespace Tests
                          back.GetExtract(objective, band0, camera, Rectangle.Empty, 1, false).Array);
         }
 
+        // An objective store with a one-position turret that saves nowhere.
+        private sealed class OnePositionObjectiveStore : ObjectiveStore
+        {
+            public OnePositionObjectiveStore() { ValidTurretSizes = new[] { 1 }; DisableSaveForTesting = true; }
+        }
+
+        [Fact]
+        public void FluorescenceReferenceStore_OverAFileOfAnUnknownVersion_StillDropsReferencesWhenTheTurretChanges()
+        {
+            string path = Path.Combine(_dir, "fl.references");
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?><FluorescenceReferenceStore><Version>9</Version></FluorescenceReferenceStore>");
+            var band0 = new ExcitedFilterPair(FilterFileMakerHelper.SemrockCALI0361, 0);
+            var objective = new Objective("20x");
+            var objectives = new OnePositionObjectiveStore();
+            objectives.AddItem(objective);
+            var store = new FluorescenceReferenceStore(path, objectives) { DisableSaveForTesting = true };
+            store.AddSimpleReference(Ramp(64), ReferenceInfo(band0));
+
+            objectives.MountedByPosition = new[] { objective };
+
+            Assert.False(store.ContainsReferenceFor(objective, band0, false));
+        }
+
         [Fact]
         public void CameraSettings_StoredAsVersion1_LoadWithoutFlipsAndWithOneFrame()
         {

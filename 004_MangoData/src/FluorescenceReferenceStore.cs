@@ -61,14 +61,14 @@ namespace Mango.Data
                 if (objStore != null)
                     objStore.TurretChangedEvent -= ObjectiveStoreOnTurretChanged;
 
-                // Load runs before the new store is attached, so if reading throws, the old
-                // handler is already removed and the new one is never attached.
-                Load();
-
                 objStore = store;
 
                 if (objStore != null)
                     objStore.TurretChangedEvent += ObjectiveStoreOnTurretChanged;
+
+                // Load runs after the new store is attached, so a file that cannot be read still
+                // leaves turret changes clearing the references.
+                Load();
             }
             catch (Exception ex)
             {
