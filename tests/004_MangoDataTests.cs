@@ -722,6 +722,23 @@ namespace Tests
             Assert.Equal(400, regions[1].Region.Area);
         }
 
+        [Fact]
+        public void TMASector_DeepCopy_KeepsItsOwnBoundingBoxAndReportsItsChanges()
+        {
+            var bounds = new RectangleD(new PointD(1, 2), new SizeD(30, 40));
+            var sector = new TMASector();
+            sector.BoundingBox.Bounds = bounds;
+            var copy = sector.DeepCopy();
+            var changes = new List<TMASector.SectorChangeType>();
+            copy.SectorChangedEvent += changes.Add;
+
+            sector.Reset();
+            Assert.Equal(bounds, copy.BoundingBox.Bounds);
+            copy.BoundingBox.Reset();
+
+            Assert.Equal(TMASector.SectorChangeType.BoundingBoxChanged, Assert.Single(changes));
+        }
+
         // A one-strip TIFF of the given samples per pixel, written through libtiff.
         private string WriteTiff(Array pixels, int width, int height, int samples)
         {

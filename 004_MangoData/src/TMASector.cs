@@ -95,12 +95,12 @@ namespace Mango.Data
         public TMASector DeepCopy()
         {
             TMASector theCopy = new TMASector();
-            // The grid is copied but the bounding box is shared by reference, and the new sector's
-            // subscription is bound to its own constructor-made box, not this one.
+            // The grid is copied, and the bounds go into the copy's own constructor-made box, which
+            // its subscription is bound to.
             theCopy.FlexGrid = FlexGrid == null ? null : FlexGrid.DeepCopy();
             // Setting this raises ActiveCoreMoved on the copy, which has no subscribers yet.
             theCopy.ActiveCoreLocation = ActiveCoreLocation;
-            theCopy.BoundingBox = BoundingBox;
+            theCopy.BoundingBox.Bounds = BoundingBox.Bounds;
             return theCopy;
         }
 
