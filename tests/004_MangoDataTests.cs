@@ -722,6 +722,23 @@ namespace Tests
             Assert.Equal(400, regions[1].Region.Area);
         }
 
+        [Theory]
+        [InlineData("4", 4.0)]
+        [InlineData("0.25", 0.25)]
+        public void SpectralRegionCollection_SavedInVersion2_KeepsItsStoredResampleScale(string stored, double shrinkFactor)
+        {
+            string v3 = Serializer.CreateMemento(new SpectralRegionCollection());
+            int start = v3.IndexOf("<ResampleSettings"), end = v3.IndexOf("</ResampleSettings>") + "</ResampleSettings>".Length;
+            // Version 2 stored the scale as one number under ResampleTo.
+            string v2 = v3.Substring(0, start).Replace("<Version>3</Version>", "<Version>2</Version>")
+                + "<ResampleTo>" + stored + "</ResampleTo>" + v3.Substring(end);
+            var loaded = new SpectralRegionCollection();
+
+            Serializer.RestoreMemento(loaded, v2);
+
+            Assert.Equal(shrinkFactor, loaded.ResampleSettings.ShrinkFactor, 6);
+        }
+
         [Fact]
         public void TMASector_DeepCopy_KeepsItsOwnBoundingBoxAndReportsItsChanges()
         {

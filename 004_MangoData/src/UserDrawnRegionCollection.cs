@@ -144,16 +144,17 @@ namespace Mango.Data
             double resampleSetting = 0;
             switch (vn)
             {
-                // Versions 1 and 2 read an old resample value but never assign it to
-                // ResampleSettings. The setting keeps whatever value it had before loading.
+                // Versions 1 and 2 stored one shrink factor for both directions; a value below 1
+                // is an upsample by its reciprocal, so 0.25 becomes factor 4 Upsample and 2 becomes
+                // factor 2 Down.
                 case 1:
                     resampleSetting = ser.Deserialize<int>("ResampleTo");
-                    Math.Max(resampleSetting, 1 / resampleSetting);
+                    ResampleSettings = new ResampleSettings((int)Math.Max(resampleSetting, 1 / resampleSetting), resampleSetting < 1 ? SampleType.Upsample : SampleType.Down);
                     break;
 
                 case 2:
                     resampleSetting = ser.Deserialize<double>("ResampleTo");
-                    Math.Max(resampleSetting, 1 / resampleSetting);
+                    ResampleSettings = new ResampleSettings((int)Math.Max(resampleSetting, 1 / resampleSetting), resampleSetting < 1 ? SampleType.Upsample : SampleType.Down);
                     break;
 
                 case 3:
