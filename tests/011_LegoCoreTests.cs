@@ -107,6 +107,12 @@ namespace Tests
             return new RunExperimentDto(load);
         }
 
+        // A full experiment over a sample's fluidics, with a scan and a no-op post-processing task per cycle.
+        private CodexTaskFullExperiment Full(FluidicsOnlyExperiment fluidics, SampleSettings s) => new CodexTaskFullExperiment(fluidics,
+            s.ExpDescription.Cycles.Select(c => new CodexScanOperation(null, null)).ToList(),
+            s.ExpDescription.Cycles.Select(c => (IPostProcessingTask)new RegisterNoOpPostProcessingTask()).ToList(),
+            new RegisterNoOpPostProcessingTask(), s.ExpDescription, _dir);
+
         [Fact]
         public void DiskSpaceEstimate_CountsRawAndProcessedPlanesOfEachSample()
         {
@@ -129,10 +135,6 @@ namespace Tests
         {
             ConfigHelper.UseFakeHardware = true;
             var dto = Load(Xpd("one", 2, 0.5), Xpd("two", 2, 0.5));
-            CodexTaskFullExperiment Full(FluidicsOnlyExperiment fluidics, SampleSettings s) => new CodexTaskFullExperiment(fluidics,
-                s.ExpDescription.Cycles.Select(c => new CodexScanOperation(null, null)).ToList(),
-                s.ExpDescription.Cycles.Select(c => (IPostProcessingTask)new RegisterNoOpPostProcessingTask()).ToList(),
-                new RegisterNoOpPostProcessingTask(), s.ExpDescription, _dir);
             var a = Full(dto.Sample1FluidicsOnlyExperiment, dto.Sample1Settings);
             var b = Full(dto.Sample2FluidicsOnlyExperiment, dto.Sample2Settings);
 
@@ -172,10 +174,6 @@ namespace Tests
         {
             ConfigHelper.UseFakeHardware = true;
             var dto = Load(Xpd("one", 2, 0.5), Xpd("two", 2, 0.5));
-            CodexTaskFullExperiment Full(FluidicsOnlyExperiment fluidics, SampleSettings s) => new CodexTaskFullExperiment(fluidics,
-                s.ExpDescription.Cycles.Select(c => new CodexScanOperation(null, null)).ToList(),
-                s.ExpDescription.Cycles.Select(c => (IPostProcessingTask)new RegisterNoOpPostProcessingTask()).ToList(),
-                new RegisterNoOpPostProcessingTask(), s.ExpDescription, _dir);
             dto.Sample1FullExperiment = Full(dto.Sample1FluidicsOnlyExperiment, dto.Sample1Settings);
             dto.Sample2FullExperiment = Full(dto.Sample2FluidicsOnlyExperiment, dto.Sample2Settings);
             var model = new CodexScanModel((Lego.Acquisition.ILegoSlideScanner)new SilentScanner().GetTransparentProxy(), null, _instrument, null, dto);
