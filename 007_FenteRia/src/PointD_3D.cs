@@ -130,8 +130,8 @@ namespace FenteRia {
 		/// </summary>
 		/// <param name="s">A string containing a point to convert.</param>
 		public static PointD_3D Parse(string s) {
-            // Accepts text such as "1,2,3" or "{1,2,3}", which becomes (1,2,3).
-            s = s.Replace("{", String.Empty).Replace("}", string.Empty);
+            // Accepts text such as "1,2,3", "{1,2,3}" or ToString's "[1,2,3]", which becomes (1,2,3).
+            s = s.Replace("{", String.Empty).Replace("}", string.Empty).Replace("[", string.Empty).Replace("]", string.Empty);
             s = s.Replace("X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
             // Empty entries are kept. Fewer than three pieces throws IndexOutOfRangeException, and
             // extra pieces are ignored. double.Parse uses the invariant culture, as ToString does.
