@@ -33,7 +33,8 @@ namespace FenteRia {
             if (string.IsNullOrEmpty(stringValue))
                 return null;
 
-            stringValue = stringValue.Replace("{", string.Empty).Replace("}", string.Empty);
+            // Braces and the point's own ToString brackets ("[1,2,3]") are both stripped.
+            stringValue = stringValue.Replace("{", string.Empty).Replace("}", string.Empty).Replace("[", string.Empty).Replace("]", string.Empty);
             stringValue = stringValue.Replace("X:", string.Empty).Replace("Y:", string.Empty).Replace("Z:", string.Empty);
             // Dropping empty entries means "1,,2,3" still counts as three parts.
             var coords = stringValue.Trim().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
