@@ -857,5 +857,18 @@ namespace Tests
             Assert.Equal(15, ImageFileStats.GetImageSize(bmp + "|0,0,2,2"));
             Assert.True(System.Threading.Tasks.Task.Run(() => new ImageFileInfo(jpg)).Wait(10000));
         }
+
+        [Fact]
+        public void FieldVan_RollbackToLastCube_WithNoCubeLeavesTheVanAsItIs()
+        {
+            var van = new FieldVan();
+            var newest = new DataCart(new byte[2, 2]);
+            van.AddCart(new DataCart(new byte[2, 2]));
+            van.AddCart(newest);
+
+            van.RollbackToLastCube();
+
+            Assert.Same(newest, van.Tail);
+        }
     }
 }

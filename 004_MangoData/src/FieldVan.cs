@@ -495,16 +495,16 @@ namespace Mango.Data
 
         /// <summary>
         /// Moves the tail back to the newest cart that has no cube-bearing cart in front of it from
-        /// the original tail. The flag is not set and no event is raised.
+        /// the original tail. The flag is not set and no event is raised. A van with no cube is
+        /// left as it is.
         /// </summary>
         public void RollbackToLastCube()
         {
-            if (m_tail == null)
+            if (m_tail == null || !IsPreviousObjectCartValue(null))
                 return;
 
             AbstractDataCart tmpCart = m_tail;
-            // This relies on a cube existing somewhere behind the tail. Without one, the walk
-            // reaches a null cart and throws.
+            // A cube exists somewhere behind the tail, so the walk stops at it.
             while (!IsPreviousObjectCartValue(tmpCart.PreviousCart))
             {
                 tmpCart = tmpCart.PreviousCart;
