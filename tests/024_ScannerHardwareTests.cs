@@ -323,6 +323,20 @@ namespace Tests
             }
         }
 
+        // A DSP link on which every command fails, as a dropped USB link does.
+        private class DeadDsp : DspController
+        {
+            public override ushort[] ProcessCommand(IAmADspOpCode opCode, params object[] arguments) => throw new CommandProcessor.TimeoutException("no reply", 0);
+        }
+
+        [Fact]
+        public void ATriggerThatCannotReachTheCameraIsReportedToTheCaller()
+        {
+            var tm = new Scanner.Hardware.Impl.TriggerManager(new Dictionary<StageAxis, int> { { StageAxis.X, 1 }, { StageAxis.Y, 1 }, { StageAxis.Z, 2 } }, 8000);
+            tm.AttachConnection(new DeadDsp());
+            Assert.Throws<CommandProcessor.TimeoutException>(() => tm.TriggerCamera());
+        }
+
         // A Z stage whose stored nominal focus is chosen and whose focus counts can be read.
         private class CalibratedZ : Lego.Hardware.ZStage
         {

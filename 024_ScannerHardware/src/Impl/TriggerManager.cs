@@ -251,13 +251,14 @@ namespace Scanner.Hardware.Impl
             catch (Exception)
             {
                 // On failure the task is released and waited for, so its finally block deactivates
-                // the chips. The exception itself is not rethrown.
+                // the chips. The exception is then rethrown to the caller.
                 if (cameraTriggerRemovalTask != null)
                 {
                     booleanThreadEndOfScan = true;
                     awaitCancelTriggerRemoval = true;
                     cameraTriggerRemovalTask.Wait();
                 }
+                throw;
             }
         }
 
