@@ -308,6 +308,43 @@ namespace Tests
             model.Poll();
             Assert.False(model.EnoughDiskSpace || model.IsReady);
         }
+
+        /// <summary>A scanner that reports the carrier type held in <see cref="Type"/>.</summary>
+        private class CarrierSensor : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public LegoCarrierStatus.LegoCarrierType Type;
+            public CarrierSensor() : base(typeof(Lego.Acquisition.ILegoSlideScanner)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
+            {
+                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
+                return new System.Runtime.Remoting.Messaging.ReturnMessage(Type, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private class BlankCheck : BlankFlowCellModel
+        {
+            public BlankCheck(Lego.Acquisition.ILegoSlideScanner s, IInstrument i, RunExperimentDto dto) : base(s, i, dto) { }
+            public void Poll() => PollSafetyStatus();
+        }
+
+        /// <summary>The operator takes the carrier out and plugs it back in while the check polls: the
+        /// removal stays seen, so the blank check can become ready.</summary>
+        [Fact]
+        public void BlankFlowCell_IsReadyAfterTheCarrierIsRemovedAndPluggedBackIn()
+        {
+            var sensor = new CarrierSensor { Type = LegoCarrierStatus.LegoCarrierType.Default_W300 };
+            var model = new BlankCheck((Lego.Acquisition.ILegoSlideScanner)sensor.GetTransparentProxy(), _instrument, Load(null, null));
+            model.BlankFlowCellLoaded = model.VacuumCheckWasRun = true;
+            model.Poll();
+            Assert.False(model.CarrierRemoved);
+
+            sensor.Type = LegoCarrierStatus.LegoCarrierType.Missing;
+            model.Poll();
+            sensor.Type = LegoCarrierStatus.LegoCarrierType.Default_W300;
+            model.CarrierConnected = true;
+            model.Poll();
+            Assert.True(model.CarrierRemoved && model.IsReady);
+        }
     }
 }
 

@@ -95,8 +95,8 @@ namespace Lego.Core
                 {
                     Log.TraceInformation($"Blank Flow Cell Safety Check: Carrier {(value ? "Removed" : "Inserted")}");
                 }
-                // SetProperty raises change notification, so the UI sees removal and insertion
-                // while polling. The other flags are set without notification.
+                // SetProperty raises change notification, so the UI sees the removal while
+                // polling. The other flags are set without notification.
                 SetProperty(ref m_carrierRemoved, value);
                 
             }
@@ -166,7 +166,7 @@ namespace Lego.Core
         {
             //Check when the carrier is removed if the leak is wet
            
-            CarrierRemoved = Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.Missing;
+            CarrierRemoved = CarrierRemoved || Scanner.GetCarrierType() == Data.LegoCarrierStatus.LegoCarrierType.Missing;
             // Leaks are checked only once the blank is loaded and the carrier reconnected, because
             // before that the leak sensor reading has no bearing on the blank flow cell.
             bool canCheckLeaks = CarrierRemoved && BlankFlowCellLoaded && CarrierConnected;
