@@ -196,6 +196,18 @@ namespace Tests
                 File.Delete(path);
             }
         }
+
+        // A fresh view passes on the changes of the shared settings it made itself.
+        [Fact]
+        public void FreshViewSettingsPassOnOverlayAndThresholdChanges()
+        {
+            var settings = new MonoImageViewSettings();
+            int changes = 0;
+            settings.ViewSettingsChangedEvent += (o, info) => changes++;
+            settings.ShowLegend = false;
+            settings.ShowScoreThresholds = true;
+            Assert.Equal(3, changes);
+        }
     
 
         private static Bitmap DrawMono(MonoImageViewSettings settings, byte[,,] data)

@@ -19,12 +19,14 @@ namespace Mango.Views
 	{
 		/// <summary>
 		/// IsDirty starts false. The shared settings from the field initializer are owned by this
-		/// instance until they are replaced or taken.
+		/// instance until they are replaced or taken, and are connected here like any assigned ones.
 		/// </summary>
 		private ImageViewTypeSettings()
 		{
             m_zoomRectRenderer = new ZoomRectRenderer(new Rectangle());
 			IsDirty = false;
+            SetSharedSettingsConnection( true );
+            SetOverlayConnection( true );
         }
         
         public ImageViewTypeSettings( ImageViewType type ) : this()
