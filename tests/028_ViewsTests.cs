@@ -208,6 +208,30 @@ namespace Tests
             settings.ShowScoreThresholds = true;
             Assert.Equal(3, changes);
         }
+
+        // Loaded settings pass each overlay change on once, and none after Dispose.
+        [Fact]
+        public void LoadedViewSettingsPassOnEachOverlayChangeOnce()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                Serializer.SerializeToFile(path, new MonoImageViewSettings(), "mono");
+                var back = Serializer.DeserializeFromFile<MonoImageViewSettings>(path, "mono");
+                var legend = (LegendRenderer)back.FindOverlay(typeof(LegendRenderer));
+                int changes = 0;
+                back.ViewSettingsChangedEvent += (o, info) => changes++;
+                back.ShowLegend = false;
+                Assert.Equal(1, changes);
+                back.Dispose();
+                legend.Visible = true;
+                Assert.Equal(1, changes);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     
 
         private static Bitmap DrawMono(MonoImageViewSettings settings, byte[,,] data)

@@ -641,9 +641,13 @@ namespace Mango.Views
                 OverlayRenderers.AddRange(oldOverlays); 
             }
 
-            // Connecting happens last, after the renderers are in place. Until then a change in a
-            // renderer raises no ViewSettingsChangedEvent here.
-            SetOverlayConnection( true );
+            // Connecting happens last, after the renderers are in place. From version 4 on the
+            // SharedSettings setter has already connected the overlays, so only overlays moved in
+            // from an older version are connected here, once.
+            if (version < 4)
+            {
+                SetOverlayConnection( true );
+            }
             ConnectRenderer(m_pictureRenderer, true);
 		}
 
