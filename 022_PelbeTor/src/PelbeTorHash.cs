@@ -78,10 +78,10 @@ namespace PelbeTor
             // This fixed string is part of the hash. Changing it makes every existing stamped file
             // fail validation.
             Hashit("PelbeTor V1.0");
-            while (!TIFF.LastDirectory)
+            for (int i = 0; i < TIFF.NumberOfDirectories; i++)
             {
+                TIFF.SetDirectory(i);
                 HashDirectory();
-                TIFF.ReadDirectory();
             }
             // Finishing with an empty block completes the digest. The hash object is not reset, so
             // GetHash can run only once per instance; each static entry point creates a fresh
