@@ -298,6 +298,42 @@ namespace Tests
         }
 
         [Fact]
+        public void HashRejectsAChangedPixelOnASinglePageSlide()
+        {
+            var path = WriteSlide();
+            var single = TempTif();
+            try
+            {
+                // Level 0 alone: its one page is also the last page.
+                using (var source = Mango.Tiff.Tiff.Open(path, "r"))
+                using (var dest = Mango.Tiff.Tiff.Open(single, "w"))
+                {
+                    PelbeTorAssembler.Copy(source, dest, false, true);
+                }
+                PelbeTorHash.AddHash(single);
+                PelbeTorHash.ValidateHash(single);
+                long offset;
+                using (var tiff = Mango.Tiff.Tiff.Open(single, "r"))
+                {
+                    offset = new TiffInfo(tiff).TileOffsets[0];
+                }
+                using (var file = File.Open(single, FileMode.Open))
+                {
+                    file.Position = offset + 10;
+                    int b = file.ReadByte();
+                    file.Position = offset + 10;
+                    file.WriteByte((byte)(b ^ 1));
+                }
+                Assert.Throws<HashValidationError>(() => PelbeTorHash.ValidateHash(single));
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(single);
+            }
+        }
+
+        [Fact]
         public void HashStampedHereValidatesUnderACultureWithOtherTimeSeparators()
         {
             var path = WriteSlide();

@@ -58,14 +58,13 @@ namespace PelbeTor
         private void ValidateHashTiff()
         {
             TIFF = Tiff.Open(filename, "r"); string shouldbe = GetHash();
-            TIFF.SetDirectory(0);
-            while (!TIFF.LastDirectory)
+            for (int i = 0; i < TIFF.NumberOfDirectories; i++)
             {
+                TIFF.SetDirectory(i);
                 PelbeTorInfo Info = new PelbeTorInfo(TIFF);
                 // Every page visited must carry the same recomputed value.
                 if (Info.ValidationCode != shouldbe)
                     throw new HashValidationError("TIFF should not be modified since written by PKIFOM");
-                TIFF.ReadDirectory();
             }
         }
         private string GetHash()
