@@ -270,6 +270,22 @@ namespace Tests
             }
         }
 
+        static void FlipAByteOfTheFirstTile(string path)
+        {
+            long offset;
+            using (var tiff = Mango.Tiff.Tiff.Open(path, "r"))
+            {
+                offset = new TiffInfo(tiff).TileOffsets[0];
+            }
+            using (var file = File.Open(path, FileMode.Open))
+            {
+                file.Position = offset + 10;
+                int b = file.ReadByte();
+                file.Position = offset + 10;
+                file.WriteByte((byte)(b ^ 1));
+            }
+        }
+
         [Fact]
         public void HashAcceptsTheWrittenSlideAndRejectsAChangedPixel()
         {
@@ -277,18 +293,7 @@ namespace Tests
             try
             {
                 PelbeTorHash.ValidateHash(path);
-                long offset;
-                using (var tiff = Mango.Tiff.Tiff.Open(path, "r"))
-                {
-                    offset = new TiffInfo(tiff).TileOffsets[0];
-                }
-                using (var file = File.Open(path, FileMode.Open))
-                {
-                    file.Position = offset + 10;
-                    int b = file.ReadByte();
-                    file.Position = offset + 10;
-                    file.WriteByte((byte)(b ^ 1));
-                }
+                FlipAByteOfTheFirstTile(path);
                 Assert.Throws<HashValidationError>(() => PelbeTorHash.ValidateHash(path));
             }
             finally
@@ -312,18 +317,7 @@ namespace Tests
                 }
                 PelbeTorHash.AddHash(single);
                 PelbeTorHash.ValidateHash(single);
-                long offset;
-                using (var tiff = Mango.Tiff.Tiff.Open(single, "r"))
-                {
-                    offset = new TiffInfo(tiff).TileOffsets[0];
-                }
-                using (var file = File.Open(single, FileMode.Open))
-                {
-                    file.Position = offset + 10;
-                    int b = file.ReadByte();
-                    file.Position = offset + 10;
-                    file.WriteByte((byte)(b ^ 1));
-                }
+                FlipAByteOfTheFirstTile(single);
                 Assert.Throws<HashValidationError>(() => PelbeTorHash.ValidateHash(single));
             }
             finally
