@@ -309,18 +309,6 @@ namespace Tests
             Assert.False(model.EnoughDiskSpace || model.IsReady);
         }
 
-        /// <summary>A scanner that reports the carrier type held in <see cref="Type"/>.</summary>
-        private class CarrierSensor : System.Runtime.Remoting.Proxies.RealProxy
-        {
-            public LegoCarrierStatus.LegoCarrierType Type;
-            public CarrierSensor() : base(typeof(Lego.Acquisition.ILegoSlideScanner)) { }
-            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg)
-            {
-                var call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)msg;
-                return new System.Runtime.Remoting.Messaging.ReturnMessage(Type, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         private class BlankCheck : BlankFlowCellModel
         {
             public BlankCheck(Lego.Acquisition.ILegoSlideScanner s, IInstrument i, RunExperimentDto dto) : base(s, i, dto) { }
@@ -332,15 +320,16 @@ namespace Tests
         [Fact]
         public void BlankFlowCell_IsReadyAfterTheCarrierIsRemovedAndPluggedBackIn()
         {
-            var sensor = new CarrierSensor { Type = LegoCarrierStatus.LegoCarrierType.Default_W300 };
-            var model = new BlankCheck((Lego.Acquisition.ILegoSlideScanner)sensor.GetTransparentProxy(), _instrument, Load(null, null));
+            var carrier = LegoCarrierStatus.LegoCarrierType.Default_W300;
+            var scanner = new LegoCoreNoticeAndCheckTests.Answers(typeof(Lego.Acquisition.ILegoSlideScanner), m => m == "GetCarrierType" ? (object)carrier : null);
+            var model = new BlankCheck((Lego.Acquisition.ILegoSlideScanner)scanner.GetTransparentProxy(), _instrument, Load(null, null));
             model.BlankFlowCellLoaded = model.VacuumCheckWasRun = true;
             model.Poll();
             Assert.False(model.CarrierRemoved);
 
-            sensor.Type = LegoCarrierStatus.LegoCarrierType.Missing;
+            carrier = LegoCarrierStatus.LegoCarrierType.Missing;
             model.Poll();
-            sensor.Type = LegoCarrierStatus.LegoCarrierType.Default_W300;
+            carrier = LegoCarrierStatus.LegoCarrierType.Default_W300;
             model.CarrierConnected = true;
             model.Poll();
             Assert.True(model.CarrierRemoved && model.IsReady);
@@ -660,7 +649,7 @@ namespace Tests
         }
 
         /// <summary>A scanner that answers only what the dashboard's checks ask.</summary>
-        private class Answers : RealProxy
+        internal class Answers : RealProxy
         {
             private readonly Func<string, object> _answer;
             public Answers(Type type, Func<string, object> answer) : base(type) { _answer = answer; }
